@@ -1,0 +1,38 @@
+using System;
+
+namespace Tornelia.Questland.Battle2.BattleSimulator
+{
+    public static class GMath
+    {
+        public static double Round(double value)
+        {
+            // Math.Round defaults to banker's rounding; away-from-zero keeps results stable.
+            return Math.Round(value, MidpointRounding.AwayFromZero); // rounding 1.5 => 2, 2.5 => 3
+        }
+
+        public static long Floor(double value)
+        {
+            return (long)Math.Floor(value);
+        }
+
+        public static long Ceil(double value)
+        {
+            return (long)Math.Ceiling(value);
+        }
+
+        /// <summary>
+        /// Values of 10000 and up are abbreviated; for example 12345 gives "12.35k".
+        /// </summary>
+        public static string FormatKMB(long num)
+        {
+            if (num >= 1000000000)
+                return (Math.Round(num / 1000000000.0)).ToString("0.#") + "B";
+            else if (num >= 1000000)
+                return (Math.Round(num / 1000000.0)).ToString("0.#") + "M";
+            else if (num >= 10000)
+                return (Math.Round(num / 1000.0, 2)).ToString("0.#") + "k";
+            else
+                return num.ToString();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Tornelia.Stone.Threading
+{
+    /// <summary>
+    /// Success and Error are the final states; Pending and Processing come before them.
+    /// </summary>
+    public enum FutureState
+    {
+        Pending,
+        Processing,
+        Success,
+        Error
+    } ;
+}

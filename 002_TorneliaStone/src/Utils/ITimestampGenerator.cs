@@ -1,0 +1,10 @@
+namespace Tornelia.Stone.Utils
+{
+    public interface ITimestampGenerator
+    {
+        /// <summary>
+        /// Returned as a double, matching the type of GeoIPTimestamp.
+        /// </summary>
+        double GetTimestamp();
+    }
+}

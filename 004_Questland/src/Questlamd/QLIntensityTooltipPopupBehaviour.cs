@@ -1,0 +1,15 @@
+using Tornelia.Stone.Extensions;
+using TMPro;
+
+namespace Questlamd {
+	public class QLIntensityTooltipPopupBehaviour : Questland.GenericPopupBehaviour {
+		/// <summary>
+		/// Closes as soon as no touch is active, so the tooltip stays open only while held.
+		/// </summary>
+		private void Update () {
+			if (!Questland.GestureRecognizer.IsAnyTouch()) {
+				CloseSelf();
+			}
+		}
+	}
+} 

@@ -1,0 +1,90 @@
+using Questland.Battle;
+using System.Collections.Generic;
+using Tornelia.Stone.Utils;
+using Zenject;
+
+// ReSharper disable All
+
+namespace Questland
+{
+	public class Bosses
+	{
+		private const string HERO_BOSSES_KEY = "hero_battle_event_bosses";
+
+		private Dictionary<int, Boss> _cachedBosses;
+		private readonly DataEntity.InterEntity _bossesListEntity;
+
+		public Bosses()
+		{
+			var dataRoot = Di.Resolve<IDataRoot>();
+			// Any create or update of the bosses data raises RefreshBoss two frames later.
+			dataRoot.Policies.Add(DataRoot.CreatePolicyPath(HERO_BOSSES_KEY), new DataEntity.Policy(
+				new DataEntity.Policy.ExecuteOnCreate(() =>
+				{
+					GameMaster.Jobs.AddJob(Job.CreateDelayedFrames(2, RefreshBosses, this));
+				}),
+				new DataEntity.Policy.ExecuteOnUpdate(() =>
+				{
+					GameMaster.Jobs.AddJob(Job.CreateDelayedFrames(2, RefreshBosses, this));
+
+				})
+			));
+			_bossesListEntity = new DataEntity.InterEntity(false, "data", HERO_BOSSES_KEY);
+		}
+		
+
+		private void RefreshBosses()
+		{
+			GameMaster.Events.Rise(GameEventType.RefreshBoss);
+		}
+
+		public List<Boss> GetAll()
+		{
+			// When the data is missing the cache is dropped, so the next valid read rebuilds it.
+			if (!_bossesListEntity.IsValid)
+			{
+				_cachedBosses = null;
+				return new List<Boss>();
+			}
+
+			// The cache is filled only once, so later server changes to the boss set are not
+			// picked up while the entity stays valid.
+			if (_cachedBosses != null)
+			{
+				var bosses = new List<Boss>(_cachedBosses.Values);
+				ModifyReturnedBossesList(bosses);
+				return bosses;
+			}
+
+			_cachedBosses = new Dictionary<int, Boss>();
+
+			var childrenWithKeys = _bossesListEntity.GetChildrenWithKeys((entity, id) =>
+			{
+				int intId;
+				if (!Converter.TryConvert(id, out intId))
+				{
+					GLog.Warning("Couldnt convert boss id");
+					// Ids that fail to parse produce null entries in the result.
+					return null;
+				}
+
+				return new Boss(entity, intId);
+			});
+
+			foreach (var bossEntry in childrenWithKeys)
+			{
+				// If ids repeat, the last entry with that id wins.
+				_cachedBosses[bossEntry.Id] = bossEntry;
+			}
+
+			var updatedbosses = new List<Boss>(_cachedBosses.Values);
+			ModifyReturnedBossesList(updatedbosses);
+
+			return updatedbosses;
+		}
+		public void ModifyReturnedBossesList(List<Boss> bosses)
+		{
+		    bosses.Sort();
+		}
+	}
+}

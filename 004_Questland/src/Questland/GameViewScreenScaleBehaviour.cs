@@ -1,0 +1,26 @@
+using UnityEngine;
+
+namespace Questland
+{
+    public class GameViewScreenScaleBehaviour : MonoBehaviour
+    {
+        [SerializeField]
+        private bool _changePosition;
+
+        [SerializeField]
+        private Vector3 _scaleOnPhones = Vector3.one;
+
+        [SerializeField]
+        private Vector3 _positionOnPhones = Vector3.zero;
+
+        private void Awake()
+        {
+            // Applied unconditionally in Awake, whatever the device.
+            gameObject.transform.localScale = _scaleOnPhones;
+            if (_changePosition)
+            {
+                gameObject.transform.localPosition = _positionOnPhones;
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Questland
+{
+    /// <summary>
+    /// Marks members whose details a heap dump prints.
+    /// </summary>
+    public class HeapDumpPrintDetailsAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Questland
+{
+    /// <summary>
+    /// Returns true when the badge upgrade goes ahead.
+    /// </summary>
+    public delegate bool QLBadgeUpgrade();
+}

@@ -1,0 +1,10 @@
+namespace Questland
+{
+	public interface IHeroTabSwitcher
+	{
+		/// <summary>
+		/// scrollToBottom is optional and defaults to false.
+		/// </summary>
+		void SwitchToTab( QLMainHeroPanelBehaviour.HeroPanelTabs tab, bool animate, bool scrollToBottom = false );
+	}
+}

@@ -1,0 +1,10 @@
+namespace Questland
+{
+    public interface IMyHeroInfo
+    {
+        /// <summary>
+        /// Returns the local player's hero info.
+        /// </summary>
+        HeroInfo Me();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Questland
+{
+	public interface IWorld
+	{
+        /// <summary>
+        /// Enters the game world.
+        /// </summary>
+        void EnterWorld();
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace Questland
+{
+    /// <summary>
+    /// Icon is 0 and the default for an unset value.
+    /// </summary>
+    public enum IconType
+    {
+        Icon,
+        Preview,
+        Part,
+        IconMini
+    }
+}

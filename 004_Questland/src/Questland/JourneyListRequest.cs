@@ -1,0 +1,17 @@
+using Tornelia.Stone.Network;
+using Tornelia.Stone.Network.Attributes;
+
+namespace Questland {
+public class JourneyListRequest : HTTPRequest {
+	/// <summary>
+	/// Unlike the other journey requests shown, this one always sets WaitForServerResponse.
+	/// </summary>
+	public JourneyListRequest() : base(true) {
+		WaitForServerResponse = true;
+	}
+
+	public override string URL() {
+		return "journey/list/";
+	}
+}
+}

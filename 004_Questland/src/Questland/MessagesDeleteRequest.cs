@@ -1,0 +1,24 @@
+using Tornelia.Stone.Network;
+
+namespace Questland {
+	public class MessagesDeleteRequest : HTTPRequest {
+		private const string TAG_MESSAGE_ID = "messageID";
+		private readonly uint _messageId;
+
+		public MessagesDeleteRequest(uint messageId) : base() {
+			_messageId = messageId;
+		}
+
+		public override string URL() {
+			return "messages/delete/";
+		}
+
+		public override StoneWWWForm POSTParams() {
+			StoneWWWForm _params = new StoneWWWForm();
+			// The uint ID is sent as decimal text under messageID, the same key the collect
+			// request uses for its long ID.
+			_params.AddField(TAG_MESSAGE_ID, _messageId.ToString(), false);
+			return _params;
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using Tornelia.Stone.Application.Services;
+using Tornelia.Stone.Network;
+using Tornelia.Stone.Network.Attributes;
+
+namespace Questland {
+	public class PingRequest : HTTPRequest {
+		public PingRequest() : base() { }
+
+		/// <summary>
+		/// Only the URL is overridden, so no form fields are sent.
+		/// </summary>
+		public override string URL() {
+			return "test/ping/";
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace Questland
+{
+	/// <summary>
+	/// Adds nothing to QLBadge.
+	/// </summary>
+	public class QLBadgeQuestBehaviour : QLBadge
+	{
+		public QLBadgeQuestBehaviour()
+		{
+		}
+	}
+}

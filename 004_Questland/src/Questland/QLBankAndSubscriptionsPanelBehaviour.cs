@@ -1,0 +1,14 @@
+namespace Questland
+{
+    using Assets.Scripts.Game.QuestlandMainGame.QL_Console.Scripts.MonoUtils;
+    using UnityEngine;
+
+    /// <summary>
+    /// Panel holding the tab menu that BankTabBehaviour reads to find the current tab.
+    /// </summary>
+    public class QLBankAndSubscriptionsPanelBehaviour : GenericPanel  
+    {
+        [SerializeField]
+        private TabMenuBehaviour _tabsMenu;
+    }
+}

@@ -1,0 +1,194 @@
+using Tornelia.Stone.Extensions;
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Questland
+{
+	public class QLChatMinimizedBehaviour : ExtendedMonoBehaviour
+	{
+		[SerializeField]
+		private List<string> _showOnScreens;
+
+		[SerializeField]
+		private List<string> _hideOnPopups;
+
+		[SerializeField]
+		private CanvasGroup _canvasGroup;
+
+		[SerializeField]
+		private QLChatSlotBehaviour[] _globalChat;
+
+		[SerializeField]
+		private QLChatSlotBehaviour[] _guildChat;
+
+		[SerializeField]
+		private Transform _chatBadgeAnchor;
+
+		[SerializeField]
+		private ScrollRectSnap _snap;
+
+		[SerializeField]
+		private GameObject _noGlobalMessages;
+
+		[SerializeField]
+		private GameObject _noGuildMessages;
+
+		protected override void Awake()
+		{
+			ListenToEvents(GameEventType.ScreenChanged, GameEventType.ChatMessagesUpdated, GameEventType.PopupOpened, GameEventType.PopupClosed);
+			base.Awake();
+			CheckVisibility();
+		}
+
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+			Setup(true);
+			_snap.OnDragEndIndexEvent += OnTabSelected;
+			SnapToLastTab();
+			CheckVisibility();
+		}
+
+		private void SnapToLastTab()
+		{
+			if (!GameplaySettings.ChatTab.Exists())
+			{
+				// First run defaults to the guild tab (1) when the hero has a guild, otherwise
+				// global (0).
+				GameplaySettings.ChatTab.Set((GameMaster.Hero.Stats.GuildID > 0) ? 1 : 0);
+			}
+			else
+			{
+				QLChatPopupBehaviour.Tab tab = (QLChatPopupBehaviour.Tab)GameplaySettings.ChatTab.Get();
+				// The private tab is not shown here, so it falls back the same way.
+				if (tab == QLChatPopupBehaviour.Tab.Private)
+				{
+					GameplaySettings.ChatTab.Set((GameMaster.Hero.Stats.GuildID > 0) ? 1 : 0);
+				}
+			}
+			// Delayed one frame so the scroll snap has laid out its pages before jumping.
+			GameMaster.Jobs.AddJob(Job.CreateDelayedFrames(1, delegate
+			{
+				_snap.Snap(GameplaySettings.ChatTab.Get(), true);
+			}, this));
+		}
+
+		public Transform GetChatBadge()
+		{
+			return _chatBadgeAnchor;
+		}
+
+		protected override void OnDisable()
+		{
+			_snap.OnDragEndIndexEvent -= OnTabSelected;
+			base.OnDisable();
+		}
+
+		/// <summary>
+		/// Stores the tab index the player drags to, so the popup and later snaps open on it.
+		/// </summary>
+		private static void OnTabSelected(int index)
+		{
+			GameplaySettings.ChatTab.Set(index);
+		}
+
+		protected override void OnGameEvent(GameEvent gameEvent)
+		{
+			switch (gameEvent.Type)
+			{
+			case GameEventType.PopupOpened:
+			case GameEventType.PopupClosed:
+			case GameEventType.ScreenChanged:
+				CheckVisibility();
+				break;
+			case GameEventType.ChatMessagesUpdated:
+				Setup(false);
+				break;
+			}
+			base.OnGameEvent(gameEvent);
+		}
+
+		private void CheckVisibility()
+		{
+			// Shown only on listed screens, and hidden if any listed popup is visible. Names that
+			// do not parse to a popup type are skipped.
+			bool flag = _showOnScreens.Contains(GameMaster.Switcher.CurrentScreen.ToString());
+			if (flag)
+			{
+				for (int i = 0; i < _hideOnPopups.Count; i++)
+				{
+					PopupType popupType = EnumHelper.FromString<PopupType>(_hideOnPopups[i]);
+					if (popupType != PopupType.Unknown && PopupManager.Instance.IsPopupVisible(popupType))
+					{
+						flag = false;
+						break;
+					}
+				}
+			}
+			// Interactable mirrors the previous visibility, so this detects a show or hide change;
+			// only then is the tab re-snapped.
+			bool flag2 = flag != _canvasGroup.interactable;
+			_canvasGroup.alpha = (flag ? 1 : 0);
+			_canvasGroup.interactable = flag;
+			_canvasGroup.blocksRaycasts = flag;
+			if (flag2)
+			{
+				SnapToLastTab();
+			}
+		}
+
+		private void Setup(bool startup)
+		{
+			Chat chat = Di.Resolve<Chat>();
+			List<ChatMessage> messages = chat.GetMessages("global", true);
+			int count = messages.Count;
+			for (int i = 0; i < _globalChat.Length; i++)
+			{
+				// Fills slots with the newest messages, oldest first. Example: 5 messages and 3
+				// slots gives indices 2, 3, 4; with 1 message the first two slots get null.
+				int num = count - _globalChat.Length + i;
+				if (num < 0 || num >= count)
+				{
+					_globalChat[i].Setup(null, startup);
+				}
+				else
+				{
+					_globalChat[i].Setup(messages[num], startup);
+				}
+			}
+			_noGlobalMessages.ChangeActive(messages.Count == 0);
+			List<ChatMessage> messages2 = chat.GetMessages("guild", true);
+			count = messages2.Count;
+			for (int j = 0; j < _guildChat.Length; j++)
+			{
+				int num2 = count - _guildChat.Length + j;
+				if (num2 < 0 || num2 >= count)
+				{
+					_guildChat[j].Setup(null, startup);
+				}
+				else
+				{
+					_guildChat[j].Setup(messages2[num2], startup);
+				}
+			}
+			_noGuildMessages.ChangeActive(messages2.Count == 0);
+		}
+
+		/// <summary>
+		/// The tab is saved before showing the popup so the popup opens on it.
+		/// </summary>
+		public void OpenGlobalChat()
+		{
+			OnTabSelected(0);
+			PopupManager.Instance.ShowPopup(PopupType.Chat);
+		}
+
+		public void OpenGuildChat()
+		{
+			OnTabSelected(1);
+			PopupManager.Instance.ShowPopup(PopupType.Chat);
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using Tornelia.Stone.Resources;
+using UnityEngine;
+
+public static partial class ResourceCheckerBackend
+{
+    public static void Initialize()
+    {
+        
+    }
+
+    /// <summary>
+    /// Writes a marker followed by the snapshot ID bytes.
+    /// </summary>
+    private static void SendSnapshot(System.IO.StreamWriter writter)
+    {
+        Snap snap = GenerateSnapshotForRemote();
+        
+        writter.Write("SNAP START");
+        writter.Write(snap.ID.ToByteArray());
+    }
+}

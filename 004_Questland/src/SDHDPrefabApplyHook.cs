@@ -1,0 +1,10 @@
+using Core;
+using Core.Logging;
+
+public static class SDHDPrefabApplyHook
+{
+  /// <summary>
+  /// A global flag; this class itself never reads it.
+  /// </summary>
+  public static bool SuppressWarning { get; set; }
+}

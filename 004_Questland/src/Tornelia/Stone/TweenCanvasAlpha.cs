@@ -1,0 +1,32 @@
+using Tornelia.Stone.Core;
+using Tornelia.Stone.Extensions;
+using Questland;
+using UnityEngine;
+
+namespace Tornelia.Stone
+{
+    /// <summary>
+    /// Sets alpha on the canvas transform and its children; the Transform is stored as the target
+    /// instead of the Canvas.
+    /// </summary>
+    public class TweenCanvasAlpha : TweenBase
+    {
+        public TweenCanvasAlpha(Canvas target, float startAlpha, float endAlpha) : base(target.transform, startAlpha, endAlpha)
+        {   
+        }
+
+        protected override void SetValue(float value)
+        {
+            var canvas = (Transform)Target;
+            
+            // The tween removes itself when the transform is gone.
+            if (canvas == null || canvas.Destroyed())
+            {
+                TweensManager.RemoveAnimation(this);
+                return;
+            }
+            
+            canvas.SetAlphaRecursive(value);
+        }
+    }
+}
