@@ -671,7 +671,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 // The reducible part becomes 800 - 300 = 500, and adding the skipped 200 gives 700
                 // before modifiers.
                 long def = dst.GetDefence() / 2 + dst.GetDamage(false) / 2; // defence of enemy is define 50% defence and 50% attack
-                long finalDamage = GMath.Round(Math.Max(0, hp - def)) + skipHP;
+                long finalDamage = (long)GMath.Round(Math.Max(0, hp - def)) + skipHP;
                 int percent = 0;
                 // The target's reduction percentages are added together before they are applied. A
                 // total above 100 would make the damage negative, which is why it is clamped to 0
@@ -679,7 +679,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 percent += dst.getPassiveModifier(PassiveSkillEffect.red_all_per);
                 percent += dst.getPassiveModifier(PassiveSkillEffect.red_melee_per);
                 if (percent != 0)
-                    finalDamage = GMath.Round((double)finalDamage * (1 - ((double)percent / 100)));
+                    finalDamage = (long)GMath.Round((double)finalDamage * (1 - ((double)percent / 100)));
                 finalDamage = Math.Max(0, finalDamage);
 
                 percent = 0;
@@ -696,7 +696,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     finalDamage = GMath.Floor(finalDamage * src.getCritValue());
                     percent = dst.getPassiveModifier(PassiveSkillEffect.red_melee_crit_hit_per);
                     if (percent != 0)
-                        finalDamage = GMath.Round((double)(finalDamage * (1 - ((double)percent / 100))));
+                        finalDamage = (long)GMath.Round((double)(finalDamage * (1 - ((double)percent / 100))));
                     results.Add("+crit");
                 }
                 // The dodge roll comes after the crit roll, so a dodge sets even a critical hit to
@@ -724,12 +724,12 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 long hp = val * (100 - skipPct) / 100; // hp part of damage depends on magic of caster
                 long skipHP = val * skipPct / 100; // skip defence part of damage depends on magic of caster as well
                 long def = dst.GetDefence() / 2 + dst.GetMagic(false) / 2; // defence of enemy is define 50% defence and 50% magic
-                long finalDamage = GMath.Round(Math.Max(0, hp - def)) + skipHP;
+                long finalDamage = (long)GMath.Round(Math.Max(0, hp - def)) + skipHP;
                 int percent = 0;
                 percent += dst.getPassiveModifier(PassiveSkillEffect.red_all_per);
                 percent += dst.getPassiveModifier(PassiveSkillEffect.red_magic_per);
                 if (percent != 0)
-                    finalDamage = GMath.Round((double)finalDamage * (1 - ((double)percent / 100)));
+                    finalDamage = (long)GMath.Round((double)finalDamage * (1 - ((double)percent / 100)));
                 if (finalDamage < 0)
                     finalDamage = 0;
 
@@ -738,7 +738,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 percent += src.getPassiveModifier(PassiveSkillEffect.hit_all_per);
                 percent += src.getPassiveModifier(PassiveSkillEffect.hit_magic_per);
                 if (percent != 0)
-                    finalDamage = GMath.Round((double)finalDamage * (1 + ((double)percent / 100)));
+                    finalDamage = (long)GMath.Round((double)finalDamage * (1 + ((double)percent / 100)));
                 double ticketMultiplier = src.getTicketMultiplier();
                 if (ticketMultiplier > 1)
                 {

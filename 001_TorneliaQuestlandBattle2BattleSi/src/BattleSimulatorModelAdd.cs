@@ -533,7 +533,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             {
                 if (passiveSkill.SelfResurrecionUsed)
                     return null;
-                if (passiveSkill.Effect.PassiveTarget == EffectTarget.Self)
+                if (passiveSkill.Effect.PassiveTarget == PassiveTarget.Self)
                     passiveSkill.SelfResurrecionUsed = true;
             }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Tornelia.Questland.Shared;
 
 namespace Tornelia.Questland.Battle2.BattleSimulator
 {

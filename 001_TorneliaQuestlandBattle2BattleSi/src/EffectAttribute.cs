@@ -148,7 +148,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 				default:
 					return null;
 			}
-			if (dst.FighterAi == Fighter.AiPlayer && effect == BuffEffect.HpPct && Value < 0) {
+			if (dst.IsPlayer() && effect == BuffEffect.HpPct && Value < 0) {
 				return null; // fix for users' exploit (bug) with hp,player,-57% for multiple player party members
 			}
 			dst.PutBuff(_parentSkill, src, triggeringFighter, effect, _buffAssetCode, 0, 0, Value, _duration);

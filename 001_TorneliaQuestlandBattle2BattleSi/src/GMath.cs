@@ -4,6 +4,25 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 {
     public static class GMath
     {
+        // Shared source for the static draws below, seeded like the parameterless BattleSimulator.
+        private static readonly CrossMonoRand _rand = new CrossMonoRand(DateTime.Now.Millisecond + 1);
+
+        /// <summary>
+        /// Random integer in [min, max], both ends included; the ends may come in either order.
+        /// </summary>
+        public static int Rand(int min, int max)
+        {
+            lock (_rand) return _rand.NextRange(min, max);
+        }
+
+        /// <summary>
+        /// True with the given chance in percent, at a resolution of 0.01%.
+        /// </summary>
+        public static bool IsRandPercent(double chancePercent)
+        {
+            lock (_rand) return _rand.IsRandPercent(chancePercent);
+        }
+
         public static double Round(double value)
         {
             // Math.Round defaults to banker's rounding; away-from-zero keeps results stable.

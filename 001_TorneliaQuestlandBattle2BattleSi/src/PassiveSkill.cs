@@ -7,7 +7,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 	/// A passive skill read from battle data: one effect, the trigger that fires it, and which
 	/// fighters' events count toward that trigger.
 	/// </summary>
-	public class PassiveSkill : SkillBase
+	public partial class PassiveSkill : SkillBase
 	{
 		private readonly string _name;
 		private readonly string _desc;

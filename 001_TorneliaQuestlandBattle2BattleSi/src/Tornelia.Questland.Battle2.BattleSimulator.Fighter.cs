@@ -7,7 +7,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
     /// <summary>
     /// Fighter - main entity - represents a mob, a player - and also provides all basic properties used in combat.
     /// </summary>
-    public class Fighter
+    public partial class Fighter
     {
         #region Fields
 
@@ -334,7 +334,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             sb.Append("\"attack\":" + GetAttack() + ",");
             sb.Append("\"magic\":" + GetMagic() + ",");
             // The displayed level rises by one every 3 turns. Example: 7 turns shows level 3.
-            if (_ai == FighterAi.RandomAi1) sb.Append("\"lvl\":" + (1 + _turnsCnt / 3) + ",");
+            if (_ai == FighterAi.mob_boss_challenge) sb.Append("\"lvl\":" + (1 + _turnsCnt / 3) + ",");
             sb.Append("\"buf\":[");
             if (_buffs.Count != 0)
             {
