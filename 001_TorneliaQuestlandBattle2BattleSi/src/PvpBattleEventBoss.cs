@@ -209,7 +209,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 								}
 							}
 						}
-						long score = defenderHp + defenderShield;
+						long score = defenderHp - Math.Max(0L, defenderClone.GetHp()) + defenderShield - Math.Max(0L, defenderClone.GetShield());
 						if (score > bestDamageScore)
 						{
 							damageSkill = skill;
