@@ -49,7 +49,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             var retList = new List<DialogueSkill>();
             foreach (List<object> jsonSkill in json)
             {
-                retList.Add(new DialogueSkill(BuffEffect.AttackPct, int.Parse(jsonSkill[1].ToString()), 
+                retList.Add(new DialogueSkill((BuffEffect)System.Enum.Parse(typeof(BuffEffect), jsonSkill[0].ToString()), int.Parse(jsonSkill[1].ToString()), 
                     int.Parse(jsonSkill[2].ToString()), int.Parse(jsonSkill[3].ToString()), int.Parse(jsonSkill[4].ToString())));
             }
             return retList;

@@ -6,16 +6,14 @@ using Xunit;
 
 namespace BattleSimulatorTests
 {
+    [Collection("Console output")]
     public class BattleLogTests
     {
         [Fact]
         public void ReadmeExample_RunsTheLogToAWin()
         {
             var path = TestLog.PathOfLog();
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try
+            var output = ConsoleCapture.Run(() =>
             {
                 // README example, line for line.
                 var log = BattleLogJson.Parse(File.ReadAllText(path));
@@ -25,18 +23,14 @@ namespace BattleSimulatorTests
                 Console.WriteLine(battle.ExecuteGetTurnsDone());
                 Console.WriteLine(battle.ExecuteGetFullMoveLog());
                 Console.WriteLine(battle.GetBattleSimJson(false));
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            var lines = output.ToString().Split('\n');
+            });
+            var lines = output.Split('\n');
             Assert.Equal("win", lines[0].Trim());
             Assert.Equal("3", lines[1].Trim());
             // move code - target - skill id - colour - spirits, one entry a turn
             Assert.Equal("16384-0-101-1-1,16384-0-101-1-1,16384-0-101-1-1", lines[2].Trim());
             Assert.StartsWith("{\"battle_sim\":{\"battle_id\":12345,\"log\":[[\"I\",", lines[3]);
-            Assert.Contains("[\"B\",\"end=1\"]],\"is_end\":1,\"error\":\"\"}}", output.ToString());
+            Assert.Contains("[\"B\",\"end=1\"]],\"is_end\":1,\"error\":\"\"}}", output);
         }
 
         [Fact]
