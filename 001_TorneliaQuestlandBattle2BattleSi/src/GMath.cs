@@ -5,7 +5,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
     public static class GMath
     {
         // Shared source for the static draws below, seeded like the parameterless BattleSimulator.
-        private static readonly CrossMonoRand _rand = new CrossMonoRand(DateTime.Now.Millisecond + 1);
+        private static readonly CrossMonoRand _rand = new CrossMonoRand(DateTime.Now.Millisecond);
 
         /// <summary>
         /// Random integer in [min, max], both ends included; the ends may come in either order.
