@@ -258,7 +258,7 @@ namespace UnityEngine
                 }
                 if (y is Coroutine)
                 {
-                    if (((Coroutine)y).done) { c.waitingOn = null; return; }
+                    if (((Coroutine)y).done) continue;
                     c.waitingOn = y;
                     return;
                 }
@@ -277,7 +277,11 @@ namespace UnityEngine
                 c.waitingOn = y;
                 return;
             }
-            if (!c.done) Finish(c);
+            if (c.done) return;
+            Finish(c);
+            // the coroutines waiting for this one go on in the same frame
+            foreach (Coroutine waiter in running.ToArray())
+                if (!waiter.done && waiter.waitingOn == c) Step(waiter);
         }
 
         static bool Ready(Coroutine c, bool endOfFrame)

@@ -18,6 +18,7 @@ namespace UnityEngine
         public Object()
         {
             instanceId = nextInstanceId++;
+            ObjectTracker.Add(this);
         }
 
         // A copy made field by field gets its own identity.
@@ -27,6 +28,7 @@ namespace UnityEngine
             destroyed = false;
             destroyPending = false;
             dontDestroyOnLoad = false;
+            ObjectTracker.Add(this);
         }
 
         public virtual string name
