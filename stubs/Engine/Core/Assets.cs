@@ -260,6 +260,10 @@ namespace UnityEngine
 
         public static RenderTexture active { get; set; }
 
+        public void DiscardContents()
+        {
+        }
+
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
         {
             RenderTexture t = pool.FirstOrDefault(r => r.width == width && r.height == height && r.depth == depthBuffer && r.format == format);
@@ -279,6 +283,7 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
+        public Texture2D texture { get; internal set; }
     }
 
     public sealed class Shader : Object
@@ -312,11 +317,20 @@ namespace UnityEngine
         {
             shader = source.shader;
             name = source.name;
+            mainTexture = source.mainTexture;
             floats = new Dictionary<string, float>(source.floats);
             colors = new Dictionary<string, Color>(source.colors);
         }
 
         public Shader shader { get; set; }
+
+        public Texture mainTexture { get; set; }
+
+        // The standard texture and colour properties, and the ones set on this material.
+        public bool HasProperty(string name)
+        {
+            return name == "_MainTex" || name == "_Color" || floats.ContainsKey(name) || colors.ContainsKey(name);
+        }
 
         public Color color
         {

@@ -119,15 +119,33 @@ namespace UnityEngine
             }
         }
 
+        // Held by the system, so settings made through it stay (the engine's module is a view
+        // on the system too).
         public sealed class MainModule
         {
             public float duration { get; set; } = 5f;
-            public bool loop { get; set; } = true;
-            public float startDelayMultiplier { get; set; }
-            public float startLifetimeMultiplier { get; set; } = 5f;
-            public float simulationSpeed { get; set; } = 1f;
-            public Color startColor { get; set; } = Color.white;
-            public bool playOnAwake { get; set; } = true;
+            public MinMaxGradient startColor { get; set; } = new MinMaxGradient(Color.white);
+        }
+
+        public struct MinMaxGradient
+        {
+            Color m_Color;
+
+            public MinMaxGradient(Color color)
+            {
+                m_Color = color;
+            }
+
+            public Color color
+            {
+                get { return m_Color; }
+                set { m_Color = value; }
+            }
+
+            public static implicit operator MinMaxGradient(Color color)
+            {
+                return new MinMaxGradient(color);
+            }
         }
 
         IEnumerable<ParticleSystem> WithChildren(bool withChildren)
@@ -329,6 +347,27 @@ namespace UnityEngine
     public sealed class CanvasRenderer : Component
     {
         float alphaValue = 1f;
+        Mesh mesh;
+        Material material;
+        Texture texture;
+
+        public void Clear()
+        {
+            mesh = null;
+            material = null;
+            texture = null;
+        }
+
+        public void SetMesh(Mesh mesh)
+        {
+            this.mesh = mesh;
+        }
+
+        public void SetMaterial(Material material, Texture texture)
+        {
+            this.material = material;
+            this.texture = texture;
+        }
 
         public void SetAlpha(float alpha)
         {
