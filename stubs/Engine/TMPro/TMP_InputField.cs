@@ -96,9 +96,10 @@ namespace TMPro
             get { return null; }
         }
 
+        /// <summary>The on-screen keyboard's state; with none open, focus is lost.</summary>
         public TouchScreenKeyboard.Status KeyboarStatus
         {
-            get { return Keyboard != null ? Keyboard.status : TouchScreenKeyboard.Status.LostFocus; }
+            get { return TouchScreenKeyboard.Status.LostFocus; }
         }
 
         /// <summary>Whether the on-screen keyboard was closed with cancel.</summary>

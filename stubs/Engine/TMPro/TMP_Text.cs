@@ -171,13 +171,14 @@ namespace TMPro
                 TMP_TextInfo info = textInfo;
                 if (info.characterCount == 0)
                     return new Bounds();
-                var result = new Bounds(info.characterInfo[0].bottomLeft, Vector3.zero);
-                for (int i = 0; i < info.characterCount; i++)
+                Vector3 min = info.characterInfo[0].bottomLeft;
+                Vector3 max = info.characterInfo[0].topRight;
+                for (int i = 1; i < info.characterCount; i++)
                 {
-                    result.Encapsulate(info.characterInfo[i].bottomLeft);
-                    result.Encapsulate(info.characterInfo[i].topRight);
+                    min = Vector3.Min(min, info.characterInfo[i].bottomLeft);
+                    max = Vector3.Max(max, info.characterInfo[i].topRight);
                 }
-                return result;
+                return new Bounds((min + max) * 0.5f, max - min);
             }
         }
 

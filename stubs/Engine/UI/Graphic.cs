@@ -77,9 +77,10 @@ namespace UnityEngine.UI
             }
         }
 
+        /// <summary>The texture drawn; plain graphics draw none.</summary>
         public virtual Texture mainTexture
         {
-            get { return _material != null ? _material.mainTexture : null; }
+            get { return null; }
         }
 
         public RectTransform rectTransform
@@ -236,34 +237,8 @@ namespace UnityEngine.UI
 
         public bool preserveAspect { get; set; }
 
-        public override Texture mainTexture
-        {
-            get
-            {
-                if (_sprite != null)
-                    return _sprite.texture;
-                return base.mainTexture;
-            }
-        }
-
-        /// <summary>Sizes the rect to the sprite's size in pixels.</summary>
-        public override void SetNativeSize()
-        {
-            if (_sprite == null || rectTransform == null)
-                return;
-            rectTransform.anchorMax = rectTransform.anchorMin;
-            rectTransform.sizeDelta = _sprite.rect.size;
-        }
-
-        public float preferredWidth
-        {
-            get { return _sprite == null ? 0f : _sprite.rect.width; }
-        }
-
-        public float preferredHeight
-        {
-            get { return _sprite == null ? 0f : _sprite.rect.height; }
-        }
+        /// <summary>Sizes the rect to the sprite's size; sprites here carry no size, so it stays.</summary>
+        public override void SetNativeSize() { }
     }
 
     public class RawImage : MaskableGraphic
@@ -286,7 +261,7 @@ namespace UnityEngine.UI
 
         public override Texture mainTexture
         {
-            get { return _texture != null ? _texture : base.mainTexture; }
+            get { return _texture; }
         }
 
         /// <summary>Sizes the rect to the texture's size times the shown part of it.</summary>
