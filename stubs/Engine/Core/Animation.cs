@@ -7,18 +7,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType
-    {
-        Float = 1,
-        Int = 3,
-        Bool = 4,
-        Trigger = 9
-    }
-
     public class AnimatorControllerParameter
     {
-        public string name { get; set; }
-        public AnimatorControllerParameterType type { get; set; }
+        public string name { get; internal set; }
     }
 
     public struct AnimatorStateInfo
@@ -26,10 +17,7 @@ namespace UnityEngine
         internal int fullPathHash;
         internal float normalized;
 
-        public int fullPathHashValue { get { return fullPathHash; } }
         public float normalizedTime { get { return normalized; } }
-        public float length { get { return 0f; } }
-        public bool loop { get { return false; } }
 
         public bool IsName(string name)
         {
@@ -59,9 +47,9 @@ namespace UnityEngine
             get
             {
                 List<AnimatorControllerParameter> list = new List<AnimatorControllerParameter>();
-                foreach (int h in bools.Keys) list.Add(new AnimatorControllerParameter { name = NameOf(h), type = AnimatorControllerParameterType.Bool });
-                foreach (int h in ints.Keys) list.Add(new AnimatorControllerParameter { name = NameOf(h), type = AnimatorControllerParameterType.Int });
-                foreach (int h in triggers) list.Add(new AnimatorControllerParameter { name = NameOf(h), type = AnimatorControllerParameterType.Trigger });
+                // no controller here: the parameters are the ones set so far
+                foreach (int h in bools.Keys.Concat(ints.Keys).Concat(triggers).Distinct())
+                    list.Add(new AnimatorControllerParameter { name = NameOf(h) });
                 return list.ToArray();
             }
         }
@@ -92,21 +80,15 @@ namespace UnityEngine
         public void SetTrigger(string name) { triggers.Add(Hash(name)); }
         public void SetTrigger(int id) { triggers.Add(id); }
         public void ResetTrigger(string name) { triggers.Remove(Hash(name)); }
-        public void ResetTrigger(int id) { triggers.Remove(id); }
         public void SetBool(string name, bool value) { bools[Hash(name)] = value; }
         public void SetBool(int id, bool value) { bools[id] = value; }
         public bool GetBool(string name) { bool b; return bools.TryGetValue(Hash(name), out b) && b; }
-        public bool GetBool(int id) { bool b; return bools.TryGetValue(id, out b) && b; }
         public void SetInteger(string name, int value) { ints[Hash(name)] = value; }
-        public void SetInteger(int id, int value) { ints[id] = value; }
         public int GetInteger(string name) { int i; return ints.TryGetValue(Hash(name), out i) ? i : 0; }
-        public int GetInteger(int id) { int i; return ints.TryGetValue(id, out i) ? i : 0; }
 
         public void Play(string stateName) { Play(Hash(stateName), -1, 0f); }
         public void Play(string stateName, int layer) { Play(Hash(stateName), layer, 0f); }
         public void Play(string stateName, int layer, float normalizedTime) { Play(Hash(stateName), layer, normalizedTime); }
-        public void Play(int stateNameHash) { Play(stateNameHash, -1, 0f); }
-        public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, 0f); }
 
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
@@ -149,38 +131,22 @@ namespace UnityEngine
 
     public sealed class Animation : Behaviour
     {
-        public bool isPlaying { get; private set; }
-
+        // Nothing is animated; the clip counts as started.
         public bool Play()
         {
-            isPlaying = true;
-            return true;
-        }
-
-        public bool Play(string animation)
-        {
-            isPlaying = true;
             return true;
         }
     }
 
     [Serializable]
-    public struct Keyframe
+    internal struct Keyframe
     {
-        public float time;
-        public float value;
-        public float inTangent;
-        public float outTangent;
+        internal float time;
+        internal float value;
+        internal float inTangent;
+        internal float outTangent;
 
-        public Keyframe(float time, float value)
-        {
-            this.time = time;
-            this.value = value;
-            inTangent = 0f;
-            outTangent = 0f;
-        }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent)
+        internal Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time;
             this.value = value;
@@ -189,48 +155,24 @@ namespace UnityEngine
         }
     }
 
-    public enum WrapMode
-    {
-        Once = 1,
-        Loop = 2,
-        PingPong = 4,
-        Default = 0,
-        ClampForever = 8,
-        Clamp = 1
-    }
-
     // A curve through keyframes, evaluated as the engine does (cubic Hermite between keys, clamped
     // outside them).
     [Serializable]
     public class AnimationCurve
     {
-        public Keyframe[] keys;
-
-        public AnimationCurve()
-        {
-            keys = new Keyframe[0];
-        }
-
-        public AnimationCurve(params Keyframe[] keys)
-        {
-            this.keys = keys ?? new Keyframe[0];
-        }
-
-        public int length
-        {
-            get { return keys.Length; }
-        }
+        internal Keyframe[] keys = new Keyframe[0];
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+            AnimationCurve c = new AnimationCurve();
+            if (timeStart == timeEnd)
+            {
+                c.keys = new[] { new Keyframe(timeStart, valueStart, 0f, 0f) };
+                return c;
+            }
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
+            c.keys = new[] { new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f) };
+            return c;
         }
 
         public float Evaluate(float time)

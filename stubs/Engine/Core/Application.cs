@@ -51,9 +51,6 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
-        public static event LowMemoryCallback lowMemory;
-        public static event Action quitting;
-        public static event Action<bool> focusChanged;
 
         static string root;
 
@@ -65,11 +62,6 @@ namespace UnityEngine
             if (main != null) main(condition, stackTrace, type);
         }
 
-        internal static void RaiseQuitting()
-        {
-            Action q = quitting;
-            if (q != null) q();
-        }
 
         // The folder all data of the running program goes under.
         internal static string RootFolder
@@ -94,7 +86,6 @@ namespace UnityEngine
         }
 
         public static string persistentDataPath { get { return Sub("persistent"); } }
-        public static string temporaryCachePath { get { return Sub("cache"); } }
         public static string dataPath { get { return Sub("data"); } }
         public static string streamingAssetsPath { get { return Sub("streaming"); } }
 
@@ -108,58 +99,14 @@ namespace UnityEngine
             get { return false; }
         }
 
-        public static bool isMobilePlatform
-        {
-            get { return false; }
-        }
-
         public static bool isPlaying
         {
             get { return true; }
         }
 
-        public static bool isFocused
-        {
-            get { return true; }
-        }
-
-        public static string version
-        {
-            get
-            {
-                string v = Environment.GetEnvironmentVariable("GAME_VERSION");
-                return string.IsNullOrEmpty(v) ? "1.0.0" : v;
-            }
-        }
-
-        public static string unityVersion
-        {
-            get { return "2019.4.0f1"; }
-        }
-
         public static string identifier
         {
             get { return "local.game.client"; }
-        }
-
-        public static string productName
-        {
-            get { return "Game"; }
-        }
-
-        public static string companyName
-        {
-            get { return "Company"; }
-        }
-
-        public static string installerName
-        {
-            get { return "local"; }
-        }
-
-        public static SystemLanguage systemLanguage
-        {
-            get { return SystemLanguage.English; }
         }
 
         public static NetworkReachability internetReachability
@@ -168,22 +115,6 @@ namespace UnityEngine
         }
 
         public static int targetFrameRate { get; set; } = -1;
-
-        public static bool runInBackground { get; set; }
-
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-
-        public static bool isQuitting { get; internal set; }
-
-        public static void Quit()
-        {
-            Quit(0);
-        }
-
-        public static void Quit(int exitCode)
-        {
-            EngineLoop.Quit();
-        }
 
         public static void OpenURL(string url)
         {

@@ -162,17 +162,18 @@ namespace UnityEngine
         {
         }
 
+        public byte[] EncodeToJPG()
+        {
+            // no JPEG encoder here: the same image as PNG
+            return EncodeToPNG();
+        }
+
         public byte[] EncodeToPNG()
         {
             if (encoded != null && encoded.Length > 8 && encoded[0] == 0x89) return (byte[])encoded.Clone();
             return Png.Encode(width, height, pixels);
         }
 
-        public byte[] EncodeToJPG()
-        {
-            // no JPEG encoder here: the same image as PNG
-            return EncodeToPNG();
-        }
     }
 
     // Writes RGBA pixels as a PNG file.
@@ -253,10 +254,11 @@ namespace UnityEngine
             this.format = format;
         }
 
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
         public bool autoGenerateMips { get; set; } = true;
+
+        internal int depth { get; set; }
+        internal RenderTextureFormat format { get; set; }
 
         public static RenderTexture active { get; set; }
 
@@ -281,9 +283,22 @@ namespace UnityEngine
         }
     }
 
+    // A picture cut from a texture; pixels per unit 100, as the engine's default.
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; internal set; }
+        internal Sprite(Texture2D texture, Rect rect)
+        {
+            this.texture = texture;
+            this.rect = rect;
+        }
+
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+
+        public Bounds bounds
+        {
+            get { return new Bounds(Vector3.zero, new Vector3(rect.width / 100f, rect.height / 100f, 0.2f)); }
+        }
     }
 
     public sealed class Shader : Object
@@ -307,11 +322,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-
-        public Material(Shader shader)
-        {
-            this.shader = shader;
-        }
 
         public Material(Material source)
         {
@@ -383,11 +393,6 @@ namespace UnityEngine
     {
         readonly byte[] data;
 
-        public TextAsset(string text)
-        {
-            data = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
         internal TextAsset(byte[] bytes)
         {
             data = bytes;
@@ -398,17 +403,15 @@ namespace UnityEngine
             get { return Encoding.UTF8.GetString(data); }
         }
 
-        public byte[] bytes
-        {
-            get { return data; }
-        }
     }
 
     public class ScriptableObject : Object
     {
-        public static ScriptableObject CreateInstance(Type type)
+
+        internal static ScriptableObject CreateInstance(Type type)
         {
             ScriptableObject o = (ScriptableObject)Activator.CreateInstance(type, true);
+            ObjectCloner.FillSerializedDefaults(o, 0);
             SceneRegistry.LooseObjects.Add(o);
             ScriptMessage(o, "Awake");
             ScriptMessage(o, "OnEnable");

@@ -29,6 +29,7 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip)
         {
         }
+
     }
 
     public sealed class AudioClip : Object

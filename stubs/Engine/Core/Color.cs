@@ -16,11 +16,9 @@ namespace UnityEngine
         public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1f; }
 
         public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
-        public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
         public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
         public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
-        public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
         public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
         public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
@@ -33,55 +31,11 @@ namespace UnityEngine
             set { switch (index) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!"); } }
         }
 
-        public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-        public float maxColorComponent { get { return Math.Max(Math.Max(r, g), b); } }
+        public static Color Lerp(Color a, Color b, float t) { t = Mathf.Clamp01(t);
+            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t); }
 
-        public static Color Lerp(Color a, Color b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
-        public static Color LerpUnclamped(Color a, Color b, float t) { return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t); }
-
-        public static void RGBToHSV(Color rgb, out float H, out float S, out float V)
-        {
-            float max = Math.Max(rgb.r, Math.Max(rgb.g, rgb.b));
-            float min = Math.Min(rgb.r, Math.Min(rgb.g, rgb.b));
-            float d = max - min;
-            V = max;
-            S = max == 0f ? 0f : d / max;
-            if (d == 0f) { H = 0f; return; }
-            float h;
-            if (max == rgb.r) h = (rgb.g - rgb.b) / d + (rgb.g < rgb.b ? 6f : 0f);
-            else if (max == rgb.g) h = (rgb.b - rgb.r) / d + 2f;
-            else h = (rgb.r - rgb.g) / d + 4f;
-            H = h / 6f;
-        }
-
-        public static Color HSVToRGB(float H, float S, float V)
-        {
-            if (S == 0f) return new Color(V, V, V, 1f);
-            float h = (H - (float)Math.Floor(H)) * 6f;
-            int i = (int)Math.Floor(h);
-            float f = h - i;
-            float p = V * (1f - S), q = V * (1f - S * f), t = V * (1f - S * (1f - f));
-            switch (i % 6)
-            {
-                case 0: return new Color(V, t, p, 1f);
-                case 1: return new Color(q, V, p, 1f);
-                case 2: return new Color(p, V, t, 1f);
-                case 3: return new Color(p, q, V, 1f);
-                case 4: return new Color(t, p, V, 1f);
-                default: return new Color(V, p, q, 1f);
-            }
-        }
-
-        public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
-        public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
-        public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
-        public static Color operator *(Color a, float f) { return new Color(a.r * f, a.g * f, a.b * f, a.a * f); }
-        public static Color operator *(float f, Color a) { return new Color(a.r * f, a.g * f, a.b * f, a.a * f); }
-        public static Color operator /(Color a, float f) { return new Color(a.r / f, a.g / f, a.b / f, a.a / f); }
         public static bool operator ==(Color a, Color b) { return a.Equals(b); }
         public static bool operator !=(Color a, Color b) { return !a.Equals(b); }
-        public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
-        public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
 
         public bool Equals(Color o) { return r == o.r && g == o.g && b == o.b && a == o.a; }
         public override bool Equals(object other) { return other is Color && Equals((Color)other); }
@@ -104,8 +58,6 @@ namespace UnityEngine
         public static implicit operator Color32(Color c) { return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a)); }
         public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
 
-        public static Color32 Lerp(Color32 a, Color32 b, float t) { return Color.Lerp(a, b, t); }
-
         public bool Equals(Color32 o) { return r == o.r && g == o.g && b == o.b && a == o.a; }
         public override bool Equals(object other) { return other is Color32 && Equals((Color32)other); }
         public override int GetHashCode() { return (r << 24) | (g << 16) | (b << 8) | a; }
@@ -125,11 +77,11 @@ namespace UnityEngine
                 switch (s.ToLowerInvariant())
                 {
                     case "red": color = Color.red; return true;
-                    case "green": color = Color.green; return true;
+                    case "green": color = new Color(0f, 1f, 0f, 1f); return true;
                     case "blue": color = Color.blue; return true;
                     case "white": color = Color.white; return true;
                     case "black": color = Color.black; return true;
-                    case "yellow": color = Color.yellow; return true;
+                    case "yellow": color = new Color(1f, 0.921568632f, 0.0156862754f, 1f); return true;
                     case "cyan": color = Color.cyan; return true;
                     case "magenta": color = Color.magenta; return true;
                     case "gray": case "grey": color = Color.gray; return true;

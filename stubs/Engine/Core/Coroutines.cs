@@ -16,7 +16,6 @@ namespace UnityEngine
         internal MonoBehaviour owner;
         internal IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal string methodName;
         internal bool done;
         internal object waitingOn;
         internal float waitUntilTime;
@@ -97,11 +96,6 @@ namespace UnityEngine
     {
         readonly Func<bool> predicate;
 
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
         public override bool keepWaiting
         {
             get { return !predicate(); }
@@ -111,11 +105,6 @@ namespace UnityEngine
     public sealed class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
 
         public override bool keepWaiting
         {
@@ -137,20 +126,6 @@ namespace UnityEngine
         public virtual float progress
         {
             get { return isDone ? 1f : 0f; }
-        }
-
-        public int priority { get; set; }
-
-        public bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (doneFlag) value(this);
-                else completedHandlers += value;
-            }
-            remove { completedHandlers -= value; }
         }
 
         // Marks the operation done and raises `completed`.
@@ -195,12 +170,6 @@ namespace UnityEngine
             if (c.owner != null) c.owner.coroutines.Remove(c);
         }
 
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            if (routine == null) return;
-            foreach (Coroutine c in owner.coroutines.ToArray())
-                if (c.routine == routine) Finish(c);
-        }
 
         internal static void Stop(MonoBehaviour owner, Coroutine routine)
         {
@@ -208,11 +177,6 @@ namespace UnityEngine
             Finish(routine);
         }
 
-        internal static void StopByName(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine c in owner.coroutines.ToArray())
-                if (c.methodName == methodName) Finish(c);
-        }
 
         internal static void StopAll(MonoBehaviour owner)
         {

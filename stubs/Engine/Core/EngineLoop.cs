@@ -128,16 +128,14 @@ namespace UnityEngine
             return condition();
         }
 
-        // Ends the program's run: OnApplicationQuit on every script, Application.quitting, the
+        // Ends the program's run: OnApplicationQuit on every script, the
         // settings saved, then every object destroyed.
         public static void Quit()
         {
             if (IsQuitting) return;
             IsQuitting = true;
-            Application.isQuitting = true;
             foreach (MonoBehaviour b in Lifecycle.Behaviours.ToArray())
                 if (!b.destroyed && b.awoken) Lifecycle.Call(b, "OnApplicationQuit");
-            Application.RaiseQuitting();
             PlayerPrefs.Save();
             foreach (GameObject go in SceneRegistry.GameObjects.ToArray())
                 if (!go.destroyed && go.transform.parent == null) Lifecycle.DestroyNow(go);
@@ -164,7 +162,6 @@ namespace UnityEngine
             destroyQueue.Clear();
             timedDestroys.Clear();
             IsQuitting = false;
-            Application.isQuitting = false;
             Time.time = 0f;
             Time.unscaledTime = 0f;
             Time.deltaTime = 0f;

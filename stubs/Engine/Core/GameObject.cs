@@ -17,24 +17,10 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name) : this(name, new Type[0])
+        public GameObject(string name) : this(name, new Transform())
         {
         }
 
-        public GameObject(string name, params Type[] components)
-        {
-            this.name = name;
-            bool rect = components != null && components.Contains(typeof(RectTransform));
-            transformComponent = rect ? new RectTransform() : new Transform();
-            transformComponent.Attach(this);
-            ComponentList.Add(transformComponent);
-            SceneRegistry.GameObjects.Add(this);
-            if (components != null)
-                foreach (Type t in components)
-                    if (t != typeof(Transform) && t != typeof(RectTransform)) AddComponent(t);
-        }
-
-        // Made by the cloner: no transform yet.
         internal GameObject(string name, Transform transform)
         {
             this.name = name;
@@ -73,8 +59,6 @@ namespace UnityEngine
         }
 
         public int layer { get; set; }
-
-        public bool isStatic { get; set; }
 
         public bool activeSelf
         {
@@ -128,10 +112,11 @@ namespace UnityEngine
             foreach (object a in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 RequireComponent r = (RequireComponent)a;
-                foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                foreach (Type t in r.Types)
                     if (t != null && GetComponent(t) == null) AddComponent(t);
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
+            ObjectCloner.FillSerializedDefaults(c, 0);
             c.Attach(this);
             ComponentList.Add(c);
             Lifecycle.ComponentAdded(c);
@@ -160,33 +145,9 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in ComponentList)
-                if (Live(c) && c.GetType().Name == type) return c;
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             return ComponentList.Where(c => Live(c) && c is T).Cast<T>().ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            return ComponentList.Where(c => Live(c) && type.IsInstanceOfType(c)).ToArray();
         }
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
@@ -208,14 +169,29 @@ namespace UnityEngine
             return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
         }
 
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
+        internal Component GetComponentInChildren(Type type, bool includeInactive)
         {
             foreach (GameObject g in SelfAndDescendants(includeInactive))
+            {
+                Component c = g.GetComponent(type);
+                if (c != null) return c;
+            }
+            return null;
+        }
+
+        internal Component[] GetComponentsInChildren(Type type, bool includeInactive)
+        {
+            return SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
+        }
+
+        internal Component[] GetComponents(Type type)
+        {
+            return ComponentList.Where(c => Live(c) && type.IsInstanceOfType(c)).ToArray();
+        }
+
+        internal Component GetComponentInParent(Type type, bool includeInactive)
+        {
+            foreach (GameObject g in SelfAndAncestors(includeInactive))
             {
                 Component c = g.GetComponent(type);
                 if (c != null) return c;
@@ -233,22 +209,6 @@ namespace UnityEngine
             return SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
-        {
-            result.Clear();
-            result.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
-
-        public void GetComponentsInChildren<T>(List<T> result)
-        {
-            GetComponentsInChildren(false, result);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            return SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
-        }
-
         internal IEnumerable<GameObject> SelfAndAncestors(bool includeInactive)
         {
             Transform t = transformComponent;
@@ -261,49 +221,13 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>()
         {
-            return GetComponentInParent<T>(false);
-        }
-
-        public T GetComponentInParent<T>(bool includeInactive)
-        {
-            return (T)(object)GetComponentInParent(typeof(T), includeInactive);
-        }
-
-        public Component GetComponentInParent(Type type, bool includeInactive = false)
-        {
-            foreach (GameObject g in SelfAndAncestors(includeInactive))
-            {
-                Component c = g.GetComponent(type);
-                if (c != null) return c;
-            }
-            return null;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            return SelfAndAncestors(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-        }
-
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+            return (T)(object)GetComponentInParent(typeof(T), false);
         }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             foreach (Component c in ComponentList.ToArray())
                 if (c is MonoBehaviour && Live(c)) Lifecycle.SendMessage((MonoBehaviour)c, methodName, value);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (GameObject g in SelfAndDescendants(false).ToArray())
-                g.SendMessage(methodName, parameter, options);
         }
 
         // ---- finding ----
@@ -328,16 +252,6 @@ namespace UnityEngine
             foreach (GameObject go in SceneRegistry.GameObjects.ToArray())
                 if (!go.destroyed && go.name == name && go.activeInHierarchy) return go;
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            return FindGameObjectsWithTag(tag).FirstOrDefault();
         }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)

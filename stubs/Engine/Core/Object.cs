@@ -118,31 +118,6 @@ namespace UnityEngine
             return (T)ObjectCloner.Clone(original, parent, false, position, rotation);
         }
 
-        public static Object Instantiate(Object original)
-        {
-            return ObjectCloner.Clone(original, null, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return ObjectCloner.Clone(original, parent, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return ObjectCloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return ObjectCloner.Clone(original, null, false, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return ObjectCloner.Clone(original, parent, false, position, rotation);
-        }
-
         // ---- destruction ----
 
         public static void Destroy(Object obj)
@@ -169,11 +144,6 @@ namespace UnityEngine
             EngineLoop.DestroyNow(obj);
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            DestroyImmediate(obj);
-        }
-
         // Called once when the object is really destroyed.
         internal virtual void DestroyInternal()
         {
@@ -187,7 +157,8 @@ namespace UnityEngine
             if (go == null && target is Component) go = ((Component)target).gameObject;
             if (go != null)
             {
-                Transform root = go.transform.root;
+                Transform root = go.transform;
+                while (root.parent != null) root = root.parent;
                 root.gameObject.dontDestroyOnLoad = true;
             }
             target.dontDestroyOnLoad = true;
@@ -200,19 +171,9 @@ namespace UnityEngine
             return (T)FindObjectOfType(typeof(T));
         }
 
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T), includeInactive);
-        }
-
         public static Object FindObjectOfType(Type type)
         {
-            return FindObjectOfType(type, false);
-        }
-
-        public static Object FindObjectOfType(Type type, bool includeInactive)
-        {
-            return SceneRegistry.FindObjects(type, includeInactive).FirstOrDefault();
+            return SceneRegistry.FindObjects(type, false).FirstOrDefault();
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -220,20 +181,11 @@ namespace UnityEngine
             return SceneRegistry.FindObjects(typeof(T), false).Cast<T>().ToArray();
         }
 
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
-        {
-            return SceneRegistry.FindObjects(typeof(T), includeInactive).Cast<T>().ToArray();
-        }
-
         public static Object[] FindObjectsOfType(Type type)
         {
             return SceneRegistry.FindObjects(type, false).ToArray();
         }
 
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-        {
-            return SceneRegistry.FindObjects(type, includeInactive).ToArray();
-        }
     }
 
     [Flags]

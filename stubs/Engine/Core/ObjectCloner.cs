@@ -111,12 +111,46 @@ namespace UnityEngine
             return copy;
         }
 
+        // What the engine's serializer does to a new script: its serialized fields of string, array,
+        // list and serializable class type are never null (object references stay null).
+        internal static void FillSerializedDefaults(object target, int depth)
+        {
+            for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject)
+                 && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+            {
+                if (t.Assembly == typeof(Object).Assembly) break;
+                foreach (FieldInfo f in t.GetFields(FieldFlags))
+                {
+                    if (!Serialized(f, false) || f.GetValue(target) != null) continue;
+                    object value = DefaultFor(f.FieldType, depth);
+                    if (value != null) f.SetValue(target, value);
+                }
+            }
+        }
+
+        static object DefaultFor(Type type, int depth)
+        {
+            if (type == typeof(string)) return "";
+            if (typeof(Object).IsAssignableFrom(type) || type.IsInterface || type.IsAbstract || depth > 6) return null;
+            if (type.IsArray && type.GetArrayRank() == 1) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            if (type.IsClass && !type.IsGenericTypeDefinition && type.IsDefined(typeof(SerializableAttribute), false)
+                && !typeof(Delegate).IsAssignableFrom(type)
+                && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            {
+                object o = Activator.CreateInstance(type, true);
+                FillSerializedDefaults(o, depth + 1);
+                return o;
+            }
+            return null;
+        }
+
         static bool Serialized(FieldInfo f, bool engineType)
         {
             if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
             if (engineType) return true;
             if (f.IsInitOnly) return false;
-            return f.IsPublic || f.IsDefined(typeof(SerializeField), false) || f.IsDefined(typeof(SerializeReference), false);
+            return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
         }
 
         static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)

@@ -25,48 +25,34 @@ namespace UnityEngine
 
     public sealed class BoxCollider : Collider
     {
-        public Vector3 size { get; set; } = Vector3.one;
-        public Vector3 center { get; set; }
     }
 
     public sealed class Rigidbody : Component
     {
-        public Vector3 velocity { get; set; }
 
-        // No simulation: the force is added to the body's velocity once.
+        // No simulation: the force moves nothing.
         public void AddRelativeForce(Vector3 force, ForceMode mode)
         {
-            velocity += transform.TransformDirection(force);
         }
     }
 
     public sealed class Rigidbody2D : Component
     {
-        public Vector2 velocity { get; set; }
 
         public void AddRelativeForce(Vector2 relativeForce, ForceMode2D mode)
         {
-            velocity += (Vector2)transform.TransformDirection(relativeForce);
         }
     }
 
     public struct Ray
     {
-        Vector3 m_Origin;
-        Vector3 m_Direction;
+        internal Vector3 m_Origin;
+        internal Vector3 m_Direction;
 
-        public Ray(Vector3 origin, Vector3 direction)
+        internal Ray(Vector3 origin, Vector3 direction)
         {
             m_Origin = origin;
             m_Direction = direction.normalized;
-        }
-
-        public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
-        public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
-
-        public Vector3 GetPoint(float distance)
-        {
-            return m_Origin + m_Direction * distance;
         }
     }
 
@@ -91,11 +77,8 @@ namespace UnityEngine
             m_Extents = size * 0.5f;
         }
 
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
         public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
-        public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
         public Vector3 min { get { return m_Center - m_Extents; } }
-        public Vector3 max { get { return m_Center + m_Extents; } }
     }
 
     public class Physics

@@ -87,11 +87,6 @@ namespace UnityEngine
     {
         static System.Random generator = new System.Random();
 
-        public static void InitState(int seed)
-        {
-            generator = new System.Random(seed);
-        }
-
         // A whole number from min (included) to max (excluded).
         public static int Range(int minInclusive, int maxExclusive)
         {
@@ -154,11 +149,6 @@ namespace UnityEngine
             return Load(path, typeof(T)) as T;
         }
 
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
-        }
-
         public static Object Load(string path, Type systemTypeInstance)
         {
             string key = systemTypeInstance.FullName + "|" + path;
@@ -168,10 +158,11 @@ namespace UnityEngine
             if (file == null) return null;
             byte[] data = File.ReadAllBytes(file);
             Object asset = null;
-            if (systemTypeInstance == typeof(Texture2D) || systemTypeInstance == typeof(Texture))
+            if (systemTypeInstance == typeof(Texture2D) || systemTypeInstance == typeof(Texture) || systemTypeInstance == typeof(Sprite))
             {
                 Texture2D t = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-                if (t.LoadImage(data)) asset = t;
+                if (t.LoadImage(data))
+                    asset = systemTypeInstance == typeof(Sprite) ? (Object)new Sprite(t, new Rect(0f, 0f, t.width, t.height)) : t;
             }
             else if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
             {
@@ -255,12 +246,6 @@ namespace UnityEngine
 
         int m_Mask;
 
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
-
         public static implicit operator int(LayerMask mask)
         {
             return mask.m_Mask;
@@ -286,30 +271,18 @@ namespace UnityEngine
             }
         }
 
-        public static string LayerToName(int layer)
-        {
-            lock (names) return layer >= 0 && layer < names.Count ? names[layer] : "";
-        }
     }
 
     // Java bridge of the mobile platform: this platform has none, so calls do nothing and give
     // default values.
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
-        public AndroidJavaObject(string className, params object[] args)
-        {
-            ClassName = className;
-        }
 
         internal AndroidJavaObject()
         {
         }
 
         internal string ClassName { get; set; }
-
-        public void Call(string methodName, params object[] args)
-        {
-        }
 
         public ReturnType Call<ReturnType>(string methodName, params object[] args)
         {
@@ -330,9 +303,6 @@ namespace UnityEngine
             return default(FieldType);
         }
 
-        public void Dispose()
-        {
-        }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
@@ -361,6 +331,7 @@ namespace UnityEngine
 
     public static class ImageConversion
     {
+
         public static bool LoadImage(Texture2D tex, byte[] data)
         {
             return tex.LoadImage(data);
@@ -390,13 +361,8 @@ namespace UnityEngine
 
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
         {
-            return RectangleContainsScreenPoint(rect, screenPoint, null);
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
             Vector2 local;
-            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local);
+            ScreenPointToLocalPointInRectangle(rect, screenPoint, null, out local);
             return rect.rect.Contains(local);
         }
 

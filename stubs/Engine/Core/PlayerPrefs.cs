@@ -61,10 +61,6 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-        static void Set(string key, char type, string value)
-        {
-            lock (gate) Values[key] = type + value;
-        }
 
         static bool TryGet(string key, char type, out string value)
         {
@@ -81,22 +77,10 @@ namespace UnityEngine
             return false;
         }
 
-        public static void SetInt(string key, int value) { Set(key, 'i', value.ToString(CultureInfo.InvariantCulture)); }
-        public static void SetFloat(string key, float value) { Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture)); }
-        public static void SetString(string key, string value) { Set(key, 's', value ?? ""); }
-
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue)
         {
             string v;
             return TryGet(key, 'i', out v) ? int.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
-        }
-
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue)
-        {
-            string v;
-            return TryGet(key, 'f', out v) ? float.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
         }
 
         public static string GetString(string key) { return GetString(key, ""); }
@@ -132,10 +116,5 @@ namespace UnityEngine
             }
         }
 
-        // Forgets what was read, so the next call reads the file again.
-        internal static void Reload()
-        {
-            lock (gate) values = null;
-        }
     }
 }

@@ -27,8 +27,6 @@ namespace UnityEngine
 
         public delegate void ReapplyDrivenProperties(RectTransform driven);
 
-        public static event ReapplyDrivenProperties reapplyDrivenProperties;
-
         internal void CopyRectFrom(RectTransform other)
         {
             anchorMinValue = other.anchorMinValue;
@@ -112,21 +110,6 @@ namespace UnityEngine
             set { anchoredPositionValue = value; }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get
-            {
-                Vector2 a = anchoredPosition;
-                return new Vector3(a.x, a.y, localPosition.z);
-            }
-            set
-            {
-                anchoredPosition = new Vector2(value.x, value.y);
-                Vector3 lp = localPosition;
-                localPosition = new Vector3(lp.x, lp.y, value.z);
-            }
-        }
-
         public Rect rect
         {
             get
@@ -171,41 +154,15 @@ namespace UnityEngine
             sizeDeltaValue = sd;
         }
 
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float anchorValue = end ? 1f : 0f;
-            Vector2 aMin = anchorMinValue, aMax = anchorMaxValue;
-            aMin[axis] = anchorValue;
-            aMax[axis] = anchorValue;
-            anchorMinValue = aMin;
-            anchorMaxValue = aMax;
-            Vector2 sd = sizeDeltaValue;
-            sd[axis] = size;
-            sizeDeltaValue = sd;
-            Vector2 ap = anchoredPosition;
-            ap[axis] = end ? -inset - size * (1f - pivotValue[axis]) : inset + size * pivotValue[axis];
-            anchoredPosition = ap;
-        }
-
-        public void GetLocalCorners(Vector3[] fourCornersArray)
+        public void GetWorldCorners(Vector3[] fourCornersArray)
         {
             Rect r = rect;
             fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
             fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
             fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
             fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
 
-        public void ForceUpdateRectTransforms()
-        {
-        }
     }
 }

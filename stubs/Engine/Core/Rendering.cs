@@ -129,17 +129,11 @@ namespace UnityEngine
 
         public struct MinMaxGradient
         {
-            Color m_Color;
+            internal Color m_Color;
 
-            public MinMaxGradient(Color color)
+            internal MinMaxGradient(Color color)
             {
                 m_Color = color;
-            }
-
-            public Color color
-            {
-                get { return m_Color; }
-                set { m_Color = value; }
             }
 
             public static implicit operator MinMaxGradient(Color color)
@@ -185,13 +179,9 @@ namespace UnityEngine
 
         public void Simulate(float t)
         {
-            Simulate(t, true, true);
+            foreach (ParticleSystem p in WithChildren(true)) p.time = t;
         }
 
-        public void Simulate(float t, bool withChildren, bool restart)
-        {
-            foreach (ParticleSystem p in WithChildren(withChildren)) p.time = restart ? t : p.time + t;
-        }
     }
 
     public sealed class Camera : Behaviour
@@ -244,7 +234,6 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
-        public int cullingMask { get; set; } = -1;
 
         public int pixelWidth
         {
@@ -318,14 +307,10 @@ namespace UnityEngine
         public bool overrideSorting { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public Camera worldCamera { get; set; }
-        public RenderMode renderMode { get; set; }
-
-        public static event Action willRenderCanvases;
 
         public static void ForceUpdateCanvases()
         {
-            Action a = willRenderCanvases;
-            if (a != null) a();
+            // nothing is laid out for drawing here
         }
     }
 
@@ -374,10 +359,6 @@ namespace UnityEngine
             alphaValue = alpha;
         }
 
-        public float GetAlpha()
-        {
-            return alphaValue;
-        }
     }
 
     public sealed class RenderSettings : Object

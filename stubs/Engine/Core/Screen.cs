@@ -16,22 +16,8 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1080;
         public static int height { get; private set; } = 1920;
-        public static float dpi { get { return 326f; } }
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
         public static int sleepTimeout { get; set; }
-        public static bool fullScreen { get; set; }
 
-        public static Rect safeArea
-        {
-            get { return new Rect(0f, 0f, width, height); }
-        }
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreen = fullscreen;
-        }
     }
 
     public sealed class SleepTimeout

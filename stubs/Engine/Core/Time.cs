@@ -18,28 +18,14 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
         internal static float levelLoadTime;
-        public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get { return time; } }
-        public static float fixedUnscaledTime { get { return unscaledTime; } }
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; internal set; }
-        public static int renderedFrameCount { get { return frameCount; } }
 
         public static float realtimeSinceStartup
         {
             get { return (float)RealNow; }
         }
-
-        public static double realtimeSinceStartupAsDouble
-        {
-            get { return RealNow; }
-        }
-
-        public static double timeAsDouble { get { return time; } }
-        public static double unscaledTimeAsDouble { get { return unscaledTime; } }
 
         public static float timeScale
         {
