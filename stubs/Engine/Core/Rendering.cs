@@ -397,3 +397,24 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    // Merges static meshes for drawing: nothing is drawn here, so nothing changes.
+    public sealed class StaticBatchingUtility
+    {
+        public static void Combine(GameObject staticBatchRoot)
+        {
+        }
+    }
+
+    public static class ScreenCapture
+    {
+        // Writes the screen as a PNG file; nothing is drawn here, so the picture is blank.
+        public static void CaptureScreenshot(string filename)
+        {
+            string path = System.IO.Path.IsPathRooted(filename) ? filename : System.IO.Path.Combine(Application.persistentDataPath, filename);
+            System.IO.File.WriteAllBytes(path, Png.Encode(Screen.width, Screen.height, null));
+        }
+    }
+}
