@@ -336,7 +336,14 @@ namespace TMPro
     /// <summary>A text placed in the world.</summary>
     public class TextMeshPro : TMP_Text { }
 
-    public class TMP_FontAsset : ScriptableObject { }
+    public class TMP_FontAsset : ScriptableObject
+    {
+        /// <summary>The texture the glyphs are drawn from.</summary>
+        public Texture2D atlas { get; set; }
+
+        /// <summary>Fonts searched for characters this one lacks.</summary>
+        public List<TMP_FontAsset> fallbackFontAssets { get; set; } = new List<TMP_FontAsset>();
+    }
 
     public class TMP_SpriteAsset : ScriptableObject { }
 

@@ -239,6 +239,17 @@ namespace UnityEngine.UI
 
         /// <summary>Sizes the rect to the sprite's size; sprites here carry no size, so it stays.</summary>
         public override void SetNativeSize() { }
+
+        /// <summary>The sprite's width for layouts; sprites here are blank and take no room.</summary>
+        public float preferredWidth
+        {
+            get { return 0f; }
+        }
+
+        public float preferredHeight
+        {
+            get { return 0f; }
+        }
     }
 
     public class RawImage : MaskableGraphic
