@@ -21,7 +21,6 @@ namespace UnityEngine.EventSystems
     {
         protected virtual void Awake() { }
         protected virtual void OnEnable() { }
-        protected virtual void Start() { }
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
 
@@ -41,7 +40,7 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current { get; set; }
 
-        public GameObject currentSelectedGameObject { get; private set; }
+        private GameObject _selected;
 
         protected override void OnEnable()
         {
@@ -58,7 +57,7 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject selected)
         {
-            currentSelectedGameObject = selected;
+            _selected = selected;
         }
     }
 
@@ -71,11 +70,12 @@ namespace UnityEngine.EventSystems
             _eventSystem = eventSystem;
         }
 
-        public bool used { get; private set; }
+        private bool _used;
 
+        /// <summary>Marks the event as handled.</summary>
         public void Use()
         {
-            used = true;
+            _used = true;
         }
     }
 

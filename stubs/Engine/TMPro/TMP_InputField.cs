@@ -1,6 +1,6 @@
 // Stands in for TextMeshPro's input field (TMPro.TMP_InputField). Text set from code is cut to the
 // character limit, shown in the text component and raises onValueChanged when it changes; focusing
-// and leaving the field raise onSelect, onDeselect and onEndEdit. No keyboard types into it.
+// and leaving the field raise onEndEdit and onDeselect. No keyboard types into it.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -13,15 +13,7 @@ namespace TMPro
         public enum ContentType
         {
             Standard = 0,
-            Autocorrected = 1,
-            IntegerNumber = 2,
-            DecimalNumber = 3,
-            Alphanumeric = 4,
-            Name = 5,
-            EmailAddress = 6,
-            Password = 7,
-            Pin = 8,
-            Custom = 9
+            Alphanumeric = 4
         }
 
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
@@ -43,12 +35,10 @@ namespace TMPro
 
         private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        private SelectionEvent m_OnSelect = new SelectionEvent();
         private SelectionEvent m_OnDeselect = new SelectionEvent();
 
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-        public SelectionEvent onSelect { get { return m_OnSelect; } set { m_OnSelect = value; } }
         public SelectionEvent onDeselect { get { return m_OnDeselect; } set { m_OnDeselect = value; } }
 
         /// <summary>Called for each typed character; returning '\0' refuses it.</summary>
@@ -69,19 +59,14 @@ namespace TMPro
             set
             {
                 m_CharacterLimit = Math.Max(0, value);
-                SetText(m_Text, true);
+                SetText(m_Text);
             }
         }
 
         public string text
         {
             get { return m_Text; }
-            set { SetText(value, true); }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
+            set { SetText(value); }
         }
 
         public bool isFocused { get; private set; }
@@ -108,7 +93,7 @@ namespace TMPro
             get { return KeyboarStatus == TouchScreenKeyboard.Status.Canceled; }
         }
 
-        private void SetText(string value, bool sendCallback)
+        private void SetText(string value)
         {
             string newText = value ?? string.Empty;
             if (m_CharacterLimit > 0 && newText.Length > m_CharacterLimit)
@@ -117,8 +102,7 @@ namespace TMPro
                 return;
             m_Text = newText;
             ShowText();
-            if (sendCallback)
-                m_OnValueChanged.Invoke(m_Text);
+            m_OnValueChanged.Invoke(m_Text);
         }
 
         /// <summary>The text component shows the text; the placeholder shows only while it is empty.</summary>
@@ -135,10 +119,9 @@ namespace TMPro
             if (isFocused || !IsActive() || !IsInteractable())
                 return;
             isFocused = true;
-            m_OnSelect.Invoke(m_Text);
         }
 
-        public void DeactivateInputField()
+        private void DeactivateInputField()
         {
             if (!isFocused)
                 return;
@@ -153,13 +136,13 @@ namespace TMPro
             ActivateInputField();
         }
 
+        private int _caretPosition;
+
         /// <summary>Puts the caret after the last character.</summary>
         public void MoveTextEnd(bool shift)
         {
-            caretPosition = m_Text.Length;
+            _caretPosition = m_Text.Length;
         }
-
-        public int caretPosition { get; set; }
 
         protected override void OnDisable()
         {

@@ -13,52 +13,14 @@ namespace TMPro
     public enum TextAlignmentOptions
     {
         TopLeft = 257,
-        Top = 258,
-        TopRight = 260,
-        Left = 513,
         Center = 514,
-        Right = 516,
-        BottomLeft = 1025,
-        Bottom = 1026,
-        BottomRight = 1028,
-        MidlineLeft = 4097,
-        Midline = 4098,
         MidlineRight = 4100
-    }
-
-    [Flags]
-    public enum FontStyles
-    {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        Underline = 4,
-        LowerCase = 8,
-        UpperCase = 16,
-        SmallCaps = 32,
-        Strikethrough = 64
-    }
-
-    public enum TextOverflowModes
-    {
-        Overflow = 0,
-        Ellipsis = 1,
-        Masking = 2,
-        Truncate = 3,
-        ScrollRect = 4,
-        Page = 5,
-        Linked = 6
     }
 
     /// <summary>Where one shown character lies in the text's rect.</summary>
     public struct TMP_CharacterInfo
     {
-        public char character;
-        public int index;
-        public int lineNumber;
         public Vector3 bottomLeft;
-        public Vector3 topLeft;
-        public Vector3 topRight;
         public Vector3 bottomRight;
     }
 
@@ -66,12 +28,11 @@ namespace TMPro
     {
         public TMP_Text textComponent;
         public int characterCount;
-        public int lineCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
     }
 
     /// <summary>The base of the text components.</summary>
-    public abstract class TMP_Text : MaskableGraphic
+    public abstract class TMP_Text : MaskableGraphic, ILayoutElement
     {
         private const float CharacterWidthPerFontSize = 0.5f;
         private const float LineHeightPerFontSize = 1.2f;
@@ -171,12 +132,13 @@ namespace TMPro
                 TMP_TextInfo info = textInfo;
                 if (info.characterCount == 0)
                     return new Bounds();
+                Vector3 up = new Vector3(0f, LineHeight, 0f);
                 Vector3 min = info.characterInfo[0].bottomLeft;
-                Vector3 max = info.characterInfo[0].topRight;
+                Vector3 max = info.characterInfo[0].bottomRight + up;
                 for (int i = 1; i < info.characterCount; i++)
                 {
                     min = Vector3.Min(min, info.characterInfo[i].bottomLeft);
-                    max = Vector3.Max(max, info.characterInfo[i].topRight);
+                    max = Vector3.Max(max, info.characterInfo[i].bottomRight + up);
                 }
                 return new Bounds((min + max) * 0.5f, max - min);
             }
@@ -219,6 +181,12 @@ namespace TMPro
         {
             get { return BuildLines(WrapWidth()).Count * LineHeight; }
         }
+
+        void ILayoutElement.CalculateLayoutInputHorizontal() { }
+        void ILayoutElement.CalculateLayoutInputVertical() { }
+        float ILayoutElement.minWidth { get { return 0f; } }
+        float ILayoutElement.minHeight { get { return 0f; } }
+        int ILayoutElement.layoutPriority { get { return 0; } }
 
         private float CharacterWidth
         {
@@ -302,20 +270,14 @@ namespace TMPro
             for (int lineNumber = 0; lineNumber < lines.Count; lineNumber++)
             {
                 string line = lines[lineNumber];
-                float top = area.yMax - lineNumber * LineHeight;
-                float bottom = top - LineHeight;
+                float bottom = area.yMax - (lineNumber + 1) * LineHeight;
                 for (int i = 0; i < line.Length; i++)
                 {
                     float left = area.xMin + i * CharacterWidth;
                     float right = left + CharacterWidth;
                     characters.Add(new TMP_CharacterInfo
                     {
-                        character = line[i],
-                        index = characters.Count,
-                        lineNumber = lineNumber,
                         bottomLeft = new Vector3(left, bottom, 0f),
-                        topLeft = new Vector3(left, top, 0f),
-                        topRight = new Vector3(right, top, 0f),
                         bottomRight = new Vector3(right, bottom, 0f)
                     });
                 }
@@ -324,7 +286,6 @@ namespace TMPro
             {
                 textComponent = this,
                 characterCount = characters.Count,
-                lineCount = lines.Count,
                 characterInfo = characters.ToArray()
             };
         }

@@ -1,7 +1,6 @@
 // Stands in for the engine's UnityEngine.UI graphics: Graphic, MaskableGraphic, Image, RawImage and
 // the mesh helper. They keep colour, sprite, texture, material and fill as set; nothing is drawn.
 using System;
-using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -21,20 +20,10 @@ namespace UnityEngine.UI
         void Rebuild(CanvasUpdate executing);
     }
 
-    /// <summary>Collects the vertices a graphic would draw; here it only counts them.</summary>
+    /// <summary>Collects the vertices a graphic would draw; nothing is drawn, so it holds none.</summary>
     public class VertexHelper : IDisposable
     {
-        private readonly List<Vector3> _positions = new List<Vector3>();
-
-        public int currentVertCount
-        {
-            get { return _positions.Count; }
-        }
-
-        public void Clear()
-        {
-            _positions.Clear();
-        }
+        public void Clear() { }
 
         public void Dispose()
         {
@@ -102,11 +91,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public Canvas canvas
-        {
-            get { return GetComponentInParent<Canvas>(); }
-        }
-
         /// <summary>The order in which graphics under a canvas would be drawn.</summary>
         public int depth
         {
@@ -119,18 +103,18 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void SetAllDirty()
+        private protected void SetAllDirty()
         {
             SetVerticesDirty();
             SetMaterialDirty();
         }
 
-        public virtual void SetVerticesDirty()
+        private protected void SetVerticesDirty()
         {
             _verticesDirty = true;
         }
 
-        public virtual void SetMaterialDirty()
+        private protected void SetMaterialDirty()
         {
             _materialDirty = true;
         }
@@ -176,30 +160,10 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
-        public enum Type
-        {
-            Simple = 0,
-            Sliced = 1,
-            Tiled = 2,
-            Filled = 3
-        }
-
-        public enum FillMethod
-        {
-            Horizontal = 0,
-            Vertical = 1,
-            Radial90 = 2,
-            Radial180 = 3,
-            Radial360 = 4
-        }
-
         private Sprite _sprite;
         private float _fillAmount = 1f;
 
@@ -214,10 +178,6 @@ namespace UnityEngine.UI
                 SetAllDirty();
             }
         }
-
-        public Type type { get; set; }
-
-        public FillMethod fillMethod { get; set; }
 
         public int fillOrigin { get; set; }
 
@@ -268,20 +228,18 @@ namespace UnityEngine.UI
             }
         }
 
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-
         public override Texture mainTexture
         {
             get { return _texture; }
         }
 
-        /// <summary>Sizes the rect to the texture's size times the shown part of it.</summary>
+        /// <summary>Sizes the rect to the texture's size in pixels.</summary>
         public override void SetNativeSize()
         {
             if (_texture == null || rectTransform == null)
                 return;
             rectTransform.anchorMax = rectTransform.anchorMin;
-            rectTransform.sizeDelta = new Vector2(_texture.width * uvRect.width, _texture.height * uvRect.height);
+            rectTransform.sizeDelta = new Vector2(_texture.width, _texture.height);
         }
     }
 }

@@ -7,30 +7,28 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public interface ILayoutElement
+    /// <summary>What the layout reads from a component: its sizes, and which element wins.</summary>
+    internal interface ILayoutElement
     {
         void CalculateLayoutInputHorizontal();
         void CalculateLayoutInputVertical();
         float minWidth { get; }
         float preferredWidth { get; }
-        float flexibleWidth { get; }
         float minHeight { get; }
         float preferredHeight { get; }
-        float flexibleHeight { get; }
         int layoutPriority { get; }
     }
 
-    public interface ILayoutController
+    /// <summary>A component that places rects: a group places its children, a fitter its own rect.</summary>
+    internal interface ILayoutController
     {
         void SetLayoutHorizontal();
         void SetLayoutVertical();
     }
 
-    public interface ILayoutGroup : ILayoutController { }
+    internal interface ILayoutGroup : ILayoutController { }
 
-    public interface ILayoutSelfController : ILayoutController { }
-
-    public interface ILayoutIgnorer
+    internal interface ILayoutIgnorer
     {
         bool ignoreLayout { get; }
     }
@@ -44,7 +42,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_MinHeight = -1f;
         [SerializeField] private float m_PreferredWidth = -1f;
         [SerializeField] private float m_PreferredHeight = -1f;
-        [SerializeField] private float m_FlexibleWidth = -1f;
         [SerializeField] private float m_FlexibleHeight = -1f;
 
         public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; SetDirty(); } }
@@ -52,9 +49,8 @@ namespace UnityEngine.UI
         public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; SetDirty(); } }
         public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; SetDirty(); } }
         public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; SetDirty(); } }
-        public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; SetDirty(); } }
         public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; SetDirty(); } }
-        public virtual int layoutPriority { get { return 1; } }
+        int ILayoutElement.layoutPriority { get { return 1; } }
 
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
@@ -70,26 +66,17 @@ namespace UnityEngine.UI
     public static class LayoutUtility
     {
         public static float GetMinWidth(RectTransform rect) { return GetLayoutProperty(rect, e => e.minWidth, 0f); }
-        public static float GetMinHeight(RectTransform rect) { return GetLayoutProperty(rect, e => e.minHeight, 0f); }
-
-        public static float GetPreferredWidth(RectTransform rect)
-        {
-            return Mathf.Max(GetMinWidth(rect), GetLayoutProperty(rect, e => e.preferredWidth, 0f));
-        }
-
-        public static float GetPreferredHeight(RectTransform rect)
-        {
-            return Mathf.Max(GetMinHeight(rect), GetLayoutProperty(rect, e => e.preferredHeight, 0f));
-        }
 
         internal static float GetMinSize(RectTransform rect, int axis)
         {
-            return axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect);
+            return axis == 0 ? GetMinWidth(rect) : GetLayoutProperty(rect, e => e.minHeight, 0f);
         }
 
+        /// <summary>The preferred size, never below the minimum.</summary>
         internal static float GetPreferredSize(RectTransform rect, int axis)
         {
-            return axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect);
+            float preferred = GetLayoutProperty(rect, e => axis == 0 ? e.preferredWidth : e.preferredHeight, 0f);
+            return Mathf.Max(GetMinSize(rect, axis), preferred);
         }
 
         internal static float GetLayoutProperty(RectTransform rect, System.Func<ILayoutElement, float> property, float defaultValue)
@@ -212,7 +199,6 @@ namespace UnityEngine.UI
         private readonly List<RectTransform> m_RectChildren = new List<RectTransform>();
         private Vector2 m_TotalMinSize;
         private Vector2 m_TotalPreferredSize;
-        private Vector2 m_TotalFlexibleSize;
 
         public RectOffset padding
         {
@@ -261,33 +247,29 @@ namespace UnityEngine.UI
 
         public virtual float minWidth { get { return m_TotalMinSize.x; } }
         public virtual float preferredWidth { get { return m_TotalPreferredSize.x; } }
-        public virtual float flexibleWidth { get { return m_TotalFlexibleSize.x; } }
         public virtual float minHeight { get { return m_TotalMinSize.y; } }
         public virtual float preferredHeight { get { return m_TotalPreferredSize.y; } }
-        public virtual float flexibleHeight { get { return m_TotalFlexibleSize.y; } }
-        public virtual int layoutPriority { get { return 0; } }
+        int ILayoutElement.layoutPriority { get { return 0; } }
 
-        protected float GetTotalMinSize(int axis) { return axis == 0 ? m_TotalMinSize.x : m_TotalMinSize.y; }
-        protected float GetTotalPreferredSize(int axis) { return axis == 0 ? m_TotalPreferredSize.x : m_TotalPreferredSize.y; }
+        private protected float GetTotalPreferredSize(int axis) { return axis == 0 ? m_TotalPreferredSize.x : m_TotalPreferredSize.y; }
 
+        /// <summary>Records the group's own sizes along an axis (flexible space is not handed out here).</summary>
         protected void SetLayoutInputForAxis(float totalMin, float totalPreferred, float totalFlexible, int axis)
         {
             if (axis == 0)
             {
                 m_TotalMinSize.x = totalMin;
                 m_TotalPreferredSize.x = totalPreferred;
-                m_TotalFlexibleSize.x = totalFlexible;
             }
             else
             {
                 m_TotalMinSize.y = totalMin;
                 m_TotalPreferredSize.y = totalPreferred;
-                m_TotalFlexibleSize.y = totalFlexible;
             }
         }
 
         /// <summary>Where the children start along an axis, from the free space and the alignment.</summary>
-        protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding)
+        private protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding)
         {
             float requiredSpace = requiredSpaceWithoutPadding + (axis == 0 ? padding.horizontal : padding.vertical);
             float available = axis == 0 ? rectTransform.rect.width : rectTransform.rect.height;
@@ -296,22 +278,14 @@ namespace UnityEngine.UI
             return (axis == 0 ? padding.left : padding.top) + surplus * alignment;
         }
 
-        protected float GetAlignmentOnAxis(int axis)
+        private float GetAlignmentOnAxis(int axis)
         {
             int anchor = (int)childAlignment;
             return axis == 0 ? (anchor % 3) * 0.5f : (anchor / 3) * 0.5f;
         }
 
         /// <summary>Places a child at a distance from the group's top-left corner along an axis.</summary>
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos)
-        {
-            if (rect == null)
-                return;
-            float size = axis == 0 ? rect.sizeDelta.x : rect.sizeDelta.y;
-            PlaceChild(rect, axis, pos, size);
-        }
-
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size)
+        private protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size)
         {
             if (rect == null)
                 return;
@@ -393,7 +367,6 @@ namespace UnityEngine.UI
             bool alongOtherAxis = isVertical ^ (axis == 1);
             if (alongOtherAxis)
             {
-                float innerSize = (axis == 0 ? rectTransform.rect.width : rectTransform.rect.height) - (axis == 0 ? padding.horizontal : padding.vertical);
                 foreach (RectTransform child in rectChildren)
                 {
                     float size = LayoutUtility.GetPreferredSize(child, axis);
@@ -441,15 +414,14 @@ namespace UnityEngine.UI
     /// <summary>Places the children in cells of a fixed size, row after row.</summary>
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
+        private enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
 
-        [SerializeField] protected Vector2 m_CellSize = new Vector2(100f, 100f);
-        [SerializeField] protected Vector2 m_Spacing = Vector2.zero;
-        [SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
-        [SerializeField] protected int m_ConstraintCount = 2;
+        [SerializeField] private Vector2 m_CellSize = new Vector2(100f, 100f);
+        [SerializeField] private Vector2 m_Spacing = Vector2.zero;
+        [SerializeField] private Constraint m_Constraint = Constraint.Flexible;
+        [SerializeField] private int m_ConstraintCount = 2;
 
         public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; SetDirty(); } }
-        public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; SetDirty(); } }
         public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); SetDirty(); } }
 
         private int Columns()
@@ -499,12 +471,12 @@ namespace UnityEngine.UI
 
     /// <summary>Sizes its own rect to the minimum or preferred size of its content.</summary>
     [RequireComponent(typeof(RectTransform))]
-    public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
+    public class ContentSizeFitter : UIBehaviour, ILayoutController
     {
-        public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
+        private enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
 
-        [SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
-        [SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
+        [SerializeField] private FitMode m_HorizontalFit = FitMode.Unconstrained;
+        [SerializeField] private FitMode m_VerticalFit = FitMode.Unconstrained;
 
         public virtual void SetLayoutHorizontal() { Fit(0, m_HorizontalFit); }
         public virtual void SetLayoutVertical() { Fit(1, m_VerticalFit); }

@@ -11,7 +11,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
     {
         [SerializeField] private bool m_Interactable = true;
-        [SerializeField] private Graphic m_TargetGraphic;
 
         public bool interactable
         {
@@ -19,14 +18,8 @@ namespace UnityEngine.UI
             set { m_Interactable = value; }
         }
 
-        public Graphic targetGraphic
-        {
-            get { return m_TargetGraphic; }
-            set { m_TargetGraphic = value; }
-        }
-
         /// <summary>Takes input when enabled, interactable and not inside a non-interactable canvas group.</summary>
-        public virtual bool IsInteractable()
+        private protected bool IsInteractable()
         {
             if (!m_Interactable)
                 return false;
@@ -43,17 +36,9 @@ namespace UnityEngine.UI
             return true;
         }
 
-        protected bool isPointerDown { get; private set; }
+        public virtual void OnPointerDown(PointerEventData eventData) { }
 
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            isPointerDown = true;
-        }
-
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            isPointerDown = false;
-        }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
 
         public virtual void OnPointerEnter(PointerEventData eventData) { }
 
@@ -94,115 +79,28 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
 
         [SerializeField] private bool m_IsOn;
-        [SerializeField] private ToggleGroup m_Group;
 
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        /// <summary>Setting a new value raises onValueChanged; a toggle in a group turns the others off.</summary>
+        /// <summary>Setting a new value raises onValueChanged; setting the same value does nothing.</summary>
         public bool isOn
         {
             get { return m_IsOn; }
-            set { Set(value, true); }
-        }
-
-        public ToggleGroup group
-        {
-            get { return m_Group; }
             set
             {
-                if (m_Group != null)
-                    m_Group.UnregisterToggle(this);
-                m_Group = value;
-                if (m_Group != null && IsActive())
-                {
-                    m_Group.RegisterToggle(this);
-                    if (m_IsOn)
-                        m_Group.NotifyToggleOn(this);
-                }
+                if (m_IsOn == value)
+                    return;
+                m_IsOn = value;
+                onValueChanged.Invoke(m_IsOn);
             }
         }
 
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            Set(value, false);
-        }
-
-        private void Set(bool value, bool sendCallback)
-        {
-            if (m_IsOn == value)
-                return;
-            if (!value && m_Group != null && !m_Group.allowSwitchOff && m_Group.OnlyOneOn(this) && IsActive())
-                return;
-            m_IsOn = value;
-            if (m_IsOn && m_Group != null && IsActive())
-                m_Group.NotifyToggleOn(this, sendCallback);
-            if (sendCallback)
-                onValueChanged.Invoke(m_IsOn);
-        }
-
+        /// <summary>A click flips the toggle while it is active and interactable.</summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (!IsActive() || !IsInteractable())
                 return;
             isOn = !isOn;
-        }
-
-        protected override void OnEnable()
-        {
-            base.OnEnable();
-            if (m_Group != null)
-            {
-                m_Group.RegisterToggle(this);
-                if (m_IsOn)
-                    m_Group.NotifyToggleOn(this);
-            }
-        }
-
-        protected override void OnDisable()
-        {
-            if (m_Group != null)
-                m_Group.UnregisterToggle(this);
-            base.OnDisable();
-        }
-    }
-
-    /// <summary>Keeps at most one of its toggles on.</summary>
-    public class ToggleGroup : UIBehaviour
-    {
-        private readonly System.Collections.Generic.List<Toggle> _toggles = new System.Collections.Generic.List<Toggle>();
-
-        public bool allowSwitchOff { get; set; }
-
-        internal void RegisterToggle(Toggle toggle)
-        {
-            if (!_toggles.Contains(toggle))
-                _toggles.Add(toggle);
-        }
-
-        internal void UnregisterToggle(Toggle toggle)
-        {
-            _toggles.Remove(toggle);
-        }
-
-        internal bool OnlyOneOn(Toggle toggle)
-        {
-            foreach (Toggle other in _toggles)
-                if (other != toggle && other.isOn)
-                    return false;
-            return true;
-        }
-
-        internal void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
-        {
-            foreach (Toggle other in _toggles.ToArray())
-            {
-                if (other == toggle)
-                    continue;
-                if (sendCallback)
-                    other.isOn = false;
-                else
-                    other.SetIsOnWithoutNotify(false);
-            }
         }
     }
 
