@@ -13,6 +13,8 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
+        // Listeners added in code are not copied when the object is instantiated, as in the engine.
+        [NonSerialized]
         private readonly List<Delegate> _listeners = new List<Delegate>();
 
         protected void AddDelegate(Delegate call)
