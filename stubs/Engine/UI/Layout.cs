@@ -295,8 +295,8 @@ namespace UnityEngine.UI
         private static void PlaceChild(RectTransform rect, int axis, float pos, float size)
         {
             // Anchored to the top-left corner, as the engine's layout groups do.
-            rect.anchorMin = new Vector2(axis == 0 ? 0f : rect.anchorMin.x, axis == 1 ? 1f : rect.anchorMin.y);
-            rect.anchorMax = new Vector2(axis == 0 ? 0f : rect.anchorMax.x, axis == 1 ? 1f : rect.anchorMax.y);
+            rect.anchorMin = Vector2.up;
+            rect.anchorMax = Vector2.up;
             Vector2 sizeDelta = rect.sizeDelta;
             Vector2 anchored = rect.anchoredPosition;
             if (axis == 0)
