@@ -1,7 +1,6 @@
 // Stands in for the engine's UnityEngine.EventSystems: the event system object, pointer event data,
 // the handler interfaces UI scripts implement, UIBehaviour and ExecuteEvents. No input device feeds
 // it; events reach handlers only through ExecuteEvents and the UI components' own calls.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -63,12 +62,7 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        private readonly EventSystem _eventSystem;
-
-        public BaseEventData(EventSystem eventSystem)
-        {
-            _eventSystem = eventSystem;
-        }
+        public BaseEventData(EventSystem eventSystem) { }
 
         private bool _used;
 

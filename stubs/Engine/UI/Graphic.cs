@@ -8,16 +8,7 @@ namespace UnityEngine.UI
     public enum CanvasUpdate
     {
         Prelayout = 0,
-        Layout = 1,
-        PostLayout = 2,
-        PreRender = 3,
-        LatePreRender = 4,
-        MaxUpdateValue = 5
-    }
-
-    public interface ICanvasElement
-    {
-        void Rebuild(CanvasUpdate executing);
+        PreRender = 3
     }
 
     /// <summary>Collects the vertices a graphic would draw; nothing is drawn, so it holds none.</summary>
@@ -33,7 +24,7 @@ namespace UnityEngine.UI
 
     /// <summary>The base of every UI graphic on a rect transform.</summary>
     [RequireComponent(typeof(RectTransform))]
-    public abstract class Graphic : UIBehaviour, ICanvasElement
+    public abstract class Graphic : UIBehaviour
     {
         private Color _color = Color.white;
         private Material _material;
@@ -91,16 +82,30 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>The order in which graphics under a canvas would be drawn.</summary>
+        /// <summary>The order in which the graphics under the same root are drawn: their place in a
+        /// walk of the hierarchy, parents before children.</summary>
         public int depth
         {
             get
             {
                 int order = 0;
-                for (Transform t = transform; t != null; t = t.parent)
-                    order += t.GetSiblingIndex();
-                return order;
+                return Find(transform.root, ref order) ? order : -1;
             }
+        }
+
+        private bool Find(Transform node, ref int order)
+        {
+            Graphic graphic = node.GetComponent<Graphic>();
+            if (graphic == this)
+                return true;
+            if (graphic != null && graphic.isActiveAndEnabled)
+                order++;
+            for (int i = 0; i < node.childCount; i++)
+            {
+                if (Find(node.GetChild(i), ref order))
+                    return true;
+            }
+            return false;
         }
 
         private protected void SetAllDirty()
