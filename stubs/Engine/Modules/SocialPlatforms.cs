@@ -56,13 +56,12 @@ namespace UnityEngine
 
     public static class Social
     {
-        private static ISocialPlatform _active = new LocalPlatform();
+        private static readonly ISocialPlatform Local = new LocalPlatform();
 
-        /// <summary>The platform in use; a service's plug-in may set its own.</summary>
+        /// <summary>The platform in use: the local one.</summary>
         public static ISocialPlatform Active
         {
-            get { return _active; }
-            set { _active = value ?? new LocalPlatform(); }
+            get { return Local; }
         }
 
         public static ILocalUser localUser
