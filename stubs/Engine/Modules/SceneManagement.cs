@@ -1,7 +1,8 @@
 // Stands in for the engine's UnityEngine.SceneManagement. No scene files exist here: a scene is a
 // name (or build index) with no content of its own. Loading one in Single mode destroys, at the end
 // of the frame, every root object not kept with DontDestroyOnLoad, as the engine does; loads finish
-// at once and raise sceneLoaded. No build settings exist, so the build lists no scenes.
+// at once and raise sceneLoaded. No build settings exist, so the build lists no scenes and a scene
+// loaded by build index has no name.
 using System.Collections.Generic;
 using UnityEngine.Events;
 
@@ -15,15 +16,13 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene
     {
-        internal Scene(string name, int buildIndex, bool isLoaded)
+        internal Scene(string name, bool isLoaded)
         {
             this.name = name;
-            this.buildIndex = buildIndex;
             this.isLoaded = isLoaded;
         }
 
         public string name { get; }
-        public int buildIndex { get; }
         public bool isLoaded { get; }
     }
 
@@ -44,28 +43,28 @@ namespace UnityEngine.SceneManagement
             foreach (Scene scene in LoadedScenes)
                 if (scene.name == name)
                     return scene;
-            return new Scene(name, -1, false);
+            return new Scene(name, false);
         }
 
         public static void LoadScene(string sceneName)
         {
-            Load(sceneName, -1, LoadSceneMode.Single);
+            Load(sceneName, LoadSceneMode.Single);
         }
 
         public static void LoadScene(int sceneBuildIndex)
         {
-            Load(string.Empty, sceneBuildIndex, LoadSceneMode.Single);
+            Load(string.Empty, LoadSceneMode.Single);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
-            Load(sceneName, -1, mode);
+            Load(sceneName, mode);
             return Finished();
         }
 
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
         {
-            Load(string.Empty, sceneBuildIndex, LoadSceneMode.Single);
+            Load(string.Empty, LoadSceneMode.Single);
             return Finished();
         }
 
@@ -79,7 +78,7 @@ namespace UnityEngine.SceneManagement
             return Finished();
         }
 
-        private static void Load(string name, int buildIndex, LoadSceneMode mode)
+        private static void Load(string name, LoadSceneMode mode)
         {
             if (mode == LoadSceneMode.Single)
             {
@@ -90,7 +89,7 @@ namespace UnityEngine.SceneManagement
                 }
                 LoadedScenes.Clear();
             }
-            var scene = new Scene(name, buildIndex, true);
+            var scene = new Scene(name, true);
             LoadedScenes.Add(scene);
             UnityAction<Scene, LoadSceneMode> handlers = sceneLoaded;
             if (handlers != null)

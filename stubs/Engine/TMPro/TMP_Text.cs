@@ -63,18 +63,6 @@ namespace TMPro
             text = sourceText;
         }
 
-        public float fontSize
-        {
-            get { return m_fontSize; }
-            set
-            {
-                if (m_fontSize == value)
-                    return;
-                m_fontSize = value;
-                OnTextChanged();
-            }
-        }
-
         public bool enableWordWrapping
         {
             get { return m_enableWordWrapping; }

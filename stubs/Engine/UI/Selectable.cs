@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     /// <summary>A control the pointer can press; it tells whether it takes input.</summary>
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerExitHandler
     {
         [SerializeField] private bool m_Interactable = true;
 
@@ -39,8 +39,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerDown(PointerEventData eventData) { }
 
         public virtual void OnPointerUp(PointerEventData eventData) { }
-
-        public virtual void OnPointerEnter(PointerEventData eventData) { }
 
         public virtual void OnPointerExit(PointerEventData eventData) { }
 
