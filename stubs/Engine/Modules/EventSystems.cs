@@ -37,7 +37,7 @@ namespace UnityEngine.EventSystems
     /// <summary>The scene's event system; the last one enabled is the current one.</summary>
     public class EventSystem : UIBehaviour
     {
-        public static EventSystem current { get; set; }
+        public static EventSystem current { get; private set; }
 
         private GameObject _selected;
 

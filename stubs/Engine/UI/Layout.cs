@@ -114,20 +114,33 @@ namespace UnityEngine.UI
     /// children up, then controllers place from the parent down, first horizontally, then vertically.</summary>
     public static class LayoutRebuilder
     {
+        private static bool _rebuilding;
+
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
             if (layoutRoot == null)
                 return;
-            CalculateInputs(layoutRoot, 0);
-            ApplyControllers(layoutRoot, 0);
-            CalculateInputs(layoutRoot, 1);
-            ApplyControllers(layoutRoot, 1);
+            bool outer = !_rebuilding;
+            _rebuilding = true;
+            try
+            {
+                CalculateInputs(layoutRoot, 0);
+                ApplyControllers(layoutRoot, 0);
+                CalculateInputs(layoutRoot, 1);
+                ApplyControllers(layoutRoot, 1);
+            }
+            finally
+            {
+                if (outer)
+                    _rebuilding = false;
+            }
         }
 
-        /// <summary>The engine rebuilds before the next frame is drawn; here the rebuild runs at once.</summary>
+        /// <summary>The engine rebuilds before the next frame is drawn; here the rebuild runs at once.
+        /// Changes made by the layout pass itself do not start another pass.</summary>
         public static void MarkLayoutForRebuild(RectTransform rect)
         {
-            if (rect == null)
+            if (rect == null || _rebuilding)
                 return;
             RectTransform root = rect;
             for (Transform parent = rect.parent; parent is RectTransform; parent = parent.parent)
