@@ -38,12 +38,13 @@ namespace TMPro
         private const float LineHeightPerFontSize = 1.2f;
 
         [SerializeField] protected string m_text = string.Empty;
-        [SerializeField] protected float m_fontSize = 36f;
+        [SerializeField] private float m_fontSize = 36f;
         [SerializeField] private bool m_enableWordWrapping = true;
         [SerializeField] private bool m_isRichText = true;
 
         private TMP_TextInfo _textInfo;
         private bool _textInfoDirty = true;
+        private float _textInfoWidth;
 
         public virtual string text
         {
@@ -141,7 +142,7 @@ namespace TMPro
         {
             get
             {
-                if (_textInfoDirty || _textInfo == null)
+                if (_textInfoDirty || _textInfo == null || _textInfoWidth != WrapWidth())
                     ForceMeshUpdate();
                 return _textInfo;
             }
@@ -156,7 +157,8 @@ namespace TMPro
         /// <summary>Lays the text out again and fills textInfo.</summary>
         public void ForceMeshUpdate()
         {
-            _textInfo = BuildTextInfo(WrapWidth());
+            _textInfoWidth = WrapWidth();
+            _textInfo = BuildTextInfo(_textInfoWidth);
             _textInfoDirty = false;
         }
 
