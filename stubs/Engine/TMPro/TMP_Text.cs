@@ -148,10 +148,13 @@ namespace TMPro
             }
         }
 
+        /// <summary>A changed text is laid out again, and so is the layout group it sits in.</summary>
         private void OnTextChanged()
         {
             _textInfoDirty = true;
             SetVerticesDirty();
+            if (IsActive())
+                LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
         }
 
         /// <summary>Lays the text out again and fills textInfo.</summary>
