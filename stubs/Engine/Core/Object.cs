@@ -157,8 +157,7 @@ namespace UnityEngine
             if (go == null && target is Component) go = ((Component)target).gameObject;
             if (go != null)
             {
-                Transform root = go.transform;
-                while (root.parent != null) root = root.parent;
+                Transform root = go.transform.root;
                 root.gameObject.dontDestroyOnLoad = true;
             }
             target.dontDestroyOnLoad = true;

@@ -171,6 +171,16 @@ namespace UnityEngine
 
         // ---- local values ----
 
+        internal Transform root
+        {
+            get
+            {
+                Transform t = this;
+                while (t.parentTransform != null) t = t.parentTransform;
+                return t;
+            }
+        }
+
         public Vector3 localPosition
         {
             get { return localPos; }
