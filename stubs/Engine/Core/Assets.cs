@@ -323,6 +323,11 @@ namespace UnityEngine
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+        }
+
         public Material(Material source)
         {
             shader = source.shader;

@@ -19,7 +19,7 @@ namespace UnityEngine
         // a positive value makes each frame last exactly that long, without waiting (tests).
         public static float FrameTime { get; set; }
 
-        public static bool IsQuitting { get; private set; }
+        internal static bool IsQuitting { get; private set; }
 
         internal static void QueueDestroy(Object obj)
         {
@@ -116,17 +116,6 @@ namespace UnityEngine
             for (int i = 0; i < frames && !IsQuitting; i++) RunFrame();
         }
 
-        // Runs frames until the condition holds (checked before each frame) or maxFrames have run;
-        // tells whether the condition was met.
-        public static bool RunUntil(Func<bool> condition, int maxFrames)
-        {
-            for (int i = 0; i < maxFrames && !IsQuitting; i++)
-            {
-                if (condition()) return true;
-                RunFrame();
-            }
-            return condition();
-        }
 
         // Ends the program's run: OnApplicationQuit on every script, the
         // settings saved, then every object destroyed.
@@ -141,14 +130,6 @@ namespace UnityEngine
                 if (!go.destroyed && go.transform.parent == null) Lifecycle.DestroyNow(go);
         }
 
-        // Destroys the objects of the loaded scene (all but the ones kept with DontDestroyOnLoad),
-        // as loading another scene does.
-        internal static void UnloadScene()
-        {
-            foreach (GameObject go in SceneRegistry.GameObjects.ToArray())
-                if (!go.destroyed && go.transform.parent == null && !go.dontDestroyOnLoad) Lifecycle.DestroyNow(go);
-            Time.levelLoadTime = Time.time;
-        }
 
         // Destroys every object and starts the clock and the scene afresh (between tests).
         public static void Reset()
@@ -168,7 +149,6 @@ namespace UnityEngine
             Time.unscaledDeltaTime = 0f;
             Time.frameCount = 0;
             Time.timeScale = 1f;
-            Time.levelLoadTime = 0f;
             lastFrameClock = -1;
         }
     }
