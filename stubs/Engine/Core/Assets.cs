@@ -173,7 +173,6 @@ namespace UnityEngine
             if (encoded != null && encoded.Length > 8 && encoded[0] == 0x89) return (byte[])encoded.Clone();
             return Png.Encode(width, height, pixels);
         }
-
     }
 
     // Writes RGBA pixels as a PNG file.
@@ -407,12 +406,10 @@ namespace UnityEngine
         {
             get { return Encoding.UTF8.GetString(data); }
         }
-
     }
 
     public class ScriptableObject : Object
     {
-
         internal static ScriptableObject CreateInstance(Type type)
         {
             ScriptableObject o = (ScriptableObject)Activator.CreateInstance(type, true);

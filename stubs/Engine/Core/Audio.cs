@@ -29,7 +29,6 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip)
         {
         }
-
     }
 
     public sealed class AudioClip : Object

@@ -115,7 +115,6 @@ namespace UnityEngine
             foreach (InvokeEntry e in invokes) e.cancelled = true;
             invokes.Clear();
         }
-
     }
 
     internal sealed class InvokeEntry

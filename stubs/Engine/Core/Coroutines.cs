@@ -1,6 +1,6 @@
 // Stand-in for the engine's coroutine types (UnityEngine.YieldInstruction, Coroutine,
-// WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil,
-// WaitWhile, CustomYieldInstruction, AsyncOperation) and the scheduler that steps them.
+// WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame, CustomYieldInstruction, AsyncOperation) and the
+// scheduler that steps them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -38,10 +38,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
     {
     }
 
@@ -89,26 +85,6 @@ namespace UnityEngine
         public override void Reset()
         {
             waitUntil = -1f;
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public override bool keepWaiting
-        {
-            get { return !predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public override bool keepWaiting
-        {
-            get { return predicate(); }
         }
     }
 
@@ -170,13 +146,11 @@ namespace UnityEngine
             if (c.owner != null) c.owner.coroutines.Remove(c);
         }
 
-
         internal static void Stop(MonoBehaviour owner, Coroutine routine)
         {
             if (routine == null || routine.owner != owner) return;
             Finish(routine);
         }
-
 
         internal static void StopAll(MonoBehaviour owner)
         {

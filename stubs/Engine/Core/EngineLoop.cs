@@ -116,7 +116,6 @@ namespace UnityEngine
             for (int i = 0; i < frames && !IsQuitting; i++) RunFrame();
         }
 
-
         // Ends the program's run: OnApplicationQuit on every script, the
         // settings saved, then every object destroyed.
         public static void Quit()
@@ -129,7 +128,6 @@ namespace UnityEngine
             foreach (GameObject go in SceneRegistry.GameObjects.ToArray())
                 if (!go.destroyed && go.transform.parent == null) Lifecycle.DestroyNow(go);
         }
-
 
         // Destroys every object and starts the clock and the scene afresh (between tests).
         public static void Reset()

@@ -184,7 +184,6 @@ namespace UnityEngine
         {
             return SceneRegistry.FindObjects(type, false).ToArray();
         }
-
     }
 
     [Flags]

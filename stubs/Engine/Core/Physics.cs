@@ -29,7 +29,6 @@ namespace UnityEngine
 
     public sealed class Rigidbody : Component
     {
-
         // No simulation: the force moves nothing.
         public void AddRelativeForce(Vector3 force, ForceMode mode)
         {
@@ -38,7 +37,6 @@ namespace UnityEngine
 
     public sealed class Rigidbody2D : Component
     {
-
         public void AddRelativeForce(Vector2 relativeForce, ForceMode2D mode)
         {
         }

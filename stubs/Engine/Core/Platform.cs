@@ -270,14 +270,12 @@ namespace UnityEngine
                 return names.Count - 1;
             }
         }
-
     }
 
     // Java bridge of the mobile platform: this platform has none, so calls do nothing and give
     // default values.
     public class AndroidJavaObject
     {
-
         internal AndroidJavaObject()
         {
         }
@@ -302,7 +300,6 @@ namespace UnityEngine
         {
             return default(FieldType);
         }
-
     }
 
     public class AndroidJavaClass : AndroidJavaObject
@@ -331,7 +328,6 @@ namespace UnityEngine
 
     public static class ImageConversion
     {
-
         public static bool LoadImage(Texture2D tex, byte[] data)
         {
             return tex.LoadImage(data);

@@ -61,7 +61,6 @@ namespace UnityEngine
             return sb.ToString();
         }
 
-
         static bool TryGet(string key, char type, out string value)
         {
             lock (gate)
@@ -115,6 +114,5 @@ namespace UnityEngine
                 File.WriteAllText(FilePath, sb.ToString(), Encoding.UTF8);
             }
         }
-
     }
 }

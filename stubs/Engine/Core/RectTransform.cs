@@ -17,16 +17,6 @@ namespace UnityEngine
             Vertical = 1
         }
 
-        public enum Edge
-        {
-            Left = 0,
-            Right = 1,
-            Top = 2,
-            Bottom = 3
-        }
-
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
-
         internal void CopyRectFrom(RectTransform other)
         {
             anchorMinValue = other.anchorMinValue;
@@ -163,6 +153,5 @@ namespace UnityEngine
             fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
-
     }
 }

@@ -181,7 +181,6 @@ namespace UnityEngine
         {
             foreach (ParticleSystem p in WithChildren(true)) p.time = t;
         }
-
     }
 
     public sealed class Camera : Behaviour
@@ -294,13 +293,6 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
-    }
-
     public sealed class Canvas : Behaviour
     {
         public int sortingOrder { get; set; }
@@ -358,7 +350,6 @@ namespace UnityEngine
         {
             alphaValue = alpha;
         }
-
     }
 
     public sealed class RenderSettings : Object

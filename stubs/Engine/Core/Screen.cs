@@ -1,23 +1,11 @@
 // Stand-in for the engine's UnityEngine.Screen: the size and settings of the (absent) display.
 namespace UnityEngine
 {
-    public enum ScreenOrientation
-    {
-        Unknown = 0,
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5,
-        Landscape = 3
-    }
-
     public sealed class Screen
     {
         public static int width { get; private set; } = 1080;
         public static int height { get; private set; } = 1920;
         public static int sleepTimeout { get; set; }
-
     }
 
     public sealed class SleepTimeout
