@@ -35,10 +35,16 @@ namespace UnityEngine
 
         static string root;
 
+        // The thread the frame loop runs on (set by its first frame).
+        internal static int MainThreadId = -1;
+
+        // Every log line goes to logMessageReceivedThreaded; only those of the loop's thread go to
+        // logMessageReceived, as in the engine.
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             LogCallback threaded = logMessageReceivedThreaded;
             if (threaded != null) threaded(condition, stackTrace, type);
+            if (MainThreadId >= 0 && System.Threading.Thread.CurrentThread.ManagedThreadId != MainThreadId) return;
             LogCallback main = logMessageReceived;
             if (main != null) main(condition, stackTrace, type);
         }

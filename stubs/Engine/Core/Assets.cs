@@ -162,9 +162,9 @@ namespace UnityEngine
         {
         }
 
-        public byte[] EncodeToJPG()
+        // No JPEG encoder here: the same image as PNG.
+        public byte[] EncodeToJPG(int quality)
         {
-            // no JPEG encoder here: the same image as PNG
             return EncodeToPNG();
         }
 

@@ -83,6 +83,7 @@ namespace UnityEngine
         // Runs one frame of the scene.
         public static void RunFrame()
         {
+            if (Application.MainThreadId < 0) Application.MainThreadId = Thread.CurrentThread.ManagedThreadId;
             AdvanceTime();
             if (timedDestroys.Count > 0)
             {

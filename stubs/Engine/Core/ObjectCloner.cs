@@ -102,11 +102,25 @@ namespace UnityEngine
 
         static Object CloneAsset(Object original)
         {
-            Object copy = (Object)RuntimeHelpers.GetUninitializedObject(original.GetType());
-            for (Type t = original.GetType(); t != null && t != typeof(Object); t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(FieldFlags))
-                    f.SetValue(copy, f.GetValue(original));
-            copy.InitAsClone();
+            Object copy;
+            if (original is Material)
+            {
+                copy = new Material((Material)original);
+            }
+            else if (original is ScriptableObject)
+            {
+                // a scriptable object's serialized fields are copied as for a script
+                copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                CopyFields(original, copy, new Dictionary<Object, Object>(ReferenceComparer.Instance), 0);
+            }
+            else
+            {
+                copy = (Object)RuntimeHelpers.GetUninitializedObject(original.GetType());
+                for (Type t = original.GetType(); t != null && t != typeof(Object); t = t.BaseType)
+                    foreach (FieldInfo f in t.GetFields(FieldFlags))
+                        f.SetValue(copy, f.GetValue(original));
+                copy.InitAsClone();
+            }
             copy.name = original.name + "(Clone)";
             return copy;
         }
@@ -156,7 +170,7 @@ namespace UnityEngine
         static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)
         {
             for (Type t = src.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour)
-                 && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+                 && t != typeof(Component) && t != typeof(ScriptableObject) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
             {
                 bool engineType = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(FieldFlags))

@@ -87,6 +87,12 @@ namespace UnityEngine
     {
         static System.Random generator = new System.Random();
 
+        // Starts the sequence again from the seed, so the numbers repeat.
+        public static void InitState(int seed)
+        {
+            generator = new System.Random(seed);
+        }
+
         // A whole number from min (included) to max (excluded).
         public static int Range(int minInclusive, int maxExclusive)
         {
