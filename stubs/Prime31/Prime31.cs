@@ -1,16 +1,13 @@
-// Stand-in for the Prime31 mobile plugins. P31.Device reports this machine as the device;
+// Stand-in for the Prime31 mobile plugins. P31.Device reports the engine's device identifier;
 // P31RestKit and Prime31 are imported by the code but none of their members is called, so each
 // holds only its namespace's main class.
-using System;
-
 namespace P31
 {
     public static class Device
     {
-        /// <summary>This machine's name stands for the device identifier.</summary>
         public static string ID
         {
-            get { return Environment.MachineName; }
+            get { return UnityEngine.SystemInfo.deviceUniqueIdentifier; }
         }
     }
 }
