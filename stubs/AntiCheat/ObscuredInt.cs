@@ -74,5 +74,20 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         {
             return Value.ToString();
         }
+
+        public string ToString(string format)
+        {
+            return Value.ToString(format);
+        }
+
+        public string ToString(IFormatProvider provider)
+        {
+            return Value.ToString(provider);
+        }
+
+        public string ToString(string format, IFormatProvider provider)
+        {
+            return Value.ToString(format, provider);
+        }
     }
 }

@@ -7,4 +7,9 @@ public class CameraPathAnimator : MonoBehaviour
     public void Play()
     {
     }
+
+    /// <summary>Jumps to a point of the path, 0 its start and 1 its end.</summary>
+    public void Seek(float value)
+    {
+    }
 }
