@@ -1,5 +1,5 @@
 // Stand-in for Zenject's fluent binders: Bind<T>().To<U>(), FromInstance, FromMethod and the
-// AsSingle / AsCached / AsTransient scopes.
+// AsSingle / AsTransient scopes.
 using System;
 
 namespace Zenject
@@ -7,7 +7,6 @@ namespace Zenject
     public enum ScopeTypes
     {
         Transient,
-        Cached,
         Singleton,
     }
 
@@ -21,7 +20,7 @@ namespace Zenject
         public object Instance;
         public Func<InjectContext, object> Method;
 
-        // Filled by the container: the instance kept by AsCached or a FromMethod singleton, and
+        // Filled by the container: the instance kept by a FromMethod singleton, and
         // whether a FromInstance object has had its [Inject] members filled yet.
         internal bool HasCached;
         internal object Cached;
@@ -31,15 +30,12 @@ namespace Zenject
     /// <summary>What a FromMethod callback is told about the request it answers.</summary>
     public class InjectContext
     {
-        public InjectContext(DiContainer container, Type memberType)
+        public InjectContext(DiContainer container)
         {
             Container = container;
-            MemberType = memberType;
         }
 
         public DiContainer Container { get; }
-
-        public Type MemberType { get; }
     }
 
     public class ScopeBinder
@@ -55,12 +51,6 @@ namespace Zenject
         public void AsSingle()
         {
             Info.Scope = ScopeTypes.Singleton;
-        }
-
-        /// <summary>One instance for this binding, made on the first request.</summary>
-        public void AsCached()
-        {
-            Info.Scope = ScopeTypes.Cached;
         }
 
         /// <summary>A new instance on every request.</summary>

@@ -125,7 +125,7 @@ namespace Zenject
                     return info.Cached;
                 }
 
-                object made = info.Method(new InjectContext(this, info.ContractType));
+                object made = info.Method(new InjectContext(this));
                 if (info.Scope != ScopeTypes.Transient)
                 {
                     info.HasCached = true;
@@ -145,14 +145,6 @@ namespace Zenject
                     }
 
                     return single;
-                case ScopeTypes.Cached:
-                    if (!info.HasCached)
-                    {
-                        info.Cached = Instantiate(info.ConcreteType);
-                        info.HasCached = true;
-                    }
-
-                    return info.Cached;
                 default:
                     return Instantiate(info.ConcreteType);
             }
@@ -221,14 +213,13 @@ namespace Zenject
 
         object ResolveParameter(ParameterInfo parameter)
         {
-            InjectAttribute attribute = parameter.GetCustomAttribute<InjectAttribute>();
-            bool optional = parameter.HasDefaultValue || (attribute != null && attribute.Optional);
             BindInfo info = FindBinding(parameter.ParameterType);
             if (info == null)
             {
-                if (optional)
+                // A parameter with a default value is optional.
+                if (parameter.HasDefaultValue)
                 {
-                    return parameter.HasDefaultValue ? parameter.DefaultValue : null;
+                    return parameter.DefaultValue;
                 }
 
                 throw new ZenjectException("Unable to resolve '" + parameter.ParameterType + "' for parameter '"
@@ -251,31 +242,27 @@ namespace Zenject
             {
                 foreach (FieldInfo field in type.GetFields(MemberFlags))
                 {
-                    InjectAttribute attribute = field.GetCustomAttribute<InjectAttribute>();
-                    if (attribute != null && TryResolveMember(field.FieldType, attribute, type, field.Name, out object value))
+                    if (field.IsDefined(typeof(InjectAttribute), true))
                     {
-                        field.SetValue(instance, value);
+                        field.SetValue(instance, ResolveMember(field.FieldType, type, field.Name));
                     }
                 }
 
                 foreach (PropertyInfo property in type.GetProperties(MemberFlags))
                 {
-                    InjectAttribute attribute = property.GetCustomAttribute<InjectAttribute>();
-                    MethodInfo setter = property.GetSetMethod(true);
-                    if (attribute == null)
+                    if (!property.IsDefined(typeof(InjectAttribute), true))
                     {
                         continue;
                     }
+
+                    MethodInfo setter = property.GetSetMethod(true);
 
                     if (setter == null)
                     {
                         throw new ZenjectException("[Inject] property '" + property.Name + "' of '" + type + "' has no setter.");
                     }
 
-                    if (TryResolveMember(property.PropertyType, attribute, type, property.Name, out object value))
-                    {
-                        setter.Invoke(instance, new[] { value });
-                    }
+                    setter.Invoke(instance, new[] { ResolveMember(property.PropertyType, type, property.Name) });
                 }
             }
 
@@ -301,22 +288,15 @@ namespace Zenject
             }
         }
 
-        bool TryResolveMember(Type memberType, InjectAttribute attribute, Type owner, string name, out object value)
+        object ResolveMember(Type memberType, Type owner, string name)
         {
             BindInfo info = FindBinding(memberType);
             if (info == null)
             {
-                value = null;
-                if (attribute.Optional)
-                {
-                    return false;
-                }
-
                 throw new ZenjectException("Unable to resolve '" + memberType + "' for member '" + name + "' of '" + owner + "'.");
             }
 
-            value = GetInstance(info);
-            return true;
+            return GetInstance(info);
         }
     }
 }

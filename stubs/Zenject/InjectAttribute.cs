@@ -8,7 +8,5 @@ namespace Zenject
         | AttributeTargets.Method | AttributeTargets.Parameter)]
     public class InjectAttribute : Attribute
     {
-        /// <summary>When set, a member whose type the container cannot supply is left as it is.</summary>
-        public bool Optional { get; set; }
     }
 }
