@@ -38,12 +38,13 @@ namespace TMPro
         private const float LineHeightPerFontSize = 1.2f;
 
         [SerializeField] protected string m_text = string.Empty;
-        [SerializeField] protected float m_fontSize = 36f;
+        [SerializeField] private float m_fontSize = 36f;
         [SerializeField] private bool m_enableWordWrapping = true;
         [SerializeField] private bool m_isRichText = true;
 
         private TMP_TextInfo _textInfo;
         private bool _textInfoDirty = true;
+        private float _textInfoWidth;
 
         public virtual string text
         {
@@ -61,18 +62,6 @@ namespace TMPro
         public void SetText(string sourceText)
         {
             text = sourceText;
-        }
-
-        public float fontSize
-        {
-            get { return m_fontSize; }
-            set
-            {
-                if (m_fontSize == value)
-                    return;
-                m_fontSize = value;
-                OnTextChanged();
-            }
         }
 
         public bool enableWordWrapping
@@ -153,22 +142,26 @@ namespace TMPro
         {
             get
             {
-                if (_textInfoDirty || _textInfo == null)
+                if (_textInfoDirty || _textInfo == null || _textInfoWidth != WrapWidth())
                     ForceMeshUpdate();
                 return _textInfo;
             }
         }
 
+        /// <summary>A changed text is laid out again, and so is the layout group it sits in.</summary>
         private void OnTextChanged()
         {
             _textInfoDirty = true;
             SetVerticesDirty();
+            if (IsActive())
+                LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
         }
 
         /// <summary>Lays the text out again and fills textInfo.</summary>
         public void ForceMeshUpdate()
         {
-            _textInfo = BuildTextInfo(WrapWidth());
+            _textInfoWidth = WrapWidth();
+            _textInfo = BuildTextInfo(_textInfoWidth);
             _textInfoDirty = false;
         }
 
