@@ -2,7 +2,6 @@
 // (under GAME_DATA_DIR, else a folder in the system temp folder), version and log event.
 using System;
 using System.IO;
-using System.Reflection;
 
 namespace UnityEngine
 {

@@ -83,7 +83,8 @@ namespace UnityEngine
         // Runs one frame of the scene.
         public static void RunFrame()
         {
-            if (Application.MainThreadId < 0) Application.MainThreadId = Thread.CurrentThread.ManagedThreadId;
+            bool first = Application.MainThreadId < 0;
+            if (first) Application.MainThreadId = Thread.CurrentThread.ManagedThreadId;
             AdvanceTime();
             if (timedDestroys.Count > 0)
             {
@@ -94,6 +95,10 @@ namespace UnityEngine
                     Object.Destroy(d.Key);
                 }
             }
+            // at launch the scripts of the first scene hear that the program has the focus
+            if (first)
+                foreach (MonoBehaviour b in Lifecycle.Behaviours.ToArray())
+                    if (!b.destroyed && b.awoken) Lifecycle.Call(b, "OnApplicationFocus", true);
             Lifecycle.RunPendingStarts();
             Lifecycle.RunMessage("Update");
             Lifecycle.RunInvokes();
@@ -149,6 +154,7 @@ namespace UnityEngine
             Time.frameCount = 0;
             Time.timeScale = 1f;
             lastFrameClock = -1;
+            Application.MainThreadId = -1;
         }
     }
 }
