@@ -105,6 +105,9 @@ namespace UnityEngine
             get
             {
                 Vector2 ps = ParentSize;
+                // a canvas at the top of the hierarchy covers the screen, as the engine sizes it
+                if (!(parent is RectTransform) && gameObject != null && gameObject.GetComponent<Canvas>() != null)
+                    return new Rect(-pivotValue.x * ps.x, -pivotValue.y * ps.y, ps.x, ps.y);
                 Vector2 size = new Vector2(
                     ps.x * (anchorMaxValue.x - anchorMinValue.x) + sizeDeltaValue.x,
                     ps.y * (anchorMaxValue.y - anchorMinValue.y) + sizeDeltaValue.y);
