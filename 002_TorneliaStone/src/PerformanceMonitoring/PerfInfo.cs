@@ -65,7 +65,7 @@ namespace Tornelia.Stone.PerformanceMonitoring
             return !string.IsNullOrEmpty(GameVersion) &&
                    GameRegion > Region.UNKNOWN &&
                    !string.IsNullOrEmpty(DeviceName) &&
-                   Platform > Platform.UNKNOWN &&
+                   Platform > Platform.None &&
                    !string.IsNullOrEmpty(OsLevel) &&
                    SessionId != 0;
         }

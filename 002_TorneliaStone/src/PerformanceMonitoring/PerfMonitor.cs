@@ -11,7 +11,7 @@ namespace Tornelia.Stone.PerformanceMonitoring
 {
     
     [PublicAPI]
-    public class PerfMonitor : IDisposable, IPerfTimer
+    public partial class PerfMonitor : IDisposable, IPerfTimer
     {
         [PublicAPI] 
         public class Config

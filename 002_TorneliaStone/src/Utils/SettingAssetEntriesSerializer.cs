@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using FlatBuffers;
+using Google.FlatBuffers;
 using Tornelia.Stone.Resources.AssetsDownloading;
 using Stone.Utils.Settings.Serializers;
 
