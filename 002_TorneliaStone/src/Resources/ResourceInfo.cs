@@ -56,7 +56,8 @@ namespace Tornelia.Stone.Resources
 		{
 			if (Bundle != null)
 			{
-				Bundle.Unload(true);
+				// Destroying the bundle object frees it together with what was loaded from it.
+				Object.Destroy(Bundle);
 				Bundle = null;
 			}
 
