@@ -6,7 +6,7 @@ namespace Tornelia.Stone.FlowProfiler
 	/// <summary>
 	/// Global registry of profilers keyed by flow name; one instance per name.
 	/// </summary>
-	public static class Flows
+	public static partial class Flows
 	{
 		[PublicAPI]
 		public static void Disable()

@@ -150,7 +150,7 @@ namespace Tornelia.Stone.Logging
 
                 foreach (ProcessThread thread in Process.GetCurrentProcess().Threads)
                 {
-                    sb.AppendLine($"tid:{thread.Id} reason:{thread.WaitReason} state:{thread.ThreadState}");
+                    sb.AppendLine($"tid:{thread.Id} reason:{thread.SafeWaitReason()} state:{thread.ThreadState}");
                 }
 
                 if (_getLogs != null)

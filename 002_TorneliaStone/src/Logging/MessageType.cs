@@ -2,7 +2,8 @@ namespace Tornelia.Stone.Logging
 {
 	/// <summary>
 	/// Kinds of log message, one bit each, so a mask selects which kinds reach the console sinks.
-	/// Silent mode keeps Warning to Exception (60); verbose mode keeps all seven (127).
+	/// Silent mode keeps Warning to Exception (60); verbose mode keeps all seven (127). The
+	/// values are those of the game's own MessageType, so one converts to the other by value.
 	/// </summary>
 	public enum MessageType
 	{
@@ -12,6 +13,11 @@ namespace Tornelia.Stone.Logging
 		Error = 1 << 3,
 		Assert = 1 << 4,
 		Exception = 1 << 5,
-		Command = 1 << 6
+		Command = 1 << 6,
+
+		/// <summary>
+		/// The game's name for Verbose.
+		/// </summary>
+		Debug = Verbose
 	}
 }

@@ -6,7 +6,7 @@ namespace Tornelia.Stone.Utils
 	{
 		/// <summary>
 		/// Spells a number in letters the way spreadsheet columns are named: 1 is A, 26 is Z,
-		/// 27 is AA, 404 is OM. Zero and negative numbers give "-" and the letters of their size.
+		/// 27 is AA, 404 is ON. Zero and negative numbers give "-" and the letters of their size.
 		/// Report tools that blank out digits still tell such codes apart.
 		/// </summary>
 		public static string ToAlphaText(int number)
