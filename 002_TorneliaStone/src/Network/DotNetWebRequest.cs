@@ -59,6 +59,12 @@ namespace Tornelia.Stone.Network
 			RequestHeaders[name] = value;
 		}
 
+		public string GetRequestHeader(string name)
+		{
+			RequestHeaders.TryGetValue(name, out var value);
+			return value;
+		}
+
 		public string GetResponseHeader(string name)
 		{
 			_responseHeaders.TryGetValue(name, out var value);
@@ -88,7 +94,7 @@ namespace Tornelia.Stone.Network
 					if (_sendCompressHeader)
 						message.Headers.TryAddWithoutValidation("Accept-Encoding", "gzip");
 					if (Form != null && Method != WebRequestMethod.Get)
-						message.Content = new StringContent(Form.ToUrlEncoded(), Encoding.UTF8, StoneWWWForm.CONTENT_TYPE);
+						message.Content = Form.HasBinaryData ? Form.ToMultipart() : new StringContent(Form.ToUrlEncoded(), Encoding.UTF8, StoneWWWForm.CONTENT_TYPE);
 
 					using (var response = Client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, _cancel.Token).GetAwaiter().GetResult())
 					{

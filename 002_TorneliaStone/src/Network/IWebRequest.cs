@@ -21,6 +21,7 @@ namespace Tornelia.Stone.Network
 		StoneWWWForm Form { get; }
 
 		void SetRequestHeader(string name, string value);
+		string GetRequestHeader(string name);
 		string GetResponseHeader(string name);
 
 		IFuture<IWebRequest> Send();

@@ -46,6 +46,17 @@ namespace Tornelia.Stone.Network
 	}
 
 	/// <summary>
+	/// The state of the connection as last checked, with the id of the session it belongs to.
+	/// </summary>
+	public class NetworkSnapshot
+	{
+		public string SessionID;
+		public DateTime TimeUtc = DateTime.UtcNow;
+		public bool IsConnected;
+		public string Description;
+	}
+
+	/// <summary>
 	/// Records snapshots of failed requests while <see cref="Enabled"/> is set; the game may put
 	/// its own subclass in <see cref="Instance"/>.
 	/// </summary>
@@ -61,6 +72,11 @@ namespace Tornelia.Stone.Network
 		public bool Enabled { get; set; }
 
 		public RequestSnapshot LastRequestDiagnostics { get; private set; }
+
+		/// <summary>
+		/// The last basic check of the connection; null until one was made.
+		/// </summary>
+		public NetworkSnapshot NetworkSnapshot { get; protected set; }
 
 		public virtual bool ShouldPerformSnapshots()
 		{

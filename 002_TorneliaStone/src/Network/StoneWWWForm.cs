@@ -5,8 +5,17 @@ using System.Text;
 namespace Tornelia.Stone.Network
 {
 	/// <summary>
-	/// Fields of a POST request, sent url-encoded in the order they were added. Adding a field
-	/// twice sends it twice.
+	/// A named value the request reports to analytics once it succeeds.
+	/// </summary>
+	public class AnalyticsParameter<T>
+	{
+		public string Name;
+		public T Value;
+	}
+
+	/// <summary>
+	/// Fields of a POST request, sent url-encoded in the order they were added (multipart once
+	/// binary data is added). Adding a field twice sends it twice.
 	/// </summary>
 	public class StoneWWWForm
 	{
@@ -32,6 +41,45 @@ namespace Tornelia.Stone.Network
 		public void AddField(string fieldName, long value)
 		{
 			AddField(fieldName, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+		}
+
+		private readonly List<KeyValuePair<string, byte[]>> _binary = new List<KeyValuePair<string, byte[]>>();
+
+		public List<AnalyticsParameter<int>> AnalyticsIntParameters { get; } = new List<AnalyticsParameter<int>>();
+		public List<AnalyticsParameter<string>> AnalyticsStringParameters { get; } = new List<AnalyticsParameter<string>>();
+
+		public void AddAnalyticsParameter(string name, int value)
+		{
+			AnalyticsIntParameters.Add(new AnalyticsParameter<int> { Name = name, Value = value });
+		}
+
+		public void AddAnalyticsParameter(string name, string value)
+		{
+			AnalyticsStringParameters.Add(new AnalyticsParameter<string> { Name = name, Value = value });
+		}
+
+		public void AddBinaryData(string fieldName, byte[] contents)
+		{
+			_binary.Add(new KeyValuePair<string, byte[]>(fieldName, contents ?? new byte[0]));
+		}
+
+		public bool HasBinaryData
+		{
+			get { return _binary.Count > 0; }
+		}
+
+		/// <summary>
+		/// The fields and the binary parts as multipart/form-data; each binary part is sent as a
+		/// file named after its field.
+		/// </summary>
+		public System.Net.Http.MultipartFormDataContent ToMultipart()
+		{
+			var content = new System.Net.Http.MultipartFormDataContent();
+			foreach (var field in _fields)
+				content.Add(new System.Net.Http.StringContent(field.Value, Encoding.UTF8), field.Key);
+			foreach (var part in _binary)
+				content.Add(new System.Net.Http.ByteArrayContent(part.Value), part.Key, part.Key);
+			return content;
 		}
 
 		public string GetField(string fieldName)

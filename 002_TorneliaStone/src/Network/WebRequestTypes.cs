@@ -55,15 +55,36 @@ namespace Tornelia.Stone.Network
 		public long Code { get; }
 		public string Message { get; }
 
+		/// <summary>
+		/// When the response was recorded (UTC ticks), so the newest of several can be picked.
+		/// </summary>
+		public long Timestamp { get; }
+
 		public HTTPResponseInfo(long code, string message)
 		{
 			Code = code;
 			Message = message;
+			Timestamp = DateTime.UtcNow.Ticks;
+		}
+
+		public long HTTPCode
+		{
+			get { return Code; }
+		}
+
+		public string Error
+		{
+			get { return Message; }
 		}
 
 		public bool IsSuccess
 		{
 			get { return Code >= 200 && Code < 300 && string.IsNullOrEmpty(Message); }
+		}
+
+		public bool IsError()
+		{
+			return !IsSuccess;
 		}
 
 		public override string ToString()

@@ -11,6 +11,14 @@ namespace Tornelia.Stone.Resources
 		public int GraphicsId { get; }
 		public MD5 MD5 { get; }
 
+		/// <summary>
+		/// The checksum as the list gives it (it may hold only the beginning of the full one).
+		/// </summary>
+		public MD5 MD5Fragment
+		{
+			get { return MD5; }
+		}
+
 		public AssetBundleInfo(int graphicsId, MD5 md5 = null)
 		{
 			GraphicsId = graphicsId;

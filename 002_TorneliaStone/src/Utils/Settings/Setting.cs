@@ -86,6 +86,19 @@ namespace Tornelia.Stone.Utils
 		/// </summary>
 		public Action<T> AfterSet;
 
+		/// <summary>
+		/// Turns the value given to Set into the one stored (e.g. clamps it).
+		/// </summary>
+		public Func<T, T> BeforeSet;
+
+		/// <summary>
+		/// The name the value is stored under.
+		/// </summary>
+		public string Key
+		{
+			get { return Name; }
+		}
+
 		public Setting(string name, T defaultValue = default(T))
 			: this(null, name, defaultValue)
 		{
@@ -134,6 +147,8 @@ namespace Tornelia.Stone.Utils
 
 		public bool Set(T value)
 		{
+			if (BeforeSet != null)
+				value = BeforeSet(value);
 			byte[] data;
 			try
 			{
