@@ -247,6 +247,36 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
+		public void ServerValuesConvertToTheGamesTypesAndAFailureKeepsTheOldValue()
+		{
+			var data = new Dictionary<string, object> { { "stage", 3L }, { "rate", "2.5" }, { "on", 1L }, { "ids", new List<object> { 1L, "2" } }, { "bad", "x" } };
+			Assert.Equal(3, Converter.ConvertDictValueTo<int>("stage", data));
+			Assert.Equal(2.5, Converter.ConvertDictValueTo<double>("rate", data));
+			Assert.True(Converter.ConvertDictValueTo<bool>("on", data));
+			Assert.Equal(new List<int> { 1, 2 }, Converter.ConvertDictValueTo<List<int>>("ids", data));
+			Assert.Equal(FlowKind.Second, Converter.ConvertToObject<FlowKind>("Second"));
+
+			int kept = 7;
+			Assert.False(Converter.TryConvertDictValueTo("bad", data, ref kept));
+			Assert.False(Converter.TryConvertDictValueTo("missing", data, ref kept));
+			Assert.Equal(7, kept);
+		}
+
+		private enum FlowKind
+		{
+			First,
+			Second
+		}
+
+		[Fact]
+		public void BitFieldsPackLowestFirstAndReadBack()
+		{
+			var packed = Converter.ValueFromBits(new uint[] { 3, 12, 40 }, 5);
+			Assert.Equal((3u) | (12u << 5) | (8u << 10), packed);
+			Assert.Equal(new uint[] { 3, 12, 8 }, new[] { 0, 1, 2 }.Select(i => Converter.GetBits(packed, 5, i)));
+		}
+
+		[Fact]
 		public void EnqueueBeforeGoesAheadOfTheFirstMatchingItem()
 		{
 			var queue = new ConcurrentQueue<string>();

@@ -13,17 +13,20 @@ using Tornelia.Stone.Utils;
 namespace Tornelia.Stone.Resources
 {
 	/// <summary>
-	/// Raised when a write fails because the device has no room left.
+	/// Raised when a write fails because the device has no room left. A write the caller waits
+	/// for is critical; a background write (caches) is not.
 	/// </summary>
 	public class DiskFullEventArgs : EventArgs
 	{
 		public string FileName { get; }
 		public Exception Exception { get; }
+		public bool IsCritical { get; }
 
-		public DiskFullEventArgs(string fileName, Exception exception)
+		public DiskFullEventArgs(string fileName, Exception exception, bool isCritical)
 		{
 			FileName = fileName;
 			Exception = exception;
+			IsCritical = isCritical;
 		}
 	}
 
@@ -127,6 +130,12 @@ namespace Tornelia.Stone.Resources
 
 		public bool SaveFile(string relativePath, byte[] data, int offset, int length, Dictionary<string, object> meta, bool compress, bool withMeta)
 		{
+			return Save(relativePath, data, offset, length, meta, compress, withMeta, true);
+		}
+
+		private bool Save(string relativePath, byte[] data, int offset, int length, Dictionary<string, object> meta, bool compress, bool withMeta,
+			bool critical)
+		{
 			var path = GetAbsolutePath(relativePath);
 			try
 			{
@@ -153,7 +162,7 @@ namespace Tornelia.Stone.Resources
 			catch (IOException e) when (IsDiskFull(e))
 			{
 				GLog.Warning("Disk full while saving file", relativePath);
-				OnDiskFullEvent?.Invoke(this, new DiskFullEventArgs(relativePath, e));
+				OnDiskFullEvent?.Invoke(this, new DiskFullEventArgs(relativePath, e, critical));
 				return false;
 			}
 			catch (Exception e)
@@ -172,7 +181,7 @@ namespace Tornelia.Stone.Resources
 		{
 			Future.Process(() =>
 			{
-				var ok = SaveFile(relativePath, data, 0, data.Length, meta, compress, withMeta);
+				var ok = Save(relativePath, data, 0, data.Length, meta, compress, withMeta, false);
 				Dispatcher.InvokeAsync(() =>
 				{
 					if (ok)

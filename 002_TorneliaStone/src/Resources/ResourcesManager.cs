@@ -34,7 +34,11 @@ namespace Tornelia.Stone.Resources
 			public int MaxConcurrentPacksDownloads = 2;
 			public ITimestampGenerator Timestamper;
 			public LoadAssetBundle AlternativeBundleLoading;
-			public Action RefreshAssetsList;
+			/// <summary>
+			/// Asks the game to fetch the assets list (and its data) again; the argument is called
+			/// when that is done.
+			/// </summary>
+			public Action<Action> RefreshAssetsList;
 			public bool ProduceThreadedCallStacks;
 		}
 
