@@ -162,17 +162,18 @@ namespace UnityEngine
         {
         }
 
+        public byte[] EncodeToJPG()
+        {
+            // no JPEG encoder here: the same image as PNG
+            return EncodeToPNG();
+        }
+
         public byte[] EncodeToPNG()
         {
             if (encoded != null && encoded.Length > 8 && encoded[0] == 0x89) return (byte[])encoded.Clone();
             return Png.Encode(width, height, pixels);
         }
 
-        public byte[] EncodeToJPG()
-        {
-            // no JPEG encoder here: the same image as PNG
-            return EncodeToPNG();
-        }
     }
 
     // Writes RGBA pixels as a PNG file.
@@ -253,12 +254,17 @@ namespace UnityEngine
             this.format = format;
         }
 
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
         public bool autoGenerateMips { get; set; } = true;
 
+        internal int depth { get; set; }
+        internal RenderTextureFormat format { get; set; }
+
         public static RenderTexture active { get; set; }
+
+        public void DiscardContents()
+        {
+        }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
         {
@@ -277,8 +283,22 @@ namespace UnityEngine
         }
     }
 
+    // A picture cut from a texture; pixels per unit 100, as the engine's default.
     public sealed class Sprite : Object
     {
+        internal Sprite(Texture2D texture, Rect rect)
+        {
+            this.texture = texture;
+            this.rect = rect;
+        }
+
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+
+        public Bounds bounds
+        {
+            get { return new Bounds(Vector3.zero, new Vector3(rect.width / 100f, rect.height / 100f, 0.2f)); }
+        }
     }
 
     public sealed class Shader : Object
@@ -303,20 +323,24 @@ namespace UnityEngine
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
-        public Material(Shader shader)
-        {
-            this.shader = shader;
-        }
-
         public Material(Material source)
         {
             shader = source.shader;
             name = source.name;
+            mainTexture = source.mainTexture;
             floats = new Dictionary<string, float>(source.floats);
             colors = new Dictionary<string, Color>(source.colors);
         }
 
         public Shader shader { get; set; }
+
+        public Texture mainTexture { get; set; }
+
+        // The standard texture and colour properties, and the ones set on this material.
+        public bool HasProperty(string name)
+        {
+            return name == "_MainTex" || name == "_Color" || floats.ContainsKey(name) || colors.ContainsKey(name);
+        }
 
         public Color color
         {
@@ -369,11 +393,6 @@ namespace UnityEngine
     {
         readonly byte[] data;
 
-        public TextAsset(string text)
-        {
-            data = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
         internal TextAsset(byte[] bytes)
         {
             data = bytes;
@@ -384,17 +403,15 @@ namespace UnityEngine
             get { return Encoding.UTF8.GetString(data); }
         }
 
-        public byte[] bytes
-        {
-            get { return data; }
-        }
     }
 
     public class ScriptableObject : Object
     {
-        public static ScriptableObject CreateInstance(Type type)
+
+        internal static ScriptableObject CreateInstance(Type type)
         {
             ScriptableObject o = (ScriptableObject)Activator.CreateInstance(type, true);
+            ObjectCloner.FillSerializedDefaults(o, 0);
             SceneRegistry.LooseObjects.Add(o);
             ScriptMessage(o, "Awake");
             ScriptMessage(o, "OnEnable");

@@ -119,15 +119,27 @@ namespace UnityEngine
             }
         }
 
+        // Held by the system, so settings made through it stay (the engine's module is a view
+        // on the system too).
         public sealed class MainModule
         {
             public float duration { get; set; } = 5f;
-            public bool loop { get; set; } = true;
-            public float startDelayMultiplier { get; set; }
-            public float startLifetimeMultiplier { get; set; } = 5f;
-            public float simulationSpeed { get; set; } = 1f;
-            public Color startColor { get; set; } = Color.white;
-            public bool playOnAwake { get; set; } = true;
+            public MinMaxGradient startColor { get; set; } = new MinMaxGradient(Color.white);
+        }
+
+        public struct MinMaxGradient
+        {
+            internal Color m_Color;
+
+            internal MinMaxGradient(Color color)
+            {
+                m_Color = color;
+            }
+
+            public static implicit operator MinMaxGradient(Color color)
+            {
+                return new MinMaxGradient(color);
+            }
         }
 
         IEnumerable<ParticleSystem> WithChildren(bool withChildren)
@@ -167,13 +179,9 @@ namespace UnityEngine
 
         public void Simulate(float t)
         {
-            Simulate(t, true, true);
+            foreach (ParticleSystem p in WithChildren(true)) p.time = t;
         }
 
-        public void Simulate(float t, bool withChildren, bool restart)
-        {
-            foreach (ParticleSystem p in WithChildren(withChildren)) p.time = restart ? t : p.time + t;
-        }
     }
 
     public sealed class Camera : Behaviour
@@ -226,7 +234,6 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
-        public int cullingMask { get; set; } = -1;
 
         public int pixelWidth
         {
@@ -300,14 +307,10 @@ namespace UnityEngine
         public bool overrideSorting { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public Camera worldCamera { get; set; }
-        public RenderMode renderMode { get; set; }
-
-        public static event Action willRenderCanvases;
 
         public static void ForceUpdateCanvases()
         {
-            Action a = willRenderCanvases;
-            if (a != null) a();
+            // nothing is laid out for drawing here
         }
     }
 
@@ -329,16 +332,33 @@ namespace UnityEngine
     public sealed class CanvasRenderer : Component
     {
         float alphaValue = 1f;
+        Mesh mesh;
+        Material material;
+        Texture texture;
+
+        public void Clear()
+        {
+            mesh = null;
+            material = null;
+            texture = null;
+        }
+
+        public void SetMesh(Mesh mesh)
+        {
+            this.mesh = mesh;
+        }
+
+        public void SetMaterial(Material material, Texture texture)
+        {
+            this.material = material;
+            this.texture = texture;
+        }
 
         public void SetAlpha(float alpha)
         {
             alphaValue = alpha;
         }
 
-        public float GetAlpha()
-        {
-            return alphaValue;
-        }
     }
 
     public sealed class RenderSettings : Object
@@ -374,6 +394,27 @@ namespace UnityEngine
 
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode)
         {
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    // Merges static meshes for drawing: nothing is drawn here, so nothing changes.
+    public sealed class StaticBatchingUtility
+    {
+        public static void Combine(GameObject staticBatchRoot)
+        {
+        }
+    }
+
+    public static class ScreenCapture
+    {
+        // Writes the screen as a PNG file; nothing is drawn here, so the picture is blank.
+        public static void CaptureScreenshot(string filename)
+        {
+            string path = System.IO.Path.IsPathRooted(filename) ? filename : System.IO.Path.Combine(Application.persistentDataPath, filename);
+            System.IO.File.WriteAllBytes(path, Png.Encode(Screen.width, Screen.height, null));
         }
     }
 }
