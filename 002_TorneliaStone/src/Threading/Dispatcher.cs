@@ -4,16 +4,16 @@ namespace Tornelia.Stone.Threading
 {
 	/// <summary>
 	/// Process-wide access to the main-thread dispatcher. <see cref="InitializeOnMainThread"/>
-	/// names the calling thread as the main one; until then the thread that first touched the
-	/// dispatcher is taken.
+	/// names the calling thread as the main one (work queued before it still runs); until then
+	/// the thread that first touched the dispatcher is taken.
 	/// </summary>
 	public static class Dispatcher
 	{
-		private static IDispatcherImpl _impl = new DispatcherImpl();
+		private static readonly DispatcherImpl _impl = new DispatcherImpl();
 
 		public static void InitializeOnMainThread()
 		{
-			_impl = new DispatcherImpl();
+			_impl.TakeCurrentThreadAsMain();
 		}
 
 		public static bool IsMainThread

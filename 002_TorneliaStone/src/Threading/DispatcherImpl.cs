@@ -10,11 +10,19 @@ namespace Tornelia.Stone.Threading
 	/// </summary>
 	internal class DispatcherImpl : IDispatcherImpl
 	{
-		private readonly int _mainThreadId;
+		private int _mainThreadId;
 		private readonly Queue<Action> _queue = new Queue<Action>();
 		private readonly List<Action> _running = new List<Action>();
 
 		public DispatcherImpl()
+		{
+			_mainThreadId = Thread.CurrentThread.ManagedThreadId;
+		}
+
+		/// <summary>
+		/// Names the calling thread as the main one; work already queued stays queued.
+		/// </summary>
+		public void TakeCurrentThreadAsMain()
 		{
 			_mainThreadId = Thread.CurrentThread.ManagedThreadId;
 		}
