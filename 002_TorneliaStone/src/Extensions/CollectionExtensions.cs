@@ -7,14 +7,12 @@ namespace Tornelia.Stone.Extensions
 	public static class CollectionExtensions
 	{
 		/// <summary>
-		/// The pairs of a dictionary as a copy, so the dictionary may be changed while the copy is
-		/// walked.
+		/// The items of a collection (the pairs of a dictionary) as a copy, so the collection may
+		/// be changed while the copy is walked; null gives an empty list.
 		/// </summary>
-		public static List<KeyValuePair<TKey, TValue>> Each<TKey, TValue>(this IDictionary<TKey, TValue> dictionary)
+		public static List<T> Each<T>(this IEnumerable<T> items)
 		{
-			return dictionary == null
-				? new List<KeyValuePair<TKey, TValue>>()
-				: new List<KeyValuePair<TKey, TValue>>(dictionary);
+			return items == null ? new List<T>() : new List<T>(items);
 		}
 
 		/// <summary>

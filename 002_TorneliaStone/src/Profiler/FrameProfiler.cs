@@ -5,6 +5,7 @@ using Tornelia.Stone.Utils;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Stopwatch = System.Diagnostics.Stopwatch;
+using Time = UnityEngine.Time;
 
 namespace Tornelia.Stone.Profiler
 {
