@@ -162,9 +162,9 @@ namespace UnityEngine
         {
         }
 
-        public byte[] EncodeToJPG()
+        // No JPEG encoder here: the same image as PNG.
+        public byte[] EncodeToJPG(int quality)
         {
-            // no JPEG encoder here: the same image as PNG
             return EncodeToPNG();
         }
 
@@ -173,7 +173,6 @@ namespace UnityEngine
             if (encoded != null && encoded.Length > 8 && encoded[0] == 0x89) return (byte[])encoded.Clone();
             return Png.Encode(width, height, pixels);
         }
-
     }
 
     // Writes RGBA pixels as a PNG file.
@@ -323,6 +322,11 @@ namespace UnityEngine
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+        }
+
         public Material(Material source)
         {
             shader = source.shader;
@@ -402,12 +406,10 @@ namespace UnityEngine
         {
             get { return Encoding.UTF8.GetString(data); }
         }
-
     }
 
     public class ScriptableObject : Object
     {
-
         internal static ScriptableObject CreateInstance(Type type)
         {
             ScriptableObject o = (ScriptableObject)Activator.CreateInstance(type, true);

@@ -87,6 +87,12 @@ namespace UnityEngine
     {
         static System.Random generator = new System.Random();
 
+        // Starts the sequence again from the seed, so the numbers repeat.
+        public static void InitState(int seed)
+        {
+            generator = new System.Random(seed);
+        }
+
         // A whole number from min (included) to max (excluded).
         public static int Range(int minInclusive, int maxExclusive)
         {
@@ -270,14 +276,12 @@ namespace UnityEngine
                 return names.Count - 1;
             }
         }
-
     }
 
     // Java bridge of the mobile platform: this platform has none, so calls do nothing and give
     // default values.
     public class AndroidJavaObject
     {
-
         internal AndroidJavaObject()
         {
         }
@@ -302,7 +306,6 @@ namespace UnityEngine
         {
             return default(FieldType);
         }
-
     }
 
     public class AndroidJavaClass : AndroidJavaObject
@@ -331,7 +334,6 @@ namespace UnityEngine
 
     public static class ImageConversion
     {
-
         public static bool LoadImage(Texture2D tex, byte[] data)
         {
             return tex.LoadImage(data);

@@ -17,16 +17,6 @@ namespace UnityEngine
             Vertical = 1
         }
 
-        public enum Edge
-        {
-            Left = 0,
-            Right = 1,
-            Top = 2,
-            Bottom = 3
-        }
-
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
-
         internal void CopyRectFrom(RectTransform other)
         {
             anchorMinValue = other.anchorMinValue;
@@ -115,6 +105,9 @@ namespace UnityEngine
             get
             {
                 Vector2 ps = ParentSize;
+                // a canvas at the top of the hierarchy covers the screen, as the engine sizes it
+                if (!(parent is RectTransform) && gameObject != null && gameObject.GetComponent<Canvas>() != null)
+                    return new Rect(-pivotValue.x * ps.x, -pivotValue.y * ps.y, ps.x, ps.y);
                 Vector2 size = new Vector2(
                     ps.x * (anchorMaxValue.x - anchorMinValue.x) + sizeDeltaValue.x,
                     ps.y * (anchorMaxValue.y - anchorMinValue.y) + sizeDeltaValue.y);
@@ -163,6 +156,5 @@ namespace UnityEngine
             fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
-
     }
 }
