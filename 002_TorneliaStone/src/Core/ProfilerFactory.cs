@@ -22,11 +22,18 @@ namespace Tornelia.Stone
 
 		public static double SlowSampleMs = 50;
 
+		/// <summary>
+		/// While false, blocks are not timed at all.
+		/// </summary>
+		public static bool ProfilingEnabled = true;
+
+		private static readonly IDisposable Nothing = new NoSample();
+
 		private static readonly Dictionary<string, Totals> Samples = new Dictionary<string, Totals>();
 
 		public static IDisposable GetAndStartProfiler(string name, bool logSlow = false)
 		{
-			return new Sample(name, logSlow);
+			return ProfilingEnabled ? new Sample(name, logSlow) : Nothing;
 		}
 
 		public static Totals Get(string name)
@@ -69,6 +76,13 @@ namespace Tornelia.Stone
 
 			if (logSlow && ms > SlowSampleMs)
 				GLog.Warning("Slow block: " + name, ms.ToString("F1"), " ms");
+		}
+
+		private sealed class NoSample : IDisposable
+		{
+			public void Dispose()
+			{
+			}
 		}
 
 		private sealed class Sample : IDisposable

@@ -8,6 +8,10 @@ namespace Tornelia.Stone.Threading
         Pending,
         Processing,
         Success,
-        Error
+        Error,
+        /// <summary>
+        /// The game's name for Success.
+        /// </summary>
+        Completed = Success
     } ;
 }

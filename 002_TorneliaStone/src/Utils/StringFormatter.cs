@@ -23,10 +23,10 @@ namespace Tornelia.Stone.Utils
 		}
 
 		/// <summary>
-		/// The value with at most the given decimals, trailing zeros left out: 45.678 with 1 is
-		/// "45.7", 2.0 with 2 is "2".
+		/// The value with at most the given decimals (2 unless given), trailing zeros left out:
+		/// 45.678 with 1 is "45.7", 2.0 with 2 is "2".
 		/// </summary>
-		public static string Round(double value, int decimals)
+		public static string Round(double value, int decimals = 2)
 		{
 			var format = decimals > 0 ? "0." + new string('#', decimals) : "0";
 			return Math.Round(value, Math.Max(0, decimals), MidpointRounding.AwayFromZero).ToString(format, CultureInfo.InvariantCulture);
