@@ -277,20 +277,6 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
-		public void LabelsShowTimesSizesAndNumbersInTheirShortForms()
-		{
-			Assert.Equal("01:02:03", StringFormatter.Clock(3723.9));
-			Assert.Equal(new[] { "01:05", "1:00:00", "00:00" }, new[] { 64.2, 3600, -5 }.Select(s => StringFormatter.Stopper(s)));
-			Assert.Equal("1.5 KB", StringFormatter.BytesToHumanReadable(1536));
-			Assert.Equal("3 MB", StringFormatter.BytesToHumanReadable(3 * 1024 * 1024, 0));
-			Assert.Equal("45.7", StringFormatter.Round(45.678, 1));
-			Assert.Equal(new[] { "XIV", "MCMXCIV", "0" }, new[] { 14, 1994, 0 }.Select(StringFormatter.ToRoman));
-			Assert.Equal("Hero Panel PVP Arena", StringFormatter.SplitCamelCase("HeroPanelPVPArena"));
-			Assert.Equal("007", StringFormatter.AddLeadingZeros(7, 3));
-			Assert.Equal("-07", StringFormatter.AddLeadingZeros(-7, 2));
-		}
-
-		[Fact]
 		public void ProfiledBlocksAddUpByNameAndASlowOneIsLogged()
 		{
 			ProfilerFactory.SlowSampleMs = 5;

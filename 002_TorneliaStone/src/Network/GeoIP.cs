@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Tornelia.Stone.Utils;
 
 namespace Tornelia.Stone.Network
 {

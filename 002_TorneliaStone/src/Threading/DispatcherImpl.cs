@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Tornelia.Stone.Utils;
 
 namespace Tornelia.Stone.Threading
 {

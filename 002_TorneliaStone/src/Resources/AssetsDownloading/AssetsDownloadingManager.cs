@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Tornelia.Stone.Utils;
 using Tornelia.Stone.Resources.Internal;
 using Zenject;
 

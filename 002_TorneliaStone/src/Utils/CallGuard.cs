@@ -1,6 +1,6 @@
 using System;
 
-namespace Tornelia.Stone
+namespace Tornelia.Stone.Utils
 {
 	/// <summary>
 	/// Runs a callback so that an exception thrown inside it is logged instead of breaking the
