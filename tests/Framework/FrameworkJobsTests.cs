@@ -180,9 +180,13 @@ namespace GameTests.Framework
 
 				ResourceInfo first = null, second = null;
 				Action releaseFirst = null, releaseSecond = null;
+				float progress = -1;
+				resources.TotalProgressDelegate += p => progress = p;
 				resources.GetAssetBundle(11, (r, release) => { first = r; releaseFirst = release; });
 				resources.GetAssetBundle(11, (r, release) => { second = r; releaseSecond = release; });
+				resources.StartMeasureProgress();
 				Assert.True(FrameworkHost.PumpUntil(() => first != null && second != null, 1500, resources));
+				Assert.Equal(1f, progress);
 
 				Assert.Same(first, second);
 				Assert.Equal(1, server.Count("/lite/2/"));
