@@ -91,7 +91,11 @@ namespace GameTests.Framework
 			var monitors = MonitorsBehaviour.StartMonitors(StatsConfig(), () => "recent log lines");
 			FrameworkHost.PumpUntil(() => false, 3);
 
-			Thread.Sleep(5600);
+			// The main thread now runs no frame: after five seconds the detector saves a report.
+			var waited = System.Diagnostics.Stopwatch.StartNew();
+			while (FileStorage.Default.GetFilesForDirectory("anr").Length == 0 && waited.Elapsed.TotalSeconds < 15)
+				Thread.Sleep(100);
+			Assert.InRange(waited.Elapsed.TotalSeconds, 4.5, 15);
 			var stalled = FileStorage.Default.GetFilesForDirectory("anr");
 			Assert.Single(stalled);
 			Assert.Contains("recent log lines", FileStorage.Default.LoadText(stalled[0]));
