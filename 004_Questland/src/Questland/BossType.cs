@@ -1,0 +1,15 @@
+namespace Questland
+{
+	/// <summary>
+	/// Members are the values the server data and the screens name; Questland.ServerDictionary maps
+	/// the server strings to them.
+	/// </summary>
+	public enum BossType
+	{
+		Unknown,
+		Guild,
+		Mage,
+		Warrior,
+		BOSS_None
+	}
+}

@@ -1,0 +1,19 @@
+namespace Questland
+{
+	/// <summary>
+	/// Members are the values the server data and the screens name; Questland.ServerDictionary maps
+	/// the server strings to them.
+	/// </summary>
+	public enum EventBonusType
+	{
+		Unknown,
+		Defence,
+		Attack,
+		Health,
+		Magic,
+		Dodge,
+		Crit,
+		CritVal,
+		ActionPoint
+	}
+}

@@ -1,0 +1,13 @@
+namespace Questland
+{
+	/// <summary>
+	/// Members are the values the server data and the screens name; Questland.ServerDictionary maps
+	/// the server strings to them.
+	/// </summary>
+	public enum EventMode
+	{
+		Unknown,
+		EventLocation,
+		Bosses
+	}
+}

@@ -1,0 +1,17 @@
+namespace Questland
+{
+	/// <summary>
+	/// Members are the values the server data and the screens name; Questland.ServerDictionary maps
+	/// the server strings to them.
+	/// </summary>
+	public enum SpellTargetType
+	{
+		None,
+		Self,
+		Enemy,
+		AllEnemies,
+		FriendBoss,
+		FriendMinion,
+		FriendLowHP
+	}
+}

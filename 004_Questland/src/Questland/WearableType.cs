@@ -1,0 +1,14 @@
+namespace Questland
+{
+	/// <summary>
+	/// Members are the values the server data and the screens name; Questland.ServerDictionary maps
+	/// the server strings to them.
+	/// </summary>
+	public enum WearableType
+	{
+		AttackOrb,
+		DefenseOrb,
+		Head,
+		HealthOrb
+	}
+}
