@@ -1,4 +1,3 @@
-using Tornelia.Questland.Battle.BattleSimulator;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Utils;
 using System.Collections.Generic;
@@ -37,7 +36,7 @@ namespace Tornelia.Questland.Battle
 		/// </summary>
 		private static int _currentID = 0;
 
-		public Attack(AttackType attackType, AttackerInfo attacker, IEnumerable<DefenderInfo> defenders, int turn, int wave, int animAssetID)
+		public Attack(AttackType attackType, AttackerInfo attacker, IEnumerable<DefenderInfo> defenders, int turn, int wave, int animAssetID = 0)
 		{
 			Type = attackType;
 			// IDs start at 1 after a reset, because the counter is incremented before it is

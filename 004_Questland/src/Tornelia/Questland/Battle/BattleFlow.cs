@@ -1,4 +1,3 @@
-using Tornelia.Questland.Battle.BattleSimulator;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Utils;
 using Questland;
@@ -54,9 +53,9 @@ namespace Tornelia.Questland.Battle
 
 		internal BattleScenario Scenario { get; private set; }
 
-		private BattleSimulator.BattleSimulator GetSimulator1()
+		private BattleSimulator2.BattleSimulator GetSimulator1()
 		{
-			return this._battleSimulator as BattleSimulator.BattleSimulator;
+			return this._battleSimulator as BattleSimulator2.BattleSimulator;
 		}
 
 		public BattleSimulator2.BattleSimulator GetSimulator2()
@@ -99,7 +98,7 @@ namespace Tornelia.Questland.Battle
 			// running, or the wrong simulator cast will return null.
 			_battleSimulator = GameplaySettings.TestDots.Get()
 				? (object)new BattleSimulator2.BattleSimulator(JsonHelper.Deserialize<Dictionary<string, object>>(battleInfo.Config.RawData))
-				: Battle.BattleSimulator.BattleSimulator.parseBattle(JsonHelper.Deserialize<Dictionary<string, object>>(battleInfo.Config.RawData));
+				: new BattleSimulator2.BattleSimulator(JsonHelper.Deserialize<Dictionary<string, object>>(battleInfo.Config.RawData));
 
 			if (GameplaySettings.TestDots.Get())
 			{
@@ -107,10 +106,10 @@ namespace Tornelia.Questland.Battle
 			}
 			else if (!string.IsNullOrEmpty(battleInfo.Config.RawData) && battleInfo.Config.FirstTeam != 1)
 			{
-				bool complete = GetSimulator1().nextSimulationMove(true);
+				bool complete = GetSimulator1().ExecuteSingleMove();
 				if (!Scenario.BattleInfo.IsReplay)
 				{
-					Scenario.BattleInfo.AddAttacks(GetSimulator1().getBattleSimJson(complete));
+					Scenario.BattleInfo.AddAttacks(GetSimulator1().GetBattleSimJson(complete));
 				}
 			}
 		}
@@ -164,7 +163,8 @@ namespace Tornelia.Questland.Battle
 				}
 				else
 				{
-					simulationInfo = BattleSimulator.BattleSimulator.actionExecuteMove(GetSimulator1(), -1, -1);
+					bool complete = GetSimulator1().ExecuteSingleMove(GenerateMove(0, -1, -1));
+					simulationInfo = GetSimulator1().GetBattleSimJson(complete);
 				}
 				Scenario.BattleInfo.AddAttacks(simulationInfo);
 			}
@@ -283,7 +283,8 @@ namespace Tornelia.Questland.Battle
 					}
 					else
 					{
-						simulationInfo = BattleSimulator.BattleSimulator.actionExecuteMove(GetSimulator1(), 100, attack.GetSelectedBonusNumber());
+						bool complete = GetSimulator1().ExecuteSingleMove(string.Format("{0}-{1}-{2}", 0xFFFF0000u, attack.GetSelectedBonusNumber(), 0));
+						simulationInfo = GetSimulator1().GetBattleSimJson(complete);
 					}
 					if (!string.IsNullOrEmpty(simulationInfo))
 					{
@@ -377,7 +378,8 @@ namespace Tornelia.Questland.Battle
 				}
 				else
 				{
-					simulationInfo = BattleSimulator.BattleSimulator.actionExecuteMove(GetSimulator1(), attackID, targetIndex);
+					bool complete = GetSimulator1().ExecuteSingleMove(GenerateMove(dots, targetIndex, attackID));
+					simulationInfo = GetSimulator1().GetBattleSimJson(complete);
 				}
 				Scenario.BattleInfo.AddAttacks(simulationInfo);
 				Scenario.PerformAttack();
