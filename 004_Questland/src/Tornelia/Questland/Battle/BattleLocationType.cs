@@ -1,4 +1,4 @@
-namespace Questland
+namespace Tornelia.Questland.Battle
 {
 	/// <summary>
 	/// Members are the values the server data and the screens name; Questland.ServerDictionary maps
