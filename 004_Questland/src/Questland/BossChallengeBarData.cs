@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using Tornelia.Questland.Battle;
+
+namespace Questland
+{
+	/// <summary>
+	/// The server data of its parser, as its parser fills it from a reply.
+	/// </summary>
+	[Serializable]
+	public class BossChallengeBarData
+	{
+		public int BossLevel;
+		public int BossName;
+		public int HeroId;
+		public int HeroLevel;
+		public int HeroNick;
+		public int Timestamp;
+	}
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using Tornelia.Questland.Battle;
+
+namespace Questland
+{
+	/// <summary>
+	/// The server data of its parser, as its parser fills it from a reply.
+	/// </summary>
+	[Serializable]
+	public class BossChallengeBossInfoData
+	{
+		public int AvatarGraphicId;
+		public int BigGraphicId;
+		public int BigGraphicScaleBattle;
+		public int BigGraphicScalePanel;
+		public int Id;
+		public int InflictedDamage;
+		public int InflictedDamageMax;
+		public List<object> LootRewards = new List<object>();
+		public int LootTurns;
+		public int MaintenanceEndIn;
+		public int MaintenanceStartIn;
+		public int Name;
+		public int PrevBoss;
+		public int RankingPosition;
+		public int RewardsUpdateTimestamp;
+		public int SmallGraphicId;
+		public int UpdateTimestamp;
+	}
+}

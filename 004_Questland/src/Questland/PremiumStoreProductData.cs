@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using Tornelia.Questland.Battle;
+
+namespace Questland
+{
+	/// <summary>
+	/// The server data of PremiumStoreProduct, as its parser fills it from a reply.
+	/// </summary>
+	[Serializable]
+	public class PremiumStoreProductData
+	{
+		[Serializable]
+		public class FlashSaleData
+		{
+			public int IconID;
+		}
+
+		[Serializable]
+		public class MainRewardData
+		{
+			public int Index;
+			public Store.RewardType RewardType;
+		}
+
+		public List<object> BoldRewards = new List<object>();
+		public string Discount;
+		public int DurationSec;
+		public int EnergyAmount;
+		public int GoldAmount;
+		public int Group;
+		public int ID;
+		public int Image1;
+		public bool IsAvailable;
+		public List<object> Items = new List<object>();
+		public MainRewardData MainReward = new MainRewardData();
+		public string Name;
+		public string Name1;
+		public string Name2;
+		public bool NewItems;
+		public int PremiumAmount;
+		public int Priority;
+		public string ProductID;
+		public bool Rotator;
+		public bool SaleData;
+		public Store.SaleType SaleType;
+		public int ShowOnList;
+		public int SubID;
+		public Store.ProductType Type;
+		public int UpdateTimestamp;
+	}
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using Tornelia.Questland.Battle;
+
+namespace Questland
+{
+	/// <summary>
+	/// The server data of SubChallengeCraft, as its parser fills it from a reply.
+	/// </summary>
+	[Serializable]
+	public class SubChallengeCraftData
+	{
+		public int ChallengeParentID;
+		public string Description;
+		public int EndTimestamp;
+		public int GraphicID;
+		public bool HasCustomBackground;
+		public int ID;
+		public bool IsExchangeable;
+		public bool IsMultiSelectAvailable;
+		public int Limit;
+		public string Name;
+		public List<object> Requirements = new List<object>();
+		public int Reward;
+		public bool ShowRewardIcon;
+		public List<object> SlotRequirements = new List<object>();
+		public int SortPriority;
+		public int StartTimestamp;
+		public List<object> SubChallenges = new List<object>();
+		public int TabID;
+		public bool Unlimited;
+	}
+}

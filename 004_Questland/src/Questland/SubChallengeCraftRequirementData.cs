@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+using Tornelia.Questland.Battle;
+
+namespace Questland
+{
+	/// <summary>
+	/// The server data of SubChallengeCraftRequirement, as its parser fills it from a reply.
+	/// </summary>
+	[Serializable]
+	public class SubChallengeCraftRequirementData
+	{
+		public int IsActiveSelf;
+		public int MaximumLimit;
+		public int MinimumLimit;
+		public GearItem.EquipSlot RequiredEquipSlot;
+		public GearItem.StatType RequiredOrbStatType;
+		public GearItem.ItemQuality RequiredQuality;
+		public ChallengeCraftRequirementType RequirementType;
+		public bool SetId;
+	}
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using Tornelia.Questland.Battle;
+
+namespace Questland
+{
+	/// <summary>
+	/// The server data of SubEvent, as its parser fills it from a reply.
+	/// </summary>
+	[Serializable]
+	public class SubEventData
+	{
+		public List<object> BattleCampaignLoot = new List<object>();
+		public int ChallengeCraftTabId;
+		public int Chest;
+		public List<object> CustomTexts = new List<object>();
+		public int EndTimestamp;
+		public List<object> EventTabs = new List<object>();
+		public List<object> FeaturedItemTemplateIds = new List<object>();
+		public SubeventFlowType FlowType;
+		public int GraphicsID;
+		public int Id;
+		public bool IsUsingNewEvents;
+		public List<int> Milestones = new List<int>();
+		public int ModifierValue;
+		public string Name;
+		public List<object> NewMilestones = new List<object>();
+		public int PopupGraphicID;
+		public int Priority;
+		public List<object> RankingRewards = new List<object>();
+		public int Rewards;
+		public int Spin;
+		public int StartTimeStamp;
+		public List<object> SubEvents = new List<object>();
+		public int TabId;
+		public int TalentsLoot;
+		public List<object> TradeRecipes = new List<object>();
+		public SubeventType Type;
+	}
+}
