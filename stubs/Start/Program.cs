@@ -1,0 +1,79 @@
+// Stands in for the engine's part at launch: it builds the boot scene's objects (a GameMasterBehaviour
+// and a SceneSwitcher), starts the stand-in game server on 127.0.0.1, points the game's server
+// setting at it and runs the engine's frame loop for the given number of frames. The engine's log and
+// the game's own log go to the console.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using GameServerStandIn;
+using Questland;
+using UnityEngine;
+
+namespace GameStart
+{
+    public static class Program
+    {
+        /// <summary>
+        /// Arguments: [frames] [data folder]. Frames default to 600; the data folder defaults to
+        /// the server's data files copied next to the program.
+        /// </summary>
+        public static int Main(string[] args)
+        {
+            var frames = args.Length > 0 ? int.Parse(args[0], CultureInfo.InvariantCulture) : 600;
+            var dataFolder = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "data");
+
+            using (var server = new LocalGameServer(dataFolder))
+            {
+                server.Start();
+
+                // The boot scene: the engine creates its objects and calls Awake on each as it is made.
+                var gameMaster = new GameObject("GameMasterBehaviour");
+                gameMaster.AddComponent<GameMasterBehaviour>();
+
+                PointGameAtServer(server.Address);
+
+                var switcher = new GameObject("SceneSwitcher");
+                switcher.AddComponent<SceneSwitcher>();
+
+                EngineLoop.Run(frames);
+
+                PrintWorld();
+                EngineLoop.Quit();
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The game's own server setting: the worker list the server may send ("workers_ips"), used
+        /// by address, and the content host list; both hold only the stand-in's address.
+        /// </summary>
+        public static void PointGameAtServer(string address)
+        {
+            NetworkSettings.ForceWorkerIP();
+            NetworkSettings.UpdateWorkersIPs(new List<string> { address });
+            NetworkSettings.ClearCdnDomains();
+            NetworkSettings.ClearCdnIPs();
+            NetworkSettings.AddCdnIP(address);
+            Debug.Log("game server setting: " + NetworkSettings.GetWorkerURL());
+        }
+
+        private static void PrintWorld()
+        {
+            Debug.Log("screen: " + GameMaster.Switcher.CurrentScreen);
+            var hero = GameMaster.World != null ? GameMaster.Hero : null;
+            if (hero == null)
+            {
+                Debug.Log("no hero in the world");
+                return;
+            }
+            Debug.Log(string.Format(CultureInfo.InvariantCulture, "hero: {0}, level {1}", hero.Stats.Name, hero.Stats.Level));
+            foreach (var item in GameMaster.World.Items.Data.Container)
+            {
+                var gearItem = GameMaster.World.Items.GetItem(item.Id);
+                Debug.Log(string.Format(CultureInfo.InvariantCulture, "item {0}: {1}, level {2}", item.Id,
+                    gearItem != null ? gearItem.Name : item.TemplateID.ToString(CultureInfo.InvariantCulture), item.Level));
+            }
+        }
+    }
+}
