@@ -1,6 +1,6 @@
 // Stand-in for the engine's coroutine types (UnityEngine.YieldInstruction, Coroutine,
-// WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil,
-// WaitWhile, CustomYieldInstruction, AsyncOperation) and the scheduler that steps them.
+// WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame, CustomYieldInstruction, AsyncOperation) and the
+// scheduler that steps them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,7 +16,6 @@ namespace UnityEngine
         internal MonoBehaviour owner;
         internal IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal string methodName;
         internal bool done;
         internal object waitingOn;
         internal float waitUntilTime;
@@ -39,10 +38,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
     {
     }
 
@@ -93,36 +88,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return predicate(); }
-        }
-    }
-
     // An operation that finishes later (loading, requests); coroutines wait on it.
     public class AsyncOperation : YieldInstruction
     {
@@ -137,20 +102,6 @@ namespace UnityEngine
         public virtual float progress
         {
             get { return isDone ? 1f : 0f; }
-        }
-
-        public int priority { get; set; }
-
-        public bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (doneFlag) value(this);
-                else completedHandlers += value;
-            }
-            remove { completedHandlers -= value; }
         }
 
         // Marks the operation done and raises `completed`.
@@ -195,23 +146,10 @@ namespace UnityEngine
             if (c.owner != null) c.owner.coroutines.Remove(c);
         }
 
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            if (routine == null) return;
-            foreach (Coroutine c in owner.coroutines.ToArray())
-                if (c.routine == routine) Finish(c);
-        }
-
         internal static void Stop(MonoBehaviour owner, Coroutine routine)
         {
             if (routine == null || routine.owner != owner) return;
             Finish(routine);
-        }
-
-        internal static void StopByName(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine c in owner.coroutines.ToArray())
-                if (c.methodName == methodName) Finish(c);
         }
 
         internal static void StopAll(MonoBehaviour owner)
@@ -258,7 +196,7 @@ namespace UnityEngine
                 }
                 if (y is Coroutine)
                 {
-                    if (((Coroutine)y).done) { c.waitingOn = null; return; }
+                    if (((Coroutine)y).done) continue;
                     c.waitingOn = y;
                     return;
                 }
@@ -277,7 +215,11 @@ namespace UnityEngine
                 c.waitingOn = y;
                 return;
             }
-            if (!c.done) Finish(c);
+            if (c.done) return;
+            Finish(c);
+            // the coroutines waiting for this one go on in the same frame
+            foreach (Coroutine waiter in running.ToArray())
+                if (!waiter.done && waiter.waitingOn == c) Step(waiter);
         }
 
         static bool Ready(Coroutine c, bool endOfFrame)
