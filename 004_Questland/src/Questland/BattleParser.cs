@@ -208,6 +208,8 @@ namespace Questland {
 			TryParseType(TAG_ID, data, ref result.ID);
 			TryParseType(TAG_HP_MAX, data, ref result.HPMax);
 			TryParseType(TAG_HP_INITIAL, data, ref result.HPInitial);
+			TryParseType(TAG_SHIELD, data, ref result.Shield);
+			TryParseType(TAG_SHIELD_MAX, data, ref result.ShieldMax);
 			TryParseType(TAG_POSITION, data, ref result.Position);
 			TryParseType(TAG_BATTLE_LINE, data, ref result.BattleLine);
 			TryParseType(TAG_WAIT, data, ref result.Wait);
@@ -485,6 +487,8 @@ namespace Questland {
 
 		private const string TAG_HP_MAX = "hp";
 		private const string TAG_HP_INITIAL = "hp0";
+		private const string TAG_SHIELD = "shield";
+		private const string TAG_SHIELD_MAX = "shield0";
 		private const string TAG_POSITION = "pos";
 		private const string TAG_BATTLE_LINE = "back";
 		private const string TAG_WARRIOR_LVL = "lvl";

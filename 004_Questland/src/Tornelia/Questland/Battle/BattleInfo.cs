@@ -5,6 +5,7 @@ using Tornelia.Questland.MVC;
 using Tornelia.Stone;
 using Tornelia.Stone.Utils;
 using Questland;
+using Reward = Tornelia.Questland.Items.Reward;
 
 namespace Tornelia.Questland.Battle
 {

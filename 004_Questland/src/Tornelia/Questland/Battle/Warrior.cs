@@ -26,6 +26,8 @@ namespace Tornelia.Questland.Battle
             public string Name;
             public long HPMax;
             public long HPInitial;
+            public long Shield;
+            public long ShieldMax;
             public int Position;
             public int BattleLine;
             public int Wait;
@@ -79,6 +81,8 @@ namespace Tornelia.Questland.Battle
 
         public Stats InitialStats { get; private set; }
         public long HPCurrent { get; private set; }
+        public long Shield { get; private set; }
+        public long ShieldMax { get; private set; }
         public int WaitTimeLeft { get; private set; }
         public int WaitTimeLeft2 { get; private set; }
         public int ActionPoints { get; private set; }
@@ -104,6 +108,8 @@ namespace Tornelia.Questland.Battle
         public void Reset()
         {
             HPCurrent = InitialStats.HPInitial;
+            Shield = InitialStats.Shield;
+            ShieldMax = InitialStats.ShieldMax;
             Lives = InitialStats.Lives;
             WaitTimeLeft = InitialStats.WaitInitial;
             ActionPoints = InitialStats.ActionPoints;
@@ -631,6 +637,8 @@ namespace Tornelia.Questland.Battle
             WaitTimeLeft = updatedStats.Wait;
             WaitTimeLeft2 = updatedStats.Wait2;
             HPCurrent = updatedStats.HPMax;
+            Shield = updatedStats.Shield;
+            ShieldMax = updatedStats.ShieldMax;
             ActionPoints = updatedStats.ActionPoints;
             BonusPoints = updatedStats.BonusPoints;
             PassivesActive = new IPassiveEffectModel[updatedStats.PassivesActive.Count];

@@ -12,6 +12,8 @@ namespace Tornelia.Questland.MVC
 	{
 		Warrior.Stats InitialStats { get; }
 		long HPCurrent { get; }
+		long Shield { get; }
+		long ShieldMax { get; }
 		int WaitTimeLeft { get; }
 		int WaitTimeLeft2 { get; }
 		int ActionPoints { get; }
