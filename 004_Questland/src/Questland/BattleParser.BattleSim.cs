@@ -6,6 +6,7 @@ using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Utils;
+using Battle = Tornelia.Questland.Battle;
 
 namespace Questland
 {

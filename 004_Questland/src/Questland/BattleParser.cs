@@ -4,8 +4,8 @@ using System.Linq;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Utils;
 using Tornelia.Questland.MVC;
-using Tornelia.Questland.Battle2;
-using HeroCharacteristics;
+using BattleSimulator = Tornelia.Questland.Battle2.BattleSimulator;
+using static Questland.HeroCharacteristics;
 using Battle = Tornelia.Questland.Battle;
 using Items = Tornelia.Questland.Items;
 
