@@ -20,7 +20,10 @@ namespace GameTests.Battle
 		public readonly BattleFlow Flow;
 		public readonly BattleViews Views = new BattleViews();
 		public readonly List<BattleResultType> Finished = new List<BattleResultType>();
-		public int WavesDefeated;
+		/// <summary>
+		/// The wave the flow reached at each defeated wave.
+		/// </summary>
+		public readonly List<int> WavesReached = new List<int>();
 		public int Decisions;
 		/// <summary>
 		/// The player's move in a decision turn; the AI plays it when this is null.
@@ -46,14 +49,16 @@ namespace GameTests.Battle
 
 			Flow = new BattleFlow(Info);
 			Flow.OnBattleFinished += result => Finished.Add(result);
-			Flow.OnDefendersWaveDefeated += () => { WavesDefeated++; Flow.ShowWavePassives(); };
+			Flow.OnDefendersWaveDefeated += () => { WavesReached.Add(Flow.CurrentWave); Flow.ShowWavePassives(); };
 			Flow.OnPlayerDecision += () =>
 			{
 				Decisions++;
 				if (Decide != null) Decide(Flow);
 				else Flow.PlayerTurnAI();
 			};
-			Views.Connect(Flow);
+			// A replay is joined as the battle log joins it: attack and passive views only.
+			if (replayOf != null) Views.ConnectLog(Flow);
+			else Views.Connect(Flow);
 		}
 
 		public BattleResultType Play()
@@ -61,6 +66,43 @@ namespace GameTests.Battle
 			Flow.Initialize();
 			Flow.StartBattle();
 			return Finished.Count > 0 ? Finished[0] : BattleResultType.UnknownYet;
+		}
+
+		/// <summary>
+		/// The player's first decision merges one dot of the hero's fixed board ("3111111|2222222")
+		/// on the given target; the AI plays the later turns.
+		/// </summary>
+		public BattleRun WithFirstDecision(int spellID, int dots, int targetID)
+		{
+			bool decided = false;
+			Decide = flow =>
+			{
+				// As on the battle screen, queued attacks play first; the player decides once
+				// nothing is queued.
+				if (flow.HasAttacks || decided)
+				{
+					flow.PlayerTurnAI();
+					return;
+				}
+				decided = true;
+				flow.PlayerTurnManual(spellID, Warrior(targetID), dots);
+			};
+			return this;
+		}
+
+		/// <summary>
+		/// Row 0, column 0: a colour 3 dot, the stun spell 301.
+		/// </summary>
+		public const int StunDot = 1 << 14;
+
+		/// <summary>
+		/// Row 0, column 1: a colour 1 dot, the melee spell 101.
+		/// </summary>
+		public const int MeleeDot = 1 << 13;
+
+		public BattleRun WithStunDecision(int targetID)
+		{
+			return WithFirstDecision(301, StunDot, targetID);
 		}
 
 		public IWarriorModel Warrior(int id)

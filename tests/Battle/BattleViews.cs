@@ -14,6 +14,10 @@ namespace GameTests.Battle
 		public readonly List<IAttackModel> AttacksHit = new List<IAttackModel>();
 		public readonly List<IAttackModel> Spells = new List<IAttackModel>();
 		public readonly List<string> Passives = new List<string>();
+		/// <summary>
+		/// How many passives the warrior held when a passive was shown.
+		/// </summary>
+		public readonly List<int> PassivesHeld = new List<int>();
 		public readonly List<string> Defenses = new List<string>();
 		public readonly List<Controller> Controllers = new List<Controller>();
 
@@ -32,6 +36,12 @@ namespace GameTests.Battle
 				Controllers.Add(new WarriorListenerController(warrior, view));
 				Controllers.Add(new WarriorActionController(warrior, view));
 			}
+		}
+
+		public void ConnectLog(BattleFlow flow)
+		{
+			Controllers.Add(new AttackListenerController(flow, this));
+			Controllers.Add(new PassiveNotificationController(flow, this));
 		}
 
 		public void Clear()
@@ -58,12 +68,14 @@ namespace GameTests.Battle
 		public void HandlePassiveActivated(object sender, PassiveEventArgs args)
 		{
 			Passives.Add("+" + args.Warrior.InitialStats.ID + ":" + args.Passive.Stats.Buff);
+			PassivesHeld.Add(args.Warrior.PassivesActive.Length);
 			OnEffectFinished(this, args);
 		}
 
 		public void HandlePassiveDeactivated(object sender, PassiveEventArgs args)
 		{
 			Passives.Add("-" + args.Warrior.InitialStats.ID + ":" + args.Passive.Stats.Buff);
+			PassivesHeld.Add(args.Warrior.PassivesActive.Length);
 			OnEffectFinished(this, args);
 		}
 
