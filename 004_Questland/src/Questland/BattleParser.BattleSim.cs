@@ -5,6 +5,7 @@ using Tornelia.Questland;
 using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Network;
+using Tornelia.Stone;
 using Tornelia.Stone.Utils;
 using Battle = Tornelia.Questland.Battle;
 

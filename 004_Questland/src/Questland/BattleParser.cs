@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Utils;
+using Tornelia.Stone;
 using Tornelia.Questland.MVC;
 using BattleSimulator = Tornelia.Questland.Battle2.BattleSimulator;
 using static Questland.HeroCharacteristics;
@@ -88,7 +89,7 @@ namespace Questland {
 				battleConfig.Replay.StageNumber = battleConfig.StageNumber;
 			}
 
-			List<Items.Reward> rewards = ParseRewards(ConvertToDict(TAG_REWARDS, data));
+			List<Tornelia.Questland.Items.Reward> rewards = ParseRewards(ConvertToDict(TAG_REWARDS, data));
 			battleConfig.Rewards = rewards.ToArray();
 
 			var battleInfo = new Battle.BattleInfo(battleConfig);
@@ -122,19 +123,19 @@ namespace Questland {
 		/// Gold and experience entries are always added once a rewards block exists, even with an
 		/// amount of 0. A missing block gives an empty list.
 		/// </summary>
-		private List<Items.Reward> ParseRewards(Dictionary<string, object> rewardsData) {
-			var rewards = new List<Items.Reward>();
+		private List<Tornelia.Questland.Items.Reward> ParseRewards(Dictionary<string, object> rewardsData) {
+			var rewards = new List<Tornelia.Questland.Items.Reward>();
 			if(rewardsData == null) {
 				return rewards;
 			}
 
 			int gold = 0;
 			TryParseType(TAG_GOLD, rewardsData, ref gold);
-			rewards.Add(new Items.Reward { TemplateID = (int)TemplateID.ResourceGold, Amount = gold });
+			rewards.Add(new Tornelia.Questland.Items.Reward { TemplateID = (int)TemplateID.ResourceGold, Amount = gold });
 
 			int exp = 0;
 			TryParseType(TAG_EXP, rewardsData, ref exp);
-			rewards.Add(new Items.Reward { TemplateID = (int)TemplateID.ResourceExp, Amount = exp });
+			rewards.Add(new Tornelia.Questland.Items.Reward { TemplateID = (int)TemplateID.ResourceExp, Amount = exp });
 
 			var itemsData = ConvertToList(TAG_ITEMS, rewardsData);
 			if(itemsData == null) {
@@ -153,7 +154,7 @@ namespace Questland {
 				if(item == null || item.TemplateID == 0) {
 					continue;
 				}
-				rewards.Add(new Items.Reward { TemplateID = (int)item.TemplateID, Amount = item.Amount });
+				rewards.Add(new Tornelia.Questland.Items.Reward { TemplateID = (int)item.TemplateID, Amount = item.Amount });
 			}
 			return rewards;
 		}

@@ -1,5 +1,3 @@
-using Tornelia.Questland.Items;
-
 namespace Questland
 {
 	/// <summary>
@@ -8,8 +6,8 @@ namespace Questland
 	/// </summary>
 	public enum TemplateID
 	{
-		ResourceGold = Reward.GOLD_ID,
-		ResourcePremium = Reward.PREMIUM_ID,
-		ResourceExp = Reward.EXP_ID
+		ResourceGold = Tornelia.Questland.Items.Reward.GOLD_ID,
+		ResourcePremium = Tornelia.Questland.Items.Reward.PREMIUM_ID,
+		ResourceExp = Tornelia.Questland.Items.Reward.EXP_ID
 	}
 }

@@ -1,5 +1,6 @@
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Utils;
+using Tornelia.Stone;
 using Questland;
 using System;
 using System.Collections.Generic;

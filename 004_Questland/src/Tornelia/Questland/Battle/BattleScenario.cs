@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Tornelia.Questland.MVC;
 using Questland;
+using Tornelia.Stone;
 
 namespace Tornelia.Questland.Battle
 {

@@ -1,4 +1,5 @@
 using Tornelia.Questland.MVC;
+using Tornelia.Stone;
 
 namespace Tornelia.Questland.Battle
 {

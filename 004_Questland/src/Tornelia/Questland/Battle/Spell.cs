@@ -3,6 +3,7 @@ using System;
 using Tornelia.Questland.MVC;
 
 using Questland;
+using Tornelia.Stone;
 
 namespace Tornelia.Questland.Battle
 {

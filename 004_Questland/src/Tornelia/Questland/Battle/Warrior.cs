@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Tornelia.Questland.MVC;
 
 using Questland;
+using Tornelia.Stone;
 
 namespace Tornelia.Questland.Battle
 {
