@@ -8,6 +8,7 @@ using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Utils;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Tornelia.Stone;
 
 #endregion
 

@@ -4,6 +4,7 @@ using DataEntity;
 using Tornelia.Questland.Battle;
 using Tornelia.Stone.Utils;
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DataEntity;
 using Tornelia.Stone.MVC;
+using Tornelia.Stone;
 
 namespace Questland {
     /// <summary>

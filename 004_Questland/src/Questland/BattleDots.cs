@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tornelia.Stone.Extensions;
+using Tornelia.Stone;
 
 namespace Questland {
 

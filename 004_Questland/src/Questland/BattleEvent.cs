@@ -4,6 +4,7 @@ using System.Linq;
 using Tornelia.Stone.Utils;
 using DataEntity;
 using Zenject;
+using Tornelia.Stone;
 
 namespace Questland
 {

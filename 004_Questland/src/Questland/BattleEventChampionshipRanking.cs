@@ -1,6 +1,7 @@
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {

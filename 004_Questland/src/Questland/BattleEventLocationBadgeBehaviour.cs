@@ -1,6 +1,7 @@
 using Tornelia.Stone.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
+using Tornelia.Stone;
 
 namespace Questland
 {

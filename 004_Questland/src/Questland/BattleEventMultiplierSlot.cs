@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using DataEntity;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Utils;
+using Tornelia.Stone;
 
 namespace Questland
 {

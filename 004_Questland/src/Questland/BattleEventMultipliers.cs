@@ -4,6 +4,7 @@ using Tornelia.Stone.Invoke;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Resources;
 using Tornelia.Stone.Utils;
+using Tornelia.Stone;
 
 namespace Questland
 {

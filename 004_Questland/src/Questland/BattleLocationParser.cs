@@ -1,4 +1,3 @@
-using Questland.Battle;
 using Tornelia.Questland.Battle;
 using Tornelia.Stone.Utils;
 using System;

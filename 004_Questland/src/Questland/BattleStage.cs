@@ -3,6 +3,7 @@ using System.Linq;
 using Tornelia.Stone.Network;
 using UnityEngine;
 using Zenject;
+using Tornelia.Stone;
 
 namespace Questland
 {

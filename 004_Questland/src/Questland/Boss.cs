@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Tornelia.Stone;
 using Tornelia.Stone.Utils;
-using Questland.Battle;
+using Tornelia.Questland.Battle;
 using UnityEngine;
 using Converter = Tornelia.Stone.Utils.Converter;
 using DataEntity = Tornelia.Stone.DataEntity;

@@ -1,7 +1,8 @@
-using Questland.Battle;
+using Tornelia.Questland.Battle;
 using System.Collections.Generic;
 using Tornelia.Stone.Utils;
 using Zenject;
+using Tornelia.Stone;
 
 // ReSharper disable All
 

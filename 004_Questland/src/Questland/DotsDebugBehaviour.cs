@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Tornelia.Questland;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.Battle.Warrior;
 using Tornelia.Questland.MVC;
 using UnityEngine;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Tornelia.Stone.Utils.Extensions;
 using Tornelia.Stone.Utils;
-using Questland.Battle;
+using Tornelia.Questland.Battle;
 using Zenject;
 using Random = UnityEngine.Random;
 

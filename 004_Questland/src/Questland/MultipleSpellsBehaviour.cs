@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.MVC;
 
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {

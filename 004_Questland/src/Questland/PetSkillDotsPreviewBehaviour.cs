@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Tornelia.Stone.Extensions;
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {

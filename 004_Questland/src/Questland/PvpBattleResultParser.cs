@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Network.Callbacks;
 using Tornelia.Stone.Utils;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -6,6 +6,7 @@ using Tornelia.Questland.MVC;
 using Tornelia.Stone.Extensions;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using Tornelia.Stone;
 
 namespace Questland
 {

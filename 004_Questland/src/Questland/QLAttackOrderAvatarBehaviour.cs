@@ -3,6 +3,7 @@ using Tornelia.Questland.MVC;
 using Tornelia.Stone.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -1,3 +1,4 @@
+using Tornelia.Stone;
 namespace Questland
 {
     using Assets.Scripts.Game.QuestlandMainGame.QL_Console.Scripts.Utils;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System;
 using Tornelia.Questland;
 using Questland;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -3,7 +3,7 @@ using System;
 using Questland;
 using Tornelia.Questland;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Extensions;
 using System;

@@ -5,6 +5,7 @@ using Tornelia.Stone.Network;
 using Questland.Audio;
 using Questland.Network.RequestRoutines;
 using Questland.Network.ResponseStructures;
+using Tornelia.Stone;
 
 namespace Questland
 {

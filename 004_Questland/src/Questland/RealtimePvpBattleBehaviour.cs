@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Tornelia.Questland.Battle;
 using Tornelia.Stone.Extensions;
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {
