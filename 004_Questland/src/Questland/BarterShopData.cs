@@ -19,6 +19,7 @@ namespace Questland
 
 			}
 
+
 			public int BuyLimit;
 			public int BuyLimitDaily;
 			public int CurrencyTemplateID;
@@ -31,6 +32,7 @@ namespace Questland
 			public int Tab;
 			public List<Threshold> Thresholds = new List<Threshold>();
 		}
+
 
 		public int BuyLimit;
 		public int BuyLimitDaily;

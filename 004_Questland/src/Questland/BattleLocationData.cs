@@ -17,6 +17,7 @@ namespace Questland
 			public int Premium;
 		}
 
+
 		public int EndDialogId;
 		public int GraphicsID;
 		public int Id;

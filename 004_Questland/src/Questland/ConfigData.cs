@@ -154,6 +154,7 @@ namespace Questland
 			public int WatchAdsSpinLimit;
 		}
 
+
 		public AssetsData Assets = new AssetsData();
 		public BoostData Boost = new BoostData();
 		public List<Collection> Collections = new List<Collection>();

@@ -12,25 +12,14 @@ namespace Questland
 	{
 		public int Amount;
 		public int BoostLevel;
-		public List<object> Components = new List<object>();
-		public int ConfirmationType;
-		public bool ConfirmationWasDisplayed;
 		public int EnhanceLevel;
 		public bool GearOnly;
-		public uint ID;
 		public bool IsEmpty;
-		public bool IsEvent;
 		public GearItem.ItemQuality ItemQuality;
-		public int MergeDone;
-		public int MergeLimit;
-		public string Name;
 		public bool OrbOnly;
 		public bool PartOnly;
-		public int PriceGold;
-		public int PricePremium;
 		public GearItem.EquipSlot RequairedSlot;
 		public GearItem.StatType RequiredOrbStat;
-		public List<object> Results = new List<object>();
 		public int TemplateID;
 		public int UpgradeLevel;
 		public uint WearableSetID;

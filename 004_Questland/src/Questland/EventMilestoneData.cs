@@ -10,22 +10,7 @@ namespace Questland
 	[Serializable]
 	public class EventMilestoneData
 	{
-		public List<object> BattleCampaignLoot = new List<object>();
-		public int Chest;
-		public List<object> CustomTexts = new List<object>();
-		public List<object> FeaturedItemTemplateIds = new List<object>();
-		public SubeventFlowType FlowType;
-		public int GraphicsID;
-		public List<int> Milestones = new List<int>();
-		public int ModifierValue;
-		public List<object> NewMilestones = new List<object>();
-		public int Priority;
-		public List<object> RankingRewards = new List<object>();
 		public int RequiredValue;
 		public int Reward;
-		public int Rewards;
-		public int Spin;
-		public int TabId;
-		public SubeventType Type;
 	}
 }

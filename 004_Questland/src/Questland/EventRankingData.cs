@@ -16,6 +16,7 @@ namespace Questland
 
 		}
 
+
 		public string GuildShortcut;
 		public uint HeroId;
 		public int HeroLevel;

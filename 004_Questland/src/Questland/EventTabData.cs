@@ -10,18 +10,11 @@ namespace Questland
 	[Serializable]
 	public class EventTabData
 	{
-		public int EndTimestamp;
-		public List<object> EventTabs = new List<object>();
 		public List<object> EventTitle = new List<object>();
 		public int ExpirationTimestamp;
 		public int GraphicID;
 		public int Id;
-		public bool IsUsingNewEvents;
-		public string Name;
-		public int PopupGraphicID;
 		public int Priority;
-		public int StartTimeStamp;
 		public int StartTimestamp;
-		public List<object> SubEvents = new List<object>();
 	}
 }

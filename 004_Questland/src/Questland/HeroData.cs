@@ -35,6 +35,7 @@ namespace Questland
 			public int Value;
 		}
 
+
 		public int Armor;
 		public float AttackStat;
 		public int AutoBattleUsedCount;

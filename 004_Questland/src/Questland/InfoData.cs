@@ -10,18 +10,11 @@ namespace Questland
 	[Serializable]
 	public class InfoData
 	{
-		public int EndTimestamp;
-		public List<object> EventTabs = new List<object>();
 		public int GraphicsID;
 		public int ID;
-		public int Id;
 		public bool IsEventPopup;
-		public bool IsUsingNewEvents;
-		public string Name;
 		public NPCType NpcToSet;
 		public int PopupGraphicID;
-		public int StartTimeStamp;
-		public List<object> SubEvents = new List<object>();
 		public string Text;
 		public double TimestampToShowIn;
 		public string Title;

@@ -1,129 +1,96 @@
 using System;
 using System.Collections.Generic;
-using Tornelia.Questland.Battle;
+using UnityEngine;
 
 namespace Questland
 {
 	/// <summary>
-	/// The server data of ItemTemplate, as its parser fills it from a reply.
+	/// The server data of an item template (static data "item_templates"), as ItemTemplateParser
+	/// fills it; ItemTemplate shows it to the game through IItemTemplate.
 	/// </summary>
 	[Serializable]
 	public class ItemTemplateData
 	{
-		[Serializable]
-		public class BannerInfo
-		{
-			public List<object> AvatarIDs = new List<object>();
-			public int Color;
-			public int IsAvailable;
-			public int Order;
-			public GearItem.BannerPart Part;
-		}
-
+		/// <summary>A bonus the item gives while the other required items are worn with it.</summary>
 		[Serializable]
 		public class CombinedEffectData
 		{
+			public string Name;
 			public GearItem.StatType EffectType;
-			public List<GearItem> RequiredItems = new List<GearItem>();
-			public GearItem.StatType Type;
-			public int Value;
 			public int ValuePct;
+			public List<uint> RequiredItemTemplates = new List<uint>();
 		}
 
+		/// <summary>How a guild banner part looks: colour, order and the avatar bundles by id.</summary>
+		[Serializable]
+		public class BannerInfo
+		{
+			public bool IsAvailable;
+			public GearItem.BannerPart Part;
+			public Color Color = Color.white;
+			public int Order;
+			public Dictionary<int, string> AvatarIDs = new Dictionary<int, string>();
+		}
+
+		/// <summary>The talent part of a talent template: extraction cost, graphics, stars and skills.</summary>
 		[Serializable]
 		public class TalentInfo
 		{
 			public int BackgroundGraphicID;
 			public int ExtractAmount;
-			public int ExtractTemplate;
+			public uint ExtractTemplate;
 			public int PreviewGraphicID;
 			public int RequiredStars;
+			public List<int> Skills = new List<int>();
 		}
 
-		[Serializable]
-		public class PassiveSkillData
-		{
-			public int ChancePct;
-			public int Description;
-			public int Duration;
-			public PassiveEffectType EffectType;
-			public int Name;
-			public PassiveTriggerType TriggerType;
-			public int Value;
-		}
-
-		[Serializable]
-		public class StatIncementsData
-		{
-			public int Attack;
-			public int Defense;
-			public int Health;
-			public int Magic;
-			public int StatsSum;
-		}
-
-		[Serializable]
-		public class StatsData
-		{
-			public int Attack;
-			public int Defense;
-			public int Health;
-			public int Magic;
-			public int OrbType;
-			public int StatsSum;
-		}
-
-		public BannerInfo Banner = new BannerInfo();
-		public List<object> BonusItems = new List<object>();
+		public uint ID;
+		public string Name;
+		public string Description;
+		public GearItem.EquipSlot Slot;
+		public GearItem.ItemQuality Quality;
+		public uint WearableSetID;
+		public int GraphicsID;
+		public int GraphicsBodyID;
+		public bool IsValuable;
 		public int BuyPriceBasic;
 		public int BuyPricePremium;
-		public int CombinedEffects;
-		public string Description;
-		public int DictContainer;
-		public DropRatesData DropRates;
-		public GearItem.ItemEffect Effect;
-		public int EffectRequiredAmount;
-		public PassiveEffectType EffectType;
-		public int EffectValue;
-		public int EventID;
-		public string Format;
-		public int GraphicsBodyID;
-		public int GraphicsID;
-		public bool GuaranteedRewards;
-		public uint ID;
-		public bool Id;
-		public int IndexPoints;
 		public bool IsGift;
 		public bool IsHiddenInOrbList;
+		public int SortingOrder;
 		public bool IsUniversalKey;
-		public bool IsValuable;
-		public int MaxSkillUpgradeLevel;
-		public string Name;
-		public int Origin;
-		public bool Owner;
-		public ItemData PartsCombinedItem;
+		public int UniversalKeyRollerID;
+		public int IndexPoints;
+		public bool VisibleInIndex;
+		public int EventID;
+		public int RequiredLevel;
 		public int PartsRequiredCount;
+		public ItemData PartsCombinedItem;
+
+		public ItemStatsData Stats = new ItemStatsData();
+		public ItemStatsData StatIncements = new ItemStatsData();
+		public List<CombinedEffectData> CombinedEffects = new List<CombinedEffectData>();
+
+		public GearItem.ItemEffect Effect;
+		public int EffectValue;
+		public int EffectRequiredAmount;
+		public UsableItemTargetPlace UsableItemTargetPlace;
+
+		public List<List<uint>> PreviewItems = new List<List<uint>>();
+		public int PreviewGold;
+		public int PreviewPremium;
+		public bool GuaranteedRewards;
+		public List<uint> BonusItems = new List<uint>();
+
+		public BannerInfo Banner = new BannerInfo();
+		public TalentInfo Talent = new TalentInfo();
+		public DropRatesData DropRates;
 		public PassiveSkillData PassiveSkill = new PassiveSkillData();
+
+		public List<int> PetSkills = new List<int>();
+		public List<PetEvolveData> PetEvolveDatas = new List<PetEvolveData>();
 		public List<int> PetAnimatedGraphicsPerEvolve = new List<int>();
 		public List<int> PetBackgroundGraphicsPerEvolve = new List<int>();
-		public List<object> PetEvolveDatas = new List<object>();
 		public List<int> PetEvolveIconGraphics = new List<int>();
-		public List<object> PetSkills = new List<object>();
-		public int PreviewGold;
-		public bool PreviewItems;
-		public int PreviewPremium;
-		public GearItem.ItemQuality Quality;
-		public int RequiredLevel;
-		public GearItem.EquipSlot Slot;
-		public int SortingOrder;
-		public StatIncementsData StatIncements = new StatIncementsData();
-		public StatsData Stats = new StatsData();
-		public int TemplateID;
-		public PassiveTriggerType TriggerType;
-		public int UniversalKeyRollerID;
-		public UsableItemTargetPlace UsableItemTargetPlace;
-		public bool Valid;
-		public int VisibleInIndex;
-		public uint WearableSetID;
 	}
 }

@@ -13,7 +13,6 @@ namespace Questland
 		private readonly List<Job> _jobs = new List<Job>();
 		private readonly List<Job> _added = new List<Job>();
 		private uint _lastId;
-		private double _lastRealtime = -1;
 
 		public int Count
 		{
@@ -63,12 +62,10 @@ namespace Questland
 			_added.RemoveAll(j => ReferenceEquals(j.Creator, creator));
 		}
 
+		/// <summary>Ticks with the engine's frame time: unscaled for Update jobs, scaled for the others.</summary>
 		public void TickEveryFrame()
 		{
-			var realtime = UnityEngine.Time.realtimeSinceStartupAsDouble;
-			var realDelta = _lastRealtime < 0 ? UnityEngine.Time.unscaledDeltaTime : realtime - _lastRealtime;
-			_lastRealtime = realtime;
-			Tick(realDelta, UnityEngine.Time.deltaTime);
+			Tick(UnityEngine.Time.unscaledDeltaTime, UnityEngine.Time.deltaTime);
 		}
 
 		/// <summary>

@@ -16,6 +16,7 @@ namespace Questland
 			public int Order;
 		}
 
+
 		public int Active;
 		public List<object> Components = new List<object>();
 		public CraftConfirmationType ConfirmationType;

@@ -18,6 +18,7 @@ namespace Questland
 			public int Premium;
 		}
 
+
 		public AttachmentData Attachment = new AttachmentData();
 		public bool AttachmentTaken;
 		public string Content;

@@ -12,7 +12,6 @@ namespace Questland
 	{
 		public int AvatarImgId;
 		public bool BigImageId;
-		public List<object> Container = new List<object>();
 		public bool Header;
 		public bool Id;
 		public int InsideImageId;

@@ -11,7 +11,6 @@ namespace Questland
 	public class NewsTopData
 	{
 		public int BigGraphicsId;
-		public List<object> Container = new List<object>();
 		public long EndTime;
 		public bool Id;
 		public bool ShowTime;

@@ -23,6 +23,7 @@ namespace Questland
 			public Store.RewardType RewardType;
 		}
 
+
 		public List<object> BoldRewards = new List<object>();
 		public string Discount;
 		public int DurationSec;

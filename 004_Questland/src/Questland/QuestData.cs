@@ -27,6 +27,7 @@ namespace Questland
 			public int StageNumber;
 		}
 
+
 		public int ChainIndex;
 		public int Collected;
 		public int Completed;

@@ -12,8 +12,6 @@ namespace Questland
 	{
 		public int FirstRewardedPosition;
 		public int LastRewardedPosition;
-		public int LeagueNumber;
-		public int RankingReward;
 		public int Reward;
 	}
 }

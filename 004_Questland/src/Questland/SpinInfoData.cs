@@ -19,27 +19,14 @@ namespace Questland
 			public int TemplateID;
 		}
 
+
 		public int Amount;
-		public List<object> BattleCampaignLoot = new List<object>();
-		public int Chest;
-		public List<object> CustomTexts = new List<object>();
-		public List<object> FeaturedItemTemplateIds = new List<object>();
-		public SubeventFlowType FlowType;
 		public int GraphicsID;
-		public List<int> Milestones = new List<int>();
-		public int ModifierValue;
-		public List<object> NewMilestones = new List<object>();
 		public int Number;
 		public List<object> PricesGold = new List<object>();
 		public bool PricesPremium;
-		public int Priority;
-		public List<object> RankingRewards = new List<object>();
-		public int Rewards;
 		public List<SlotData> Slots = new List<SlotData>();
-		public int Spin;
 		public SpinType SpinType;
-		public int TabId;
 		public int TemplateID;
-		public SubeventType Type;
 	}
 }

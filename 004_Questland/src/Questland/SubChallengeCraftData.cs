@@ -14,7 +14,7 @@ namespace Questland
 		public string Description;
 		public int EndTimestamp;
 		public int GraphicID;
-		public bool HasCustomBackground;
+		public int HasCustomBackground;
 		public int ID;
 		public bool IsExchangeable;
 		public bool IsMultiSelectAvailable;
@@ -22,7 +22,7 @@ namespace Questland
 		public string Name;
 		public List<object> Requirements = new List<object>();
 		public int Reward;
-		public bool ShowRewardIcon;
+		public int ShowRewardIcon;
 		public List<object> SlotRequirements = new List<object>();
 		public int SortPriority;
 		public int StartTimestamp;

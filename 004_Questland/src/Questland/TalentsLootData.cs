@@ -22,6 +22,7 @@ namespace Questland
 			public int RequiredBuyCount;
 		}
 
+
 		public int DrawsMax;
 		public int DrawsMin;
 		public bool IsEvent;
