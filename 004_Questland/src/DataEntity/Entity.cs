@@ -229,6 +229,22 @@ namespace DataEntity
 			}
 		}
 
+		/// <summary>
+		/// Removes this entity from its parent; the root, which has none, drops all its data
+		/// instead, so the next update starts from nothing.
+		/// </summary>
+		public void RemoveSelf()
+		{
+			if (Parent != null)
+			{
+				Parent.Remove(Key);
+				return;
+			}
+			RemoveChildrenExcept(new List<object>());
+			_hasChildren = false;
+			_value = null;
+		}
+
 		public Entity FindChild(object key)
 		{
 			var s = KeyToString(key);

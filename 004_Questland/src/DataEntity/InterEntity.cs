@@ -18,6 +18,20 @@ namespace DataEntity
 
 		private readonly InterEntity _parent;
 		private readonly object[] _path;
+		private readonly bool _empty;
+
+		/// <summary>An InterEntity that points at nothing: always invalid, with no value or children.</summary>
+		public InterEntity()
+		{
+			_path = new object[0];
+			_empty = true;
+		}
+
+		/// <summary>Points at the same entity as the given one.</summary>
+		public InterEntity(InterEntity other)
+			: this(other, other != null && other.IsObservable)
+		{
+		}
 
 		public InterEntity(bool isObservable, params object[] pathElements)
 			: this(null, isObservable, pathElements)
@@ -37,6 +51,10 @@ namespace DataEntity
 		{
 			get
 			{
+				if (_empty)
+				{
+					return null;
+				}
 				var start = _parent != null ? _parent.Entity : DataRoot;
 				return start != null ? start.Get(_path) : null;
 			}
@@ -55,6 +73,25 @@ namespace DataEntity
 		{
 			var entity = Entity;
 			return entity != null ? entity.Value<T>() : default(T);
+		}
+
+		/// <summary>Converts the value to T; false (and default) when there is no value.</summary>
+		public bool TryGetValue<T>(out T value)
+		{
+			var entity = Entity;
+			if (entity == null || entity.RawValue == null)
+			{
+				value = default(T);
+				return false;
+			}
+			value = entity.Value<T>();
+			return true;
+		}
+
+		/// <summary>The value at the path below this one.</summary>
+		public T Value<T>(bool isObservable, params object[] pathElements)
+		{
+			return new InterEntity(this, isObservable, pathElements).Value<T>();
 		}
 
 		public static T Value<T>(InterEntity parent, bool isObservable, params object[] pathElements)

@@ -2,7 +2,8 @@ namespace Questland
 { 
 	using System.Text;
 	using DataEntity;
-	using Utils;
+	using Tornelia.Stone;
+	using Tornelia.Stone.Utils;
 
 	public class DataRoot : IDataRoot
 	{

@@ -1,4 +1,5 @@
 using DataEntity;
+using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Resources;

@@ -1,4 +1,5 @@
 using System;
+using Tornelia.Stone;
 using System.Collections.Generic;
 using Tornelia.Questland.Battle;
 using Tornelia.Stone.Extensions;

@@ -1,4 +1,5 @@
 using System;
+using Tornelia.Stone;
 using Tornelia.Stone.Audio;
 using Tornelia.Stone.Debugger;
 using Tornelia.Stone.Graphics.UI;
