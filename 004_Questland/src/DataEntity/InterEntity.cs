@@ -38,6 +38,11 @@ namespace DataEntity
 		{
 		}
 
+		public InterEntity(InterEntity parent, params object[] pathElements)
+			: this(parent, parent != null && parent.IsObservable, pathElements)
+		{
+		}
+
 		public InterEntity(InterEntity parent, bool isObservable, params object[] pathElements)
 		{
 			_parent = parent;
