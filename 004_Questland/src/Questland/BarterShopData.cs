@@ -49,7 +49,7 @@ namespace Questland
 		public bool ShowTimer;
 		public double StartTimeStamp;
 		public int Tab;
-		public List<object> Tabs = new List<object>();
+		public List<string> Tabs = new List<string>();
 		public List<BarterShopData.BarterShopOfferData.Threshold> Thresholds = new List<BarterShopData.BarterShopOfferData.Threshold>();
 		public int TopBarGraphicID;
 		public BarterShopType Type;

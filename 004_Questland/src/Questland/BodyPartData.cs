@@ -11,7 +11,7 @@ namespace Questland
 	public class BodyPartData
 	{
 		public HeroBody.Element BodyElement;
-		public List<object> BodyPartGraphicInfoDatas = new List<object>();
+		public List<BodyPartGraphicInfoData> BodyPartGraphicInfoDatas = new List<BodyPartGraphicInfoData>();
 		public int GraphicsID;
 		public long ID;
 		public int IsStarting;
@@ -19,6 +19,7 @@ namespace Questland
 		public int OrderBy;
 		public int PriceGold;
 		public int PricePremium;
+		public bool Purchased;
 		public int RequiredLevel;
 	}
 }

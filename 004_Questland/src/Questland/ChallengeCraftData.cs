@@ -19,13 +19,13 @@ namespace Questland
 		public int IsMultiSelectAvailable;
 		public int Limit;
 		public string Name;
-		public List<object> Requirements = new List<object>();
+		public List<SubChallengeCraftRequirementData> Requirements = new List<SubChallengeCraftRequirementData>();
 		public int Reward;
 		public bool ShowRewardIcon;
-		public List<object> SlotRequirements = new List<object>();
+		public List<CraftSlotRequirementsData> SlotRequirements = new List<CraftSlotRequirementsData>();
 		public int SortPriority;
 		public int StartTimestamp;
-		public List<object> SubChallenges = new List<object>();
+		public List<SubChallengeCraftData> SubChallenges = new List<SubChallengeCraftData>();
 		public int TabID;
 		public int Unlimited;
 	}

@@ -15,7 +15,7 @@ namespace Questland
 		public DropRatesData DropRates;
 		public long GiftboxId;
 		public uint Id;
-		public List<object> Items = new List<object>();
+		public List<ItemData> Items = new List<ItemData>();
 		public int JumpingChestGraphicId;
 		public ChestKind Kind;
 		public int LegendaryRollGraphicId;

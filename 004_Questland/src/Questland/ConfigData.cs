@@ -13,7 +13,11 @@ namespace Questland
 		[Serializable]
 		public class Collection
 		{
-
+			public int CurrencyTemplateID;
+			public int NextSlotUnlockLevelDiff;
+			public List<GearItem.StatType> SlotTypes = new List<GearItem.StatType>();
+			public int UnlockCost;
+			public int UpgradeCost;
 		}
 
 		[Serializable]

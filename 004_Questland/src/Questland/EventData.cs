@@ -11,12 +11,12 @@ namespace Questland
 	public class EventData
 	{
 		public int EndTimestamp;
-		public List<object> EventTabs = new List<object>();
+		public List<EventTabData> EventTabs = new List<EventTabData>();
 		public int Id;
 		public bool IsUsingNewEvents;
 		public string Name;
 		public int PopupGraphicID;
 		public int StartTimeStamp;
-		public List<object> SubEvents = new List<object>();
+		public List<SubEventData> SubEvents = new List<SubEventData>();
 	}
 }

@@ -11,5 +11,6 @@ namespace Questland
 	public class EventProgressData
 	{
 		public Dictionary<string, object> SubEventProgresses = new Dictionary<string, object>();
+		public int TalentsLootCount;
 	}
 }

@@ -13,7 +13,12 @@ namespace Questland
 		[Serializable]
 		public class RankingPositionData
 		{
-
+			public string GuildShortcut;
+			public uint HeroId;
+			public int HeroLevel;
+			public string HeroName;
+			public int Score;
+			public SubeventType SubeventType;
 		}
 
 

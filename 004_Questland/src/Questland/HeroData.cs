@@ -17,24 +17,6 @@ namespace Questland
 			public int UnlockedSlots;
 		}
 
-		[Serializable]
-		public class TempDailyTasksTakenData
-		{
-			public int Value;
-		}
-
-		[Serializable]
-		public class TempMoneyBasicData
-		{
-			public int Value;
-		}
-
-		[Serializable]
-		public class TempMoneyPremiumData
-		{
-			public int Value;
-		}
-
 
 		public int Armor;
 		public float AttackStat;
@@ -145,9 +127,9 @@ namespace Questland
 		public int Stamina;
 		public int StaminaRenewUsed;
 		public Dictionary<int,Dictionary<int,int>> StatPrices = new Dictionary<int,Dictionary<int,int>>();
-		public TempDailyTasksTakenData TempDailyTasksTaken = new TempDailyTasksTakenData();
-		public TempMoneyBasicData TempMoneyBasic = new TempMoneyBasicData();
-		public TempMoneyPremiumData TempMoneyPremium = new TempMoneyPremiumData();
+		public int? TempDailyTasksTaken;
+		public int? TempMoneyBasic;
+		public int? TempMoneyPremium;
 		public Dictionary<int,int> TrainedStats = new Dictionary<int,int>();
 		public uint TutorialStep;
 		public int UnreadMessages;

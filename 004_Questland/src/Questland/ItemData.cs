@@ -32,5 +32,12 @@ namespace Questland
 		public int UpgradeCurrencyLoaded;
 		public int UpgradePoints;
 		public long UserID;
+
+		/// <summary>The template of the item, looked up by TemplateID among the world's templates.</summary>
+		[Newtonsoft.Json.JsonIgnore]
+		public ItemTemplateData TemplateData
+		{
+			get { return GameMaster.World.ItemTemplates.GetTemplateData(TemplateID); }
+		}
 	}
 }

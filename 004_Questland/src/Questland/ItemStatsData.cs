@@ -15,10 +15,19 @@ namespace Questland
 		public int Magic;
 		public int StatsSum;
 
-		/// <summary>Recomputes StatsSum after the stats were set.</summary>
+		/// <summary>The stat an orb raises: its largest stat, Unknown when all are 0.</summary>
+		public GearItem.StatType OrbType;
+
+		/// <summary>Recomputes StatsSum and OrbType after the stats were set.</summary>
 		public void CalculateData()
 		{
 			StatsSum = Attack + Defense + Health + Magic;
+			OrbType = GearItem.StatType.Unknown;
+			var best = 0;
+			if (Attack > best) { best = Attack; OrbType = GearItem.StatType.Attack; }
+			if (Defense > best) { best = Defense; OrbType = GearItem.StatType.Defence; }
+			if (Health > best) { best = Health; OrbType = GearItem.StatType.Health; }
+			if (Magic > best) { OrbType = GearItem.StatType.Magic; }
 		}
 
 		/// <summary>The value of one stat; 0 for Unknown.</summary>

@@ -44,6 +44,8 @@ namespace Questland
 			public List<int> Skills = new List<int>();
 		}
 
+		/// <summary>False only for the placeholder given for an unknown template id.</summary>
+		public bool Valid = true;
 		public uint ID;
 		public string Name;
 		public string Description;

@@ -10,25 +10,18 @@ namespace Questland
 	[Serializable]
 	public class MergeRecipeData
 	{
-		[Serializable]
-		public class DataData
-		{
-			public int Order;
-		}
-
-
 		public int Active;
-		public List<object> Components = new List<object>();
+		public List<CraftSlotRequirementsData> Components = new List<CraftSlotRequirementsData>();
 		public CraftConfirmationType ConfirmationType;
 		public bool ConfirmationWasDisplayed;
-		public DataData Data = new DataData();
 		public uint ID;
 		public bool IsEvent;
 		public int MergeDone;
 		public int MergeLimit;
 		public string Name;
+		public int Order;
 		public int PriceGold;
 		public int PricePremium;
-		public List<object> Results = new List<object>();
+		public List<ItemData> Results = new List<ItemData>();
 	}
 }

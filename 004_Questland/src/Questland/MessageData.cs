@@ -14,7 +14,7 @@ namespace Questland
 		public class AttachmentData
 		{
 			public int Gold;
-			public List<object> Items = new List<object>();
+			public List<ItemData> Items = new List<ItemData>();
 			public int Premium;
 		}
 

@@ -24,7 +24,7 @@ namespace Questland
 		}
 
 
-		public List<object> BoldRewards = new List<object>();
+		public List<PremiumStoreProduct.OfferReward> BoldRewards = new List<PremiumStoreProduct.OfferReward>();
 		public string Discount;
 		public int DurationSec;
 		public int EnergyAmount;
@@ -33,7 +33,7 @@ namespace Questland
 		public int ID;
 		public int Image1;
 		public bool IsAvailable;
-		public List<object> Items = new List<object>();
+		public List<ItemData> Items = new List<ItemData>();
 		public MainRewardData MainReward = new MainRewardData();
 		public string Name;
 		public string Name1;

@@ -10,7 +10,7 @@ namespace Questland
 	[Serializable]
 	public class RankingData
 	{
-		public List<object> RankingPositions = new List<object>();
+		public List<EventRankingData.RankingPositionData> RankingPositions = new List<EventRankingData.RankingPositionData>();
 		public RankingType Type;
 		public double UpdateTimeStamp;
 	}

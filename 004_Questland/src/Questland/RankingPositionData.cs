@@ -19,7 +19,7 @@ namespace Questland
 		public bool NewItems;
 		public int PositionFromServer;
 		public int PowerTrialResult;
-		public List<object> RankingPositions = new List<object>();
+		public List<EventRankingData.RankingPositionData> RankingPositions = new List<EventRankingData.RankingPositionData>();
 		public RankingType RankingType;
 		public int Score;
 		public SubeventType SubeventType;

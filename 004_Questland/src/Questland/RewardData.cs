@@ -21,7 +21,7 @@ namespace Questland
 		public bool IsTaken;
 		public int ItemJourneyCurrency;
 		public int ItemUpgradeCurrency;
-		public List<object> Items = new List<object>();
+		public List<ItemData> Items = new List<ItemData>();
 		public RewardOrigin Origin;
 		public int Premium;
 		public Dictionary<string, object> TemplateRewards = new Dictionary<string, object>();

@@ -23,7 +23,7 @@ namespace Questland
 		public int Amount;
 		public int GraphicsID;
 		public int Number;
-		public List<object> PricesGold = new List<object>();
+		public List<uint> PricesGold = new List<uint>();
 		public bool PricesPremium;
 		public List<SlotData> Slots = new List<SlotData>();
 		public SpinType SpinType;

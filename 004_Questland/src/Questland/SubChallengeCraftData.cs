@@ -20,13 +20,13 @@ namespace Questland
 		public bool IsMultiSelectAvailable;
 		public int Limit;
 		public string Name;
-		public List<object> Requirements = new List<object>();
+		public List<SubChallengeCraftRequirementData> Requirements = new List<SubChallengeCraftRequirementData>();
 		public int Reward;
 		public int ShowRewardIcon;
-		public List<object> SlotRequirements = new List<object>();
+		public List<CraftSlotRequirementsData> SlotRequirements = new List<CraftSlotRequirementsData>();
 		public int SortPriority;
 		public int StartTimestamp;
-		public List<object> SubChallenges = new List<object>();
+		public List<SubChallengeCraftData> SubChallenges = new List<SubChallengeCraftData>();
 		public int TabID;
 		public bool Unlimited;
 	}

@@ -10,6 +10,7 @@ namespace Questland
 	[Serializable]
 	public class TimersData
 	{
+		public int JourneyReload;
 		public int TowerReload;
 	}
 }
