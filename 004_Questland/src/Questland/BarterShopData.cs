@@ -16,7 +16,10 @@ namespace Questland
 			[Serializable]
 			public class Threshold
 			{
-
+				public uint ItemID;
+				public int Amount;
+				public int Price;
+				public int Limit;
 			}
 
 

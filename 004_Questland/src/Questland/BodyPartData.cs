@@ -13,7 +13,7 @@ namespace Questland
 		public HeroBody.Element BodyElement;
 		public List<BodyPartGraphicInfoData> BodyPartGraphicInfoDatas = new List<BodyPartGraphicInfoData>();
 		public int GraphicsID;
-		public long ID;
+		public int ID;
 		public int IsStarting;
 		public int Name;
 		public int OrderBy;

@@ -22,10 +22,10 @@ namespace Questland
 		public int MaintenanceEndIn;
 		public int MaintenanceStartIn;
 		public int Name;
-		public int PrevBoss;
+		public BossChallengeBossInfoData PrevBoss;
 		public int RankingPosition;
-		public int RewardsUpdateTimestamp;
+		public double RewardsUpdateTimestamp;
 		public int SmallGraphicId;
-		public int UpdateTimestamp;
+		public double UpdateTimestamp;
 	}
 }

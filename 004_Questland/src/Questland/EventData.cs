@@ -10,7 +10,7 @@ namespace Questland
 	[Serializable]
 	public class EventData
 	{
-		public int EndTimestamp;
+		public double EndTimestamp;
 		public List<EventTabData> EventTabs = new List<EventTabData>();
 		public int Id;
 		public bool IsUsingNewEvents;

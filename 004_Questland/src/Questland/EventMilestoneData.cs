@@ -11,6 +11,6 @@ namespace Questland
 	public class EventMilestoneData
 	{
 		public int RequiredValue;
-		public int Reward;
+		public RewardData Reward;
 	}
 }

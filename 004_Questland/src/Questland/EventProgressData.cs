@@ -10,7 +10,7 @@ namespace Questland
 	[Serializable]
 	public class EventProgressData
 	{
-		public Dictionary<string, object> SubEventProgresses = new Dictionary<string, object>();
+		public Dictionary<SubeventType, int> SubEventProgresses = new Dictionary<SubeventType, int>();
 		public int TalentsLootCount;
 	}
 }

@@ -53,9 +53,9 @@ namespace Questland
 		public int FamePoints;
 		public int FightPointsNextRenewTime;
 		public HeroCharacteristics.FightingClass FightingClass;
-		public Dictionary<string, object> FreeEventChestTimestamps = new Dictionary<string, object>();
+		public Dictionary<SubeventType, double> FreeEventChestTimestamps = new Dictionary<SubeventType, double>();
 		public int FreeEventSpins;
-		public Dictionary<string, object> FreeEventSpinsAmount = new Dictionary<string, object>();
+		public Dictionary<SubeventType, int> FreeEventSpinsAmount = new Dictionary<SubeventType, int>();
 		public int FreeNormalSpins;
 		public HeroCharacteristics.Gender Gender;
 		public int GenderChangesLeft;
@@ -76,7 +76,7 @@ namespace Questland
 		public int JourneyReward;
 		public int JourneyWatchAdsUsed;
 		public String Language;
-		public int LastGlobalRankPositionRefresh;
+		public double LastGlobalRankPositionRefresh;
 		public int LastPowerTrialResult;
 		public int LastSurvivalResult;
 		public int LeagueAdvanceRewardsTaken;

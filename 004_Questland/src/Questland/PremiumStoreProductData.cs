@@ -13,14 +13,15 @@ namespace Questland
 		[Serializable]
 		public class FlashSaleData
 		{
+			public Store.ProductType RegularProductType;
+			public string RegularProductID;
+			public int RegularProductSubID;
+			public int ReqLevelMin;
+			public int ReqLevelMax;
 			public int IconID;
-		}
-
-		[Serializable]
-		public class MainRewardData
-		{
-			public int Index;
-			public Store.RewardType RewardType;
+			public double StartTime;
+			public double EndTime;
+			public long ChangeToSpecialBgTime;
 		}
 
 
@@ -34,7 +35,7 @@ namespace Questland
 		public int Image1;
 		public bool IsAvailable;
 		public List<ItemData> Items = new List<ItemData>();
-		public MainRewardData MainReward = new MainRewardData();
+		public PremiumStoreProduct.OfferReward MainReward;
 		public string Name;
 		public string Name1;
 		public string Name2;
@@ -43,11 +44,11 @@ namespace Questland
 		public int Priority;
 		public string ProductID;
 		public bool Rotator;
-		public bool SaleData;
+		public FlashSaleData SaleData;
 		public Store.SaleType SaleType;
 		public int ShowOnList;
 		public int SubID;
 		public Store.ProductType Type;
-		public int UpdateTimestamp;
+		public double UpdateTimestamp;
 	}
 }

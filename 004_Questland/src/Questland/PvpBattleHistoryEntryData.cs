@@ -11,7 +11,7 @@ namespace Questland
 	public class PvpBattleHistoryEntryData
 	{
 		public double BattleTimestamp;
-		public int HeroProfile;
+		public HeroData HeroProfile;
 		public Tornelia.Questland.Battle.BattleResultType Win;
 	}
 }

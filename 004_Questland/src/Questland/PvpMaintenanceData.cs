@@ -10,13 +10,13 @@ namespace Questland
 	[Serializable]
 	public class PvpMaintenanceData
 	{
-		public int EndInTimestamp;
+		public double EndInTimestamp;
 		public int EndsIn;
 		public int RewardsGivingEndIn;
-		public int RewardsGivingEndsInTimestamp;
+		public double RewardsGivingEndsInTimestamp;
 		public int RewardsGivingStartIn;
-		public int RewardsGivingStartInTimestamp;
+		public double RewardsGivingStartInTimestamp;
 		public int StartIn;
-		public int StartInTimestamp;
+		public double StartInTimestamp;
 	}
 }

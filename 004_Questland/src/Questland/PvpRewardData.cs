@@ -11,6 +11,6 @@ namespace Questland
 	public class PvpRewardData
 	{
 		public int LeagueNumber;
-		public int RankingReward;
+		public RankingRewardData RankingReward;
 	}
 }

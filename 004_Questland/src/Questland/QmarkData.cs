@@ -11,7 +11,7 @@ namespace Questland
 	public class QmarkData
 	{
 		public string Description;
-		public int Name;
+		public string Name;
 		public QmarkType Type;
 	}
 }

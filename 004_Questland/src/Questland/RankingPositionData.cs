@@ -11,7 +11,7 @@ namespace Questland
 	public class RankingPositionData
 	{
 		public string GuildShortcut;
-		public uint HeroId;
+		public int HeroId;
 		public List<object> HeroItems = new List<object>();
 		public int HeroLevel;
 		public string HeroName;

@@ -12,6 +12,6 @@ namespace Questland
 	{
 		public int FirstRewardedPosition;
 		public int LastRewardedPosition;
-		public int Reward;
+		public RewardData Reward;
 	}
 }

@@ -10,6 +10,6 @@ namespace Questland
 	[Serializable]
 	public class RankingRewardsData
 	{
-		public Dictionary<string, object> RankingRewards = new Dictionary<string, object>();
+		public Dictionary<RankingType, List<RankingRewardData>> RankingRewards = new Dictionary<RankingType, List<RankingRewardData>>();
 	}
 }

@@ -11,7 +11,7 @@ namespace Questland
 	public class ReforgeResultData
 	{
 		public int ReforgeDoneCount;
-		public Dictionary<string, object> StatsAfterReforge = new Dictionary<string, object>();
-		public Dictionary<string, object> StatsBeforeReforge = new Dictionary<string, object>();
+		public Dictionary<GearItem.StatType, int> StatsAfterReforge = new Dictionary<GearItem.StatType, int>();
+		public Dictionary<GearItem.StatType, int> StatsBeforeReforge = new Dictionary<GearItem.StatType, int>();
 	}
 }

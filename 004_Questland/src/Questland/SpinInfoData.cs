@@ -24,7 +24,7 @@ namespace Questland
 		public int GraphicsID;
 		public int Number;
 		public List<uint> PricesGold = new List<uint>();
-		public bool PricesPremium;
+		public List<uint> PricesPremium = new List<uint>();
 		public List<SlotData> Slots = new List<SlotData>();
 		public SpinType SpinType;
 		public int TemplateID;

@@ -12,7 +12,7 @@ namespace Questland
 	{
 		public List<object> BattleCampaignLoot = new List<object>();
 		public int ChallengeCraftTabId;
-		public int Chest;
+		public ChestData Chest;
 		public List<object> CustomTexts = new List<object>();
 		public List<object> FeaturedItemTemplateIds = new List<object>();
 		public SubeventFlowType FlowType;
@@ -23,7 +23,7 @@ namespace Questland
 		public int Priority;
 		public List<object> RankingRewards = new List<object>();
 		public int Rewards;
-		public int Spin;
+		public SpinInfoData Spin;
 		public int TabId;
 		public int TalentsLoot;
 		public List<object> TradeRecipes = new List<object>();

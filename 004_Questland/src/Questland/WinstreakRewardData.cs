@@ -11,7 +11,7 @@ namespace Questland
 	public class WinstreakRewardData
 	{
 		public int Number;
-		public int RankingReward;
+		public RewardData RankingReward;
 		public int RequairedWinstreak;
 	}
 }
