@@ -1,7 +1,6 @@
 // Stands in for the engine's UnityEngine.EventSystems: the event system object, pointer event data,
 // the handler interfaces UI scripts implement, UIBehaviour and ExecuteEvents. No input device feeds
 // it; events reach handlers only through ExecuteEvents and the UI components' own calls.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -38,7 +37,7 @@ namespace UnityEngine.EventSystems
     /// <summary>The scene's event system; the last one enabled is the current one.</summary>
     public class EventSystem : UIBehaviour
     {
-        public static EventSystem current { get; set; }
+        public static EventSystem current { get; private set; }
 
         private GameObject _selected;
 
@@ -63,12 +62,7 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        private readonly EventSystem _eventSystem;
-
-        public BaseEventData(EventSystem eventSystem)
-        {
-            _eventSystem = eventSystem;
-        }
+        public BaseEventData(EventSystem eventSystem) { }
 
         private bool _used;
 
