@@ -1,5 +1,4 @@
 using Tornelia.Questland.MVC;
-using Tornelia.Questland.MVC.Encounter;
 using strange.extensions.mediation.impl;
 using System.Collections.Generic;
 using UnityEngine;

@@ -5,7 +5,6 @@ using Tornelia.Stone.Utils;
 using Tornelia.Questland.Battle;
 using UnityEngine;
 using Converter = Tornelia.Stone.Utils.Converter;
-using DataEntity = Tornelia.Stone.DataEntity;
 using Debug = UnityEngine.Debug;
 using GLog = Tornelia.Stone.GLog;
 using Math = System.Math;

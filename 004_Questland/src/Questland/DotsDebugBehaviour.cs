@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Tornelia.Questland;
 using static Tornelia.Questland.Battle.Attack;
-using Tornelia.Questland.Battle.Warrior;
+using static Tornelia.Questland.Battle.Warrior;
 using Tornelia.Questland.MVC;
 using UnityEngine;
 using UnityEngine.UI;

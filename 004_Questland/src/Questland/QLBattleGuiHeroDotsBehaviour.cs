@@ -7,6 +7,7 @@ using AssetBundle;
 using Tornelia.Stone;
 using Tornelia.Stone.Resources;
 using Tornelia.Questland;
+using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
 
 namespace Questland

@@ -1,4 +1,5 @@
 using Tornelia.Questland;
+using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Extensions;
 using TMPro;

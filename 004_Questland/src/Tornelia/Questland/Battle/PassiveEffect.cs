@@ -149,6 +149,21 @@ namespace Tornelia.Questland.Battle
             }
             
             /// <summary>
+            /// The text shown for the passive. A passive given as simulator effect attributes gets
+            /// its description template filled by the simulator; otherwise the server's text is
+            /// shown as it came.
+            /// </summary>
+            public string GetDescription()
+            {
+                if (string.IsNullOrEmpty(EffectAttributes))
+                {
+                    return Description;
+                }
+
+                return Battle2.BattleSimulator.BattleSimulator.ExecuteGetPassiveDescriptionForInterface(EffectAttributes, 1, Description);
+            }
+
+            /// <summary>
             /// Buffs get "+" and reductions or debuffs get "-". Any other effect type gets an empty
             /// sign.
             /// </summary>
