@@ -46,6 +46,12 @@ namespace Questland
 
 		private const string TAG_BOSS_STATUS = "status";
 
+		private const string TAG_BOSS_SHIELD_KEY = "shield";
+
+		private const string TAG_BOSS_SHIELD_MAX_KEY = "shield0";
+
+		private const string TAG_BOSS_GRAPHIC_KEY = "graphic";
+
 		#endregion
 
 		private readonly int _id;
@@ -154,6 +160,55 @@ namespace Questland
 				if (MaxHp <= 0) return 0;
 				return Math.Max(0f, Math.Min(1f, ((float) CurrentHp) / MaxHp));
 			}
+		}
+
+		public long MaxShield
+		{
+			get
+			{
+				return Entity.Value<long>(false, TAG_BOSS_SHIELD_MAX_KEY);
+			}
+		}
+
+		public long CurrentShield
+		{
+			get
+			{
+				return Entity.Value<long>(false, TAG_BOSS_SHIELD_KEY);
+			}
+		}
+
+		/// <summary>
+		/// Clamped to 0..1 like HpProgress; a boss without a shield shows 0.
+		/// </summary>
+		public float ShieldProgress
+		{
+			get
+			{
+				if (MaxShield <= 0) return 0;
+				return Math.Max(0f, Math.Min(1f, ((float) CurrentShield) / MaxShield));
+			}
+		}
+
+		/// <summary>
+		/// The graphic the boss's model is loaded from; 0 when the server gives none.
+		/// </summary>
+		public int GraphicID
+		{
+			get
+			{
+				return Entity.Value<int>(false, TAG_BOSS_GRAPHIC_KEY);
+			}
+		}
+
+		/// <summary>
+		/// The boss as a battle warrior, read from its entry the way the battle parser reads a
+		/// fighter (the entry holds the fighter's stats, skills and passives); null without data.
+		/// </summary>
+		public Tornelia.Questland.MVC.IWarriorModel GetWarriorModel()
+		{
+			var stats = BattleParser.ParseWarriorStats(Entity.Value<Dictionary<string, object>>());
+			return stats == null ? null : new Warrior(stats);
 		}
 
 		public BossType BossType
