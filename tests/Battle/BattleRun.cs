@@ -10,7 +10,7 @@ using Tornelia.Stone.Utils;
 namespace GameTests.Battle
 {
 	/// <summary>
-	/// A battle as the battle screen joins it: the server's battle answer read by BattleParser,
+	/// A battle as the battle screen joins it: the battle answer read by the battle parser,
 	/// a BattleFlow over it, and views for every warrior, attack, spell and passive wired through
 	/// the MVC controllers. The views finish their animations at once.
 	/// </summary>
@@ -41,10 +41,8 @@ namespace GameTests.Battle
 			}
 			else
 			{
-				var parser = new StoringBattleParser();
 				var path = Path.Combine(Path.GetDirectoryName(here), "battle.json");
-				parser.ParseSingle(JsonHelper.Deserialize<Dictionary<string, object>>(File.ReadAllText(path)));
-				Info = parser.Info;
+				Info = new BattleReplayParser().Parse(JsonHelper.Deserialize<Dictionary<string, object>>(File.ReadAllText(path)));
 			}
 
 			Flow = new BattleFlow(Info);
@@ -108,21 +106,6 @@ namespace GameTests.Battle
 		public IWarriorModel Warrior(int id)
 		{
 			return Info.GetWarrior(id);
-		}
-
-		private class StoringBattleParser : BattleParser
-		{
-			public BattleInfo Info;
-
-			protected override void StoreParsedData(BattleInfo battleInfo)
-			{
-				Info = battleInfo;
-			}
-
-			protected override bool ShouldParseBattleLocationInfo()
-			{
-				return false;
-			}
 		}
 	}
 }

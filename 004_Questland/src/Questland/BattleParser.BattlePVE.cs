@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.GUI.System.V2.Themes;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Network;
-using Tornelia.Stone.System.GUI;
 using Tornelia.Stone.Utils;
 using UnityEngine;
 
