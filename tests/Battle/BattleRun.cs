@@ -24,7 +24,6 @@ namespace GameTests.Battle
 		/// The wave the flow reached at each defeated wave.
 		/// </summary>
 		public readonly List<int> WavesReached = new List<int>();
-		public int Decisions;
 		/// <summary>
 		/// The player's move in a decision turn; the AI plays it when this is null.
 		/// </summary>
@@ -50,7 +49,6 @@ namespace GameTests.Battle
 			Flow.OnDefendersWaveDefeated += () => { WavesReached.Add(Flow.CurrentWave); Flow.ShowWavePassives(); };
 			Flow.OnPlayerDecision += () =>
 			{
-				Decisions++;
 				if (Decide != null) Decide(Flow);
 				else Flow.PlayerTurnAI();
 			};
