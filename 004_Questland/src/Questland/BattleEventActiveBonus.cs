@@ -1,6 +1,6 @@
 using System;
 using Tornelia.Stone.Utils;
-using Questland.BattleEvent;
+using static Questland.BattleEvent;
 namespace Questland
 {
 	public class BattleEventActiveBonus : InfoEntityData {

@@ -1,5 +1,5 @@
 using System;
-using Tornelia.Questland.Battle.Warrior;
+using static Tornelia.Questland.Battle.Warrior;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Extensions;
 using TMPro;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using Tornelia.Questland.Battle;
 using Tornelia.Stone.Network;
-using Questland.Audio;
+using static Questland.Audio;
 using Questland.Network.RequestRoutines;
 using Questland.Network.ResponseStructures;
 using Tornelia.Stone;

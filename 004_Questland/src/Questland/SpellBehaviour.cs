@@ -5,8 +5,8 @@ using Tornelia.Questland.MVC;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using UnityEngine;
-using Log = Tornelia.Stone.Log;
-using MessageType = Tornelia.Stone.MessageType;
+using Log = Tornelia.Stone.Logging.Log;
+using MessageType = Tornelia.Stone.Logging.MessageType;
 
 namespace Questland {
 /// <summary>
