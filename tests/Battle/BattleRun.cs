@@ -10,7 +10,7 @@ using Tornelia.Stone.Utils;
 namespace GameTests.Battle
 {
 	/// <summary>
-	/// A battle as the battle screen joins it: the server's battle answer read by BattleParser,
+	/// A battle as the battle screen joins it: the battle answer read by the battle parser,
 	/// a BattleFlow over it, and views for every warrior, attack, spell and passive wired through
 	/// the MVC controllers. The views finish their animations at once.
 	/// </summary>
@@ -24,7 +24,6 @@ namespace GameTests.Battle
 		/// The wave the flow reached at each defeated wave.
 		/// </summary>
 		public readonly List<int> WavesReached = new List<int>();
-		public int Decisions;
 		/// <summary>
 		/// The player's move in a decision turn; the AI plays it when this is null.
 		/// </summary>
@@ -41,10 +40,8 @@ namespace GameTests.Battle
 			}
 			else
 			{
-				var parser = new StoringBattleParser();
 				var path = Path.Combine(Path.GetDirectoryName(here), "battle.json");
-				parser.ParseSingle(JsonHelper.Deserialize<Dictionary<string, object>>(File.ReadAllText(path)));
-				Info = parser.Info;
+				Info = new BattleReplayParser().Parse(JsonHelper.Deserialize<Dictionary<string, object>>(File.ReadAllText(path)));
 			}
 
 			Flow = new BattleFlow(Info);
@@ -52,7 +49,6 @@ namespace GameTests.Battle
 			Flow.OnDefendersWaveDefeated += () => { WavesReached.Add(Flow.CurrentWave); Flow.ShowWavePassives(); };
 			Flow.OnPlayerDecision += () =>
 			{
-				Decisions++;
 				if (Decide != null) Decide(Flow);
 				else Flow.PlayerTurnAI();
 			};
@@ -108,21 +104,6 @@ namespace GameTests.Battle
 		public IWarriorModel Warrior(int id)
 		{
 			return Info.GetWarrior(id);
-		}
-
-		private class StoringBattleParser : BattleParser
-		{
-			public BattleInfo Info;
-
-			protected override void StoreParsedData(BattleInfo battleInfo)
-			{
-				Info = battleInfo;
-			}
-
-			protected override bool ShouldParseBattleLocationInfo()
-			{
-				return false;
-			}
 		}
 	}
 }
