@@ -86,6 +86,7 @@ public class QLVisualTweenBase : MonoBehaviour
             if (Loop && _timer >= Duration)
             {
                 _timer = 0;
+                OnReverse();
             }
 
             _timer += _delta;
@@ -113,6 +114,13 @@ public class QLVisualTweenBase : MonoBehaviour
     }
 
     protected virtual void OnUpdate(float t)
+    {
+    }
+
+    /// <summary>
+    /// Called when a looping cycle ends and the next one begins.
+    /// </summary>
+    protected virtual void OnReverse()
     {
     }
 }

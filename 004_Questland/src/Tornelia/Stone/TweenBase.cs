@@ -1,7 +1,5 @@
 using System;
 using Tornelia.Stone.Extensions;
-using Tornelia.Stone.Messaging;
-using Tornelia.Stone.Pooling;
 using JetBrains.Annotations;
 using Questland;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Tornelia.Stone.Core;
 using Tornelia.Stone.Extensions;
 using Questland;
 using UnityEngine;
