@@ -129,17 +129,11 @@ namespace UnityEngine
 
         public struct MinMaxGradient
         {
-            Color m_Color;
+            internal Color m_Color;
 
-            public MinMaxGradient(Color color)
+            internal MinMaxGradient(Color color)
             {
                 m_Color = color;
-            }
-
-            public Color color
-            {
-                get { return m_Color; }
-                set { m_Color = value; }
             }
 
             public static implicit operator MinMaxGradient(Color color)
@@ -185,12 +179,7 @@ namespace UnityEngine
 
         public void Simulate(float t)
         {
-            Simulate(t, true, true);
-        }
-
-        public void Simulate(float t, bool withChildren, bool restart)
-        {
-            foreach (ParticleSystem p in WithChildren(withChildren)) p.time = restart ? t : p.time + t;
+            foreach (ParticleSystem p in WithChildren(true)) p.time = t;
         }
     }
 
@@ -244,7 +233,6 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
-        public int cullingMask { get; set; } = -1;
 
         public int pixelWidth
         {
@@ -305,27 +293,16 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
-    }
-
     public sealed class Canvas : Behaviour
     {
         public int sortingOrder { get; set; }
         public bool overrideSorting { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public Camera worldCamera { get; set; }
-        public RenderMode renderMode { get; set; }
-
-        public static event Action willRenderCanvases;
 
         public static void ForceUpdateCanvases()
         {
-            Action a = willRenderCanvases;
-            if (a != null) a();
+            // nothing is laid out for drawing here
         }
     }
 
@@ -373,11 +350,6 @@ namespace UnityEngine
         {
             alphaValue = alpha;
         }
-
-        public float GetAlpha()
-        {
-            return alphaValue;
-        }
     }
 
     public sealed class RenderSettings : Object
@@ -413,6 +385,27 @@ namespace UnityEngine
 
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode)
         {
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    // Merges static meshes for drawing: nothing is drawn here, so nothing changes.
+    public sealed class StaticBatchingUtility
+    {
+        public static void Combine(GameObject staticBatchRoot)
+        {
+        }
+    }
+
+    public static class ScreenCapture
+    {
+        // Writes the screen as a PNG file; nothing is drawn here, so the picture is blank.
+        public static void CaptureScreenshot(string filename)
+        {
+            string path = System.IO.Path.IsPathRooted(filename) ? filename : System.IO.Path.Combine(Application.persistentDataPath, filename);
+            System.IO.File.WriteAllBytes(path, Png.Encode(Screen.width, Screen.height, null));
         }
     }
 }

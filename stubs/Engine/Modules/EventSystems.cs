@@ -1,7 +1,6 @@
 // Stands in for the engine's UnityEngine.EventSystems: the event system object, pointer event data,
 // the handler interfaces UI scripts implement, UIBehaviour and ExecuteEvents. No input device feeds
 // it; events reach handlers only through ExecuteEvents and the UI components' own calls.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -21,7 +20,6 @@ namespace UnityEngine.EventSystems
     {
         protected virtual void Awake() { }
         protected virtual void OnEnable() { }
-        protected virtual void Start() { }
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
 
@@ -39,9 +37,9 @@ namespace UnityEngine.EventSystems
     /// <summary>The scene's event system; the last one enabled is the current one.</summary>
     public class EventSystem : UIBehaviour
     {
-        public static EventSystem current { get; set; }
+        public static EventSystem current { get; private set; }
 
-        public GameObject currentSelectedGameObject { get; private set; }
+        private GameObject _selected;
 
         protected override void OnEnable()
         {
@@ -58,24 +56,20 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject selected)
         {
-            currentSelectedGameObject = selected;
+            _selected = selected;
         }
     }
 
     public class BaseEventData
     {
-        private readonly EventSystem _eventSystem;
+        public BaseEventData(EventSystem eventSystem) { }
 
-        public BaseEventData(EventSystem eventSystem)
-        {
-            _eventSystem = eventSystem;
-        }
+        private bool _used;
 
-        public bool used { get; private set; }
-
+        /// <summary>Marks the event as handled.</summary>
         public void Use()
         {
-            used = true;
+            _used = true;
         }
     }
 

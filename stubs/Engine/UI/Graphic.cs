@@ -1,7 +1,6 @@
 // Stands in for the engine's UnityEngine.UI graphics: Graphic, MaskableGraphic, Image, RawImage and
 // the mesh helper. They keep colour, sprite, texture, material and fill as set; nothing is drawn.
 using System;
-using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -9,32 +8,13 @@ namespace UnityEngine.UI
     public enum CanvasUpdate
     {
         Prelayout = 0,
-        Layout = 1,
-        PostLayout = 2,
-        PreRender = 3,
-        LatePreRender = 4,
-        MaxUpdateValue = 5
+        PreRender = 3
     }
 
-    public interface ICanvasElement
-    {
-        void Rebuild(CanvasUpdate executing);
-    }
-
-    /// <summary>Collects the vertices a graphic would draw; here it only counts them.</summary>
+    /// <summary>Collects the vertices a graphic would draw; nothing is drawn, so it holds none.</summary>
     public class VertexHelper : IDisposable
     {
-        private readonly List<Vector3> _positions = new List<Vector3>();
-
-        public int currentVertCount
-        {
-            get { return _positions.Count; }
-        }
-
-        public void Clear()
-        {
-            _positions.Clear();
-        }
+        public void Clear() { }
 
         public void Dispose()
         {
@@ -44,7 +24,7 @@ namespace UnityEngine.UI
 
     /// <summary>The base of every UI graphic on a rect transform.</summary>
     [RequireComponent(typeof(RectTransform))]
-    public abstract class Graphic : UIBehaviour, ICanvasElement
+    public abstract class Graphic : UIBehaviour
     {
         private Color _color = Color.white;
         private Material _material;
@@ -102,35 +82,44 @@ namespace UnityEngine.UI
             }
         }
 
-        public Canvas canvas
-        {
-            get { return GetComponentInParent<Canvas>(); }
-        }
-
-        /// <summary>The order in which graphics under a canvas would be drawn.</summary>
+        /// <summary>The order in which the graphics under the same root are drawn: their place in a
+        /// walk of the hierarchy, parents before children.</summary>
         public int depth
         {
             get
             {
                 int order = 0;
-                for (Transform t = transform; t != null; t = t.parent)
-                    order += t.GetSiblingIndex();
-                return order;
+                return Find(transform.root, ref order) ? order : -1;
             }
         }
 
-        public virtual void SetAllDirty()
+        private bool Find(Transform node, ref int order)
+        {
+            Graphic graphic = node.GetComponent<Graphic>();
+            if (graphic == this)
+                return true;
+            if (graphic != null && graphic.isActiveAndEnabled)
+                order++;
+            for (int i = 0; i < node.childCount; i++)
+            {
+                if (Find(node.GetChild(i), ref order))
+                    return true;
+            }
+            return false;
+        }
+
+        private protected void SetAllDirty()
         {
             SetVerticesDirty();
             SetMaterialDirty();
         }
 
-        public virtual void SetVerticesDirty()
+        private protected void SetVerticesDirty()
         {
             _verticesDirty = true;
         }
 
-        public virtual void SetMaterialDirty()
+        private protected void SetMaterialDirty()
         {
             _materialDirty = true;
         }
@@ -176,30 +165,10 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
-        public enum Type
-        {
-            Simple = 0,
-            Sliced = 1,
-            Tiled = 2,
-            Filled = 3
-        }
-
-        public enum FillMethod
-        {
-            Horizontal = 0,
-            Vertical = 1,
-            Radial90 = 2,
-            Radial180 = 3,
-            Radial360 = 4
-        }
-
         private Sprite _sprite;
         private float _fillAmount = 1f;
 
@@ -214,10 +183,6 @@ namespace UnityEngine.UI
                 SetAllDirty();
             }
         }
-
-        public Type type { get; set; }
-
-        public FillMethod fillMethod { get; set; }
 
         public int fillOrigin { get; set; }
 
@@ -268,20 +233,18 @@ namespace UnityEngine.UI
             }
         }
 
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-
         public override Texture mainTexture
         {
             get { return _texture; }
         }
 
-        /// <summary>Sizes the rect to the texture's size times the shown part of it.</summary>
+        /// <summary>Sizes the rect to the texture's size in pixels.</summary>
         public override void SetNativeSize()
         {
             if (_texture == null || rectTransform == null)
                 return;
             rectTransform.anchorMax = rectTransform.anchorMin;
-            rectTransform.sizeDelta = new Vector2(_texture.width * uvRect.width, _texture.height * uvRect.height);
+            rectTransform.sizeDelta = new Vector2(_texture.width, _texture.height);
         }
     }
 }

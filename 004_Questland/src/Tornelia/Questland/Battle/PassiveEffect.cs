@@ -1,4 +1,5 @@
 using Tornelia.Questland.MVC;
+using Tornelia.Stone;
 
 namespace Tornelia.Questland.Battle
 {
@@ -147,6 +148,21 @@ namespace Tornelia.Questland.Battle
                 return false;
             }
             
+            /// <summary>
+            /// The text shown for the passive. A passive given as simulator effect attributes gets
+            /// its description template filled by the simulator; otherwise the server's text is
+            /// shown as it came.
+            /// </summary>
+            public string GetDescription()
+            {
+                if (string.IsNullOrEmpty(EffectAttributes))
+                {
+                    return Description;
+                }
+
+                return Battle2.BattleSimulator.BattleSimulator.ExecuteGetPassiveDescriptionForInterface(EffectAttributes, 1, Description);
+            }
+
             /// <summary>
             /// Buffs get "+" and reductions or debuffs get "-". Any other effect type gets an empty
             /// sign.
