@@ -8,6 +8,7 @@ using SRF;
 using SRF.UI.Layout;
 using SRDebugger.UI.Tabs;
 using SRF.Service;
+using Tornelia.Stone;
 
 public class QLSRDebuggerAssets : MonoBehaviour
 {

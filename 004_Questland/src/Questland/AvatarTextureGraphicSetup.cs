@@ -1,4 +1,5 @@
 using System;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Tornelia.Stone.Network;
+using Tornelia.Stone;
 
 namespace Questland
 {

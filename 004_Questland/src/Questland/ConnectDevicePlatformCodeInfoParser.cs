@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Tornelia.Stone.Network;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Advertisements;
 using UnityEngine.SocialPlatforms;
 using Zenject;
+using Tornelia.Stone;
 
 namespace Questland
 {

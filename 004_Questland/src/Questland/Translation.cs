@@ -4,6 +4,7 @@ using Tornelia.Stone.Resources;
 using Tornelia.Stone.Utils;
 using Newtonsoft.Json;
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {

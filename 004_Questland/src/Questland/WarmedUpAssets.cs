@@ -9,6 +9,7 @@ using Tornelia.Stone.Utils;
 using QuestbattleContext;
 using UnityEngine;
 using UsefulScripts;
+using Tornelia.Stone;
 
 namespace Questland
 {

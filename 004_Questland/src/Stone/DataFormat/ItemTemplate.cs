@@ -4,7 +4,7 @@ namespace Stone.DataFormat
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FlatBuffers;
+using Google.FlatBuffers;
 
 public struct ItemTemplate : IFlatbufferObject, Questland.IItemTemplate
 {
