@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Tornelia.Stone.Behaviours;
 using Tornelia.Stone.Extensions;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Debug = UnityEngine.Debug;
 using UnityEngine;
 
 namespace Questland
