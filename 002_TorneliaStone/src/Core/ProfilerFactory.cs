@@ -1,92 +1,109 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
+using System.Text;
 
 namespace Tornelia.Stone
 {
 	/// <summary>
-	/// Times named pieces of work: the profiler starts when made and stops when disposed (a using
-	/// block). While profiling is off the same idle profiler is handed out and nothing is measured.
-	/// A single run is logged with its time; an aggregated one (for work done very often) adds to the
-	/// totals of its name, which are logged every hundred runs.
+	/// Times code blocks by name: <c>using (ProfilerFactory.GetAndStartProfiler("name")) { … }</c>.
+	/// Every sample is added to its name's count, total and longest time. A sample started with
+	/// logSlow that lasts longer than <see cref="SlowSampleMs"/> is also logged as a warning.
 	/// </summary>
 	public static class ProfilerFactory
 	{
-		private const int AggregatedRunsPerReport = 100;
-
-		public static bool ProfilingEnabled;
-
-		private static readonly IDisposable Idle = new IdleProfiler();
-		private static readonly Dictionary<string, Totals> AggregatedTotals = new Dictionary<string, Totals>();
-
-		public static IDisposable GetAndStartProfiler(string name, bool aggregated = false)
+		public class Totals
 		{
-			if (!ProfilingEnabled)
-				return Idle;
-
-			return new Profiler(name, aggregated);
+			public int Count;
+			public double TotalMs;
+			public double MaxMs;
 		}
 
-		private static void Report(string name, bool aggregated, TimeSpan elapsed)
+		public static double SlowSampleMs = 50;
+
+		/// <summary>
+		/// While false, blocks are not timed at all.
+		/// </summary>
+		public static bool ProfilingEnabled = true;
+
+		private static readonly IDisposable Nothing = new NoSample();
+
+		private static readonly Dictionary<string, Totals> Samples = new Dictionary<string, Totals>();
+
+		public static IDisposable GetAndStartProfiler(string name, bool logSlow = false)
 		{
-			if (!aggregated)
+			return ProfilingEnabled ? new Sample(name, logSlow) : Nothing;
+		}
+
+		public static Totals Get(string name)
+		{
+			lock (Samples)
 			{
-				GLog.Info("[profiler] ", name, ": ", elapsed.TotalMilliseconds.ToString("0.###"), " ms");
-				return;
+				return Samples.TryGetValue(name, out var totals)
+					? new Totals { Count = totals.Count, TotalMs = totals.TotalMs, MaxMs = totals.MaxMs }
+					: new Totals();
+			}
+		}
+
+		public static string GetReport()
+		{
+			var sb = new StringBuilder();
+			lock (Samples)
+			{
+				foreach (var kv in Samples.OrderByDescending(kv => kv.Value.TotalMs))
+					sb.AppendFormat("{0}: {1} x, {2:F2} ms total, {3:F2} ms max\n", kv.Key, kv.Value.Count, kv.Value.TotalMs, kv.Value.MaxMs);
+			}
+			return sb.ToString();
+		}
+
+		public static void Clear()
+		{
+			lock (Samples)
+				Samples.Clear();
+		}
+
+		private static void Add(string name, double ms, bool logSlow)
+		{
+			lock (Samples)
+			{
+				if (!Samples.TryGetValue(name, out var totals))
+					Samples[name] = totals = new Totals();
+				totals.Count++;
+				totals.TotalMs += ms;
+				totals.MaxMs = Math.Max(totals.MaxMs, ms);
 			}
 
-			Totals totals;
-			lock (AggregatedTotals)
-			{
-				if (!AggregatedTotals.TryGetValue(name, out totals))
-				{
-					totals = new Totals();
-					AggregatedTotals[name] = totals;
-				}
-
-				totals.Runs++;
-				totals.Time += elapsed;
-				if (totals.Runs % AggregatedRunsPerReport != 0)
-					return;
-			}
-
-			GLog.Info("[profiler] ", name, ": ", totals.Runs, " runs, ", totals.Time.TotalMilliseconds.ToString("0.###"), " ms in all");
+			if (logSlow && ms > SlowSampleMs)
+				GLog.Warning("Slow block: " + name, ms.ToString("F1"), " ms");
 		}
 
-		private class Totals
+		private sealed class NoSample : IDisposable
 		{
-			public long Runs;
-			public TimeSpan Time;
+			public void Dispose()
+			{
+			}
 		}
 
-		private sealed class Profiler : IDisposable
+		private sealed class Sample : IDisposable
 		{
 			private readonly string _name;
-			private readonly bool _aggregated;
+			private readonly bool _logSlow;
 			private readonly Stopwatch _stopwatch = Stopwatch.StartNew();
 			private bool _stopped;
 
-			public Profiler(string name, bool aggregated)
+			public Sample(string name, bool logSlow)
 			{
 				_name = name;
-				_aggregated = aggregated;
+				_logSlow = logSlow;
 			}
 
 			public void Dispose()
 			{
 				if (_stopped)
 					return;
-
 				_stopped = true;
-				_stopwatch.Stop();
-				Report(_name, _aggregated, _stopwatch.Elapsed);
-			}
-		}
-
-		private sealed class IdleProfiler : IDisposable
-		{
-			public void Dispose()
-			{
+				Add(_name, _stopwatch.Elapsed.TotalMilliseconds, _logSlow);
 			}
 		}
 	}

@@ -2,6 +2,9 @@ using System.Text;
 
 namespace Tornelia.Stone.Utils
 {
+	/// <summary>
+	/// The framework's text forms. (The game's label formats are its own StringFormatter.)
+	/// </summary>
 	public static class StringFormatter
 	{
 		/// <summary>
