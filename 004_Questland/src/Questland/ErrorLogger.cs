@@ -1,198 +1,136 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Text;
-using Tornelia.Stone;
 using UnityEngine;
 
 namespace Questland
 {
 	/// <summary>
-	/// Keeps the game's recent log lines and writes them to this session's log file, so a session that
-	/// ends badly leaves its last lines behind: the next session reads them as PreviousSessionLog.
-	/// Errors are also kept apart until cleared, and stats go to a stats file with the lines that led
-	/// to them. Files live in the "logs" folder of the persistent data path; the log file is written
-	/// from Update at most every few seconds, and only when something new was logged.
+	/// Keeps the last log lines of the session (LogsCountToStoreLocaly of them, a count the server
+	/// may change) and writes them to a file under the persistent data path every few seconds,
+	/// so the next session can read how this one ended: CheckLastCrash sets RuntimeProfiler's
+	/// crash flag and PreviousSessionLog when the stored log holds an exception.
 	/// </summary>
 	public static class ErrorLogger
 	{
-		private const string LogsFolderName = "logs";
-		private const string SessionLogPrefix = "session_";
-		private const string SessionLogExtension = ".log";
-		private const string StatsFileName = "stats.log";
+		private const string FILE_NAME = "last_session.log";
+		private const double SAVE_INTERVAL_SEC = 5;
 
-		private const float FlushIntervalSec = 5f;
+		public static int LogsCountToStoreLocaly = 100;
 
-		/// <summary>
-		/// How many of the latest lines are kept and written; the server may change it.
-		/// </summary>
-		public static int LogsCountToStoreLocaly = 200;
-
-		/// <summary>
-		/// The log lines of the session before this one; null when there was none, or once it has been
-		/// reported.
-		/// </summary>
+		/// <summary>The previous session's log when it ended with an exception, else null.</summary>
 		public static string PreviousSessionLog;
 
 		private static readonly object Lock = new object();
-		private static readonly LinkedList<string> Recent = new LinkedList<string>();
+		private static readonly List<string> Lines = new List<string>();
 		private static readonly List<string> LoggedErrors = new List<string>();
-		private static readonly string LogsFolder;
-		private static readonly string SessionLogPath;
+		private static string _storedLog;
 		private static bool _dirty;
-		private static float _sinceFlush;
+		private static double _sinceSave;
 
 		static ErrorLogger()
 		{
-			LogsFolder = Path.Combine(Application.persistentDataPath, LogsFolderName);
 			try
 			{
-				Directory.CreateDirectory(LogsFolder);
-				var previous = SessionLogFiles().LastOrDefault();
-				if (previous != null)
-					PreviousSessionLog = File.ReadAllText(previous);
+				var path = FilePath();
+				_storedLog = File.Exists(path) ? File.ReadAllText(path) : null;
 			}
 			catch (IOException)
 			{
+				_storedLog = null;
 			}
-			catch (UnauthorizedAccessException)
-			{
-			}
-
-			SessionLogPath = Path.Combine(LogsFolder, SessionLogPrefix + DateTime.UtcNow.ToString("yyyyMMdd_HHmmss_fff") + SessionLogExtension);
 		}
 
-		/// <summary>
-		/// Touching the class reads the previous session's log and names this session's file.
-		/// </summary>
+		/// <summary>Runs the static constructor, which reads the previous session's log.</summary>
 		public static void ForceStaticInitialization()
 		{
 		}
 
-		/// <summary>
-		/// The session log files, oldest first.
-		/// </summary>
-		public static IEnumerable<string> SessionLogFiles()
-		{
-			if (!Directory.Exists(LogsFolder))
-				return Enumerable.Empty<string>();
-
-			return Directory.GetFiles(LogsFolder, SessionLogPrefix + "*" + SessionLogExtension)
-				.Where(f => f != SessionLogPath)
-				.OrderBy(f => f, StringComparer.Ordinal);
-		}
-
-		/// <summary>
-		/// Takes a line the engine or the log reports; errors, asserts and exceptions are kept with
-		/// their stack trace and also among the logged errors.
-		/// </summary>
 		public static void HandleDebugLog(string message, string stackTrace, LogType type)
 		{
-			var isError = type == LogType.Error || type == LogType.Exception || type == LogType.Assert;
-			var line = "[" + type + "] " + message;
-			if (isError && !string.IsNullOrEmpty(stackTrace))
-				line += "\n" + stackTrace;
-
+			var line = "[" + type + "] " + message + (string.IsNullOrEmpty(stackTrace) ? string.Empty : "\n" + stackTrace);
 			lock (Lock)
 			{
 				Add(line);
-				if (isError)
+				if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+				{
 					LoggedErrors.Add(line);
+				}
 			}
 		}
 
-		/// <summary>
-		/// A stat goes to the stats file, with the latest log lines before it when asked.
-		/// </summary>
-		public static void LogStat(string message, bool withPreviousLogs)
+		public static void LogStat(string message, bool withPreviousLogMessages)
 		{
-			var entry = new StringBuilder();
-			entry.Append('[').Append(DateTime.UtcNow.ToString("u")).Append("] STAT ").AppendLine(message);
-
 			lock (Lock)
 			{
-				if (withPreviousLogs)
-				{
-					foreach (var line in Recent)
-						entry.Append('\t').AppendLine(line);
-				}
-
 				Add("[Stat] " + message);
 			}
+		}
 
-			try
-			{
-				Directory.CreateDirectory(LogsFolder);
-				File.AppendAllText(Path.Combine(LogsFolder, StatsFileName), entry.ToString());
-			}
-			catch (IOException e)
-			{
-				Debug.LogWarning("Can't write stat: " + e.Message);
-			}
+		public static int LoggedErrorsCount
+		{
+			get { lock (Lock) { return LoggedErrors.Count; } }
 		}
 
 		public static void ClearLoggedErrors()
 		{
 			lock (Lock)
+			{
 				LoggedErrors.Clear();
+			}
 		}
 
-		/// <summary>
-		/// Reports once whether the previous session ended with errors in its log.
-		/// </summary>
+		/// <summary>Marks a crash of the previous session when its stored log ends with an exception.</summary>
 		public static void CheckLastCrash()
 		{
-			var previous = PreviousSessionLog;
-			if (string.IsNullOrEmpty(previous))
-				return;
-
-			if (previous.Contains("[" + LogType.Exception + "]") || previous.Contains("[" + LogType.Error + "]"))
-				GLog.StatWithoutLogs("previous session ended with errors");
+			var crashed = _storedLog != null && _storedLog.Contains("[" + LogType.Exception + "]");
+			RuntimeProfiler.AppCrashedPreviousSession = crashed;
+			PreviousSessionLog = crashed ? _storedLog : null;
 		}
 
-		/// <summary>
-		/// Writes the kept lines to this session's log file every few seconds when they changed.
-		/// </summary>
-		public static void Update(float deltaTime)
+		/// <summary>Writes the kept lines to the log file every few seconds when new ones came.</summary>
+		public static void Update(double deltaTime)
 		{
-			_sinceFlush += deltaTime;
-			if (_sinceFlush < FlushIntervalSec)
+			_sinceSave += deltaTime;
+			if (_sinceSave < SAVE_INTERVAL_SEC)
+			{
 				return;
-
-			_sinceFlush = 0f;
-			Flush();
-		}
-
-		private static void Flush()
-		{
+			}
+			_sinceSave = 0;
 			string text;
 			lock (Lock)
 			{
 				if (!_dirty)
+				{
 					return;
-
+				}
 				_dirty = false;
-				text = string.Join("\n", Recent) + "\n";
+				text = string.Join("\n", Lines);
 			}
-
 			try
 			{
-				Directory.CreateDirectory(LogsFolder);
-				File.WriteAllText(SessionLogPath, text);
+				File.WriteAllText(FilePath(), text);
 			}
 			catch (IOException e)
 			{
-				Debug.LogWarning("Can't write the session log: " + e.Message);
+				Debug.LogWarning("cannot store the session log: " + e.Message);
 			}
 		}
 
 		private static void Add(string line)
 		{
-			Recent.AddLast(line);
-			while (Recent.Count > Math.Max(1, LogsCountToStoreLocaly))
-				Recent.RemoveFirst();
+			Lines.Add(line);
+			var max = Math.Max(1, LogsCountToStoreLocaly);
+			if (Lines.Count > max)
+			{
+				Lines.RemoveRange(0, Lines.Count - max);
+			}
 			_dirty = true;
+		}
+
+		private static string FilePath()
+		{
+			return Path.Combine(Application.persistentDataPath, FILE_NAME);
 		}
 	}
 }

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Linq;
+using UnityEngine;
 
 namespace Questland
 {
@@ -9,22 +9,36 @@ namespace Questland
 	/// </summary>
 	public static class FileCleaner
 	{
-		/// <summary>
-		/// Session logs kept besides the current one.
-		/// </summary>
-		public const int SessionLogsToKeep = 5;
+		private const string LogExtension = "*.log";
+		private const string SessionLogName = "last_session.log";
+		private static readonly TimeSpan LogMaxAge = TimeSpan.FromDays(7);
 
 		/// <summary>
-		/// Deletes the oldest session logs, keeping the latest few and the current session's.
+		/// Deletes log files of the persistent data folder older than a week; the session log the
+		/// error logger keeps is never deleted.
 		/// </summary>
 		public static void RemoveOldLogFiles()
 		{
-			var files = ErrorLogger.SessionLogFiles().ToList();
-			for (int i = 0; i < files.Count - SessionLogsToKeep; i++)
+			string[] files;
+			try
 			{
+				files = Directory.GetFiles(Application.persistentDataPath, LogExtension);
+			}
+			catch (IOException)
+			{
+				return;
+			}
+
+			var oldest = DateTime.UtcNow - LogMaxAge;
+			foreach (var file in files)
+			{
+				if (Path.GetFileName(file) == SessionLogName)
+					continue;
+
 				try
 				{
-					File.Delete(files[i]);
+					if (File.GetLastWriteTimeUtc(file) < oldest)
+						File.Delete(file);
 				}
 				catch (IOException)
 				{
