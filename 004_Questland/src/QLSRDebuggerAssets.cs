@@ -8,7 +8,6 @@ using SRF;
 using SRF.UI.Layout;
 using SRDebugger.UI.Tabs;
 using SRF.Service;
-using Tornelia.Stone;
 
 public class QLSRDebuggerAssets : MonoBehaviour
 {

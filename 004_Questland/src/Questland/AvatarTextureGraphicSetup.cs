@@ -1,5 +1,4 @@
 using System;
-using Tornelia.Stone;
 
 namespace Questland
 {

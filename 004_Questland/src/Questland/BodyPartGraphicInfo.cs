@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Tornelia.Stone.Network;
-using Tornelia.Stone;
 
 namespace Questland
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Tornelia.Stone.Network;
-using Tornelia.Stone;
 
 namespace Questland
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Tornelia.Stone;
 
 namespace Questland
 {

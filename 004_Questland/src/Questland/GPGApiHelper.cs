@@ -1,5 +1,4 @@
 using UnityEngine;
-using Tornelia.Stone;
 
 namespace Questland
 {

@@ -4,7 +4,6 @@ using Tornelia.Questland;
 using Tornelia.Stone.Logging;
 using Tornelia.Stone.Network;
 using UnityEngine;
-using Tornelia.Stone;
 
 namespace Questland
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Tornelia.Stone.Extensions;
 using UnityEngine;
-using Tornelia.Stone;
 
 namespace Questland {
 /// <summary>

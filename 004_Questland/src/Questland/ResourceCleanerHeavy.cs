@@ -4,7 +4,6 @@ using Tornelia.Stone.Resources;
 using Tornelia.Stone.Threading;
 using Tornelia.Stone.Utils;
 using UnityEngine;
-using Tornelia.Stone;
 using Object = UnityEngine.Object;
 using Time = Tornelia.Stone.Utils.Time;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using Tornelia.Stone.Resources;
 using Tornelia.Stone.Utils;
 using UnityEngine;
-using Tornelia.Stone;
 using Object = UnityEngine.Object;
 using Time = Tornelia.Stone.Utils.Time;
 

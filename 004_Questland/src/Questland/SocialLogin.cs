@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Advertisements;
 using UnityEngine.SocialPlatforms;
 using Zenject;
-using Tornelia.Stone;
 
 namespace Questland
 {

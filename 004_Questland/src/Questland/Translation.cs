@@ -4,7 +4,6 @@ using Tornelia.Stone.Resources;
 using Tornelia.Stone.Utils;
 using Newtonsoft.Json;
 using UnityEngine;
-using Tornelia.Stone;
 
 namespace Questland
 {

@@ -9,7 +9,6 @@ using Tornelia.Stone.Utils;
 using QuestbattleContext;
 using UnityEngine;
 using UsefulScripts;
-using Tornelia.Stone;
 
 namespace Questland
 {
