@@ -10,7 +10,7 @@ namespace Tornelia.Stone.Utils
 		/// <summary>
 		/// Throws ArgumentException for a name the enum does not have.
 		/// </summary>
-		public static T FromString<T>(string name) where T : struct
+		public static T FromString<T>(string name)
 		{
 			if (name == null)
 				throw new ArgumentException("No name for " + typeof(T).Name);
@@ -21,10 +21,19 @@ namespace Tornelia.Stone.Utils
 		/// <summary>
 		/// The enum's default value for a missing or unknown name.
 		/// </summary>
-		public static T FromStringOrDefault<T>(string name) where T : struct
+		public static T FromStringOrDefault<T>(string name)
 		{
-			T value;
-			return name != null && Enum.TryParse(name.Trim(), true, out value) ? value : default(T);
+			if (name == null || !typeof(T).IsEnum)
+				return default(T);
+
+			try
+			{
+				return (T)Enum.Parse(typeof(T), name.Trim(), true);
+			}
+			catch (ArgumentException)
+			{
+				return default(T);
+			}
 		}
 
 		public static string NameFromEnum(Enum value)
