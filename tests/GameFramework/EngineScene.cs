@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GameFramework.Tests
 {
-    [CollectionDefinition("Engine frames", DisableParallelization = true)]
+    [CollectionDefinition("Framework engine frames", DisableParallelization = true)]
     public class EngineFramesCollection { }
 
     /// <summary>

@@ -18,7 +18,7 @@ namespace GameFramework.Tests
         }
     }
 
-    [Collection("Engine frames")]
+    [Collection("Framework engine frames")]
     public class PoolAndLogTests
     {
         [Fact]

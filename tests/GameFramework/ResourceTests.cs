@@ -11,7 +11,7 @@ namespace GameFramework.Tests
     {
     }
 
-    [Collection("Engine frames")]
+    [Collection("Framework engine frames")]
     public class ResourceTests
     {
         private static string ResourcesRoot()

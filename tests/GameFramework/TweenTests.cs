@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GameFramework.Tests
 {
-    [Collection("Engine frames")]
+    [Collection("Framework engine frames")]
     public class TweenTests
     {
         private static void Near(float expected, float actual, float tolerance = 0.02f)
