@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Tornelia.Stone.Extensions
 {
 	/// <summary>
-	/// Showing and hiding objects; a missing (null or destroyed) object is left alone, and an
-	/// object already in the wanted state is not touched again.
+	/// Showing and hiding game objects. A null object is ignored, and the active flag is set only when it
+	/// differs, so calling these every frame costs nothing.
 	/// </summary>
 	public static class GameObjectExtensions
 	{
@@ -20,9 +20,20 @@ namespace Tornelia.Stone.Extensions
 
 		public static void ChangeActive(this GameObject gameObject, bool active)
 		{
-			if (gameObject == null || gameObject.activeSelf == active)
+			if (gameObject == null)
 				return;
-			gameObject.SetActive(active);
+
+			if (gameObject.activeSelf != active)
+				gameObject.SetActive(active);
+		}
+
+		/// <summary>
+		/// Unity's overloaded == makes destroyed objects compare equal to null, so this catches destroyed
+		/// objects too.
+		/// </summary>
+		public static bool Destroyed(this GameObject gameObject)
+		{
+			return gameObject == null || gameObject.transform == null;
 		}
 	}
 }
