@@ -7,16 +7,6 @@ using UnityEngine.UI;
 namespace Questland
 {
 	/// <summary>
-	/// Which picture of an item an icon shows: the square icon, its small version or the big preview.
-	/// </summary>
-	public enum IconType
-	{
-		Icon,
-		IconMini,
-		Preview,
-	}
-
-	/// <summary>
 	/// The square picture of one item (gear, orb, pet, talent, currency) with its labels: level,
 	/// boost and enhance levels, amount, price, the new badge, the selection frame and the emblem of
 	/// its wearable set. A tap calls Config.OnItemSelected with the item's id; a hold, when enabled,
@@ -178,6 +168,7 @@ namespace Questland
 				_icon.sprite = _loadingSprite;
 			if (_config.OverrideIconColor.HasValue)
 				_icon.color = _config.OverrideIconColor.Value;
+
 			if (_config.IconSize > 0)
 				_icon.rectTransform.sizeDelta = new Vector2(_config.IconSize, _config.IconSize);
 

@@ -137,7 +137,7 @@ namespace Questland
 				IconSize =
 					(int)_parent.sizeDelta.x,
 				OnItemSelected = (id) => { itensToDisplay.ShowPopup(); },
-				IconType = _usePreview ? IconType.Host : IconType.Item
+				IconType = _usePreview ? IconType.Preview : IconType.Icon
 			};
 			
 			icon.Set(config);

@@ -355,7 +355,7 @@ namespace Questland
 				ShowLevel = false,
 				ShowBoost = false,
 				ShowEnhance = false,
-				IconType = item.IsOrb && IsValidated() == false ? IconType.NotActiveVersion : IconType.Normal,
+				IconType = item.IsOrb && IsValidated() == false ? IconType.IconMini : IconType.Icon,
 				ElementsToRemove = QLItemIcon.RemovableElement.Amount
 			});
 		}
