@@ -154,8 +154,6 @@ namespace Questland
 			IsSelected = _isSelected && (_config.ElementsToRemove & RemovableElement.Selected) == 0;
 			SetBackgroundFrame((_config.ElementsToRemove & RemovableElement.Frame) == 0);
 			SetEmblem();
-			if (item != null && item.IsTalent && (_talentAvailability != null))
-				_talentAvailability.Setup(item, _icon, null);
 			SetAlpha(_config.Alpha);
 		}
 
@@ -185,8 +183,6 @@ namespace Questland
 				&& (_config.ElementsToRemove & (RemovableElement.Amount | RemovableElement.AmountText)) == 0
 				&& (_config.ForceAmount > 0 || amount > 1);
 			SetLabel(_amountLabel, show, "x" + amount);
-			if (_amountLabel != null && _config.ForceAmountFontSize > 0)
-				_amountLabel.fontSize = _config.ForceAmountFontSize;
 		}
 
 		private static void SetLabel(TextMeshProUGUI label, bool show, string text)
@@ -305,6 +301,46 @@ namespace Questland
 		}
 
 		public bool BoostAnimationEnabled => _boostAnimationEnabled;
+
+		/// <summary>Stops the icon answering taps.</summary>
+		public void DisableCollider()
+		{
+			if (_config != null)
+				_config.ColliderEnabled = false;
+			if (_collider != null)
+				_collider.enabled = false;
+		}
+
+		/// <summary>Shows an empty orb slot: no item, no labels.</summary>
+		public void SetEmptyGlyphSlot()
+		{
+			Set(new Config { ShowLevel = false, ShowBoost = false, ShowEnhance = false, HideAmount = true });
+			if (_icon != null)
+				_icon.sprite = null;
+		}
+
+		/// <summary>Empties the icon so it can be filled again.</summary>
+		public void Clear()
+		{
+			_config = null;
+			_isSelected = false;
+			RemoveElements((RemovableElement)~0);
+			if (_icon != null)
+				_icon.sprite = null;
+		}
+
+		public void Reset()
+		{
+			Clear();
+			ResetBoostAnimation();
+		}
+
+		/// <summary>The parent goes away: the icon is emptied and destroyed with it.</summary>
+		public void OnParentIsAboutToDestroy()
+		{
+			Clear();
+			Destroy(gameObject);
+		}
 
 		/// <summary>Keeps the picture square at the configured size, or lets it take its sprite's size.</summary>
 		public void FixSize(bool keepConfigSize)

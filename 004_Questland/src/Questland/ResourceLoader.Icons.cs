@@ -1,0 +1,54 @@
+using UnityEngine;
+
+namespace Questland
+{
+	/// <summary>
+	/// The loader's item icons: each call makes a new icon under the given parent, on the parent's
+	/// layer. The icons' art comes from the asset bundles; without them an icon is its component
+	/// alone.
+	/// </summary>
+	public static partial class ResourceLoader
+	{
+		/// <summary>A plain item icon under the parent.</summary>
+		public static QLItemIcon CreateIcon(Transform parent)
+		{
+			return CreateUnder<QLItemIcon>(parent, "ItemIcon");
+		}
+
+		/// <summary>An item icon that spawns only the parts asked for.</summary>
+		public static QLItemIconOptimized CreateIconOptimized(Transform parent, QLItemIconElements elements = QLItemIconElements.None)
+		{
+			var icon = CreateUnder<QLItemIconOptimized>(parent, "ItemIconOptimized");
+			if (elements != QLItemIconElements.None)
+				icon.AddElements(elements);
+			return icon;
+		}
+
+		/// <summary>The big icon of the item details and upgrade popups.</summary>
+		public static QlItemIconBig CreateBigIcon(Transform parent)
+		{
+			return CreateUnder<QlItemIconBig>(parent, "ItemIconBig");
+		}
+
+		/// <summary>Puts the object and all of its children on the layer.</summary>
+		public static void SetLayer(Transform root, int layer)
+		{
+			if (root == null)
+				return;
+			root.gameObject.layer = layer;
+			for (int i = 0; i < root.childCount; i++)
+				SetLayer(root.GetChild(i), layer);
+		}
+
+		private static T CreateUnder<T>(Transform parent, string name) where T : Component
+		{
+			var gameObject = new GameObject(name, typeof(RectTransform));
+			if (parent != null)
+			{
+				gameObject.transform.SetParent(parent, false);
+				gameObject.layer = parent.gameObject.layer;
+			}
+			return gameObject.AddComponent<T>();
+		}
+	}
+}
