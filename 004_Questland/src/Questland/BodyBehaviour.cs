@@ -888,7 +888,7 @@ namespace Questland
 					// A part matches only with the same ID plus the same non-None slot or the same
 					// known body element, so a gear slot and a look element with equal IDs never
 					// match each other.
-					if ((part.Slot != GearItem.EquipSlot.None && part.Slot == current.Slot) || (part.BodyElement != HeroBody.Element.Unknown && part.BodyElement == current.BodyElement))
+					if ((part.Slot != GearItem.EquipSlot.Unknown && part.Slot == current.Slot) || (part.BodyElement != HeroBody.Element.Unknown && part.BodyElement == current.BodyElement))
 					{
 						return i;
 					}
@@ -901,7 +901,7 @@ namespace Questland
 		{
 			// A part with neither a slot nor a body element can never be matched, so it is
 			// refused.
-			if (part.Slot == GearItem.EquipSlot.None && part.BodyElement == HeroBody.Element.Unknown)
+			if (part.Slot == GearItem.EquipSlot.Unknown && part.BodyElement == HeroBody.Element.Unknown)
 			{
 				return false;
 			}

@@ -182,7 +182,7 @@ namespace Questland
         {
             // Stat icons need at least four entries, in the order Attack, Defence, Health, Magic.
             // Otherwise all of them stay hidden.
-            if (_requirement == null || _requirement.Item != null || _requirement.OrbOnly == false || _requirement.RequiredOrbStat == GearItem.StatType.None ||
+            if (_requirement == null || _requirement.Item != null || _requirement.OrbOnly == false || _requirement.RequiredOrbStat == GearItem.StatType.Unknown ||
                 _statTypes.Count < 4) {
 
                 for (int i = 0, count = _statTypes.Count; i < count; i++) {
@@ -367,7 +367,7 @@ namespace Questland
 
         private void SetupQualityStars()
         {
-            if (_requirement == null || _requirement.QualityToChoose == GearItem.ItemQuality.None || _requirement.IsEmpty || _requirement.GearOnly == false ||
+            if (_requirement == null || _requirement.QualityToChoose == GearItem.ItemQuality.Unknown || _requirement.IsEmpty || _requirement.GearOnly == false ||
                 _requirement.Item != null) {
                 _stars.gameObject.Deactivate();
             }
@@ -382,7 +382,7 @@ namespace Questland
             _plusSign.gameObject.SetActive(_requirement != null && _requirement.IsEmpty == false && _requirement.Item == null);
             // The plus sign is dimmed to 25% only for an empty requirement that still names an
             // equip slot.
-            _plusSign.alpha = _requirement != null && (_requirement.IsEmpty && _requirement.RequairedSlot != GearItem.EquipSlot.None) ? 0.25f : 1f;
+            _plusSign.alpha = _requirement != null && (_requirement.IsEmpty && _requirement.RequairedSlot != GearItem.EquipSlot.Unknown) ? 0.25f : 1f;
         }
 
         private void SetupUniversalSlots()
@@ -397,7 +397,7 @@ namespace Questland
 
             // A requirement with a quality or a specific item uses its own frames, so both
             // universal frames are hidden.
-            if (_requirement.QualityToChoose != GearItem.ItemQuality.None || _requirement.Item != null) {
+            if (_requirement.QualityToChoose != GearItem.ItemQuality.Unknown || _requirement.Item != null) {
 
                 _universalGearPartFrame.Deactivate();
                 _universalOrbFrame.Deactivate();
@@ -435,7 +435,7 @@ namespace Questland
             }
             // Equip-slot icons show only for a gear-only requirement with a slot and no specific
             // item. The fixed indices below must match the order of icons in the serialized list.
-            if (_requirement == null || _requirement.RequairedSlot == GearItem.EquipSlot.None || _requirement.Item != null || _requirement.GearOnly == false || _requirement.IsEmpty)
+            if (_requirement == null || _requirement.RequairedSlot == GearItem.EquipSlot.Unknown || _requirement.Item != null || _requirement.GearOnly == false || _requirement.IsEmpty)
             {
                 return;
             }
@@ -479,7 +479,7 @@ namespace Questland
                 item.Deactivate();
             }
 
-            if (_requirement == null || _requirement.IsEmpty || _requirement.GearOnly == false || _requirement.Item != null || _requirement.QualityToChoose == GearItem.ItemQuality.None)
+            if (_requirement == null || _requirement.IsEmpty || _requirement.GearOnly == false || _requirement.Item != null || _requirement.QualityToChoose == GearItem.ItemQuality.Unknown)
             {
                 return;
             }
@@ -509,7 +509,7 @@ namespace Questland
             }
 
             if (_requirement == null || _requirement.IsEmpty || _requirement.Item != null || _requirement.OrbOnly == false ||
-                _requirement.QualityToChoose == GearItem.ItemQuality.None || _requirement.QualityToChoose == GearItem.ItemQuality.Common) {
+                _requirement.QualityToChoose == GearItem.ItemQuality.Unknown || _requirement.QualityToChoose == GearItem.ItemQuality.Common) {
                 return;
             }
 
@@ -535,7 +535,7 @@ namespace Questland
                 item.Deactivate();
             }
 
-            if (_requirement == null || _requirement.IsEmpty || _requirement.Item != null || _requirement.PartOnly == false || _requirement.QualityToChoose == GearItem.ItemQuality.None)
+            if (_requirement == null || _requirement.IsEmpty || _requirement.Item != null || _requirement.PartOnly == false || _requirement.QualityToChoose == GearItem.ItemQuality.Unknown)
             {
                 return;
             }

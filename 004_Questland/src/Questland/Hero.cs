@@ -152,12 +152,12 @@ namespace Questland
 
 		private void SetCharacterBodyPartsAndColors(Dictionary<HeroBody.Element, int> elementsOfOtherGender, int bodyColorIndex, int hairColorIndex)
 		{
-			Data.BodyElements[(int)HeroBody.ElementIndex.Hair] = GetFromDictOrRandomElement(elementsOfOtherGender, HeroBody.Element.Hair);
-			Data.BodyElements[(int)HeroBody.ElementIndex.FacialHair] = GetFromDictOrRandomElement(elementsOfOtherGender, HeroBody.Element.FacialHair);
-			Data.BodyElements[(int)HeroBody.ElementIndex.FaceSpecial] = GetFromDictOrRandomElement(elementsOfOtherGender, HeroBody.Element.FaceSpecial);
-			Data.BodyElements[(int)HeroBody.ElementIndex.Nose] = GetFromDictOrRandomElement(elementsOfOtherGender, HeroBody.Element.Nose);
-			Data.BodyElements[(int)HeroBody.ElementIndex.Eyebrows] = GetFromDictOrRandomElement(elementsOfOtherGender, HeroBody.Element.Eyebrows);
-			Data.BodyElements[(int)HeroBody.ElementIndex.Eyes] = GetFromDictOrRandomElement(elementsOfOtherGender, HeroBody.Element.Eyes);
+			Data.BodyElements[(int)HeroBody.Element.Hair] = GetFromDictOrRandomElement(elementsOfOtherGender, HeroBody.Element.Hair);
+			Data.BodyElements[(int)HeroBody.Element.FacialHair] = GetFromDictOrRandomElement(elementsOfOtherGender, HeroBody.Element.FacialHair);
+			Data.BodyElements[(int)HeroBody.Element.FaceSpecial] = GetFromDictOrRandomElement(elementsOfOtherGender, HeroBody.Element.FaceSpecial);
+			Data.BodyElements[(int)HeroBody.Element.Nose] = GetFromDictOrRandomElement(elementsOfOtherGender, HeroBody.Element.Nose);
+			Data.BodyElements[(int)HeroBody.Element.Eyebrows] = GetFromDictOrRandomElement(elementsOfOtherGender, HeroBody.Element.Eyebrows);
+			Data.BodyElements[(int)HeroBody.Element.Eyes] = GetFromDictOrRandomElement(elementsOfOtherGender, HeroBody.Element.Eyes);
 
 			Data.BodyColor = bodyColorIndex;
 			Data.HairColor = hairColorIndex;
@@ -180,12 +180,12 @@ namespace Questland
 			Data.BodyColor = GetRandomBodyColorIndex();
 			Data.HairColor = GetRandomHairColorIndex();
 
-			Data.BodyElements[(int)HeroBody.ElementIndex.Hair] = GetRandomPartIdForElement(HeroBody.Element.Hair, Stats.Gender);
-			Data.BodyElements[(int)HeroBody.ElementIndex.FacialHair] = GetRandomPartIdForElement(HeroBody.Element.FacialHair, Stats.Gender);
-			Data.BodyElements[(int)HeroBody.ElementIndex.FaceSpecial] = GetRandomPartIdForElement(HeroBody.Element.FaceSpecial, Stats.Gender);
-			Data.BodyElements[(int)HeroBody.ElementIndex.Nose] = GetRandomPartIdForElement(HeroBody.Element.Nose, Stats.Gender);
-			Data.BodyElements[(int)HeroBody.ElementIndex.Eyebrows] = GetRandomPartIdForElement(HeroBody.Element.Eyebrows, Stats.Gender);
-			Data.BodyElements[(int)HeroBody.ElementIndex.Eyes] = GetRandomPartIdForElement(HeroBody.Element.Eyes, Stats.Gender);
+			Data.BodyElements[(int)HeroBody.Element.Hair] = GetRandomPartIdForElement(HeroBody.Element.Hair, Stats.Gender);
+			Data.BodyElements[(int)HeroBody.Element.FacialHair] = GetRandomPartIdForElement(HeroBody.Element.FacialHair, Stats.Gender);
+			Data.BodyElements[(int)HeroBody.Element.FaceSpecial] = GetRandomPartIdForElement(HeroBody.Element.FaceSpecial, Stats.Gender);
+			Data.BodyElements[(int)HeroBody.Element.Nose] = GetRandomPartIdForElement(HeroBody.Element.Nose, Stats.Gender);
+			Data.BodyElements[(int)HeroBody.Element.Eyebrows] = GetRandomPartIdForElement(HeroBody.Element.Eyebrows, Stats.Gender);
+			Data.BodyElements[(int)HeroBody.Element.Eyes] = GetRandomPartIdForElement(HeroBody.Element.Eyes, Stats.Gender);
 		}
 
 		private int GetRandomPartIdForElement(HeroBody.Element element, HeroCharacteristics.Gender gender)

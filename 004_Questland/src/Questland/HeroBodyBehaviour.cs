@@ -241,7 +241,7 @@ namespace Questland
 		public void RecreateHeroBody(HeroCharacteristics.Race race, HeroCharacteristics.Gender gender,
 			HeroCharacteristics.FightingClass fightingClass, Color skinColor, Color hairColor, bool force, Action onBodyCreated)
 		{
-			if (fightingClass == HeroCharacteristics.FightingClass.None || GameMaster.IsAppClosing())
+			if (fightingClass == HeroCharacteristics.FightingClass.Unknown || GameMaster.IsAppClosing())
 				return;
 			if (HeroBody != null)
 			{

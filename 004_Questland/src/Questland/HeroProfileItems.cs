@@ -123,7 +123,7 @@ namespace Questland
         public List<GearItem> GetDockedOrbs(long userID, GearItem.EquipSlot slot)
         {
             // Slot None returns null rather than an empty list, so callers must check for null.
-            if (slot == GearItem.EquipSlot.None) return null;
+            if (slot == GearItem.EquipSlot.Unknown) return null;
 
             List<GearItem> result = new List<GearItem>();
 

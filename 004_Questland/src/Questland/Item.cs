@@ -532,7 +532,7 @@ namespace Questland {
 		private void AddToInventoryCache(GearItem item) {
 			CreateInventoryCacheContainers();
 			// Only backpack items belong in the inventory cache; anything else is removed from it.
-			if (item.EquippedOn != GearItem.EquipedPlace.Backpack) {
+			if (item.EquippedOn != GearItem.EquipedPlace.None) {
 				RemoveFromInventoryCache(item.Data, item.Slot);
 				return;
 			}

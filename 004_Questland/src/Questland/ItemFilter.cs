@@ -1062,7 +1062,7 @@ namespace Questland
 				_forcedAcceptableSlots.Add(requirement.RequairedSlot);
 			}
 			
-			if (requirement.QualityToChoose != GearItem.ItemQuality.unknown)
+			if (requirement.QualityToChoose != GearItem.ItemQuality.Unknown)
 			{
 				_forcedAcceptableQualities.Add(requirement.QualityToChoose);
 			}

@@ -28,7 +28,7 @@ namespace Questland
 		{
 			// The object can be destroyed during the two-frame delay; quality None leaves the
 			// colors untouched.
-			if (this == null || this.Destroyed() || _config == null || _quality == GearItem.ItemQuality.None)
+			if (this == null || this.Destroyed() || _config == null || _quality == GearItem.ItemQuality.Unknown)
 			{
 				return;
 			}

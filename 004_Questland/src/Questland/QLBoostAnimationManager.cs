@@ -19,7 +19,7 @@ namespace Questland
 		/// </summary>
 		public void Spawn(int level, GearItem.ItemQuality quality)
 		{
-			if (level <= 0 || quality == GearItem.ItemQuality.None)
+			if (level <= 0 || quality == GearItem.ItemQuality.Unknown)
 			{
 				Unload();
 				return;

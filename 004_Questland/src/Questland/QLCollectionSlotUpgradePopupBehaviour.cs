@@ -1,3 +1,4 @@
+using Tornelia.Stone.Extensions;
 using System.Collections.Generic;
 using Tornelia.Stone;
 using TMPro;
@@ -245,7 +246,7 @@ namespace Questland
 			// Resets the displayed values to the state before this upgrade.
 			Setup();
 
-			GearItem.EquipedPlace equipedPlace = _config.CollectionType == CollectionsType.Magic ? GearItem.EquipedPlace.MagicCollection : GearItem.EquipedPlace.PhysicalCollection;
+			GearItem.EquipedPlace equipedPlace = _config.CollectionType == CollectionsType.Magic ? GearItem.EquipedPlace.Collection2 : GearItem.EquipedPlace.Collection1;
 
 			_requestCompleted				= false;
             _animationCompleted             = false;

@@ -1,3 +1,4 @@
+using Tornelia.Stone.Extensions;
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
@@ -335,7 +336,7 @@ namespace Questland
             _isSpawnedFromIndex = parameter.IsSpawnedFromIndex;
             _customMarkItemAsSeen = parameter.CustomMarkItemAsSeen;
 
-            _orbMenuTutorialElement.UserData = (int) (Item?.Slot ?? GearItem.EquipSlot.Empty);
+            _orbMenuTutorialElement.UserData = (int) (Item?.Slot ?? GearItem.EquipSlot.Unknown);
 
             // _isPart must be set before SetValues and the button setup below, because parts
             // change what the level, boost and merge views show.
@@ -795,7 +796,7 @@ namespace Questland
                 _equipButton.IsEnabled = Item.Origin == ItemOrigin.Hero &&
                                          Item.Slot != GearItem.EquipSlot.ExactShard &&
                                          Item.Slot != GearItem.EquipSlot.Giftbox &&
-                                         Item.Slot != GearItem.EquipSlot.Lockbox && Item.Slot != GearItem.EquipSlot.Glyphs && Item.Slot != GearItem.EquipSlot.Potion && Item.Slot != GearItem.EquipSlot.None &&
+                                         Item.Slot != GearItem.EquipSlot.Lockbox && Item.Slot != GearItem.EquipSlot.Glyphs && Item.Slot != GearItem.EquipSlot.Potion && Item.Slot != GearItem.EquipSlot.Unknown &&
                                          Item.Slot != GearItem.EquipSlot.Usable &&
                                          Item.Slot != GearItem.EquipSlot.Valuable;
                 if (QLTutorialManager.Instance.IsAnyTutorialActive() && _equipButton.IsEnabled)

@@ -280,7 +280,7 @@ namespace Questland
                 _slotName.text = Lexicon.GetEquipSlot(Item.IsPart ? Item.ShardCombineItem.Slot : Item.Slot).ToUpper();
                 // Potential is hidden for usable and valuable items and for glyph, relic and guild
                 // banner slots.
-                _labelPotential.gameObject.ChangeActive(!Item.IsUsable() && !Item.IsValuable && Item.Slot != GearItem.EquipSlot.Glyphs && Item.Slot != GearItem.EquipSlot.Relic && Item.Slot != GearItem.EquipSlot.GuildBanner);
+                _labelPotential.gameObject.ChangeActive(!Item.IsUsable() && !Item.IsValuable && Item.Slot != GearItem.EquipSlot.Glyphs && Item.Slot != GearItem.EquipSlot.ExactShard && Item.Slot != GearItem.EquipSlot.GuildBanner);
                 // The boost bonus is appended only when the item is boosted, rounded to one
                 // decimal place.
                 _labelPotential.text = string.Format("{0}: <color=#FFCE2F>{1}</color>", Lexicon.GetByTextTag("I_POTENTIAL"), Item.Potential) + (Item.BoostLevel > 0 ? string.Format(" <color=#BBFE58>+{0}</color>", StringFormatter.Round(Item.BoostPotential, 1)) : string.Empty);
@@ -401,7 +401,7 @@ namespace Questland
             bool inCollection = Item.EquippedOn == GearItem.EquipedPlace.Collection1 || Item.EquippedOn == GearItem.EquipedPlace.Collection2;
 
             // Collection1 maps to the normal collection type, everything else to premium.
-            GearItem.StatType type = GameMaster.World.Config.GetCollectionSlotType(Item.EquippedOn == GearItem.EquipedPlace.Collection1 ? CollectionsType.normal : CollectionsType.premium, Item.CollectionSlot);
+            GearItem.StatType type = GameMaster.World.Config.GetCollectionSlotType(Item.EquippedOn == GearItem.EquipedPlace.Collection1 ? CollectionsType.Collection1 : CollectionsType.Collection2, Item.CollectionSlot);
 
             bool shortNames = ShortStatNames();
             // Stat order is health, attack, defence, magic in UI slots 0 to 3.
@@ -492,7 +492,7 @@ namespace Questland
             if(Item == null)
                 return;
 
-            GearItem.StatType type = GameMaster.World.Config.GetCollectionSlotType(Item.EquippedOn == GearItem.EquipedPlace.Collection1 ? CollectionsType.normal : CollectionsType.premium, Item.CollectionSlot);
+            GearItem.StatType type = GameMaster.World.Config.GetCollectionSlotType(Item.EquippedOn == GearItem.EquipedPlace.Collection1 ? CollectionsType.Collection1 : CollectionsType.Collection2, Item.CollectionSlot);
             SetColCutStat(new[]
             {
                 GearItem.StatType.Health,
@@ -516,7 +516,7 @@ namespace Questland
             if(Item == null)
                 return;
 
-            GearItem.StatType type = GameMaster.World.Config.GetCollectionSlotType(Item.EquippedOn == GearItem.EquipedPlace.Collection1 ? CollectionsType.normal : CollectionsType.premium, Item.CollectionSlot);
+            GearItem.StatType type = GameMaster.World.Config.GetCollectionSlotType(Item.EquippedOn == GearItem.EquipedPlace.Collection1 ? CollectionsType.Collection1 : CollectionsType.Collection2, Item.CollectionSlot);
             SetColStat(new[]
             {
                 GearItem.StatType.Health,

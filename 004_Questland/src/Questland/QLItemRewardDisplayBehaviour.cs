@@ -1,5 +1,6 @@
 #region
 
+using Tornelia.Stone.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

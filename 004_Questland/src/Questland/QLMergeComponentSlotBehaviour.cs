@@ -849,7 +849,7 @@ namespace Questland
 		
 		private void SortListBasedOnUpgradeLevel(ref List<IItemModel> gearItems, bool byBoostLevel)
 		{
-			var sortType = byBoostLevel ? InventorySort.BoostLevel : InventorySort.EnhanceLevel;
+			var sortType = byBoostLevel ? InventorySort.Boost : InventorySort.EnhanceLevel;
 			
 			gearItems.Sort((IItemModel x, IItemModel y) =>
 			{

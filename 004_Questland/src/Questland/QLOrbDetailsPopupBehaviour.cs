@@ -276,7 +276,7 @@ namespace Questland
         {
             _stat.text = string.Empty;
 
-            if (_orb == null || _orb.GetOrbType() == GearItem.StatType.None)
+            if (_orb == null || _orb.GetOrbType() == GearItem.StatType.Unknown)
                 return;
 
             _stat.text = String.Format("+{0} {1}", StringFormatter.StatNumber(_orb.GetOrbStat(), false),

@@ -126,7 +126,7 @@ namespace Questland
         void DockGlyph(long dockOrbID)
         {
             // None means Show has not given a target slot, so no request can be built.
-            if (_slot == GearItem.EquipSlot.None)
+            if (_slot == GearItem.EquipSlot.Unknown)
             {
                 Log.Message(MessageType.Error, "Slot variable is required but is not set");
                 return;

@@ -102,7 +102,7 @@ namespace Questland
         {
             _statLabel.text = string.Empty;
 
-            if (Orb == null || Orb.GetOrbType() == GearItem.StatType.None)
+            if (Orb == null || Orb.GetOrbType() == GearItem.StatType.Unknown)
                 return;
 
             _statLabel.text = Orb.GetFullOrbStat();
