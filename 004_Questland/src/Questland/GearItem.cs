@@ -14,7 +14,7 @@ namespace Questland
     /// template. Equality and hashing use ID, TemplateID, Origin and Owner only, so two instances
     /// with different levels or amounts still count as equal.
     /// </summary>
-    public class GearItem : DataObject<ItemData>, IItemModel, IEquatable<GearItem>
+    public partial class GearItem : DataObject<ItemData>, IItemModel, IEquatable<GearItem>
     {
         public enum EquipSlot
         {
