@@ -1,9 +1,6 @@
 using System;
 using Tornelia.Stone.Network;
-using Tornelia.Stone.Network.Serialization;
 using Tornelia.Stone.Resources;
-using Tornelia.Stone.Data.Attributes;
-using Tornelia.Stone.Helpers;
 
 namespace Questland
 {

@@ -1,4 +1,3 @@
-using Questland.View;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,6 @@ using Zenject;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using static Questland.GameEventType;
-using Questland.View;
 
 namespace Questland
 {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Threading;
-using Questland.Lexicon;
 using UnityEngine;
 
 namespace Questland

@@ -1,11 +1,6 @@
 using Tornelia.Stone.Network;
 using UnityEngine;
 using System;
-using GameMaster.Network;
-using Tornelia.Stone.Unity.Attributes;
-using Questland.Advertising;
-using Questland.CoreGame.Notifications;
-using Questland.WatchIntegration;
 
 namespace Questland
 {

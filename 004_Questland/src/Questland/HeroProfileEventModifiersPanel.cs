@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Questland.Balancing;
 using Tornelia.Stone.Extensions;
 using UnityEngine;
 using UnityEngine.Assertions;

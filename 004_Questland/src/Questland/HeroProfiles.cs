@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using GameMaster.Network;
 using Tornelia.Stone.Network;
-using Tornelia.Stone.Unity;
 using UnityEngine;
 using UnityEngine.Assertions;
 

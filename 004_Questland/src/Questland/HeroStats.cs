@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Questland;
-using Questland.Inventory;
 using UnityEngine;
 using Tornelia.Stone.Network;
-using Questland.Constants;
-using Event = Questland.Constants.Event;
 
 namespace Questland {
 	/// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Tornelia.Stone;
-using Tornelia.Stone.DI;
 
 namespace Questland
 {

@@ -5,8 +5,6 @@ using System.Text.RegularExpressions;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Network;
-using Tornelia.Stone.Tutorials;
-using Questland.Tutorial;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Animations;

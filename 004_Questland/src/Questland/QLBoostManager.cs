@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using EzySlice.StoneExtension;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
-using GearItemNameSpace;
 using UnityEngine;
 
 namespace Questland {

@@ -1,7 +1,5 @@
 using Tornelia.Questland.Battle;
 using Tornelia.Stone.Extensions;
-using Questland.PopupFactory.GearItemPopup;
-using Questland.Translation;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

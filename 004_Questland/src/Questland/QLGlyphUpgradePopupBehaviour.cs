@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Questland.Balancing;
 using Tornelia.Stone;
 using UnityEngine;
 using UnityEngine.UI;

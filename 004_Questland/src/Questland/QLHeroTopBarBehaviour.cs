@@ -1,4 +1,3 @@
-using Tornelia.Noodle;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Tornelia.Stone;
 using TMPro;
-using Questland.Meta;
 using UnityEngine;
 using UnityEngine.UI;
 

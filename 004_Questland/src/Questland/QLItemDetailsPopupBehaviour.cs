@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
-using Tornelia.Stone.Values;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Tornelia.Stone.Extensions;
 using Questland;
-using Questland.Consts;
-using Questland.Properties;
 using TMPro;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Tornelia.Stone.Extensions;
-using Json.Network;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -1,4 +1,3 @@
-using QL;
 using System;
 using System.Collections.Generic;
 using Tornelia.Stone;

@@ -1,4 +1,3 @@
-using Questland.ResponseData;
 
 namespace Questland
 {

@@ -1,6 +1,5 @@
 using System;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.MVC;
 using UnityEngine;
 

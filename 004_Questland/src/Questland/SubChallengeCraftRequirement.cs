@@ -5,7 +5,6 @@ using UnityEngine;
 using Tornelia.Stone;
 using Tornelia.Stone.Network;
 using System.Linq;
-using Tornelia.Questland.Impl;
 
 namespace Questland
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
-using SceneSwitcher;
+using static Questland.SceneSwitcher;
 
 namespace Questland
 {
