@@ -1283,7 +1283,7 @@ namespace Questland
             return result < 0 ? 0 : result;
         }
 
-        public static GearItem CloneItemWithAmount(GearItem sourceItem, int amount)
+        public static GearItem CloneItemWithAmount(GearItem sourceItem, int amount = 1)
         {
             if (sourceItem == null)
             {
@@ -1832,7 +1832,7 @@ namespace Questland
             return CreateItem(GameMaster.World.Config.ExperienceTplId, amount);
         }
 
-        public static GearItem CreateItem(uint templateID, int amount)
+        public static GearItem CreateItem(uint templateID, int amount = 1)
         {
             var itemData = new ItemData { TemplateID = templateID, Amount = amount};
             var item = DataObject<ItemData>.Create<GearItem>(itemData);

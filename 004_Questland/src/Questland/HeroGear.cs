@@ -129,7 +129,7 @@ namespace Questland
 			return amount;
 		} 
 
-		public List<GearItem> GetAllDockedGlyphs(InventorySort sort)
+		public List<GearItem> GetAllDockedGlyphs(InventorySort sort = InventorySort.None)
 		{
 			var glyphsInDock = new List<GearItem>();
 			var allGlyphs = GameMaster.World.Items.GetInventoryItems(InventoryType.Glyphs);
@@ -677,7 +677,7 @@ namespace Questland
 			return 0;
 		}
 
-		public bool IsAbleToAddToInventory(InventoryType inventoryType, bool showAlert, bool overload)
+		public bool IsAbleToAddToInventory(InventoryType inventoryType, bool showAlert = true, bool overload = false)
 		{
 			// Items and schemes have no size limit here.
 			if (inventoryType == InventoryType.Items || inventoryType == InventoryType.Schemes)
@@ -720,7 +720,7 @@ namespace Questland
 			return result;
 		}
 
-		public bool IsAbleToAddAnyItemToInventory(bool overload)
+		public bool IsAbleToAddAnyItemToInventory(bool overload = false)
 		{
 			// The Gear check comes first and returns early, so at most one full-inventory alert is
 			// shown.
