@@ -24,7 +24,7 @@ namespace Questland
                 );
             Data = new HeroAchievementsData(new InterEntity(false, new object[]
             {
-                DataCategory.TAG_DATA,
+                InterEntity.ROOT,
                 TAG_HERO_ACHIEVEMENTS
             }));
         }

@@ -172,7 +172,7 @@ namespace Questland
             // An unknown collection type gives an empty list and an error log, not an exception.
             if (equipedPlace == GearItem.EquipedPlace.None)
             {
-                LogConfig.Error($"unknonwn profile collection type: {type}");
+                GLog.Error($"unknonwn profile collection type: {type}");
                 return cards.AsReadOnly();
             }
 
@@ -221,7 +221,7 @@ namespace Questland
                     }
                     else
                     {
-                        LogConfig.Info("Hero profile is null");
+                        GLog.Info("Hero profile is null");
                     }
                 }
                 GearItem.StatType statType = GameMaster.World.Config.GetCollectionSlotType(collectionType, (byte) card.CollectionSlot);
