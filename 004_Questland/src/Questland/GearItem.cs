@@ -767,7 +767,7 @@ namespace Questland
 
         public GearItem ShardCombineItem => DataObject<ItemData>.Create<GearItem>(TemplateData.PartsCombinedItem);
 
-        private ItemData ShardCombineItemData => TemplateData.PartsCombinedItem;
+        private GearItem ShardCombineItemData => ShardCombineItem;
 
         public uint? ShardCombineItemTemplateID => TemplateData.PartsCombinedItem == null ? null : (uint?)TemplateData.PartsCombinedItem.TemplateID;
         
@@ -1593,7 +1593,7 @@ namespace Questland
             {
                 request.AdditionalParameters = new Dictionary<string, string>
                 {
-                    { "tutorial_step", Tutorial.Pack(itemUpgradeTutorialStepIndex, TutorialType.Initial).ToString()}
+                    { "tutorial_step", Tutorial.Pack(itemUpgradeTutorialStepIndex, TutorialType.Initial, false).ToString()}
                 };
             }
 
