@@ -227,7 +227,7 @@ namespace Questland
 			RecreateHeroBody(race, gender, fightingClass, bodyColor, hairColor, false, onBodyCreated);
 		}
 
-		public void RecreateDefaultBody(HeroCharacteristics.Gender gender, Action onBodyCreated)
+		public void RecreateDefaultBody(HeroCharacteristics.Gender gender, Action onBodyCreated = null)
 		{
 			RecreateHeroBody(HeroCharacteristics.Race.Human, gender, HeroCharacteristics.FightingClass.Warrior,
 				Questland.HeroBody.GetBodyColor(12), Questland.HeroBody.GetHairColor(12), false, onBodyCreated);
@@ -452,7 +452,7 @@ namespace Questland
 			CurrentBodyBehaviour.ExecuteOnUpdateFinished(onFinish);
 		}
 
-		public void ResetItemsToCurrentOnes(Action onFinish)
+		public void ResetItemsToCurrentOnes(Action onFinish = null)
 		{
 			if (CurrentBodyBehaviour == null)
 			{

@@ -136,14 +136,14 @@ namespace Questland
     
     protected override void UpdateLocalization()
     {
-      _labelWhoAreYou.text  = Lexicon.GetByTextTag(LexiconTags.I_BARBER_SHOP_WHATS_YOUR_NAME );
-      _labelTypeName.text   = Lexicon.GetByTextTag(LexiconTags.I_BARBER_SHOP_TYPE_YOUR_NAME);
-      _labelNameRules.text  = StringFormatter.ConvertTagsFromNguiToUui( Lexicon.GetByTextTag(LexiconTags.I_BARBER_SHOP_RULES_OF_NAMING));
-      _labelAllRules.text   = Lexicon.GetByTextTag(LexiconTags.I_BARBER_SHOP_NAME_RULES);
+      _labelWhoAreYou.text  = Lexicon.Get(LexiconTags.I_BARBER_SHOP_WHO_ARE_YOU );
+      _labelTypeName.text   = Lexicon.Get(LexiconTags.I_BARBER_SHOP_TYPE_YOUR_NAME);
+      _labelNameRules.text  = StringFormatter.ConvertTagsFromNguiToUui( Lexicon.Get(LexiconTags.I_BARBER_SHOP_RULES_OF_NAMING));
+      _labelAllRules.text   = Lexicon.Get(LexiconTags.I_BARBER_SHOP_NAME_RULES);
     
-      _confirmButton.UpdateContent( Lexicon.GetByTextTag(LexiconTags.B_BARBER_SHOP_CONFIRM));
-      _randomLookButton.UpdateContent( Lexicon.GetByTextTag(LexiconTags.B_BARBER_SHOP_RANDOM_LOOK));
-      _createHeroButton.UpdateContent( Lexicon.GetByTextTag(LexiconTags.B_BARBER_SHOP_CONFIRM));
+      _confirmButton.UpdateContent( Lexicon.Get(LexiconTags.B_BARBER_SHOP_CONFIRM));
+      _randomLookButton.UpdateContent( Lexicon.Get(LexiconTags.B_BARBER_SHOP_RANDOM_LOOK));
+      _createHeroButton.UpdateContent( Lexicon.Get(LexiconTags.B_BARBER_SHOP_CONFIRM));
     }
     
     #region LIFECYCLE
@@ -311,7 +311,7 @@ namespace Questland
       // typed. When the touch keyboard is visible, the hint text is dropped.
       if (!hasName || ( _nameInput.text == string.Empty && TouchScreenKeyboard.visible ))
       {
-	string newName = TouchScreenKeyboard.visible ? string.Empty : Lexicon.GetByTextTag(LexiconTags.I_BARBER_SHOP_TYPE_YOUR_NAME);
+	string newName = TouchScreenKeyboard.visible ? string.Empty : Lexicon.Get(LexiconTags.I_BARBER_SHOP_TYPE_YOUR_NAME);
 
 	// Time.time * 3 rounded flips parity about every third of a second, which makes the fake caret
 	// blink. CarretSet makes sure the label is written only when the state actually flips, not
@@ -473,21 +473,21 @@ namespace Questland
       switch (group)
       {
 	case BodyPartGroup.Eyes:
-	  return Lexicon.GetByTextTag(LexiconTags.T_HERO_LOOK_EYES);
+	  return Lexicon.Get(LexiconTags.T_HERO_LOOK_EYES);
 	case BodyPartGroup.Eyebrows:
-	  return Lexicon.GetByTextTag(LexiconTags.T_HERO_LOOK_EYEBROWS);
+	  return Lexicon.Get(LexiconTags.T_HERO_LOOK_EYEBROWS);
 	case BodyPartGroup.Nose:
-	  return Lexicon.GetByTextTag(LexiconTags.T_HERO_LOOK_FACE);	
+	  return Lexicon.Get(LexiconTags.T_HERO_LOOK_FACE);	
 	case BodyPartGroup.Hair:
-	  return Lexicon.GetByTextTag(LexiconTags.T_HERO_LOOK_HAIRS);
+	  return Lexicon.Get(LexiconTags.T_HERO_LOOK_HAIRS);
 	case BodyPartGroup.Facial:
-	  return Lexicon.GetByTextTag(LexiconTags.T_HERO_LOOK_FACIAL_HAIR);
+	  return Lexicon.Get(LexiconTags.T_HERO_LOOK_FACIAL_HAIR);
 	case BodyPartGroup.Special:
-	  return Lexicon.GetByTextTag(LexiconTags.T_HERO_LOOK_SPECIAL);
+	  return Lexicon.Get(LexiconTags.T_HERO_LOOK_SPECIAL);
 	case BodyPartGroup.HairColor:
-	  return Lexicon.GetByTextTag(LexiconTags.T_HERO_LOOK_HAIR_COLOR);
+	  return Lexicon.Get(LexiconTags.T_HERO_LOOK_HAIR_COLOR);
 	case BodyPartGroup.SkinColor:
-	  return Lexicon.GetByTextTag(LexiconTags.T_HERO_LOOK_SKIN_COLOR);
+	  return Lexicon.Get(LexiconTags.T_HERO_LOOK_SKIN_COLOR);
 	default:
 	  Log.Message( MessageType.Warning, "There is no translation for this group: " + group );
 	  return Lexicon.Get(LexiconTags.T_HERO_LOOK_FACE);
