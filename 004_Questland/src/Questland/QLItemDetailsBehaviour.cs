@@ -900,8 +900,8 @@ namespace Questland
                     PopupManager.Instance.HidePopup(PopupType.ItemComaprison);
                     // Unequipping checks inventory space first. With addMessage set, a full
                     // inventory shows a message and the item stays equipped.
-                    if (GameMaster.Hero.Gear.IsAbleToAddToInventory(Item.GetInventoryType(), addMessage: true,
-                        isCritical: true))
+                    if (GameMaster.Hero.Gear.IsAbleToAddToInventory(Item.GetInventoryType(), showAlert: true,
+                        overload: true))
                         GameMaster.Hero.Gear.UnEquipItem(Item.Slot);
                     break;
                 case GearItem.EquipedPlace.Collection1:
@@ -909,8 +909,8 @@ namespace Questland
                 case GearItem.EquipedPlace.Collection3:
                     PopupManager.Instance.HidePopup(PopupType.ItemComaprison);
                     // check if it possible to add item to inventory
-                    if (GameMaster.Hero.Gear.IsAbleToAddToInventory(Item.GetInventoryType(), addMessage: true,
-                        isCritical: true))
+                    if (GameMaster.Hero.Gear.IsAbleToAddToInventory(Item.GetInventoryType(), showAlert: true,
+                        overload: true))
                     {
                         var collection = HeroGear.GetCollectionByPlace(Item.EquippedOn);
                         GameMaster.Hero.Gear.UnEquipCollectionItem(Item, collection);

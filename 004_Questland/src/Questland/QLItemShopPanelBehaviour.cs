@@ -80,7 +80,7 @@ public class QLItemShopPanelBehaviour : GenericPanel {
         // The whole current stock is stored as seen when the panel closes, so the new-items badge
         // only counts stock that arrives later.
         SaveSeenItems();
-        Tornelia.Stone.PopupManager.Instance.HidePopup(PopupType.ItemComaprison);
+        PopupManager.Instance.HidePopup(PopupType.ItemComaprison);
         base.OnDisable();
     }
 
@@ -360,7 +360,7 @@ public class QLItemShopPanelBehaviour : GenericPanel {
 
     public void Inventory() {
         Log.Message(MessageType.Debug, "show inventory");
-        Tornelia.Stone.PopupManager.Instance.ShowPopup(PopupType.ShopSellFromInventoryPopup);
+        PopupManager.Instance.ShowPopup(PopupType.ShopSellFromInventoryPopup);
     }
 
     /// <summary>
@@ -376,7 +376,7 @@ public class QLItemShopPanelBehaviour : GenericPanel {
 
         // The check runs against the current inventory state only, and nothing opens when it
         // fails.
-        if (!GameMaster.Hero.Gear.IsAbleToAddToInventory(item.GetInventoryType(), onlyCheckCurrentState: true)) {
+        if (!GameMaster.Hero.Gear.IsAbleToAddToInventory(item.GetInventoryType(), overload: false)) {
             return;
         }
         
@@ -387,16 +387,16 @@ public class QLItemShopPanelBehaviour : GenericPanel {
 
         if(item.IsGiftbox) {
             var config = new QLUsableItemBuyPopup.Config {ItemToBuy = item, OnBuy = () => OnItemsBought(boughtItems)};
-            Tornelia.Stone.PopupManager.Instance.ShowPopup(PopupType.BuyPackage, config);
+            PopupManager.Instance.ShowPopup(PopupType.BuyPackage, config);
             return;
         }
         else if(item.IsUsable()) {
             var config = new QLUsableItemBuyPopup.Config {ItemToBuy = item, OnBuy = () => OnItemsBought(boughtItems) };
-            Tornelia.Stone.PopupManager.Instance.ShowPopup(PopupType.BuyUsableItem, config);
+            PopupManager.Instance.ShowPopup(PopupType.BuyUsableItem, config);
             return;
         }
         else if(item.IsOrb) {
-            Tornelia.Stone.PopupManager.Instance.ShowPopup(
+            PopupManager.Instance.ShowPopup(
                 PopupType.Glyph,
                 new QLOrbPopupBehaviour.GlyphPopupSetup {Glyph = item, OnBuy = () => OnItemsBought(boughtItems), ToBuy = true});
             return;
@@ -415,7 +415,7 @@ public class QLItemShopPanelBehaviour : GenericPanel {
             ItemToBuy = item,
             OnBuy = () => OnItemsBought(boughtItems)
         };
-        Tornelia.Stone.PopupManager.Instance.ShowPopup(PopupType.ItemComaprison, setupParams);
+        PopupManager.Instance.ShowPopup(PopupType.ItemComaprison, setupParams);
     }
 }
 }
