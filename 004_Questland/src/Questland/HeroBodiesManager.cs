@@ -79,7 +79,7 @@ namespace Questland
 			_renderGetter.Initialize(_mainHeroBodyObject.GetComponentInChildren<Camera>());
 		}
 
-		public void EnableHeroBody(bool enable)
+		public void EnableHeroBody(bool enable = true)
 		{
 			if (_mainHeroBodyBehaviour == null)
 			{

@@ -189,7 +189,7 @@ namespace Questland
 			return equippedAtCollection;
 		}
 
-		public List<GearItem> GetInventoryItemsByType(InventoryType type, InventorySort sort)
+		public List<GearItem> GetInventoryItemsByType(InventoryType type, InventorySort sort = InventorySort.None)
 		{
 			var items = new List<GearItem>(GameMaster.World.Items.GetInventoryItems(type));
 			//remove docked glyphs

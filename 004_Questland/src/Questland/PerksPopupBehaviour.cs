@@ -60,8 +60,8 @@ namespace Questland
         {
             // Subscribed once in Awake, so the handlers survive repeated Show calls without being
             // added twice.
-            this._grid.OnUpdateGridItemDelegate += new OnUpdateGridItem(this.OnUpdateGridItemDelegate);
-            this._grid.OnGridItemCreateDelegate += new OnGridItemCreate(this.CreateGridItemDelegate);
+            this._grid.OnUpdateGridItemDelegate += new QLLoopGrid.OnUpdateGridItem(this.OnUpdateGridItemDelegate);
+            this._grid.OnGridItemCreateDelegate += new QLLoopGrid.OnGridItemCreate(this.CreateGridItemDelegate);
             this._gridSnap.OnDragEndIndexEvent += new Action<int>(this.OnDragEventEnded);
             base.Awake();
         }

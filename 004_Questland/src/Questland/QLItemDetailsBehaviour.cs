@@ -650,7 +650,7 @@ namespace Questland
 
             if (QLTutorialManager.Instance.IsAnyTutorialActive() && _upgradeButton.IsEnabled && Item != null)
             {
-                _upgradeButtonTutorialElement.UserData = Item.Quality;
+                _upgradeButtonTutorialElement.UserData = (int)Item.Quality;
             }
 
             // Upgrade is shown only for hero-origin, non-valuable items the local hero owns, and
@@ -803,7 +803,7 @@ namespace Questland
                 {
                     if (_equipButtonTutorialElement != null)
                     {
-                        _equipButtonTutorialElement.UserData = Item.Quality;
+                        _equipButtonTutorialElement.UserData = (int)Item.Quality;
                     }
                 }
 

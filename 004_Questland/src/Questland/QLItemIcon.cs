@@ -268,11 +268,11 @@ namespace Questland
 		}
 
 		/// <summary>Adds the stats frame under this icon, once.</summary>
-		public void CreateStateFrame(QLItemIconStatsFrame prefab)
+		public void CreateStateFrame(GameObject prefab)
 		{
 			if (StatsFrame != null || prefab == null)
 				return;
-			StatsFrame = Instantiate(prefab, transform, false);
+			StatsFrame = Instantiate(prefab, transform, false).GetComponent<QLItemIconStatsFrame>();
 		}
 
 		public void UseLoadingSprite(bool use)

@@ -18,6 +18,12 @@ namespace Questland
 			SetTransformToFollow(active ? _sectionAnchor : null);
 		}
 
+		/// <summary>Moves to its section again after the list was laid out anew.</summary>
+		public void RefreshPosition()
+		{
+			Follow();
+		}
+
 		/// <summary>Shows the text of the lexicon tag.</summary>
 		public void SetText(string textTag)
 		{

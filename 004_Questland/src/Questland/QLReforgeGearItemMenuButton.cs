@@ -25,6 +25,12 @@ namespace Questland
 
 		public bool IsSelected { get; private set; }
 
+		/// <summary>Whether this is the highlighted button of the list.</summary>
+		public bool IsActive()
+		{
+			return IsSelected;
+		}
+
 		public void Setup(GearItem item, Action<GearItem> onSelected)
 		{
 			_item = item;
