@@ -10,6 +10,23 @@ namespace Questland
 	/// </summary>
 	public static class Log
 	{
+		public static event System.Action<DataEntity.Entity, DataEntity.EntityActionType, object> LogEntity
+		{
+			add { DataEntity.Log.LogEntity += value; }
+			remove { DataEntity.Log.LogEntity -= value; }
+		}
+
+		public static event System.Action<System.Exception> LogException
+		{
+			add { DataEntity.Log.LogException += value; }
+			remove { DataEntity.Log.LogException -= value; }
+		}
+
+		public static void Error(string title, params object[] description)
+		{
+			StoneLog.Error(title, description);
+		}
+
 		public static void Message(MessageType type, params object[] arguments)
 		{
 			StoneLog.Message(ToStone(type), arguments);
