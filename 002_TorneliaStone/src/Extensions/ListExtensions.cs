@@ -6,26 +6,6 @@ namespace Tornelia.Stone.Extensions
 	public static class ListExtensions
 	{
 		/// <summary>
-		/// The items of a list as a copy, so the list may be changed while the copy is walked.
-		/// </summary>
-		public static List<T> Each<T>(this List<T> list)
-		{
-			return list == null ? new List<T>() : new List<T>(list);
-		}
-
-		/// <summary>
-		/// Adds the item only when the list does not hold it yet; true when it was added.
-		/// </summary>
-		public static bool AddUnique<T>(this List<T> list, T item)
-		{
-			if (list == null || list.Contains(item))
-				return false;
-
-			list.Add(item);
-			return true;
-		}
-
-		/// <summary>
 		/// The middle value of the sorted items; with an even count, the mean of the two middle values.
 		/// An empty list gives 0.
 		/// </summary>
