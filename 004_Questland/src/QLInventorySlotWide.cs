@@ -592,8 +592,8 @@ public class QLInventorySlotWide : MonoBehaviour, ISplittableUI
         // Only the first collection currency maps to the first tab; any other template opens the
         // second tab.
         var value = item.TemplateID == firstCollectionId ?
-            QLMainHeroPanelBehaviour.HeroPanelTabs.Collection1 :
-            QLMainHeroPanelBehaviour.HeroPanelTabs.Collection2;
+            QLMainHeroPanelBehaviour.HeroPanelTabs.Collections1 :
+            QLMainHeroPanelBehaviour.HeroPanelTabs.Collections2;
 
         var behaviour = (IHeroTabSwitcher)GameMaster.Switcher.MainHeroPanel();
         if (behaviour != null)

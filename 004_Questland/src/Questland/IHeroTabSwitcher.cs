@@ -5,6 +5,6 @@ namespace Questland
 		/// <summary>
 		/// scrollToBottom is optional and defaults to false.
 		/// </summary>
-		void SwitchToTab( QLMainHeroPanelBehaviour.HeroPanelTabs tab, bool animate, bool scrollToBottom = false );
+		void SwitchToTab( QLMainHeroPanelBehaviour.HeroPanelTabs tab, bool animate = true, bool scrollToBottom = false );
 	}
 }

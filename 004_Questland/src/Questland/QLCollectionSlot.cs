@@ -293,8 +293,8 @@ namespace Questland
 														StatType = StatType,
 														IconType =
 															CollectionType == CollectionsType.Secondary
-																? QLTextIconType.ScondaryCollectionIcon
-																: QLTextIconType.TertiaryCollectionIcon,
+																? QLTextIconType.Scroll1
+																: QLTextIconType.Scroll2,
 														SlotNumber = SlotNumber,
 														CollectionType = CollectionType,
 														Item = _item,

@@ -275,7 +275,7 @@ namespace Questland
             // and handlers are never added twice.
             _horizontalSnap.OnSnapBeginEvent += CloseDropMenu;
 
-            _currencyIcon.text = QLTextIconGetter.GetIconString((_collectionType == CollectionsType.Collection1) ? QLTextIconType.Collection1 : QLTextIconType.Collection2);
+            _currencyIcon.text = QLTextIconGetter.GetIconString((_collectionType == CollectionsType.Collection1) ? QLTextIconType.Scroll1 : QLTextIconType.Scroll2);
         }
 
         protected override void OnDisable()
@@ -329,7 +329,7 @@ namespace Questland
             _upgradeModeObject.ChangeActive(!heroLevelIsTooLow && !_normalMode);
 
             var unlockAmount = GameMaster.World.Config.GetCollectionUnlockCost(_collectionType);
-            _slotUnlockCost.text = string.Format(FORMAT_UNLOCK_COST, QLTextIconGetter.GetIconString((_collectionType == CollectionsType.Collection1) ? QLTextIconType.Collection1 : QLTextIconType.Collection2), unlockAmount);
+            _slotUnlockCost.text = string.Format(FORMAT_UNLOCK_COST, QLTextIconGetter.GetIconString((_collectionType == CollectionsType.Collection1) ? QLTextIconType.Scroll1 : QLTextIconType.Scroll2), unlockAmount);
             _unlockFirstSlotCost.text = _slotUnlockCost.text;
 
             // Ten unlocked slots is treated as the maximum; at ten, the unlock cost and info are

@@ -579,7 +579,7 @@ namespace Questland
         /// With showExtendInventory the inventory scroll is moved to its bottom (vertical position
         /// 0) after switching.
         /// </summary>
-        public void SwitchToTab(HeroPanelTabs tab, bool animate, bool showExtendInventory = false)
+        public void SwitchToTab(HeroPanelTabs tab, bool animate = true, bool showExtendInventory = false)
         {
             CenterOn(tab, animate);
 
