@@ -42,7 +42,7 @@ namespace Questland
 
 		private static T CreateUnder<T>(Transform parent, string name) where T : Component
 		{
-			var gameObject = new GameObject(name, typeof(RectTransform));
+			var gameObject = new GameObject(name);
 			if (parent != null)
 			{
 				gameObject.transform.SetParent(parent, false);
