@@ -30,16 +30,6 @@ namespace Questland
 			return CreateUnder<QlItemIconBig>(parent, "ItemIconBig");
 		}
 
-		/// <summary>Puts the object and all of its children on the layer.</summary>
-		public static void SetLayer(Transform root, int layer)
-		{
-			if (root == null)
-				return;
-			root.gameObject.layer = layer;
-			for (int i = 0; i < root.childCount; i++)
-				SetLayer(root.GetChild(i), layer);
-		}
-
 		private static T CreateUnder<T>(Transform parent, string name) where T : Component
 		{
 			var gameObject = new GameObject(name);
