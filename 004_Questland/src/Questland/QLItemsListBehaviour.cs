@@ -273,7 +273,7 @@ namespace Questland
         /// <summary>
         /// Rebuilds all slots from scratch; the flag is not used in this method.
         /// </summary>
-        protected void SetInventoryItems(bool repositionOnly)
+        protected void SetInventoryItems(bool repositionOnly = false)
         {
             // Event can come through after the UI is already being destroyed
             if (this == null || this.Destroyed())
