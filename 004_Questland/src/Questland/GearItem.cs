@@ -14,7 +14,7 @@ namespace Questland
     /// template. Equality and hashing use ID, TemplateID, Origin and Owner only, so two instances
     /// with different levels or amounts still count as equal.
     /// </summary>
-    public class GearItem : DataObject<ItemData>, IItemModel, IEquatable<GearItem>
+    public partial class GearItem : DataObject<ItemData>, IItemModel, IEquatable<GearItem>
     {
         public enum EquipSlot
         {
@@ -767,7 +767,7 @@ namespace Questland
 
         public GearItem ShardCombineItem => DataObject<ItemData>.Create<GearItem>(TemplateData.PartsCombinedItem);
 
-        private ItemData ShardCombineItemData => TemplateData.PartsCombinedItem;
+        private GearItem ShardCombineItemData => ShardCombineItem;
 
         public uint? ShardCombineItemTemplateID => TemplateData.PartsCombinedItem == null ? null : (uint?)TemplateData.PartsCombinedItem.TemplateID;
         
@@ -1283,7 +1283,7 @@ namespace Questland
             return result < 0 ? 0 : result;
         }
 
-        public static GearItem CloneItemWithAmount(GearItem sourceItem, int amount)
+        public static GearItem CloneItemWithAmount(GearItem sourceItem, int amount = 1)
         {
             if (sourceItem == null)
             {
@@ -1593,7 +1593,7 @@ namespace Questland
             {
                 request.AdditionalParameters = new Dictionary<string, string>
                 {
-                    { "tutorial_step", Tutorial.Pack(itemUpgradeTutorialStepIndex, TutorialType.Initial).ToString()}
+                    { "tutorial_step", Tutorial.Pack(itemUpgradeTutorialStepIndex, TutorialType.Initial, false).ToString()}
                 };
             }
 
@@ -1832,7 +1832,7 @@ namespace Questland
             return CreateItem(GameMaster.World.Config.ExperienceTplId, amount);
         }
 
-        public static GearItem CreateItem(uint templateID, int amount)
+        public static GearItem CreateItem(uint templateID, int amount = 1)
         {
             var itemData = new ItemData { TemplateID = templateID, Amount = amount};
             var item = DataObject<ItemData>.Create<GearItem>(itemData);

@@ -227,7 +227,7 @@ namespace Questland
 			RecreateHeroBody(race, gender, fightingClass, bodyColor, hairColor, false, onBodyCreated);
 		}
 
-		public void RecreateDefaultBody(HeroCharacteristics.Gender gender, Action onBodyCreated)
+		public void RecreateDefaultBody(HeroCharacteristics.Gender gender, Action onBodyCreated = null)
 		{
 			RecreateHeroBody(HeroCharacteristics.Race.Human, gender, HeroCharacteristics.FightingClass.Warrior,
 				Questland.HeroBody.GetBodyColor(12), Questland.HeroBody.GetHairColor(12), false, onBodyCreated);
@@ -241,7 +241,7 @@ namespace Questland
 		public void RecreateHeroBody(HeroCharacteristics.Race race, HeroCharacteristics.Gender gender,
 			HeroCharacteristics.FightingClass fightingClass, Color skinColor, Color hairColor, bool force, Action onBodyCreated)
 		{
-			if (fightingClass == HeroCharacteristics.FightingClass.None || GameMaster.IsAppClosing())
+			if (fightingClass == HeroCharacteristics.FightingClass.Unknown || GameMaster.IsAppClosing())
 				return;
 			if (HeroBody != null)
 			{
@@ -452,7 +452,7 @@ namespace Questland
 			CurrentBodyBehaviour.ExecuteOnUpdateFinished(onFinish);
 		}
 
-		public void ResetItemsToCurrentOnes(Action onFinish)
+		public void ResetItemsToCurrentOnes(Action onFinish = null)
 		{
 			if (CurrentBodyBehaviour == null)
 			{

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Threading;
-using Questland.Lexicon;
 using UnityEngine;
 
 namespace Questland
@@ -130,7 +129,7 @@ namespace Questland
 			return amount;
 		} 
 
-		public List<GearItem> GetAllDockedGlyphs(InventorySort sort)
+		public List<GearItem> GetAllDockedGlyphs(InventorySort sort = InventorySort.None)
 		{
 			var glyphsInDock = new List<GearItem>();
 			var allGlyphs = GameMaster.World.Items.GetInventoryItems(InventoryType.Glyphs);
@@ -190,7 +189,7 @@ namespace Questland
 			return equippedAtCollection;
 		}
 
-		public List<GearItem> GetInventoryItemsByType(InventoryType type, InventorySort sort)
+		public List<GearItem> GetInventoryItemsByType(InventoryType type, InventorySort sort = InventorySort.None)
 		{
 			var items = new List<GearItem>(GameMaster.World.Items.GetInventoryItems(type));
 			//remove docked glyphs
@@ -678,7 +677,7 @@ namespace Questland
 			return 0;
 		}
 
-		public bool IsAbleToAddToInventory(InventoryType inventoryType, bool showAlert, bool overload)
+		public bool IsAbleToAddToInventory(InventoryType inventoryType, bool showAlert = true, bool overload = false)
 		{
 			// Items and schemes have no size limit here.
 			if (inventoryType == InventoryType.Items || inventoryType == InventoryType.Schemes)
@@ -721,7 +720,7 @@ namespace Questland
 			return result;
 		}
 
-		public bool IsAbleToAddAnyItemToInventory(bool overload)
+		public bool IsAbleToAddAnyItemToInventory(bool overload = false)
 		{
 			// The Gear check comes first and returns early, so at most one full-inventory alert is
 			// shown.

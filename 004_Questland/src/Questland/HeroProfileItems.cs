@@ -123,7 +123,7 @@ namespace Questland
         public List<GearItem> GetDockedOrbs(long userID, GearItem.EquipSlot slot)
         {
             // Slot None returns null rather than an empty list, so callers must check for null.
-            if (slot == GearItem.EquipSlot.None) return null;
+            if (slot == GearItem.EquipSlot.Unknown) return null;
 
             List<GearItem> result = new List<GearItem>();
 
@@ -172,7 +172,7 @@ namespace Questland
             // An unknown collection type gives an empty list and an error log, not an exception.
             if (equipedPlace == GearItem.EquipedPlace.None)
             {
-                LogConfig.Error($"unknonwn profile collection type: {type}");
+                GLog.Error($"unknonwn profile collection type: {type}");
                 return cards.AsReadOnly();
             }
 
@@ -221,7 +221,7 @@ namespace Questland
                     }
                     else
                     {
-                        LogConfig.Info("Hero profile is null");
+                        GLog.Info("Hero profile is null");
                     }
                 }
                 GearItem.StatType statType = GameMaster.World.Config.GetCollectionSlotType(collectionType, (byte) card.CollectionSlot);

@@ -1,3 +1,4 @@
+using Tornelia.Stone.Extensions;
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
@@ -335,7 +336,7 @@ namespace Questland
             _isSpawnedFromIndex = parameter.IsSpawnedFromIndex;
             _customMarkItemAsSeen = parameter.CustomMarkItemAsSeen;
 
-            _orbMenuTutorialElement.UserData = (int) (Item?.Slot ?? GearItem.EquipSlot.Empty);
+            _orbMenuTutorialElement.UserData = (int) (Item?.Slot ?? GearItem.EquipSlot.Unknown);
 
             // _isPart must be set before SetValues and the button setup below, because parts
             // change what the level, boost and merge views show.
@@ -649,7 +650,7 @@ namespace Questland
 
             if (QLTutorialManager.Instance.IsAnyTutorialActive() && _upgradeButton.IsEnabled && Item != null)
             {
-                _upgradeButtonTutorialElement.UserData = Item.Quality;
+                _upgradeButtonTutorialElement.UserData = (int)Item.Quality;
             }
 
             // Upgrade is shown only for hero-origin, non-valuable items the local hero owns, and
@@ -795,14 +796,14 @@ namespace Questland
                 _equipButton.IsEnabled = Item.Origin == ItemOrigin.Hero &&
                                          Item.Slot != GearItem.EquipSlot.ExactShard &&
                                          Item.Slot != GearItem.EquipSlot.Giftbox &&
-                                         Item.Slot != GearItem.EquipSlot.Lockbox && Item.Slot != GearItem.EquipSlot.Glyphs && Item.Slot != GearItem.EquipSlot.Potion && Item.Slot != GearItem.EquipSlot.None &&
+                                         Item.Slot != GearItem.EquipSlot.Lockbox && Item.Slot != GearItem.EquipSlot.Glyphs && Item.Slot != GearItem.EquipSlot.Potion && Item.Slot != GearItem.EquipSlot.Unknown &&
                                          Item.Slot != GearItem.EquipSlot.Usable &&
                                          Item.Slot != GearItem.EquipSlot.Valuable;
                 if (QLTutorialManager.Instance.IsAnyTutorialActive() && _equipButton.IsEnabled)
                 {
                     if (_equipButtonTutorialElement != null)
                     {
-                        _equipButtonTutorialElement.UserData = Item.Quality;
+                        _equipButtonTutorialElement.UserData = (int)Item.Quality;
                     }
                 }
 
@@ -899,8 +900,8 @@ namespace Questland
                     PopupManager.Instance.HidePopup(PopupType.ItemComaprison);
                     // Unequipping checks inventory space first. With addMessage set, a full
                     // inventory shows a message and the item stays equipped.
-                    if (GameMaster.Hero.Gear.IsAbleToAddToInventory(Item.GetInventoryType(), addMessage: true,
-                        isCritical: true))
+                    if (GameMaster.Hero.Gear.IsAbleToAddToInventory(Item.GetInventoryType(), showAlert: true,
+                        overload: true))
                         GameMaster.Hero.Gear.UnEquipItem(Item.Slot);
                     break;
                 case GearItem.EquipedPlace.Collection1:
@@ -908,8 +909,8 @@ namespace Questland
                 case GearItem.EquipedPlace.Collection3:
                     PopupManager.Instance.HidePopup(PopupType.ItemComaprison);
                     // check if it possible to add item to inventory
-                    if (GameMaster.Hero.Gear.IsAbleToAddToInventory(Item.GetInventoryType(), addMessage: true,
-                        isCritical: true))
+                    if (GameMaster.Hero.Gear.IsAbleToAddToInventory(Item.GetInventoryType(), showAlert: true,
+                        overload: true))
                     {
                         var collection = HeroGear.GetCollectionByPlace(Item.EquippedOn);
                         GameMaster.Hero.Gear.UnEquipCollectionItem(Item, collection);

@@ -1,5 +1,6 @@
 #region
 
+using Tornelia.Stone.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -137,7 +138,7 @@ namespace Questland
 				IconSize =
 					(int)_parent.sizeDelta.x,
 				OnItemSelected = (id) => { itensToDisplay.ShowPopup(); },
-				IconType = _usePreview ? IconType.Host : IconType.Item
+				IconType = _usePreview ? IconType.Preview : IconType.Icon
 			};
 			
 			icon.Set(config);

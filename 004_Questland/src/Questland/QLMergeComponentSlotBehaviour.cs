@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Tornelia.Stone.Extensions;
 using Questland;
-using Questland.Consts;
-using Questland.Properties;
 using TMPro;
 using UnityEngine;
 
@@ -355,7 +353,7 @@ namespace Questland
 				ShowLevel = false,
 				ShowBoost = false,
 				ShowEnhance = false,
-				IconType = item.IsOrb && IsValidated() == false ? IconType.NotActiveVersion : IconType.Normal,
+				IconType = item.IsOrb && IsValidated() == false ? IconType.IconMini : IconType.Icon,
 				ElementsToRemove = QLItemIcon.RemovableElement.Amount
 			});
 		}
@@ -849,7 +847,7 @@ namespace Questland
 		
 		private void SortListBasedOnUpgradeLevel(ref List<IItemModel> gearItems, bool byBoostLevel)
 		{
-			var sortType = byBoostLevel ? InventorySort.BoostLevel : InventorySort.EnhanceLevel;
+			var sortType = byBoostLevel ? InventorySort.Boost : InventorySort.EnhanceLevel;
 			
 			gearItems.Sort((IItemModel x, IItemModel y) =>
 			{

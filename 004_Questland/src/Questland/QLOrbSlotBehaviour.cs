@@ -1,5 +1,4 @@
 using Tornelia.Stone.Extensions;
-using Json.Network;
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -102,7 +101,7 @@ namespace Questland
         {
             _statLabel.text = string.Empty;
 
-            if (Orb == null || Orb.GetOrbType() == GearItem.StatType.None)
+            if (Orb == null || Orb.GetOrbType() == GearItem.StatType.Unknown)
                 return;
 
             _statLabel.text = Orb.GetFullOrbStat();
