@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Utils;
+using Tornelia.Stone;
 using Tornelia.Questland.MVC;
-using Tornelia.Questland.Battle2;
-using HeroCharacteristics;
+using BattleSimulator = Tornelia.Questland.Battle2.BattleSimulator;
+using static Questland.HeroCharacteristics;
 using Battle = Tornelia.Questland.Battle;
 using Items = Tornelia.Questland.Items;
 
@@ -88,7 +89,7 @@ namespace Questland {
 				battleConfig.Replay.StageNumber = battleConfig.StageNumber;
 			}
 
-			List<Items.Reward> rewards = ParseRewards(ConvertToDict(TAG_REWARDS, data));
+			List<Tornelia.Questland.Items.Reward> rewards = ParseRewards(ConvertToDict(TAG_REWARDS, data));
 			battleConfig.Rewards = rewards.ToArray();
 
 			var battleInfo = new Battle.BattleInfo(battleConfig);
@@ -122,19 +123,19 @@ namespace Questland {
 		/// Gold and experience entries are always added once a rewards block exists, even with an
 		/// amount of 0. A missing block gives an empty list.
 		/// </summary>
-		private List<Items.Reward> ParseRewards(Dictionary<string, object> rewardsData) {
-			var rewards = new List<Items.Reward>();
+		private List<Tornelia.Questland.Items.Reward> ParseRewards(Dictionary<string, object> rewardsData) {
+			var rewards = new List<Tornelia.Questland.Items.Reward>();
 			if(rewardsData == null) {
 				return rewards;
 			}
 
 			int gold = 0;
 			TryParseType(TAG_GOLD, rewardsData, ref gold);
-			rewards.Add(new Items.Reward { TemplateID = (int)TemplateID.ResourceGold, Amount = gold });
+			rewards.Add(new Tornelia.Questland.Items.Reward { TemplateID = (int)TemplateID.ResourceGold, Amount = gold });
 
 			int exp = 0;
 			TryParseType(TAG_EXP, rewardsData, ref exp);
-			rewards.Add(new Items.Reward { TemplateID = (int)TemplateID.ResourceExp, Amount = exp });
+			rewards.Add(new Tornelia.Questland.Items.Reward { TemplateID = (int)TemplateID.ResourceExp, Amount = exp });
 
 			var itemsData = ConvertToList(TAG_ITEMS, rewardsData);
 			if(itemsData == null) {
@@ -153,7 +154,7 @@ namespace Questland {
 				if(item == null || item.TemplateID == 0) {
 					continue;
 				}
-				rewards.Add(new Items.Reward { TemplateID = (int)item.TemplateID, Amount = item.Amount });
+				rewards.Add(new Tornelia.Questland.Items.Reward { TemplateID = (int)item.TemplateID, Amount = item.Amount });
 			}
 			return rewards;
 		}
@@ -208,6 +209,8 @@ namespace Questland {
 			TryParseType(TAG_ID, data, ref result.ID);
 			TryParseType(TAG_HP_MAX, data, ref result.HPMax);
 			TryParseType(TAG_HP_INITIAL, data, ref result.HPInitial);
+			TryParseType(TAG_SHIELD, data, ref result.Shield);
+			TryParseType(TAG_SHIELD_MAX, data, ref result.ShieldMax);
 			TryParseType(TAG_POSITION, data, ref result.Position);
 			TryParseType(TAG_BATTLE_LINE, data, ref result.BattleLine);
 			TryParseType(TAG_WAIT, data, ref result.Wait);
@@ -485,6 +488,8 @@ namespace Questland {
 
 		private const string TAG_HP_MAX = "hp";
 		private const string TAG_HP_INITIAL = "hp0";
+		private const string TAG_SHIELD = "shield";
+		private const string TAG_SHIELD_MAX = "shield0";
 		private const string TAG_POSITION = "pos";
 		private const string TAG_BATTLE_LINE = "back";
 		private const string TAG_WARRIOR_LVL = "lvl";
