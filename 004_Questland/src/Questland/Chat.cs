@@ -1,0 +1,6 @@
+namespace Questland
+{
+	public class Chat
+	{
+	}
+}
