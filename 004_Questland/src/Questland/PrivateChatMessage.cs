@@ -1,6 +1,17 @@
+using DataEntity;
+
 namespace Questland
 {
-	public class PrivateChatMessage
+	/// <summary>A message of a private conversation; TargetID is the other hero.</summary>
+	public class PrivateChatMessage : ChatMessage
 	{
+		public PrivateChatMessage(InterEntity entity, int contactId)
+			: base(entity, Chat.KIND_PRIVATE, contactId)
+		{
+		}
+
+		public int ContactID => TargetID;
+
+		public bool FromMe => SenderID == (int)GameMaster.Hero.ID;
 	}
 }
