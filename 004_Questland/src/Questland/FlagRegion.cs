@@ -1,6 +1,14 @@
 namespace Questland
 {
-	public class FlagRegion
+	/// <summary>The parts of the world the guild flag picker groups the country flags by.</summary>
+	public enum FlagRegion
 	{
+		Europe,
+		Asia,
+		Africa,
+		NorthAmerica,
+		SouthAmerica,
+		Oceania,
+		Other
 	}
 }
