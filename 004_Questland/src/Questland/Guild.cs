@@ -31,7 +31,7 @@ namespace Questland
 
 		private readonly Guilds _guilds;
 
-		public Guild(InterEntity entity, Guilds guilds)
+		internal Guild(InterEntity entity, Guilds guilds)
 			: base(entity)
 		{
 			_guilds = guilds;

@@ -20,6 +20,11 @@ namespace Questland
 		/// <param name="onSpriteLoaded">Called with the image once the picture is on it.</param>
 		public void Setup(Guild guild, bool useSmallBanner = false, Action<RawImage> onSpriteLoaded = null)
 		{
+			if (_image == null)
+			{
+				_image = GetComponent<RawImage>();
+			}
+
 			if (guild == null || guild.BannerTemplateIDs.Count == 0)
 			{
 				GuildID = 0;
