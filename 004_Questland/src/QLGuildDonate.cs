@@ -31,7 +31,7 @@ public class QLGuildDonate : Questland.ExtendedMonoBehaviour
     ListenToEvents(
       Questland.GameEventType.HeroStatsChanged
     );
-    Questland.Di.TryResolve(out _treasures);
+    Questland.Di.TryResolve(ref _treasures);
     base.Awake();
   }
 

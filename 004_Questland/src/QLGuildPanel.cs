@@ -52,7 +52,7 @@ public class QLGuildPanel : GenericPanel, IBeginDragHandler, IEndDragHandler
         // Override onlydisable shop button
         if (!GameMaster.Flags.GuildShop && _buttonShop != null)
         {
-            _buttonShop.OverrideComingSoon();
+            _buttonShop.OverrideComingSoon(true);
         }
 
 

@@ -52,7 +52,7 @@ public class QLManageGuild : ExtendedMonoBehaviour
 			GameEventType.GuildMemberInfoChanged,
 			GameEventType.GuildMasterChanged
 		);
-		Di.TryResolve(out _myHeroInfo);
+		Di.TryResolve(ref _myHeroInfo);
 
 		base.Awake();
 

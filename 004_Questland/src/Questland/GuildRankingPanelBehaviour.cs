@@ -182,7 +182,7 @@ namespace Questland
                 return;
             }
 
-            position.SetupAsSlot(guild, _setup);
+            position.SetupAsSlot(guild, _setup, GuildRankingPositionSlot.Status.Normal);
         }
 
         private MonoBehaviour CreateSlot()
@@ -377,7 +377,7 @@ namespace Questland
 
             _myGuildRank.Activate();
             
-            _myGuildSlot.SetupAsSlot(myGuild, _setup);
+            _myGuildSlot.SetupAsSlot(myGuild, _setup, GuildRankingPositionSlot.Status.Normal);
         }
 
         private void SetupGuildsRanking(bool firstEnter = true)

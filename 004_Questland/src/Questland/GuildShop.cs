@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DataEntity;
-using Tornelia.Stone.Console;
 
 namespace Questland
 {

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Text;
 using System.Threading;
 using P31;
-using SharedAPI;
 using Tornelia.Stone.Threading;
 using UnityEngine;
 

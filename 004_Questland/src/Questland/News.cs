@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Tornelia.Stone;
-using Tornelia.Stone.DI;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Resources;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Tornelia.Stone.DI;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Resources;
 using Tornelia.Stone.Extensions;

@@ -49,7 +49,7 @@ namespace Questland
     {
       get
       {
-        Di.TryResolve(out _bonuses);
+        Di.TryResolve(ref _bonuses);
         return _bonuses;
       }
     }
@@ -58,7 +58,7 @@ namespace Questland
     {
       get
       {
-        Di.TryResolve(out _guilds);
+        Di.TryResolve(ref _guilds);
         return _guilds;
       }
     }

@@ -78,7 +78,7 @@ namespace Questland
 
         protected override void Awake()
         {
-            Di.TryResolve(out _guilds);
+            Di.TryResolve(ref _guilds);
             base.Awake();
             _countryCode = Locale.CountryCode();
             _country.text = _countryCode;
@@ -86,7 +86,7 @@ namespace Questland
             _requirementsText.text = string.Empty;
             _createButton.UpdateContent(title: Lexicon.GetByTextTag(_createTag),
                 price: GameMaster.World.Config.GuildCreateGoldCost(),
-                textIcon: QLTextIconType.Gold);
+                iconType: QLTextIconType.Gold);
             // Create is shown only without a guild; Change and Close only inside one.
             _createButton.gameObject.SetActive(GameMaster.Hero.Data.GuildID <= 0);
             _changeButton.gameObject.SetActive(GameMaster.Hero.Data.GuildID > 0);
@@ -205,7 +205,7 @@ namespace Questland
 
             foreach (GearItem.BannerPart bannerPart in Enum.GetValues(typeof(GearItem.BannerPart)))
             {
-                if (bannerPart == GearItem.BannerPart.Invalid)
+                if (bannerPart == GearItem.BannerPart.Unknown)
                 {
                     continue;
                 }

@@ -71,8 +71,8 @@ namespace Questland
 
         protected override void Awake()
         {
-            Di.TryResolve(out _myHeroInfo);
-            Di.TryResolve(out _chat);
+            Di.TryResolve(ref _myHeroInfo);
+            Di.TryResolve(ref _chat);
 
             ListenToEvents(GameEventType.ChatMessagesUpdated);
             base.Awake();

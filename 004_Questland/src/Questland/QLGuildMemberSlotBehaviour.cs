@@ -122,7 +122,7 @@ namespace Questland
             if (_rankImage != null)
             {
                 HeroInfo member = _guild == null ? null : _guild.GetMember(_heroID);
-                _rankImage.Set(member == null ? GuildRankType.Unknown : member.GuildRank);
+                _rankImage.Set(member == null ? GuildRankType.None : member.GuildRank);
             }
         }
 

@@ -20,7 +20,7 @@ namespace Questland
 
         protected override void Awake()
         {
-            Di.TryResolve(out _guilds);
+            Di.TryResolve(ref _guilds);
             ListenToEvents(GameEventType.GuildsUpdated);
             base.Awake();
 

@@ -42,7 +42,7 @@ namespace Questland
 
 		protected override void Awake()
 		{
-			Di.TryResolve(out _guilds);
+			Di.TryResolve(ref _guilds);
 
 			ListenToEvents(GameEventType.GuildJoinSend, GameEventType.GuildUpdated);
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using Questland.Battle;
 using TMPro;
 using UnityEngine;
 using Tornelia.Stone;

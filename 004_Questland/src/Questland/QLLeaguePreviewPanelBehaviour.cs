@@ -234,7 +234,7 @@ namespace Questland
 
             if (_spawnedBottomButtons.TryGetValue(CurrentTabIndex, out selectedButton))
             {
-                selectedButton.Selected();
+                selectedButton.Selected(true);
             }
         }
 

@@ -68,12 +68,12 @@ namespace Questland
         {
             if (_leagueGrid.OnGridItemCreateExpandedDelegate == null)
             {
-                _leagueGrid.OnGridItemCreateExpandedDelegate = new OnGridItemCreateExpanded(CreateSlot);
+                _leagueGrid.OnGridItemCreateExpandedDelegate = new QLLoopGrid.OnGridItemCreateExpanded(CreateSlot);
             }
 
             if (_leagueGrid.OnUpdateGridItemDelegate == null)
             {
-                _leagueGrid.OnUpdateGridItemDelegate = new OnUpdateGridItem(OnUpdateSlot);
+                _leagueGrid.OnUpdateGridItemDelegate = new QLLoopGrid.OnUpdateGridItem(OnUpdateSlot);
             }
         }
 

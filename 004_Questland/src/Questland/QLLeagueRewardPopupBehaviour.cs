@@ -164,7 +164,7 @@ namespace Questland
                     return;
                 }
                 
-                slot.Setup(pvpReward.RankingReward);
+                slot.Setup(pvpReward.RankingReward, 0);
             }
 
             _gridForSlots.SortedReposition();

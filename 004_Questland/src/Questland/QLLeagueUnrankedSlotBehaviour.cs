@@ -46,7 +46,7 @@ namespace Questland
                 return;
             }
             
-            _levelLabel.text = $"{Lexicon.GetByTextTag(LexiconTags.B_LEVEL).ToUpper()} {RankingPosition.HeroLevel}";
+            _levelLabel.text = $"{Lexicon.Get(LexiconTags.B_LEVEL).ToUpper()} {RankingPosition.HeroLevel}";
         }
         
         /// <summary>

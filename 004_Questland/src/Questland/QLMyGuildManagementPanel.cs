@@ -17,7 +17,7 @@ namespace Questland
         protected override void Awake()
         {
             // Resolved before base.Awake so the field is set before any base setup runs.
-            Di.TryResolve(out _myHeroInfo);
+            Di.TryResolve(ref _myHeroInfo);
             base.Awake();
             QLBadge.CreateBadge(new QLBadge.Config { 
                 Parent = _joinRequestsBadgeParent, 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using Tornelia.Stone.Extensions;
-using Tornelia.Stone.Res;
-using Tornelia.Stone.Res.Config;
 using Tornelia.Stone.Utils;
 using Tornelia.Stone.Resources;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Tornelia.Stone;
 using TMPro;
 using UnityEngine;
-using Tornelia.Stone.CameraManager;
+using Tornelia.Stone.Extensions;
 using UnityEngine.UI;
 
 namespace Questland
@@ -43,7 +43,7 @@ namespace Questland
             // player id is set; a zero id means no top player.
             if (GameMaster.Flags.GuildBanners && _bannerParent != null && _subEvent != null && _subEvent.TopRankingPlayerId != 0)
             {
-                Di.TryResolve(out _guilds);
+                Di.TryResolve(ref _guilds);
                 GameMaster.World.HeroProfiles.Get(_subEvent.TopRankingPlayerId, SetupGuildBanner);
             }
 
@@ -76,7 +76,7 @@ namespace Questland
 
                     // Unity's overloaded null check catches a destroyed object still getting
                     // events.
-                    if (this == null || Destroyed())
+                    if (this == null || this.Destroyed())
                     {
                         return;
                     }
@@ -130,7 +130,7 @@ namespace Questland
         private void OnAvatarDownloaded(Texture2D obj)
         {
             // The download ends asynchronously, so the object or image may be gone by then.
-            if (this == null || Destroyed() || transform == null || gameObject == null || _avatar == null)
+            if (this == null || this.Destroyed() || transform == null || gameObject == null || _avatar == null)
             {
                 return;
             }
@@ -166,7 +166,7 @@ namespace Questland
             {
                 // Asynchronous callback: checks the component still exists before touching the
                 // banner.
-                if (this == null || Destroyed())
+                if (this == null || this.Destroyed())
                 {
                     return;
                 }

@@ -1,6 +1,5 @@
 using Tornelia.Questland;
 using Tornelia.Stone.Extensions;
-using Tornelia.Stone.UI.Loading;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Tornelia.Stone.Jobs;
 using Tornelia.Stone.Utils;
-using Questland.GMasterEvents;
 using Zenject;
 
 namespace Questland {
