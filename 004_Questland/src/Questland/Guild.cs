@@ -506,7 +506,7 @@ namespace Questland
 		}
 
 		/// <summary>
-		/// The bundle holding a banner template's pictures (the first avatar id of the template) and
+		/// The bundle holding a banner template's pictures (the template's first graphics id) and
 		/// the part it draws; an unknown template gives 0 and BannerPart.Unknown.
 		/// </summary>
 		public static int GetBannerBundleFromTemplate(int templateId, out GearItem.BannerPart part)
@@ -519,17 +519,26 @@ namespace Questland
 			}
 
 			part = banner.Part;
-			if (banner.AvatarIDs == null || banner.AvatarIDs.Count == 0)
+			// AvatarIDs maps each picture's bundle (graphics) id to the picture's name; the lowest id
+			// is the part's bundle.
+			int bundle = 0;
+			if (banner.AvatarIDs != null)
 			{
-				return 0;
+				foreach (int id in banner.AvatarIDs.Keys)
+				{
+					if (bundle == 0 || id < bundle)
+					{
+						bundle = id;
+					}
+				}
 			}
 
-			return Convert.ToInt32(banner.AvatarIDs[0], CultureInfo.InvariantCulture);
+			return bundle;
 		}
 
 		/// <summary>
 		/// The three banner colours: shape colour 1, shape colour 2, symbol colour, each taken from
-		/// the chosen colour template (0xRRGGBB); white where none is chosen.
+		/// the chosen colour template; white where none is chosen.
 		/// </summary>
 		public static Color[] GetBannerColorsFromTemplates(List<int> templateIds)
 		{
@@ -552,16 +561,11 @@ namespace Questland
 					: banner.Part == GearItem.BannerPart.SymbolColor ? 2 : -1;
 				if (slot >= 0)
 				{
-					colors[slot] = FromRgb(banner.Color);
+					colors[slot] = banner.Color;
 				}
 			}
 
 			return colors;
-		}
-
-		private static Color FromRgb(int rgb)
-		{
-			return new Color(((rgb >> 16) & 0xFF) / 255f, ((rgb >> 8) & 0xFF) / 255f, (rgb & 0xFF) / 255f, 1f);
 		}
 
 		/// <summary>

@@ -72,7 +72,8 @@ namespace Questland
 
 		private static T CreateGuildObject<T>(Transform parent, string name) where T : Component
 		{
-			var gameObject = new GameObject(name, typeof(RectTransform));
+			var gameObject = new GameObject(name);
+			gameObject.AddComponent<RectTransform>();
 			if (parent != null)
 			{
 				gameObject.transform.SetParent(parent, false);
