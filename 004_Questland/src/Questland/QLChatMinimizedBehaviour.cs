@@ -1,4 +1,5 @@
 using Tornelia.Stone.Extensions;
+using Tornelia.Stone.Utils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -120,7 +121,7 @@ namespace Questland
 				for (int i = 0; i < _hideOnPopups.Count; i++)
 				{
 					PopupType popupType = EnumHelper.FromString<PopupType>(_hideOnPopups[i]);
-					if (popupType != PopupType.Unknown && PopupManager.Instance.IsPopupVisible(popupType))
+					if (popupType != PopupType.None && PopupManager.Instance.IsPopupVisible(popupType))
 					{
 						flag = false;
 						break;

@@ -108,7 +108,7 @@ namespace Questland
         private void SetupBottomButtonsPanel()
         {
             // Adventure news has no visit target, so only tap-to-continue is offered.
-            if (_currentInfo == null || _currentInfo.VisitPlace == VisitablePlaceTypeType.QlVpAdventure)
+            if (_currentInfo == null || _currentInfo.VisitPlace == Place.Unknown)
             {
                 _bottomButtonsContainer.Deactivate();
                 _tapToContinueButtonContainer.Activate();
@@ -442,7 +442,7 @@ namespace Questland
             
             // Offset 0 when only tap-to-continue is shown, and 130 when the bottom buttons are
             // shown.
-            _spawnedNPC.SetNewsPosition(_currentInfo.VisitPlace == VisitablePlaceTypeType.QlVpAdventure ? 0 : 130);
+            _spawnedNPC.SetNewsPosition(_currentInfo.VisitPlace == Place.Unknown ? 0 : 130);
             _spawnedNPC.GetNewsCloudPosition(cloudPosition =>
             {
                 // With no cloud anchor on the NPC, the cloud goes to the default anchor.
@@ -527,7 +527,7 @@ namespace Questland
         public void OnClickVisit()
         {
             // Nothing to visit for graphical-only or adventure news.
-            if (_currentInfo == null || _currentInfo.IsGraphicalPopupOnly() || _currentInfo.VisitPlace == VisitablePlaceTypeType.QlVpAdventure)
+            if (_currentInfo == null || _currentInfo.IsGraphicalPopupOnly() || _currentInfo.VisitPlace == Place.Unknown)
             {
                 return;
             }

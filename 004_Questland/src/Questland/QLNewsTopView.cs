@@ -74,7 +74,7 @@ namespace Questland
                 return;
             }
 
-            if(_content.TargetSubEvent != SubEventType.None)
+            if(_content.TargetSubEvent != SubeventType.Unknown)
             {
                 Log.Message(MessageType.Info, $"Going to open event {_content.TargetSubEvent}");
                 QLNewEventsPanelBehaviour.SubEventTypeToCenterOn = _content.TargetSubEvent;
@@ -86,7 +86,7 @@ namespace Questland
                 Application.OpenURL(_content.TargetUrl);
                 return;
             }
-            if(_content.TargetPlace != World.Place.Unspecified)
+            if(_content.TargetPlace != Place.Unknown)
             {
                 GameMaster.Switcher.GoToPlace(_content.TargetPlace, Tornelia.Questland.Battle.BattleLocationType.Unknown);
                 return;
