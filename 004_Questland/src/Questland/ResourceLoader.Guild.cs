@@ -7,7 +7,7 @@ namespace Questland
 {
 	/// <summary>
 	/// The loader's guild pieces: banners (whole and as one small picture), the pictures of banner
-	/// parts from their asset bundles, and the country flags of a region.
+	/// parts from their asset bundles, member rank badges, and country flags.
 	/// </summary>
 	public static partial class ResourceLoader
 	{
@@ -68,6 +68,30 @@ namespace Questland
 		{
 			string[] codes;
 			return FlagsByRegion.TryGetValue(region, out codes) ? new HashSet<string>(codes) : new HashSet<string>();
+		}
+
+		/// <summary>The rank badge of a guild member (Resources/GuildRanks/owner …); null for no rank.</summary>
+		public static Texture GetGuildRankImage(GuildRankType rank)
+		{
+			if (rank == GuildRankType.None || rank >= GuildRankType.COUNT)
+			{
+				return null;
+			}
+
+			return Resources.Load<Texture>("GuildRanks/" + rank.ToString().ToLowerInvariant());
+		}
+
+		/// <summary>Puts a country's flag (Resources/Flags/CODE) on the image; an unknown code clears it.</summary>
+		public static void LoadFlag(string countryCode, RawImage image)
+		{
+			if (image == null)
+			{
+				return;
+			}
+
+			image.texture = string.IsNullOrEmpty(countryCode)
+				? null
+				: Resources.Load<Texture2D>("Flags/" + countryCode.ToLowerInvariant());
 		}
 
 		private static T CreateGuildObject<T>(Transform parent, string name) where T : Component
