@@ -293,7 +293,7 @@ namespace Questland
         {
             if (_tier == null)
             {
-                _progressBar.SetValue(0);
+                _progressBar.SetValue(0, false);
                 return;
             }
 
