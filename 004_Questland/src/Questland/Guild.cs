@@ -427,8 +427,18 @@ namespace Questland
 
 		#region Member actions
 
+		/// <summary>
+		/// Sends the new rank as asked; the server refuses a rank the sender may not give. Asking for
+		/// owner hands the guild over.
+		/// </summary>
 		public void EditMember(int heroId, GuildRankType rank, DataRoot.NetworkActionDelegate actionDelegate)
 		{
+			if (rank == GuildRankType.Owner)
+			{
+				GiveOwnership(heroId, actionDelegate);
+				return;
+			}
+
 			GameMaster.Network.SendRequest(new GuildEditMemberRequest(ID, heroId, rank),
 				request => DataRoot.HandleReturnStatus(actionDelegate, DataRoot.TagData, GUILD_EDIT_MEMBER_STATUS));
 		}
