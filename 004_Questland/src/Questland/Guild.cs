@@ -104,10 +104,19 @@ namespace Questland
 
 		#region Members
 
+		/// <summary>The member with the hero id; null when the hero is not in the guild (or not loaded).</summary>
 		public HeroInfo GetMember(int heroId)
 		{
-			var member = new InterEntity(Entity, false, "members", heroId);
-			return member.IsValid ? new HeroInfo(member) : null;
+			List<HeroInfo> members = GetMembers(false);
+			for (int i = 0; i < members.Count; i++)
+			{
+				if (members[i].ID == heroId)
+				{
+					return members[i];
+				}
+			}
+
+			return null;
 		}
 
 		/// <param name="sorted">Ordered by rank, then power, then last activity.</param>
