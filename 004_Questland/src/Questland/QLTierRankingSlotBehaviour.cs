@@ -1,6 +1,5 @@
 using Tornelia.Questland;
 using Tornelia.Stone.Extensions;
-using Tornelia.Stone.UI.Loading;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -294,7 +293,7 @@ namespace Questland
         {
             if (_tier == null)
             {
-                _progressBar.SetValue(0);
+                _progressBar.SetValue(0, false);
                 return;
             }
 
