@@ -43,11 +43,11 @@ public class QLSpecialOfferSlot : ExtendedMonoBehaviour, ISpecialOfferSlot
 
   public void Deactivate()
   {
-    GameObjectExtensions.Deactivate(gameObject);
+    Tornelia.Stone.Extensions.GameObjectExtensions.Deactivate(gameObject);
   }
 
   public void Activate()
   {
-    GameObjectExtensions.Activate(gameObject);
+    Tornelia.Stone.Extensions.GameObjectExtensions.Activate(gameObject);
   }
 }

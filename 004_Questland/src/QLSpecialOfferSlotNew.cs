@@ -46,12 +46,12 @@ public class QLSpecialOfferSlotNew : ExtendedMonoBehaviour, ISpecialOfferSlot
 
   public void Deactivate()
   {
-    GameObjectExtensions.Deactivate(gameObject);
+    Tornelia.Stone.Extensions.GameObjectExtensions.Deactivate(gameObject);
   }
 
   public void Activate()
   {
-    GameObjectExtensions.Activate(gameObject);
+    Tornelia.Stone.Extensions.GameObjectExtensions.Activate(gameObject);
   }
 
   private void SetupButtons()

@@ -1,9 +1,6 @@
 namespace Questland
 {
     using UnityEngine;
-    using Assets.QuestlandMainGame.QL_Console.Scripts.Parameters;
-    using Assets.Scripts.Game.QuestlandMainGame.QL_Console.Scripts.Utils;
-    using Deepdive;
     using Tornelia.Stone;
     using TMPro;
 

@@ -1,5 +1,4 @@
 using Tornelia.Stone.Extensions;
-using StonegateInternal;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

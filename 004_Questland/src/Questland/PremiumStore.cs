@@ -42,6 +42,22 @@ namespace Questland
         }
 
         /// <summary>
+        /// Returns the first available product with this type, whatever its sub ID, or null.
+        /// </summary>
+        public PremiumStoreProduct GetProduct( Store.ProductType type )
+        {
+            foreach ( PremiumStoreProduct product in new List<PremiumStoreProduct>( DictObjects.Values ) )
+            {
+                if ( product.Data.IsAvailable && product.Type == type )
+                {
+                    return product;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
         /// Returns the first available product with this type and sub ID, or null. Unavailable
         /// entries are skipped even when they match. If several match, dictionary order decides
         /// which one is returned.

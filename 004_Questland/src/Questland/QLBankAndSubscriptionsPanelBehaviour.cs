@@ -1,6 +1,5 @@
 namespace Questland
 {
-    using Assets.Scripts.Game.QuestlandMainGame.QL_Console.Scripts.MonoUtils;
     using UnityEngine;
 
     /// <summary>

@@ -1,4 +1,3 @@
-using StringFormatter = Tornelia.Stone.StringFormatter;
 
 namespace Questland
 {

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime;
 using DataEntity;
 using Tornelia.Stone;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using QL;
 using UnityEngine;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;

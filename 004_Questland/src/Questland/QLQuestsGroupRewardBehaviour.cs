@@ -3,9 +3,7 @@ using Tornelia.Stone.Resources;
 using UnityEngine;
 using UnityEngine.UI;
 using Tornelia.Stone.Extensions;
-using Tornelia.Stone.Res;
 using TMPro;
-using PlayerEvents;
 
 namespace Questland {
 	/// <summary>

@@ -4,7 +4,6 @@ using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using TMPro;
 using UnityEngine;
-using Tornelia.Stone.Behaviours;
 
 namespace Questland
 {

@@ -279,7 +279,7 @@ namespace Questland
 			}
 			// Always buys AutoRenewableSubscription_1, whatever _type is. The product check above
 			// only confirms that one exists.
-			GameMaster.Store.BuyProduct(Store.ProductType.AutoRenewableSubscription_1);
+			GameMaster.Store.BuyProduct(Store.ProductType.AutoRenewableSubscription_1, 0);
 		}
 	}
 }

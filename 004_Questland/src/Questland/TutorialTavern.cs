@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SceneSwitcher;
+using static Questland.SceneSwitcher;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 

@@ -512,7 +512,7 @@ namespace Questland
             string logMsg = string.Format("--UNITY STORE-- INFO: {0}", msg);
 
             GLog.Info(logMsg);
-            StoreLogger.Log(logMsg, returnError: false);
+            StoreLogger.Log(logMsg, false);
         }
 
         private void LogWarning(string msg)
@@ -520,7 +520,7 @@ namespace Questland
             string logMsg = string.Format("--UNITY STORE-- WARNING: {0}", msg);
 
             GLog.Warning(logMsg);
-            StoreLogger.Log(logMsg);
+            StoreLogger.Log(logMsg, true);
         }
 
         public void OnTransactionResult(Store.TransactionResult result, List<PremiumStoreProduct.Verified> products)
