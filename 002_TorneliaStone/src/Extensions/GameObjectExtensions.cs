@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Tornelia.Stone.Extensions
 {
 	/// <summary>
-	/// Showing and hiding game objects. A null object is ignored, and the active flag is set only when it
-	/// differs, so calling these every frame costs nothing.
+	/// Showing and hiding objects; a missing (null or destroyed) object is left alone, and an
+	/// object already in the wanted state is not touched again.
 	/// </summary>
 	public static class GameObjectExtensions
 	{
@@ -20,20 +20,9 @@ namespace Tornelia.Stone.Extensions
 
 		public static void ChangeActive(this GameObject gameObject, bool active)
 		{
-			if (gameObject == null)
+			if (gameObject == null || gameObject.activeSelf == active)
 				return;
-
-			if (gameObject.activeSelf != active)
-				gameObject.SetActive(active);
-		}
-
-		/// <summary>
-		/// Unity's overloaded == makes destroyed objects compare equal to null, so this catches destroyed
-		/// objects too.
-		/// </summary>
-		public static bool Destroyed(this GameObject gameObject)
-		{
-			return gameObject == null || gameObject.transform == null;
+			gameObject.SetActive(active);
 		}
 	}
 }
