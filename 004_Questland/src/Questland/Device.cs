@@ -4,32 +4,48 @@ using UnityEngine;
 namespace Questland
 {
 	/// <summary>
-	/// What the game knows of the device it runs on: its platform, its id and how much memory it
-	/// has, from which the graphics quality (HD or SD) and the names sent to the server are chosen.
+	/// What the game knows of the device it runs on: its id (the engine's device id, or a generated
+	/// one once the player data was wiped), its platform (this client is the Android build unless
+	/// it runs on Apple's players), the graphics quality and the memory tier chosen from the
+	/// device's memory, and the names sent to the server for them.
 	/// </summary>
 	public static class Device
 	{
-		/// <summary>
-		/// How much the device can hold at once, from its memory: below 2 GB Low, below 4 GB Medium,
-		/// else High; Unknown when the memory cannot be read.
-		/// </summary>
 		public enum MemoryEfficiency
 		{
 			Unknown,
+			None,
 			Low,
 			Medium,
 			High
 		}
 
-		private const long LowMemoryLimitMb = 2048;
-		private const long MediumMemoryLimitMb = 4096;
+		private const long MEDIUM_MEMORY_BYTES = 2L * 1024 * 1024 * 1024;
+		private const long HIGH_MEMORY_BYTES = 4L * 1024 * 1024 * 1024;
 
 		private static string _id;
+		private static MemoryEfficiency? _memoryEfficiency;
 
-		/// <summary>
-		/// Phones and tablets report their own platform; desktops and the editor stand for the Android
-		/// build, whose bundles they load.
-		/// </summary>
+		public static string ID
+		{
+			get
+			{
+				if (_id == null)
+				{
+					_id = GameplaySettings.FakeDeviceID.Exists() ? GameplaySettings.FakeDeviceID.Get() : SystemInfo.deviceUniqueIdentifier;
+				}
+				return _id;
+			}
+			set { _id = value; }
+		}
+
+		/// <summary>Makes a new random device id, keeps it in the settings and uses it from now on.</summary>
+		public static void GenerateFakeID()
+		{
+			_id = Guid.NewGuid().ToString("N");
+			GameplaySettings.FakeDeviceID.Set(_id);
+		}
+
 		public static Platform Platform
 		{
 			get
@@ -37,81 +53,66 @@ namespace Questland
 				switch (Application.platform)
 				{
 					case RuntimePlatform.IPhonePlayer:
+					case RuntimePlatform.OSXEditor:
+					case RuntimePlatform.OSXPlayer:
 						return Platform.iOS;
-					case RuntimePlatform.WebGLPlayer:
-						return Platform.Unsupported;
 					default:
 						return Platform.Android;
 				}
 			}
 		}
 
-		/// <summary>
-		/// The id the server knows this device by: the engine's device id until the server gives one.
-		/// </summary>
-		public static string ID
+		/// <summary>The platform name of the graphics bundles ("android", "ios").</summary>
+		public static string PlaformGraphicName
 		{
-			get { return _id ?? (_id = SystemInfo.deviceUniqueIdentifier); }
-			set { _id = value; }
-		}
-
-		/// <summary>
-		/// Makes up a new random id, so the server sees a device it never met.
-		/// </summary>
-		public static void GenerateFakeID()
-		{
-			_id = Guid.NewGuid().ToString("N");
-		}
-
-		public static MemoryEfficiency GetMemoryEfficiency()
-		{
-			var forced = GameplaySettings.ForcedMemoryEfficiency.Get();
-			if (forced != MemoryEfficiency.Unknown)
-				return forced;
-
-			// The engine gives the memory in megabytes; 0 or less when it cannot tell.
-			long memoryMb = SystemInfo.systemMemorySize;
-			if (memoryMb <= 0)
-				return MemoryEfficiency.Unknown;
-			if (memoryMb < LowMemoryLimitMb)
-				return MemoryEfficiency.Low;
-			if (memoryMb < MediumMemoryLimitMb)
-				return MemoryEfficiency.Medium;
-			return MemoryEfficiency.High;
-		}
-
-		/// <summary>
-		/// A device with little memory or at most two cores: it loads fewer things at once.
-		/// </summary>
-		public static bool IsLowPerformanceDevice()
-		{
-			return GetMemoryEfficiency() == MemoryEfficiency.Low || SystemInfo.processorCount <= 2;
-		}
-
-		/// <summary>
-		/// HD graphics only on devices with much memory.
-		/// </summary>
-		public static GraphicsQuality GraphicsQuality
-		{
-			get { return GetMemoryEfficiency() == MemoryEfficiency.High ? GraphicsQuality.HD : GraphicsQuality.SD; }
+			get { return ServerDictionary.GetPlatformGraphicName(Platform); }
 		}
 
 		public static string ClientPlatformName
 		{
-			get { return Platform == Platform.iOS ? "ios" : Platform == Platform.Android ? "android" : "unsupported"; }
+			get { return PlaformGraphicName ?? Platform.ToString().ToLowerInvariant(); }
 		}
 
 		public static string ClientMemeoryName
 		{
-			get { return GraphicsQuality == GraphicsQuality.HD ? "hd" : "sd"; }
+			get { return GetMemoryEfficiency().ToString().ToLowerInvariant(); }
 		}
 
-		/// <summary>
-		/// The folder of the platform's graphics on the server, e.g. "android_hd".
-		/// </summary>
-		public static string PlaformGraphicName
+		/// <summary>HD graphics unless the device is in the low memory tier.</summary>
+		public static GraphicsQuality GraphicsQuality
 		{
-			get { return ClientPlatformName + "_" + ClientMemeoryName; }
+			get { return IsLowPerformanceDevice() ? GraphicsQuality.SD : GraphicsQuality.HD; }
+		}
+
+		/// <summary>The memory tier: High from 4 GB, Medium from 2 GB, Low below, Unknown when unread.</summary>
+		public static MemoryEfficiency GetMemoryEfficiency()
+		{
+			if (_memoryEfficiency == null)
+			{
+				var bytes = GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
+				if (bytes <= 0)
+				{
+					_memoryEfficiency = MemoryEfficiency.Unknown;
+				}
+				else if (bytes >= HIGH_MEMORY_BYTES)
+				{
+					_memoryEfficiency = MemoryEfficiency.High;
+				}
+				else if (bytes >= MEDIUM_MEMORY_BYTES)
+				{
+					_memoryEfficiency = MemoryEfficiency.Medium;
+				}
+				else
+				{
+					_memoryEfficiency = MemoryEfficiency.Low;
+				}
+			}
+			return _memoryEfficiency.Value;
+		}
+
+		public static bool IsLowPerformanceDevice()
+		{
+			return GetMemoryEfficiency() == MemoryEfficiency.Low;
 		}
 	}
 }
