@@ -101,7 +101,7 @@ public class QLRewardPanel : MonoBehaviour
         }
 
         // Purple or better wearable gear records its power for the app review prompt.
-        if (_item != null && _item.IsWearable() && _item.Quality >= ItemQuality.Purple)
+        if (_item != null && _item.IsWearable() && _item.Quality >= GearItem.ItemQuality.Epic)
         {
             GameMaster.World.AppReview.BestRewardPotential = _item.Potential;
         }
@@ -382,7 +382,7 @@ public class QLRewardPanel : MonoBehaviour
         _transformToggleState = GameplaySettings.ChestTransformIntoPartsToggle.Get();
         // Only purple or better, already discovered, wearable non-orb non-part gear can be turned
         // into parts.
-        _canBeTransformed = _item.Quality >= ItemQuality.Purple && !_item.IsOrb && _item.IsWearable() && itemsIndex.HasBeenDiscovered(_item.TemplateID) && !_item.IsPart;
+        _canBeTransformed = _item.Quality >= GearItem.ItemQuality.Epic && !_item.IsOrb && _item.IsWearable() && itemsIndex.HasBeenDiscovered(_item.TemplateID) && !_item.IsPart;
 
         _btnTransformToggle.gameObject.ChangeActive(_canBeTransformed);
 
@@ -489,7 +489,7 @@ public class QLRewardPanel : MonoBehaviour
 
         if (GameMaster.Flags.ShowChestTransformIntoPartsCheckbox && _newGearSwitchBehaviour != null)
         {
-            _newGearSwitchBehaviour.SetValue(_item.Quality >= ItemQuality.Purple, false);
+            _newGearSwitchBehaviour.SetValue(_item.Quality >= GearItem.ItemQuality.Epic, false);
         }
     }
 

@@ -1,3 +1,4 @@
+using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using Questland;
 using System;

@@ -1,3 +1,4 @@
+using Tornelia.Stone;
 using System.Linq;
 
 namespace Questland {

@@ -1,3 +1,4 @@
+using Tornelia.Stone;
 using System.Collections.Generic;
 using System.Linq;
 using Tornelia.Stone.Extensions;

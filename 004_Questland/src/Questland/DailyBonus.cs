@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace Questland
 {
-	using ResponseData;
 	using Tornelia.Stone.Network;
 	using Tornelia.Stone.Extensions;
 

@@ -1,3 +1,4 @@
+using Tornelia.Stone;
 using TMPro;
 using UnityEngine;
 

@@ -1,3 +1,4 @@
+using Tornelia.Stone;
 using DataEntity;
 using System.Collections.Generic;
 

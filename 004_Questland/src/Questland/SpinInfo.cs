@@ -3,7 +3,6 @@ using Tornelia.Stone.Resources;
 
 namespace Questland
 {
-    using ResponseData;
     using Tornelia.Stone.Network;
     using Tornelia.Stone.Extensions;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 namespace Questland
 {
-	using ResponseData;
 	using Tornelia.Stone.Network;
 	using Tornelia.Stone.Extensions;
 

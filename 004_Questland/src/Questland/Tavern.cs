@@ -1,6 +1,5 @@
 namespace Questland
 {
-	using ResponseData;
 	using Tornelia.Stone.Network;
 
 	public class Tavern

@@ -1,3 +1,4 @@
+using Tornelia.Stone;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
