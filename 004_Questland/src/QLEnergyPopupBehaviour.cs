@@ -122,7 +122,7 @@ public class QLEnergyPopupBehaviour : GenericPopupBehaviour
 	public override TweenBase Show(object parameter)
 	{
 		// A fresh stew item is made on every show and used for its template, name and icon.
-		_item = GearItem.CreateEnergyStewItem();
+		_item = GearItem.CreateEnergyStewItem(1);
 
 		// Stops tweens left over from an earlier opening before values and texts are set again.
 		StopAndDeleteAllExistingAnimations();

@@ -429,7 +429,7 @@ namespace Questland
 
 		public void OnClickOpenBuyGemsPopup()
 		{
-			GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.Gems);
+			GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.Gems, false);
 		}
 	}
 }

@@ -96,7 +96,7 @@ namespace Questland
 			// max minus c gems remain, e.g. c 300 and max 500 shows 200 needed for level vipLevel
 			// + 1.
 			float value = perks.Progress(out c, out max);
-			_vipProgress.SetValue(value);
+			_vipProgress.SetValue(value, false);
 
 			_nextVipInfo.text = Lexicon.Get(LexiconTags.I_X_GEMS_NEEDED_TO_NEXT_VIP_UUI, max - c, vipLevel + 1);
 		}

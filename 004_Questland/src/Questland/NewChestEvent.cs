@@ -305,12 +305,12 @@ namespace Questland
             {
                 return;
             }
-            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(showPopup: true))
+            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
             {
                 return;
             }
             int price = ChestToBuy.Pricex10.Premium;
-            if (!HeroActivity.HasEnoughMoney(new Currency(0, price), context: "event_chestx10"))
+            if (!HeroActivity.HasEnoughMoney(new Currency(0, price), null, null, "event_chestx10"))
             {
                 return;
             }
@@ -343,7 +343,7 @@ namespace Questland
             {
                 return;
             }
-            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(showPopup: true))
+            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
             {
                 return;
             }
@@ -360,7 +360,7 @@ namespace Questland
             if (_buttonBuyTen != null) _buttonBuyTen.IsEnabled = false;
             InputBlocker.StartBlocking(BlockGroup.Loading);
             GameMaster.Events.Rise(GameEventType.ChestPurchased);
-            GameMaster.Network.SendRequest(new ChestShopBuyRequest(ChestToBuy.ID, forFree: true), (request) =>
+            GameMaster.Network.SendRequest(new ChestShopBuyRequest(ChestToBuy.ID, true, false), (request) =>
             {
                 SetupButtonsAfterRequest();
                 InputBlocker.EndBlocking(BlockGroup.Loading);
@@ -399,7 +399,7 @@ namespace Questland
             {
                 // This request has no response callback, so _isBuyingItems is not set on this
                 // path.
-                GameMaster.Network.SendRequest(new ChestShopBuyRequest(chestId, forFree: forFree));
+                GameMaster.Network.SendRequest(new ChestShopBuyRequest(chestId, forFree, false));
             }, () =>
             {
                 GameMaster.Switcher.ShowEventPanel();
@@ -449,11 +449,11 @@ namespace Questland
             {
                 return false;
             }
-            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(showPopup: true))
+            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
             {
                 return false;
             }
-            if (!HeroActivity.HasEnoughMoney(ChestToBuy.Price, context: "event_chest"))
+            if (!HeroActivity.HasEnoughMoney(ChestToBuy.Price, null, null, "event_chest"))
             {
                 return false;
             }

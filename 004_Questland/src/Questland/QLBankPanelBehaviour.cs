@@ -303,8 +303,8 @@ namespace Questland
 
 			_heroName.text = GameMaster.Hero.Stats.Name.ToUpper();
 
-			SetIcon(GearItem.CreateGoldItem(), _goldIconParent, ref _goldIcon);
-			SetIcon(GearItem.CreateGemsItem(), _gemsIconParent, ref _gemsIcon);
+			SetIcon(GearItem.CreateGoldItem(1), _goldIconParent, ref _goldIcon);
+			SetIcon(GearItem.CreateGemsItem(1), _gemsIconParent, ref _gemsIcon);
 			// Only the first reward item is shown. An amount of 0 or below is displayed as "x1".
 			if (items.Count > 0)
 			{

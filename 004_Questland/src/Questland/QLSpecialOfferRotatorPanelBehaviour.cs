@@ -271,7 +271,7 @@ namespace Questland
     public void Close()
     {
       if(GameMaster.Switcher.PreviousScreen == SceneSwitcher.GameplayScreen.PremiumShops)
-        GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.SpecialOffers);
+        GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.SpecialOffers, false);
       else
         GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.World, null, null, true);
     }

@@ -487,7 +487,7 @@ namespace Questland
 
         public void OnClickForFreeButton()
         {
-            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory())
+            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
             {
                 return;
             }
@@ -504,7 +504,7 @@ namespace Questland
 
         public void OnClickForGemsButton()
         {
-            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory())
+            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
             {
                 return;
             }
@@ -557,13 +557,13 @@ namespace Questland
 
         public void OnClickForTokensX10Button()
         {
-            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory())
+            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
             {
                 return;
             }
             // Spends between 2 and 10 tokens: with 25 tokens it spends 10, with 4 it spends 4.
             int maxX10Value = Mathf.Max(2, Mathf.Min(10, GameMaster.Hero.Gear.GetItemAmount(GearItem.ItemEffect.SpinToken)));
-            GameMaster.Hero.Gear.SpendUsableItemFromInventory(maxX10Value, effect: GearItem.ItemEffect.SpinToken);
+            GameMaster.Hero.Gear.SpendUsableItemFromInventory(maxX10Value, byEffect: GearItem.ItemEffect.SpinToken);
             // Stale results are cleared before sending so the coming SpinResult is not mixed with
             // an old one.
             ClearReward();

@@ -222,12 +222,12 @@ namespace Questland
 		private void SetupFirstBuyInfo()
 		{
 			// The switch is on only for a known state that has never been bought.
-			_wasBought.SetValue(this.State != null && !State.WasBoughtBefore());
+			_wasBought.SetValue(this.State != null && !State.WasBoughtBefore(), false);
 		}
 
 		private void SetupIsActive()
 		{
-			_isActive.SetValue(this.State != null && State.IsActive());
+			_isActive.SetValue(this.State != null && State.IsActive(), false);
 		}
 
 		private QLItemIcon GetIcon(int i)
