@@ -82,7 +82,7 @@ namespace Questland
                 GLog.Error($"{nameof(_itemIcon)} After creating it is null");
                 return;
             }
-            var item = GearItem.CreateItem(templateId, 1);
+            var item = GearItem.CreateItem(templateId);
             // Strips amount, price, frame and similar extras so only the bare item picture shows;
             // the counter shows the amount.
             var config = new QLItemIcon.Config

@@ -305,7 +305,7 @@ namespace Questland
             {
                 return;
             }
-            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
+            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory())
             {
                 return;
             }
@@ -343,7 +343,7 @@ namespace Questland
             {
                 return;
             }
-            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
+            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory())
             {
                 return;
             }
@@ -449,7 +449,7 @@ namespace Questland
             {
                 return false;
             }
-            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
+            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory())
             {
                 return false;
             }

@@ -130,7 +130,7 @@ namespace Questland
 				// If the hero does not have the gear item, make a temporary one
 				if (gearItem == null)
 				{
-					gearItem = GearItem.CreateItem(templateId, 1);
+					gearItem = GearItem.CreateItem(templateId);
 				}
 
 				// Add cached item, this prevents a lot of GearItem instances each time the box is opened

@@ -487,7 +487,7 @@ namespace Questland
 
         public void OnClickForFreeButton()
         {
-            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
+            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory())
             {
                 return;
             }
@@ -504,7 +504,7 @@ namespace Questland
 
         public void OnClickForGemsButton()
         {
-            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
+            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory())
             {
                 return;
             }
@@ -557,7 +557,7 @@ namespace Questland
 
         public void OnClickForTokensX10Button()
         {
-            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
+            if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory())
             {
                 return;
             }

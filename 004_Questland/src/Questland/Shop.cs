@@ -408,7 +408,7 @@ namespace Questland
             List<GearItem> items = Items;
             for (int i = 0; i < items.Count; i++)
             {
-                if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory(true))
+                if (!GameMaster.Hero.Gear.IsAbleToAddAnyItemToInventory())
                 {
                     return false;
                 }

@@ -62,7 +62,7 @@ namespace Questland
             {
                 int id = ID;
                 // Ids outside the defined range map to Unknown rather than an invalid enum value.
-                if (id < (int) SubscriptionType.SubscriptionMonthly || id >= (int) SubscriptionType.Max)
+                if (id < (int) SubscriptionType.Basic || id >= (int) SubscriptionType.Count)
                 {
                     return SubscriptionType.Unknown;
                 }
