@@ -55,7 +55,7 @@ public class SpecialOfferRewardSlot : MonoBehaviour
         // Quality text is omitted for regular inventory items and only shown when bold.
         string qualityText = _item.GetInventoryType() == InventoryType.Items
             ? string.Empty
-            : "<color=#" + qualityColor + ">" + _item.Quality.GetItemQuality() + "</color>\n";
+            : "<color=#" + qualityColor + ">" + Lexicon.GetItemQuality(_item.Quality) + "</color>\n";
             
         string itemName = _item.Name.ToUpper() + " ";
         

@@ -582,7 +582,7 @@ namespace Questland
 		{
 			// 112 is the same step as ICONS_SPACING, so the tween stops with rewardIndex centred.
 			// Bronze and silver chests pass true for the third argument.
-			_drawTween.SetTarget(rewardIndex, 112f, _chest.Kind == ChestKind.ChestBronze || _chest.Kind == ChestKind.ChestSilver, OnDrawFinished);
+			_drawTween.SetTarget(rewardIndex, 112, _chest.Kind == ChestKind.ChestBronze || _chest.Kind == ChestKind.ChestSilver, OnDrawFinished);
 			SetFastForwardText();
 			SetButtonDrawFree();
 			SetButtonDrawPaid();

@@ -177,12 +177,12 @@ namespace Questland
 
     public void Deactivate()
     {
-      GameObjectExtensions.Deactivate(gameObject);
+      Tornelia.Stone.Extensions.GameObjectExtensions.Deactivate(gameObject);
     }
 
     public void Activate()
     {
-      GameObjectExtensions.Activate(gameObject);
+      Tornelia.Stone.Extensions.GameObjectExtensions.Activate(gameObject);
     }
 
     private void Update()
