@@ -232,7 +232,7 @@ namespace Questland
                         }
 
                         var itemInfo = new ItemInfo();
-                        itemInfo.Item = Create<GearItem>(Data.Items[i]);
+                        itemInfo.Item = DataObject<ItemData>.Create<GearItem>(Data.Items[i]);
                         itemInfo.StartTimeStamp = Data.ItemInfos[i].StartTimeStamp;
                         itemInfo.EndTimeStamp = Data.ItemInfos[i].EndTimeStamp;
                         // The threshold list is shared with the data, not copied.
@@ -279,7 +279,7 @@ namespace Questland
                         // Entries with TemplateID 0 or less are empty slots and are skipped.
                         if (Data.Items[i].TemplateID > 0)
                         {
-                            list.Add(Create<GearItem>(Data.Items[i]));
+                            list.Add(DataObject<ItemData>.Create<GearItem>(Data.Items[i]));
                         }
                     }
 
@@ -332,7 +332,7 @@ namespace Questland
                 {
                     if (Data.Items[i].TemplateID == id)
                     {
-                        return Create<GearItem>(Data.Items[i]);
+                        return DataObject<ItemData>.Create<GearItem>(Data.Items[i]);
                     }
                 }
 

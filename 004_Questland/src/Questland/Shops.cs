@@ -40,7 +40,7 @@ namespace Questland
 
         protected override Shop Create(ShopData data)
         {
-            return Create<Shop>(data);
+            return DataObject<ShopData>.Create<Shop>(data);
         }
     }
 }
