@@ -292,7 +292,7 @@ namespace Questland
             RemoveValueAnimation();
             var color = _targetValue > _lastValue ? _incrementColor : _decrementColor;
             // Value counting always lasts 1 second; info.Time only sets the colour fade.
-            _valueAnimation = new Tween.TweenFloatCallback(OnValueChanged, _lastValue, _targetValue)
+            _valueAnimation = new Tornelia.Stone.Tween.TweenFloatCallback(OnValueChanged, _lastValue, _targetValue)
                 {
                     Time = 1,
                     Creator = this,
