@@ -1,5 +1,5 @@
+using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
-using StonegateInternal;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

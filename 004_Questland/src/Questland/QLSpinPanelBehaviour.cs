@@ -563,7 +563,7 @@ namespace Questland
             }
             // Spends between 2 and 10 tokens: with 25 tokens it spends 10, with 4 it spends 4.
             int maxX10Value = Mathf.Max(2, Mathf.Min(10, GameMaster.Hero.Gear.GetItemAmount(GearItem.ItemEffect.SpinToken)));
-            GameMaster.Hero.Gear.SpendUsableItemFromInventory(maxX10Value, effect: GearItem.ItemEffect.SpinToken);
+            GameMaster.Hero.Gear.SpendUsableItemFromInventory(maxX10Value, byEffect: GearItem.ItemEffect.SpinToken);
             // Stale results are cleared before sending so the coming SpinResult is not mixed with
             // an old one.
             ClearReward();

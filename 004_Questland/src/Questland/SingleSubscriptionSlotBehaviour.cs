@@ -222,12 +222,12 @@ namespace Questland
 		private void SetupFirstBuyInfo()
 		{
 			// The switch is on only for a known state that has never been bought.
-			_wasBought.SetValue(this.State != null && !State.WasBoughtBefore());
+			_wasBought.SetValue(this.State != null && !State.WasBoughtBefore(), false);
 		}
 
 		private void SetupIsActive()
 		{
-			_isActive.SetValue(this.State != null && State.IsActive());
+			_isActive.SetValue(this.State != null && State.IsActive(), false);
 		}
 
 		private QLItemIcon GetIcon(int i)
@@ -279,7 +279,7 @@ namespace Questland
 			}
 			// Always buys AutoRenewableSubscription_1, whatever _type is. The product check above
 			// only confirms that one exists.
-			GameMaster.Store.BuyProduct(Store.ProductType.AutoRenewableSubscription_1);
+			GameMaster.Store.BuyProduct(Store.ProductType.AutoRenewableSubscription_1, 0);
 		}
 	}
 }

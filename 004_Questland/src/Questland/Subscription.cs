@@ -1,3 +1,4 @@
+using Tornelia.Stone;
 using System.Collections.Generic;
 
 namespace Questland
@@ -61,7 +62,7 @@ namespace Questland
             {
                 int id = ID;
                 // Ids outside the defined range map to Unknown rather than an invalid enum value.
-                if (id < (int) SubscriptionType.SubscriptionMonthly || id >= (int) SubscriptionType.Max)
+                if (id < (int) SubscriptionType.Basic || id >= (int) SubscriptionType.Count)
                 {
                     return SubscriptionType.Unknown;
                 }
