@@ -1,7 +1,12 @@
 namespace Questland
 {
+    /// <summary>
+    /// Receives running totals such as totalItemsCount, not per-event increments.
+    /// </summary>
     public interface IAchievements
     {
+        bool UseAchievements { get; }
+
         void OnPlayerLoggedIn();
         void OnPlayerLeveledUp(int level);
         void OnHeroPowerChanged(int heroPower);
