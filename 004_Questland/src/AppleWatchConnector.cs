@@ -4,6 +4,7 @@ using Tornelia.Stone.Data.Structure;
 using Tornelia.Stone.WatchConnection;
 
 using Questland;
+using Tornelia.Stone;
 
 public class AppleWatchConnector : MonoBehaviour
 {

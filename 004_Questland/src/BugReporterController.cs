@@ -1,6 +1,7 @@
 using Tornelia.Stone.Utils;
 using Questland;
 using UnityEngine;
+using Tornelia.Stone;
 
 /// <summary>
 /// Created on first access to Instance.

@@ -5,6 +5,7 @@ using System.Threading;
 using Firebase.Analytics;
 using Tornelia.Stone.Threading;
 using Questland;
+using Tornelia.Stone;
 
 #endregion
 

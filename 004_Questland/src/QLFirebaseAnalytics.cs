@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using Tornelia.Stone.Network;
 using Questland;
 using UnityEngine;
+using Tornelia.Stone;
 
 public static class IQLFirebaseAnalyticsExtensions
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Tornelia.Stone.Utils;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -4,6 +4,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using System.Linq;
 using Tornelia.Stone.Extensions;
+using Tornelia.Stone;
 
 namespace Questland
 {

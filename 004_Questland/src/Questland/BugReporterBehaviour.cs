@@ -12,6 +12,7 @@ using Tornelia.Stone.Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -1,5 +1,6 @@
 using GooglePlayGames.BasicApi;
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Threading;
+using Tornelia.Stone;
 
 namespace Questland
 {

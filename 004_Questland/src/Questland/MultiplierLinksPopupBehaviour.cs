@@ -3,6 +3,7 @@ using DataEntity;
 using Tornelia.Stone.Extensions;
 using Jobs;
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {

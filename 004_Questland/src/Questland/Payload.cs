@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using Tornelia.Stone;
 
 namespace Questland {
 	[System.Serializable]

@@ -14,6 +14,7 @@ using Object = UnityEngine.Object;
 
 using Questland.Chests;
 using Questland.Tutorial;
+using Tornelia.Stone;
 
 namespace Questland
 {

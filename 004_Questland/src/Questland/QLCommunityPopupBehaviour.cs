@@ -1,4 +1,5 @@
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {

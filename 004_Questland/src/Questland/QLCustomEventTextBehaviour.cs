@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {

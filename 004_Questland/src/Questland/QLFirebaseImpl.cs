@@ -4,6 +4,7 @@ using System;
 using System.Threading;
 using Firebase.Analytics;
 using Tornelia.Stone.Threading;
+using Tornelia.Stone;
 
 #endregion
 

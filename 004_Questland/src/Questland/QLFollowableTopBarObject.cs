@@ -6,6 +6,7 @@ using Tornelia.Stone.Extensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Tornelia.Stone;
 
 #endregion
 

@@ -1,3 +1,4 @@
+using Tornelia.Stone;
 namespace Questland
 {
 	using System;

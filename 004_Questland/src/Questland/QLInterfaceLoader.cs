@@ -1,5 +1,6 @@
 using Tornelia.Stone.Extensions;
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {

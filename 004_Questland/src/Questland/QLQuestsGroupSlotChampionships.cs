@@ -3,6 +3,7 @@ using Tornelia.Stone.Extensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Tornelia.Stone;
 
 namespace Questland
 {

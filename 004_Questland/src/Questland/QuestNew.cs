@@ -1,5 +1,6 @@
 using DataEntity;
 using Tornelia.Questland.Battle;
+using Tornelia.Stone;
 
 namespace Questland
 {

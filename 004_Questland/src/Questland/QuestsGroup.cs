@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DataEntity;
 using JetBrains.Annotations;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using DataEntity;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DataEntity;
+using Tornelia.Stone;
 
 namespace Questland
 {

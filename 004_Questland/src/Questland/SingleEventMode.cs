@@ -1,5 +1,6 @@
 using DataEntity;
 using Tornelia.Stone.Resources;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Resources;
+using Tornelia.Stone;
 
 namespace Questland
 {

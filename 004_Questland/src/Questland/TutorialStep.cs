@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Tornelia.Stone.Jobs;
 using Newtonsoft.Json;
+using Tornelia.Stone;
 
 namespace Questland
 {

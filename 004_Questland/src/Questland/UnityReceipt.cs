@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Tornelia.Stone;
 
 namespace Questland {
 	[System.Serializable]

@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Threading;
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {
