@@ -274,6 +274,23 @@ namespace Questland
         TutorialChallengeCraftCustomEvent,
         PetSelectionModeDisabled,
         RefreshPets,
-        PetConfigChanged
+        PetConfigChanged,
+        BattleDotsMove,
+        BattleMapShowed,
+        ChangeHeroTalentScrollRects,
+        ForceNextDotsMerge,
+        FreezeBackUI,
+        HeroQuestsGroupUpdated,
+        LevelUp,
+        NewRealtimePvpAttacks,
+        QuestsGroupRewardClaimed,
+        RequestEnemyBar,
+        RequestMyHeroAvatar,
+        SendEnemyBar,
+        SendMyHeroAvatar,
+        ShowEqippedBattleTalent,
+        TalentsLootReward,
+        TryToShowNextQuestsGroup,
+        UnFreezeBackUI
     }
 }

@@ -98,7 +98,10 @@ namespace Questland
 		Ylmerin,
 		Octomage,
 		ShadowCloud,
-		Zuulaman
+		Zuulaman,
+		Simon,
+		group_B,
+		None = Unknown
 	}
 	/// <summary>
 	/// Creates a grid cell behaviour without a parent transform.
@@ -385,7 +388,24 @@ namespace Questland
 		PetConfigSelection, 
 		PetSkillUpgrade, 
 		PetEvolve, 
-		BattleEnemyDescription
+		BattleEnemyDescription,
+		BattleLogLegacy,
+		BattleLogPopup,
+		BattleLogPopupMk1,
+		ChampionshipsRewards,
+		FindThemAll,
+		GlyphTransmutation,
+		IntensityInfo,
+		NewBattleLog,
+		QLBattleLog,
+		QLBattleLogAdvanced,
+		QuestCriterium,
+		RepeatableBattle,
+		RepeatableBattleTest,
+		Talent,
+		TalentSkillsHoldPopup,
+		TalentsLootTiers,
+		Unknown = None
 	}
 
 	public enum PrivacyPolicyCheckType
@@ -520,7 +540,11 @@ namespace Questland
 		Fame,
 		BossTicket,
 		MageTicket,
-		WarriorTicket
+		WarriorTicket,
+		Collection1,
+		Collection2,
+		ScondaryCollectionIcon,
+		TertiaryCollectionIcon
 	}
 	public enum QLTextStatType
 	{
@@ -957,7 +981,10 @@ namespace Questland
 		Chest7, 
 		Chest8, 
 		Chest9, 
-		Chest10
+		Chest10,
+		TalentsLoot,
+		None = Unknown,
+		none = Unknown
 	}
 	public enum SubscriptionType
 	{
@@ -1150,6 +1177,22 @@ namespace Questland
 		SubChallengeCraftButton,
 		FilteredHeroInventoryScrollView,
 		FilteredHeroInventoryTopBar,
+		BattleGUIAreaCataclysm,
+		BattleGUIAreaCataclysmHP,
+		BattleGUIAreaCataclysmShield,
+		BattleGUIDotsSelection,
+		BattleGUIDotsShow4Spirits,
+		BattleGUIEnemyAttackInfo,
+		BattleGUIEnemyPanel,
+		BattleGUIIntensityArea,
+		BattleGUISprites,
+		BottomMenuShopButton,
+		HeroPower,
+		HeroTalentsTab,
+		LevelUpButton,
+		QuestsGroupSummaryQuestGoButton,
+		TalentEquipButton,
+		TalentInventorySlot
 	}
 	public enum TutorialType
 	{
@@ -1160,6 +1203,9 @@ namespace Questland
 		Orb, 
 		BossStage, 
 		ChallengeCraft,
+		InitialCataclysm,
+		TalentIntensity,
+		None = Unknown
 	}
 
 	/// <summary>
