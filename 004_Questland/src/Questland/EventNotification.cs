@@ -1,4 +1,3 @@
-using Questland.BattleEvent;
 
 namespace Questland
 {

@@ -5,7 +5,7 @@ using Facebook.MiniJSON;
 using Tornelia.Stone;
 using Tornelia.Stone.Utils;
 using P31RestKit;
-using SceneSwitcher = Tornelia.Stone.SceneSwitcher;
+using SceneSwitcher = Questland.SceneSwitcher;
 
 using Newtonsoft.Json;
 using UnityEngine;

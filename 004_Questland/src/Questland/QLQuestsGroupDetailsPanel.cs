@@ -1,6 +1,5 @@
 using System.Linq;
 using Tornelia.Stone.Extensions;
-using Setting;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Setting;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

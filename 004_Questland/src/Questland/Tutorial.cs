@@ -4,7 +4,7 @@ using Tornelia.Stone;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Utils;
 using Questland;
-using SceneSwitcher;
+using static Questland.SceneSwitcher;
 
 
 namespace Questland

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Tornelia.Stone.Jobs;
 using Newtonsoft.Json;
 using Tornelia.Stone;
 
