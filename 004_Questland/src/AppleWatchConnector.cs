@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Tornelia.Stone.Data.Structure;
-using Tornelia.Stone.WatchConnection;
 
 using Questland;
 using Tornelia.Stone;

@@ -1,9 +1,6 @@
 using System;
-using Core;
-using Core.Resource;
 using Prime31;
 using UnityEngine;
-using UsefulScripts;
 
 /// <summary>
 /// Marks a prefab for HD loading and provides the HD meta-file extension.

@@ -1,3 +1,4 @@
+using Questland;
 using Firebase.Analytics;
 
 public class MockFirebaseImpl : IQLFirebaseAnalytics

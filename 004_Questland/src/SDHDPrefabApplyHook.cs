@@ -1,5 +1,3 @@
-using Core;
-using Core.Logging;
 
 public static class SDHDPrefabApplyHook
 {

@@ -1,4 +1,3 @@
-using _Dev.Questland;
 using Tornelia.Stone;
 using TMPro;
 using UnityEngine;

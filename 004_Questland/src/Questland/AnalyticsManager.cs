@@ -1,10 +1,8 @@
 using System;
 using Firebase.Analytics;
 using Tornelia.Stone;
-using Tornelia.Stone.Resource;
 using Tornelia.Stone.Threading;
 using Questland;
-using UI.Code.Analytics;
 using UnityEngine;
 using UnityEngine.Purchasing;
 

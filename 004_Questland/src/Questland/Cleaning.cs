@@ -2,7 +2,6 @@
 
 using System;
 using Tornelia.Stone;
-using Tornelia.Stone.Debug;
 
 #endregion
 

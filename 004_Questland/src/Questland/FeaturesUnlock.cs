@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Extensions;
-using ModelTransporter;
 
 namespace Questland
 {

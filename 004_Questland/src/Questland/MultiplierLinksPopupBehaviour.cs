@@ -1,7 +1,6 @@
 using System.Linq;
 using DataEntity;
 using Tornelia.Stone.Extensions;
-using Jobs;
 using UnityEngine;
 using Tornelia.Stone;
 

@@ -4,7 +4,7 @@ using UnityEngine;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Threading;
 using Tornelia.Stone;
-using SceneSwitcher;
+using static Questland.SceneSwitcher;
 using UnityEngine.UI;
 
 namespace Questland

@@ -1,5 +1,3 @@
-using Tornelia.InGameAdvertisment;
-using Tornelia.InGameAdvertisment.Data;
 using Tornelia.Questland;
 using Tornelia.Stone;
 using UnityEngine;

@@ -5,15 +5,14 @@ using System.Linq;
 using Tornelia.Questland.Battle;
 using Tornelia.Stone.Extensions;
 
-using Questland.Battle;
+using Tornelia.Questland.Battle;
 
 using UnityEngine;
 using UnityEngine.UI;
 
 using Object = UnityEngine.Object;
 
-using Questland.Chests;
-using Questland.Tutorial;
+using static Questland.Tutorial;
 using Tornelia.Stone;
 
 namespace Questland

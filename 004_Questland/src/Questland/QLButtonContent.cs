@@ -1,8 +1,6 @@
 using System;
-using EzySlice.StoneExtension;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
-using GearItemNameSpace;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using System;
-using Questland.Translation;
+using static Questland.Translation;
 using UnityEngine;
 using UnityEngine.UI;
 

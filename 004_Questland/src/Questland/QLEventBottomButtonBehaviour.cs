@@ -1,6 +1,5 @@
 namespace Questland
 {
-    using Assets.Scripts.Game.QuestlandMainGame.QL_Console.Scripts.Utils;
     using Tornelia.Stone.Extensions;
     using System;
     using UnityEngine;

@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace Questland
 {
-    using Assets.Scripts.Game.QuestlandMainGame.QL_Console.Scripts.Utils;
     using Tornelia.Stone.Extensions;
 
     /// <summary>

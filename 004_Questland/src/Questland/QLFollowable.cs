@@ -1,9 +1,7 @@
-using Questland.Settings;
 using UnityEngine;
 
 namespace Questland
 {
-    using Assets.Scripts.Game.QuestlandMainGame.QL_Console.Scripts.Utils;
     using UnityEngine.Rendering;
 
     /// <summary>

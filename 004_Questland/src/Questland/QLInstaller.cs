@@ -6,7 +6,6 @@ using System.Linq;
 using JetBrains.Annotations;
 using UnityEngine;
 using Tornelia.Stone;
-using Tornelia.Stone.Async;
 using Tornelia.Stone.Logging;
 using Tornelia.Stone.Resources;
 using Tornelia.Stone.Utils;

@@ -4,7 +4,6 @@ using Tornelia.Stone.Extensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using MessageType = Tornelia.Stone.MessageType;
 
 namespace Questland {
 /// <summary>

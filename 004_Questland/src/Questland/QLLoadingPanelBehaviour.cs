@@ -7,7 +7,6 @@ using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Resources;
-using Tornelia.Stone.UI;
 using Tornelia.Stone.Utils;
 using Tornelia.Stone.Threading;
 using TMPro;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Tornelia.AssetBund.Unity3D;
 using UnityEngine;
 using Tornelia.Stone;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Tornelia.Stone.Localization;
 using TMPro;
 using UnityEngine;
 

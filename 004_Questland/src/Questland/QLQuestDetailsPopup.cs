@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Tornelia.Localization;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
-using Tornelia.Tools;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
