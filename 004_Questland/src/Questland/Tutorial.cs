@@ -18,6 +18,14 @@ namespace Questland
 	{
 		public TutorialType Type;
 		protected List<TutorialStep> _steps;
+		/// <summary>
+		/// The steps in the order they run; tutorials that build their list in one go set it here.
+		/// </summary>
+		protected List<TutorialStep> Steps
+		{
+			get { return _steps; }
+			set { _steps = value; }
+		}
 		public int StepIndex;
 		
 		/// <summary>
