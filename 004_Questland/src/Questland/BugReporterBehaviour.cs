@@ -11,6 +11,7 @@ using Tornelia.Stone.Resources;
 using Tornelia.Stone.Utils;
 using TMPro;
 using UnityEngine;
+using Time = UnityEngine.Time;
 using UnityEngine.UI;
 using Tornelia.Stone;
 

@@ -11,7 +11,7 @@ namespace Questland
         /// The value named by <paramref name="value"/>, ignoring case; throws on a name the enum
         /// does not have.
         /// </summary>
-        public static T FromString<T>(this string value) where T : struct
+        public static T FromString<T>(this string value)
         {
             if (value == null)
                 throw new ArgumentNullException(nameof(value));

@@ -5,6 +5,7 @@ using System.Linq;
 using Tornelia.Stone.Utils;
 
 using UnityEngine;
+using Time = UnityEngine.Time;
 
 namespace Questland
 {
