@@ -7,8 +7,21 @@ namespace Questland
     /// Keeps per-session signals (best reward potential, level up seen, payment progress) that
     /// decide when the rate-app popup may appear.
     /// </summary>
-    public class AppReview
+    public class AppReview : IAppReview
     {
+        /// <summary>
+        /// The steps of a purchase in this session, in the order <see cref="SetPaymentStatus"/> takes them.
+        /// A finished purchase counts as done once the player has left the shop screens or the world panel
+        /// has checked for the review popup.
+        /// </summary>
+        public static class PaymentStatus
+        {
+            public const int Initied = 1;
+            public const int Finished = 2;
+            public const int Distracted = 3;
+            public const int REVIEW_DISPLAYED = 3;
+        }
+
         private int _bestLegendaryRewardPotential;
         private bool _levelUpWasShown;
         private int _paymentReceivedInThisSession;

@@ -595,7 +595,7 @@ namespace Questland
             }
 
             // The status is recorded even when the popup was not eligible to show.
-            review.SetPaymentStatus(PaymentStatus.REVIEW_DISPLAYED);
+            review.SetPaymentStatus(AppReview.PaymentStatus.REVIEW_DISPLAYED);
         }
 
         private void TryDisplayDailyBonusPopup()
