@@ -5,6 +5,9 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Tornelia.Stone;
+using WearableSlot = Questland.GearItem.EquipSlot;
+using GearQuality = Questland.GearItem.ItemQuality;
+using GearItemGroup = Questland.GearItem.ItemGroup;
 
 namespace Questland
 {
