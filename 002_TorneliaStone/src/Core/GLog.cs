@@ -4,7 +4,7 @@ using Tornelia.Stone.Logging;
 namespace Tornelia.Stone
 {
 	/// <summary>
-	/// The framework-wide log entry point used by every part; forwards to <see cref="Log"/>.
+	/// The framework-wide log entry point; forwards to <see cref="Log"/>.
 	/// </summary>
 	public static class GLog
 	{
