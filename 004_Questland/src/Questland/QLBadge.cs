@@ -56,6 +56,15 @@ namespace Questland
 		private Color _highlightedColor;
 
 		private bool _isAnimated;
+
+		/// <summary>
+		/// Whether the shown badge plays its attention animation.
+		/// </summary>
+		public bool IsAnimated
+		{
+			get { return _isAnimated; }
+			set { _isAnimated = value; }
+		}
 		private float _animationTime = 5f;
 		private QLBadgeCounter _counterDelegate;
 		private QLBadgeExclemationMark _exclemationDelegate;
@@ -96,6 +105,10 @@ namespace Questland
 			public QLBadgeCounter InactiveCounterDelegate;
 			public QLBadgeCounterAsync InactiveCounterDelegateAsync;
 			public bool NewTextHighlight;
+			/// <summary>
+			/// Asks for the look of a badge on something not usable yet.
+			/// </summary>
+			public bool InactiveBadge;
 
 			/// <summary>
 			/// Returns false, with a log entry, if the badge could not work: no parent, no events,
@@ -223,7 +236,7 @@ namespace Questland
 		/// its source. _inactiveCounterValue is not cleared here and keeps its last value until its
 		/// delegate reports again.
 		/// </summary>
-		private void OnGameEvent(GameEvent gameEvent)
+		protected virtual void OnGameEvent(GameEvent gameEvent)
 		{
 			_isExclamationActive = false;
 			_isDoneActive = false;
