@@ -100,12 +100,12 @@ namespace Questland
             }
            // The first fifth of the time is the burst to the random offset and the remaining four
            // fifths is the flight to the target. Example: 0.5 s gives 0.1 s and 0.4 s.
-           new TweenPositionProperty(t, TweenPositionProperty.TransformProperty.X, t.localPosition.x, to)
+           new TweenPositionProperty(t, TweenPositionProperty.TransformProperty.x, t.localPosition.x, to)
             {
                 Time = time / 5,
                 OnFinish = () =>
                 {
-                    new TweenPositionProperty(t, TweenPositionProperty.TransformProperty.X, t.localPosition.x, _target.transform.localPosition.x)
+                    new TweenPositionProperty(t, TweenPositionProperty.TransformProperty.x, t.localPosition.x, _target.transform.localPosition.x)
                     {
                         Time = time - time / 5,
                         OnFinish = onEndAnimation
@@ -121,12 +121,12 @@ namespace Questland
                 Log.Message(MessageType.Error, "Transform from which coins ha ve to fly is not set.");
                 return;
             }
-            new TweenPositionProperty(t, TweenPositionProperty.TransformProperty.Y, t.localPosition.y, to)
+            new TweenPositionProperty(t, TweenPositionProperty.TransformProperty.y, t.localPosition.y, to)
             {
                 Time = time / 5,
                 OnFinish = () =>
                 {
-                    new TweenPositionProperty(t, TweenPositionProperty.TransformProperty.Y, t.localPosition.y, _target.transform.localPosition.y)
+                    new TweenPositionProperty(t, TweenPositionProperty.TransformProperty.y, t.localPosition.y, _target.transform.localPosition.y)
                     {
                         Time = time - time / 5,
                         OnFinish = onEndAnimation

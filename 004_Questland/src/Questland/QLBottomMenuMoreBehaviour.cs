@@ -68,7 +68,7 @@ namespace Questland
 			HideBackground();
 			// Hide comes first, so the toggle starts in the hidden state that the stacking above
 			// and HideBackground set up.
-			_toggle = new ToggleAnimation(HideButtons, ShowButtons, instant: false);
+			_toggle = new ToggleAnimation(HideButtons, ShowButtons, showed: false);
 		}
 
 		// ---- private
@@ -128,6 +128,28 @@ namespace Questland
 			result.Add(new Tornelia.Stone.TweenPositionProperty(buttonWidget.transform, Tornelia.Stone.TweenPositionProperty.TransformProperty.y, buttonWidget.transform.localPosition.y, finalPosition.y) { Time = _moveTime, Easing = Tornelia.Stone.TweenEasing.CreateFromCurve(_moveYCurve), Delay = delay });
 
 			return new Tornelia.Stone.TweenConcurrent(result);
+		}
+
+		/// <summary>
+		/// Moves a shown button from where it is back onto the initial anim point and hides it there;
+		/// null for a missing button or one already hidden.
+		/// </summary>
+		private Tornelia.Stone.TweenBase AnimateHideButton(Transform buttonWidget, float delay)
+		{
+			if (buttonWidget == null || !buttonWidget.gameObject.activeSelf)
+			{
+				return null;
+			}
+
+			var target = _initialAnim.localPosition;
+			var result = new List<Tornelia.Stone.TweenBase>();
+			result.Add(new Tornelia.Stone.TweenPositionProperty(buttonWidget.transform, Tornelia.Stone.TweenPositionProperty.TransformProperty.x, buttonWidget.transform.localPosition.x, target.x) { Time = _moveTime, Easing = Tornelia.Stone.TweenEasing.CreateFromCurve(_moveXCurve), Delay = delay });
+			result.Add(new Tornelia.Stone.TweenPositionProperty(buttonWidget.transform, Tornelia.Stone.TweenPositionProperty.TransformProperty.y, buttonWidget.transform.localPosition.y, target.y) { Time = _moveTime, Easing = Tornelia.Stone.TweenEasing.CreateFromCurve(_moveYCurve), Delay = delay });
+
+			return new Tornelia.Stone.TweenConcurrent(result)
+			{
+				OnFinish = () => buttonWidget.gameObject.Deactivate()
+			};
 		}
 
 		private void SwithButtons(bool enable)
@@ -193,7 +215,7 @@ namespace Questland
 				return;
 			}
 
-			_toggle.AnimateShow();
+			_toggle.AnimateShow(null);
 		}
 
 		public void HideMenu()
@@ -203,7 +225,7 @@ namespace Questland
 				return;
 			}
 
-			_toggle.AnimateHide();
+			_toggle.AnimateHide(null);
 		}
 
 		public void ToggleMenu()

@@ -486,9 +486,9 @@ namespace Questland
 			// Maps the last saved tutorial step to the step that collecting this quest completes;
 			// any other step passes through unchanged.
 			TutorialInitial.SaveableStep nextStep = step == TutorialInitial.SaveableStep.FirstBattleEnded
-				? TutorialInitial.SaveableStep.FirstQuestCollected
+				? TutorialInitial.SaveableStep.FirstQuestClaimed
 				: step == TutorialInitial.SaveableStep.ItemUpgraded
-					? TutorialInitial.SaveableStep.SecondQuestCollected
+					? TutorialInitial.SaveableStep.SecondQuestClaimed
 					: step;
 			// The tutorial step is sent with the request only while the initial tutorial runs and
 			// that step is not yet saved, so it is reported at most once per progress.
@@ -496,7 +496,7 @@ namespace Questland
 			{
 				request.AdditionalParameters = new System.Collections.Generic.Dictionary<string, string>
 				{
-					{"tutorial_step", Tutorial.Pack((int) nextStep, TutorialType.Initial).ToString()}
+					{"tutorial_step", Tutorial.Pack((int) nextStep, TutorialType.Initial, false).ToString()}
 				};
 			}
 

@@ -41,6 +41,23 @@ namespace Questland
 		{
 		}
 
+		/// <summary>
+		/// The version of this tutorial's step list; a tutorial whose saved steps changed meaning returns
+		/// its own.
+		/// </summary>
+		protected virtual int Version()
+		{
+			return VERSION;
+		}
+
+		/// <summary>
+		/// The name analytics reports this tutorial under.
+		/// </summary>
+		protected virtual string AnalyticsTutorialName()
+		{
+			return Type.ToString();
+		}
+
 		public void Cancel()
 		{
 			_canceled = true;

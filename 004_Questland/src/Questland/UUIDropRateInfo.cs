@@ -58,7 +58,7 @@ namespace Questland
 
         private void OnEnable()
 		{
-			_switch.SetValue(_defaultValue);
+			_switch.SetValue(_defaultValue, false);
         }
 
 		/// <summary>

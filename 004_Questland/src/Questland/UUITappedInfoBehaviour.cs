@@ -22,7 +22,7 @@ namespace Questland
             _text.text = Lexicon.GetByTextTag(_infoTag);
             // It resets to the default on every enable; SwitchOnOff animates but this reset does
             // not.
-            _switch.SetValue(_defaultValue);
+            _switch.SetValue(_defaultValue, false);
         }
 
         public void SwitchOnOff()
