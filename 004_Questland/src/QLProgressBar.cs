@@ -57,7 +57,7 @@ public class QLProgressBar : MonoBehaviour
             {
                 Init();
             }
-        }), this);
+        }, this));
     }
 
     private void Start()
@@ -94,7 +94,6 @@ public class QLProgressBar : MonoBehaviour
         UpdateProgressBarInternal(Value);
     }
 
-    [ExecuteInEditMode]
     protected void Update()
     {
         // While Animating is set, ValueToAnimate drives the bar every frame, overriding values set

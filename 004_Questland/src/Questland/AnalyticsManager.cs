@@ -111,7 +111,7 @@ namespace Questland
             AnalyticsAppsFlyer.BusinessEvent(currency, amount);
         }
 
-        void DesignEvent(string[] segments)
+        public void DesignEvent(string[] segments)
         {
             _gameAnalytics.DesignEvent(segments);
         }

@@ -48,7 +48,7 @@ namespace Questland
         {
         }
 
-        public static void SetUserID(int heroID)
+        public static void SetUserID(uint heroID)
         {
         }
 

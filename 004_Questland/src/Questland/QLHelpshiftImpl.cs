@@ -114,7 +114,7 @@ namespace Questland
 			var extraCustomIssueFields = new Dictionary<string, string[]>();
 			// Each custom field is a pair of a type tag and a value. This code uses "sl" for text
 			// and "n" for numbers.
-			extraCustomIssueFields.Add("app_version", new string[] { "sl", Version.GetBundleIdentifier() });
+			extraCustomIssueFields.Add("app_version", new string[] { "sl", global::Version.GetBundleIdentifier() });
 
 			uint userID = GameplaySettings.LastHeroID.Get();
 			RegionType userRegion = GameplaySettings.Region.Get();

@@ -329,7 +329,7 @@ namespace Questland
                 button.gameObject.Activate();
                 // The closure captures this call's marker and button marker, so the tap centers on
                 // the marker even before the panel has loaded.
-                button.Setup( () => OnClickButtonAction(marker.gameObject, buttonMarker, sub.Type));
+                button.Setup( () => OnClickButtonAction(marker.gameObject, buttonMarker, sub.Type), null);
                 button.SetLoading();
                 button.CreateSubEventBadge(sub);
                 button.transform.SetSiblingIndex(sortingOrder);
