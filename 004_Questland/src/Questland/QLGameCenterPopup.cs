@@ -39,7 +39,7 @@ namespace Questland
         
         protected override void UpdateLocalization()
         {
-            if (this.IsDestroyed()) return;
+            if (this.Destroyed()) return;
 
             SetText();
         }
