@@ -1,3 +1,4 @@
+#pragma warning disable SYSLIB0011 // the binary formatter reads lists saved by earlier builds
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Formatters.Binary;
