@@ -111,9 +111,17 @@ namespace Questland
             AnalyticsAppsFlyer.BusinessEvent(currency, amount);
         }
 
-        public void DesignEvent(string[] segments)
+        void DesignEvent(string[] segments)
         {
             _gameAnalytics.DesignEvent(segments);
+        }
+
+        /// <summary>
+        /// A design event carrying a value, such as the seconds spent on a screen.
+        /// </summary>
+        public void DesignEvent(string[] segments, float value)
+        {
+            _gameAnalytics.DesignEvent(segments, value);
         }
         #endregion
 

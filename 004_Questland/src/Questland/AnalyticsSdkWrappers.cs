@@ -21,6 +21,10 @@ namespace Questland
         public void DesignEvent(string[] segments)
         {
         }
+
+        public void DesignEvent(string[] segments, float value)
+        {
+        }
     }
 
     /// <summary>

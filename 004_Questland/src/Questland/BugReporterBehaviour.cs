@@ -153,7 +153,7 @@ namespace Questland
 
         private int RemoveOldLogs()
         {
-            HashSet<string> logsFiles = FileStorage.Default.GetFilesForDirectory(LOGS_DIRECTORY);
+            HashSet<string> logsFiles = new HashSet<string>(FileStorage.Default.GetFilesForDirectory(LOGS_DIRECTORY));
             // Only files with purely numeric names count. They are sorted in numeric order, oldest
             // first.
             int[] existingLogs = logsFiles.Where(x => int.TryParse(x, out _))

@@ -70,7 +70,7 @@ public class QLCurrentMissionBehaviour : QLJourneyMissionBehaviour {
 		// The ad button stays enabled while the number of ads taken is below the configured limit.
 		_watchAdButton.IsEnabled = GameMaster.World.Config.WatchAdsJourneyTimeLimit > GameMaster.Hero.Stats.JourneyWatchAdsTaken;
 		_watchAdButton.SetSubscriptionIcon(GameMaster.World.Subscriptions.IsSubscriptionActive(SubscriptionType.Basic));
-		_watchAdButton.UpdateContent(Lexicon.GetByTextTag(B_SKIP_JOURNEY, GameMaster.World.Config.WatchAdsJourneyShortenMinutes), icon: QLTextIconType.Play);
+		_watchAdButton.UpdateContent(Lexicon.GetByTextTag(B_SKIP_JOURNEY, GameMaster.World.Config.WatchAdsJourneyShortenMinutes), iconType: QLTextIconType.Play);
 	}
 
 	/// <summary>
@@ -135,11 +135,11 @@ public class QLCurrentMissionBehaviour : QLJourneyMissionBehaviour {
 		
 		var price = GameMaster.World.Config.GetJourneyFinishNowPrice(Timer.GetSecondsLeft(TimerType.JourneyMission));
 		// When money is short, this method is handed over as the retry action.
-		if (!HeroActivity.HasEnoughMoney(new Currency(0, price), OnClickFinishButton, caller: "journey_finish")) {
+		if (!HeroActivity.HasEnoughMoney(new Currency(0, price), OnClickFinishButton, null, "journey_finish")) {
 			return;
 		}
 		
-		if (GameMaster.Hero.Activity.FinishJourneyMission(finishNow: true) == false) {
+		if (GameMaster.Hero.Activity.FinishJourneyMission(payWithPremiumToFinish: true) == false) {
 			return;
 		}
 		

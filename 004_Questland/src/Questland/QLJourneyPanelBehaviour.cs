@@ -490,7 +490,7 @@ namespace Questland
 		{
 			var premiumCost = GameMaster.World.Config.GetJourneysReloadPremiumPrice();
 			
-			_reloadButton.UpdateContent(Lexicon.GetByTextTag("B_RELOAD_NOW"), premiumCost, content2Type:QLTextIconType.Gems);
+			_reloadButton.UpdateContent(Lexicon.GetByTextTag("B_RELOAD_NOW"), premiumCost, iconType:QLTextIconType.Gems);
 		}
 		
 		public void OnClickReloadJourneys()
@@ -516,7 +516,7 @@ namespace Questland
 
 			// The callback reruns this method once the player has topped up, so the limit and
 			// price checks happen again.
-			var canReload = HeroActivity.HasEnoughMoney(new Currency(0, premiumCost), () => { OnClickReloadJourneys();}, analyticsRef: "journey_reload");
+			var canReload = HeroActivity.HasEnoughMoney(new Currency(0, premiumCost), () => { OnClickReloadJourneys();}, null, "journey_reload");
 			
 			if (!canReload)
 			{
