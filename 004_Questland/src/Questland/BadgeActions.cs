@@ -1493,6 +1493,22 @@ namespace Questland
 			return events.Any(x => x.ShouldShowExclamationBadge && !seenMiniEvents.Any(y => y == x.ID));
 		}
 
+		/// <summary>
+		/// A quests group shows its done mark while one of its milestones waits to be claimed.
+		/// </summary>
+		public static bool QuestQuestsGroupDelegate(QuestsGroup questsGroup)
+		{
+			return questsGroup != null && questsGroup.IsAvailable && questsGroup.CanAnyMilestoneBeClaimed();
+		}
+
+		/// <summary>
+		/// A quests group shows its exclamation mark until the player has seen it, as the group decides.
+		/// </summary>
+		public static bool QuestsGroupExclamationDelegate(QuestsGroup questsGroup)
+		{
+			return questsGroup != null && questsGroup.IsAvailable && questsGroup.ShouldShowExclamationBadge;
+		}
+
 		public static bool QuestEventsExclamationDelegate(MiniEvent miniEvent)
 		{
 			return GameMaster.World.FeaturesUnlock.IsFeatureUnlocked(FeatureType.QuestEvents) && miniEvent.ShouldShowExclamationBadge && !GameplaySettings.SeenQuestEvents.Get().Any(x => x == miniEvent.ID);

@@ -143,8 +143,8 @@ namespace Questland
             // which this callback removes IDs already in slots, leaving only new ones.
             PopupManager.Instance.ShowPopup(
                 PopupType.HeroInventory,
-                config, onShowCallback: null,
-                onClosedCallback: () =>
+                config, onOpened: null,
+                onClosed: () =>
                 {
                     if (this == null || this.Destroyed()) return;
                     List<int> emptySlots = new List<int>();
