@@ -530,7 +530,7 @@ namespace Questland
 				tab.SetupForOrbs(gridData.OrbSlot);
 			}
 			tab.transform.position = gridData.Marker.transform.position;
-			tab.ShowContent(force: true);
+			tab.ShowContent(active: true);
 			int index = _gridsDatas.IndexOf(gridData);
 			// _tabImages must have one sprite per tab, in creation order.
 			Sprite title = _tabImages[index];

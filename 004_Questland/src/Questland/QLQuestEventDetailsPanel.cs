@@ -305,7 +305,7 @@ namespace Questland
 
 		public void Close()
 		{
-			GameMaster.Switcher.GoToPlace(Place.QuestEvents, Battle.BattleLocationType.Unknown);
+			GameMaster.Switcher.GoToPlace(Place.QuestEvents, Tornelia.Questland.Battle.BattleLocationType.Unknown);
 		}
 
 		public void OpenRanking()

@@ -433,7 +433,7 @@ namespace Questland
 
 				// Unknown battle locations show no stage name even when a location object is
 				// found.
-				_stageNumber.text = _criterium.BattleLocation == Battle.BattleLocationType.Unknown ? string.Empty : battleLocation.Name.ToUpper();
+				_stageNumber.text = _criterium.BattleLocation == Tornelia.Questland.Battle.BattleLocationType.Unknown ? string.Empty : battleLocation.Name.ToUpper();
 			}
 		}
 		#endregion Public Setters

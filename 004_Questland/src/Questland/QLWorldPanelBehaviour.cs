@@ -460,7 +460,7 @@ namespace Questland
 
         private void SetupTowerButton()
         {
-            _buttonTower.SetButton(Lexicon.GetByTextTag("T_BATTLE_EVENT"), _comingSoon: false);
+            _buttonTower.SetButton(Lexicon.GetByTextTag("T_BATTLE_EVENT"), overrideComingSoon: false);
         }
 
 		protected override void OnDisable()
