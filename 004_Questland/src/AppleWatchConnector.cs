@@ -1,9 +1,8 @@
 using UnityEngine;
 
-using Tornelia.Stone.Data.Structure;
-using Tornelia.Stone.WatchConnection;
 
 using Questland;
+using Tornelia.Stone;
 
 public class AppleWatchConnector : MonoBehaviour
 {

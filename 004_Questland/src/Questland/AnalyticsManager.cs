@@ -1,10 +1,8 @@
 using System;
 using Firebase.Analytics;
 using Tornelia.Stone;
-using Tornelia.Stone.Resource;
 using Tornelia.Stone.Threading;
 using Questland;
-using UI.Code.Analytics;
 using UnityEngine;
 using UnityEngine.Purchasing;
 
@@ -116,6 +114,14 @@ namespace Questland
         void DesignEvent(string[] segments)
         {
             _gameAnalytics.DesignEvent(segments);
+        }
+
+        /// <summary>
+        /// A design event carrying a value, such as the seconds spent on a screen.
+        /// </summary>
+        public void DesignEvent(string[] segments, float value)
+        {
+            _gameAnalytics.DesignEvent(segments, value);
         }
         #endregion
 

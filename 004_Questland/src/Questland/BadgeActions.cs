@@ -4,6 +4,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using System.Linq;
 using Tornelia.Stone.Extensions;
+using Tornelia.Stone;
 
 namespace Questland
 {
@@ -1490,6 +1491,22 @@ namespace Questland
 			// An event shows the mark when it asks for one and its ID is not yet in the saved seen
 			// list.
 			return events.Any(x => x.ShouldShowExclamationBadge && !seenMiniEvents.Any(y => y == x.ID));
+		}
+
+		/// <summary>
+		/// A quests group shows its done mark while one of its milestones waits to be claimed.
+		/// </summary>
+		public static bool QuestQuestsGroupDelegate(QuestsGroup questsGroup)
+		{
+			return questsGroup != null && questsGroup.IsAvailable && questsGroup.CanAnyMilestoneBeClaimed();
+		}
+
+		/// <summary>
+		/// A quests group shows its exclamation mark until the player has seen it, as the group decides.
+		/// </summary>
+		public static bool QuestsGroupExclamationDelegate(QuestsGroup questsGroup)
+		{
+			return questsGroup != null && questsGroup.IsAvailable && questsGroup.ShouldShowExclamationBadge;
 		}
 
 		public static bool QuestEventsExclamationDelegate(MiniEvent miniEvent)

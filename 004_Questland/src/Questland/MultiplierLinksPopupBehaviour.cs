@@ -1,8 +1,8 @@
 using System.Linq;
 using DataEntity;
 using Tornelia.Stone.Extensions;
-using Jobs;
 using UnityEngine;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -1,9 +1,8 @@
-using Questland.Settings;
+using Tornelia.Stone.Extensions;
 using UnityEngine;
 
 namespace Questland
 {
-    using Assets.Scripts.Game.QuestlandMainGame.QL_Console.Scripts.Utils;
     using UnityEngine.Rendering;
 
     /// <summary>

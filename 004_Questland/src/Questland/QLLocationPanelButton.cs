@@ -1,5 +1,5 @@
+using Tornelia.Stone.Extensions;
 using System.Collections.Generic;
-using Tornelia.Stone.Localization;
 using TMPro;
 using UnityEngine;
 

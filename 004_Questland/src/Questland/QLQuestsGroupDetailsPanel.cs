@@ -1,9 +1,9 @@
 using System.Linq;
 using Tornelia.Stone.Extensions;
-using Setting;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Tornelia.Stone;
 
 namespace Questland
 {

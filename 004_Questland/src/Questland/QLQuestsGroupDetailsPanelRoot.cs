@@ -1,7 +1,7 @@
-using Setting;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Tornelia.Stone;
 
 namespace Questland
 {

@@ -460,7 +460,7 @@ namespace Questland
 
         private void SetupTowerButton()
         {
-            _buttonTower.SetButton(Lexicon.GetByTextTag("T_BATTLE_EVENT"), _comingSoon: false);
+            _buttonTower.SetButton(Lexicon.GetByTextTag("T_BATTLE_EVENT"), overrideComingSoon: false);
         }
 
 		protected override void OnDisable()
@@ -595,7 +595,7 @@ namespace Questland
             }
 
             // The status is recorded even when the popup was not eligible to show.
-            review.SetPaymentStatus(PaymentStatus.REVIEW_DISPLAYED);
+            review.SetPaymentStatus(AppReview.PaymentStatus.REVIEW_DISPLAYED);
         }
 
         private void TryDisplayDailyBonusPopup()

@@ -4,7 +4,7 @@ using Tornelia.Stone;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Utils;
 using Questland;
-using SceneSwitcher;
+using static Questland.SceneSwitcher;
 
 
 namespace Questland
@@ -18,6 +18,14 @@ namespace Questland
 	{
 		public TutorialType Type;
 		protected List<TutorialStep> _steps;
+		/// <summary>
+		/// The steps in the order they run; tutorials that build their list in one go set it here.
+		/// </summary>
+		protected List<TutorialStep> Steps
+		{
+			get { return _steps; }
+			set { _steps = value; }
+		}
 		public int StepIndex;
 		
 		/// <summary>
@@ -31,6 +39,23 @@ namespace Questland
 
 		public Tutorial()
 		{
+		}
+
+		/// <summary>
+		/// The version of this tutorial's step list; a tutorial whose saved steps changed meaning returns
+		/// its own.
+		/// </summary>
+		protected virtual int Version()
+		{
+			return VERSION;
+		}
+
+		/// <summary>
+		/// The name analytics reports this tutorial under.
+		/// </summary>
+		protected virtual string AnalyticsTutorialName()
+		{
+			return Type.ToString();
 		}
 
 		public void Cancel()

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Tornelia.Stone.Jobs;
 using Newtonsoft.Json;
+using Tornelia.Stone;
 
 namespace Questland
 {
