@@ -13,6 +13,7 @@ using Tornelia.Stone.Resources.Internal;
 using Tornelia.Stone.Utils;
 using UnityEngine;
 using Xunit;
+using MessageType = Tornelia.Stone.Logging.MessageType;
 
 namespace GameTests.Framework
 {

@@ -18,6 +18,14 @@ namespace Tornelia.Stone.Extensions
 			ChangeActive(gameObject, false);
 		}
 
+		/// <summary>
+		/// True for null and for destroyed objects (the engine's == compares those as null).
+		/// </summary>
+		public static bool Destroyed(this GameObject gameObject)
+		{
+			return gameObject == null;
+		}
+
 		public static void ChangeActive(this GameObject gameObject, bool active)
 		{
 			if (gameObject == null || gameObject.activeSelf == active)
