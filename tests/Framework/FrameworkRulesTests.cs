@@ -277,6 +277,22 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
+		public void ProfiledBlocksAddUpByNameAndASlowOneIsLogged()
+		{
+			ProfilerFactory.SlowSampleMs = 5;
+			using (ProfilerFactory.GetAndStartProfiler("rules.block", true))
+				Thread.Sleep(15);
+			using (ProfilerFactory.GetAndStartProfiler("rules.block"))
+			{
+			}
+
+			var totals = ProfilerFactory.Get("rules.block");
+			Assert.Equal(2, totals.Count);
+			Assert.InRange(totals.MaxMs, 14, 2000);
+			Assert.True(FrameworkHost.Logged(FrameworkHost.Warnings, "Slow block: rules.block"));
+		}
+
+		[Fact]
 		public void EnqueueBeforeGoesAheadOfTheFirstMatchingItem()
 		{
 			var queue = new ConcurrentQueue<string>();
