@@ -2,7 +2,6 @@ namespace Questland
 { 
 	using System.Text;
 	using DataEntity;
-	using Tornelia.Stone;
 	using Tornelia.Stone.Utils;
 
 	public class DataRoot : IDataRoot

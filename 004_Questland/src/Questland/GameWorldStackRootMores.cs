@@ -1,5 +1,4 @@
 using DataEntity;
-using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Resources;

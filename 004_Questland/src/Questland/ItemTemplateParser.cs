@@ -1,5 +1,4 @@
 using System;
-using Tornelia.Stone;
 using System.Collections.Generic;
 using Tornelia.Questland.Battle;
 using Tornelia.Stone.Extensions;

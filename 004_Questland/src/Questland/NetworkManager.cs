@@ -1,5 +1,4 @@
 using System;
-using Tornelia.Stone;
 using Tornelia.Stone.Audio;
 using Tornelia.Stone.Debugger;
 using Tornelia.Stone.Graphics.UI;
