@@ -4,101 +4,104 @@ using UnityEngine;
 namespace Questland
 {
 	/// <summary>
-	/// A script that hears the game's events. A subclass names the events it wants with
-	/// ListenToEvents before calling base.Awake, which registers it with the events manager; each event
-	/// then reaches OnGameEvent. A script listening to LocalizationChanged gets UpdateLocalization when
-	/// it is enabled and whenever the language changes. The delegates are removed when the object is
-	/// destroyed (or by RemoveEventsDelegate).
+	/// The base of the game's scripts. A script names the game events it wants with ListenToEvents
+	/// (in its Awake, before base.Awake); it gets them in OnGameEvent while it is enabled. A change of
+	/// language calls UpdateLocalization, as does every enabling. CustomAwake, CustomOnEnable and
+	/// CustomOnDisable run at the end of Awake, OnEnable and OnDisable.
 	/// </summary>
 	public class ExtendedMonoBehaviour : MonoBehaviour
 	{
-		private readonly List<GameEventType> _listenedEvents = new List<GameEventType>();
-		private GameEventsManager _registeredWith;
-		private GameEventsManager.GameEventDelegate _eventDelegate;
+		private readonly HashSet<GameEventType> _listenedEvents = new HashSet<GameEventType>();
+		private bool _subscribed;
 
 		protected void ListenToEvents(params GameEventType[] eventTypes)
 		{
 			if (eventTypes == null)
-				return;
-
-			for (int i = 0; i < eventTypes.Length; i++)
 			{
-				if (_listenedEvents.Contains(eventTypes[i]))
-					continue;
-
-				_listenedEvents.Add(eventTypes[i]);
-
-				// Events named after Awake are registered at once.
-				if (_registeredWith != null)
-					_registeredWith.AddDelegate(eventTypes[i], _eventDelegate);
+				return;
+			}
+			for (var i = 0; i < eventTypes.Length; i++)
+			{
+				if (_listenedEvents.Add(eventTypes[i]) && _subscribed)
+				{
+					GameMaster.Events.AddDelegate(eventTypes[i], HandleGameEvent);
+				}
 			}
 		}
 
 		protected virtual void Awake()
 		{
-			RegisterEventsDelegate();
+			_listenedEvents.Add(GameEventType.LocalizationChanged);
+			CustomAwake();
 		}
 
 		protected virtual void OnEnable()
 		{
-			if (_listenedEvents.Contains(GameEventType.LocalizationChanged))
-				UpdateLocalization();
+			Subscribe();
+			UpdateLocalization();
+			CustomOnEnable();
 		}
 
 		protected virtual void OnDisable()
 		{
+			Unsubscribe();
+			CustomOnDisable();
 		}
 
-		private void OnDestroy()
+		protected virtual void CustomAwake()
 		{
-			RemoveEventsDelegate();
+		}
+
+		protected virtual void CustomOnEnable()
+		{
+		}
+
+		protected virtual void CustomOnDisable()
+		{
+		}
+
+		/// <summary>Sets the script's texts in the current language.</summary>
+		protected virtual void UpdateLocalization()
+		{
 		}
 
 		protected virtual void OnGameEvent(GameEvent gameEvent)
 		{
 			if (gameEvent != null && gameEvent.Type == GameEventType.LocalizationChanged)
+			{
 				UpdateLocalization();
-		}
-
-		protected virtual void UpdateLocalization()
-		{
-		}
-
-		protected void RemoveEventsDelegate()
-		{
-			if (_registeredWith == null)
-				return;
-
-			_registeredWith.RemoveDelegate(_eventDelegate);
-			_registeredWith = null;
-		}
-
-		private void RegisterEventsDelegate()
-		{
-			if (_registeredWith != null || _listenedEvents.Count == 0)
-				return;
-
-			if (_eventDelegate == null)
-				_eventDelegate = HandleGameEvent;
-
-			_registeredWith = GameMaster.Events;
-			if (_registeredWith == null)
-				return;
-
-			for (int i = 0; i < _listenedEvents.Count; i++)
-				_registeredWith.AddDelegate(_listenedEvents[i], _eventDelegate);
+			}
 		}
 
 		private void HandleGameEvent(GameEvent gameEvent)
 		{
-			// A destroyed script takes no more events.
-			if (this == null)
+			OnGameEvent(gameEvent);
+		}
+
+		private void Subscribe()
+		{
+			if (_subscribed || !GameMaster.IsInstanceCreated())
 			{
-				RemoveEventsDelegate();
 				return;
 			}
+			_subscribed = true;
+			foreach (var eventType in _listenedEvents)
+			{
+				GameMaster.Events.AddDelegate(eventType, HandleGameEvent);
+			}
+		}
 
-			OnGameEvent(gameEvent);
+		private void Unsubscribe()
+		{
+			if (!_subscribed)
+			{
+				return;
+			}
+			_subscribed = false;
+			if (GameMaster.IsInstanceCreated())
+			{
+				GameMaster.Events.RemoveDelegate(HandleGameEvent);
+			}
 		}
 	}
 }
