@@ -11,14 +11,15 @@ namespace Questland
 	public class BodyPartData
 	{
 		public HeroBody.Element BodyElement;
-		public List<object> BodyPartGraphicInfoDatas = new List<object>();
+		public List<BodyPartGraphicInfoData> BodyPartGraphicInfoDatas = new List<BodyPartGraphicInfoData>();
 		public int GraphicsID;
-		public long ID;
+		public int ID;
 		public int IsStarting;
 		public int Name;
 		public int OrderBy;
 		public int PriceGold;
 		public int PricePremium;
+		public bool Purchased;
 		public int RequiredLevel;
 	}
 }

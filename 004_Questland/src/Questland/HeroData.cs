@@ -17,24 +17,6 @@ namespace Questland
 			public int UnlockedSlots;
 		}
 
-		[Serializable]
-		public class TempDailyTasksTakenData
-		{
-			public int Value;
-		}
-
-		[Serializable]
-		public class TempMoneyBasicData
-		{
-			public int Value;
-		}
-
-		[Serializable]
-		public class TempMoneyPremiumData
-		{
-			public int Value;
-		}
-
 
 		public int Armor;
 		public float AttackStat;
@@ -71,9 +53,9 @@ namespace Questland
 		public int FamePoints;
 		public int FightPointsNextRenewTime;
 		public HeroCharacteristics.FightingClass FightingClass;
-		public Dictionary<string, object> FreeEventChestTimestamps = new Dictionary<string, object>();
+		public Dictionary<SubeventType, double> FreeEventChestTimestamps = new Dictionary<SubeventType, double>();
 		public int FreeEventSpins;
-		public Dictionary<string, object> FreeEventSpinsAmount = new Dictionary<string, object>();
+		public Dictionary<SubeventType, int> FreeEventSpinsAmount = new Dictionary<SubeventType, int>();
 		public int FreeNormalSpins;
 		public HeroCharacteristics.Gender Gender;
 		public int GenderChangesLeft;
@@ -94,7 +76,7 @@ namespace Questland
 		public int JourneyReward;
 		public int JourneyWatchAdsUsed;
 		public String Language;
-		public int LastGlobalRankPositionRefresh;
+		public double LastGlobalRankPositionRefresh;
 		public int LastPowerTrialResult;
 		public int LastSurvivalResult;
 		public int LeagueAdvanceRewardsTaken;
@@ -145,9 +127,9 @@ namespace Questland
 		public int Stamina;
 		public int StaminaRenewUsed;
 		public Dictionary<int,Dictionary<int,int>> StatPrices = new Dictionary<int,Dictionary<int,int>>();
-		public TempDailyTasksTakenData TempDailyTasksTaken = new TempDailyTasksTakenData();
-		public TempMoneyBasicData TempMoneyBasic = new TempMoneyBasicData();
-		public TempMoneyPremiumData TempMoneyPremium = new TempMoneyPremiumData();
+		public int? TempDailyTasksTaken;
+		public int? TempMoneyBasic;
+		public int? TempMoneyPremium;
 		public Dictionary<int,int> TrainedStats = new Dictionary<int,int>();
 		public uint TutorialStep;
 		public int UnreadMessages;

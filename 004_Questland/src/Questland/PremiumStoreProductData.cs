@@ -13,18 +13,19 @@ namespace Questland
 		[Serializable]
 		public class FlashSaleData
 		{
+			public Store.ProductType RegularProductType;
+			public string RegularProductID;
+			public int RegularProductSubID;
+			public int ReqLevelMin;
+			public int ReqLevelMax;
 			public int IconID;
-		}
-
-		[Serializable]
-		public class MainRewardData
-		{
-			public int Index;
-			public Store.RewardType RewardType;
+			public double StartTime;
+			public double EndTime;
+			public long ChangeToSpecialBgTime;
 		}
 
 
-		public List<object> BoldRewards = new List<object>();
+		public List<PremiumStoreProduct.OfferReward> BoldRewards = new List<PremiumStoreProduct.OfferReward>();
 		public string Discount;
 		public int DurationSec;
 		public int EnergyAmount;
@@ -33,8 +34,8 @@ namespace Questland
 		public int ID;
 		public int Image1;
 		public bool IsAvailable;
-		public List<object> Items = new List<object>();
-		public MainRewardData MainReward = new MainRewardData();
+		public List<ItemData> Items = new List<ItemData>();
+		public PremiumStoreProduct.OfferReward MainReward;
 		public string Name;
 		public string Name1;
 		public string Name2;
@@ -43,11 +44,11 @@ namespace Questland
 		public int Priority;
 		public string ProductID;
 		public bool Rotator;
-		public bool SaleData;
+		public FlashSaleData SaleData;
 		public Store.SaleType SaleType;
 		public int ShowOnList;
 		public int SubID;
 		public Store.ProductType Type;
-		public int UpdateTimestamp;
+		public double UpdateTimestamp;
 	}
 }

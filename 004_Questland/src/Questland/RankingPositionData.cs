@@ -11,7 +11,7 @@ namespace Questland
 	public class RankingPositionData
 	{
 		public string GuildShortcut;
-		public uint HeroId;
+		public int HeroId;
 		public List<object> HeroItems = new List<object>();
 		public int HeroLevel;
 		public string HeroName;
@@ -19,7 +19,7 @@ namespace Questland
 		public bool NewItems;
 		public int PositionFromServer;
 		public int PowerTrialResult;
-		public List<object> RankingPositions = new List<object>();
+		public List<EventRankingData.RankingPositionData> RankingPositions = new List<EventRankingData.RankingPositionData>();
 		public RankingType RankingType;
 		public int Score;
 		public SubeventType SubeventType;

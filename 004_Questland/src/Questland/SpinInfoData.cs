@@ -23,8 +23,8 @@ namespace Questland
 		public int Amount;
 		public int GraphicsID;
 		public int Number;
-		public List<object> PricesGold = new List<object>();
-		public bool PricesPremium;
+		public List<uint> PricesGold = new List<uint>();
+		public List<uint> PricesPremium = new List<uint>();
 		public List<SlotData> Slots = new List<SlotData>();
 		public SpinType SpinType;
 		public int TemplateID;
