@@ -24,7 +24,7 @@ namespace Questland
         /// </summary>
         private static void PreparePolicy(IDataRoot root, string tag, System.Action execute) 
         {
-            root.Policies.Add(DataEntity.DataRoot.CreatePolicyPath(tag), new Policy(
+            root.Policies.Add(DataRoot.CreatePolicyPath(tag), new Policy(
                 new Policy.ExecuteOnUpdate(() => ExecuteAndRemove(execute)),
                 new Policy.ExecuteOnCreate(() => ExecuteAndRemove(execute))
                 ));
