@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Tornelia.Questland.Battle2.BattleSimulator;
+using Tornelia.Stone.Utils;
 using Xunit;
 
 namespace BattleSimulatorTests
@@ -16,7 +17,7 @@ namespace BattleSimulatorTests
             var output = ConsoleCapture.Run(() =>
             {
                 // README example, line for line.
-                var log = BattleLogJson.Parse(File.ReadAllText(path));
+                var log = JsonHelper.Deserialize<Dictionary<string, object>>(File.ReadAllText(path));
                 var battle = new BattleSimulator(log);
                 battle.ExecuteWholeBattle();
                 Console.WriteLine(battle.GetBattleResult());

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Tornelia.Stone.Utils;
 
 namespace BattleSimulatorTests
 {
@@ -16,7 +17,7 @@ namespace BattleSimulatorTests
 
         public static Dictionary<string, object> Load()
         {
-            return BattleLogJson.Parse(File.ReadAllText(PathOfLog()));
+            return JsonHelper.Deserialize<Dictionary<string, object>>(File.ReadAllText(PathOfLog()));
         }
 
         public static Dictionary<string, object> Init(Dictionary<string, object> log)
