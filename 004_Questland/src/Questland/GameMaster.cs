@@ -4,17 +4,12 @@ using System.IO;
 using System.IO.Abstractions;
 using Facebook.Unity;
 using Tornelia.AntiPiracy;
-using Tornelia.GameServices;
 using UnityEngine;
 using Tornelia.Stone;
-using Tornelia.Stone.Audio;
-using Tornelia.Stone.Logs;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Resources;
 using Tornelia.Stone.Threading;
 using Tornelia.Stone.Utils;
-using Tornelia.Stone.Utils.FPSShow;
-using Tornelia.Stone.Utils.LoadingBarManager;
 using UnityEngine.Purchasing;
 
 namespace Questland
@@ -641,7 +636,7 @@ private bool LoadAssetBundleEditor(AssetBundleInfo info, Action<ResourceInfo> ca
             if (diskFullEventArgs.IsCritical)
             {
                 NetworkManager.ShowAlertAndReload("NOT ENOUGH SPACE", "Oops... Your disk is almost full." + Environment.NewLine + "Please make some free space on your device to continue playing.",
-                    buttonText: "RELOAD"
+                    button: "RELOAD"
                 );
             }
         }
