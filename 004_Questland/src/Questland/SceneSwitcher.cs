@@ -912,7 +912,7 @@ namespace Questland {
 		/// </summary>
 		private void ShowingScreen(Action showAction, Action screenShowed) {
 			GameMaster.Events.Rise(GameEventType.ModifyMenuTransparency, 0.7f);
-			ApplicationBackgroundBehaviour.SaveSessionTime();
+			GameplaySettings.SaveSessionTime();
 
 			var panel = GetPanel(CurrentScreen);
 			
@@ -985,7 +985,7 @@ namespace Questland {
 				var guildPanel = GuildChoicePanel();
 
 				if (guildPanel != null) {
-					guildPanel.ScrollToPage(tabIndex);
+					guildPanel.ScrollToPage(tabIndex, false);
 				}
 				else {
 					GLog.Warning("cannot scroll to GuildChoicePanel page (after show screen)",
@@ -1563,7 +1563,7 @@ namespace Questland {
 						var craftPanel = GetPanel(GameplayScreen.ForgeCraft) as CraftChallengesMainPanelBehaviour;
 						
 						if (craftPanel != null) {
-							craftPanel.ScrollToTabWithRewardItem(GameMaster.World.Config.CraftTokenLegendaryTplId);
+							craftPanel.ScrollToTabWithRewardItem(GameMaster.World.Config.CraftTokenLegendaryTplId, false);
 						}
 					});
 					break;
