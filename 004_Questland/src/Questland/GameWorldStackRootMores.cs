@@ -401,7 +401,7 @@ namespace Questland {
 		public GuildRankType GuildRank {
 			get {
 				string val = InterEntity.Value<string>(Entity, false, "guild_rank");
-				return string.IsNullOrEmpty(val) ? GuildRankType.none : EnumHelper.FromString<GuildRankType>(val);
+				return string.IsNullOrEmpty(val) ? GuildRankType.None : EnumHelper.FromString<GuildRankType>(val);
 			}
 		}
 
@@ -859,6 +859,10 @@ namespace Questland {
 
 		public void Clear() {
 			_settings.Clear();
+		}
+
+		public string Dump() {
+			return _settings.ToString();
 		}
 	}
 

@@ -12,8 +12,8 @@ namespace Questland
     [Serializable]
     public class TutorialStep
     {
-        public SceneSwitcher.GameplayScreen StartScreen = SceneSwitcher.GameplayScreen.Unknown;
-        public SceneSwitcher.GameplayScreen EndScreen = SceneSwitcher.GameplayScreen.Unknown;
+        public SceneSwitcher.GameplayScreen StartScreen = SceneSwitcher.GameplayScreen.None;
+        public SceneSwitcher.GameplayScreen EndScreen = SceneSwitcher.GameplayScreen.None;
         public List<QLNPCDialogue.Dialogue> Dialogs;
 
         public TutorialElementType ElementType;
