@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
+using Tornelia.Stone;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Resources;
 using Questland;

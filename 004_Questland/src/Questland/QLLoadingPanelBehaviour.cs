@@ -324,7 +324,7 @@ namespace Questland
             {
                 Flows.GetStartupProfiler().SetMilestone("connect_device");
 
-                GameMaster.Network.SendRequest(new UserConnectDeviceRequest(Device.ID, GameMaster.Analytics.UserSource()),
+                GameMaster.Network.SendRequest(new UserConnectDeviceRequest(Device.ID, GameMaster.Analytics.UserSource(), null),
                     (UserConnectDeviceRequest request) =>
                     {
                         if (request.IsSucces())
@@ -510,7 +510,7 @@ namespace Questland
 
                 // On low-memory devices the budget is forced to 5 MB, whatever the server flag
                 // says.
-                if (Device.GetMemoryEfficiency() == MemoryEfficiency.Low)
+                if (Device.GetMemoryEfficiency() == Device.MemoryEfficiency.Low)
                 {
                     config.AssetsDownloadingMemoryBudget = 5 * 1024 * 1024; // 5 MB
                     GLog.Info("Forcing assets downloading budget to: " + config.AssetsDownloadingMemoryBudget);

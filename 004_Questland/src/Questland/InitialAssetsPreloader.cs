@@ -1,0 +1,61 @@
+using UnityEngine;
+
+namespace Questland
+{
+	/// <summary>
+	/// Loads at start-up the assets the game keeps at hand for its whole run: the boost animation
+	/// settings and the milestone template; item icons are made through it. AreAllAssetsPreloaded
+	/// turns true once every asset has been asked for and answered (an asset that is missing stays
+	/// null).
+	/// </summary>
+	public static class InitialAssetsPreloader
+	{
+		private const string BoostSettingsPath = "Settings/BoostSet";
+		private const string BigBoostSettingsPath = "Settings/BigBoostSet";
+		private const string MilestoneTemplatePath = "UUI/UUIMilestoneTemplateNew";
+		private const int AssetsCount = 3;
+
+		private static int _loadedCount;
+
+		public static BoostSet BoostSettings { get; private set; }
+
+		public static BigBoostSet BigBoostSettings { get; private set; }
+
+		public static GameObject UUIMilestoneTemplateNew { get; private set; }
+
+		public static bool AreAllAssetsPreloaded
+		{
+			get { return _loadedCount >= AssetsCount; }
+		}
+
+		public static void PreloadAssets()
+		{
+			_loadedCount = 0;
+			ResourceLoader.LoadAsync<BoostSet>(BoostSettingsPath, asset =>
+			{
+				BoostSettings = asset;
+				_loadedCount++;
+			});
+			ResourceLoader.LoadAsync<BigBoostSet>(BigBoostSettingsPath, asset =>
+			{
+				BigBoostSettings = asset;
+				_loadedCount++;
+			});
+			ResourceLoader.LoadAsync<GameObject>(MilestoneTemplatePath, asset =>
+			{
+				UUIMilestoneTemplateNew = asset;
+				_loadedCount++;
+			});
+		}
+
+		public static QLItemIcon CreateIcon(Transform parent)
+		{
+			return ResourceLoader.CreateIcon(parent);
+		}
+
+		public static QLItemIconOptimized CreateIconOptimized(Transform parent)
+		{
+			return ResourceLoader.CreateIconOptimized(parent);
+		}
+	}
+}
