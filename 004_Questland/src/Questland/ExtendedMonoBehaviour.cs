@@ -29,6 +29,18 @@ namespace Questland
 			}
 		}
 
+		/// <summary>True once this script or its object has been destroyed.</summary>
+		protected bool Destroyed()
+		{
+			return Tornelia.Stone.Extensions.UnityObjectExtensions.Destroyed(this);
+		}
+
+		/// <summary>True for a missing or destroyed component.</summary>
+		protected static bool Destroyed(Component component)
+		{
+			return Tornelia.Stone.Extensions.UnityObjectExtensions.Destroyed(component);
+		}
+
 		protected virtual void Awake()
 		{
 			_listenedEvents.Add(GameEventType.LocalizationChanged);
