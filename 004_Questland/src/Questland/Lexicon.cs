@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Tornelia.Questland;
+using Battle = Tornelia.Questland.Battle;
 using Tornelia.Stone.Logging;
 using Tornelia.Stone.Network;
 using UnityEngine;
