@@ -43,6 +43,31 @@ namespace Tornelia.Stone.Network
 			AddField(fieldName, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		}
 
+		/// <summary>
+		/// Adds the field; with addToAnalytics it is also reported as a parameter of the request's
+		/// analytics event once the request succeeds.
+		/// </summary>
+		public void AddField(string fieldName, string value, bool addToAnalytics)
+		{
+			AddField(fieldName, value);
+			if (addToAnalytics)
+				AddAnalyticsParameter(fieldName, value);
+		}
+
+		public void AddField(string fieldName, int value, bool addToAnalytics)
+		{
+			AddField(fieldName, value);
+			if (addToAnalytics)
+				AddAnalyticsParameter(fieldName, value);
+		}
+
+		public void AddField(string fieldName, long value, bool addToAnalytics)
+		{
+			AddField(fieldName, value);
+			if (addToAnalytics)
+				AddAnalyticsParameter(fieldName, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+		}
+
 		private readonly List<KeyValuePair<string, byte[]>> _binary = new List<KeyValuePair<string, byte[]>>();
 
 		public List<AnalyticsParameter<int>> AnalyticsIntParameters { get; } = new List<AnalyticsParameter<int>>();

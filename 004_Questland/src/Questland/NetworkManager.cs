@@ -1,10 +1,5 @@
 using System;
-using Tornelia.Stone.Audio;
-using Tornelia.Stone.Debugger;
-using Tornelia.Stone.Graphics.UI;
 using Tornelia.Stone.Network;
-using Tornelia.Stone.Parsing;
-using Tornelia.Stone.System;
 using Tornelia.Stone.Threading;
 using Tornelia.Stone.Utils;
 using UnityEngine;

@@ -1,6 +1,4 @@
-using Tornelia.Stone.Application.Services;
 using Tornelia.Stone.Network;
-using Tornelia.Stone.Network.Attributes;
 
 namespace Questland {
 	public class PingRequest : HTTPRequest {

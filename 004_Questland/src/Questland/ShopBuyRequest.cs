@@ -1,5 +1,4 @@
 using Tornelia.Stone.Network;
-using Tornelia.Stone.Network.Attributes;
 
 namespace Questland {
 	public class ShopBuyRequest : HTTPRequest {

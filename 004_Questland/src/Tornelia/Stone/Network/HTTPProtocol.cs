@@ -5,6 +5,8 @@ using Tornelia.Stone.Utils;
 
 namespace Tornelia.Stone.Network
 {
+	using Questland = global::Questland;
+
 	/// <summary>
 	/// Drives one HTTPRequest through send, verify, retry and parse; Tick or TickError must be
 	/// called each frame until the web request is cleared.

@@ -6,7 +6,7 @@ namespace Tornelia.Stone.Network
     public class NetworkManager
     {
         private readonly RequestQueue _requestQueue = new RequestQueue();
-        private readonly RequestQueue _errorRequestsQueue = new RequestQueue(isError: true);
+        private readonly RequestQueue _errorRequestsQueue = new RequestQueue(isErrorsQueue: true);
         readonly ResponseInterpretter _responseInterpretter = new ResponseInterpretter();
         private OnRequestFail _onRequestFailAction = null;
         private Action _onRequestsCompleted = null;
