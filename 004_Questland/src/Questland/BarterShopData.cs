@@ -25,9 +25,9 @@ namespace Questland
 
 			public int BuyLimit;
 			public int BuyLimitDaily;
-			public int CurrencyTemplateID;
+			public uint CurrencyTemplateID;
 			public int ID;
-			public int IsLimitedDaily;
+			public bool IsLimitedDaily;
 			public ItemData Item;
 			public int Order;
 			public int Price;
@@ -42,10 +42,10 @@ namespace Questland
 		public ItemData Currency;
 		public uint CurrencyTemplateID;
 		public double EndTimeStamp;
-		public long ID;
+		public int ID;
 		public bool IsLimitedDaily;
 		public int Item;
-		public List<object> Offers = new List<object>();
+		public List<BarterShopOfferData> Offers = new List<BarterShopOfferData>();
 		public int Order;
 		public int Price;
 		public int RequiredLevel;

@@ -22,8 +22,8 @@ namespace Questland
         protected override void ParseData(Dictionary<string, object> data, NullData storage)
         {
             _codeInfo = new ConnectDeviceCodeInfo();
-            TryParseType(TAG_UNIQUE_CODE, data, out _codeInfo.UniqueCode);
-            TryParseType(TAG_VALIDITY_TIME, data, out _codeInfo.ValidityTimestamp);
+            TryParseType(TAG_UNIQUE_CODE, data, ref _codeInfo.UniqueCode);
+            TryParseType(TAG_VALIDITY_TIME, data, ref _codeInfo.ValidityTimestamp);
         }
 
         public override void NotifyFinished()

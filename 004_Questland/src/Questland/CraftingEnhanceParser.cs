@@ -21,7 +21,7 @@ namespace Questland
         public override void ParseCustom(object data)
         {
             string prefix = string.Empty;
-            if (Converter.TryConvert<string>(data, out prefix))
+            if (Converter.TryConvert<string>(data, ref prefix))
             {
                 var result = ServerDictionary.GetEnhanceBonus(prefix);
                 GameMaster.Events.Rise(GameEventType.CraftingEnhanceBonus, result);

@@ -10,6 +10,6 @@ namespace Questland
 	[Serializable]
 	public class DailyBonusData
 	{
-		public int Rewards;
+		public Dictionary<int, RewardData> Rewards = new Dictionary<int, RewardData>();
 	}
 }

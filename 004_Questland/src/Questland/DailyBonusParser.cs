@@ -32,7 +32,7 @@ namespace Questland
                 int day = 0;
                 // Keys are day numbers as strings, for example "3" becomes day 3; non-numeric keys
                 // are logged and skipped.
-                if (Converter.TryConvert<int>(key, out day) == false)
+                if (Converter.TryConvert<int>(key, ref day) == false)
                 {
                     Log.Message(MessageType.Warning, "cannot convert daily bonus day number: " + key);
                     continue;

@@ -32,20 +32,20 @@ namespace Questland
         protected override DailyPointsReward GetTargetObject(Dictionary<string, object> data)
         {
             int number = 0;
-            return TryParseType(TagNumber, data, out number)
+            return TryParseType(TagNumber, data, ref number)
                 ? GameMaster.World.DailyPoints.GetDailyRewardByNumber(number)
                 : null;
         }
 
         protected override void ParseData(Dictionary<string, object> data, DailyPointsRewardData storage)
         {
-            TryParseType(TagNumber, data, out storage.Number);
+            TryParseType(TagNumber, data, ref storage.Number);
             // The reward item arrives as a list and is decoded by the template reward parser, not
             // read directly.
             storage.RewardItem = _templateRewardParser.ParseItem(ConvertToList(TagRewardID, data));
-            TryParseType(TagRequiredPoints, data, out storage.RequiredPoints);
-            TryParseType(TAG_PREMIUM, data, out storage.Premium);
-            TryParseType(TAG_GOLD, data, out storage.Gold);
+            TryParseType(TagRequiredPoints, data, ref storage.RequiredPoints);
+            TryParseType(TAG_PREMIUM, data, ref storage.Premium);
+            TryParseType(TAG_GOLD, data, ref storage.Gold);
         }
 
         protected override MultiDataContainer<DailyPointsReward, DailyPointsRewardData> GetMultipleContainer()

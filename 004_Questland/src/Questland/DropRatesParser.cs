@@ -47,7 +47,7 @@ namespace Questland
                 }
                 // Non-numeric chances are skipped before either list grows, keeping the two lists
                 // aligned.
-                if (!TryParseType(pair.Key,data,out chance))
+                if (!TryParseType(pair.Key,data, ref chance))
                 {
                     continue;
                 }
@@ -90,15 +90,15 @@ namespace Questland
         private DropRatesData.ExtraDropRate ParseExtraDrop(Dictionary<string, object> data)
         {
             var entry = new DropRatesData.ExtraDropRate();
-            TryParseEnum("type", data, out entry.type, ServerDictionary.ExtraDropRateType);
-            TryParseType("chance", data, out entry.chance);
+            TryParseEnum("type", data, ref entry.type, ServerDictionary.ExtraDropRateType);
+            TryParseType("chance", data, ref entry.chance);
             if (entry.type == DropRatesData.ExtraDropRateType.Item)
             {
                 var itemList = ConvertToList("item", data);
                 if (itemList != null)
                 {
                     // An item drop carries its ID as the first element of the "item" list.
-                    TryParseFromList(0, itemList, out entry.itemId);
+                    TryParseFromList(0, itemList, ref entry.itemId);
                 }
             }
             else if (entry.type == DropRatesData.ExtraDropRateType.Loot)

@@ -16,7 +16,7 @@ namespace Questland
 		public bool IsUsingNewEvents;
 		public string Name;
 		public int PopupGraphicID;
-		public int StartTimeStamp;
+		public double StartTimeStamp;
 		public List<SubEventData> SubEvents = new List<SubEventData>();
 	}
 }

@@ -27,8 +27,8 @@ namespace Questland
         protected override MergeRecipe GetTargetObject(List<object> data)
         {
             var id = 0u;
-            TryParseFromList(0, data, out id);
-            return GameMaster.World.MergeRecipes.GetById(id, createIfNotExists: true);
+            TryParseFromList(0, data, ref id);
+            return GameMaster.World.MergeRecipes.GetById(id, includeInactive: true);
         }
 
         protected override void ParseData(Dictionary<string, object> data, MergeRecipeData storage)
@@ -40,8 +40,8 @@ namespace Questland
         /// </summary>
         protected override void ParseData(List<object> data, MergeRecipeData storage)
         {
-            TryParseFromList(0, data, out storage.ID);
-            TryParseFromList(1, data, out storage.MergeDone);
+            TryParseFromList(0, data, ref storage.ID);
+            TryParseFromList(1, data, ref storage.MergeDone);
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Questland
                     var isMilestoneTaken = false;
                     // An unreadable flag counts as not claimed rather than breaking the list
                     // order.
-                    TryParseFromList(i, takenData, out isMilestoneTaken);
+                    TryParseFromList(i, takenData, ref isMilestoneTaken);
                     milestonesTaken.Add(isMilestoneTaken);
                 }
 

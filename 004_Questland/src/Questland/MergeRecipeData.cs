@@ -10,7 +10,7 @@ namespace Questland
 	[Serializable]
 	public class MergeRecipeData
 	{
-		public int Active;
+		public bool Active;
 		public List<CraftSlotRequirementsData> Components = new List<CraftSlotRequirementsData>();
 		public CraftConfirmationType ConfirmationType;
 		public bool ConfirmationWasDisplayed;

@@ -14,15 +14,15 @@ namespace Questland
 		public class CriteriumInfo
 		{
 			public Tornelia.Questland.Battle.BattleLocationType BattleLocation;
-			public int BattleLocationId;
-			public float CompletedValue;
+			public uint BattleLocationId;
+			public int CompletedValue;
 			public string Description;
 			public BattleDifficulty Difficulty;
-			public int EmblemId;
+			public uint EmblemId;
 			public GearItem.ItemGroup Group;
 			public Place Place;
 			public GearItem.ItemQuality Quality;
-			public float RequiredValue;
+			public int RequiredValue;
 			public GearItem.EquipSlot Slot;
 			public int StageNumber;
 		}

@@ -12,7 +12,7 @@ namespace Questland
 	{
 		public int BonusStamina;
 		public int CustomData;
-		public List<object> CustomItems = new List<object>();
+		public List<ItemData> CustomItems = new List<ItemData>();
 		public int Energy;
 		public int Experience;
 		public int ExperienceBonus;
@@ -24,7 +24,7 @@ namespace Questland
 		public List<ItemData> Items = new List<ItemData>();
 		public RewardOrigin Origin;
 		public int Premium;
-		public Dictionary<string, object> TemplateRewards = new Dictionary<string, object>();
+		public Dictionary<uint, int> TemplateRewards = new Dictionary<uint, int>();
 		public int TopUpPoints;
 		public int VipLevelForRewardMultiplyTimes2;
 		public int VipPoints;

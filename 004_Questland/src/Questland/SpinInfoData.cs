@@ -16,7 +16,7 @@ namespace Questland
 			public int Amount;
 			public int GraphicsID;
 			public int Number;
-			public int TemplateID;
+			public uint TemplateID;
 		}
 
 

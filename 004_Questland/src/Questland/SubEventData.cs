@@ -10,23 +10,23 @@ namespace Questland
 	[Serializable]
 	public class SubEventData
 	{
-		public List<object> BattleCampaignLoot = new List<object>();
+		public List<ItemData> BattleCampaignLoot = new List<ItemData>();
 		public int ChallengeCraftTabId;
 		public ChestData Chest;
-		public List<object> CustomTexts = new List<object>();
-		public List<object> FeaturedItemTemplateIds = new List<object>();
+		public List<string> CustomTexts = new List<string>();
+		public List<uint> FeaturedItemTemplateIds = new List<uint>();
 		public SubeventFlowType FlowType;
 		public int GraphicsID;
 		public List<int> Milestones = new List<int>();
 		public int ModifierValue;
-		public List<object> NewMilestones = new List<object>();
+		public List<EventMilestoneData> NewMilestones = new List<EventMilestoneData>();
 		public int Priority;
-		public List<object> RankingRewards = new List<object>();
-		public int Rewards;
+		public List<RewardData> RankingRewards = new List<RewardData>();
+		public List<RewardData> Rewards = new List<RewardData>();
 		public SpinInfoData Spin;
 		public int TabId;
-		public int TalentsLoot;
-		public List<object> TradeRecipes = new List<object>();
+		public TalentsLootData TalentsLoot;
+		public List<uint> TradeRecipes = new List<uint>();
 		public SubeventType Type;
 	}
 }

@@ -72,5 +72,15 @@ namespace Questland
 			return current;
 		}
 		public int Title;
+
+		/// <summary>
+		/// The gem price of the next draw, from the current threshold; nothing when there is no
+		/// threshold.
+		/// </summary>
+		public Currency GetCurrentPrice()
+		{
+			var threshold = GetCurrentThreshold();
+			return new Currency(0, threshold != null ? threshold.Price : 0);
+		}
 	}
 }
