@@ -31,7 +31,7 @@ namespace Questland
 		public class BoostData
 		{
 			public int ItemStrongerPerLevelPercent;
-			public Dictionary<string, object> Limits = new Dictionary<string, object>();
+			public Dictionary<GearItem.ItemQuality, int> Limits = new Dictionary<GearItem.ItemQuality, int>();
 		}
 
 		[Serializable]
@@ -84,8 +84,8 @@ namespace Questland
 		[Serializable]
 		public class GlyphsCraftingConfigData
 		{
-			public Dictionary<string, object> NextLevelPoints = new Dictionary<string, object>();
-			public Dictionary<string, object> PointsForLevel = new Dictionary<string, object>();
+			public Dictionary<int, List<int>> NextLevelPoints = new Dictionary<int, List<int>>();
+			public Dictionary<int, List<int>> PointsForLevel = new Dictionary<int, List<int>>();
 		}
 
 		[Serializable]
@@ -111,7 +111,7 @@ namespace Questland
 		public class PVPData
 		{
 			public int ArenaLocationGraphicsID;
-			public List<object> LeagueDrops = new List<object>();
+			public List<int> LeagueDrops = new List<int>();
 			public int PvpLeaguesCount;
 			public int PvpUnrankedPromotionPremiumReward;
 			public int PvpUnrankedPromotionPvpCurrencyReward;
@@ -120,19 +120,19 @@ namespace Questland
 		[Serializable]
 		public class PriceData
 		{
-			public List<object> BagExtendModyfiers = new List<object>();
+			public List<float> BagExtendModyfiers = new List<float>();
 			public int BankMonthlyCard;
-			public List<object> BuyEnergyByPremiumPrices = new List<object>();
+			public List<int> BuyEnergyByPremiumPrices = new List<int>();
 			public int JourneyFinishFactorA;
 			public int JourneyFinishFactorB;
 			public int JourneyFinishFactorC;
 			public int JourneyFinishFactorD;
 			public int JourneyFinishFactorE;
-			public List<object> JourneyReloadsPremium = new List<object>();
+			public List<int> JourneyReloadsPremium = new List<int>();
 			public int ReforgeBasic;
 			public int ReforgePremium;
-			public List<object> ShopReloadsModyfiers = new List<object>();
-			public List<object> StageBattlesDailyLimitsPremium = new List<object>();
+			public List<float> ShopReloadsModyfiers = new List<float>();
+			public List<int> StageBattlesDailyLimitsPremium = new List<int>();
 			public int WinstreakShuffle;
 		}
 
@@ -165,10 +165,10 @@ namespace Questland
 		public ConstantData Constant = new ConstantData();
 		public GlyphsCraftingConfigData GlyphsCraftingConfig = new GlyphsCraftingConfigData();
 		public IconsData Icons = new IconsData();
-		public List<object> JourneyCompleteRewards = new List<object>();
+		public List<ItemData> JourneyCompleteRewards = new List<ItemData>();
 		public PVPData PVP = new PVPData();
 		public PriceData Price = new PriceData();
-		public Dictionary<string, object> SmeltConfig = new Dictionary<string, object>();
+		public Dictionary<GearItem.ItemQuality, int> SmeltConfig = new Dictionary<GearItem.ItemQuality, int>();
 		public VipRequirementData VipRequirement = new VipRequirementData();
 		public WatchAdsData WatchAds = new WatchAdsData();
 	}

@@ -10,8 +10,8 @@ namespace Questland
 	[Serializable]
 	public class DrawData
 	{
-		public List<object> BeltItems = new List<object>();
-		public List<object> ExtraItems = new List<object>();
+		public List<ItemData> BeltItems = new List<ItemData>();
+		public List<ItemData> ExtraItems = new List<ItemData>();
 		public ItemData MainItem;
 	}
 }

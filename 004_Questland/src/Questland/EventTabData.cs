@@ -10,11 +10,11 @@ namespace Questland
 	[Serializable]
 	public class EventTabData
 	{
-		public List<object> EventTitle = new List<object>();
-		public int ExpirationTimestamp;
+		public List<string> EventTitle = new List<string>();
+		public double ExpirationTimestamp;
 		public int GraphicID;
 		public int Id;
 		public int Priority;
-		public int StartTimestamp;
+		public double StartTimestamp;
 	}
 }

@@ -10,6 +10,6 @@ namespace Questland
 	[Serializable]
 	public class FeaturesUnlockData
 	{
-		public Dictionary<string, object> UnlockLevels = new Dictionary<string, object>();
+		public Dictionary<FeatureType, int> UnlockLevels = new Dictionary<FeatureType, int>();
 	}
 }

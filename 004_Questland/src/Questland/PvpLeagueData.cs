@@ -10,18 +10,18 @@ namespace Questland
 	[Serializable]
 	public class PvpLeagueData
 	{
-		public Dictionary<string, object> Heroes = new Dictionary<string, object>();
+		public Dictionary<int, RankingPositionData> Heroes = new Dictionary<int, RankingPositionData>();
 		public int Index;
 		public double LastRankingUpdateTimestamp;
-		public bool Number;
-		public int Places;
-		public List<object> UnrankedEnemies = new List<object>();
+		public int Number;
+		public List<int> Places = new List<int>();
+		public List<RankingPositionData> UnrankedEnemies = new List<RankingPositionData>();
 		public int UnrankedFirstPositionWinsNumber;
 		public int UnrankedFirstPromotedPosition;
 		public int UnrankedHeroPosition;
 		public int UnrankedHeroWins;
 		public int UnrankedMinimumWins;
 		public int UnrankedPlayersCount;
-		public Dictionary<string, object> UnrankedRanking = new Dictionary<string, object>();
+		public Dictionary<int, RankingPositionData> UnrankedRanking = new Dictionary<int, RankingPositionData>();
 	}
 }

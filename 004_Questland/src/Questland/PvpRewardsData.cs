@@ -10,8 +10,8 @@ namespace Questland
 	[Serializable]
 	public class PvpRewardsData
 	{
-		public Dictionary<string, object> LeagueAdvanceRewards = new Dictionary<string, object>();
-		public Dictionary<string, object> LeagueRewards = new Dictionary<string, object>();
-		public List<object> WinstreakRewards = new List<object>();
+		public Dictionary<int, RewardData> LeagueAdvanceRewards = new Dictionary<int, RewardData>();
+		public Dictionary<int, List<PvpRewardData>> LeagueRewards = new Dictionary<int, List<PvpRewardData>>();
+		public List<WinstreakRewardData> WinstreakRewards = new List<WinstreakRewardData>();
 	}
 }

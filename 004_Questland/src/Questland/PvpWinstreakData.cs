@@ -11,6 +11,6 @@ namespace Questland
 	public class PvpWinstreakData
 	{
 		public int Winstreak;
-		public List<object> WinstreakEnemies = new List<object>();
+		public List<RankingPositionData> WinstreakEnemies = new List<RankingPositionData>();
 	}
 }

@@ -12,7 +12,7 @@ namespace Questland
 	{
 		public string GuildShortcut;
 		public int HeroId;
-		public List<object> HeroItems = new List<object>();
+		public List<ItemData> HeroItems = new List<ItemData>();
 		public int HeroLevel;
 		public string HeroName;
 		public int HeroScore;

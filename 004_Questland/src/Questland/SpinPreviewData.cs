@@ -10,6 +10,6 @@ namespace Questland
 	[Serializable]
 	public class SpinPreviewData
 	{
-		public List<object> ItemsInSpin = new List<object>();
+		public List<ItemData> ItemsInSpin = new List<ItemData>();
 	}
 }

@@ -50,6 +50,16 @@ namespace Tornelia.Stone.Network
             return (TDerived)dataObject;
         }
 
+        /// <summary>
+        /// Wraps data of another kind in its own data object type, as the data's Create extension
+        /// does; null data gives null.
+        /// </summary>
+        public static TDerived Create<TDerived>(object data)
+            where TDerived : class
+        {
+            return data.Create<TDerived>();
+        }
+
         ~DataObject()
         {
             RevertableHolder.Remove(_weakReference);
