@@ -20,7 +20,7 @@ namespace Questland
 		public int Limit;
 		public string Name;
 		public List<SubChallengeCraftRequirementData> Requirements = new List<SubChallengeCraftRequirementData>();
-		public int Reward;
+		public RewardData Reward = new RewardData();
 		public bool ShowRewardIcon;
 		public List<CraftSlotRequirementsData> SlotRequirements = new List<CraftSlotRequirementsData>();
 		public int SortPriority;

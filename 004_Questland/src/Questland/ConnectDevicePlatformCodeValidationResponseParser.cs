@@ -35,9 +35,9 @@ namespace Questland
                 ConnectDeviceCodeValidationResponseData storage)
         {
             TryParseType(TAG_VALIDITY_TIMESTAMP, data,
-                    out storage.ValidityTimestamp);
+                    ref storage.ValidityTimestamp);
             TryParseType(TAG_STATUS, data,
-                    out storage.StatusOrErrorMessage);
+                    ref storage.StatusOrErrorMessage);
             // The hero block is optional; when it is absent or fails to parse, RankingPositionData
             // keeps whatever the new storage started with.
             var rpData = ConvertToDict(TAG_RANKING_POSITION, data);

@@ -78,7 +78,7 @@ namespace Questland
                 var dict = data[i] as Dictionary<string, object>;
                 var drop = ParseExtraDrop(dict);
                 // Entries whose type is missing or unknown stay at None and are dropped.
-                if (drop.type == DropRatesData.ExtraDropRateType.None)
+                if (drop.type == DropRatesData.ExtraDropRateType.Unknown)
                 {
                     continue;
                 }

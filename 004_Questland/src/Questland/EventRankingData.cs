@@ -11,14 +11,8 @@ namespace Questland
 	public class EventRankingData
 	{
 		[Serializable]
-		public class RankingPositionData
+		public class RankingPositionData : Questland.RankingPositionData
 		{
-			public string GuildShortcut;
-			public uint HeroId;
-			public int HeroLevel;
-			public string HeroName;
-			public int Score;
-			public SubeventType SubeventType;
 		}
 
 

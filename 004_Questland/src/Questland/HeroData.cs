@@ -44,7 +44,7 @@ namespace Questland
 		public int EnergyAdsViewed;
 		public int EnergyBuyUsed;
 		public int EnergyRenewUsed;
-		public int EventSpinMultipliers;
+		public Dictionary<SubeventType, int> EventSpinMultipliers = new Dictionary<SubeventType, int>();
 		public int ExistsDays;
 		public int Experience;
 		public int ExperienceNextLevel;
@@ -102,7 +102,7 @@ namespace Questland
 		public int NextFreeGoldChestTime;
 		public int NextFreeSilverChestTime;
 		public int NextJourneysTime;
-		public int NextLegendaryDrawInEventChests;
+		public Dictionary<SubeventType, int> NextLegendaryDrawInEventChests = new Dictionary<SubeventType, int>();
 		public int NextStaminaTime;
 		public int OpenedEventChestsLegendary;
 		public int OpenedGoldChestsLegendary;

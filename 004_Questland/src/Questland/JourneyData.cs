@@ -15,7 +15,7 @@ namespace Questland
 		public int EndTime;
 		public uint Id;
 		public string Name;
-		public int RewardData;
+		public RewardData RewardData;
 		public int TravelTime;
 		public double UpdateTimestamp;
 	}

@@ -22,7 +22,7 @@ namespace Questland
         {
             int difficulty = 0;
             // Named difficulty, but the value is read from the id tag and used as the location id.
-            return TryParseType(TAG_ID, data, ref difficulty) ? GameMaster.World.NewBattleLocations.GetLocationById(difficulty) : null;
+            return TryParseType(TAG_LOCATION_ID, data, ref difficulty) ? GameMaster.World.NewBattleLocations.GetLocationById(difficulty) : null;
         }
 
         protected override MultiDataContainer<BattleLocation, BattleLocationData> GetMultipleContainer()

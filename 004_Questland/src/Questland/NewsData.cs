@@ -11,14 +11,14 @@ namespace Questland
 	public class NewsData
 	{
 		public int AvatarImgId;
-		public bool BigImageId;
-		public bool Header;
-		public bool Id;
+		public int BigImageId;
+		public string Header;
+		public int Id;
 		public int InsideImageId;
-		public int InsideImgIds;
+		public List<int> InsideImgIds = new List<int>();
 		public string InsideText;
 		public string NewsTag;
 		public string OutsideUrl;
-		public bool StartTime;
+		public long StartTime;
 	}
 }

@@ -12,7 +12,7 @@ namespace Questland
 	{
 		public int BigGraphicsId;
 		public long EndTime;
-		public bool Id;
+		public int Id;
 		public bool ShowTime;
 		public long StartTime;
 		public int TargetCraft;

@@ -11,7 +11,7 @@ namespace Questland
 	public class PvpBattleHistoryEntryData
 	{
 		public double BattleTimestamp;
-		public HeroData HeroProfile;
+		public RankingPositionData HeroProfile;
 		public Tornelia.Questland.Battle.BattleResultType Win;
 	}
 }

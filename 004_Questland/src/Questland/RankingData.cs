@@ -10,7 +10,7 @@ namespace Questland
 	[Serializable]
 	public class RankingData
 	{
-		public List<EventRankingData.RankingPositionData> RankingPositions = new List<EventRankingData.RankingPositionData>();
+		public List<RankingPositionData> RankingPositions = new List<RankingPositionData>();
 		public RankingType Type;
 		public double UpdateTimeStamp;
 	}

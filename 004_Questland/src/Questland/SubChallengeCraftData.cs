@@ -21,7 +21,7 @@ namespace Questland
 		public int Limit;
 		public string Name;
 		public List<SubChallengeCraftRequirementData> Requirements = new List<SubChallengeCraftRequirementData>();
-		public int Reward;
+		public RewardData Reward = new RewardData();
 		public int ShowRewardIcon;
 		public List<CraftSlotRequirementsData> SlotRequirements = new List<CraftSlotRequirementsData>();
 		public int SortPriority;

@@ -10,13 +10,13 @@ namespace Questland
 	[Serializable]
 	public class SubChallengeCraftRequirementData
 	{
-		public int IsActiveSelf;
+		public bool IsActiveSelf;
 		public int MaximumLimit;
 		public int MinimumLimit;
 		public GearItem.EquipSlot RequiredEquipSlot;
 		public GearItem.StatType RequiredOrbStatType;
 		public GearItem.ItemQuality RequiredQuality;
 		public ChallengeCraftRequirementType RequirementType;
-		public bool SetId;
+		public uint SetId;
 	}
 }

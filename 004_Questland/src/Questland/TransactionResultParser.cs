@@ -67,7 +67,7 @@ namespace Questland
                 catch
                 {
                     GLog.Stat("Exception was trown trying convert to dict products list");
-                    StoreLogger.Log("Exception was trown trying convert to dict products list");
+                    StoreLogger.Log("Exception was trown trying convert to dict products list", false);
                 }
             }
         }

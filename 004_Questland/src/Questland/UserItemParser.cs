@@ -117,7 +117,7 @@ namespace Questland
                 storage.PetSkillLevels.Add(buffer);
             }
             
-			if (storage.Origin == ItemOrigin.None)
+			if (storage.Origin == ItemOrigin.Unknown)
 			{
 				Log.Message(MessageType.Warning, "unknown item origin: ", data.Serialize(true));
 			}
