@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Tornelia.Questland.Events;
 using Tornelia.Stone.Network;
 
 namespace Questland

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Network;
-using Tornelia.Stone.UI.Components;
-using Tornelia.Stone.UI.Controls;
 using UnityEngine;
 
 

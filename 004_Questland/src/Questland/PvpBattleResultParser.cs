@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Tornelia.Stone.Network;
-using Tornelia.Stone.Network.Callbacks;
 using Tornelia.Stone.Utils;
 using Tornelia.Stone;
 

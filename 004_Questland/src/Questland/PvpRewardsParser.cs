@@ -36,7 +36,7 @@ namespace Questland
       List<object> listOfLeagueRewards = ConvertToList(TAG_LEAGUE_REWARDS, data);
       if (listOfLeagueRewards != null)
       {
-        foreach (object rewardObjectData in CollectionExtensions.Each(listOfLeagueRewards))
+        foreach (object rewardObjectData in listOfLeagueRewards.Each())
         {
           Dictionary<string, object> rewardData = rewardObjectData as Dictionary<string, object>;
           if (rewardData == null)
@@ -62,7 +62,7 @@ namespace Questland
       List<object> listOfWinstreakRewards = ConvertToList(TAG_WINSTREAK_REWARDS, data);
       if (listOfWinstreakRewards != null)
       {
-        foreach (object rewardObjectData in CollectionExtensions.Each(listOfWinstreakRewards))
+        foreach (object rewardObjectData in listOfWinstreakRewards.Each())
         {
           Dictionary<string, object> rewardData = rewardObjectData as Dictionary<string, object>;
           if (rewardData == null)

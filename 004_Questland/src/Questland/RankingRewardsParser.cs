@@ -20,7 +20,7 @@ namespace Questland
     {
       storage.RankingRewards.Clear();
 
-      foreach (var rankingRewardsGenericData in CollectionExtensions.Each(data))
+      foreach (var rankingRewardsGenericData in data.Each())
       {
         // Keys whose value is not a list are skipped and get no entry.
         List<object> rewards = ConvertToList(rankingRewardsGenericData.Key, data);
