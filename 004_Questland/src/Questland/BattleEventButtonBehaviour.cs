@@ -22,7 +22,7 @@ namespace Questland
             var isAvailable = GameMaster.World.BattleEvent.IsAnyGameModeCurrentlyAvailable();
             if (isAvailable)
             {
-                _blocker.SetValue(false);
+                _blocker.Value = false;
                 return;
             }
 
@@ -36,11 +36,11 @@ namespace Questland
 
             if (secondsLeft <= 0)
             {
-                _blocker.SetValue(false);
+                _blocker.Value = false;
                 return;
             }
 
-            _blocker.SetValue(true);
+            _blocker.Value = true;
             _timer.gameObject.Activate();
             _timer.text = string.Format(TIMER_FORMAT, QLTextIconGetter.GetIconString(QLTextIconType.Timer), StringFormatter.TimeWithSymbols(secondsLeft));
         }

@@ -59,14 +59,14 @@ namespace Questland
             // Without bundle info, the loading indicator stays on until a later enable.
             if (bundle == null)
             {
-                _loadingIndicator.SetValue(true);
+                _loadingIndicator.Value = true;
                 return;
             }
             // Skips the reload when the same graphic id has already produced a texture or an
             // instantiated prefab.
             if (_lastGraphicId != null && _lastGraphicId.Value == bundle.GraphicsId && (_texture != null || _prefab != null))
             {
-                _loadingIndicator.SetValue(false);
+                _loadingIndicator.Value = false;
                 return;
             }
             // The cache is cleared before the request, so a load that never calls back does not
@@ -74,7 +74,7 @@ namespace Questland
             _lastGraphicId = null;
             _texture = null;
             _prefab = null;
-            _loadingIndicator.SetValue(true);
+            _loadingIndicator.Value = true;
             ResourceLoader.LoadGameObjectOrTexture(bundle, (obj, texture) =>
             {
                 // The id is recorded before the destroyed check, so it is kept even when the badge

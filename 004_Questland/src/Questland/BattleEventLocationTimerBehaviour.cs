@@ -49,7 +49,7 @@ namespace Questland
             }
             if (_startTimer == null || GameMaster.World.BattleEvent == null || !GameMaster.World.BattleEvent.IsBattleEventReceived())
             {
-                _eventLocationStartTimerIsActive.SetValue(false);
+                _eventLocationStartTimerIsActive.Value = false;
                 return;
             }
             // The extra true argument is used only for the start lookup and not for the end
@@ -57,7 +57,7 @@ namespace Questland
             var eventMode = GameMaster.World.BattleEvent.GetModeByType(EventMode.EventLocation, true);
             if (eventMode == null || eventMode.HaveStarted)
             {
-                _eventLocationStartTimerIsActive.SetValue(false);
+                _eventLocationStartTimerIsActive.Value = false;
                 return;
             }
             _eventLocationStartTimerIsActive.SetValue(true, true);
@@ -78,19 +78,19 @@ namespace Questland
             // While the start countdown is visible, the end countdown is suppressed.
             if (_eventLocationStartTimerIsActive != null && _eventLocationStartTimerIsActive.Value)
             {
-                _eventLocationEndTimerIsActive.SetValue(false);
+                _eventLocationEndTimerIsActive.Value = false;
                 return;
             }
 
             if (_endTimer == null || GameMaster.World.BattleEvent == null || !GameMaster.World.BattleEvent.IsBattleEventReceived())
             {
-                _eventLocationEndTimerIsActive.SetValue(false);
+                _eventLocationEndTimerIsActive.Value = false;
                 return;
             }
             var eventMode = GameMaster.World.BattleEvent.GetModeByType(EventMode.EventLocation);
             if (eventMode == null || eventMode.IsFinished || !eventMode.HaveStarted)
             {
-                _eventLocationEndTimerIsActive.SetValue(false);
+                _eventLocationEndTimerIsActive.Value = false;
                 return;
             }
             _eventLocationEndTimerIsActive.SetValue(true, true);

@@ -78,8 +78,8 @@ namespace Questland
 				GLog.Warning($"Given Battle Mode is null, deactivating self");
 			}
 
-			_isNotActive.SetValue(_eventMode == null || _eventMode.IsFinished);
-            _isAboutToBegin.SetValue(_eventMode == null || _eventMode.HaveStarted == false);
+			_isNotActive.Value = _eventMode == null || _eventMode.IsFinished;
+            _isAboutToBegin.Value = _eventMode == null || _eventMode.HaveStarted == false;
 			LoadGraphic();
 			SetupMode();
 
@@ -109,7 +109,7 @@ namespace Questland
         }
         void DisableAllModeElements()
         {
-            _eventLocationBattleStars.SetValue(false);
+            _eventLocationBattleStars.Value = false;
         }
         void SetupEventLocationModeObjects()
         {
@@ -127,21 +127,21 @@ namespace Questland
 				_currentTexture = null;
 				_currentGraphicId = 0;
 				_backgroundImage.texture = null;
-				_backgroundGraphicHover.SetValue(true);
+				_backgroundGraphicHover.Value = true;
 				return;
 			}
 			// Skips the reload only when the cached texture is the one currently assigned to the
 			// image.
 			if (_eventMode.GraphicId == _currentGraphicId && _currentTexture != null && _currentTexture == _backgroundImage.texture)
 			{
-				_backgroundGraphicHover.SetValue(false);
+				_backgroundGraphicHover.Value = false;
 				return;
 			}
 			// The id is stored before loading, so a failed load with the same id is retried on the
 			// next Setup, because the texture stays null.
 			_currentGraphicId = _eventMode.GraphicId;
 			_currentTexture = null;
-			_backgroundGraphicHover.SetValue(true);
+			_backgroundGraphicHover.Value = true;
 			var background = _eventMode.GetBackgroundInfo();
 			if (background == null)
 			{

@@ -169,7 +169,7 @@ namespace Questland
                     Destroy(_eventTopBar);
                 }
                 _currentTopBarGraphic = 0;
-                _topBarGraphicLoading.SetValue(true);
+                _topBarGraphicLoading.Value = true;
                 return;
             }
             var info = GameMaster.World.BattleEvent.GetTopBarInfo();
@@ -181,16 +181,16 @@ namespace Questland
                     Destroy(_eventTopBar);
                 }
                 _currentTopBarGraphic = 0;
-                _topBarGraphicLoading.SetValue(true);
+                _topBarGraphicLoading.Value = true;
                 return;
             }
             // Reuses the top bar already instantiated when the graphic id has not changed.
             if (_eventTopBar != null && _currentTopBarGraphic == info.GraphicsId)
             {
-                _topBarGraphicLoading.SetValue(false);
+                _topBarGraphicLoading.Value = false;
                 return;
             }
-            _topBarGraphicLoading.SetValue(true);
+            _topBarGraphicLoading.Value = true;
             // The old top bar is not destroyed before the new one loads, so a changed graphic id
             // adds a second instance under the same parent.
             ResourceLoader.LoadGameObjectFromBundle(info, OnTopBarLoaded);
@@ -287,7 +287,7 @@ namespace Questland
                 PopupManager.Instance.HidePopup(PopupType.EventBossListPopup);
                 return;
             }
-            _isEventNotActive.SetValue(false);
+            _isEventNotActive.Value = false;
             var secondsleft = GameMaster.World.BattleEvent.GetSecondsLeftToEnd();
             // Redraws only when the whole-second value changes.
             if (secondsleft == _secondsLeft)

@@ -21,15 +21,15 @@ namespace Questland
 		public int EndDialogId;
 		public int GraphicsID;
 		public int Id;
-		public int IsEnabled;
-		public int MapLocationX;
-		public int MapLocationY;
+		public bool IsEnabled;
+		public float MapLocationX;
+		public float MapLocationY;
 		public string Name;
 		public int OrderBy;
-		public List<object> Stages = new List<object>();
-		public int StarRequirments;
-		public List<StarRewardData> StarRewards = new List<StarRewardData>();
-		public int StarRewardsClaimed;
+		public List<BattleStageData> Stages = new List<BattleStageData>();
+		public Dictionary<BattleDifficulty, List<int>> StarRequirments = new Dictionary<BattleDifficulty, List<int>>();
+		public Dictionary<BattleDifficulty, List<StarRewardData>> StarRewards = new Dictionary<BattleDifficulty, List<StarRewardData>>();
+		public Dictionary<BattleDifficulty, int> StarRewardsClaimed = new Dictionary<BattleDifficulty, int>();
 		public Tornelia.Questland.Battle.BattleLocationType Type;
 	}
 }

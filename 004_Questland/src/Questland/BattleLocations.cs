@@ -56,7 +56,7 @@ namespace Questland
         public List<BattleLocation> GetAll(bool withEventLocation = false, bool onlyEnabled = false)
         {
             List<BattleLocation> list = new List<BattleLocation>();
-            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each<long, BattleLocation>())
+            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each())
             {
                 BattleLocation location = pair.Value;
                 BattleLocation previousLocation = this.GetPreviousLocation(location);
@@ -78,7 +78,7 @@ namespace Questland
         public int GetLockedLocationsCount()
         {
             int num = 0;
-            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each<long, BattleLocation>())
+            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each())
             {
                 BattleLocation location = pair.Value;
                 if (location.Type == BattleLocationType.Event)
@@ -95,7 +95,7 @@ namespace Questland
 
         public BattleStage GetStageByID(int id)
         {
-            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each<long, BattleLocation>())
+            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each())
             {
                 BattleStage stageByID = pair.Value.GetStageByID(id);
                 if (stageByID != null)
@@ -155,7 +155,7 @@ namespace Questland
 
         public BattleLocation GetLocationById(int id)
         {
-            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each<long, BattleLocation>())
+            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each())
             {
                 BattleLocation location = pair.Value;
                 if (location.ID == id)
@@ -222,7 +222,7 @@ namespace Questland
         {
             int orderBy = nextLocation.OrderBy;
             BattleLocation y = null;
-            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each<long, BattleLocation>())
+            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each())
             {
                 BattleLocation location2 = pair.Value;
                 int num2 = location2.OrderBy;
@@ -243,7 +243,7 @@ namespace Questland
 
         public bool IsAnyRewardToCollectOnDifficulty(BattleDifficulty difficulty)
         {
-            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each<long, BattleLocation>())
+            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each())
             {
                 BattleLocation location = pair.Value;
                 if ((location.IsDifficultyUnlocked(difficulty) && location.IsAnyRewardToCollect(difficulty)) && (location.Type != BattleLocationType.Event))
@@ -263,7 +263,7 @@ namespace Questland
             this._lastDifficulty = difficulty;
             this._lastLocation = type;
             this._lastStageNumber = lastStageNumber;
-            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each<long, BattleLocation>())
+            foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each())
             {
                 BattleLocation location = pair.Value;
                 if (location.Type == type)

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Extensions;
 using UnityEngine;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;

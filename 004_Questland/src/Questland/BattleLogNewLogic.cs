@@ -5,7 +5,7 @@ using DataEntity;
 using Tornelia.Questland.Battle;
 using UnityEngine;
 using Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using System.Linq;
 using Tornelia.Questland.MVC;
 

@@ -15,9 +15,9 @@ namespace Questland
 		public Dictionary<BattleDifficulty,int> BattlesWonDaily = new Dictionary<BattleDifficulty,int>();
 		public int DailyLimit;
 		public Dictionary<BattleDifficulty,int> DailyLimitResetsDone = new Dictionary<BattleDifficulty,int>();
-		public Dictionary<string, object> EnergyCost = new Dictionary<string, object>();
-		public Dictionary<string, object> EventLoot = new Dictionary<string, object>();
-		public Dictionary<string, object> ExtraItems = new Dictionary<string, object>();
+		public Dictionary<BattleDifficulty,int> EnergyCost = new Dictionary<BattleDifficulty,int>();
+		public Dictionary<BattleDifficulty,List<ItemData>> EventLoot = new Dictionary<BattleDifficulty,List<ItemData>>();
+		public Dictionary<BattleDifficulty,ItemData> ExtraItems = new Dictionary<BattleDifficulty,ItemData>();
 		public Dictionary<BattleDifficulty,int> FirstCompletePremium = new Dictionary<BattleDifficulty,int>();
 		public int GraphicsID;
 		public bool HardUnlocked;

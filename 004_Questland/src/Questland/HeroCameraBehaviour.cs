@@ -2,7 +2,7 @@ using Tornelia.Questland.MVC;
 using UnityEngine;
 using Tornelia.Stone;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 
 namespace Questland
 {

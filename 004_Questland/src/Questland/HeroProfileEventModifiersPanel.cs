@@ -104,11 +104,11 @@ namespace Questland {
 		public void Setup(HeroProfile profile) {
 			_profile = profile;
 			if (!IsBattleEventActive) {
-				_isEventNotAvailable.SetValue(true);
+				_isEventNotAvailable.Value = true;
 				return;
 			}
 			
-			_isEventNotAvailable.SetValue(false);
+			_isEventNotAvailable.Value = false;
 			SetupCurrentMultiplier();
 			SetupBonuses();
 

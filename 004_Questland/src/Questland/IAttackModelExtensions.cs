@@ -1,8 +1,7 @@
 using System;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.MVC;
-using PlayerModel;
 
 namespace Questland {
 	public static class IAttackModelExtensions {

@@ -1,4 +1,4 @@
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.MVC;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Tornelia.Questland;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Extensions;
 

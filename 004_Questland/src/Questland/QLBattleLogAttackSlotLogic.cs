@@ -4,7 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.MVC;
 using Tornelia.Questland.MVC.Items;
 using Tornelia.Stone;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Text;
 using Tornelia.Questland.MVC;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Stone.Extensions;
 
 namespace Questland

@@ -139,7 +139,7 @@ namespace Questland
 			// Below one second only the fight buttons are hidden; the timer keeps its last text.
 			if (seconds < 1)
 			{
-				_isNextFightAvailable.SetValue(false);
+				_isNextFightAvailable.Value = false;
 				return;
 			}
 

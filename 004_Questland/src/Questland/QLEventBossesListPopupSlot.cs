@@ -97,7 +97,7 @@ namespace Questland
 	            return;
 	        }
 
-	        _isInGuild.SetValue(GameMaster.Hero.IsInGuild());
+	        _isInGuild.Value = GameMaster.Hero.IsInGuild();
         }
 
         private void SetupIsAbleToBeClaimed()
@@ -107,7 +107,7 @@ namespace Questland
 	            return;
 	        }
 
-            _isAbleToBeClaimed.SetValue(_boss != null && _boss.BossStatus == BossStatus.Killed);
+            _isAbleToBeClaimed.Value = _boss != null && _boss.BossStatus == BossStatus.Killed;
         }
 
         private void SetupLevelLabel()
@@ -142,7 +142,7 @@ namespace Questland
 				{
 					_bossTimerLabel.text = string.Empty;
 				}
-				_isTimerActive.SetValue(false);
+				_isTimerActive.Value = false;
 				_hasRunAway.SetValue(false, true);
 				return;
 			}
@@ -165,11 +165,11 @@ namespace Questland
             if (newSecondLeft <= 0)
             {
                 _bossTimerLabel.text = string.Empty;
-                _isTimerActive.SetValue(false);
+                _isTimerActive.Value = false;
             }
             else
             {
-                _isTimerActive.SetValue(true);
+                _isTimerActive.Value = true;
                 _bossTimerLabel.text = StringFormatter.TimeWithSymbols(newSecondLeft);
             }
         }
@@ -186,13 +186,13 @@ namespace Questland
             if (_lastSecondsLeft <= 0)
             {
                 _bossTimerLabel.text = string.Empty;
-                _isTimerActive.SetValue(false);
+                _isTimerActive.Value = false;
             }
             else
             {
                 // The timer shows only while the guild boss is alive; a killed boss keeps its text
                 // but hides the timer.
-                _isTimerActive.SetValue(_boss.BossStatus == BossStatus.Living);
+                _isTimerActive.Value = _boss.BossStatus == BossStatus.Living;
                 _bossTimerLabel.text = StringFormatter.TimeWithSymbols(_lastSecondsLeft);
             }
         }
@@ -278,7 +278,7 @@ namespace Questland
 
 			public void Setup(BossProffesion profession)
 			{
-				IsCurrent.SetValue(Profession == profession);
+				IsCurrent.Value = Profession == profession;
 			}
 		}
 
@@ -290,13 +290,13 @@ namespace Questland
 
 			public void Setup(BossType type)
 			{
-				IsCurrent.SetValue(Type == type);
+				IsCurrent.Value = Type == type;
 			}
 		}
 
 		public void SetupIsNew()
 		{
-			_isNew.SetValue(_boss != null ? _boss.IsNew : false);
+			_isNew.Value = _boss != null ? _boss.IsNew : false;
 		}
 
 		private void SetupName()

@@ -1,7 +1,6 @@
 using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
-using PlayerModel;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 
 namespace Questland {
 	public static class WarriorExtensions {

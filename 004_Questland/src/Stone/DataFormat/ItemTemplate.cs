@@ -12,7 +12,7 @@ public struct ItemTemplate : IFlatbufferObject, Questland.IItemTemplate
   public ByteBuffer ByteBuffer { get { return __p.bb; } }
   public static ItemTemplate GetRootAsItemTemplate(ByteBuffer _bb) { return GetRootAsItemTemplate(_bb, new ItemTemplate()); }
   public static ItemTemplate GetRootAsItemTemplate(ByteBuffer _bb, ItemTemplate obj) { return (obj.__assign(_bb.GetInt(_bb.Position) + _bb.Position, _bb)); }
-  public void __init(int _i, ByteBuffer _bb) { __p.bb_pos = _i; __p.bb = _bb; }
+  public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
   public ItemTemplate __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
   public uint T { get { int o = __p.__offset(4); return o != 0 ? __p.bb.GetUint(o + __p.bb_pos) : (uint)0; } }
@@ -168,7 +168,7 @@ public struct ItemTemplate : IFlatbufferObject, Questland.IItemTemplate
       VectorOffset banner_g_idOffset = default(VectorOffset),
       VectorOffset banner_g_nameOffset = default(VectorOffset),
       VectorOffset loot_chancesOffset = default(VectorOffset)) {
-    builder.StartObject(51);
+    builder.StartTable(51);
     ItemTemplate.AddLootChances(builder, loot_chancesOffset);
     ItemTemplate.AddBannerGName(builder, banner_g_nameOffset);
     ItemTemplate.AddBannerGId(builder, banner_g_idOffset);
@@ -223,7 +223,7 @@ public struct ItemTemplate : IFlatbufferObject, Questland.IItemTemplate
     return ItemTemplate.EndItemTemplate(builder);
   }
 
-  public static void StartItemTemplate(FlatBufferBuilder builder) { builder.StartObject(51); }
+  public static void StartItemTemplate(FlatBufferBuilder builder) { builder.StartTable(51); }
   public static void AddT(FlatBufferBuilder builder, uint t) { builder.AddUint(0, t, 0); }
   public static void AddN(FlatBufferBuilder builder, StringOffset nOffset) { builder.AddOffset(1, nOffset.Value, 0); }
   public static void AddS(FlatBufferBuilder builder, EquipSlot s) { builder.AddSbyte(2, (sbyte)s, 0); }
@@ -297,7 +297,7 @@ public struct ItemTemplate : IFlatbufferObject, Questland.IItemTemplate
   public static VectorOffset CreateLootChancesVectorBlock(FlatBufferBuilder builder, Offset<LootChancesGroup>[] data) { builder.StartVector(4, data.Length, 4); builder.Add(data); return builder.EndVector(); }
   public static void StartLootChancesVector(FlatBufferBuilder builder, int numElems) { builder.StartVector(4, numElems, 4); }
   public static Offset<ItemTemplate> EndItemTemplate(FlatBufferBuilder builder) {
-    int o = builder.EndObject();
+    int o = builder.EndTable();
     return new Offset<ItemTemplate>(o);
   }
   #region meta
