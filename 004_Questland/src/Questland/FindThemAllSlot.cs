@@ -1,5 +1,6 @@
 using System;
 using Tornelia.Stone;
+using Tornelia.Stone.Extensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

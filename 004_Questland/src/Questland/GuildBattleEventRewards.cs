@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Tornelia.Stone.Utils.Extensions;
+using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Utils;
 using Tornelia.Questland.Battle;
 using Zenject;

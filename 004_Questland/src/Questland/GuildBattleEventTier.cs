@@ -1,4 +1,4 @@
-using Tornelia.Stone.Utils.Extensions;
+using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Utils;
 
 

@@ -1,3 +1,4 @@
+using Tornelia.Stone.Extensions;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -46,8 +46,8 @@ namespace Questland
 			}
 			// Show the loading overlay and hide the graphic before the old tweens are stopped, so
 			// a late finish cannot re-enable the old graphic.
-			CanvasGroupExtension.Enable(_loadingGameObject);
-			CanvasGroupExtension.Disable(_graphicParent);
+			_loadingGameObject.Enable();
+			_graphicParent.Disable();
 			RemoveTween(ref _loadingFadeOutTween);
 			RemoveTween(ref _graphicFadeInTween);
 			

@@ -6,7 +6,7 @@ namespace Questland {
     /// callers needing other text must set it after Awake has run.
     /// </summary>
     public class QLQuestCriteriumInfoPopupBehaviour : GenericPopupBehaviour {
-        [SerializeField] private TMPWidthFitter _topText;
+        [SerializeField] private TMPContentWidthFitter _topText;
         [SerializeField] private TMPLayoutHeightFitter _contentText;
 
         /// <summary>

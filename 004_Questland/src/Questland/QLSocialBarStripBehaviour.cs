@@ -40,9 +40,9 @@ namespace Questland
 		private const char SPLIT_CHAR = '¨';
 
 		[SerializeField]
-		private TMPWidthFitter _levelText;
+		private TMPContentWidthFitter _levelText;
 		[SerializeField]
-		private TMPWidthFitter _heroNameText;
+		private TMPContentWidthFitter _heroNameText;
 		[SerializeField]
 		private TMP_Text _textAfterIcon;
 		[SerializeField]

@@ -129,7 +129,7 @@ namespace Questland
 				{
 					// Each group's chances list must be at least as long as its qualities list,
 					// and its group must be a key in DropGroupToName.
-					CreateLabelWithText(_clientString, data.groups[i].chances[j], Lexicon.GetItemQuality(data.groups[i].qualities[j]), Lexicon.GetByTextTag(DropGroupToName[data.groups[i].group]), "#" + ColorUtils.ColorToHex(list[GearItem.GetColorIndexFromQuality(data.groups[i].qualities[j])].color));
+					CreateLabelWithText(_clientString, data.groups[i].chances[j], Lexicon.GetItemQuality(data.groups[i].qualities[j]), Lexicon.GetByTextTag(DropGroupToName[data.groups[i].group]), "#" + ColorUtility.ToHtmlStringRGB(list[GearItem.GetColorIndexFromQuality(data.groups[i].qualities[j])].color));
 				}
 			}
 		}
