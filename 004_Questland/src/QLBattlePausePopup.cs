@@ -1,15 +1,11 @@
 using System.Collections.Generic;
 using Tornelia.Questland;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Data;
 using TMPro;
 using Questland;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using Contracts.Purchases;
-using Tornelia.EntityServer;
-using Tornelia.Questland.Data.Entities;
 
 /// <summary>
 /// Pause menu for battles: stage title, wave progress, star goals, audio toggles and surrender with

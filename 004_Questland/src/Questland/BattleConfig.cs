@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using DataEntity;
-using Tornelia.Stone.MVC;
 using Tornelia.Stone;
 
 namespace Questland {

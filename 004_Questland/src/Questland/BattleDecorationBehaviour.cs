@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Tornelia.Stone.Tween.TweenHandlers;
 using UnityEngine;
 
 namespace Questland

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DataEntity;
-using Tornelia.Stone.Invoke;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Resources;
 using Tornelia.Stone.Utils;

@@ -1,6 +1,5 @@
 using System;
 using Tornelia.Stone.Extensions;
-using StonegateInternal;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

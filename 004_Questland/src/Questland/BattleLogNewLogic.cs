@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using DataEntity;
 using Tornelia.Questland.Battle;
 using UnityEngine;
-using Questland.Battle;
 using static Tornelia.Questland.Battle.Attack;
 using System.Linq;
 using Tornelia.Questland.MVC;

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Data;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using TMPro;
 using UnityEngine;
 
-using DataEntity = Tornelia.Questland.Data.DataEntity;
 
 namespace Questland
 {

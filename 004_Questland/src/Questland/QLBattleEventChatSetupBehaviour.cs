@@ -1,4 +1,3 @@
-using Tornelia.Stone.Chat;
 using Tornelia.Stone.Extensions;
 using JetBrains.Annotations;
 using UnityEngine;

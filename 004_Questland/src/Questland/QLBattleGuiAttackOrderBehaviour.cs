@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using AssetBundle;
 using Tornelia.Stone;
 using Tornelia.Stone.Resources;
 using Tornelia.Questland;
 using Tornelia.Questland.Battle;
 using Tornelia.Questland.Battle.Buff;
 using Tornelia.Questland.MVC;
-using QL16.Log;
 
 namespace Questland
 {

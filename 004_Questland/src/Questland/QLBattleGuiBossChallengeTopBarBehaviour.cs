@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
-using Tornelia.Questland.Defaults;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using TMPro;

@@ -3,7 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-using AssetBundle;
 using Tornelia.Stone;
 using Tornelia.Stone.Resources;
 using Tornelia.Questland;

@@ -1,12 +1,10 @@
 using System.Text;
-using Questland.Maps;
 using System.Linq;
 using System.Collections.Generic;
 using System;
 using Tornelia.Questland.Battle;
 using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.MVC;
-using Tornelia.Questland.MVC.Items;
 using Tornelia.Stone;
 
 namespace Questland

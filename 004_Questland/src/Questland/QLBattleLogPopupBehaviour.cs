@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using Tornelia.Questland;
 using System;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Character;
-using Tornelia.Questland.Data;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone;
 

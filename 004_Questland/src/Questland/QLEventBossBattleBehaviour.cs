@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Tornelia.Questland.Battle;
 using Tornelia.Stone.Network;
 using static Questland.Audio;
-using Questland.Network.RequestRoutines;
-using Questland.Network.ResponseStructures;
 using Tornelia.Stone;
 
 namespace Questland

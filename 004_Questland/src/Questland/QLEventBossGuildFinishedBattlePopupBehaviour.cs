@@ -3,7 +3,6 @@ namespace Questland
 {
 	using Tornelia.Stone;
 	using Tornelia.Stone.Extensions;
-	using Tornelia.Questland.Types;
 	using UnityEngine;
 	using UnityEngine.UI;
 

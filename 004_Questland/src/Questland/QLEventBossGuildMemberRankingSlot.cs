@@ -3,7 +3,6 @@ namespace Questland
 	using UnityEngine;
 	using Tornelia.Stone;
 	using Tornelia.Stone.Extensions;
-	using Tornelia.Questland.Types;
 	using Zenject;
 
 	/// <summary>

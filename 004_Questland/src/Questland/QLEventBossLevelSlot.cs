@@ -1,5 +1,4 @@
 using System;
-using Tornelia.Stone.Security;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using Tornelia.Stone;
-using Tornelia.Stone.Bundle;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Resources;
-using Tornelia.Stone.Security;
 using JetBrains.Annotations;
 using ModestTree;
 using TMPro;

@@ -7,8 +7,7 @@ using BattleLocationType = Tornelia.Questland.Battle.BattleLocationType;
 namespace Questland
 {
 	/// <summary>
-	/// The loader's pieces for battles: prefabs of the mixed graphics, monsters of their bundles,
-	/// enemy avatars, the location pagination icons and the resources kept for one battle.
+	/// The loader's pieces for battles: monsters of their bundles, enemy avatars, the location pagination icons and the resources kept for one battle.
 	/// </summary>
 	public static partial class ResourceLoader
 	{
@@ -16,16 +15,6 @@ namespace Questland
 		/// Resources kept for the current battle only; the battle removes them when it ends.
 		/// </summary>
 		public static readonly TemporaryResources Temporary = new TemporaryResources();
-
-		/// <summary>
-		/// Loads the prefab prefabName of the graphics graphicsName (the graphics' own prefab when
-		/// prefabName is empty) and hands it to onLoaded; null when there is none.
-		/// </summary>
-		public static void LoadFromMixedGraphics(string graphicsName, string prefabName, Action<GameObject> onLoaded, bool loadAsync = false, bool forceSkipWarmUp = false)
-		{
-			string path = string.IsNullOrEmpty(prefabName) ? graphicsName : graphicsName + "/" + prefabName;
-			LoadAsync(path, onLoaded);
-		}
 
 		/// <summary>
 		/// The monster prefab of a downloaded bundle (named as the bundle); null for no bundle.
