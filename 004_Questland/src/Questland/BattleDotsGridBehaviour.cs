@@ -432,25 +432,25 @@ namespace Questland
             var backLineEnemies = enemies.Where(e => e.InitialStats.BattleLine == 1).ToArray();
             simulator.GetActiveSkillTargets(spell.Stats.ID, out team, out range, out row);
             
-            isRandom = range == ActiveTargetRange.Random;
+            isRandom = range == ActiveTargetRange.RandomOne;
 
-            if (team == ActiveTargetTeam.Personal)
+            if (team == ActiveTargetTeam.Self)
             {
                 return new HashSet<int>();
             }
 
-            if (team == ActiveTargetTeam.Other)
+            if (team == ActiveTargetTeam.Friend)
             {
                 return null;
             }
 
             switch (range)
             {
-                case ActiveTargetRange.Targeted:
+                case ActiveTargetRange.Single:
                 {
                     // The row only matters when both lines have living enemies; otherwise the
                     // selected enemy is assumed to be the target.
-                    if (frontLineEnemies.Length > 0 && backLineEnemies.Length > 0 && row != ActiveTargetRow.None)
+                    if (frontLineEnemies.Length > 0 && backLineEnemies.Length > 0 && row != ActiveTargetRow.Any)
                     {
                         var selectedEnemy = battleInfo.GetWarrior(_selectedEnemyID);
                         if (selectedEnemy != null && selectedEnemy.IsAlive)
@@ -470,10 +470,10 @@ namespace Questland
                         return new HashSet<int> { _selectedEnemyID };
                     }
                 }
-                case ActiveTargetRange.Random:
-                case ActiveTargetRange.AreaOfEffect:
+                case ActiveTargetRange.RandomOne:
+                case ActiveTargetRange.All:
                 {
-                    if (frontLineEnemies.Length > 0 && backLineEnemies.Length > 0 && row != ActiveTargetRow.None)
+                    if (frontLineEnemies.Length > 0 && backLineEnemies.Length > 0 && row != ActiveTargetRow.Any)
                     {
                         switch (row)
                         {

@@ -6,7 +6,6 @@ using Tornelia.Questland.Battle;
 using UnityEngine;
 using Converter = Tornelia.Stone.Utils.Converter;
 using Debug = UnityEngine.Debug;
-using GLog = Tornelia.Stone.GLog;
 using Math = System.Math;
 
 // ReSharper disable All

@@ -42,6 +42,14 @@ namespace Questland
             PetTwo,
             PetThree,
             COUNT = 23,
+            /// <summary>No slot at all (an empty bonus slot); unlike Unknown, it is never an item's slot.</summary>
+            None = -1,
+            /// <summary>The orb slot under its item-template name (12).</summary>
+            Orb = Glyphs,
+            /// <summary>The item templates store the three battle slots 20 to 22 as talents.</summary>
+            TalentOne = PetOne,
+            TalentTwo = PetTwo,
+            TalentThree = PetThree,
         }
 
         public enum EquipedPlace
@@ -65,7 +73,10 @@ namespace Questland
             Artifact,
             ArtifactPlus,
             Relic,
-            RelicPlus
+            RelicPlus,
+            /// <summary>No quality asked for or known.</summary>
+            None = Unknown,
+            Invalid = Unknown
         }
 
         public enum ItemEffect
@@ -116,7 +127,8 @@ namespace Questland
             Orb,
             Part,
             Usable,
-            UsableGiftboxLockbox
+            UsableGiftboxLockbox,
+            None = Unknown
         }
 
         public enum StatType
@@ -125,7 +137,8 @@ namespace Questland
             Attack,
             Defence,
             Health,
-            Magic
+            Magic,
+            None = Unknown
         }
 
         public enum BannerPart

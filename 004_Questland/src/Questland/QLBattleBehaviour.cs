@@ -619,7 +619,7 @@ namespace Questland {
 
 				private void CreateHud()
 				{
-						if(this == null || Destroyed()) return;
+						if(this == null || this.Destroyed()) return;
 						DestroyHud();
 						var testDots = GameplaySettings.TestDots.Get();
 
@@ -824,7 +824,7 @@ namespace Questland {
 
 				private void DestroyHud()
 				{
-						if(this == null || Destroyed() || _hudParent == null || _hudParent.Destroyed()) return;
+						if(this == null || this.Destroyed() || _hudParent == null || _hudParent.Destroyed()) return;
 						foreach(Transform child in _hudParent)
 						{
 								if(child == null || child.Destroyed()) continue;
@@ -892,7 +892,7 @@ namespace Questland {
 							// If this screen was destroyed before the bundle arrived, onFinish is
 							// still called so the resource system can release the bundle.
 							GameMaster.Resources.GetAssetBundle(currentID, (resource, onFinish) => {
-									if(this == null || Destroyed())
+									if(this == null || this.Destroyed())
 									{
 											onFinish();
 											return;
@@ -1206,7 +1206,7 @@ namespace Questland {
 
 				private void MoveAnimationFinished()
 				{
-						if(this == null || Destroyed() || transform == null || transform.Destroyed() || gameObject == null) return;
+						if(this == null || this.Destroyed() || transform == null || transform.Destroyed() || gameObject == null) return;
 						// Presentation stops after the battle has ended or been skipped, or after
 						// the screen has been disabled.
 						if(!enabled || _battleEndResponseReceived || BattleFlow == null) return;
@@ -1320,7 +1320,7 @@ namespace Questland {
 				{
 						// This guard keeps the battle from finishing twice, for example when a
 						// skip and a natural end both happen.
-						if(this == null || Destroyed() || BattleFinished) return;
+						if(this == null || this.Destroyed() || BattleFinished) return;
 						BattleFinished = true;
 
 						ClearControllers();
@@ -1329,7 +1329,7 @@ namespace Questland {
 						IsExiting = true;
 						GameMaster.Events.Rise(GameEventType.BattleEnded);
 						Downloader.AnimateShowBackground(() => {
-								if(this == null || Destroyed() || _currentAnimationScreen == null) return;
+								if(this == null || this.Destroyed() || _currentAnimationScreen == null) return;
 								_currentAnimationScreen.Deactivate();
 						});
 
