@@ -1,5 +1,6 @@
 using Questland;
 using TMPro;
+using Tornelia.Stone.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

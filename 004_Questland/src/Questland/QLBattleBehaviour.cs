@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Tornelia.Questland;
 using Tornelia.Questland.Battle;
 using Tornelia.Questland.Items;

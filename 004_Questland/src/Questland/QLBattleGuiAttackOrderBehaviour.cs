@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 
+using Tornelia.Stone.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

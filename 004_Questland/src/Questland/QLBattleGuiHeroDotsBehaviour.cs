@@ -1,5 +1,6 @@
 using TMPro;
 
+using Tornelia.Stone.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 
