@@ -3,6 +3,7 @@ using Tornelia.Questland;
 using Tornelia.Questland.Battle;
 using TMPro;
 using Questland;
+using Tornelia.Stone;
 using UnityEngine;
 using UnityEngine.UI;
 using System;

@@ -3,6 +3,7 @@ using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Extensions;
 using TMPro;
+using Tornelia.Stone;
 using UnityEngine;
 using UnityEngine.UI;
 
