@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using DataEntity;
 using Tornelia.Questland.Battle;
 using UnityEngine;
-using Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using System.Linq;
 using Tornelia.Questland.MVC;
 

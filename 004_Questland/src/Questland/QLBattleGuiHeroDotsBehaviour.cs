@@ -1,9 +1,9 @@
 using TMPro;
 
+using Tornelia.Stone.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 
-using AssetBundle;
 using Tornelia.Stone;
 using Tornelia.Stone.Resources;
 using Tornelia.Questland;
