@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Tornelia.Questland.Battle;
-using Tornelia.Questland.MVC;
 using Tornelia.Stone.Resources;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,9 +19,6 @@ namespace Questland
 	{
 		/// <summary>The icon sprites kept between screens.</summary>
 		public static readonly SpriteCache SpriteCache = new SpriteCache();
-
-		/// <summary>Templates kept for one activity (a battle) only.</summary>
-		public static readonly TemporaryResources Temporary = new TemporaryResources();
 
 		/// <summary>The loads and saves of cached PNG pictures.</summary>
 		public static readonly PngHelper PngHelper = new PngHelper();
@@ -346,12 +341,6 @@ namespace Questland
 			});
 		}
 
-		/// <summary>A battle location's picture in the stage pagination, small or big.</summary>
-		public static void LoadBattlePaginationSprite(BattleLocationType location, bool big, Image target)
-		{
-			SetSprite(target, Load<Sprite>("Quests/Pagination/" + location + (big ? "_big" : string.Empty)));
-		}
-
 		/// <summary>
 		/// A monster's avatar; the returned job may be cancelled, and then onLoaded is not called.
 		/// </summary>
@@ -367,23 +356,6 @@ namespace Questland
 		public static void LoadMonsterPreview(int graphicsId, Action<Sprite> onLoaded)
 		{
 			LoadSpriteWithCache(graphicsId, onLoaded);
-		}
-
-		/// <summary>The avatar picture of an enemy fighter, from its graphic.</summary>
-		public static void GetEnemyAvatar(IWarriorModel warrior, Action<Texture2D> onLoaded)
-		{
-			if (onLoaded == null)
-				return;
-
-			if (warrior == null || warrior.InitialStats == null || warrior.InitialStats.GraphicID <= 0)
-			{
-				onLoaded(null);
-				return;
-			}
-
-			var bundles = BundleSource();
-			var info = bundles != null ? bundles.GetAssetBundleInfo(warrior.InitialStats.GraphicID) : null;
-			LoadTexture(info ?? new AssetBundleInfo(warrior.InitialStats.GraphicID), onLoaded);
 		}
 
 		private static void LoadCachedSprite(AssetBundleInfo info, Action<Sprite> onLoaded)
@@ -415,14 +387,6 @@ namespace Questland
 		#endregion
 
 		#region Monsters, battles, heroes and pets
-
-		/// <summary>The monster prefab of a monster's bundle (Battle/Monsters/&lt;bundle&gt;).</summary>
-		public static void GetMonsterFromBundle(AssetBundle bundle, Action<GameObject> onLoaded)
-		{
-			var monster = bundle == null ? null : Load<GameObject>("Battle/Monsters/" + bundle.name);
-			if (onLoaded != null)
-				onLoaded(monster);
-		}
 
 		/// <summary>The decorations of a battle location's bundle (Battle/Locations/&lt;bundle&gt;).</summary>
 		public static GameObject GetObjectFromBattleBundle(AssetBundle bundle)

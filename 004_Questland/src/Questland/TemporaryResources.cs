@@ -5,59 +5,60 @@ using UnityEngine;
 namespace Questland
 {
 	/// <summary>
-	/// Templates kept only while one activity needs them (a battle's dot and its animations): loaded
-	/// once by name, read at once afterwards, and dropped together when the activity ends.
+	/// Prefabs kept only while a battle needs them (the dot template and the pool templates taken
+	/// from it), by name, until they are removed when the battle ends.
 	/// </summary>
 	public class TemporaryResources
 	{
-		private readonly Dictionary<string, GameObject> _templates = new Dictionary<string, GameObject>();
+		private readonly Dictionary<string, GameObject> _loaded = new Dictionary<string, GameObject>();
+		private readonly Dictionary<string, GameObject> _poolTemplates = new Dictionary<string, GameObject>();
 
 		/// <summary>
-		/// Loads the mixed-graphics template of that name (from what is kept when it was loaded
-		/// before) and keeps it; onLoaded gets null when there is none.
+		/// Loads the prefab of that mixed-graphics name once and keeps it; a kept prefab is handed
+		/// over at once. A failed load (null) is handed over but not kept.
 		/// </summary>
 		public void LoadFromMixedGraphics(string name, Action<GameObject> onLoaded)
 		{
-			GameObject template;
-			if (_templates.TryGetValue(name, out template) && template != null)
+			GameObject kept;
+			if (_loaded.TryGetValue(name, out kept) && kept != null)
 			{
 				if (onLoaded != null)
-					onLoaded(template);
+					onLoaded(kept);
 				return;
 			}
 
-			ResourceLoader.LoadFromMixedGraphics(name, name, loaded =>
+			ResourceLoader.LoadFromMixedGraphics(name, null, loaded =>
 			{
 				if (loaded != null)
-					_templates[name] = loaded;
+					_loaded[name] = loaded;
 				if (onLoaded != null)
 					onLoaded(loaded);
 			});
 		}
 
-		/// <summary>Keeps a template of a pool under its name.</summary>
-		public void AddPoolTemplate(string name, GameObject template)
-		{
-			if (!string.IsNullOrEmpty(name) && template != null)
-				_templates[name] = template;
-		}
-
-		/// <summary>The kept template of that name; null when it is not loaded.</summary>
+		/// <summary>
+		/// The kept prefab of that name, or null when it was not loaded (or was removed).
+		/// </summary>
 		public GameObject GetInstant(string name)
 		{
-			GameObject template;
-			return name != null && _templates.TryGetValue(name, out template) ? template : null;
+			GameObject kept;
+			return _loaded.TryGetValue(name, out kept) ? kept : null;
+		}
+
+		public void AddPoolTemplate(string key, GameObject template)
+		{
+			_poolTemplates[key] = template;
 		}
 
 		public void Remove(string name)
 		{
-			if (name != null)
-				_templates.Remove(name);
+			_loaded.Remove(name);
 		}
 
 		public void RemoveAll()
 		{
-			_templates.Clear();
+			_loaded.Clear();
+			_poolTemplates.Clear();
 		}
 	}
 }
