@@ -10,7 +10,7 @@ namespace Questland
 	/// <summary>
 	/// The loader's pieces for screens, popups and slots: screen panels and game views, prefabs and
 	/// pictures named by a graphics id, item, spin and chest sprites, monster and pet art, hero
-	/// avatars, and the cleaning of what was loaded.
+	/// avatars, and the sprite cache.
 	/// A prefab of a graphics id is looked for under the resources (Graphics/&lt;id&gt;); a picture of
 	/// a graphics id comes from the resources or, failing that, from the game's asset bundle
 	/// manager. Every load answers through its callback, with null where nothing is found.
@@ -23,92 +23,7 @@ namespace Questland
 		/// <summary>The loads and saves of cached PNG pictures.</summary>
 		public static readonly PngHelper PngHelper = new PngHelper();
 
-		private static readonly List<Action> HeldBundleReleases = new List<Action>();
-		private static readonly List<Action> CleansWaiting = new List<Action>();
-		private static int _cleaningSuppressed;
-		private static bool _cleanWaiting;
-		private static bool _cleanWaitingUnloadsAssets;
-		private static bool _cleanWaitingCollectsGarbage;
-		private static float _lastUnloadTime;
-		private static bool _updatingStaticData;
-		private static Action _onUpdateDataFinished;
-
-		/// <summary>Seconds since the loaded assets were last cleaned.</summary>
-		public static float TimeFromLastUnloadSec
-		{
-			get { return Time.realtimeSinceStartup - _lastUnloadTime; }
-		}
-
-		#region Screens and popups
-
-		/// <summary>
-		/// The prefab and the sprite sheet of a screen's panel: "UUI&lt;Screen&gt;Panel" and
-		/// "gui_panel_" + the prefab name in lower case, as popups name theirs. False for no screen.
-		/// </summary>
-		public static bool GetGamePanelPrefabName(SceneSwitcher.GameplayScreen screen, out string panelName, out string assetName)
-		{
-			if (screen == SceneSwitcher.GameplayScreen.None)
-			{
-				panelName = null;
-				assetName = null;
-				return false;
-			}
-
-			panelName = "UUI" + screen + "Panel";
-			assetName = "gui_panel_" + panelName.ToLowerInvariant();
-			return true;
-		}
-
-		/// <summary>The panel template of a screen; null when the game has none for it.</summary>
-		public static void LoadGamePanel(SceneSwitcher.GameplayScreen screen, Action<GameObject> onLoaded)
-		{
-			string panelName, assetName;
-			if (!GetGamePanelPrefabName(screen, out panelName, out assetName))
-			{
-				if (onLoaded != null)
-					onLoaded(null);
-				return;
-			}
-
-			LoadFromMixedGraphics(assetName, panelName, onLoaded);
-		}
-
-		/// <summary>Whether the screen has a 3D view of its own (GameViews/&lt;Screen&gt;).</summary>
-		public static bool HasGameView(SceneSwitcher.GameplayScreen screen)
-		{
-			return Load<GameObject>(GameViewPath(screen)) != null;
-		}
-
-		public static void LoadGameView(SceneSwitcher.GameplayScreen screen, Action<GameObject> onLoaded)
-		{
-			LoadAsync<GameObject>(GameViewPath(screen), onLoaded);
-		}
-
-		private static string GameViewPath(SceneSwitcher.GameplayScreen screen)
-		{
-			return "GameViews/" + screen;
-		}
-
-		/// <summary>
-		/// A template made of a prefab (prefabName) and its sprite sheet (graphicsName). The prefab
-		/// comes from the resources when loadFromResources; a sheet from the web is not kept here,
-		/// so loadFromWeb finds nothing more. onLoaded gets null when there is no such prefab.
-		/// </summary>
-		public static void LoadFromMixedGraphics(string graphicsName, string prefabName, Action<GameObject> onLoaded,
-			bool loadAsync = false, bool forceSkipWarmUp = false, bool loadFromResources = true, bool loadFromWeb = true)
-		{
-			GameObject template = null;
-			var name = string.IsNullOrEmpty(prefabName) ? graphicsName : prefabName;
-			if (loadFromResources && !string.IsNullOrEmpty(name))
-			{
-				template = Load<GameObject>(name);
-				if (template == null)
-					template = Load<GameObject>("UUI/" + name);
-			}
-
-			if (onLoaded != null)
-				onLoaded(template);
-		}
+		#region Templates
 
 		/// <summary>
 		/// Puts an instance of the template under the container and gives it back (null for no
@@ -210,8 +125,8 @@ namespace Questland
 		}
 
 		/// <summary>
-		/// The picture of a graphic: from the resources, or from its asset bundle, which is kept
-		/// until the next clean. onLoaded gets null when there is none.
+		/// The picture of a graphic: from the resources, or from its asset bundle (released once
+		/// handed over, as the guild banners do). onLoaded gets null when there is none.
 		/// </summary>
 		private static void LoadTexture(AssetBundleInfo info, Action<Texture2D> onLoaded)
 		{
@@ -234,9 +149,9 @@ namespace Questland
 
 			bundles.GetAssetBundle(info, (resource, release) =>
 			{
-				if (release != null)
-					HeldBundleReleases.Add(release);
 				onLoaded(resource != null ? resource.Texture : null);
+				if (release != null)
+					release();
 			});
 		}
 
@@ -500,133 +415,11 @@ namespace Questland
 
 		#region Cleaning
 
-		/// <summary>
-		/// Frees what was loaded: the asset and sprite caches and the held bundles; with the flags,
-		/// also unused engine assets and the garbage. While cleaning is suppressed the clean waits
-		/// for the next tick after it is resumed. onFinished runs when it is done.
-		/// </summary>
-		public static void Clean(Action onFinished = null, bool unloadUnusedAssets = true, bool collectGarbage = true)
-		{
-			if (_cleaningSuppressed > 0)
-			{
-				_cleanWaiting = true;
-				_cleanWaitingUnloadsAssets |= unloadUnusedAssets;
-				_cleanWaitingCollectsGarbage |= collectGarbage;
-				if (onFinished != null)
-					CleansWaiting.Add(onFinished);
-				return;
-			}
-
-			ClearFileCache();
-			ForceClearSpriteCache();
-
-			var releases = HeldBundleReleases.ToArray();
-			HeldBundleReleases.Clear();
-			foreach (var release in releases)
-				release();
-
-			if (unloadUnusedAssets)
-				Resources.UnloadUnusedAssets();
-			if (collectGarbage)
-				GC.Collect();
-
-			_lastUnloadTime = Time.realtimeSinceStartup;
-			if (onFinished != null)
-				onFinished();
-		}
-
 		/// <summary>Forgets every cached sprite.</summary>
 		public static void ForceClearSpriteCache()
 		{
 			SpriteCache.ForceClearAll();
 			SpritesByGraphicsId.Clear();
-		}
-
-		/// <summary>Drops the icon sprites when they are above the cache's limit (on a screen switch).</summary>
-		public static void CleanIconBuffers()
-		{
-			SpriteCache.ClearIfOverLimit();
-		}
-
-		/// <summary>After a popup is gone: its icons go when the cache is above its limit.</summary>
-		public static void ExecuteOnPopupClosed()
-		{
-			SpriteCache.ClearIfOverLimit();
-		}
-
-		/// <summary>Holds cleaning back (during a chest opening) until ResumeCleaning.</summary>
-		public static void SuppressCleaning()
-		{
-			_cleaningSuppressed++;
-		}
-
-		public static void ResumeCleaning()
-		{
-			if (_cleaningSuppressed > 0)
-				_cleaningSuppressed--;
-		}
-
-		/// <summary>Each frame: runs a clean that waited while cleaning was suppressed.</summary>
-		public static void Tick()
-		{
-			if (!_cleanWaiting || _cleaningSuppressed > 0)
-				return;
-
-			var callbacks = CleansWaiting.ToArray();
-			CleansWaiting.Clear();
-			bool unload = _cleanWaitingUnloadsAssets;
-			bool collect = _cleanWaitingCollectsGarbage;
-			_cleanWaiting = false;
-			_cleanWaitingUnloadsAssets = false;
-			_cleanWaitingCollectsGarbage = false;
-
-			Clean(() =>
-			{
-				foreach (var callback in callbacks)
-					callback();
-			}, unload, collect);
-		}
-
-		#endregion
-
-		#region Static data and graphics
-
-		/// <summary>
-		/// Brings the list of graphics up to date before a screen shows. True when an update was
-		/// started and onFinished will come later; false when onFinished has run already.
-		/// </summary>
-		public static bool UpdateStaticDataAndGraphics(Action onFinished, bool force = false)
-		{
-			_onUpdateDataFinished = onFinished;
-			var bundles = BundleSource();
-			if (!force || bundles == null || _updatingStaticData)
-			{
-				if (!_updatingStaticData)
-					FinishUpdateData();
-				return _updatingStaticData;
-			}
-
-			_updatingStaticData = true;
-			bundles.DownloadAssetsList(done =>
-			{
-				_updatingStaticData = false;
-				FinishUpdateData();
-			}, null);
-			return _updatingStaticData;
-		}
-
-		/// <summary>Replaces what runs when the update ends; null forgets it (the screen change is cancelled).</summary>
-		public static void SetOnUpdateDataFinished(Action onFinished)
-		{
-			_onUpdateDataFinished = onFinished;
-		}
-
-		private static void FinishUpdateData()
-		{
-			var onFinished = _onUpdateDataFinished;
-			_onUpdateDataFinished = null;
-			if (onFinished != null)
-				onFinished();
 		}
 
 		#endregion
