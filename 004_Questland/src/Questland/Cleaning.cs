@@ -24,7 +24,7 @@ namespace Questland
 
 		static Cleaning()
 		{
-			using (FlowProfiler.Flows.GetInitProfiler().Region("static Cleaning ctor"))
+			using (Tornelia.Stone.FlowProfiler.Flows.GetInitProfiler().Region("static Cleaning ctor"))
 			{
 				_heavyCleaner = new ResourceCleanerHeavy();
 				_lightCleaner = new ResourceCleanerLight();

@@ -6,9 +6,9 @@ namespace Questland
 {
 	/// <summary>
 	/// The loader's part for the screen switcher and the popups: the 3D game views and panels of the
-	/// screens, prefabs kept in the mixed graphics, the static data update before a screen, and the
-	/// cleaning of unused assets (delayed while cleaning is suppressed; its callback runs on the next
-	/// tick).
+	/// screens, prefabs kept in the mixed graphics (an asynchronous load ends on the next tick), the
+	/// static data update before a screen, and the cleaning of unused assets through the chosen
+	/// resource cleaner.
 	/// </summary>
 	public static partial class ResourceLoader
 	{
@@ -19,11 +19,8 @@ namespace Questland
 		private const string PanelGraphicsPrefix = "gui_panel_";
 
 		private static Action _onUpdateDataFinished;
-		private static readonly List<Action> CleanFinishedCallbacks = new List<Action>();
-		private static int _cleaningSuppressions;
-		private static bool _cleanPending;
-		private static readonly List<Action> PendingCleanCallbacks = new List<Action>();
 		private static float _lastUnloadTime;
+		private static readonly List<Action> QueuedLoads = new List<Action>();
 
 		/// <summary>Seconds since the last time unused assets were unloaded.</summary>
 		public static float TimeFromLastUnloadSec
@@ -32,17 +29,17 @@ namespace Questland
 		}
 
 		/// <summary>
-		/// Runs once a frame: hands the finished cleans to their callbacks.
+		/// Runs once a frame: the loads asked for asynchronously since the last frame are done now.
 		/// </summary>
 		public static void Tick()
 		{
-			if (CleanFinishedCallbacks.Count == 0)
+			if (QueuedLoads.Count == 0)
 				return;
 
-			var callbacks = CleanFinishedCallbacks.ToArray();
-			CleanFinishedCallbacks.Clear();
-			foreach (var callback in callbacks)
-				callback?.Invoke();
+			var loads = QueuedLoads.ToArray();
+			QueuedLoads.Clear();
+			foreach (var load in loads)
+				load();
 		}
 
 		/// <summary>
@@ -133,33 +130,33 @@ namespace Questland
 				return;
 			}
 
-			var name = string.IsNullOrEmpty(prefabName) ? graphicsName : prefabName;
-			LoadAsync(MixedGraphicsFolder + graphicsName + "/" + name, onLoaded);
+			var path = MixedGraphicsFolder + graphicsName + "/" + (string.IsNullOrEmpty(prefabName) ? graphicsName : prefabName);
+			if (loadAsync)
+				QueuedLoads.Add(() => LoadAsync(path, onLoaded));
+			else
+				LoadAsync(path, onLoaded);
 		}
 
 		/// <summary>
-		/// Unloads the cached assets; collects the garbage when asked. onFinished runs on the next
-		/// tick. While cleaning is suppressed the clean waits for ResumeCleaning.
+		/// Asks the chosen resource cleaner for a clean; onFinished runs when it is done (at once when
+		/// no cleaner has been chosen yet).
 		/// </summary>
-		public static void Clean(Action onFinished = null, bool unloadAssets = true, bool collectGarbage = true)
+		public static void Clean(Action onFinished = null, bool isFromScreenSwitch = false, bool force = false)
 		{
-			if (_cleaningSuppressions > 0)
+			Action finished = () =>
 			{
-				_cleanPending = true;
-				if (onFinished != null)
-					PendingCleanCallbacks.Add(onFinished);
+				_lastUnloadTime = Time.realtimeSinceStartup;
+				onFinished?.Invoke();
+			};
+
+			var cleaner = Cleaning.CleanerInstance;
+			if (cleaner == null)
+			{
+				finished();
 				return;
 			}
 
-			if (unloadAssets)
-				ClearFileCache();
-			CleanIconBuffers();
-			if (collectGarbage)
-				GC.Collect();
-			_lastUnloadTime = Time.realtimeSinceStartup;
-
-			if (onFinished != null)
-				CleanFinishedCallbacks.Add(onFinished);
+			cleaner.Clean(finished, isFromScreenSwitch, force);
 		}
 
 		/// <summary>Forgets the sprites loaded by graphics ID for icons.</summary>
@@ -176,20 +173,12 @@ namespace Questland
 
 		public static void SuppressCleaning()
 		{
-			_cleaningSuppressions++;
+			Cleaning.SuppressCleaning();
 		}
 
-		/// <summary>Ends all suppressions and runs the clean asked for meanwhile.</summary>
 		public static void ResumeCleaning()
 		{
-			_cleaningSuppressions = 0;
-			if (_cleanPending)
-			{
-				_cleanPending = false;
-				Clean();
-				CleanFinishedCallbacks.AddRange(PendingCleanCallbacks);
-				PendingCleanCallbacks.Clear();
-			}
+			Cleaning.ResumeCleaning();
 		}
 	}
 }
