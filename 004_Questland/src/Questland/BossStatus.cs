@@ -8,6 +8,8 @@ namespace Questland
 	{
 		Killed,
 		Living,
-		RanAway
+		RanAway,
+		// A server value the dictionary does not know.
+		Unkown
 	}
 }
