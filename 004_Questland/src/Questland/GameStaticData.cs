@@ -72,7 +72,7 @@ namespace Questland
 				this._settings.Store();
 			}
 
-			HashSet<string> files = FileStorage.Default.GetFilesForDirectory(DATA_DIR);
+			HashSet<string> files = new HashSet<string>(FileStorage.Default.GetFilesForDirectory(DATA_DIR));
 
 			this._deserialized.Clear();
 
@@ -145,7 +145,7 @@ namespace Questland
 
 		private void RecalculateAllDetailedCRC()
 		{
-			HashSet<string> files = FileStorage.Default.GetFilesForDirectory(DATA_DIR);
+			HashSet<string> files = new HashSet<string>(FileStorage.Default.GetFilesForDirectory(DATA_DIR));
 
 			// Starts from an empty cache so that entries for files no longer on disk disappear.
 			// Empty files get no entry.

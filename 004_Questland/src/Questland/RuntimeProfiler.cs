@@ -128,7 +128,7 @@ namespace Questland
 			public MemoryStats()
 			{
 				Tr = ElapsedSeconds();
-				Ts = ServerTimestamp.Get();
+				Ts = (long)ServerTimestamp.Get();
 			}
 
 			public override string ToString()

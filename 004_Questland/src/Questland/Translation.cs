@@ -155,7 +155,7 @@ namespace Questland
 
         private static void RemoveOldFiles()
         {
-            HashSet<string> files = FileStorage.Default.GetFilesForDirectory(string.Empty);
+            HashSet<string> files = new HashSet<string>(FileStorage.Default.GetFilesForDirectory(string.Empty));
             string currentFileName = FileName;
             foreach (string filePath in files)
             {
