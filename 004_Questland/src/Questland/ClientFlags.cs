@@ -259,6 +259,25 @@ namespace Questland
 		public bool EnableBugReporter;
 		public bool DisableBugReporter;
 
+		public readonly PlatformFlag<bool> ClearResources = new PlatformFlag<bool>(true);
+		public readonly PlatformFlag<bool> CacheBattle = new PlatformFlag<bool>(true);
+		public readonly PlatformFlag<bool> UseBackUUI = new PlatformFlag<bool>(false);
+
+		/// <summary>Seconds within which a second unforced clean is dropped.</summary>
+		public float CleanMinTimeInterval = 10f;
+		public double SecondsBetweenWorldScreenRankingReload = 60;
+		/// <summary>How many levels below the newest battle event boss stay available.</summary>
+		public int BattleEventMaxPastBosses = 5;
+		/// <summary>Below this hero level auto combat is refused.</summary>
+		public int MaxPlayerLevelForForcedAutoAttack;
+		/// <summary>True refuses auto combat during a tutorial.</summary>
+		public bool ForcedAutoAttackInTutorial;
+		public bool SecondTutorialVersionEnabled;
+		public bool AreBossesAndMultipliersEnabled = true;
+		public bool ShowMilestoneReward = true;
+		public bool UseEventChestsPreviews = true;
+		public bool EnableLastActiveStatusOnQuestEventRanking;
+
 		/// <summary>
 		/// A value with optional per-platform overrides. Both fields carry JsonProperty so they are
 		/// included in serialization although they are private.

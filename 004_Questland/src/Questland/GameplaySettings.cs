@@ -177,6 +177,16 @@ namespace Questland
 
 		public static readonly Setting<uint> ShowedPrevBossID = new Setting<uint>("gs_prev_boss_rank_showed");
 
+		public static readonly Setting<List<int>> SeenQuestsGroups = new Setting<List<int>>("gs_seen_quests_groups", new List<int>());
+
+		public static readonly Setting<List<int>> QuestsGroupsWithPlayedDialogues = new Setting<List<int>>("gs_quests_groups_played_dialogues");
+
+		public static readonly Setting<int> QuestsGroupToShowOnNextEnter = new Setting<int>("gs_quests_group_show_on_next_enter");
+
+		public static readonly Setting<bool> InitialCataclysmTutorialWholeStarted = new Setting<bool>("gs_initial_cataclysm_whole_started");
+
+		public static readonly Setting<bool> Cataclysm = new Setting<bool>("gs_cataclysm");
+
 		public static readonly Setting<GuildSearchFilter> GuildSearchFilter = new Setting<GuildSearchFilter>("gs_guild_search_filter");
 
 		public static readonly Setting<int> LastGuildID = new Setting<int>("gs_guild_last_id");
