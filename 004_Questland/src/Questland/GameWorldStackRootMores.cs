@@ -139,6 +139,18 @@ namespace Questland {
 
 		public readonly NewsCarouselContainer NewsCarousel = new NewsCarouselContainer();
 
+		public readonly QuestsGroups QuestsGroups = new QuestsGroups();
+
+		public readonly HeroQuestsGroups HeroQuestsGroups = new HeroQuestsGroups();
+
+		public readonly QuestsNew QuestsNew = new QuestsNew();
+
+		public readonly MobsOnStages MobsOnStages = new MobsOnStages();
+
+		public readonly StaticBossesList StaticBossesList = new StaticBossesList();
+
+		public readonly ChallengeBoss ChallengeBoss = new ChallengeBoss();
+
 		public readonly NewsFeed NewsFeed = new NewsFeed();
 
 		public readonly BattleBonusDescriptions BattleBonusDescriptions = new BattleBonusDescriptions();
