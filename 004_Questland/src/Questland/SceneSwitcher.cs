@@ -849,6 +849,26 @@ namespace Questland {
 			}
 		}
 
+		private static readonly HashSet<GameplayScreen> _noResourceCleanScreens = new HashSet<GameplayScreen>() {
+			GameplayScreen.Battle,
+			GameplayScreen.BossBattle,
+			GameplayScreen.SurvivalBattle,
+			GameplayScreen.DailyDungeonBattle,
+			GameplayScreen.DailyDemonBattle,
+			GameplayScreen.PowerTrialBattle,
+			GameplayScreen.Battle3On3,
+			GameplayScreen.ArenaBattle,
+			GameplayScreen.BossChallengeBattle,
+			GameplayScreen.EventBossBattle
+		};
+
+		/// <summary>
+		/// The screens of a running fight: a resource clean there would stall the battle.
+		/// </summary>
+		public static bool ShouldSkipResourceCleanOnScreen(GameplayScreen screen) {
+			return _noResourceCleanScreens.Contains(screen);
+		}
+
 		private static GameplayScreen FixScreenTypeForGameView(GameplayScreen screen) {
 			return screen;
 		}
