@@ -44,8 +44,8 @@ namespace Questland
                     StartScreen = SceneSwitcher.GameplayScreen.None,
                     Dialogs = new List<QLNPCDialogue.Dialogue>
                     {
-                        new QLNPCDialogue.Dialogue(NPCType.Simon, Lexicon.GetByTextTag("TUT_INIT_S43_1")),
-                        new QLNPCDialogue.Dialogue(NPCType.Simon, Lexicon.GetByTextTag("TUT_INIT_S43_2"))
+                        new QLNPCDialogue.Dialogue(NPCType.Simon, Lexicon.GetByTextTag("TUT_INIT_S43_1"), QLNPCBehaviour.NPCPosition.Left),
+                        new QLNPCDialogue.Dialogue(NPCType.Simon, Lexicon.GetByTextTag("TUT_INIT_S43_2"), QLNPCBehaviour.NPCPosition.Left)
                     }
                 },
                 new TutorialStep
@@ -70,7 +70,7 @@ namespace Questland
                     OnStepEnd = () => GameMaster.Events.Rise(GameEventType.ChangeHeroTalentScrollRects, true),
                     StartScreen = SceneSwitcher.GameplayScreen.MainHero,
                     ElementType = TutorialElementType.TalentInventorySlot,
-                    ElementUserData = (int?)TALENT_TEMPLATE_ID,
+                    ElementUserData = (int)TALENT_TEMPLATE_ID,
                     EndingEvent = GameEventType.PopupOpened,
                     WaitForPopup = PopupType.Talent
                 },
@@ -128,7 +128,7 @@ namespace Questland
                     StartScreen = SceneSwitcher.GameplayScreen.Battle,
                     Dialogs = new List<QLNPCDialogue.Dialogue>
                     {
-                        new QLNPCDialogue.Dialogue(NPCType.Simon, Lexicon.GetByTextTag("TUT_INIT_S47"))
+                        new QLNPCDialogue.Dialogue(NPCType.Simon, Lexicon.GetByTextTag("TUT_INIT_S47"), QLNPCBehaviour.NPCPosition.Left)
                     }
                 },
                 new TutorialStep
@@ -196,8 +196,8 @@ namespace Questland
                     StartScreen = SceneSwitcher.GameplayScreen.Battle,
                     Dialogs = new List<QLNPCDialogue.Dialogue>
                     {
-                        new QLNPCDialogue.Dialogue(NPCType.Simon, Lexicon.GetByTextTag("TUT_INIT_S52_1")),
-                        new QLNPCDialogue.Dialogue(NPCType.Simon, Lexicon.GetByTextTag("TUT_INIT_S52_2"))
+                        new QLNPCDialogue.Dialogue(NPCType.Simon, Lexicon.GetByTextTag("TUT_INIT_S52_1"), QLNPCBehaviour.NPCPosition.Left),
+                        new QLNPCDialogue.Dialogue(NPCType.Simon, Lexicon.GetByTextTag("TUT_INIT_S52_2"), QLNPCBehaviour.NPCPosition.Left)
                     }
                 }
             };
