@@ -1,6 +1,7 @@
 using Tornelia.Stone.Network;
 
-namespace Questland;
+namespace Questland
+{
 
 /// <summary>
 /// Logs a named client event with one integer parameter; the parameter defaults to 0 when the
@@ -30,4 +31,5 @@ public class ConsoleLogEventRequest : HTTPRequest
         stoneWwwForm.AddField("param", _argument, false);
         return stoneWwwForm;
     }
+}
 }
