@@ -65,6 +65,16 @@ namespace Tornelia.Stone.Utils
 		}
 
 		/// <summary>
+		/// The value under the key converted, or T's default; success tells whether it converted.
+		/// </summary>
+		public static T ConvertDictValueTo<T>(string key, Dictionary<string, object> dict, out bool success)
+		{
+			var result = default(T);
+			success = TryConvertDictValueTo(key, dict, ref result);
+			return result;
+		}
+
+		/// <summary>
 		/// Field number index of a value cut into fields of the given bit width, lowest first:
 		/// GetBits(0b01100_00011, 5, 1) is 12.
 		/// </summary>

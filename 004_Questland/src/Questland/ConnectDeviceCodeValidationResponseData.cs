@@ -10,7 +10,7 @@ namespace Questland
 	[Serializable]
 	public class ConnectDeviceCodeValidationResponseData
 	{
-		public int RankingPositionData;
+		public RankingPositionData RankingPositionData;
 		public string StatusOrErrorMessage;
 		public double ValidityTimestamp;
 	}

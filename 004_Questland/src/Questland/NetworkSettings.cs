@@ -10,7 +10,7 @@ using System.Text;
 
 namespace Questland
 {
-    public static class NetworkSettings
+    public static partial class NetworkSettings
     {
         private static string _currentWorker = null;
         private static int _currentWorkerIndex = -1;

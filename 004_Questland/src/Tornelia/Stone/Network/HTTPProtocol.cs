@@ -353,7 +353,7 @@ namespace Tornelia.Stone.Network
 		private void SendRequestInternal()
 		{
 			_webRequest = PrepareWWW();
-			Questland.Log.ServerRequest( _webRequest.Uri, HTTPRequest.GetRequestHeaders( _webRequest ), _form.ToUnityWWWForm().data, _request.ShouldLogSendData() );
+			Questland.Log.ServerRequest( _webRequest.Uri, HTTPRequest.GetRequestHeaders( _webRequest ), _form.Data, _request.ShouldLogSendData() );
 			// Resetting here lets the next reply measure its own duration after a retry.
 			_connectionDuration = 0;
 			_sendTimestamp = Questland.RuntimeProfiler.ElapsedMillisenods();
@@ -383,7 +383,8 @@ namespace Tornelia.Stone.Network
 			// POST parameters
 			_form = _request.POSTParams() ?? new StoneWWWForm();
 
-			_form.AddField( HTTPRequest.TAG_REQUEST_ID, _request.Id.ToString() );
+			if( _request.UseRequestID )
+				_form.AddField( HTTPRequest.TAG_REQUEST_ID, _request.Id.ToString() );
 			_form.AddField( @"lang", Questland.GameplaySettings.LanguageCode.Get() );
 
 			if( Questland.Device.ID != null )

@@ -116,6 +116,8 @@ namespace Tornelia.Stone.Network
 		public static bool HasApiChangedToDotNet { get; private set; }
 
 		public uint Id { get; protected set; }
+		/// <summary> false leaves the request id out of the sent form </summary>
+		public bool UseRequestID { get; protected set; } = true;
 		public bool IsError { get; protected set; }
 		
 		public bool InvokeDelegateAfterScreenSwitch;
