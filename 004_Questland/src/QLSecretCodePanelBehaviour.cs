@@ -324,9 +324,9 @@ public class QLSecretCodePanelBehaviour : GenericPanel
 
         _spawnedNPC.LoadNpc(type, OnNPCLoaded);
         _spawnedNPC.SetExpression("[neutral]");
-        _spawnedNPC.SetNPCColor();
+        _spawnedNPC.SetNPCColor(true);
         _spawnedNPC.SetQuestPosition();
-        _spawnedNPC.SetScale();
+        _spawnedNPC.SetScale(1f, 1f);
         _spawnedNPC.SetQuestScale();
     }
 

@@ -383,7 +383,7 @@ namespace Questland
             if (!GameMaster.Flags.IsBoostBadgeEnabled)
             {
                 if (_isBoostAvailableBadge != null)
-                    GameObjectExtensions.Deactivate(_isBoostAvailableBadge.gameObject);
+                    global::Tornelia.Stone.Extensions.GameObjectExtensions.Deactivate(_isBoostAvailableBadge.gameObject);
                 return;
             }
 
@@ -1439,7 +1439,7 @@ namespace Questland
 
             GameMaster.Hero.Gear.AddToCollection(item, Item,
                 Item.GetEquipedOnCollectionType(), Item.CollectionSlot,
-                onSuccess: delegate
+                onFinish: delegate
                 {
                     if (_onSwap != null)
                     {

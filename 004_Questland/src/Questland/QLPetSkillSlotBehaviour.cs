@@ -49,11 +49,11 @@ namespace Questland
             // Level needs both a pet and a skill; a skill shown without a pet hides it.
             if (this.Pet == null || this.PetSkill == null)
             {
-                GameObjectExtensions.Deactivate(this._goSkillLevel);
+                global::Tornelia.Stone.Extensions.GameObjectExtensions.Deactivate(this._goSkillLevel);
             }
             else
             {
-                GameObjectExtensions.Activate(this._goSkillLevel);
+                global::Tornelia.Stone.Extensions.GameObjectExtensions.Activate(this._goSkillLevel);
                 int petSkillLevel = this.Pet.GetPetSkillLevel(this.PetSkill.Id);
                 this._txtSkillLevel.text = petSkillLevel.ToString();
             }
@@ -80,7 +80,7 @@ namespace Questland
         {
             if (this.PetSkill == null)
             {
-                GameObjectExtensions.Deactivate(this._skillIcon.gameObject);
+                global::Tornelia.Stone.Extensions.GameObjectExtensions.Deactivate(this._skillIcon.gameObject);
             }
             else
             {
@@ -88,7 +88,7 @@ namespace Questland
                 if (iconBundleInfo == null)
                 {
                     GLog.Warning("Can't load skill icon graphic");
-                    GameObjectExtensions.Deactivate(this._skillIcon.gameObject);
+                    global::Tornelia.Stone.Extensions.GameObjectExtensions.Deactivate(this._skillIcon.gameObject);
                 }
                 else
                     ResourceLoader.LoadGameObjectOrTexture(iconBundleInfo, new System.Action<GameObject, Texture2D>(this.OnGraphicLoaded));
@@ -104,17 +104,17 @@ namespace Questland
             if ((Object)this == (Object)null || this.Destroyed())
             {
                 GLog.Info("Cancelling skill icon");
-                GameObjectExtensions.Deactivate(this._skillIcon.gameObject);
+                global::Tornelia.Stone.Extensions.GameObjectExtensions.Deactivate(this._skillIcon.gameObject);
             }
             else if ((Object)texture == (Object)null)
             {
                 GLog.Warning("Loaded skill icon is null");
-                GameObjectExtensions.Deactivate(this._skillIcon.gameObject);
+                global::Tornelia.Stone.Extensions.GameObjectExtensions.Deactivate(this._skillIcon.gameObject);
             }
             else
             {
                 this._skillIcon.texture = (Texture)texture;
-                GameObjectExtensions.Activate(this._skillIcon.gameObject);
+                global::Tornelia.Stone.Extensions.GameObjectExtensions.Activate(this._skillIcon.gameObject);
             }
         }
 

@@ -2,7 +2,6 @@ using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using System.Linq;
 using UnityEngine;
-using CommonTypes;
 using TMPro;
 
 namespace Questland {
@@ -318,7 +317,7 @@ namespace Questland {
 			}
 			// Switching also needs the stored server type to be Production and the current hero to
 			// be bound to Game Center; each failed check shows its own alert and stops.
-			if (GameplaySettings.StoredServerType.Get() != GameplaySettings.ServerType.Production) {
+			if (GameplaySettings.StoredServerType.Get() != ServerType.Production) {
 				AlertManager.Instance.ShowUntranslatedAlert("works only for prod servers");
 				return;
 			}

@@ -163,7 +163,7 @@ public class QLSingleItemCompareDetailsBehaviour : MonoBehaviour
         // +15.5" with the boost value rounded to one decimal.
         _labelPotential.text = $"{Lexicon.GetByTextTag("I_POTENTIAL")}: <color=#FFCE2F>{_item.Potential}</color>" 
                                + (_item.BoostLevel > 0 
-                                   ? $" <color=#BBFE58>+{_item.BoostPotential.Round(1)}</color>" 
+                                   ? $" <color=#BBFE58>+{System.Math.Round(_item.BoostPotential, 1)}</color>" 
                                    : string.Empty);
     }
 
@@ -322,7 +322,7 @@ public class QLSingleItemCompareDetailsBehaviour : MonoBehaviour
                 break;
         }
         
-        label.text = string.Format(FORMAT_ORB_STAT, orbStat.StatNumber(), stat.GetStatString(_normalStatColor));
+        label.text = string.Format(FORMAT_ORB_STAT, orbStat.StatNumber(), QLTextIconGetter.GetStatString(stat, _normalStatColor));
     }
 
     /// <summary>

@@ -288,7 +288,7 @@ namespace Questland
             {
                 id = -1;
                 // Dev servers log a warning; other servers log an error.
-                Log.Message(GameplaySettings.StoredServerType.Get() == GameplaySettings.ServerType.Dev ?
+                Log.Message(GameplaySettings.StoredServerType.Get() == ServerType.Dev ?
                     MessageType.Warning : MessageType.Error,
                     "missing passive effect icon, type: " + effect);
             }

@@ -174,7 +174,7 @@ namespace Questland
 		/// Puts the sprite of an item's graphic on the image (kept in the sprite cache); onLoaded runs
 		/// when there was one, onFinished after every attempt. The image keeps its sprite otherwise.
 		/// </summary>
-		public static void CreateItemSpriteIcon(int itemId, AssetBundleInfo info, GearItem.EquipSlot slot, GearItem.ItemQuality quality,
+		public static void CreateItemSpriteIcon(long itemId, AssetBundleInfo info, GearItem.EquipSlot slot, GearItem.ItemQuality quality,
 			Image target, IconType iconType, Action onLoaded = null, Action onFinished = null)
 		{
 			LoadCachedSprite(info, sprite =>

@@ -36,6 +36,12 @@ namespace Questland
 			}
 		}
 
+		/// <summary>Sets the value with the animate choice made before.</summary>
+		public void SetValue(bool value)
+		{
+			Value = value;
+		}
+
 		public void SetValue(bool value, bool animate)
 		{
 			// The animate choice persists and applies to every later Value set.
