@@ -99,6 +99,12 @@ namespace DataEntity
 			return new InterEntity(this, isObservable, pathElements).Value<T>();
 		}
 
+		/// <summary>The value at the path below this one, observed as this one is.</summary>
+		public T Value<T>(params object[] pathElements)
+		{
+			return new InterEntity(this, IsObservable, pathElements).Value<T>();
+		}
+
 		public static T Value<T>(InterEntity parent, bool isObservable, params object[] pathElements)
 		{
 			return new InterEntity(parent, isObservable, pathElements).Value<T>();

@@ -14,8 +14,8 @@ namespace Questland
 		public List<BodyPartGraphicInfoData> BodyPartGraphicInfoDatas = new List<BodyPartGraphicInfoData>();
 		public int GraphicsID;
 		public int ID;
-		public int IsStarting;
-		public int Name;
+		public bool IsStarting;
+		public string Name;
 		public int OrderBy;
 		public int PriceGold;
 		public int PricePremium;

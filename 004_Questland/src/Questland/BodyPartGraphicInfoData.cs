@@ -11,6 +11,6 @@ namespace Questland
 	public class BodyPartGraphicInfoData
 	{
 		public int Id;
-		public int Name;
+		public string Name;
 	}
 }

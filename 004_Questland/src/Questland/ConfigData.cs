@@ -13,7 +13,7 @@ namespace Questland
 		[Serializable]
 		public class Collection
 		{
-			public int CurrencyTemplateID;
+			public uint CurrencyTemplateID;
 			public int NextSlotUnlockLevelDiff;
 			public List<GearItem.StatType> SlotTypes = new List<GearItem.StatType>();
 			public int UnlockCost;

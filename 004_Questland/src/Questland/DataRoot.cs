@@ -28,6 +28,27 @@ namespace Questland
 		public Entity Instance { get; private set; }
 		public Policies Policies { get; private set; }
 
+		/// <summary>The key of the reply's data under the root.</summary>
+		public const string TagData = InterEntity.ROOT;
+
+		/// <summary>The key of the game's configuration under the data.</summary>
+		public const string TagConfig = "config";
+
+		/// <summary>The key of the guild settings under the configuration.</summary>
+		public const string TagGuilds = "guilds";
+
+		/// <summary>The path of the name under the data, or under the root when underData is false.</summary>
+		public static string CreatePolicyPath(string name, bool underData)
+		{
+			return underData ? CreatePolicyPath(name) : "/" + name;
+		}
+
+		/// <summary>The path of the names one below the other, under the data or under the root.</summary>
+		public static string CreatePolicyPath(string name1, string name2, string name3, bool underData)
+		{
+			return underData ? CreatePolicyPath(name1, name2, name3) : "/" + name1 + "/" + name2 + "/" + name3;
+		}
+
 		/// <summary>
 		/// E.g. ("a", "b") gives "/data/a/b"; null or no names gives "/data".
 		/// </summary>

@@ -11,8 +11,14 @@ namespace Questland
 	public class EventRankingData
 	{
 		[Serializable]
-		public class RankingPositionData : Questland.RankingPositionData
+		public class RankingPositionData
 		{
+			public string GuildShortcut;
+			public uint HeroId;
+			public int HeroLevel;
+			public string HeroName;
+			public int Score;
+			public SubeventType SubeventType;
 		}
 
 
