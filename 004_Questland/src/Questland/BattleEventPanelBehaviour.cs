@@ -149,7 +149,7 @@ namespace Questland
         void MarkAsSeen()
         {
             var eventID = GameMaster.World.EventNew.Id;
-            GameplaySettings.BattleEventsSeen.Modify(ints => ints.AddUnique(eventID));
+            GameplaySettings.BattleEventsSeen.ModifyInPlace(ints => ints.AddUnique(eventID));
             // Stores the current claimable milestone states as seen, then raises the refresh event
             // so badges recompute.
             GameplaySettings.MilestonesBadgeState.Set(GameMaster.World.BattleEvent.GetMilestonesClaimableState().ToList());
@@ -157,7 +157,7 @@ namespace Questland
         }
         void MarkMultiplierAsSeen()
         {
-            GameplaySettings.BattleEventMultiplierSeen.Modify(ints => ints.AddUnique(GameMaster.World.EventNew.Id));
+            GameplaySettings.BattleEventMultiplierSeen.ModifyInPlace(ints => ints.AddUnique(GameMaster.World.EventNew.Id));
         }
         
         void SetupTopBar()

@@ -220,7 +220,7 @@ namespace Questland
         if (passivesActivated != null)
         {
           int index2 = 0;
-          for (int count = passivesActivated.Count; index2 < count; ++index2)
+          for (int count2 = passivesActivated.Count; index2 < count2; ++index2)
             onEach(passivesActivated[index2], defenderInfo.ID);
         }
       }

@@ -13,7 +13,7 @@ namespace Questland
 		[Serializable]
 		public class CollectionData
 		{
-			public List<object> SlotsUpgrade = new List<object>();
+			public List<float> SlotsUpgrade = new List<float>();
 			public int UnlockedSlots;
 		}
 

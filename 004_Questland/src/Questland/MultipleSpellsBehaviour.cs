@@ -14,7 +14,7 @@ namespace Questland
     /// one per side. _isOppositeDirection swaps which one a side uses, and _isPassiveSpell decides
     /// whether this instance handles spells or passives.
     /// </summary>
-    public class MultipleSpellsBehaviour : MonoBehaviour, ISpellView, IPassivesNotificationView
+    public class MultipleSpellsBehaviour : MonoBehaviour, ISpellView, IPassivesNotificationView, IAttackView
     {
         [SerializeField] private SpellBehaviour _ourSpell;
         [SerializeField] private SpellBehaviour _enemySpell;

@@ -66,7 +66,7 @@ namespace Questland
                         _blockText.gameObject.Deactivate();
                         // A named defence shows its text; otherwise zero damage shows the block
                         // icon.
-                        if (defenderInfo.Defense != DefenceType.None)
+                        if (defenderInfo.Defense != DefenseType.Normal)
                         {
                             _blockText.gameObject.Activate();
                             _blockText.text = string.Format(DEFENCE_FORMAT, Lexicon.GetDefence(defenderInfo.Defense));

@@ -508,7 +508,7 @@ namespace Questland
             var location = _config.Stage.GetBattleLocation();
             if (location == null ||
                 !location.Unlocked ||
-                location.Type != Battle.BattleLocationType.Ruins)
+                location.Type != Tornelia.Questland.Battle.BattleLocationType.Ruins)
             {
                 return;
             }
