@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Battle.Attack;
+using static Tornelia.Questland.Battle.Attack;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Extensions;
 using UnityEngine;
@@ -220,7 +220,7 @@ namespace Questland
         if (passivesActivated != null)
         {
           int index2 = 0;
-          for (int count = passivesActivated.Count; index2 < count; ++index2)
+          for (int count2 = passivesActivated.Count; index2 < count2; ++index2)
             onEach(passivesActivated[index2], defenderInfo.ID);
         }
       }
