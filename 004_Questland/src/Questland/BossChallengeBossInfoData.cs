@@ -15,13 +15,13 @@ namespace Questland
 		public int BigGraphicScaleBattle;
 		public int BigGraphicScalePanel;
 		public int Id;
-		public int InflictedDamage;
-		public int InflictedDamageMax;
-		public List<object> LootRewards = new List<object>();
+		public long InflictedDamage;
+		public long InflictedDamageMax;
+		public List<ItemData> LootRewards = new List<ItemData>();
 		public int LootTurns;
 		public int MaintenanceEndIn;
 		public int MaintenanceStartIn;
-		public int Name;
+		public string Name;
 		public BossChallengeBossInfoData PrevBoss;
 		public int RankingPosition;
 		public double RewardsUpdateTimestamp;
