@@ -11,10 +11,10 @@ namespace Questland
 	public class BossChallengeBarData
 	{
 		public int BossLevel;
-		public int BossName;
-		public int HeroId;
+		public string BossName;
+		public uint HeroId;
 		public int HeroLevel;
-		public int HeroNick;
-		public int Timestamp;
+		public string HeroNick;
+		public double Timestamp;
 	}
 }

@@ -12,16 +12,16 @@ namespace Questland
 	{
 		public int AvatarGraphicId;
 		public int BigGraphicId;
-		public int BigGraphicScaleBattle;
-		public int BigGraphicScalePanel;
-		public int Id;
-		public int InflictedDamage;
-		public int InflictedDamageMax;
-		public List<object> LootRewards = new List<object>();
+		public float BigGraphicScaleBattle;
+		public float BigGraphicScalePanel;
+		public uint Id;
+		public long InflictedDamage;
+		public long InflictedDamageMax;
+		public List<ItemData> LootRewards = new List<ItemData>();
 		public int LootTurns;
 		public int MaintenanceEndIn;
 		public int MaintenanceStartIn;
-		public int Name;
+		public string Name;
 		public BossChallengeBossInfoData PrevBoss;
 		public int RankingPosition;
 		public double RewardsUpdateTimestamp;
