@@ -194,7 +194,7 @@ public class QLBattlePausePopup : GenericPopupBehaviour
 		if (battleInfo == null)
 		{
 			GameMaster.Events.Rise(GameEventType.BattleEnded);
-			GameMaster.Switcher.ExitBattle();
+			GameMaster.Switcher.ExitBattle(BattleModeType.None, BattleLocationType.Unknown);
 			return;
 		}
 

@@ -117,7 +117,7 @@ namespace Questland
             IsDownloadingFinished = false;
         }
 
-        public virtual void ShowDownloadStatus(Action onDowloadFinished)
+        public virtual void ShowDownloadStatus(Action onDowloadFinished = null)
         {
             // When nothing is queued the callback runs at once and no delegates are added;
             // otherwise it waits for DownloadItemsCountLeft to report zero.
@@ -220,7 +220,7 @@ namespace Questland
             _fadeOutHelper.gameObject.Activate();
             _fadeOutHelper.alpha = 1f;
 
-            new TweenCanvasGroupAlpha(_fadeOutHelper, from: 1f, to: 0f)
+            new TweenCanvasGroupAlpha(_fadeOutHelper, 1f, 0f)
             {
                 Time = 2f,
                 UnscaledTime = true,
@@ -245,7 +245,7 @@ namespace Questland
 
             _fadeOutHelper.gameObject.Activate();
             _fadeOutHelper.alpha = 0f;
-            new TweenCanvasGroupAlpha(_fadeOutHelper, from: 0f, to: 1f)
+            new TweenCanvasGroupAlpha(_fadeOutHelper, 0f, 1f)
             {
                 Time = 2f,
                 UnscaledTime = true,

@@ -1,3 +1,4 @@
+using Tornelia.Stone.Extensions;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -47,7 +47,7 @@ namespace Questland {
         /// Leaves the dot colours unchanged when the stats carry no dot grid.
         /// </summary>
         private void UpdateDots(Stats stats) {
-            GearItem.EquipSlot[, ] array = stats.BattleDots?.Types;
+            GearItem.EquipSlot[, ] array = stats.BattleDots;
             if (array == null) return;
             // Row 0 fills dots 0–6. The grid needs at least 2 rows of 7 columns, and _dots needs
             // at least 14 images.

@@ -58,7 +58,7 @@ namespace Questland
                     return;
 
                 _cachedSecondsLeft = value;
-                _timer.text = value.TimeWithSymbols();
+                _timer.text = StringFormatter.TimeWithSymbols(value);
             }
         }
 

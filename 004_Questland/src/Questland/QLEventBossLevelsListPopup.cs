@@ -349,7 +349,7 @@ namespace Questland
             var isWarrior = kind == "warrior";
             var currencyId = isWarrior ? _warriorCurrencyItemTemplateID : _mageCurrencyItemTemplateID;
             var currencySlot = isWarrior ? _warriorCurrency : _mageCurrency;
-            currencySlot.SetTemplateId(currencyId);
+            currencySlot.SetTemplateId(currencyId, null);
             _warriorCurrency.gameObject.ChangeActive(isWarrior);
             _mageCurrency.gameObject.ChangeActive(!isWarrior);
         }
@@ -538,7 +538,7 @@ namespace Questland
                             // tried again on the next refresh.
                             _loadedBossId = bossId;
                             var renderers = monsterTransform.GetComponentsInChildren<Renderer>();
-                            renderers.ForEach(x =>
+                            Array.ForEach(renderers, x =>
                             {
                                 // Sorting order is the popup depth plus 8, so the 3D model draws
                                 // above the popup's own UI.

@@ -444,7 +444,7 @@ namespace Questland
                 {
                     _stageIconAnim.Play();
                 }
-            }, bigSlot);
+            });
         }
         
         public void ShowStageInfo()

@@ -494,7 +494,7 @@ namespace Questland
             else
             {
                 _txtCoolDown.gameObject.ChangeActive(true);
-                var time = StringFormatter.TimeWithSymbols(Timer.GetSecondsLeft(TimerType.AutoBattle), completeWords: false, minuteAsWord: false);
+                var time = StringFormatter.TimeWithSymbols(Timer.GetSecondsLeft(TimerType.AutoBattle));
                 _txtCoolDown.text = Lexicon.GetByTextTag("I_COOLDOWN") + "<sprite=\"text_icons\" name=\"text_icons_8\" color=#000000>" + time;
             }
         }
@@ -611,7 +611,7 @@ namespace Questland
                 {
                     _bossIconAnim.Play();
                 }
-            }, _bossIcon);
+            });
 
             // This runs right after the load request, so the icon shows only if a sprite is
             // already assigned. For an async load, the callback sets visibility again once the
@@ -881,7 +881,7 @@ namespace Questland
 
                     if (_txtCoolDown.gameObject.activeSelf)
                     {
-                        _txtCoolDown.text = Lexicon.Get(LexiconTags.I_COOLDOWN) + "<sprite=\"text_icons\" name=\"text_icons_8\" color=#000000>" + StringFormatter.TimeWithSymbols(seconds, completeWords: false, minuteAsWord: false);
+                        _txtCoolDown.text = Lexicon.Get(LexiconTags.I_COOLDOWN) + "<sprite=\"text_icons\" name=\"text_icons_8\" color=#000000>" + StringFormatter.TimeWithSymbols(seconds);
                     }
                 }
             }
@@ -982,7 +982,7 @@ namespace Questland
             // refuses. A later SetSlot refresh turns them back on.
             _buttonBattle.IsEnabled = false;
             _buttonAutoBattle.IsEnabled = false;
-            var canStart = HeroActivity.CheckBeforeBattle(_config.LocationID, _config.Stage.StageNumber, _config.Difficulty);
+            var canStart = HeroActivity.CheckBeforeBattle(_config.LocationID, _config.Stage.StageNumber, _config.Difficulty, false, null);
             if (canStart)
             {
                 PopupManager.Instance.HidePopup(PopupType.BattleStageInfo);
