@@ -300,7 +300,7 @@ namespace Questland
 
 			if (!IsAutoAttackAvailableForThisBattle()) return false;
 
-			if (QLTutorialManager.IsAnyTutorialActive())
+			if (QLTutorialManager.Instance != null && QLTutorialManager.Instance.IsAnyTutorialActive())
 			{
 				// During any tutorial, auto is allowed unless the flag forces it off. The later
 				// skip and level checks are not reached.

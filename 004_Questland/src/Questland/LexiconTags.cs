@@ -1148,6 +1148,8 @@ namespace Questland
         /// Last member, value 1043. New keys go after this line, where each one takes the next
         /// number (1044 and onward) without changing any existing value.
         /// </summary>
-        TUTORIAL_CRAFT_CHALLENGE_DIALOG_BLACKSMITH_02
+        TUTORIAL_CRAFT_CHALLENGE_DIALOG_BLACKSMITH_02,
+        /// <summary>The activity label while assets are downloading (1044).</summary>
+        I_MENU_DOWNLOAD
     }
 }
