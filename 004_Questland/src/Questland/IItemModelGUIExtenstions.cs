@@ -5,6 +5,12 @@ namespace Questland
 {
     public static class IItemModelGUIExtenstions
     {
+        /// <summary>Shows the popup of a reward item as the given amount (see GearItem.OnRewardTap).</summary>
+        public static void OnRewardTap(this GearItem item, int amount)
+        {
+            GearItem.OnRewardTap(item, amount);
+        }
+
         /// <summary>
         /// Checks run in order, and the first match wins, so a pet is never handled as a usable
         /// item or giftbox.

@@ -344,7 +344,7 @@ namespace Questland
             }
             else
             {
-                GameplaySettings.InfoNewsSeen.Modify(seen => seen.AddUnique(_currentInfo.ID));
+                GameplaySettings.InfoNewsSeen.Modify(seen => { seen.AddUnique(_currentInfo.ID); return seen; });
             }
 
             // Removed from the world list, so it is not offered again.

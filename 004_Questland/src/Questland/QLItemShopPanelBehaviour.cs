@@ -320,7 +320,7 @@ public class QLItemShopPanelBehaviour : GenericPanel {
         GameMaster.Hero.Data.ItemShopReloadsDone++;
         SetupReloadButton();
         
-        GameMaster.Network.SendRequest(new ShopReloadRequest(ShopType.Item), delegate(ShopReloadRequest request) {
+        GameMaster.Network.SendRequest(new ShopReloadRequest(ShopType.Item, false), delegate(ShopReloadRequest request) {
             InputBlocker.EndBlocking(BlockGroup.Loading);
             return;
         }, false, true);
@@ -349,7 +349,7 @@ public class QLItemShopPanelBehaviour : GenericPanel {
                 if (index == AlertButtonType.Button1) {
                     // The slots are read again after BuyAllItems succeeds, so OnItemsBought
                     // receives whatever GetItemsFromSlots returns at that moment.
-                    if (GameMaster.World.ItemsShop.BuyAllItems()) {
+                    if (GameMaster.World.ItemsShop.BuyAllItems(null)) {
                         OnItemsBought(GetItemsFromSlots());
                     }
                 }

@@ -194,7 +194,7 @@ namespace Questland
             go.transform.localPosition = Vector3.zero;
             // The zero-padded name, e.g. index 7 as "0007", gives the grid's sorted reposition a
             // stable order by name.
-            go.name = i.AddLeadingZeros(4);
+            go.name = StringFormatter.AddLeadingZeros(i, 4);
 
             var behaviour = go.GetComponent<QLLeagueRankingRewardSlot>();
             if (behaviour == null)

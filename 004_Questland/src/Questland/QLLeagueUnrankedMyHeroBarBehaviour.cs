@@ -116,7 +116,7 @@ namespace Questland
         /// </summary>
         private void SetupHeroPower()
         {
-            _heroPower.text = Lexicon.GetByTextTag(LexiconTags.T_LEADERBOARD_PANEL_POWER,
+            _heroPower.text = Lexicon.Get(LexiconTags.T_LEADERBOARD_PANEL_POWER,
                 StringFormatter.StatNumber(GameMaster.Hero.Stats.HeroPower));
         }
 
@@ -165,7 +165,7 @@ namespace Questland
         /// </summary>
         private void SetupLevel()
         {
-            _heroLevel.text = $"{Lexicon.GetByTextTag(LexiconTags.B_LEVEL).ToUpper()} {GameMaster.Hero.Stats.Level}";
+            _heroLevel.text = $"{Lexicon.Get(LexiconTags.B_LEVEL).ToUpper()} {GameMaster.Hero.Stats.Level}";
         }
         
         /// <summary>

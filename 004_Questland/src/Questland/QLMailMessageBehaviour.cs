@@ -128,7 +128,7 @@ namespace Questland
             {
                 return;
             }
-            _dateLabel.text = StringFormatter.TimeTillNow(_message.SentDate).ToUpper();
+            _dateLabel.text = StringFormatter.TimeTillNow((_message.SentDate.ToUniversalTime() - System.DateTime.UnixEpoch).TotalSeconds).ToUpper();
         }
 
         protected virtual void SetupIcons()

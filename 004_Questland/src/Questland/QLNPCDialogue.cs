@@ -156,7 +156,7 @@ namespace Questland
 
 				if (currentNPC.GetyNpcType() != nextNPC.GetyNpcType())
 				{
-					currentNPC.FadeOutTextCloud();
+					currentNPC.FadeOutTextCloud(null);
 					currentNPC.RemoveCloudAnimation();
 
 					foreach (var npc in _npcs.Each())

@@ -112,7 +112,7 @@ namespace Questland
         public void OnClickGoToTopUpButton()
         {
             PopupManager.Instance.CloseAllPopups();
-            GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.Gems);
+            GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.Gems, true);
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace Questland
             
             // Zero-padded index as the name, e.g. 3 becomes "0003", so the grid orders slots by
             // milestone.
-            go.name = index.AddLeadingZeros(4);
+            go.name = StringFormatter.AddLeadingZeros(index, 4);
             _slotGrid.AddChild(go.transform);
             _slotGrid.Reposition();
             var behaviour = go.GetComponent<QLNotEnoughTopupRewardBehaviour>();

@@ -275,7 +275,7 @@ namespace Questland
                 IconSize = (int)parent.sizeDelta.x,
                 ColliderEnabled = false,
                 ShowLevel = false,
-                IconType = small ? IconType.Inactive : IconType.Default,
+                IconType = small ? IconType.IconMini : IconType.Icon,
                 OnItemSelected = l => { item.ShowPopup(); },
                 ElementsToRemove = QLItemIcon.RemovableElement.Price | QLItemIcon.RemovableElement.Selected |
                                    QLItemIcon.RemovableElement.Amount | QLItemIcon.RemovableElement.Level

@@ -376,7 +376,7 @@ namespace Questland
 
 			_buttonSendGift.enabled = true;
 			_buttonSendGift.gameObject.Activate();
-			_buttonSendGift.UpdateCustomSpriteIconSize(22, 22);
+			_buttonSendGift.UpdateCustomSpriteIconSize(22, 22, true);
 		}
 
 		public void OnClickSendGiftButton()

@@ -220,7 +220,7 @@ namespace Questland
                         Item = item,
                         IconSize = (int) _extraItems[i].Parent.sizeDelta.x,
                         ElementsToRemove = QLItemIcon.RemovableElement.Selected | QLItemIcon.RemovableElement.Level,
-                        IconType = _extraItems[i].IsIcon ? IconType.Icon : IconType.Texture,
+                        IconType = _extraItems[i].IsIcon ? IconType.Icon : IconType.Preview,
                         OnItemSelected = itemId =>
                         {
                             if (item != null) item.ShowPopup();

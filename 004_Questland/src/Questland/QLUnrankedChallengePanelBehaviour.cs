@@ -141,8 +141,8 @@ namespace Questland
             }
             else
             {
-                _leagueTitleName.text = Lexicon.GetByTextTag(LexiconTags.T_LEADERBOARD_TITLE_LEAGUE, _league.Name);
-                _subTitleLabel.text = Lexicon.GetByTextTag(LexiconTags.I_LEAGUE_UNRANKED_SELECTION);
+                _leagueTitleName.text = Lexicon.Get(LexiconTags.T_LEADERBOARD_TITLE_LEAGUE, _league.Name);
+                _subTitleLabel.text = Lexicon.GetByTextTag("I_LEAGUE_UNRANKED_SELECTION");
             }
         }
 

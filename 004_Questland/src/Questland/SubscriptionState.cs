@@ -16,7 +16,7 @@ namespace Questland
             get
             {
                 int id = _entity.Value<int>(false, "id");
-                if (id < (int) SubscriptionType.SubscriptionMonthly || id >= (int) SubscriptionType.Max)
+                if (id < (int) SubscriptionType.Basic || id >= (int) SubscriptionType.Count)
                 {
                     return SubscriptionType.Unknown;
                 }

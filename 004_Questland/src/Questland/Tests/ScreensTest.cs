@@ -116,7 +116,7 @@ namespace Questland.Tests
 
             new ScreenMetadata
             {
-                ShowAction = () => GameMaster.Switcher.ShowEventPanel(null),
+                ShowAction = () => GameMaster.Switcher.ShowEventPanel(),
                 Name = "Event"
             },
 
@@ -194,7 +194,7 @@ namespace Questland.Tests
 
             new ScreenMetadata
             {
-                ShowAction = () => GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.SpecialOffers),
+                ShowAction = () => GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.SpecialOffers, true),
                 Name = "PremiumShop"
             },
 
