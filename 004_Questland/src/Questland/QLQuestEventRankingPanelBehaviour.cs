@@ -118,7 +118,7 @@ namespace Questland
 			// Stays true until COR_ContinueLoading finishes, so refresh requests that come in
 			// during the first load are only marked as handled.
 			_isLoading = true;
-			_isRefreshing.SetValue(true, instant: false);
+			_isRefreshing.SetValue(true, animate: true);
 			base.Awake();
 		}
 
@@ -163,7 +163,7 @@ namespace Questland
 		{
 			_isLoading = true;
 			SelectedTab = Tab.Tiers;
-			_tabsSnap.Snap(0, tween: true);
+			_tabsSnap.Snap(0, instant: false);
 			// Plain assignment rather than +=, so only this panel is notified; OnDisable clears it
 			// again.
 			_miniEventRankings.OnRankingRefreshed = OnRankingRefreshed;
@@ -174,7 +174,7 @@ namespace Questland
 		private void SetupOnEnable()
 		{
 			_miniEvent = QLQuestEventSlot.CurrentMiniEvent;
-			_isRefreshing.SetValue(true, instant: false);
+			_isRefreshing.SetValue(true, animate: true);
 			HeroMiniEvent heroMiniEvent = _miniEvent.GetHeroMiniEvent();
 			if (heroMiniEvent == null)
 			{
@@ -390,7 +390,7 @@ namespace Questland
 
 		private void OnClickTabButton(int tmpIndex, Tab tab)
 		{
-			_tabsSnap.Snap(tmpIndex, tween: false);
+			_tabsSnap.Snap(tmpIndex, instant: true);
 			SelectedTab = tab;
 			UpdateTabs();
 		}
@@ -483,7 +483,7 @@ namespace Questland
 						_rankingScroll.verticalNormalizedPosition = 1f - rankingProgress;
 					}, this));
 				}
-				_grid.RefreshCurrent(forceRefresh: false);
+				_grid.RefreshCurrent();
 			}
 			else
 			{
@@ -524,7 +524,7 @@ namespace Questland
 			if (num != _lastSeconds)
 			{
 				_lastSeconds = num;
-				_timerLabel.text = Lexicon.GetByTextTag("I_TIER_RANKINGS_RELOAD", QLTextIconGetter.GetIconString(QLTextIconType.Timer) + StringFormatter.TimeWithSymbols(_lastSeconds, removingDays: false, showMs: false, useCommaSeparator: false, removingSeconds: false));
+				_timerLabel.text = Lexicon.GetByTextTag("I_TIER_RANKINGS_RELOAD", QLTextIconGetter.GetIconString(QLTextIconType.Timer) + StringFormatter.TimeWithSymbols(_lastSeconds));
 			}
 		}
 
