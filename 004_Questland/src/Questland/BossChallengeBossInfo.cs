@@ -1,125 +1,84 @@
+using System;
 using System.Collections.Generic;
 using Tornelia.Stone.Network;
 
 namespace Questland
 {
-    /// <summary>
-    /// The boss of the boss challenge: its graphics, the hero's damage and place, the loot preview
-    /// and the maintenance countdowns. The challenge runs until maintenance starts and the next
-    /// boss comes when maintenance ends; both countdowns start when the data arrives.
-    /// </summary>
-    public class BossChallengeBossInfo : DataObject<BossChallengeBossInfoData>
-    {
-        public int Id
-        {
-            get { return Data.Id; }
-        }
+	/// <summary>
+	/// The boss of the boss challenge: its looks, the hero's damage and rank against it, the loot
+	/// it may drop and when the challenge pauses for maintenance. The maintenance times arrive as
+	/// seconds from the moment the data was parsed.
+	/// </summary>
+	public class BossChallengeBossInfo : DataObject<BossChallengeBossInfoData>
+	{
+		public uint Id => Data.Id;
 
-        public string Name
-        {
-            get { return Data.Name; }
-        }
+		public string Name => Data.Name;
 
-        public int SmallGraphicId
-        {
-            get { return Data.SmallGraphicId; }
-        }
+		public int SmallGraphicId => Data.SmallGraphicId;
 
-        public int BigGraphicId
-        {
-            get { return Data.BigGraphicId; }
-        }
+		public int BigGraphicId => Data.BigGraphicId;
 
-        public int AvatarGraphicId
-        {
-            get { return Data.AvatarGraphicId; }
-        }
+		public int AvatarGraphicId => Data.AvatarGraphicId;
 
-        public int BigGraphicScaleBattle
-        {
-            get { return Data.BigGraphicScaleBattle; }
-        }
+		public float BigGraphicScaleBattle => Data.BigGraphicScaleBattle;
 
-        public int BigGraphicScalePanel
-        {
-            get { return Data.BigGraphicScalePanel; }
-        }
+		public float BigGraphicScalePanel => Data.BigGraphicScalePanel;
 
-        public long InflictedDamage
-        {
-            get { return Data.InflictedDamage; }
-        }
+		public long InflictedDamage => Data.InflictedDamage;
 
-        public long InflictedDamageMax
-        {
-            get { return Data.InflictedDamageMax; }
-        }
+		public long InflictedDamageMax => Data.InflictedDamageMax;
 
-        /// <summary>
-        /// Zero-based place in the damage ranking.
-        /// </summary>
-        public int RankPosition
-        {
-            get { return Data.RankingPosition; }
-        }
+		public int RankPosition => Data.RankingPosition;
 
-        public int LootTurns
-        {
-            get { return Data.LootTurns; }
-        }
+		public int LootTurns => Data.LootTurns;
 
-        /// <summary>
-        /// The boss of the previous challenge; null when the reply had none.
-        /// </summary>
-        public BossChallengeBossInfo PrevBoss
-        {
-            get { return Create<BossChallengeBossInfo>(Data.PrevBoss); }
-        }
+		/// <summary>The boss of the previous round, or null when the reply had none.</summary>
+		public BossChallengeBossInfo PrevBoss => Data.PrevBoss != null ? Create<BossChallengeBossInfo>(Data.PrevBoss) : null;
 
-        public List<GearItem> GetLootRewards()
-        {
-            var items = new List<GearItem>();
-            if (Data.LootRewards == null)
-            {
-                return items;
-            }
-            for (int i = 0; i < Data.LootRewards.Count; i++)
-            {
-                items.Add(DataObject<ItemData>.Create<GearItem>(Data.LootRewards[i]));
-            }
-            return items;
-        }
+		public List<GearItem> GetLootRewards()
+		{
+			var items = new List<GearItem>();
+			for (int i = 0; i < Data.LootRewards.Count; i++)
+			{
+				items.Add(DataObject<ItemData>.Create<GearItem>(Data.LootRewards[i]));
+			}
+			return items;
+		}
 
-        public static List<RankingPosition> GetRankingPositions()
-        {
-            return GameMaster.World.Rankings.GetRankingPositions(RankingType.BossChallengeDamageRanking);
-        }
+		/// <summary>The damage ladder of the boss challenge.</summary>
+		public static List<RankingPosition> GetRankingPositions()
+		{
+			return GameMaster.World.Rankings.GetRankingPositions(RankingType.BossChallengeDamageRanking);
+		}
 
-        /// <summary>
-        /// Starts both countdowns again from the seconds the server sent.
-        /// </summary>
-        public void ResetTimer()
-        {
-            Timer.ResetTimer(TimerType.BossChallengeChallenge, Data.MaintenanceStartIn);
-            Timer.ResetTimer(TimerType.BossChallengeRespawn, Data.MaintenanceEndIn);
-        }
+		/// <summary>Seconds until the challenge pauses; zero or less once it has.</summary>
+		public int GetSecondsToMaintenanceStart()
+		{
+			return SecondsFromUpdate(Data.MaintenanceStartIn);
+		}
 
-        public int GetSecondsToMaintenanceStart()
-        {
-            return Timer.GetSecondsLeft(TimerType.BossChallengeChallenge);
-        }
+		/// <summary>Seconds until the maintenance ends and a new boss comes.</summary>
+		public int GetSecondsToMaintenanceEnd()
+		{
+			return SecondsFromUpdate(Data.MaintenanceEndIn);
+		}
 
-        public int GetSecondsToMaintenanceEnd()
-        {
-            return Timer.GetSecondsLeft(TimerType.BossChallengeRespawn);
-        }
+		public bool IsMaintenance()
+		{
+			return GetSecondsToMaintenanceStart() <= 0 && GetSecondsToMaintenanceEnd() > 0;
+		}
 
-        /// <summary>
-        /// Maintenance has started and not yet ended.
-        /// </summary>
-        public bool IsMaintenance()
-        {
-            return GetSecondsToMaintenanceStart() <= 0 && GetSecondsToMaintenanceEnd() > 0;
-        }
-    }
+		/// <summary>Sets the challenge and respawn timers to the times of the newest data.</summary>
+		public void ResetTimer()
+		{
+			Timer.ResetTimer(TimerType.BossChallengeChallenge, Math.Max(0, GetSecondsToMaintenanceStart()));
+			Timer.ResetTimer(TimerType.BossChallengeRespawn, Math.Max(0, GetSecondsToMaintenanceEnd()));
+		}
+
+		private int SecondsFromUpdate(int secondsAfterUpdate)
+		{
+			return (int)Math.Ceiling(Data.UpdateTimestamp + secondsAfterUpdate - Timer.Timestamp());
+		}
+	}
 }

@@ -12,9 +12,9 @@ namespace Questland
 	{
 		public int AvatarGraphicId;
 		public int BigGraphicId;
-		public int BigGraphicScaleBattle;
-		public int BigGraphicScalePanel;
-		public int Id;
+		public float BigGraphicScaleBattle;
+		public float BigGraphicScalePanel;
+		public uint Id;
 		public long InflictedDamage;
 		public long InflictedDamageMax;
 		public List<ItemData> LootRewards = new List<ItemData>();
