@@ -25,8 +25,20 @@ namespace UnityEngine
         }
     }
 
+    // No controller runs, so nothing calls these.
     public abstract class StateMachineBehaviour : ScriptableObject
     {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+
+        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash)
+        {
+        }
     }
 
     // Holds the parameters and the state set on it; no controller runs, so the state only changes

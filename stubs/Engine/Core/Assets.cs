@@ -265,6 +265,11 @@ namespace UnityEngine
         {
         }
 
+        public static RenderTexture GetTemporary(int width, int height)
+        {
+            return GetTemporary(width, height, 0, RenderTextureFormat.Default);
+        }
+
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
         {
             RenderTexture t = pool.FirstOrDefault(r => r.width == width && r.height == height && r.depth == depthBuffer && r.format == format);
@@ -293,6 +298,12 @@ namespace UnityEngine
 
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
+
+        /// <summary>A sprite of the texture's rect; the pivot only matters to drawing.</summary>
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return new Sprite(texture, rect);
+        }
 
         public Bounds bounds
         {

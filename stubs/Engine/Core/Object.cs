@@ -108,6 +108,11 @@ namespace UnityEngine
             return (T)ObjectCloner.Clone(original, parent, worldPositionStays, null, null);
         }
 
+        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
+        {
+            return ObjectCloner.Clone(original, parent, instantiateInWorldSpace, null, null);
+        }
+
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)ObjectCloner.Clone(original, null, false, position, rotation);
