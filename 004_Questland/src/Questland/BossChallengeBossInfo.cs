@@ -21,9 +21,9 @@ namespace Questland
 
 		public int AvatarGraphicId => Data.AvatarGraphicId;
 
-		public float BigGraphicScaleBattle => Data.BigGraphicScaleBattle;
+		public int BigGraphicScaleBattle => Data.BigGraphicScaleBattle;
 
-		public float BigGraphicScalePanel => Data.BigGraphicScalePanel;
+		public int BigGraphicScalePanel => Data.BigGraphicScalePanel;
 
 		public long InflictedDamage => Data.InflictedDamage;
 

@@ -12,8 +12,8 @@ namespace Questland
 	{
 		public int AvatarGraphicId;
 		public int BigGraphicId;
-		public float BigGraphicScaleBattle;
-		public float BigGraphicScalePanel;
+		public int BigGraphicScaleBattle;
+		public int BigGraphicScalePanel;
 		public uint Id;
 		public long InflictedDamage;
 		public long InflictedDamageMax;
