@@ -557,6 +557,15 @@ namespace Questland
             return eventLocation != null ? eventLocation.GetEventLocation() : null;
         }
 
+        /// <summary>
+        /// The bosses of the event's Bosses mode; null while that mode is not active.
+        /// </summary>
+        public Bosses GetBosses()
+        {
+            SingleEventMode bossesMode = GetModeByType(EventMode.Bosses);
+            return bossesMode != null ? bossesMode.GetBosses() : null;
+        }
+
         public SingleEventMode GetModeByType(EventMode mode, bool includeNotActive = false)
         {
             // Reading AvailableModes here only fills _cachedModes as a side effect.

@@ -1,5 +1,6 @@
 using Tornelia.Questland.Battle;
 using System.Collections.Generic;
+using System.Linq;
 using Tornelia.Stone.Utils;
 using Zenject;
 using Tornelia.Stone;
@@ -83,6 +84,36 @@ namespace Questland
 
 			return updatedbosses;
 		}
+		/// <summary>
+		/// The bosses of that kind that can still be fought: living, and not run away.
+		/// </summary>
+		public List<Boss> GetAvailableToFightBosses(string kind)
+		{
+			return GetAll().Where(x => IsAvailableToFight(x) && x.Kind == kind).ToList();
+		}
+
+		/// <summary>
+		/// For each kind, the highest-level boss that can still be fought.
+		/// </summary>
+		public List<Boss> GetHighestAvailableToFightBosses()
+		{
+			return GetAll().Where(IsAvailableToFight).GroupBy(x => x.Kind)
+				.Select(group => group.OrderByDescending(x => x.Level).First()).ToList();
+		}
+
+		/// <summary>
+		/// The boss of that kind and level, or null when the hero has none.
+		/// </summary>
+		public Boss GetBossByLevelOrDefault(string kind, int level)
+		{
+			return GetAll().FirstOrDefault(x => x != null && x.Kind == kind && x.Level == level);
+		}
+
+		private static bool IsAvailableToFight(Boss boss)
+		{
+			return boss != null && boss.BossStatus == BossStatus.Living && !boss.HasRunAway();
+		}
+
 		public void ModifyReturnedBossesList(List<Boss> bosses)
 		{
 		    bosses.Sort();

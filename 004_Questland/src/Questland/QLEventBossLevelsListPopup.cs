@@ -133,7 +133,7 @@ namespace Questland
             }
 
             var heroBoss = currentMode.GetAll()
-                .FirstOrDefault(x => x.Value.Kind == _kind && x.Value.Level == _selectedBossLevel).Value;
+                .FirstOrDefault(x => x.Kind == _kind && x.Level == _selectedBossLevel);
             if (heroBoss == null)
             {
                 _bossLoadingSwitch.Value = true;
@@ -203,8 +203,8 @@ namespace Questland
                 return;
             }
 
-            var staticBoss = bosses.GetAll().Where(x => x.Value.Kind == kind).OrderByDescending(x => x.Value.Level)
-                .FirstOrDefault().Value;
+            var staticBoss = bosses.GetAll().Where(x => x.Kind == kind).OrderByDescending(x => x.Level)
+                .FirstOrDefault();
             if (staticBoss == null)
             {
                 GLog.Error("Cannot find last boss");
