@@ -111,7 +111,7 @@ namespace Questland
 			base.OnGameEvent(gameEvent);
 		}
 
-		private void CheckVisibility()
+		protected void CheckVisibility()
 		{
 			// Shown only on listed screens, and hidden if any listed popup is visible. Names that
 			// do not parse to a popup type are skipped.
@@ -140,7 +140,7 @@ namespace Questland
 			}
 		}
 
-		private void Setup(bool startup)
+		protected void Setup(bool startup)
 		{
 			Chat chat = Di.Resolve<Chat>();
 			List<ChatMessage> messages = chat.GetMessages("global", true);

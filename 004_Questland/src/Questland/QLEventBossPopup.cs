@@ -190,6 +190,15 @@ namespace Questland
 			_loopGridForRanking.Reposition( false );
 		}
 
+		/// <summary>
+		/// A guild boss popup is the tall one (attack log and member ranking), so the event chat
+		/// beside it takes its smallest size.
+		/// </summary>
+		public bool CanBattleEventChatBeDownsized()
+		{
+			return _activeBoss != null && _activeBoss.IsGuildBoss;
+		}
+
 		private void SetupBossPopupSize()
 		{
 			// Only the height and the Y offset change. Width and X are kept.
