@@ -13,6 +13,14 @@ namespace Questland
     }
 
     /// <summary>
+    /// The kind of an alert; Info is a plain message with its buttons.
+    /// </summary>
+    public enum AlertType
+    {
+        Info
+    }
+
+    /// <summary>
     /// Called once with the button that closed the alert.
     /// </summary>
     public delegate void AlertDelegate(AlertButtonType button);
@@ -25,6 +33,7 @@ namespace Questland
     {
         public string Title;
         public string Message;
+        public AlertType Type;
 
         /// <summary>
         /// Button labels in order; null hides every button.

@@ -29,7 +29,7 @@ namespace Questland
 
         static QLItemIconOptimized()
         {
-            using (FlowProfiler.Flows.GetInitProfiler().Region("static QLItemIconOptimized ctor"))
+            using (Tornelia.Stone.FlowProfiler.Flows.GetInitProfiler().Region("static QLItemIconOptimized ctor"))
             {
                 // Zero is dropped because a zero flag would match no mask. Each remaining value is
                 // tested on its own as a single bit.

@@ -230,7 +230,7 @@ public class QLLoopGrid : QLGrid {
             return;
         }
 
-        var x = _align != NGUIText.Alignment.Automatic ? 0f : _content.rect.xMin + _marginX;
+        var x = _align != ChildAlign.Left ? 0f : _content.rect.xMin + _marginX;
         var y = _content.rect.yMax - _marginY;
 
         var position = new Vector3();
@@ -344,7 +344,7 @@ public class QLLoopGrid : QLGrid {
         // Turns _maxX into the span between the first and rightmost slot centres, used to centre
         // the grid.
         _maxX = _maxX - _targets[ 0 ].x;
-        if ( _align == NGUIText.Alignment.Automatic ) {
+        if ( _align == ChildAlign.Left ) {
             return;
         }
 
