@@ -2,13 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Core;
-using Core.Resource;
 using DataEntity;
 using Tornelia.Stone.Utils;
-using QuestbattleContext;
 using UnityEngine;
-using UsefulScripts;
 
 namespace Questland
 {
