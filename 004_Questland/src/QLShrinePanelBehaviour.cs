@@ -361,6 +361,6 @@ public class QLShrinePanelBehaviour : GenericPanel
     
     public void Close()
     {
-        GameMaster.Switcher.SwitchToPreviousScreen();
+        GameMaster.Switcher.SwitchToPreviousScreen(null);
     }
 }

@@ -98,7 +98,7 @@ namespace Questland
 
 		public void Close()
 		{
-			GameMaster.Switcher.SwitchToPreviousScreen();
+			GameMaster.Switcher.SwitchToPreviousScreen(null);
 		}
 
 		void SetCurrency()

@@ -1,6 +1,5 @@
 using System;
 using Facebook.Unity;
-using Questland.NodeUtils;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using UnityEngine.SocialPlatforms;

@@ -265,7 +265,7 @@ namespace Questland
             _animation.state.End += OnAnimationComplete;
         }
 
-        private void OnAnimationEvent(Spine.AnimationState state, int trackindex, Event e)
+        private void OnAnimationEvent(Spine.AnimationState state, int trackindex, Spine.Event e)
         {
             // Spine event strings are trimmed so that stray whitespace in the skeleton data still
             // matches "attack" or "next_attack".
