@@ -11,10 +11,28 @@ namespace Questland
 		public bool FollowZ;
 		public Vector3 Offset;
 		public Vector3 LocalOffset;
+		// When to follow: every Update, every LateUpdate, and whether only the first placement counts.
+		public bool UseUpdate = true;
+		public bool UseLateUpdate;
+		public bool SetPositionOnlyOnce;
+
+		private bool _positionSet;
 
 		private void Update()
 		{
-			if (Target == null)
+			if (UseUpdate)
+				Follow();
+		}
+
+		private void LateUpdate()
+		{
+			if (UseLateUpdate)
+				Follow();
+		}
+
+		private void Follow()
+		{
+			if (Target == null || (SetPositionOnlyOnce && _positionSet))
 				return;
 
 			if (!FollowX && !FollowY && !FollowZ)
@@ -29,6 +47,7 @@ namespace Questland
 			transform.localPosition += new Vector3(FollowX ? LocalOffset.x : 0, 
 				FollowY ? LocalOffset.y : 0,
 				FollowZ ? LocalOffset.z : 0);
+			_positionSet = true;
 		}
 	}
 }
