@@ -8,175 +8,42 @@ using Object = UnityEngine.Object;
 namespace Questland
 {
 	/// <summary>
-	/// The loader's pieces for screens and popups: graphics named by a bundle (they live under
-	/// Graphics/&lt;id&gt; like the other graphics of an ID), monster avatars and previews, chest and
-	/// boost art, reward icons, and the clean-up of unused assets, which a running draw may hold off.
+	/// The loader's pieces for screens, popups and slots: screen panels and game views, prefabs and
+	/// pictures named by a graphics id, item, spin and chest sprites, monster and pet art, hero
+	/// avatars, and the sprite cache.
+	/// A prefab of a graphics id is looked for under the resources (Graphics/&lt;id&gt;); a picture of
+	/// a graphics id comes from the resources or, failing that, from the game's asset bundle
+	/// manager. Every load answers through its callback, with null where nothing is found.
 	/// </summary>
 	public static partial class ResourceLoader
 	{
-		private static bool _cleaningSuppressed;
+		/// <summary>The icon sprites kept between screens.</summary>
+		public static readonly SpriteCache SpriteCache = new SpriteCache();
 
-		/// <summary>The prefab of a bundle; the callback gets null when there is none.</summary>
-		public static void LoadGameObjectFromBundle(AssetBundleInfo bundle, Action<GameObject> onLoaded)
-		{
-			if (onLoaded != null)
-				onLoaded(bundle == null ? null : Load<GameObject>(GraphicsFolder + bundle.GraphicsId));
-		}
+		/// <summary>The loads and saves of cached PNG pictures.</summary>
+		public static readonly PngHelper PngHelper = new PngHelper();
 
-		/// <summary>
-		/// A bundle that holds either a prefab or a picture: the callback gets the prefab, or else the
-		/// texture (both null when the bundle has neither).
-		/// </summary>
-		public static void LoadGameObjectOrTexture(AssetBundleInfo bundle, Action<GameObject, Texture2D> onLoaded)
-		{
-			if (onLoaded == null)
-				return;
-
-			GameObject prefab = bundle == null ? null : Load<GameObject>(GraphicsFolder + bundle.GraphicsId);
-			Texture2D texture = bundle == null || prefab != null ? null : Load<Texture2D>(GraphicsFolder + bundle.GraphicsId);
-			onLoaded(prefab, texture);
-		}
+		#region Templates
 
 		/// <summary>
-		/// A prefab shipped with the game under resourcePath, or else the one of the named bundle;
-		/// either source can be turned off.
+		/// Puts an instance of the template under the container and gives it back (null for no
+		/// template); with setLayer it takes the container's layer, to be drawn by its camera.
 		/// </summary>
-		public static void LoadFromMixedGraphics(string resourcePath, string bundleName, Action<GameObject> onLoaded, bool loadFromResources = true, bool loadFromWeb = true)
-		{
-			GameObject prefab = null;
-			if (loadFromResources && !string.IsNullOrEmpty(resourcePath))
-				prefab = Load<GameObject>(resourcePath);
-			if (prefab == null && loadFromWeb && !string.IsNullOrEmpty(bundleName))
-				prefab = Load<GameObject>(GraphicsFolder + bundleName);
-
-			if (onLoaded != null)
-				onLoaded(prefab);
-		}
-
-		/// <summary>
-		/// A monster's avatar by its graphic ID. The job is handed back so a caller can cancel it; a
-		/// cancelled job does not call back.
-		/// </summary>
-		public static ResourceJob<Sprite> LoadMonsterAvatar(int graphicsId, Action<Sprite> onLoaded)
-		{
-			var job = new ResourceJob<Sprite> { OnResourceLoaded = onLoaded };
-			if (!job.Start())
-				return job;
-
-			Sprite sprite = null;
-			LoadSpriteWithCache(graphicsId, loaded => sprite = loaded);
-			return job.Finish(sprite);
-		}
-
-		/// <summary>The full-size preview of a monster by its graphic ID.</summary>
-		public static void LoadMonsterPreview(int graphicsId, Action<Sprite> onLoaded)
-		{
-			LoadSpriteWithCache(graphicsId, onLoaded);
-		}
-
-		/// <summary>The optimized item icon as reward lists show it: framed, with the amount.</summary>
-		public static QLItemIcon CreateIconOptimizedRewardInfo(Transform parent)
-		{
-			return CreateIconOptimized(parent, QLItemIconElements.InventoryFrame | QLItemIconElements.Amount);
-		}
-
-		/// <summary>
-		/// Frees what nothing uses any more: the cached assets (unless told to keep them), the
-		/// engine's unused assets, and a garbage collection (unless told not to). Held off while a
-		/// draw suppresses cleaning; onFinished is called either way.
-		/// </summary>
-		public static void Clean(Action onFinished = null, bool clearCache = true, bool collectGarbage = true)
-		{
-			if (!_cleaningSuppressed)
-			{
-				if (clearCache)
-					ClearFileCache();
-				Resources.UnloadUnusedAssets();
-				if (collectGarbage)
-					GC.Collect();
-			}
-
-			if (onFinished != null)
-				onFinished();
-		}
-
-		public static void SuppressCleaning()
-		{
-			_cleaningSuppressed = true;
-		}
-
-		public static void ResumeCleaning()
-		{
-			_cleaningSuppressed = false;
-		}
-
-		/// <summary>Puts the two halves of a chest's art (Graphics/&lt;id&gt;_bottom, _top) on the images.</summary>
-		public static void LoadChestBundleSprites(AssetBundleInfo bundle, Image bottom, Image top)
-		{
-			SetBundleSprite(bundle, "_bottom", bottom);
-			SetBundleSprite(bundle, "_top", top);
-		}
-
-		/// <summary>Puts the strip of items rolling past a chest draw on both side images.</summary>
-		public static void LoadChestRollSprite(AssetBundleInfo bundle, Image left, Image right)
-		{
-			SetBundleSprite(bundle, string.Empty, left);
-			SetBundleSprite(bundle, string.Empty, right);
-		}
-
-		/// <summary>The icon of a pet's skill; the callback gets null when there is none.</summary>
-		public static void LoadPetSkillIcon(AssetBundleInfo bundle, Action<Texture2D> onLoaded)
-		{
-			if (onLoaded != null)
-				onLoaded(bundle == null ? null : Load<Texture2D>(GraphicsFolder + bundle.GraphicsId));
-		}
-
-		/// <summary>The animation shown on reaching a boost level.</summary>
-		public static void LoadBoostAnimation(int level, Action<GameObject> onLoaded)
-		{
-			LoadAsync("UUI/Boosts/BoostAnimation_" + level, onLoaded);
-		}
-
-		/// <summary>The full-screen animation of a boost level.</summary>
-		public static void LoadBigBoostAnimation(int level, Action<GameObject> onLoaded)
-		{
-			LoadAsync("UUI/Boosts/BigBoostAnimation_" + level, onLoaded);
-		}
-
-		/// <summary>The top bar of a barter shop, from its graphic, or the shop type's own when it has none.</summary>
-		public static void LoadUUIBarterShopTopBar(int graphicsId, BarterShopType type, Action<GameObject> onLoaded)
-		{
-			GameObject prefab = graphicsId > 0 ? Load<GameObject>(GraphicsFolder + graphicsId) : null;
-			if (prefab == null)
-				prefab = Load<GameObject>("UUI/BarterShops/TopBar_" + type);
-			if (onLoaded != null)
-				onLoaded(prefab);
-		}
-
-		/// <summary>The prefab of an NPC by its type; the callback gets null when there is none.</summary>
-		public static void LoadNPCBundlePrefab(NPCType type, Action<GameObject> onLoaded)
-		{
-			LoadAsync("UUI/NPCs/" + type, onLoaded);
-		}
-
-		/// <summary>
-		/// A copy of the template under the container, on the container's layer; the copy starts
-		/// hidden when asked. Null without a template.
-		/// </summary>
-		public static GameObject LoadTemplateItem(GameObject template, Transform container, bool hidden = false)
+		public static GameObject LoadTemplateItem(GameObject template, Transform container, bool setLayer = false)
 		{
 			if (template == null)
 				return null;
 
-			GameObject copy = Object.Instantiate(template, container, false);
-			if (container != null)
-				SetLayer(copy.transform, container.gameObject.layer);
-			if (hidden)
-				copy.SetActive(false);
-			return copy;
+			var instance = Object.Instantiate(template, container, false);
+			if (setLayer && instance != null && container != null)
+				SetLayer(instance.transform, container.gameObject.layer);
+			return instance;
 		}
 
-		/// <summary>Gives every material under the root its shader again, found by name.</summary>
+		/// <summary>
+		/// Gives every material under the root its shader again by name (bundled materials come with
+		/// shaders of their own build).
+		/// </summary>
 		public static void RefreshShaders(Transform root)
 		{
 			if (root == null)
@@ -187,35 +54,374 @@ namespace Questland
 				foreach (var material in renderer.sharedMaterials)
 				{
 					if (material != null && material.shader != null)
-						material.shader = Shader.Find(material.shader.name) ?? material.shader;
+						material.shader = Shader.Find(material.shader.name);
 				}
 			}
 		}
 
-		/// <summary>Loads the items' icon art ahead of showing them, then calls onFinished.</summary>
-		public static void CacheItemIcons(List<GearItem> items, Action onFinished)
-		{
-			if (items != null)
-			{
-				foreach (var item in items)
-				{
-					if (item != null && item.AssetBundleInfo != null)
-						LoadSpriteWithCache(item.AssetBundleInfo.GraphicsId, null);
-				}
-			}
+		#endregion
 
-			if (onFinished != null)
-				onFinished();
+		#region Prefabs and pictures of a graphics id
+
+		/// <summary>The prefab of a graphics id; onLoaded gets null when there is none.</summary>
+		public static void LoadGameObjectFromBundle(AssetBundleInfo info, Action<GameObject> onLoaded)
+		{
+			var prefab = info == null ? null : Load<GameObject>(GraphicsFolder + info.GraphicsId);
+			if (onLoaded != null)
+				onLoaded(prefab);
 		}
 
-		private static void SetBundleSprite(AssetBundleInfo bundle, string suffix, Image target)
+		public static void LoadInfoNewsBackgroundFromBundle(AssetBundleInfo info, Action<GameObject> onLoaded)
 		{
-			if (bundle == null || target == null)
+			LoadGameObjectFromBundle(info, onLoaded);
+		}
+
+		/// <summary>
+		/// A graphic that is a prefab or a picture: the prefab when there is one, otherwise the
+		/// picture; both null when there is neither.
+		/// </summary>
+		public static void LoadGameObjectOrTexture(AssetBundleInfo info, Action<GameObject, Texture2D> onLoaded)
+		{
+			if (onLoaded == null)
 				return;
 
-			var sprite = Load<Sprite>(GraphicsFolder + bundle.GraphicsId + suffix);
-			if (sprite != null)
+			LoadGameObjectFromBundle(info, prefab =>
+			{
+				if (prefab != null)
+				{
+					onLoaded(prefab, null);
+					return;
+				}
+
+				LoadTexture(info, texture => onLoaded(null, texture));
+			});
+		}
+
+		/// <summary>The top bar of a barter shop: its graphic, or the shop type's own when it has none.</summary>
+		public static void LoadUUIBarterShopTopBar(int graphicsId, BarterShopType type, Action<GameObject> onLoaded)
+		{
+			var prefab = graphicsId > 0 ? Load<GameObject>(GraphicsFolder + graphicsId) : null;
+			if (prefab == null)
+				prefab = Load<GameObject>("UUI/BarterShop/TopBar" + type);
+			if (onLoaded != null)
+				onLoaded(prefab);
+		}
+
+		public static void LoadNPCBundlePrefab(NPCType type, Action<GameObject> onLoaded)
+		{
+			LoadAsync<GameObject>("UUI/NPC/" + type, onLoaded);
+		}
+
+		/// <summary>The glow animation of an item's boost level.</summary>
+		public static void LoadBoostAnimation(int level, Action<GameObject> onLoaded)
+		{
+			LoadAsync<GameObject>("UUI/Boost/BoostAnimation" + level, onLoaded);
+		}
+
+		/// <summary>The boost animation of the big item icons.</summary>
+		public static void LoadBigBoostAnimation(int level, Action<GameObject> onLoaded)
+		{
+			LoadAsync<GameObject>("UUI/Boost/BigBoostAnimation" + level, onLoaded);
+		}
+
+		/// <summary>
+		/// The picture of a graphic: from the resources, or from its asset bundle (released once
+		/// handed over, as the guild banners do). onLoaded gets null when there is none.
+		/// </summary>
+		private static void LoadTexture(AssetBundleInfo info, Action<Texture2D> onLoaded)
+		{
+			if (onLoaded == null)
+				return;
+
+			if (info == null)
+			{
+				onLoaded(null);
+				return;
+			}
+
+			var texture = Load<Texture2D>(GraphicsFolder + info.GraphicsId);
+			var bundles = BundleSource();
+			if (texture != null || bundles == null)
+			{
+				onLoaded(texture);
+				return;
+			}
+
+			bundles.GetAssetBundle(info, (resource, release) =>
+			{
+				onLoaded(resource != null ? resource.Texture : null);
+				if (release != null)
+					release();
+			});
+		}
+
+		private static ResourcesManager BundleSource()
+		{
+			return GameMaster.IsInstanceCreated() ? GameMaster.Resources : null;
+		}
+
+		#endregion
+
+		#region Sprites
+
+		/// <summary>The icon of a pet skill.</summary>
+		public static void LoadPetSkillIcon(AssetBundleInfo info, Action<Texture2D> onLoaded)
+		{
+			LoadTexture(info, onLoaded);
+		}
+
+		/// <summary>
+		/// Puts the sprite of an item's graphic on the image (kept in the sprite cache); onLoaded runs
+		/// when there was one, onFinished after every attempt. The image keeps its sprite otherwise.
+		/// </summary>
+		public static void CreateItemSpriteIcon(long itemId, AssetBundleInfo info, GearItem.EquipSlot slot, GearItem.ItemQuality quality,
+			Image target, IconType iconType, Action onLoaded = null, Action onFinished = null)
+		{
+			LoadCachedSprite(info, sprite =>
+			{
+				if (sprite != null && target != null)
+				{
+					target.sprite = sprite;
+					if (onLoaded != null)
+						onLoaded();
+				}
+
+				if (onFinished != null)
+					onFinished();
+			});
+		}
+
+		/// <summary>Loads the icons of the items into the sprite cache, then calls onFinish.</summary>
+		public static void CacheItemIcons(List<GearItem> items, Action onFinish)
+		{
+			int left = items == null ? 0 : items.Count;
+			if (left == 0)
+			{
+				if (onFinish != null)
+					onFinish();
+				return;
+			}
+
+			foreach (var item in items)
+			{
+				LoadCachedSprite(item == null ? null : item.AssetBundleInfo, sprite =>
+				{
+					left--;
+					if (left == 0 && onFinish != null)
+						onFinish();
+				});
+			}
+		}
+
+		/// <summary>Puts the picture of a spin slot on the image.</summary>
+		public static void CreateSpinSpriteIcon(AssetBundleInfo info, Image target)
+		{
+			LoadCachedSprite(info, sprite =>
+			{
+				if (sprite != null && target != null)
+					target.sprite = sprite;
+			});
+		}
+
+		/// <summary>The header picture of a special offer (its graphics id); nothing for 0.</summary>
+		public static void LoadSpecialOfferHeader(int graphicsId, Image target)
+		{
+			if (graphicsId <= 0 || target == null)
+				return;
+
+			LoadSpriteWithCache(graphicsId, sprite =>
+			{
+				if (sprite != null && target != null)
+					target.sprite = sprite;
+			});
+		}
+
+		/// <summary>The jumping chest's halves: Graphics/&lt;id&gt;_bottom and _top.</summary>
+		public static void LoadChestBundleSprites(AssetBundleInfo info, Image bottom, Image top)
+		{
+			if (info == null)
+				return;
+
+			SetSprite(bottom, Load<Sprite>(GraphicsFolder + info.GraphicsId + "_bottom"));
+			SetSprite(top, Load<Sprite>(GraphicsFolder + info.GraphicsId + "_top"));
+		}
+
+		/// <summary>The strip of items rolling by on both sides of an opening chest.</summary>
+		public static void LoadChestRollSprite(AssetBundleInfo info, Image left, Image right)
+		{
+			LoadCachedSprite(info, sprite =>
+			{
+				SetSprite(left, sprite);
+				SetSprite(right, sprite);
+			});
+		}
+
+		/// <summary>
+		/// A monster's avatar; the returned job may be cancelled, and then onLoaded is not called.
+		/// </summary>
+		public static ResourceJob<Sprite> LoadMonsterAvatar(int graphicsId, Action<Sprite> onLoaded)
+		{
+			var job = new ResourceJob<Sprite> { OnResourceLoaded = onLoaded };
+			job.Start();
+			LoadSpriteWithCache(graphicsId, sprite => job.Finish(sprite));
+			return job;
+		}
+
+		/// <summary>The big picture of a monster (bosses' previews).</summary>
+		public static void LoadMonsterPreview(int graphicsId, Action<Sprite> onLoaded)
+		{
+			LoadSpriteWithCache(graphicsId, onLoaded);
+		}
+
+		private static void LoadCachedSprite(AssetBundleInfo info, Action<Sprite> onLoaded)
+		{
+			if (info == null)
+			{
+				onLoaded(null);
+				return;
+			}
+
+			Sprite sprite;
+			if (SpriteCache.TryGet(info.GraphicsId, out sprite))
+			{
+				onLoaded(sprite);
+				return;
+			}
+
+			sprite = Load<Sprite>(GraphicsFolder + info.GraphicsId);
+			SpriteCache.Add(info.GraphicsId, sprite);
+			onLoaded(sprite);
+		}
+
+		private static void SetSprite(Image target, Sprite sprite)
+		{
+			if (target != null && sprite != null)
 				target.sprite = sprite;
 		}
+
+		#endregion
+
+		#region Monsters, battles, heroes and pets
+
+		/// <summary>The decorations of a battle location's bundle (Battle/Locations/&lt;bundle&gt;).</summary>
+		public static GameObject GetObjectFromBattleBundle(AssetBundle bundle)
+		{
+			return bundle == null ? null : Load<GameObject>("Battle/Locations/" + bundle.name);
+		}
+
+		/// <summary>The look of a body part of the barber shops; null for an unknown part.</summary>
+		public static AssetBundleInfo LookItemBundleInfo(int lookId)
+		{
+			if (lookId <= 0 || GameMaster.World == null)
+				return null;
+
+			var part = GameMaster.World.BarberShop.GetBodyPartByID(lookId) ?? GameMaster.World.FemaleBarberShop.GetBodyPartByID(lookId);
+			return part != null ? part.AssetBundleInfo : null;
+		}
+
+		/// <summary>The template of a body element's look.</summary>
+		public static void LoadBodyElement(HeroBody.Element element, int lookId, Action<GameObject> onLoaded)
+		{
+			var info = LookItemBundleInfo(lookId);
+			if (info != null)
+			{
+				LoadGameObjectFromBundle(info, onLoaded);
+				return;
+			}
+
+			LoadAsync<GameObject>("Heroes/Looks/" + element + "_" + lookId, onLoaded);
+		}
+
+		/// <summary>The body template of a race, gender and class.</summary>
+		public static void LoadHeroBody(HeroCharacteristics.Race race, HeroCharacteristics.Gender gender,
+			HeroCharacteristics.FightingClass fightingClass, Action<GameObject> onLoaded)
+		{
+			LoadAsync<GameObject>("Heroes/Bodies/" + race + "_" + gender + "_" + fightingClass, onLoaded);
+		}
+
+		/// <summary>
+		/// The prefab an item shows on a hero; onLoaded also gets an action to call once it is
+		/// equipped (it releases nothing here).
+		/// </summary>
+		public static void GetItemPrefab(GearItem item, Action<GameObject, Action> onLoaded)
+		{
+			if (onLoaded == null)
+				return;
+
+			LoadGameObjectFromBundle(item == null ? null : item.AssetBundleInfo, prefab => onLoaded(prefab, null));
+		}
+
+		/// <summary>Spawns a pet's figure under the parent; null when the pet has none.</summary>
+		public static void LoadPetGraphic(GearItem pet, Transform parent, Action<UUIPetBahaviour> onLoaded)
+		{
+			LoadGameObjectFromBundle(pet == null ? null : pet.GetPetGraphic(), prefab =>
+			{
+				UUIPetBahaviour behaviour = null;
+				if (prefab != null)
+				{
+					var instance = Object.Instantiate(prefab, parent, false);
+					behaviour = instance != null ? instance.GetComponent<UUIPetBahaviour>() : null;
+				}
+
+				if (onLoaded != null)
+					onLoaded(behaviour);
+			});
+		}
+
+		/// <summary>Spawns a pet's background under the parent; null when the pet has none.</summary>
+		public static void LoadPetBackgroundGraphic(GearItem pet, RectTransform parent, Action<QLPetBackgroundBehaviour> onLoaded)
+		{
+			LoadGameObjectFromBundle(pet == null ? null : pet.GetPetBackgroundGraphic(), prefab =>
+			{
+				QLPetBackgroundBehaviour behaviour = null;
+				if (prefab != null)
+				{
+					var instance = Object.Instantiate(prefab, parent, false);
+					behaviour = instance != null ? instance.GetComponent<QLPetBackgroundBehaviour>() : null;
+				}
+
+				if (onLoaded != null)
+					onLoaded(behaviour);
+			});
+		}
+
+		#endregion
+
+		#region Icons and avatars
+
+		/// <summary>An item icon for rewards: frame, amount and level.</summary>
+		public static QLItemIcon CreateIconOptimizedRewardInfo(Transform parent)
+		{
+			return CreateIconOptimized(parent, QLItemIconElements.InventoryFrame | QLItemIconElements.Amount | QLItemIconElements.Level);
+		}
+
+		/// <summary>A hero avatar of the given size at the position under the parent.</summary>
+		public static QLHeroInfoAvatarBehaviour CreateHeroAvatar(Transform parent, Vector2 localPosition, int size)
+		{
+			var gameObject = new GameObject("HeroAvatar");
+			var rect = gameObject.AddComponent<RectTransform>();
+			if (parent != null)
+			{
+				gameObject.transform.SetParent(parent, false);
+				gameObject.layer = parent.gameObject.layer;
+			}
+
+			rect.anchoredPosition = localPosition;
+			rect.sizeDelta = new Vector2(size, size);
+			return gameObject.AddComponent<QLHeroInfoAvatarBehaviour>();
+		}
+
+		#endregion
+
+		#region Cleaning
+
+		/// <summary>Forgets every cached sprite.</summary>
+		public static void ForceClearSpriteCache()
+		{
+			SpriteCache.ForceClearAll();
+			SpritesByGraphicsId.Clear();
+		}
+
+		#endregion
 	}
 }
