@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tornelia.Stone.Extensions;
-using Tornelia.Stone.Utils;
 using UnityEngine;
 
 namespace Questland
@@ -56,12 +55,6 @@ namespace Questland
 				group.Enable();
 			else
 				group.Disable();
-		}
-
-		/// <summary>The value converted to T, or T's default when it cannot be converted.</summary>
-		public static T ConvertToObject<T>(this object value)
-		{
-			return Converter.ConvertToObject<T>(value);
 		}
 
 		/// <summary>Whole seconds since 1970-01-01 UTC.</summary>
