@@ -1,4 +1,5 @@
 using TMPro;
+using Tornelia.Stone;
 using UnityEngine;
 using UnityEngine.UI;
 

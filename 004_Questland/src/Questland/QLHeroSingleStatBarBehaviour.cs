@@ -128,7 +128,7 @@ namespace Questland
 
 			// Tweens from the current preferred width, so an interrupted morph continues from
 			// where it stopped without jumping.
-			_statMorphAnimation = new Tween.TweenFloatCallback(val => BarChangedAnimationCallback(element, val), element.preferredWidth, newWidth)
+			_statMorphAnimation = new Tornelia.Stone.Tween.TweenFloatCallback(val => BarChangedAnimationCallback(element, val), element.preferredWidth, newWidth)
 			{
 				Time = _singleBarMorphTime,
 				Easing = TweenEasing.CreateSimple(EasingType.EaseOut, 1f),

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TMPro;
+using Tornelia.Stone;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

@@ -321,7 +321,7 @@ namespace Questland
             Orb.Data.EquippedOn = GearItem.EquipedPlace.None;
             Orb.Data.Owner = 0;
 
-            GameMaster.World.Items.UpdateOrAddItem(Orb.Data, render: true);
+            GameMaster.World.Items.UpdateOrAddItem(Orb.Data, sendEvent: true);
             GameMaster.Network.SendRequest(new ItemUndockGlyphRequest(_orbId));
             GameMaster.Events.Rise(GameEventType.OrbQuickMenuHide);
             // Raised last so listeners see the item already undocked locally.

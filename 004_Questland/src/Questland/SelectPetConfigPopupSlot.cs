@@ -35,7 +35,7 @@ namespace Questland {
 				if (slot == null) {
 					continue;
 				}
-				slot.Setup(_petConfigNumber, disableButton: false);
+				slot.Setup(_petConfigNumber);
 			}
 		}
 
