@@ -139,6 +139,18 @@ namespace Questland {
 
 		public readonly NewsCarouselContainer NewsCarousel = new NewsCarouselContainer();
 
+		public readonly QuestsGroups QuestsGroups = new QuestsGroups();
+
+		public readonly HeroQuestsGroups HeroQuestsGroups = new HeroQuestsGroups();
+
+		public readonly QuestsNew QuestsNew = new QuestsNew();
+
+		public readonly MobsOnStages MobsOnStages = new MobsOnStages();
+
+		public readonly StaticBossesList StaticBossesList = new StaticBossesList();
+
+		public readonly ChallengeBoss ChallengeBoss = new ChallengeBoss();
+
 		public readonly NewsFeed NewsFeed = new NewsFeed();
 
 		public readonly BattleBonusDescriptions BattleBonusDescriptions = new BattleBonusDescriptions();
@@ -401,7 +413,7 @@ namespace Questland {
 		public GuildRankType GuildRank {
 			get {
 				string val = InterEntity.Value<string>(Entity, false, "guild_rank");
-				return string.IsNullOrEmpty(val) ? GuildRankType.none : EnumHelper.FromString<GuildRankType>(val);
+				return string.IsNullOrEmpty(val) ? GuildRankType.None : EnumHelper.FromString<GuildRankType>(val);
 			}
 		}
 
@@ -859,6 +871,10 @@ namespace Questland {
 
 		public void Clear() {
 			_settings.Clear();
+		}
+
+		public string Dump() {
+			return _settings.ToString();
 		}
 	}
 

@@ -3,7 +3,6 @@ namespace Questland
 {
 	using Tornelia.Stone;
 	using Tornelia.Stone.Extensions;
-	using Tornelia.Questland.Types;
 	using UnityEngine;
 	using UnityEngine.UI;
 
@@ -139,7 +138,7 @@ namespace Questland
 			// Below one second only the fight buttons are hidden; the timer keeps its last text.
 			if (seconds < 1)
 			{
-				_isNextFightAvailable.SetValue(false);
+				_isNextFightAvailable.Value = false;
 				return;
 			}
 

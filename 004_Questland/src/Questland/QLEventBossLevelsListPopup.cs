@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using Tornelia.Stone;
-using Tornelia.Stone.Bundle;
 using Tornelia.Stone.Extensions;
 using Tornelia.Stone.Resources;
-using Tornelia.Stone.Security;
 using JetBrains.Annotations;
 using ModestTree;
 using TMPro;
@@ -135,7 +133,7 @@ namespace Questland
             }
 
             var heroBoss = currentMode.GetAll()
-                .FirstOrDefault(x => x.Value.Kind == _kind && x.Value.Level == _selectedBossLevel).Value;
+                .FirstOrDefault(x => x.Kind == _kind && x.Level == _selectedBossLevel);
             if (heroBoss == null)
             {
                 _bossLoadingSwitch.Value = true;
@@ -205,8 +203,8 @@ namespace Questland
                 return;
             }
 
-            var staticBoss = bosses.GetAll().Where(x => x.Value.Kind == kind).OrderByDescending(x => x.Value.Level)
-                .FirstOrDefault().Value;
+            var staticBoss = bosses.GetAll().Where(x => x.Kind == kind).OrderByDescending(x => x.Level)
+                .FirstOrDefault();
             if (staticBoss == null)
             {
                 GLog.Error("Cannot find last boss");
@@ -351,7 +349,7 @@ namespace Questland
             var isWarrior = kind == "warrior";
             var currencyId = isWarrior ? _warriorCurrencyItemTemplateID : _mageCurrencyItemTemplateID;
             var currencySlot = isWarrior ? _warriorCurrency : _mageCurrency;
-            currencySlot.SetTemplateId(currencyId);
+            currencySlot.SetTemplateId(currencyId, null);
             _warriorCurrency.gameObject.ChangeActive(isWarrior);
             _mageCurrency.gameObject.ChangeActive(!isWarrior);
         }
@@ -540,7 +538,7 @@ namespace Questland
                             // tried again on the next refresh.
                             _loadedBossId = bossId;
                             var renderers = monsterTransform.GetComponentsInChildren<Renderer>();
-                            renderers.ForEach(x =>
+                            Array.ForEach(renderers, x =>
                             {
                                 // Sorting order is the popup depth plus 8, so the 3D model draws
                                 // above the popup's own UI.

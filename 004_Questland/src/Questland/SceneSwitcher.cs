@@ -849,6 +849,26 @@ namespace Questland {
 			}
 		}
 
+		private static readonly HashSet<GameplayScreen> _noResourceCleanScreens = new HashSet<GameplayScreen>() {
+			GameplayScreen.Battle,
+			GameplayScreen.BossBattle,
+			GameplayScreen.SurvivalBattle,
+			GameplayScreen.DailyDungeonBattle,
+			GameplayScreen.DailyDemonBattle,
+			GameplayScreen.PowerTrialBattle,
+			GameplayScreen.Battle3On3,
+			GameplayScreen.ArenaBattle,
+			GameplayScreen.BossChallengeBattle,
+			GameplayScreen.EventBossBattle
+		};
+
+		/// <summary>
+		/// The screens of a running fight: a resource clean there would stall the battle.
+		/// </summary>
+		public static bool ShouldSkipResourceCleanOnScreen(GameplayScreen screen) {
+			return _noResourceCleanScreens.Contains(screen);
+		}
+
 		private static GameplayScreen FixScreenTypeForGameView(GameplayScreen screen) {
 			return screen;
 		}
@@ -912,7 +932,7 @@ namespace Questland {
 		/// </summary>
 		private void ShowingScreen(Action showAction, Action screenShowed) {
 			GameMaster.Events.Rise(GameEventType.ModifyMenuTransparency, 0.7f);
-			ApplicationBackgroundBehaviour.SaveSessionTime();
+			GameplaySettings.SaveSessionTime();
 
 			var panel = GetPanel(CurrentScreen);
 			
@@ -985,7 +1005,7 @@ namespace Questland {
 				var guildPanel = GuildChoicePanel();
 
 				if (guildPanel != null) {
-					guildPanel.ScrollToPage(tabIndex);
+					guildPanel.ScrollToPage(tabIndex, false);
 				}
 				else {
 					GLog.Warning("cannot scroll to GuildChoicePanel page (after show screen)",
@@ -1563,7 +1583,7 @@ namespace Questland {
 						var craftPanel = GetPanel(GameplayScreen.ForgeCraft) as CraftChallengesMainPanelBehaviour;
 						
 						if (craftPanel != null) {
-							craftPanel.ScrollToTabWithRewardItem(GameMaster.World.Config.CraftTokenLegendaryTplId);
+							craftPanel.ScrollToTabWithRewardItem(GameMaster.World.Config.CraftTokenLegendaryTplId, false);
 						}
 					});
 					break;
