@@ -10,7 +10,7 @@ namespace Questland
     /// </summary>
     public class BossChallengeBossInfo : DataObject<BossChallengeBossInfoData>
     {
-        public int Id
+        public uint Id
         {
             get { return Data.Id; }
         }

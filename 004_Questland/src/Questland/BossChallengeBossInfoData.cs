@@ -14,7 +14,7 @@ namespace Questland
 		public int BigGraphicId;
 		public int BigGraphicScaleBattle;
 		public int BigGraphicScalePanel;
-		public int Id;
+		public uint Id;
 		public long InflictedDamage;
 		public long InflictedDamageMax;
 		public List<ItemData> LootRewards = new List<ItemData>();
