@@ -2,78 +2,78 @@ using Tornelia.Stone.Network;
 
 namespace Questland
 {
-    /// <summary>
-    /// One ticker row of the boss challenge: a hero of the given level killed a boss of the given
-    /// level.
-    /// </summary>
-    public class BossChallengeBar : DataObject<BossChallengeBarData>
-    {
-        public int Timestamp
-        {
-            get { return Data.Timestamp; }
-        }
+	/// <summary>
+	/// One ticker notice of the boss challenge: a hero of some level killed a boss of some level.
+	/// </summary>
+	public class BossChallengeBar : DataObject<BossChallengeBarData>
+	{
+		public double Timestamp
+		{
+			get { return Data.Timestamp; }
+		}
 
-        public uint HeroId
-        {
-            get { return Data.HeroId; }
-        }
+		public uint HeroId
+		{
+			get { return Data.HeroId; }
+		}
 
-        public string HeroNick
-        {
-            get { return Data.HeroNick; }
-        }
+		public string HeroNick
+		{
+			get { return Data.HeroNick; }
+		}
 
-        public int HeroLevel
-        {
-            get { return Data.HeroLevel; }
-        }
+		public int HeroLevel
+		{
+			get { return Data.HeroLevel; }
+		}
 
-        public string BossName
-        {
-            get { return Data.BossName; }
-        }
+		public string BossName
+		{
+			get { return Data.BossName; }
+		}
 
-        public int BossLevel
-        {
-            get { return Data.BossLevel; }
-        }
-    }
+		public int BossLevel
+		{
+			get { return Data.BossLevel; }
+		}
+	}
 
-    /// <summary>
-    /// Queue of boss challenge ticker rows. Two rows count as the same when timestamp, hero and
-    /// boss all match.
-    /// </summary>
-    public class BossChallengeBarContainer : MultiDataContainer<BossChallengeBar, BossChallengeBarData>
-    {
-        protected override bool AreSame(BossChallengeBarData a, BossChallengeBarData b)
-        {
-            return a.Timestamp == b.Timestamp && a.HeroId == b.HeroId && a.BossName == b.BossName && a.BossLevel == b.BossLevel;
-        }
+	/// <summary>
+	/// Queue of boss challenge ticker notices. Two notices count as the same when timestamp, hero
+	/// and boss level all match.
+	/// </summary>
+	public class BossChallengeBarContainer : MultiDataContainer<BossChallengeBar, BossChallengeBarData>
+	{
+		protected override bool AreSame(BossChallengeBarData a, BossChallengeBarData b)
+		{
+			return a.Timestamp == b.Timestamp && a.HeroId == b.HeroId && a.BossLevel == b.BossLevel;
+		}
 
-        protected override BossChallengeBar Create(BossChallengeBarData data)
-        {
-            return Create<BossChallengeBar>(data);
-        }
+		protected override BossChallengeBar Create(BossChallengeBarData data)
+		{
+			return Create<BossChallengeBar>(data);
+		}
 
-        public int Count
-        {
-            get { return Data.Container.Count; }
-        }
+		public int Count
+		{
+			get { return Data.Container.Count; }
+		}
 
-        /// <summary>
-        /// Takes the oldest row off the queue; null when it is empty.
-        /// </summary>
-        public BossChallengeBar Dequeue()
-        {
-            if (Count == 0)
-            {
-                return null;
-            }
+		/// <summary>
+		/// Removes from the front of the data, so notices come out in arrival order; null when
+		/// empty.
+		/// </summary>
+		public BossChallengeBar Dequeue()
+		{
+			if (Count == 0)
+			{
+				return null;
+			}
 
-            var bar = Data.Container[0];
-            Data.Container.RemoveAt(0);
+			var bar = Data.Container[0];
+			Data.Container.RemoveAt(0);
 
-            return Create(bar);
-        }
-    }
+			return Create(bar);
+		}
+	}
 }

@@ -15,6 +15,6 @@ namespace Questland
 		public uint HeroId;
 		public int HeroLevel;
 		public string HeroNick;
-		public int Timestamp;
+		public double Timestamp;
 	}
 }
