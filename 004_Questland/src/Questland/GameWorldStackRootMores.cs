@@ -534,6 +534,19 @@ namespace Questland {
 		protected InfoEntityData(InterEntity entity) {
 			Entity = entity;
 		}
+
+		/// <summary>The value below the entity at the path.</summary>
+		protected T Value<T>(params object[] path) {
+			return Entity.Value<T>(path);
+		}
+
+		protected T Value<T>(bool isObservable, params object[] path) {
+			return Entity.Value<T>(isObservable, path);
+		}
+
+		protected static T Value<T>(InterEntity parent, bool isObservable, params object[] path) {
+			return InterEntity.Value<T>(parent, isObservable, path);
+		}
 	}
 
 	public class MixedGraphics : DataObject<MixedGraphicsData> {
