@@ -85,6 +85,12 @@ namespace Questland
 			}
 		}
 
+		/// <summary>Stops the game events reaching this script (used when it is destroyed).</summary>
+		protected void RemoveEventsDelegate()
+		{
+			Unsubscribe();
+		}
+
 		private void HandleGameEvent(GameEvent gameEvent)
 		{
 			OnGameEvent(gameEvent);
