@@ -422,7 +422,7 @@ namespace Questland {
 					GearItem.ItemQuality itemQ = ServerDictionary.GearItemQuality(keyval.Key);
 					// Normal quality is excluded from the smelt table, so any server key that maps
 					// to it is dropped.
-					if (itemQ == GearItem.ItemQuality.Normal) {
+					if (itemQ == GearItem.ItemQuality.Unknown) {
 						continue;
 					}
 
@@ -471,7 +471,7 @@ namespace Questland {
 			if (limitDict != null) {
 				foreach (var keyval in limitDict.Each()) {
 					GearItem.ItemQuality itemQ = ServerDictionary.GearItemQuality(keyval.Key);
-					if (itemQ == GearItem.ItemQuality.Normal) {
+					if (itemQ == GearItem.ItemQuality.Unknown) {
 						continue;
 					}
 
@@ -496,7 +496,7 @@ namespace Questland {
 			if (nextLevelPointsDict != null) {
 				foreach (var keyval in nextLevelPointsDict.Each()) {
 					GearItem.ItemQuality itemQ = ServerDictionary.GearItemQuality(keyval.Key);
-					if (itemQ == GearItem.ItemQuality.Normal) {
+					if (itemQ == GearItem.ItemQuality.Unknown) {
 						continue;
 					}
 
@@ -520,7 +520,7 @@ namespace Questland {
 			if (pointsDict != null) {
 				foreach (var keyval in pointsDict.Each()) {
 					GearItem.ItemQuality itemQ = ServerDictionary.GearItemQuality(keyval.Key);
-					if (itemQ == GearItem.ItemQuality.Normal) {
+					if (itemQ == GearItem.ItemQuality.Unknown) {
 						continue;
 					}
 
