@@ -490,7 +490,7 @@ namespace Questland
 						try
 						{
 							var t = curr.EncodeToJPG(50);
-							FileStorage.Default.SaveFile($"unknown/{i}.png", t);
+							FileStorage.Default.SaveFile($"unknown/{i}.png", t, 0, t.Length, null, false, false);
 						}
 						catch
 						{
