@@ -69,7 +69,7 @@ namespace Questland
             Log.Message(MessageType.Debug, debugReplayData);
 
             // The replay file is written only when the stored server type is not Prod.
-            if (GameplaySettings.StoredServerType.Get() != GameMaster.ServerType.Prod)
+            if (GameplaySettings.StoredServerType.Get() != ServerType.Production)
             {
                 FileStorage.Default.SaveFile(FullReplayFilePath(LAST_BATTLE_FILE), debugReplayData);
             }
