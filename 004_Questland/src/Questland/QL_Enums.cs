@@ -62,7 +62,9 @@ namespace Questland
 		Error = 1 << 3,
 		Assert = 1 << 4,
 		Exception = 1 << 5,
-		Command = 1 << 6
+		Command = 1 << 6,
+		/// <summary>A broken scene set-up seen in the editor; the log reports it as an assert.</summary>
+		Critical = Assert
 	}
 
 	public static class Music
