@@ -523,7 +523,7 @@ namespace Questland {
 
             // Closing the swap popup also closes this popup, because the orb shown here may no
             // longer be the one in the slot.
-            PopupManager.Instance.ShowPopup(PopupType.GlyphSwap, setup, onCloseCallback: () => {
+            PopupManager.Instance.ShowPopup(PopupType.GlyphSwap, setup, onClosed: () => {
                 PopupManager.Instance.HidePopup(PopupType.Glyph);               
             });
         }

@@ -253,7 +253,7 @@ namespace Questland
             // Both close and hide re-run the uncover check, which sees the popup is gone or
             // changed and drops the raised sorting; the hide path also guards against the slot
             // being destroyed meanwhile.
-            PopupManager.Instance.ShowPopup(PopupType.Glyph, setup, onCloseCallback: () => UncoverForPopup(_orbId), onHideCallback: () =>
+            PopupManager.Instance.ShowPopup(PopupType.Glyph, setup, onClosed: () =>
             {
                 // comparing to null because of problems with inactive objects
                 if (this == null || this.Destroyed()) return;
@@ -270,7 +270,7 @@ namespace Questland
             PopupManager.Instance.ShowPopup(PopupType.GlyphTransmutation, new Dictionary<string, object>()
             {
                 { "glyphID", _orbId }
-            }, onHideCallback: () => GameMaster.Events.Rise(GameEventType.OrbQuickMenuHide));
+            }, onClosed: () => GameMaster.Events.Rise(GameEventType.OrbQuickMenuHide));
         }
 
         public void OnClickEnhanceButton()
@@ -282,7 +282,7 @@ namespace Questland
                 GlyphsToShow = GetGlyphs()
             };
            
-            PopupManager.Instance.ShowPopup(PopupType.GlyphsViewer, setup, onHideCallback: () => 
+            PopupManager.Instance.ShowPopup(PopupType.GlyphsViewer, setup, onClosed: () => 
                                             GameMaster.Events.Rise(GameEventType.OrbQuickMenuHide));
         }
 
@@ -303,7 +303,7 @@ namespace Questland
                 Slot = selectedGlyph.DockOwner
             };
 
-            PopupManager.Instance.ShowPopup(PopupType.GlyphSwap, setup, onHideCallback: () =>
+            PopupManager.Instance.ShowPopup(PopupType.GlyphSwap, setup, onClosed: () =>
                                             GameMaster.Events.Rise(GameEventType.OrbQuickMenuHide));
         }
 

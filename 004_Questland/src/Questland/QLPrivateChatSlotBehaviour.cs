@@ -82,7 +82,7 @@ namespace Questland
 			}
 
 			PopupManager.Instance.ShowPopup(PopupType.ChatPrivate, new QLPrivateChatPopupBehaviour.Config() { ContactID = ChatMessage.SenderID },
-			onClose: () =>
+			onClosed: () =>
 			{
 				if (currentPopup != null)
 				{

@@ -897,7 +897,7 @@ namespace Questland
 
         private void SetConfirmationPopupOnSceneExit()
         {
-            GameMaster.Switcher.SetConfirmPopupBeforeSceenSwitch(textTagToShow: "I_CONFIRM_REFORGE_CANCELATION");
+            GameMaster.Switcher.SetConfirmPopupBeforeSceenSwitch(null, null, "I_CONFIRM_REFORGE_CANCELATION");
         }
 
         private void RemoveConfirmationPopupFromSceneSwitcher()
