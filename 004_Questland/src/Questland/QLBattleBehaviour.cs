@@ -768,7 +768,7 @@ namespace Questland {
 						GuiAssetLoaded();
 				}
 
-				protected void CreateControllers(GameObject created, int warriorID, int spellID)
+				protected void CreateControllers(GameObject created, int warriorID, int spellID = 0)
 				{
 						if(!created)
 								return;
