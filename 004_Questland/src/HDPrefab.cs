@@ -1,5 +1,6 @@
 using System;
 using Prime31;
+using Questland;
 using UnityEngine;
 
 /// <summary>

@@ -303,7 +303,7 @@ public class QLEnergyPopupBehaviour : GenericPopupBehaviour
 
 		var subscriptionAvailable = GameMaster.Ads.CanBeSkippedWithSubscription(WatchAdType.Energy);
 		
-		_btnWatch.SetContentType(subscriptionAvailable ? QLButtonContentType.Text_1Icon : QLButtonContentType.SubOnly_BonusTime);
+		_btnWatch.SetContentType(QLButtonContentType.TextIcon);
 		_btnWatch.SetSubscriptionIcon(subscriptionAvailable);
 		_btnWatch.UpdateContent(Lexicon.GetByTextTag(subscriptionAvailable ? "B_COLLECT_ADD_ENERGY" :TAG_T_WATCH), null, QLTextIconType.Play);
 		

@@ -139,8 +139,8 @@ namespace Questland
         {
             bool hasSubToSkipSetDown = GameMaster.Ads.CanBeSkippedWithSubscription(WatchAdType.BankExtraGold);
             this._adWatchButton.SetContentType(hasSubToSkipSetDown
-                ? QLButtonContentType.SubscriptionText
-                : QLButtonContentType.Text);
+                ? QLButtonContentType.Normal
+                : QLButtonContentType.TextIcon);
             this._adWatchButton.SetSubscriptionIcon(hasSubToSkipSetDown);
             this._adWatchButton.UpdateContent(Lexicon.GetByTextTag(B_COLLECT_BONUS, GameMaster.World.Config.WatchAdsBankGoldBonusPer), 
                 default(int?), QLTextIconType.Play, default(int?));

@@ -10,6 +10,10 @@ namespace Questland
         Icon,
         Preview,
         Part,
-        IconMini
+        IconMini,
+        // Chest slots name the kind of item shown; these draw like Icon.
+        Gear,
+        Orb,
+        Default
     }
 }

@@ -618,7 +618,7 @@ namespace Questland
 		private void SetupAdWatchButton()
 		{
 			bool canSkip = GameMaster.Ads.CanBeSkippedWithSubscription(WatchAdType.BankExtraGold);
-			_adWatchButton.SetContentType(canSkip ? QLButtonContentType.Normal : QLButtonContentType.Premium);
+			_adWatchButton.SetContentType(canSkip ? QLButtonContentType.Normal : QLButtonContentType.TextIcon);
 			_adWatchButton.SetSubscriptionIcon(canSkip);
 			_adWatchButton.UpdateContent(
 				Lexicon.GetByTextTag(B_COLLECT_BONUS, GameMaster.World.Config.WatchAdsBankGoldBonusPer),

@@ -189,7 +189,7 @@ namespace Questland {
                 ColliderEnabled = false,
                 HoldActionEnabled = false,
                 IconSize          = (int) _iconParent.minWidth,
-                ElementsToRemove = (QLItemIcon.RemovableElement)-1
+                ElementsToRemove = (QLItemIcon.RemovableElement)(-1)
             });
             _itemIcon.gameObject.Activate();
         }

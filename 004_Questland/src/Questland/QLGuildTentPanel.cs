@@ -222,9 +222,7 @@ namespace Questland
             ResourceLoader.LoadFromMixedGraphics(
                 "guild_tent_level_" + level, 
                 "guild_tent_level_" + level, 
-                OnLoaded,
-                loadFromResources: false,
-                loadFromWeb: false);
+                OnLoaded);
         }
 
         private void LoadHeroBody()
@@ -243,7 +241,7 @@ namespace Questland
                 return;
             }
 
-            GameObject obj = Instantiate(loadedObj, _content, instantiateInWorldSpace: false);
+            GameObject obj = (GameObject)Instantiate(loadedObj, _content, instantiateInWorldSpace: false);
             QLGuildTentContent tentContent = obj.GetComponent<QLGuildTentContent>();
             if (tentContent == null)
             {
