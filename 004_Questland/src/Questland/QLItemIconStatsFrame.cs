@@ -61,7 +61,10 @@ namespace Questland
             {
                 // The value includes the battle event multiplier. _item must be non-null whenever
                 // a known stat type is passed.
-                float statAmount = _item.GetStat(statType, calculateBattleEventMultiplier:true, isCalculatingForCollection:isCalculatingForCollection);
+                float statAmount = _item.GetStat(statType, isCalculatingForCollection:isCalculatingForCollection);
+                float eventMultiplier = _item.GetBattleEventMultiplier();
+                if (eventMultiplier > 0f)
+                    statAmount = Mathf.Round(statAmount * eventMultiplier);
                 _statisticLabel.SetText(statAmount.ToString(), false);
                 _statisticLabel.gameObject.Activate();
                 _bottomRightStatImages.sprite = GetStatSprite(statType);

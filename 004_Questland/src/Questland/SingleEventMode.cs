@@ -33,7 +33,7 @@ namespace Questland
         {
             get
             {
-                return Value<int>("img");
+                return Entity.Value<int>("img");
             }
         }
 
@@ -41,7 +41,7 @@ namespace Questland
         {
             get
             {
-                return Value<double>("start");
+                return Entity.Value<double>("start");
             }
         }
 
@@ -49,7 +49,7 @@ namespace Questland
         {
             get
             {
-                return Value<double>("end");
+                return Entity.Value<double>("end");
             }
         }
 
@@ -138,7 +138,7 @@ namespace Questland
                 return 0;
             }
 
-            return Value<int>("location_asset_id");
+            return Entity.Value<int>("location_asset_id");
         }
 
         public BattleLocation GetEventLocation()
@@ -184,7 +184,7 @@ namespace Questland
                     return 0;
             }
 
-            return Value<uint>(key);
+            return Entity.Value<uint>(key);
         }
     }
 }
