@@ -56,7 +56,8 @@ namespace Questland
             return profile;
         }
 
-        public void Show(long heroID, bool fightsLeftTimer = false, Action fightButtonAction = null, Action buckButtonAction = null)
+        /// <summary>Shows the hero's profile popup; onReady runs when the popup closes.</summary>
+        public void Show(long heroID, bool fightsLeftTimer = false, Action fightButtonAction = null, Action buckButtonAction = null, Action onReady = null)
         {
             var config = new QLHeroProfilePopupBehaviour.Config
             {
@@ -64,7 +65,7 @@ namespace Questland
                 ShowFightsWithTimer = fightsLeftTimer,
                 FightButtonAction = fightButtonAction,
             };
-            PopupManager.Instance.ShowPopup(PopupType.HeroProfile, config);
+            PopupManager.Instance.ShowPopup(PopupType.HeroProfile, config, onClosed: onReady);
         }
 
         private bool AddRequest(long heroID, Action<HeroProfile> action)

@@ -275,7 +275,7 @@ namespace Questland
             // for the same sub-event.
             GameMaster.World.HeroProfiles.Show(_rankingPosition.HeroId, onReady: () =>
             {
-                GameMaster.Switcher.ShowEventPanel(showListener: () =>
+                GameMaster.Switcher.ShowEventPanel(onOpened: () =>
                 {
                     if (_subEvent != null)
                     {
