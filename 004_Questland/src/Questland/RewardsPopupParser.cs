@@ -26,6 +26,12 @@ namespace Questland
 
         private readonly List<Reward> _rewards = new List<Reward>();
 
+        /// <summary>
+        /// Set when a milestone's reward popup was shown before the server replied; the reply's
+        /// milestone reward is then not shown a second time (and the flag is cleared).
+        /// </summary>
+        public static bool MilestoneRewardShowed;
+
         public override void NotifyFinished()
         {
             for (int i = 0; i < _rewards.Count; i++)
@@ -92,6 +98,16 @@ namespace Questland
                         break;
 
                     case RewardOrigin.ChallengeCraft:
+                        reward.Show();
+                        break;
+
+                    case RewardOrigin.Milestone:
+                        if (MilestoneRewardShowed)
+                        {
+                            MilestoneRewardShowed = false;
+                            break;
+                        }
+
                         reward.Show();
                         break;
                             
