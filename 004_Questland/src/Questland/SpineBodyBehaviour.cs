@@ -253,7 +253,7 @@ namespace Questland
 
 			if (e.Warrior.IsAlive)
 			{
-				DefenderInfo defenderInfo = e.Attack.GetDefender(_warriorID);
+				Attack.DefenderInfo defenderInfo = e.Attack.GetDefender(_warriorID);
 				if (defenderInfo != null && defenderInfo.Defense == DefenseType.Dodge)
 				{
 					Dodge();
