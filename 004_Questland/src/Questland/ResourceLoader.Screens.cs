@@ -8,9 +8,9 @@ using Object = UnityEngine.Object;
 namespace Questland
 {
 	/// <summary>
-	/// The loader's pieces for screens, popups and slots: screen panels and game views, prefabs and
-	/// pictures named by a graphics id, item, spin and chest sprites, monster and pet art, hero
-	/// avatars, and the sprite cache.
+	/// The loader's pieces for screens, popups and slots: templates, prefabs and pictures named by a
+	/// graphics id, item, spin and chest sprites, monster, hero-look and pet art, reward icons and
+	/// hero avatars, the sprite cache and the cached PNG pictures.
 	/// A prefab of a graphics id is looked for under the resources (Graphics/&lt;id&gt;); a picture of
 	/// a graphics id comes from the resources or, failing that, from the game's asset bundle
 	/// manager. Every load answers through its callback, with null where nothing is found.
