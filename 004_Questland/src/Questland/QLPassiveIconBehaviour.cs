@@ -3,7 +3,6 @@ using Tornelia.Questland.Battle;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using PlayerModel;
 using TMPro;
 using Tornelia.Questland.Battle2.BattleSimulator;
 
