@@ -37,7 +37,7 @@ namespace Questland {
 		/// result if it did, otherwise the battle map.
 		/// </summary>
 		public void Figth() {
-			GameMaster.Network.SendRequest( new PvpFightStartRequest(_config.Id, QLPetsInventoryBehaviour.CurrentTalentConfig), (PvpFightStartRequest req) => {
+			GameMaster.Network.SendRequest( new PvpFightStartRequest(_config.Id, QLPetsInventoryBehaviour.CurrentPetConfig), (PvpFightStartRequest req) => {
 				
 				GameMaster.Switcher.ShowScreen( GameMaster.World.CurrentBattleInfo != null ? 
 					SceneSwitcher.GameplayScreen.BattleResult : SceneSwitcher.GameplayScreen.BattleMap);
