@@ -1,7 +1,5 @@
 using System.Linq;
 using DataEntity;
-using Tornelia.Stone.MVC;
-using Tornelia.Stone.Network.Requests;
 using JetBrains.Annotations;
 
 namespace Questland {

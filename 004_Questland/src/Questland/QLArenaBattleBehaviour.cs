@@ -1,7 +1,6 @@
 using System;
 using Tornelia.Questland;
 using Tornelia.Questland.Battle;
-using Tornelia.Questland.Benevolence;
 using Tornelia.Questland.MVC;
 using Tornelia.Stone.Extensions;
 using UnityEngine;

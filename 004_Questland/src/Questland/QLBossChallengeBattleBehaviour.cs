@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Tornelia.Questland.Battle;
 using Tornelia.Questland.Items;
 using Tornelia.Stone.Network;
-using Questland.Network.RequestRoutines;
-using Questland.Network.ResponseStructures;
 using UnityEngine;
 
 

@@ -655,6 +655,8 @@ namespace Questland
 		BossChallengeDamageRanking,
 		GlobalBossChallenge,
 		GuildsEventBattleRanking,
+		// The challenge boss's ranking within the hero's league.
+		ChallengeBossRanking,
 
 		/// <summary>
 		/// Placed last, so its value is one more than the highest ranking kind. New ranking kinds
