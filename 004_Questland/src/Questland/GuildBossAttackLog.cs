@@ -1,6 +1,5 @@
 using System;
 using Tornelia.Stone;
-using Questland.Battle;
 
 // ReSharper disable All
 

@@ -1,6 +1,5 @@
 using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
-using PlayerModel;
 
 namespace Questland {
 

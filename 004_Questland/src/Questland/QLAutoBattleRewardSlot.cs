@@ -1,7 +1,6 @@
 using Tornelia.Stone;
 namespace Questland
 {
-    using Assets.Scripts.Game.QuestlandMainGame.QL_Console.Scripts.Utils;
     using Tornelia.Stone.Extensions;
     using System.Collections.Generic;
     using TMPro;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
 using TMPro;
 using UnityEngine;
