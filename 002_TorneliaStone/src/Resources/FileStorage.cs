@@ -216,14 +216,24 @@ namespace Tornelia.Stone.Resources
 
 		/// <summary>
 		/// Loads on a worker thread; the callback gets the bytes (null when missing) on the main
-		/// thread.
+		/// thread. An exception thrown while handling them goes to onError when one is given.
 		/// </summary>
-		public void LoadFileAsync(string relativePath, Action<byte[]> onLoaded, bool compressed = false)
+		public void LoadFileAsync(string relativePath, Action<byte[]> onLoaded, bool compressed = false, Action<Exception> onError = null, bool withMeta = false)
 		{
 			Future.Process(() =>
 			{
-				var bytes = LoadFile(relativePath, compressed);
-				Dispatcher.InvokeAsync(() => onLoaded?.Invoke(bytes));
+				var bytes = LoadFile(relativePath, compressed, withMeta);
+				Dispatcher.InvokeAsync(() =>
+				{
+					try
+					{
+						onLoaded?.Invoke(bytes);
+					}
+					catch (Exception e) when (onError != null)
+					{
+						onError(e);
+					}
+				});
 			});
 		}
 

@@ -76,7 +76,7 @@ namespace Questland
         {
             if (GameplaySettings.DeviceToken.Exists())
             {
-                GameMaster.Network.SendRequest(new UserSetDeviceInfoRequest(UserSource()), nonCritical: true);
+                GameMaster.Network.SendRequest(new UserSetDeviceInfoRequest(UserSource()));
             }
         }
 
@@ -397,7 +397,7 @@ namespace Questland
         /// </summary>
         public void Event(string tag, int argument = 0)
         {
-            GameMaster.Network.SendRequest(new ConsoleLogEventRequest(tag, argument), nonCritical: true);
+            GameMaster.Network.SendRequest(new ConsoleLogEventRequest(tag, argument));
         }
     }
 

@@ -86,7 +86,7 @@ namespace Questland
                     GameMaster.Jobs.AddJob(Job.CreateDelayedFrames(2, action.Invoke, this));
                 }
                     
-            }, setLastRequest: true);
+            });
         }
     }
 }

@@ -319,7 +319,7 @@ namespace Questland
 
             _tokenSend = true;
             GLog.Info($"device notification token: {storedToken}");
-            GameMaster.Network.SendRequest(new UserSetPushNotificationTokenRequest(useFirebaseToken ? null : storedToken, useFirebaseToken ? storedToken : null, false), throwHttpError: true);
+            GameMaster.Network.SendRequest(new UserSetPushNotificationTokenRequest(useFirebaseToken ? null : storedToken, useFirebaseToken ? storedToken : null, false));
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace Questland
             {
                 InputBlocker.EndBlocking(BlockGroup.Loading);
                 SetLogs();
-            }, dataFromCache: false);
+            });
             return base.Show(parameter);
         }
 

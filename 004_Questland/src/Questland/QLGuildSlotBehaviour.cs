@@ -159,7 +159,7 @@ namespace Questland
 			GameMaster.Network.SendRequest(new GuildGetGuildRequest(_guild.ID), (GuildGetGuildRequest request) =>
 			{
 				PopupManager.Instance.ShowPopup(PopupType.GuildPreview, _guild);
-			}, isSilent: true, isSerialized: true);
+			});
 		}
 	}
 }

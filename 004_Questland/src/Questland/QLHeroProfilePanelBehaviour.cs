@@ -266,8 +266,7 @@ namespace Questland
 						if (this == null || gameObject == null || gameObject.Destroyed() || !request.IsSucces())
 							return;
 						SetupLeagueContent();
-					},
-					showErrorPopups:false);
+					});
 				
 				Setup();
 				return;

@@ -1,3 +1,4 @@
+using Tornelia.Stone.PoolingSystem;
 using System;
 using TMPro;
 using UnityEngine;
@@ -12,7 +13,7 @@ namespace Questland
 	/// its wearable set. A tap calls Config.OnItemSelected with the item's id; a hold, when enabled,
 	/// calls the hold callbacks. Screens fill it with Set(Config).
 	/// </summary>
-	public class QLItemIcon : ExtendedMonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
+	public class QLItemIcon : ExtendedMonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler, IPoolObject
 	{
 		/// <summary>
 		/// Parts of the icon a screen can switch off for one Set call.
@@ -66,6 +67,20 @@ namespace Questland
 			public Color? OverrideIconColor;
 			public Currency Price;
 			public GameEventType EventType = GameEventType.Unknown;
+			/// <summary>Set by the items index for the icons of its grid.</summary>
+			public bool IsIndexIcon;
+		}
+
+		/// <summary>True for an icon made by the icons pool: it goes back there instead of being destroyed with its parent.</summary>
+		public bool IsPooledIcon { get; set; }
+
+		/// <summary>The parts that the pool's icons of this kind leave out.</summary>
+		public RemovableElement RemovedElements { get; set; }
+
+		public void OnParentIsAboutToDestroy()
+		{
+			if (IsPooledIcon)
+				PoolsManagerBehaviour.ReturnIcon(this, RemovedElements);
 		}
 
 		/// <summary>Seconds a finger must stay down before a tap counts as a hold.</summary>

@@ -205,7 +205,7 @@ public class QLJourneyMissionBehaviour : ExtendedMonoBehaviour {
 		}
 		// The reward is claimed locally and the mission removed without waiting for the server
 		// reply.
-		GameMaster.Network.SendRequest(new JourneyCollectRequest(_journeyId), null, showAlerts: true);
+		GameMaster.Network.SendRequest(new JourneyCollectRequest(_journeyId));
 		GameMaster.World.JourneyMissions.RemoveObject(journey);
 		GameMaster.Events.Rise(GameEventType.NewJourneyMissions);
 		_onClaimedRewardDelegate?.Invoke();

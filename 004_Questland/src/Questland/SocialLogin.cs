@@ -157,8 +157,7 @@ namespace Questland
 					                                {
 						                                OnConnectDeviceRequestFinished();
 					                                }
-				                                },
-				                                setLastRequest: true );
+				                                } );
 			}
 			else
 			{
