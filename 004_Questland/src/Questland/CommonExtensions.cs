@@ -19,6 +19,12 @@ namespace Questland
 			ResourceLoader.SetLayer(root, layer);
 		}
 
+		/// <summary>Puts the object and everything under it on the layer.</summary>
+		public static void SetLayerRecursive(this GameObject root, int layer)
+		{
+			ResourceLoader.SetLayer(root, layer);
+		}
+
 		/// <summary>"CurrentScreen" is "Current Screen".</summary>
 		public static string SplitCamelCase(this string text)
 		{

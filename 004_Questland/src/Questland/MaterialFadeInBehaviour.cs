@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Questland
@@ -29,30 +30,35 @@ namespace Questland
 		{
 			StopTweens();
 
-			var renderers = GetComponentsInChildren<Renderer>(true);
-			_tweens = new TweenRendererColor[renderers.Length];
-			for (int i = 0; i < renderers.Length; i++)
+			var tweens = new List<TweenRendererColor>();
+			foreach (var renderer in GetComponentsInChildren<Renderer>(true))
 			{
-				var color = renderers[i].material.color;
-				var opaque = new Color(color.r, color.g, color.b, 1f);
-				var clear = new Color(color.r, color.g, color.b, 0f);
-				var tween = new TweenRendererColor(renderers[i], clear, opaque)
+				var material = renderer.material;
+				if (material == null)
+				{
+					continue;
+				}
+				var color = material.color;
+				var tween = new TweenRendererColor(renderer, new Color(color.r, color.g, color.b, 0f), new Color(color.r, color.g, color.b, 1f))
 				{
 					Time = FadeTime,
 					Reversed = Reversed,
 					Creator = this,
 				};
-				if (i == 0)
-				{
-					tween.OnFinish = OnFadeFinished;
-				}
-				_tweens[i] = tween;
-				tween.Play();
+				tweens.Add(tween);
 			}
 
-			if (renderers.Length == 0)
+			_tweens = tweens.ToArray();
+			if (_tweens.Length == 0)
 			{
 				OnFadeFinished();
+				return;
+			}
+
+			_tweens[0].OnFinish = OnFadeFinished;
+			foreach (var tween in _tweens)
+			{
+				tween.Play();
 			}
 		}
 

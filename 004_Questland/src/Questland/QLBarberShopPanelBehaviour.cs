@@ -411,7 +411,7 @@ namespace Questland
 	return;
       string txtName = _nameInput.text;
       bool   hasName = txtName.Length > 0;
-      _name.text = hasName ? txtName : Lexicon.GetByTextTag( LexiconTags.I_BARBER_SHOP_TYPE_YOUR_NAME );
+      _name.text = hasName ? txtName : Lexicon.GetByTextTag( LexiconTags.I_BARBER_SHOP_TYPE_YOUR_NAME.ToString() );
       _name.color = hasName ? _nameColor : _nameHintColor;
     }
 

@@ -99,7 +99,7 @@ namespace Questland
                     // Timer maps 0 to rather than an exception.
                     double timestampNumber; double.TryParse(message.Timestamp, out timestampNumber);
                     _messageTime = Timer.DateFromTimestamp(timestampNumber);
-                    _time.text = StringFormatter.TimeTillNow(_messageTime);
+                    _time.text = StringFormatter.TimeTillNow(_messageTime.toEpochTime());
                 }
             }
 
@@ -339,7 +339,7 @@ namespace Questland
             if (_updateTimer <= TIME_UPDATE_DELAY) return;
 
             _updateTimer = 0;
-            _time.text = StringFormatter.TimeTillNow(_messageTime);
+            _time.text = StringFormatter.TimeTillNow(_messageTime.toEpochTime());
         }
     }
 }

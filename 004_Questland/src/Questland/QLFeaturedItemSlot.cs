@@ -45,7 +45,7 @@ namespace Questland
 			_tfDesc.text = itemDesc;
 
 
-			if(_place != Place.None)
+			if(_place != Place.Unknown)
 				_button.UpdateContent(title: Lexicon.GetPlace(_place));
 			// The countdown runs only when the item is not yet available; Update turns it off at
 			// zero.

@@ -19,7 +19,7 @@ namespace Questland
         protected override void Awake()
         {
             // Resolved and event listening set before base.Awake.
-            Di.TryResolve(out _guilds);
+            Di.TryResolve(ref _guilds);
             ListenToEvents(GameEventType.GuildsUpdated);
             base.Awake();
 

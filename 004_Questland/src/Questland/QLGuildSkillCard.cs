@@ -37,8 +37,8 @@ namespace Questland
 		{
 			ListenToEvents(GameEventType.OnSkillCardSelected);
 
-			Di.TryResolve(out _bonuses);
-			Di.TryResolve(out _guilds);
+			Di.TryResolve(ref _bonuses);
+			Di.TryResolve(ref _guilds);
 
 			// Without a guild the hero is sent to the world screen and base.Awake is skipped.
 			_guild = _guilds.GetMyGuild();

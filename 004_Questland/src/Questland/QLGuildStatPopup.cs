@@ -33,7 +33,7 @@ namespace Questland
 
 		private void Awake()
 		{
-			Di.TryResolve(out _guilds);
+			Di.TryResolve(ref _guilds);
 		}
 
 		/// <summary>
@@ -60,13 +60,13 @@ namespace Questland
 		}
 
 		/// <summary>
-		/// A member not found in my guild, or no guild at all, falls back to the Recruit rank icon.
+		/// A member not found in my guild, or no guild at all, falls back to the lowest (Member) rank icon.
 		/// </summary>
 		private void SetupRankIcon()
 		{
 			Guild guild = _guilds.GetMyGuild();
 			HeroInfo member = guild == null ? null : guild.GetMember(_stat.Hero.ID);
-			GuildRankType rank = member == null ? GuildRankType.Recruit : member.GuildRank;
+			GuildRankType rank = member == null ? GuildRankType.Member : member.GuildRank;
 			_rankComponent.Set(rank);
 		}
 

@@ -30,7 +30,7 @@ namespace Questland
                 _rawImage.texture = null;
         }
 
-        public void Preload(Action onFinished)
+        public void Preload(Action onFinished = null)
         {
             // Without a file name or target image nothing loads and onFinished is never called.
             if (string.IsNullOrEmpty(_fileName) || _rawImage == null) 

@@ -36,6 +36,7 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
 
         public Material sharedMaterial
         {
