@@ -129,7 +129,7 @@ namespace Questland
             {
                 _slotsLoopGrid.AddGridItem(stages[i]);
             }
-            _slotsLoopGrid.Reposition(animate: false);
+            _slotsLoopGrid.Reposition();
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Questland
 
 				_stageImage.sprite = sprite;
 				_stageImage.SetAlpha(1);
-			}, false);
+			});
 
 			var location = stage.GetBattleLocation();
 			_targetLocation = location;

@@ -169,7 +169,7 @@ namespace Questland
             {
                 _fader.gameObject.Activate();
                 _fader.alpha = 0f;
-                new TweenCanvasGroupAlpha(_fader, from: 0f, to: 1f)
+                new TweenCanvasGroupAlpha(_fader, 0f, 1f)
                 {
                     Time = 2f,
                     Creator = this,

@@ -190,7 +190,7 @@ namespace Questland
 				point.gameObject.SetActive(true);
 				bool isClaimed = milestone.IsClaimed();
 				// A point shows as reached once its milestone is claimable or already claimed.
-				point.SetVales(milestone.CanBeClaimed() || isClaimed, isClaimed, milestone.RequiredPoints);
+				point.SetVales(milestone.CanBeClaimed() || isClaimed, isClaimed, (int)milestone.RequiredPoints);
 
 				// The lambda captures the milestone declared inside the loop, so each icon claims
 				// its own milestone.
