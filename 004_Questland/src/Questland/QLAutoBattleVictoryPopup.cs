@@ -1,14 +1,8 @@
 using System.Collections.Generic;
 using Questland;
-using Tornelia.InGameAdvertisment;
-using Tornelia.InGameAdvertisment.Data;
-using Tornelia.Questland.Data.Configs;
 using Tornelia.Stone;
-using Tornelia.Stone.Events;
 using Tornelia.Stone.Extensions;
 using UnityEngine;
-using Questland.Packages;
-using Questland.SpecialOffersCore;
 using TMPro;
 
 namespace Questland
