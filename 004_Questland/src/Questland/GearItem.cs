@@ -812,6 +812,11 @@ namespace Questland
 
         public int PetEvolveLevel => Data.PetEvolveLevel;
 
+        /// <summary>
+        /// The battle stars the hero must own before a talent of this template can be used.
+        /// </summary>
+        public int TalentRequiredStars => TemplateData.Talent != null ? TemplateData.Talent.RequiredStars : 0;
+
         public List<int> PetSkillsLevel => Data.PetSkillLevels;
 
         public bool IsNew()
