@@ -21,6 +21,12 @@ namespace Questland
 		/// </summary>
 		public static BattleLocationType LastLocationType = BattleLocationType.Unknown;
 
+		/// <summary>
+		/// True once a stage list of LastLocationType was opened (by a quest or a search), so a later
+		/// quest with no location reopens that list; the tutorial clears it.
+		/// </summary>
+		public static bool ShowLastBattleStage;
+
 		[SerializeField]
 		private ScrollRect _mapScrollRect;
 		[SerializeField]
