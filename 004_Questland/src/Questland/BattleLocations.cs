@@ -75,6 +75,24 @@ namespace Questland
             return location;
         }
 
+        /// <summary>
+        /// The stars the hero owns over every campaign location and difficulty (event locations
+        /// are left out); talents ask for a number of them.
+        /// </summary>
+        public int TotalStarsCount
+        {
+            get
+            {
+                int num = 0;
+                foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each())
+                {
+                    if (pair.Value != null && pair.Value.Type != BattleLocationType.Event)
+                        num += pair.Value.GetOwnedStarsOnAllDifficulties();
+                }
+                return num;
+            }
+        }
+
         public int GetLockedLocationsCount()
         {
             int num = 0;
