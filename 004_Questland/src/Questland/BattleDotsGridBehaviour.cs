@@ -17,6 +17,19 @@ namespace Questland
     [RequireComponent(typeof(RectTransform))]
     public class BattleDotsGridBehaviour : ExtendedMonoBehaviour
     {
+        /// <summary>
+        /// What a merged-skill card shows for a number of merged dots: the spell (null for the basic
+        /// attack), the warrior using it, and the damage range in percent of the base damage.
+        /// </summary>
+        public class SkillDescription
+        {
+            public int DotCount;
+            public ISpellModel Spell;
+            public IWarriorModel Warrior;
+            public int Min;
+            public int Max;
+        }
+
         [SerializeField]
         private Vector2 _offset;
         [SerializeField]

@@ -35,6 +35,10 @@ namespace Tornelia.Questland.Battle
 			public int TurnsDamageIncrement;
 
 			public int FirstTeam = 1;
+			/// <summary>
+			/// In a real-time PvP battle, the team the player plays (the server's team number).
+			/// </summary>
+			public int MyTeamID;
 		}
 
 		public class Move
