@@ -44,6 +44,16 @@ namespace Questland
         public long BestPlayerAmount() => 0;
 
         /// <summary>
+        /// The score that still keeps a player in this tier: the score at its worst place (PlaceMax);
+        /// 0 when the ladder does not reach that place.
+        /// </summary>
+        public long GetRequiredPoints(IRankingList ranking)
+        {
+            var entry = ranking == null ? null : ranking.GetEntryAtPosition(PlaceMax);
+            return entry == null ? 0 : entry.Score;
+        }
+
+        /// <summary>
         /// The settable *Value properties hold per-player state the caller fills in, since the
         /// entity carries none of it.
         /// </summary>
