@@ -39,7 +39,7 @@ namespace Questland {
             FeaturedItem[] items =
                 GameMaster.World.BattleEvent.EventMultipliers.FeaturedItems.Values.ToArray();
 
-            FeaturedItem item = items.FirstOrDefault(x => x.Index == IDResult - 1);
+            FeaturedItem item = items.ElementAtOrDefault(IDResult - 1);
 
             if (item == null) {
                 GLog.Warning("Cannot find feature item with given ID",
@@ -48,7 +48,7 @@ namespace Questland {
                 return -1;
             }
 
-            return (int)item.ItemTemplateID;
+            return (int)item.TplId;
         }
 
         /// <summary>

@@ -20,6 +20,13 @@ namespace Questland
 		public ChestKind Kind => Data.Kind;
 		public bool Active => Data.Active;
 
+		/// <summary>
+		/// A sub-event's chest of the event kind shows in the event group; any other known kind
+		/// is a limited-time offer and shows in the limited group.
+		/// </summary>
+		public bool IsInEventGroup => Kind == ChestKind.ChestEvent;
+		public bool IsInLimitedGroup => Kind != ChestKind.ChestEvent && Kind != ChestKind.Unknown;
+
 		public string Text1 => Data.Text1;
 		public string Text2 => Data.Text2;
 

@@ -2105,9 +2105,18 @@ namespace Questland {
 			GuildShop,
 			QuestEventDetails,
 			QuestEventRanking,
-			SpecialOfferRotator
+			SpecialOfferRotator,
+			QuestsGroupDetailsPanel
 		}
 		
+		/// <summary>
+		/// Opens the details screen of a quests group on its quest list.
+		/// </summary>
+		public void ShowQuestsGroupDetailsPanel(QuestsGroup questsGroup) {
+			QLQuestsGroupDetailsPanelRoot.TargetQuestsGroup = new QLQuestsGroupDetailsPanelRoot.TargetQuestsGroupInfo { QuestsGroup = questsGroup };
+			ShowScreen(GameplayScreen.QuestsGroupDetailsPanel);
+		}
+
 		public GameplayScreen GetPreviousQueuedScreen() {
 			return _previousScreens.Count == 0 ? GameplayScreen.None : _previousScreens[_previousScreens.Count - 1];
 		}
