@@ -425,12 +425,12 @@ namespace Questland
 
         private void GoToGuildDonate()
         {
-            GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.GuildHouse, (SwitchTransition)null, (Action)null, false);
+            GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.GuildHouse, (Action)null, (Action)null, false);
         }
 
         private void GoToShop()
         {
-            GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.SpecialOffers, false, (Action<QLPremiumShopItem>)null);
+            GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.SpecialOffers, false, (Action)null);
         }
 
         /// <summary>

@@ -2110,10 +2110,11 @@ namespace Questland {
 		}
 		
 		/// <summary>
-		/// Opens the details screen of a quests group on its quest list.
+		/// Opens the details screen of a quests group, on its ranking page when goToRanking is set,
+		/// else on its quest list.
 		/// </summary>
-		public void ShowQuestsGroupDetailsPanel(QuestsGroup questsGroup) {
-			QLQuestsGroupDetailsPanelRoot.TargetQuestsGroup = new QLQuestsGroupDetailsPanelRoot.TargetQuestsGroupInfo { QuestsGroup = questsGroup };
+		public void ShowQuestsGroupDetailsPanel(QuestsGroup questsGroup, bool goToRanking = false) {
+			QLQuestsGroupDetailsPanelRoot.TargetQuestsGroup = new QLQuestsGroupDetailsPanelRoot.TargetQuestsGroupInfo { QuestsGroup = questsGroup, GoToRanking = goToRanking };
 			ShowScreen(GameplayScreen.QuestsGroupDetailsPanel);
 		}
 
