@@ -49,7 +49,7 @@ namespace Questland
             {
                 name = _currentPopup.ToString();
             }
-            else if (_currentScreen != SceneSwitcher.GameplayScreen.NONE)
+            else if (_currentScreen != SceneSwitcher.GameplayScreen.None)
             {
                 name = _currentScreen.ToString();
 

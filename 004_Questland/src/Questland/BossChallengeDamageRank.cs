@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Tornelia.Stone.Network;
 
 namespace Questland
 {

@@ -89,6 +89,31 @@ namespace Questland
 			gameObject.Deactivate();
 		}
 
+		/// <summary>
+		/// Shows the panel again at once by turning its canvas back on; the object stays active.
+		/// </summary>
+		public void QuickShow()
+		{
+			InitMainRect();
+			if (MainCanvas != null)
+			{
+				MainCanvas.enabled = true;
+			}
+		}
+
+		/// <summary>
+		/// Hides the panel at once by turning its canvas off, without deactivating the object, so
+		/// its scripts keep running.
+		/// </summary>
+		public void QuickHide()
+		{
+			InitMainRect();
+			if (MainCanvas != null)
+			{
+				MainCanvas.enabled = false;
+			}
+		}
+
 		public void Back()
 		{
 			if (!HasBackButton)

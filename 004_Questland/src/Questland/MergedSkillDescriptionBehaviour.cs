@@ -73,7 +73,7 @@ namespace Questland
 				_skillImage.sprite = _mainAttack;
 				_name.text = Lexicon.GetByTextTag("T_BASIC_ATTACK");
 				_description.text = Lexicon.GetByTextTag("I_BASIC_ATTACK_INFO",
-					desc.Warrior != null ? DamageDesc(desc.Warrior.InitialStats.Damage, desc.Min, desc.Max) : "0", 1);
+					desc.Warrior != null ? DamageDesc((int)desc.Warrior.InitialStats.Attack, desc.Min, desc.Max) : "0", 1);
 				return;
 			}
 

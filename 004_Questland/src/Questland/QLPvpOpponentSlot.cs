@@ -40,7 +40,7 @@ namespace Questland {
 			GameMaster.Network.SendRequest( new PvpFightStartRequest(_config.Id, QLPetsInventoryBehaviour.CurrentPetConfig), (PvpFightStartRequest req) => {
 				
 				GameMaster.Switcher.ShowScreen( GameMaster.World.CurrentBattleInfo != null ? 
-					SceneSwitcher.GameplayScreen.BattleResult : SceneSwitcher.GameplayScreen.BattleMap);
+					SceneSwitcher.GameplayScreen.ArenaBattle : SceneSwitcher.GameplayScreen.BattleMap);
 			} );
 		}
 	}
