@@ -323,7 +323,7 @@ public class QLOrbSwapPopupBehaviour : Questland.GenericPopupBehaviour
             Questland.Log.Message(Questland.MessageType.Warning, "GearItem orb is null");
             return;
         }
-        itemSlot.SetSlot(item.ID, disableIngredient: _showEquipped, equipmentEnabled: true, withLevelEnhance: false, typeEnabled: false, setEnhanceBonusAsMainStat: false);
+        itemSlot.SetSlot(item.ID);
         itemSlot.SetButtonTittle(Questland.Lexicon.GetByTextTag("B_SWAP"));
         _currentItems[item.ID] = itemSlot;
         SetupSwapButton(item.ID);

@@ -17,11 +17,13 @@ public class QLShrineTalentSlotBehaviour : QLInventoryPetSlotBehaviour
     [HideInInspector] public bool IsSelected;
 
     private QLItemIcon _resourceIcon;
+    private GearItem _talent;
     public OnTalentClick talentClickDelegate;
     public Action OnSelect;
 
     public override void Setup(GearItem talent)
     {
+        _talent = talent;
         base.Setup(talent);
         SetupDuplicateValue();
         if (_icon != null)

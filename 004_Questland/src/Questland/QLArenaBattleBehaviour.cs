@@ -215,8 +215,8 @@ namespace Questland
 			GameMaster.Jobs.AddJob(Job.CreateDelayedSec(1.0, () =>
 			{
 				GameMaster.Switcher.ShowScreen(result == BattleResultType.Win
-					? SceneSwitcher.GameplayScreen.PvpArenaVictory
-					: SceneSwitcher.GameplayScreen.PvpArenaDefeated);
+					? SceneSwitcher.GameplayScreen.PvpVictoryScreen
+					: SceneSwitcher.GameplayScreen.PvpDefeatScreen);
 			}, this));
 		}
 		

@@ -14,7 +14,7 @@ namespace Questland
 		[SerializeField] private QLInventoryPetSelection[] _selectionFrames;
 		[SerializeField] private SwitchBehaviour _isSelectionDisabled;
 		
-		private QLItemIcon _icon;
+		protected QLItemIcon _icon;
 		private GearItem _pet;
 		
 		/// <summary>
@@ -38,7 +38,7 @@ namespace Questland
 		//----------------------------------------------------------------------------------------
 		// UNITY    
 		
-		public void Setup(GearItem pet)
+		public virtual void Setup(GearItem pet)
 		{
 			_pet = pet;
 			if (_pet == null)
@@ -151,7 +151,7 @@ namespace Questland
 			GameMaster.Hero.PetConfigs.SwapPet(_pet, QLPetsInventoryBehaviour.CurrentPetConfig);
 		}
 
-		public void OnClickPet()
+		public virtual void OnClickPet()
 		{
 			if (IsInSelectedMode() || _pet == null)
 			{

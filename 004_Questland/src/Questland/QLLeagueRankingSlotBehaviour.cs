@@ -537,7 +537,7 @@ namespace Questland
                             // If the server set up no battle info, the game returns to the main
                             // screen instead of the battle.
                             GameMaster.Switcher.ShowScreen((SceneSwitcher.GameplayScreen)(GameMaster.World.CurrentBattleInfo == null
-                                    ? SceneSwitcher.GameplayScreen.Main
+                                    ? SceneSwitcher.GameplayScreen.World
                                     : SceneSwitcher.GameplayScreen.Battle));
                         });
                 });

@@ -50,7 +50,7 @@ namespace Questland
 			// info arrives.
 			if (GameMaster.World.CurrentBattleInfo != null)
 			{
-				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.RealtimePvpBattle);
+				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.ArenaBattle);
 			}
 			else
 			{

@@ -53,8 +53,7 @@ namespace Tornelia.Stone.Network
             // The worker is picked again here, so the url pinged can differ from the one checked
             // above.
             var finalUrl = "http://" + NetworkSettings.GetRandomWorker(server) + "/test/ping/";
-            var request = _requestFactory.Create(WebRequestMethod.POST, finalUrl, new StoneWWWForm(),
-                isSSLRequest: true);
+            var request = _requestFactory.Create(WebRequestMethod.POST, finalUrl, new StoneWWWForm());
 
             // Timing covers the whole request until the main thread callback runs, not just
             // network time.
