@@ -36,9 +36,9 @@ namespace Questland
 			
 			// Subscribers see a skip label with a cost-style layout; everyone else sees the
 			// play-ad label with the locked layout.
-			_jungleSpinButton.SetContentType(isSubscribed ? QLButtonContentType.ContentIconCost : QLButtonContentType.Locked);
+			_jungleSpinButton.SetContentType(isSubscribed ? QLButtonContentType.Normal : QLButtonContentType.TextIcon);
 			_jungleSpinButton.SetSubscriptionIcon(isSubscribed);
-			_jungleSpinButton.UpdateContent(isSubscribed ? _tagSkipAd : _tagPlayAd, content2Type: QLTextIconType.Play);
+			_jungleSpinButton.UpdateContent(isSubscribed ? _tagSkipAd : _tagPlayAd, iconType: QLTextIconType.Play);
 		}
 		
 		public override Tornelia.Stone.TweenBase Show(object parameter)
