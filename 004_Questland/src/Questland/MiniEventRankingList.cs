@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using DataEntity;
 using JetBrains.Annotations;
@@ -7,7 +8,7 @@ namespace Questland
     /// <summary>
     /// Ranking ladder for one event and league, read lazily from its entity.
     /// </summary>
-    public class MiniEventRankingList : InfoEntityData
+    public class MiniEventRankingList : InfoEntityData, IRankingList
     {
         public MiniEventRankingList(InterEntity entity) : base(entity)
         {
@@ -41,6 +42,30 @@ namespace Questland
 
             // Null when the hero is not on the ladder.
             return ladder.FirstOrDefault(x => x.PlayerId == hero.ID);
+        }
+
+        IPlayerRankingPosition[] IRankingList.Ladder => Ladder;
+
+        IPlayerRankingPosition IRankingList.GetMyPosition()
+        {
+            return GetMyPosition();
+        }
+
+        /// <summary>
+        /// The entry at a 1-based place, or null when the ladder is shorter.
+        /// </summary>
+        public IPlayerRankingPosition GetEntryAtPosition(int position)
+        {
+            return Ladder.FirstOrDefault(x => x.Position == position);
+        }
+
+        /// <summary>
+        /// The hero's 0-based index in the ladder, or -1 when absent.
+        /// </summary>
+        public int GetMyLadderIndex()
+        {
+            Hero hero = GameMaster.Hero;
+            return hero == null ? -1 : Array.FindIndex(Ladder, x => x.PlayerId == hero.ID);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DataEntity;
 using Zenject;
 
@@ -29,6 +30,18 @@ namespace Questland
             string index = miniEventId + "-" + leagueIndex;
             InterEntity entity = new InterEntity(false, "data", MINI_EVENT_RANKING, index);
             return entity.IsValid ? new MiniEventRankingList(entity) : null;
+        }
+
+        /// <summary>
+        /// The ranking of a quests group's event. It is kept with the other event rankings and
+        /// told apart by the type key the ranking request sends ("QE") and the group id as event id;
+        /// null until a ranking has arrived.
+        /// </summary>
+        public MiniEventRankingList GetQuestEventRanking(int questsGroupId)
+        {
+            InterEntity rankings = new InterEntity(false, "data", MINI_EVENT_RANKING);
+            return rankings.GetChildren(entity => new MiniEventRankingList(entity))
+                .FirstOrDefault(list => list.Type == "QE" && list.EventId == questsGroupId);
         }
 
         public int SecondsLeftToReload()
