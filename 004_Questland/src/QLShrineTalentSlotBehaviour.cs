@@ -58,9 +58,9 @@ public class QLShrineTalentSlotBehaviour : QLInventoryPetSlotBehaviour
             return;
         }
 
-        if (_talent.TemplateData.TalentInfo.ExtractAmount > 0)
+        if (_talent.TemplateData.Talent.ExtractAmount > 0)
         {
-            _amountText.text = _talent.TemplateData.TalentInfo.ExtractAmount.ToString();
+            _amountText.text = _talent.TemplateData.Talent.ExtractAmount.ToString();
         }
         else
         {
@@ -73,7 +73,7 @@ public class QLShrineTalentSlotBehaviour : QLInventoryPetSlotBehaviour
         {
             _resourceIcon = ResourceLoader.CreateIconOptimized(_resourceIconParent, QLItemIconElements.None);
         }
-        var currency = GearItem.CreateItem(_talent.TemplateData.TalentInfo.ExtractTemplate);
+        var currency = GearItem.CreateItem(_talent.TemplateData.Talent.ExtractTemplate);
         var config = new QLItemIcon.Config()
         {
             Item = currency,

@@ -683,7 +683,7 @@ namespace Questland
         /// A forced template always wins. Otherwise the cached template is refetched by TemplateID
         /// when it is missing or no longer Valid.
         /// </summary>
-        private ItemTemplateData TemplateData => _forcedTemplateData != null ? _forcedTemplateData : (_templateData == null || !_templateData.Valid) ? (_templateData = GameMaster.World.ItemTemplates.GetTemplateData(Data.TemplateID)) : _templateData;
+        public ItemTemplateData TemplateData => _forcedTemplateData != null ? _forcedTemplateData : (_templateData == null || !_templateData.Valid) ? (_templateData = GameMaster.World.ItemTemplates.GetTemplateData(Data.TemplateID)) : _templateData;
         public ItemTemplateData.BannerInfo BannerInfo => TemplateData != null ? TemplateData.Banner : null;
 
         private ItemTemplateData _forcedTemplateData;
@@ -2290,6 +2290,12 @@ namespace Questland
             return Slot == EquipSlot.PetOne ||
                    Slot == EquipSlot.PetTwo ||
                    Slot == EquipSlot.PetThree;
+        }
+
+        /// <summary>Talents stand in the pet slots (EquipSlot.TalentOne is PetOne).</summary>
+        public bool IsTalent()
+        {
+            return IsPet();
         }
 
         public int GetPetSlotNumberFromEquipSlot()
