@@ -17,11 +17,13 @@ public class QLShrineTalentSlotBehaviour : QLInventoryPetSlotBehaviour
     [HideInInspector] public bool IsSelected;
 
     private QLItemIcon _resourceIcon;
+    private GearItem _talent;
     public OnTalentClick talentClickDelegate;
     public Action OnSelect;
 
     public override void Setup(GearItem talent)
     {
+        _talent = talent;
         base.Setup(talent);
         SetupDuplicateValue();
         if (_icon != null)
@@ -56,9 +58,9 @@ public class QLShrineTalentSlotBehaviour : QLInventoryPetSlotBehaviour
             return;
         }
 
-        if (_talent.TemplateData.TalentInfo.ExtractAmount > 0)
+        if (_talent.TemplateData.Talent.ExtractAmount > 0)
         {
-            _amountText.text = _talent.TemplateData.TalentInfo.ExtractAmount.ToString();
+            _amountText.text = _talent.TemplateData.Talent.ExtractAmount.ToString();
         }
         else
         {
@@ -71,7 +73,7 @@ public class QLShrineTalentSlotBehaviour : QLInventoryPetSlotBehaviour
         {
             _resourceIcon = ResourceLoader.CreateIconOptimized(_resourceIconParent, QLItemIconElements.None);
         }
-        var currency = GearItem.CreateItem(_talent.TemplateData.TalentInfo.ExtractTemplate);
+        var currency = GearItem.CreateItem(_talent.TemplateData.Talent.ExtractTemplate);
         var config = new QLItemIcon.Config()
         {
             Item = currency,
