@@ -68,6 +68,17 @@ namespace Questland
 
         public RewardInfo GetLeaderReward() => null;
 
+        /// <summary>
+        /// Lists this tier's reward items, currencies included, in the rewards list popup.
+        /// </summary>
+        public void ShowRewardsPopup()
+        {
+            PopupManager.Instance.ShowPopup(PopupType.RewardsListPopup, new QLPossibleRewardsPopupBehaviour.Config
+            {
+                ItemsToDisplay = GetReward().ItemsWithCurrencies
+            });
+        }
+
         public int GetRewardId() => 0;
 
         public bool IsMyTierValue { get; set; }

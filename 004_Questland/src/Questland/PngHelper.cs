@@ -5,6 +5,7 @@ using Tornelia.Stone.Threading;
 using Tornelia.Stone.Utils;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
@@ -217,7 +218,7 @@ namespace Questland
                 return;
 
             // Drops a save if the same file is already queued or being written.
-            var same = _pendingSaves.Peek(item => item.FileName == fileName);
+            var same = _pendingSaves.FirstOrDefault(item => item.FileName == fileName);
             if (same != null || _currentSaves.Contains(fileName))
                 return;
 

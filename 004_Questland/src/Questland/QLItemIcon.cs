@@ -77,12 +77,6 @@ namespace Questland
 		/// <summary>The parts that the pool's icons of this kind leave out.</summary>
 		public RemovableElement RemovedElements { get; set; }
 
-		public void OnParentIsAboutToDestroy()
-		{
-			if (IsPooledIcon)
-				PoolsManagerBehaviour.ReturnIcon(this, RemovedElements);
-		}
-
 		/// <summary>Seconds a finger must stay down before a tap counts as a hold.</summary>
 		private const float HoldTime = 0.5f;
 
@@ -350,9 +344,14 @@ namespace Questland
 			ResetBoostAnimation();
 		}
 
-		/// <summary>The parent goes away: the icon is emptied and destroyed with it.</summary>
+		/// <summary>The parent goes away: a pooled icon goes back to its pool, any other is emptied and destroyed with it.</summary>
 		public void OnParentIsAboutToDestroy()
 		{
+			if (IsPooledIcon)
+			{
+				PoolsManagerBehaviour.ReturnIcon(this, RemovedElements);
+				return;
+			}
 			Clear();
 			Destroy(gameObject);
 		}

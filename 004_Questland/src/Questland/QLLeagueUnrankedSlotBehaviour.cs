@@ -205,8 +205,8 @@ namespace Questland
                     GameMaster.Network.SendRequest(new PvpUnrankedFightStartRequest(heroId), (request) =>
                     {
                         GameMaster.Switcher.ShowScreen(GameMaster.World.CurrentBattleInfo != null
-                            ? SceneSwitcher.GameplayScreen.LeagueBattle
-                            : SceneSwitcher.GameplayScreen.Gameplay);
+                            ? SceneSwitcher.GameplayScreen.Battle
+                            : SceneSwitcher.GameplayScreen.World);
                     });
                 });
             } else

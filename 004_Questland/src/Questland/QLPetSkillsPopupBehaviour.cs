@@ -82,7 +82,7 @@ namespace Questland
 
 			// Lifting the finger or adding a second one closes the popup; this check runs every
 			// frame while it is open.
-			if (!GestureRecognizer.IsSingleTouch())
+			if ((_config == null || _config.CloseOnUpdate) && !GestureRecognizer.IsSingleTouch())
 			{
 				PopupManager.Instance.HidePopup(PopupType.PetSkillsHoldPopup);
 			}
@@ -125,6 +125,8 @@ namespace Questland
 		public class Config
 		{
 			public GearItem Pet;
+			/// <summary>False keeps the popup open when the touch ends (the tutorial closes it itself).</summary>
+			public bool CloseOnUpdate = true;
 		}
 
 		#endregion

@@ -76,7 +76,7 @@ namespace Questland {
 			IPlayerRankingPosition position = item as IPlayerRankingPosition;
 
 			if (rankingPositionBehaviour != null) {
-				rankingPositionBehaviour.Set(position, rankingSetup, GameMaster.Flags.EnableLastActiveStatusOnQuestEventRanking);
+				rankingPositionBehaviour.Set(position, rankingSetup);
 			}
 		}
 

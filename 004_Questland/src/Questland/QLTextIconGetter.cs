@@ -202,6 +202,18 @@ namespace Questland
             return string.Format(TEXT_MESH_PRO_SPRITE_STAT_BY_NAME, gearItemStatType, hex);
         }
 
+        /// <summary>
+        /// A skill's sprite in "text_icons": the SkillIcon value is its index there. A colour tints it.
+        /// </summary>
+        public static string GetSkillIcon(SkillIcon skillIcon, Color? color = null)
+        {
+            if (color == null)
+                return string.Format(TEXT_MESH_PRO_SPRITE_TAG, (int)skillIcon);
+            var c = color.Value;
+            var hex = $"#{(int)(c.r * 255):X2}{(int)(c.g * 255):X2}{(int)(c.b * 255):X2}";
+            return string.Format(TEXT_MESH_PRO_BATTLE_LOG_SPRITE_WITH_COLOR_TAG, (int)skillIcon, hex);
+        }
+
         public static string GetIconString(QLTextIconType qlTextIconType)
         {
             var id = GetIconId(qlTextIconType);

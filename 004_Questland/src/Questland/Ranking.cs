@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Tornelia.Stone.Network;
 
 namespace Questland
@@ -6,7 +8,7 @@ namespace Questland
     /// <summary>
     /// One leaderboard snapshot with its server update time.
     /// </summary>
-    public class Ranking : DataObject<RankingData>
+    public class Ranking : DataObject<RankingData>, IRankingList
     {
         public RankingType Type => Data.Type;
 
@@ -28,6 +30,32 @@ namespace Questland
             }
 
             return rankingPositions;
+        }
+
+        public IPlayerRankingPosition[] Ladder => GetRankingPositions().ToArray();
+
+        /// <summary>The hero's row of the ladder; null when the hero is not on it.</summary>
+        public IPlayerRankingPosition GetMyPosition()
+        {
+            var ladder = Ladder;
+            int index = GetMyLadderIndex(ladder);
+            return index < 0 ? null : ladder[index];
+        }
+
+        public IPlayerRankingPosition GetEntryAtPosition(int position)
+        {
+            return Ladder.FirstOrDefault(x => x.Position == position);
+        }
+
+        public int GetMyLadderIndex()
+        {
+            return GetMyLadderIndex(Ladder);
+        }
+
+        private static int GetMyLadderIndex(IPlayerRankingPosition[] ladder)
+        {
+            Hero hero = GameMaster.Hero;
+            return hero == null ? -1 : Array.FindIndex(ladder, x => x.PlayerId == hero.ID);
         }
 
         public int SecondsFromLastUpdate()

@@ -6,7 +6,7 @@ namespace Questland
     /// <summary>
     /// One leaderboard row; profile data comes from a separate hero profile store.
     /// </summary>
-    public class RankingPosition : DataObject<RankingPositionData>
+    public class RankingPosition : DataObject<RankingPositionData>, IPlayerRankingPosition
     {
         /// <summary>
         /// Set by client code, never from server data.
@@ -23,6 +23,10 @@ namespace Questland
         public int HeroScore => Data.HeroScore;
 
         public int Position => Data.PositionFromServer;
+
+        public int PlayerId => HeroId;
+
+        public long Score => HeroScore;
 
         public string GuildShortcut => Data.GuildShortcut;
 

@@ -193,6 +193,16 @@ namespace Questland
         #region Create Top100 tier slot
 
         /// <summary>
+        /// Run by a tap on a tier row; the panel that fills the row sets it (null: the tap does nothing).
+        /// </summary>
+        public Action ShowRewardsPopupAction { get; set; }
+
+        public void OnClickShowRewards()
+        {
+            ShowRewardsPopupAction?.Invoke();
+        }
+
+        /// <summary>
         /// The rest of the row is emptied, and only the rank label, required score and second score
         /// icon are filled.
         /// </summary>

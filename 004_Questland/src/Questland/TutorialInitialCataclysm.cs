@@ -67,7 +67,7 @@ namespace Questland
         {
             PopupManager.Instance.ShowPopup(PopupType.TalentSkillsHoldPopup, new QLPetSkillsPopupBehaviour.Config()
             {
-                Talent = gameEvent.Parameter as GearItem,
+                Pet = gameEvent.Parameter as GearItem,
                 CloseOnUpdate = false
             }, null, null);
             // Reveals the third talent slot in the battle UI alongside the popup opened above.
