@@ -39,6 +39,7 @@ namespace Questland
 			_container.Bind<MiniEventRankings>().AsSingle();
 			_container.Bind<HeroAchievements>().AsSingle();
 			_container.Bind<ProposedNicks>().AsSingle();
+			_container.Bind<TalentLevels>().AsSingle();
 
 			// Resolving each binding right away creates the singletons now, in this order, so
 			// their constructors run during Initialize. MiniEventRankings is not resolved here and

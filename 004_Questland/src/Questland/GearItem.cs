@@ -736,6 +736,9 @@ namespace Questland
         
         public int Level => Data.Level;
 
+        /// <summary>A talent's level is its item level.</summary>
+        public int TalentLevel => Level;
+
         public uint WearableSetID => TemplateData.WearableSetID;
 
         public int BoostLevel => Data.BoostLevel;
