@@ -74,6 +74,12 @@ namespace Questland
 			return Entity.Value<long>(false, slot);
 		}
 
+		/// <summary>The item ids of this setup, in entity order.</summary>
+		public List<long> GetPetIDs()
+		{
+			return Entity.GetMyChildren(e => e.Value<long>(true));
+		}
+
 		public void SwapPet(GearItem pet)
 		{
 			var prevOne = GetItemInternal(pet.Slot);

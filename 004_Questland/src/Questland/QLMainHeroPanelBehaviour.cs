@@ -129,7 +129,7 @@ namespace Questland
                  { HeroPanelTabs.Pets, InventoryType.Pets}
             };
 
-        private HeroPanelTabs CurrentTab
+        public HeroPanelTabs CurrentTab
         {
             get
             {

@@ -209,8 +209,8 @@ namespace Questland {
 				return;
 			}
 
-			TalentConfig talentConfig = GameMaster.Hero.TalentConfigs.GetConfiguration(GameMaster.Hero.CurrentTalentConfig);
-			List<long> equippedTalents = talentConfig != null ? talentConfig.GetTalentsIDs() : null;
+			PetConfig talentConfig = GameMaster.Hero.PetConfigs.GetConfiguration(GameMaster.Hero.CurrentPetConfig);
+			List<long> equippedTalents = talentConfig != null ? talentConfig.GetPetIDs() : null;
 
 			// With no current talent configuration every talent counts as unequipped and shows
 			// Equip.
@@ -267,7 +267,7 @@ namespace Questland {
 		/// </summary>
 		private void SetupSkills() {
 			if (SkillsSpawnedPrefab != null) {
-				SkillsSpawnedPrefab.Setup(Talent, null);
+				SkillsSpawnedPrefab.Setup(Talent);
 			}
 		}
 
@@ -522,7 +522,7 @@ namespace Questland {
 						_upgradeButton.IsEnabled = false;
 					}
 
-					SkillsSpawnedPrefab.UpdateSkills();
+					SkillsSpawnedPrefab.Setup(Talent);
 				});
 			}
 			else {
@@ -545,7 +545,7 @@ namespace Questland {
 
 			// Equipping goes straight to the hero's talent configuration without the lock
 			// animation, then closes the popup.
-			GameMaster.Hero.TalentConfigs.SwapTalent(Talent, QLPetsInventoryBehaviour.CurrentTalentConfig, null);
+			GameMaster.Hero.PetConfigs.SwapPet(Talent, QLPetsInventoryBehaviour.CurrentPetConfig);
 
 			PopupManager.Instance.HidePopup(PopupType.Talent);
 		}
@@ -573,8 +573,8 @@ namespace Questland {
 				return;
 			}
 
-			if (mainHeroPanel.CurrentTab != QLMainHeroPanelBehaviour.HeroPanelTabs.Talents) {
-				mainHeroPanel.SwitchToTab(QLMainHeroPanelBehaviour.HeroPanelTabs.Talents, true, false);
+			if (mainHeroPanel.CurrentTab != QLMainHeroPanelBehaviour.HeroPanelTabs.Pets) {
+				mainHeroPanel.SwitchToTab(QLMainHeroPanelBehaviour.HeroPanelTabs.Pets, true, false);
 			}
 
 			// Marks the talent's slot as selected on the talents tab, then raises a tutorial event
