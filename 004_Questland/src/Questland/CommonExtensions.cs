@@ -43,6 +43,12 @@ namespace Questland
 			return dictionary != null && dictionary.TryGetValue(key, out value) ? value : default(TValue);
 		}
 
+		/// <summary>The first queued item that matches, left in the queue; default when none does.</summary>
+		public static T Peek<T>(this System.Collections.Concurrent.ConcurrentQueue<T> queue, Func<T, bool> match)
+		{
+			return queue == null ? default(T) : queue.FirstOrDefault(match);
+		}
+
 		public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> source)
 		{
 			return source ?? Enumerable.Empty<T>();

@@ -12,8 +12,13 @@ namespace Questland
 	/// its wearable set. A tap calls Config.OnItemSelected with the item's id; a hold, when enabled,
 	/// calls the hold callbacks. Screens fill it with Set(Config).
 	/// </summary>
-	public class QLItemIcon : ExtendedMonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
+	public class QLItemIcon : ExtendedMonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler, Tornelia.Stone.PoolingSystem.IPoolObject
 	{
+		/// <summary>Set on icons made for a pool; RemovedElements names the pool they belong to.</summary>
+		public bool IsPooledIcon { get; set; }
+
+		public RemovableElement RemovedElements { get; set; }
+
 		/// <summary>
 		/// Parts of the icon a screen can switch off for one Set call.
 		/// </summary>
