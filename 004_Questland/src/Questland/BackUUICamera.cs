@@ -83,7 +83,7 @@ namespace Questland
             {
                 // Shows whatever panel is current now, which after a screen change may not be the
                 // one that was hidden.
-                currentPanel.QuickShow();
+                currentPanel.Enable();
             }
         }
 
@@ -113,7 +113,7 @@ namespace Questland
             {
                 // Hidden only after the snapshot is shown, so the screen never goes blank between
                 // the two.
-                _panelToHide.QuickHide();
+                _panelToHide.Disable();
             }
         }
     }

@@ -132,7 +132,7 @@ namespace Questland
                 {
                     _slot.TakeOff();
                 }
-                OnItemChanged();
+                OnItemChanged.Invoke();
                 // Raised on the next frame so listeners see the slot state after this change has
                 // fully applied.
                 GameMaster.Events.RiseNextFrame(GameEventType.ItemChanged);
@@ -144,7 +144,7 @@ namespace Questland
                 _slot.InsertItem(id);
                 SetupGearSlotIcon(GameMaster.World.Items.GetItem(id));
             }
-            OnItemChanged();
+            OnItemChanged.Invoke();
             GameMaster.Events.RiseNextFrame(GameEventType.ItemChanged);
         }
 
