@@ -44,7 +44,7 @@ namespace Questland
 		}
 
 		/// <summary>The first queued item that matches, left in the queue; default when none does.</summary>
-		public static T Peek<T>(this System.Collections.Concurrent.ConcurrentQueue<T> queue, Func<T, bool> match)
+		public static T Peek<T>(this Tornelia.Stone.Threading.ConcurrentQueue<T> queue, Func<T, bool> match)
 		{
 			return queue == null ? default(T) : queue.FirstOrDefault(match);
 		}
