@@ -183,12 +183,12 @@ namespace Questland
    
 			ISpellModel[] allSpells = e.Warrior.GetAllSpells();
 
-			_mainAttackButton.SetMainAttack();
+			_mainAttackButton.SetMainAttack(false);
 			for (int i = 0; i < _spellButtons.Length; i++)
 			{
 				// Buttons beyond the warrior's spell count get null, e.g. 2 spells and 4 buttons
 				// leave the last two empty.
-				_spellButtons[i].SetSpell(e.Warrior, i < allSpells.Length ? allSpells[i] : null);
+				_spellButtons[i].SetSpell(e.Warrior, i < allSpells.Length ? allSpells[i] : null, false);
 			}
 		}
 

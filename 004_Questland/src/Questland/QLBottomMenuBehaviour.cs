@@ -648,7 +648,7 @@ namespace Questland
         public void GoToShop()
         {
             HidePopups();
-            GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.SpecialOffers);
+            GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.SpecialOffers, false);
         }
 
         public void GoToCampaign()
