@@ -99,7 +99,7 @@ namespace Questland
         {
             if (_config == null)
             {
-                GameMaster.Switcher.ExitBattle();
+                GameMaster.Switcher.ExitBattle(BattleModeType.None, BattleLocationType.Unknown);
             }
             else
             {

@@ -11,8 +11,8 @@ namespace Questland
     {
         private void GotoFirstChestOrDefault()
         {
-            GameMaster.Switcher.ShowEventPanel(SubeventType.Chest1, SubeventType.Chest2, SubeventType.Chest3,
-                SubeventType.Chest4, SubeventType.Chest5, SubeventType.Chest6, SubeventType.Chest7, SubeventType.Chest8, SubeventType.Chest9, SubeventType.Chest10);
+            GameMaster.Switcher.ShowEventPanel(new[] { SubeventType.Chest1, SubeventType.Chest2, SubeventType.Chest3,
+                SubeventType.Chest4, SubeventType.Chest5, SubeventType.Chest6, SubeventType.Chest7, SubeventType.Chest8, SubeventType.Chest9, SubeventType.Chest10 });
         }
         
         public void OnClick()
