@@ -91,7 +91,7 @@ namespace Questland
                 return;
             }
 
-            PopupManager.Instance.ShowPopup(PopupType.LocationDialoguePopup, new QLLocationDialoguePopup.Config{Id = location.EndDialogId}, onPopupHide: onPopupHide);
+            PopupManager.Instance.ShowPopup(PopupType.LocationDialoguePopup, new QLLocationDialoguePopup.Config{Id = location.EndDialogId}, onClosed: onPopupHide);
             // Marked as seen when shown, not when closed, so quitting mid-dialogue does not bring
             // it back.
             GameplaySettings.DialogsSeen.Modify(dialogsSeen =>

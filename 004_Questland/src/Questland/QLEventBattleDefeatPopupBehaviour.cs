@@ -39,8 +39,8 @@ namespace Questland
         {
             _tweenAlpha.Reset();
             _tweenAlpha.Play();
-            // A parameter that is not a Config leaves _config null, and AnimateHide then uses the
-            // argument-less ExitBattle.
+            // A parameter that is not a Config leaves _config null, and AnimateHide then exits
+            // with no battle mode.
             _config = parameter as Config;
 
             Audio.PlayBattleLostMusic();

@@ -232,7 +232,7 @@ namespace Questland
 
 			// Refreshes the text and the height on close, since the selection popup may change the
 			// filter's accepted lists.
-			PopupManager.Instance.ShowPopup(PopupType.ItemFilterSelectionPopup, config, onClose: () =>
+			PopupManager.Instance.ShowPopup(PopupType.ItemFilterSelectionPopup, config, onClosed: () =>
 			{
 				DisplayCurrentSelection();
 				SetLayoutSize();

@@ -352,7 +352,7 @@ namespace Questland
         {
             // Banner edits made inside a guild are saved at once, and the banner is redrawn after
             // the server answers; without a guild it only redraws locally.
-            PopupManager.Instance.ShowPopup(PopupType.BannerEditor, _bannerTemplateIds, onClose: () =>
+            PopupManager.Instance.ShowPopup(PopupType.BannerEditor, _bannerTemplateIds, onClosed: () =>
             {
                 GuildChanged();
                 if (GameMaster.Hero.Stats.GuildID > 0)
