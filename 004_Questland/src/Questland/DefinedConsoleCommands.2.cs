@@ -12,9 +12,8 @@ using UnityEngine.SceneManagement;
 namespace Questland
 {
 
-    public class DefinedConsoleCommands
+    public partial class DefinedConsoleCommands
     {
-        private const string NO_HERO_LOADED_ERROR_MESSAGE = "no hero loaded";
 
         public static void Register()
         {
