@@ -14,6 +14,7 @@ using Tornelia.Stone.Utils;
 using UnityEngine;
 using Xunit;
 using MessageType = Tornelia.Stone.Logging.MessageType;
+using Flows = Tornelia.Stone.FlowProfiler.Flows;
 
 namespace GameTests.Framework
 {

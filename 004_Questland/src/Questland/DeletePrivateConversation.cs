@@ -1,6 +1,7 @@
 using Tornelia.Stone.Network;
 
-namespace Questland;
+namespace Questland
+{
 
 /// <summary>
 /// Removes a private chat contact and waits for the server's answer before continuing.
@@ -28,4 +29,5 @@ public class DeletePrivateConversation : HTTPRequest
         stoneWwwForm.AddField(TAG_CONTACT_ID, _contactID.ToString(), false);
         return stoneWwwForm;
     }
+}
 }

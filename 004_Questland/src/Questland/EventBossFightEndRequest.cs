@@ -1,6 +1,7 @@
 using Tornelia.Stone.Network;
 
-namespace Questland;
+namespace Questland
+{
 
 /// <summary>
 /// Closes an event boss fight by sending the recorded battle moves as one string.
@@ -28,4 +29,5 @@ public class EventBossFightEndRequest : HTTPRequest
         stoneWwwForm.AddField(TAG_BATTLE_MOVES, _battleMoves, false);
         return stoneWwwForm;
     }
+}
 }

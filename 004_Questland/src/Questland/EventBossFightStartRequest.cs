@@ -1,6 +1,7 @@
 using Tornelia.Stone.Network;
 
-namespace Questland;
+namespace Questland
+{
 
 /// <summary>
 /// Starts an event boss fight for a given boss kind and ticket cost.
@@ -36,4 +37,5 @@ public class EventBossFightStartRequest : HTTPRequest
         stoneWwwForm.AddField(TAG_TICKETS_COST, _ticketCost.ToString(), true);
         return stoneWwwForm;
     }
+}
 }

@@ -1,6 +1,7 @@
 using Tornelia.Stone.Network;
 
-namespace Questland;
+namespace Questland
+{
 
 /// <summary>
 /// Fetches the guild log for the guild shop; it sends no POST fields.
@@ -16,4 +17,5 @@ public class GetGuildShopLogRequest : HTTPRequest
     {
         return "guild/getguildlog/";
     }
+}
 }

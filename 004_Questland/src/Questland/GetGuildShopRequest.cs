@@ -1,6 +1,7 @@
 using Tornelia.Stone.Network;
 
-namespace Questland;
+namespace Questland
+{
 
 public class GetGuildShopRequest : HTTPRequest
 {
@@ -34,4 +35,5 @@ public class GetGuildShopRequest : HTTPRequest
 
         return stoneWwwForm;
     }
+}
 }

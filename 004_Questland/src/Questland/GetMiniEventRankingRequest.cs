@@ -1,6 +1,7 @@
 using Tornelia.Stone.Network;
 
-namespace Questland;
+namespace Questland
+{
 
 /// <summary>
 /// Fetches the hero ranking for one league of a mini event.
@@ -37,4 +38,5 @@ public class GetMiniEventRankingRequest : HTTPRequest
         stoneWwwForm.AddField(TAG_INDEX, _leagueIndex, true);
         return stoneWwwForm;
     }
+}
 }
