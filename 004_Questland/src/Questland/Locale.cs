@@ -49,7 +49,7 @@ namespace Questland
             if (AndroidLocales != null)
             {
                 var language = AndroidLocales.CallStatic<string>("GetDeviceLanguage");
-                return language;
+                return language ?? "en";
             }
             return "en";
         }
