@@ -42,7 +42,7 @@ namespace GameFramework.Tests
             Assert.Equal(new List<int> { 3, 7 }, restartedSeen.Get());
             Assert.False(restartedOld.Exists());
             Assert.Equal(1, conversions);
-            Assert.Null(seen.Get());
+            Assert.Empty(seen.Get());
         }
 
         [Fact]

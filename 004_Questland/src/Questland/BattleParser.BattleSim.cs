@@ -156,7 +156,7 @@ namespace Questland
             // Resolves the skill ID parsed from "+skl" to its animation graphics ID; an unknown
             // skill gives 0, which lets later effects fall back to their own asset.
             PetSkill activePetSkill = GameMaster.World.AbilitiySkills.GetSkill(attacker.UsedAttackID);
-            skillID = (activePetSkill != null) ? activePetSkill.GetSkillAnimationBundleInfo().GraphicsId : 0;
+            skillID = activePetSkill?.GetSkillAnimationBundleInfo()?.GraphicsId ?? 0;
             mergedDots = attacker.DotsMerged;
             
             // Skill entries go to the player log rather than being added to battleInfo; their

@@ -124,7 +124,7 @@ namespace Tornelia.Stone.Utils
 					return _cached;
 
 				var data = Storage.GetRaw(Name);
-				_cached = _defaultValue;
+				_cached = DefaultValue();
 				if (data != null)
 				{
 					try
@@ -134,7 +134,7 @@ namespace Tornelia.Stone.Utils
 					catch (Exception e)
 					{
 						GLog.Warning("Could not read setting " + Name, e.Message);
-						_cached = _defaultValue;
+						_cached = DefaultValue();
 					}
 				}
 				_isCached = true;
@@ -144,6 +144,18 @@ namespace Tornelia.Stone.Utils
 		}
 
 		private int _cachedVersion;
+
+		/// <summary>
+		/// The value of a setting never stored: its default, or for a collection or other object
+		/// type with no default a new empty one, so callers can read and modify it at once.
+		/// </summary>
+		private T DefaultValue()
+		{
+			var type = typeof(T);
+			if (_defaultValue != null || type.IsValueType || type == typeof(string) || type.GetConstructor(Type.EmptyTypes) == null)
+				return _defaultValue;
+			return Activator.CreateInstance<T>();
+		}
 
 		public bool Set(T value)
 		{
