@@ -279,6 +279,8 @@ namespace GameTests.Framework
 		[Fact]
 		public void ProfiledBlocksAddUpByNameAndASlowOneIsLogged()
 		{
+			// Profiling is on as the game's profiler setting turns it on (the game's settings may have turned it off).
+			ProfilerFactory.ProfilingEnabled = true;
 			ProfilerFactory.SlowSampleMs = 5;
 			using (ProfilerFactory.GetAndStartProfiler("rules.block", true))
 				Thread.Sleep(15);
