@@ -146,13 +146,13 @@ namespace Tornelia.Stone.Utils
 		private int _cachedVersion;
 
 		/// <summary>
-		/// The value of a setting never stored: its default, or for a collection or other object
-		/// type with no default a new empty one, so callers can read and modify it at once.
+		/// The value of a setting never stored: its default, or for a collection with no default a
+		/// new empty one, so callers can read and modify it at once (other objects stay null).
 		/// </summary>
 		private T DefaultValue()
 		{
 			var type = typeof(T);
-			if (_defaultValue != null || type.IsValueType || type == typeof(string) || type.GetConstructor(Type.EmptyTypes) == null)
+			if (_defaultValue != null || !typeof(System.Collections.IEnumerable).IsAssignableFrom(type) || type == typeof(string) || type.GetConstructor(Type.EmptyTypes) == null)
 				return _defaultValue;
 			return Activator.CreateInstance<T>();
 		}
