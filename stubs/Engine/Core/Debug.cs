@@ -24,6 +24,8 @@ namespace UnityEngine
             {
                 if (type == LogType.Log) Console.Out.WriteLine(message);
                 else Console.Error.WriteLine("[" + type + "] " + message);
+                // As the engine's player log, an exception is followed by where it was thrown.
+                if (type == LogType.Exception && stackTrace.Length > 0) Console.Error.WriteLine(stackTrace);
             }
             Application.RaiseLog(message, stackTrace, type);
         }

@@ -279,7 +279,7 @@ namespace UnityEngine
     }
 
     // Java bridge of the mobile platform: this platform has none, so calls do nothing and give
-    // default values.
+    // default values; a text answer is empty, as a Java call that found nothing.
     public class AndroidJavaObject
     {
         internal AndroidJavaObject()
@@ -290,7 +290,12 @@ namespace UnityEngine
 
         public ReturnType Call<ReturnType>(string methodName, params object[] args)
         {
-            return default(ReturnType);
+            return NoAnswer<ReturnType>();
+        }
+
+        static ReturnType NoAnswer<ReturnType>()
+        {
+            return typeof(ReturnType) == typeof(string) ? (ReturnType)(object)string.Empty : default(ReturnType);
         }
 
         public void CallStatic(string methodName, params object[] args)
@@ -299,7 +304,7 @@ namespace UnityEngine
 
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
         {
-            return default(ReturnType);
+            return NoAnswer<ReturnType>();
         }
 
         public FieldType GetStatic<FieldType>(string fieldName)
