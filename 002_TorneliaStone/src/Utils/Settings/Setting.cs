@@ -124,7 +124,7 @@ namespace Tornelia.Stone.Utils
 					return _cached;
 
 				var data = Storage.GetRaw(Name);
-				_cached = _defaultValue;
+				_cached = _defaultValue != null ? _defaultValue : NewEmpty();
 				if (data != null)
 				{
 					try
@@ -134,7 +134,7 @@ namespace Tornelia.Stone.Utils
 					catch (Exception e)
 					{
 						GLog.Warning("Could not read setting " + Name, e.Message);
-						_cached = _defaultValue;
+						_cached = _defaultValue != null ? _defaultValue : NewEmpty();
 					}
 				}
 				_isCached = true;
@@ -144,6 +144,19 @@ namespace Tornelia.Stone.Utils
 		}
 
 		private int _cachedVersion;
+
+		/// <summary>
+		/// A list, dictionary or other object setting with no default and nothing stored reads as a
+		/// new empty one, as its users read and fill it at once.
+		/// </summary>
+		private static T NewEmpty()
+		{
+			var type = typeof(T);
+			if (type.IsValueType || type == typeof(string) || type.IsAbstract || type.IsInterface || type.IsArray
+				|| type.GetConstructor(Type.EmptyTypes) == null)
+				return default(T);
+			return Activator.CreateInstance<T>();
+		}
 
 		public bool Set(T value)
 		{
