@@ -33,6 +33,11 @@ namespace GameStart
 
                 PointGameAtServer(server.Address);
 
+                // The screens' popup manager stands in the boot scene beside the switcher: every
+                // screen switch tells it that the next screen is coming.
+                var popups = new GameObject("PopupManager");
+                popups.AddComponent<PopupManager>();
+
                 var switcher = new GameObject("SceneSwitcher");
                 switcher.AddComponent<SceneSwitcher>();
 
