@@ -39,7 +39,8 @@ namespace GameStart
                 popups.AddComponent<PopupManager>();
 
                 var switcher = new GameObject("SceneSwitcher");
-                switcher.AddComponent<SceneSwitcher>();
+                var sceneSwitcher = switcher.AddComponent<SceneSwitcher>();
+                WireSwitcher(sceneSwitcher);
 
                 EngineLoop.Run(frames);
 
@@ -61,6 +62,36 @@ namespace GameStart
             NetworkSettings.ClearCdnIPs();
             NetworkSettings.AddCdnIP(address);
             Debug.Log("game server setting: " + NetworkSettings.GetWorkerURL());
+        }
+
+        /// <summary>
+        /// The references the boot scene gives the switcher: the full-screen transition panel, the
+        /// "updating data" sign and the parent of the screens' panels, each a child object of it.
+        /// </summary>
+        private static void WireSwitcher(SceneSwitcher sceneSwitcher)
+        {
+            var panel = new GameObject("TransitionPanel");
+            panel.transform.SetParent(sceneSwitcher.transform, false);
+            SetSceneReference(sceneSwitcher, "_transitionPanel", panel.AddComponent<UnityEngine.UI.Image>());
+
+            var updateInfo = new GameObject("UpdateDataInfo");
+            updateInfo.transform.SetParent(sceneSwitcher.transform, false);
+            SetSceneReference(sceneSwitcher, "_updateDataInfo", updateInfo);
+
+            var screens = new GameObject("Screens");
+            screens.AddComponent<RectTransform>();
+            screens.transform.SetParent(sceneSwitcher.transform, false);
+            SetSceneReference(sceneSwitcher, "_uuiExpandedLayoutScreensParent", screens.transform);
+        }
+
+        /// <summary>
+        /// What the engine's scene loader does for a [SerializeField] reference of a scene object.
+        /// </summary>
+        private static void SetSceneReference(object component, string field, object value)
+        {
+            var info = component.GetType().GetField(field, System.Reflection.BindingFlags.Instance
+                | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+            info.SetValue(component, value);
         }
 
         private static void PrintWorld()
