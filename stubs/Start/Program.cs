@@ -32,6 +32,13 @@ namespace GameStart
                 gameMaster.AddComponent<GameMasterBehaviour>();
 
                 PointGameAtServer(server.Address);
+                // The game's own log in full (its verbose setting), beside the engine's.
+                GameplaySettings.LogVerbose.Set(true);
+
+                // The tweens' manager of the scene ("add it to the scene to be able to use tweens");
+                // its class is internal to the game, so the scene names it by type, as the engine does.
+                var tweens = new GameObject("TweensManager");
+                tweens.AddComponent(typeof(GameMaster).Assembly.GetType("Tornelia.Stone.TweensManager", true));
 
                 // The screens' popup manager stands in the boot scene beside the switcher: every
                 // screen switch tells it that the next screen is coming.
