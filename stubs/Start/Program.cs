@@ -23,6 +23,10 @@ namespace GameStart
             var frames = args.Length > 0 ? int.Parse(args[0], CultureInfo.InvariantCulture) : 600;
             var dataFolder = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "data");
 
+            // The engine's resources: the screens' layouts next to the program, unless given.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_RESOURCES_DIR")))
+                Environment.SetEnvironmentVariable("GAME_RESOURCES_DIR", Path.Combine(AppContext.BaseDirectory, "Resources"));
+
             using (var server = new LocalGameServer(dataFolder))
             {
                 server.Start();

@@ -178,10 +178,35 @@ namespace UnityEngine
             {
                 asset = ScriptableObject.CreateInstance(systemTypeInstance);
             }
+            else if ((systemTypeInstance == typeof(GameObject) || systemTypeInstance == typeof(Object)) && file.EndsWith(".prefab"))
+            {
+                asset = LoadPrefab(Encoding.UTF8.GetString(data));
+            }
             if (asset == null) return null;
             asset.name = Path.GetFileName(path);
             loaded[key] = asset;
             return asset;
+        }
+
+        // A prefab here is a text file naming, one a line, the full type names of the scripts on its
+        // root object. The asset stays inactive (no script of it runs) until an active copy is made.
+        static GameObject LoadPrefab(string text)
+        {
+            GameObject prefab = new GameObject();
+            prefab.SetActive(false);
+            foreach (string line in text.Split('\n'))
+            {
+                string typeName = line.Trim();
+                if (typeName.Length == 0 || typeName.StartsWith("#")) continue;
+                Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName, false)).FirstOrDefault(t => t != null);
+                if (type == null || !typeof(Component).IsAssignableFrom(type))
+                {
+                    Debug.LogError("prefab names an unknown script: " + typeName);
+                    continue;
+                }
+                if (prefab.GetComponent(type) == null) prefab.AddComponent(type);
+            }
+            return prefab;
         }
 
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
