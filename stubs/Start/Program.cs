@@ -35,6 +35,7 @@ namespace GameStart
                 var gameMaster = new GameObject("GameMasterBehaviour");
                 gameMaster.AddComponent<GameMasterBehaviour>();
 
+                serverAddress = server.Address;
                 PointGameAtServer(server.Address);
                 // The game's own log in full (its verbose setting), beside the engine's.
                 GameplaySettings.LogVerbose.Set(true);
@@ -53,7 +54,11 @@ namespace GameStart
                 var sceneSwitcher = switcher.AddComponent<SceneSwitcher>();
                 WireSwitcher(sceneSwitcher);
 
-                EngineLoop.Run(frames);
+                for (int i = 0; i < frames; i++)
+                {
+                    EngineLoop.RunFrame();
+                    ChooseRegion();
+                }
 
                 PrintWorld();
                 EngineLoop.Quit();
@@ -103,6 +108,30 @@ namespace GameStart
             var info = component.GetType().GetField(field, System.Reflection.BindingFlags.Instance
                 | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
             info.SetValue(component, value);
+        }
+
+        /// <summary>
+        /// The player's one tap at the first launch: when the loading screen asks for the area
+        /// (a new device, no region chosen yet), Europe is picked and confirmed as its buttons do.
+        /// </summary>
+        private static string serverAddress;
+        private static bool regionChosen;
+
+        private static void ChooseRegion()
+        {
+            if (GameMaster.Switcher == null || GameMaster.Switcher.CurrentScreen != SceneSwitcher.GameplayScreen.Loading
+                || regionChosen)
+                return;
+            var loading = GameMaster.Switcher.GetPanel(SceneSwitcher.GameplayScreen.Loading) as QLLoadingPanelBehaviour;
+            if (loading == null || !loading.isActiveAndEnabled)
+                return;
+            regionChosen = true;
+            Debug.Log("player picks the area: Europe");
+            // The game keeps its server setting per area: it is pointed at the stand-in for this one.
+            GameplaySettings.Region.Set(Tornelia.Stone.Network.RegionType.Europe);
+            PointGameAtServer(serverAddress);
+            GameplaySettings.TemporaryRegion = Tornelia.Stone.Network.RegionType.Europe;
+            loading.ConfirmRegionSelection();
         }
 
         private static void PrintWorld()

@@ -83,7 +83,9 @@ namespace Questland
 
 		private static int TargetOf(string kind)
 		{
-			return kind == KIND_GLOBAL ? 0 : GameMaster.Hero.Stats.GuildID;
+			// Before the hero is loaded there is no guild to read.
+			var hero = GameMaster.World != null ? GameMaster.Hero : null;
+			return kind == KIND_GLOBAL || hero == null || hero.Stats == null ? 0 : hero.Stats.GuildID;
 		}
 
 		private static List<ChatMessage> ReadKind(string kind)
