@@ -45,6 +45,15 @@ namespace GameStart
                 var tweens = new GameObject("TweensManager");
                 tweens.AddComponent(typeof(GameMaster).Assembly.GetType("Tornelia.Stone.TweensManager", true));
 
+                // The alerts' manager of the boot scene, with its alert prefab and the point alerts
+                // appear under.
+                var alerts = new GameObject("AlertManager");
+                alerts.AddComponent<RectTransform>();
+                var alertManager = alerts.AddComponent<AlertManager>();
+                SetSceneReference(alertManager, "_alertPrefab", Resources.Load<GameObject>("Boot/Alert").GetComponent<RectTransform>());
+                SetSceneReference(alertManager, "_spawnPoint", alerts.transform);
+                SetSceneReference(alertManager, "timeTillFade", 3f);
+
                 // The screens' popup manager stands in the boot scene beside the switcher: every
                 // screen switch tells it that the next screen is coming.
                 var popups = new GameObject("PopupManager");
