@@ -86,6 +86,7 @@ namespace GameStart
             NetworkSettings.ClearCdnDomains();
             NetworkSettings.ClearCdnIPs();
             NetworkSettings.AddCdnIP(address);
+            NetworkSettings.ForceCdnIP();
             Debug.Log("game server setting: " + NetworkSettings.GetWorkerURL());
         }
 
@@ -136,11 +137,11 @@ namespace GameStart
                 return;
             regionChosen = true;
             Debug.Log("player picks the area: Europe");
-            // The game keeps its server setting per area: it is pointed at the stand-in for this one.
-            GameplaySettings.Region.Set(Tornelia.Stone.Network.RegionType.Europe);
-            PointGameAtServer(serverAddress);
             GameplaySettings.TemporaryRegion = Tornelia.Stone.Network.RegionType.Europe;
             loading.ConfirmRegionSelection();
+            // The game keeps its server setting per area and clears it on a new area: it is
+            // pointed at the stand-in for this one before the queued requests go out.
+            PointGameAtServer(serverAddress);
         }
 
         private static void PrintWorld()
