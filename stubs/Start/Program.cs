@@ -54,6 +54,13 @@ namespace GameStart
                 SetSceneReference(alertManager, "_spawnPoint", alerts.transform);
                 SetSceneReference(alertManager, "timeTillFade", 3f);
 
+                // The heroes' bodies manager of the boot scene, with the body renderer and avatar
+                // prefabs it spawns when the hero is prepared.
+                var bodies = new GameObject("HeroBodiesManager");
+                var bodiesManager = bodies.AddComponent<HeroBodiesManager>();
+                SetSceneReference(bodiesManager, "_heroBodyRendererPrefab", Resources.Load<GameObject>("Boot/HeroBodyRenderer"));
+                SetSceneReference(bodiesManager, "_heroesAvatarPrefab", Resources.Load<GameObject>("Boot/HeroesAvatar"));
+
                 // The screens' popup manager stands in the boot scene beside the switcher: every
                 // screen switch tells it that the next screen is coming.
                 var popups = new GameObject("PopupManager");
