@@ -47,6 +47,14 @@ namespace Questland
 		/// </summary>
 		public int BattleID { get { return -1; } }
 
+		public Hero()
+		{
+			Stats = new HeroStats(this);
+			Gear = new HeroGear(this);
+			Activity = new HeroActivity(this);
+			Body = new HeroBody(this);
+		}
+
 		public HeroProfile Profile
 		{
 			get
