@@ -23,6 +23,10 @@ namespace GameStart
             var frames = args.Length > 0 ? int.Parse(args[0], CultureInfo.InvariantCulture) : 600;
             var dataFolder = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "data");
 
+            // The engine's resources: the screens' layouts next to the program, unless given.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_RESOURCES_DIR")))
+                Environment.SetEnvironmentVariable("GAME_RESOURCES_DIR", Path.Combine(AppContext.BaseDirectory, "Resources"));
+
             using (var server = new LocalGameServer(dataFolder))
             {
                 server.Start();
@@ -31,12 +35,46 @@ namespace GameStart
                 var gameMaster = new GameObject("GameMasterBehaviour");
                 gameMaster.AddComponent<GameMasterBehaviour>();
 
+                serverAddress = server.Address;
                 PointGameAtServer(server.Address);
+                // The game's own log in full (its verbose setting), beside the engine's.
+                GameplaySettings.LogVerbose.Set(true);
+
+                // The tweens' manager of the scene ("add it to the scene to be able to use tweens");
+                // its class is internal to the game, so the scene names it by type, as the engine does.
+                var tweens = new GameObject("TweensManager");
+                tweens.AddComponent(typeof(GameMaster).Assembly.GetType("Tornelia.Stone.TweensManager", true));
+
+                // The alerts' manager of the boot scene, with its alert prefab and the point alerts
+                // appear under.
+                var alerts = new GameObject("AlertManager");
+                alerts.AddComponent<RectTransform>();
+                var alertManager = alerts.AddComponent<AlertManager>();
+                SetSceneReference(alertManager, "_alertPrefab", Resources.Load<GameObject>("Boot/Alert").GetComponent<RectTransform>());
+                SetSceneReference(alertManager, "_spawnPoint", alerts.transform);
+                SetSceneReference(alertManager, "timeTillFade", 3f);
+
+                // The heroes' bodies manager of the boot scene, with the body renderer and avatar
+                // prefabs it spawns when the hero is prepared.
+                var bodies = new GameObject("HeroBodiesManager");
+                var bodiesManager = bodies.AddComponent<HeroBodiesManager>();
+                SetSceneReference(bodiesManager, "_heroBodyRendererPrefab", Resources.Load<GameObject>("Boot/HeroBodyRenderer"));
+                SetSceneReference(bodiesManager, "_heroesAvatarPrefab", Resources.Load<GameObject>("Boot/HeroesAvatar"));
+
+                // The screens' popup manager stands in the boot scene beside the switcher: every
+                // screen switch tells it that the next screen is coming.
+                var popups = new GameObject("PopupManager");
+                popups.AddComponent<PopupManager>();
 
                 var switcher = new GameObject("SceneSwitcher");
-                switcher.AddComponent<SceneSwitcher>();
+                var sceneSwitcher = switcher.AddComponent<SceneSwitcher>();
+                WireSwitcher(sceneSwitcher);
 
-                EngineLoop.Run(frames);
+                for (int i = 0; i < frames; i++)
+                {
+                    EngineLoop.RunFrame();
+                    ChooseRegion();
+                }
 
                 PrintWorld();
                 EngineLoop.Quit();
@@ -55,7 +93,62 @@ namespace GameStart
             NetworkSettings.ClearCdnDomains();
             NetworkSettings.ClearCdnIPs();
             NetworkSettings.AddCdnIP(address);
+            NetworkSettings.ForceCdnIP();
             Debug.Log("game server setting: " + NetworkSettings.GetWorkerURL());
+        }
+
+        /// <summary>
+        /// The references the boot scene gives the switcher: the full-screen transition panel, the
+        /// "updating data" sign and the parent of the screens' panels, each a child object of it.
+        /// </summary>
+        private static void WireSwitcher(SceneSwitcher sceneSwitcher)
+        {
+            var panel = new GameObject("TransitionPanel");
+            panel.transform.SetParent(sceneSwitcher.transform, false);
+            SetSceneReference(sceneSwitcher, "_transitionPanel", panel.AddComponent<UnityEngine.UI.Image>());
+
+            var updateInfo = new GameObject("UpdateDataInfo");
+            updateInfo.transform.SetParent(sceneSwitcher.transform, false);
+            SetSceneReference(sceneSwitcher, "_updateDataInfo", updateInfo);
+
+            var screens = new GameObject("Screens");
+            screens.AddComponent<RectTransform>();
+            screens.transform.SetParent(sceneSwitcher.transform, false);
+            SetSceneReference(sceneSwitcher, "_uuiExpandedLayoutScreensParent", screens.transform);
+        }
+
+        /// <summary>
+        /// What the engine's scene loader does for a [SerializeField] reference of a scene object.
+        /// </summary>
+        private static void SetSceneReference(object component, string field, object value)
+        {
+            var info = component.GetType().GetField(field, System.Reflection.BindingFlags.Instance
+                | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+            info.SetValue(component, value);
+        }
+
+        /// <summary>
+        /// The player's one tap at the first launch: when the loading screen asks for the area
+        /// (a new device, no region chosen yet), Europe is picked and confirmed as its buttons do.
+        /// </summary>
+        private static string serverAddress;
+        private static bool regionChosen;
+
+        private static void ChooseRegion()
+        {
+            if (GameMaster.Switcher == null || GameMaster.Switcher.CurrentScreen != SceneSwitcher.GameplayScreen.Loading
+                || regionChosen)
+                return;
+            var loading = GameMaster.Switcher.GetPanel(SceneSwitcher.GameplayScreen.Loading) as QLLoadingPanelBehaviour;
+            if (loading == null || !loading.isActiveAndEnabled)
+                return;
+            regionChosen = true;
+            Debug.Log("player picks the area: Europe");
+            GameplaySettings.TemporaryRegion = Tornelia.Stone.Network.RegionType.Europe;
+            loading.ConfirmRegionSelection();
+            // The game keeps its server setting per area and clears it on a new area: it is
+            // pointed at the stand-in for this one before the queued requests go out.
+            PointGameAtServer(serverAddress);
         }
 
         private static void PrintWorld()
