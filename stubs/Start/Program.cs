@@ -23,10 +23,6 @@ namespace GameStart
             var frames = args.Length > 0 ? int.Parse(args[0], CultureInfo.InvariantCulture) : 600;
             var dataFolder = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "data");
 
-            // The engine's resources: the screens' layouts next to the program, unless given.
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_RESOURCES_DIR")))
-                Environment.SetEnvironmentVariable("GAME_RESOURCES_DIR", Path.Combine(AppContext.BaseDirectory, "Resources"));
-
             using (var server = new LocalGameServer(dataFolder))
             {
                 server.Start();
@@ -44,22 +40,6 @@ namespace GameStart
                 // its class is internal to the game, so the scene names it by type, as the engine does.
                 var tweens = new GameObject("TweensManager");
                 tweens.AddComponent(typeof(GameMaster).Assembly.GetType("Tornelia.Stone.TweensManager", true));
-
-                // The alerts' manager of the boot scene, with its alert prefab and the point alerts
-                // appear under.
-                var alerts = new GameObject("AlertManager");
-                alerts.AddComponent<RectTransform>();
-                var alertManager = alerts.AddComponent<AlertManager>();
-                SetSceneReference(alertManager, "_alertPrefab", Resources.Load<GameObject>("Boot/Alert").GetComponent<RectTransform>());
-                SetSceneReference(alertManager, "_spawnPoint", alerts.transform);
-                SetSceneReference(alertManager, "timeTillFade", 3f);
-
-                // The heroes' bodies manager of the boot scene, with the body renderer and avatar
-                // prefabs it spawns when the hero is prepared.
-                var bodies = new GameObject("HeroBodiesManager");
-                var bodiesManager = bodies.AddComponent<HeroBodiesManager>();
-                SetSceneReference(bodiesManager, "_heroBodyRendererPrefab", Resources.Load<GameObject>("Boot/HeroBodyRenderer"));
-                SetSceneReference(bodiesManager, "_heroesAvatarPrefab", Resources.Load<GameObject>("Boot/HeroesAvatar"));
 
                 // The screens' popup manager stands in the boot scene beside the switcher: every
                 // screen switch tells it that the next screen is coming.

@@ -178,59 +178,10 @@ namespace UnityEngine
             {
                 asset = ScriptableObject.CreateInstance(systemTypeInstance);
             }
-            else if ((systemTypeInstance == typeof(GameObject) || systemTypeInstance == typeof(Object)) && file.EndsWith(".prefab"))
-            {
-                asset = LoadPrefab(Encoding.UTF8.GetString(data));
-            }
             if (asset == null) return null;
             asset.name = Path.GetFileName(path);
             loaded[key] = asset;
             return asset;
-        }
-
-        // A prefab here is a text file naming, one a line, the full type names of the scripts on its
-        // root object; a line "field = Type" adds a child object of that name holding the type (a
-        // component, or the object itself for UnityEngine.GameObject) and sets the root scripts'
-        // serialized field of that name to it. The asset stays inactive (no script of it runs)
-        // until an active copy is made.
-        static GameObject LoadPrefab(string text)
-        {
-            GameObject prefab = new GameObject();
-            prefab.SetActive(false);
-            foreach (string line in text.Split('\n'))
-            {
-                string entry = line.Trim();
-                if (entry.Length == 0 || entry.StartsWith("#")) continue;
-                string field = null;
-                int eq = entry.IndexOf('=');
-                if (eq > 0)
-                {
-                    field = entry.Substring(0, eq).Trim();
-                    entry = entry.Substring(eq + 1).Trim();
-                }
-                Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(entry, false)).FirstOrDefault(t => t != null);
-                if (type == null || !(typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)))
-                {
-                    Debug.LogError("prefab names an unknown script: " + entry);
-                    continue;
-                }
-                if (field == null)
-                {
-                    if (prefab.GetComponent(type) == null) prefab.AddComponent(type);
-                    continue;
-                }
-                GameObject child = new GameObject(field);
-                child.transform.SetParent(prefab.transform, false);
-                object value = type == typeof(GameObject) ? (object)child : (child.GetComponent(type) ?? child.AddComponent(type));
-                foreach (Component script in prefab.GetComponents<Component>())
-                    for (Type t = script.GetType(); t != null && t != typeof(object); t = t.BaseType)
-                    {
-                        var info = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
-                            | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-                        if (info != null && info.FieldType.IsInstanceOfType(value)) info.SetValue(script, value);
-                    }
-            }
-            return prefab;
         }
 
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
