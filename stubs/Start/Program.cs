@@ -31,7 +31,6 @@ namespace GameStart
                 var gameMaster = new GameObject("GameMasterBehaviour");
                 gameMaster.AddComponent<GameMasterBehaviour>();
 
-                serverAddress = server.Address;
                 PointGameAtServer(server.Address);
                 // The game's own log in full (its verbose setting), beside the engine's.
                 GameplaySettings.LogVerbose.Set(true);
@@ -50,11 +49,7 @@ namespace GameStart
                 var sceneSwitcher = switcher.AddComponent<SceneSwitcher>();
                 WireSwitcher(sceneSwitcher);
 
-                for (int i = 0; i < frames; i++)
-                {
-                    EngineLoop.RunFrame();
-                    ChooseRegion();
-                }
+                EngineLoop.Run(frames);
 
                 PrintWorld();
                 EngineLoop.Quit();
@@ -105,30 +100,6 @@ namespace GameStart
             var info = component.GetType().GetField(field, System.Reflection.BindingFlags.Instance
                 | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
             info.SetValue(component, value);
-        }
-
-        /// <summary>
-        /// The player's one tap at the first launch: when the loading screen asks for the area
-        /// (a new device, no region chosen yet), Europe is picked and confirmed as its buttons do.
-        /// </summary>
-        private static string serverAddress;
-        private static bool regionChosen;
-
-        private static void ChooseRegion()
-        {
-            if (GameMaster.Switcher == null || GameMaster.Switcher.CurrentScreen != SceneSwitcher.GameplayScreen.Loading
-                || regionChosen)
-                return;
-            var loading = GameMaster.Switcher.GetPanel(SceneSwitcher.GameplayScreen.Loading) as QLLoadingPanelBehaviour;
-            if (loading == null || !loading.isActiveAndEnabled)
-                return;
-            regionChosen = true;
-            Debug.Log("player picks the area: Europe");
-            GameplaySettings.TemporaryRegion = Tornelia.Stone.Network.RegionType.Europe;
-            loading.ConfirmRegionSelection();
-            // The game keeps its server setting per area and clears it on a new area: it is
-            // pointed at the stand-in for this one before the queued requests go out.
-            PointGameAtServer(serverAddress);
         }
 
         private static void PrintWorld()
