@@ -45,6 +45,10 @@ namespace GameStart
                 var popups = new GameObject("PopupManager");
                 popups.AddComponent<PopupManager>();
 
+                // The screens' prefabs come from the asset bundles: the loading screen's is a blank
+                // one holding its script.
+                Prefabs.Register("UUI/Panels/UUILoadingPanel", typeof(QLLoadingPanelBehaviour));
+
                 var switcher = new GameObject("SceneSwitcher");
                 var sceneSwitcher = switcher.AddComponent<SceneSwitcher>();
                 WireSwitcher(sceneSwitcher);

@@ -125,8 +125,9 @@ namespace UnityEngine
     }
 
     // Assets shipped with the program, read from the folder GAME_RESOURCES_DIR (else "Resources"
-    // under Application.dataPath). Text and binary files load as TextAsset, images as Texture2D; a
-    // path with no file gives null, as in the engine.
+    // under Application.dataPath). Text and binary files load as TextAsset, images as Texture2D, the
+    // blank prefabs that the host registered (Prefabs) as GameObject; a path with no file gives null,
+    // as in the engine.
     public static class Resources
     {
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
@@ -160,6 +161,8 @@ namespace UnityEngine
             string key = systemTypeInstance.FullName + "|" + path;
             Object cached;
             if (loaded.TryGetValue(key, out cached) && cached != null) return cached;
+            GameObject prefab = Prefabs.Find(path);
+            if (prefab != null && systemTypeInstance.IsAssignableFrom(typeof(GameObject))) return prefab;
             string file = FindFile(path);
             if (file == null) return null;
             byte[] data = File.ReadAllBytes(file);

@@ -1,0 +1,73 @@
+// Part of the engine stand-in: the prefabs that the game loads from its resources and asset bundles
+// don't exist here. The host (the start program, a test) registers a blank prefab for a resource
+// path, naming the script that the prefab holds: an inactive object carrying that script, each of
+// the script's serialized object references a blank child object (with a component of the field's
+// type), so that the script's own code runs. Resources.Load hands the prefab out; nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class Prefabs
+    {
+        const BindingFlags FieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        static readonly Dictionary<string, GameObject> registered = new Dictionary<string, GameObject>();
+
+        /// <summary>Registers a blank prefab holding the script under the resource path.</summary>
+        public static GameObject Register(string path, Type script)
+        {
+            GameObject prefab = Create(script);
+            prefab.name = System.IO.Path.GetFileName(path);
+            registered[path] = prefab;
+            return prefab;
+        }
+
+        /// <summary>A blank prefab (a user interface object) holding the script, not registered.</summary>
+        public static GameObject Create(Type script)
+        {
+            GameObject prefab = new GameObject(script.Name);
+            prefab.SetActive(false);
+            prefab.AddComponent<RectTransform>();
+            Fill(prefab.GetComponent(script) ?? prefab.AddComponent(script), 0);
+            return prefab;
+        }
+
+        internal static GameObject Find(string path)
+        {
+            GameObject prefab;
+            return registered.TryGetValue(path, out prefab) && prefab != null ? prefab : null;
+        }
+
+        static void Fill(Component script, int depth)
+        {
+            for (Type t = script.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(FieldFlags))
+                {
+                    if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))
+                        || f.IsDefined(typeof(NonSerializedAttribute), false) || f.GetValue(script) != null)
+                        continue;
+                    Object value = Placeholder(script.transform, f.Name, f.FieldType, depth);
+                    if (value != null) f.SetValue(script, value);
+                }
+            }
+        }
+
+        // A blank child object for a reference to a game object, a transform or a component that can
+        // be added; other references (art, assets, abstract types) stay empty.
+        static Object Placeholder(Transform parent, string name, Type type, int depth)
+        {
+            bool isObject = type == typeof(GameObject);
+            if (!isObject && (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract)) return null;
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent, false);
+            if (isObject) return child;
+            if (type == typeof(Transform)) return child.transform;
+            if (type == typeof(RectTransform)) return child.AddComponent<RectTransform>();
+            Component component = child.GetComponent(type) ?? child.AddComponent(type);
+            if (depth < 2 && component is MonoBehaviour) Fill(component, depth + 1);
+            return component;
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Threading;
+using GameServerStandIn;
+using Questland;
+using Tornelia.Stone.Network;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in and the game's singletons are one per process: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Network.Tests
+{
+    /// <summary>
+    /// The game as the start program joins it: the game master object of the boot scene, and the
+    /// game's server setting pointed at a stand-in server on 127.0.0.1 answering from a data folder
+    /// of the tests (relative to the test output, e.g. "Network/data").
+    /// </summary>
+    public sealed class GameSession : IDisposable
+    {
+        public readonly LocalGameServer Server;
+
+        public GameSession(string dataFolder)
+        {
+            Server = new LocalGameServer(Path.Combine(AppContext.BaseDirectory, dataFolder)) { Log = _ => { } };
+            Server.Start();
+            if (UnityEngine.Object.FindObjectOfType<GameMasterBehaviour>() == null)
+            {
+                new GameObject("GameMasterBehaviour").AddComponent<GameMasterBehaviour>();
+            }
+            GameStart.Program.PointGameAtServer(Server.Address);
+            EngineLoop.RunFrame();
+        }
+
+        /// <summary>Sends the request through the game's network and runs frames until it ends.</summary>
+        public T Send<T>(T request) where T : HTTPRequest
+        {
+            var answered = false;
+            GameMaster.Network.SendRequest(request, r => answered = true);
+            RunUntil(() => answered || request.Parsed || !request.IsSucces());
+            return request;
+        }
+
+        /// <summary>Runs the engine's frames until the condition holds (ten seconds at most).</summary>
+        public static bool RunUntil(Func<bool> condition, double seconds = 10)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                    return false;
+                EngineLoop.RunFrame();
+                Thread.Sleep(2);
+            }
+            return true;
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+    }
+}
