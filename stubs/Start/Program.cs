@@ -15,43 +15,27 @@ namespace GameStart
     public static class Program
     {
         /// <summary>
-        /// Arguments: [frames] [data folder]. Frames default to 600; the data folder defaults to
-        /// the server's data files copied next to the program.
+        /// Arguments: [frames] [data folder] [device folder]. Frames default to 600; the data folder
+        /// defaults (when not given or empty) to the server's data files copied next to the program. The device folder holds
+        /// the game's saved data of a device that played before, copied into the game's data folder.
         /// </summary>
         public static int Main(string[] args)
         {
             var frames = args.Length > 0 ? int.Parse(args[0], CultureInfo.InvariantCulture) : 600;
-            var dataFolder = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "data");
+            var dataFolder = args.Length > 1 && args[1].Length > 0 ? args[1] : Path.Combine(AppContext.BaseDirectory, "data");
 
             using (var server = new LocalGameServer(dataFolder))
             {
                 server.Start();
 
-                // The boot scene: the engine creates its objects and calls Awake on each as it is made.
-                var gameMaster = new GameObject("GameMasterBehaviour");
-                gameMaster.AddComponent<GameMasterBehaviour>();
-
-                PointGameAtServer(server.Address);
-                // The game's own log in full (its verbose setting), beside the engine's.
-                GameplaySettings.LogVerbose.Set(true);
-
-                // The tweens' manager of the scene ("add it to the scene to be able to use tweens");
-                // its class is internal to the game, so the scene names it by type, as the engine does.
-                var tweens = new GameObject("TweensManager");
-                tweens.AddComponent(typeof(GameMaster).Assembly.GetType("Tornelia.Stone.TweensManager", true));
-
-                // The screens' popup manager stands in the boot scene beside the switcher: every
-                // screen switch tells it that the next screen is coming.
-                var popups = new GameObject("PopupManager");
-                popups.AddComponent<PopupManager>();
-
+                if (args.Length > 2)
+                {
+                    CopyFolder(args[2], Path.GetDirectoryName(Application.persistentDataPath));
+                }
                 // The screens' prefabs come from the asset bundles: the loading screen's is a blank
                 // one holding its script.
                 Prefabs.Register("UUI/Panels/UUILoadingPanel", typeof(QLLoadingPanelBehaviour));
-
-                var switcher = new GameObject("SceneSwitcher");
-                var sceneSwitcher = switcher.AddComponent<SceneSwitcher>();
-                WireSwitcher(sceneSwitcher);
+                CreateBootScene(server.Address);
 
                 EngineLoop.Run(frames);
 
@@ -77,23 +61,31 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The references the boot scene gives the switcher: the full-screen transition panel, the
-        /// "updating data" sign and the parent of the screens' panels, each a child object of it.
+        /// The boot scene: the engine creates its objects and calls Awake on each as it is made. The
+        /// game master comes first and the game's server setting is pointed at the address before
+        /// any request; the managers that the scene holds beside it (tweens, alerts, popups, the
+        /// screen switcher) follow, their scene references blank objects.
         /// </summary>
-        private static void WireSwitcher(SceneSwitcher sceneSwitcher)
+        public static void CreateBootScene(string serverAddress)
         {
-            var panel = new GameObject("TransitionPanel");
-            panel.transform.SetParent(sceneSwitcher.transform, false);
-            SetSceneReference(sceneSwitcher, "_transitionPanel", panel.AddComponent<UnityEngine.UI.Image>());
+            var gameMaster = new GameObject("GameMasterBehaviour");
+            gameMaster.AddComponent<GameMasterBehaviour>();
 
-            var updateInfo = new GameObject("UpdateDataInfo");
-            updateInfo.transform.SetParent(sceneSwitcher.transform, false);
-            SetSceneReference(sceneSwitcher, "_updateDataInfo", updateInfo);
+            PointGameAtServer(serverAddress);
+            // The game's own log in full (its verbose setting), beside the engine's.
+            GameplaySettings.LogVerbose.Set(true);
 
-            var screens = new GameObject("Screens");
-            screens.AddComponent<RectTransform>();
-            screens.transform.SetParent(sceneSwitcher.transform, false);
-            SetSceneReference(sceneSwitcher, "_uuiExpandedLayoutScreensParent", screens.transform);
+            // The tweens' manager ("add it to the scene to be able to use tweens"); its class is
+            // internal to the game, so the scene names it by type, as the engine does.
+            var tweens = new GameObject("TweensManager");
+            tweens.AddComponent(typeof(GameMaster).Assembly.GetType("Tornelia.Stone.TweensManager", true));
+
+            var alerts = Prefabs.Create(typeof(AlertManager));
+            SetSceneReference(alerts.GetComponent<AlertManager>(), "_alertPrefab",
+                Prefabs.Create(typeof(QLAlertBehaviour)).GetComponent<RectTransform>());
+            alerts.SetActive(true);
+            Prefabs.Create(typeof(PopupManager)).SetActive(true);
+            Prefabs.Create(typeof(SceneSwitcher)).SetActive(true);
         }
 
         /// <summary>
@@ -104,6 +96,16 @@ namespace GameStart
             var info = component.GetType().GetField(field, System.Reflection.BindingFlags.Instance
                 | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
             info.SetValue(component, value);
+        }
+
+        private static void CopyFolder(string from, string to)
+        {
+            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
         }
 
         private static void PrintWorld()

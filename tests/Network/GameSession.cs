@@ -13,7 +13,7 @@ using Xunit;
 namespace Network.Tests
 {
     /// <summary>
-    /// The game as the start program joins it: the game master object of the boot scene, and the
+    /// The game as the start program joins it: the boot scene's objects (made once), and the
     /// game's server setting pointed at a stand-in server on 127.0.0.1 answering from a data folder
     /// of the tests (relative to the test output, e.g. "Network/data").
     /// </summary>
@@ -26,10 +26,9 @@ namespace Network.Tests
             Server = new LocalGameServer(Path.Combine(AppContext.BaseDirectory, dataFolder)) { Log = _ => { } };
             Server.Start();
             if (UnityEngine.Object.FindObjectOfType<GameMasterBehaviour>() == null)
-            {
-                new GameObject("GameMasterBehaviour").AddComponent<GameMasterBehaviour>();
-            }
-            GameStart.Program.PointGameAtServer(Server.Address);
+                GameStart.Program.CreateBootScene(Server.Address);
+            else
+                GameStart.Program.PointGameAtServer(Server.Address);
             EngineLoop.RunFrame();
         }
 
