@@ -32,9 +32,11 @@ namespace GameStart
                 {
                     CopyFolder(args[2], Path.GetDirectoryName(Application.persistentDataPath));
                 }
-                // The screens' prefabs come from the asset bundles: the loading screen's is a blank
-                // one holding its script.
+                // The screens' prefabs come from the asset bundles: the loading screen's, the world
+                // screen's and its buttons' badge are blank ones holding their scripts.
                 Prefabs.Register("UUI/Panels/UUILoadingPanel", typeof(QLLoadingPanelBehaviour));
+                Prefabs.Register("UUI/Panels/UUIWorldPanel", typeof(QLWorldPanelBehaviour));
+                Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
                 CreateBootScene(server.Address);
 
                 EngineLoop.Run(frames);
@@ -63,8 +65,8 @@ namespace GameStart
         /// <summary>
         /// The boot scene: the engine creates its objects and calls Awake on each as it is made. The
         /// game master comes first and the game's server setting is pointed at the address before
-        /// any request; the managers that the scene holds beside it (tweens, alerts, popups, the
-        /// screen switcher) follow, their scene references blank objects.
+        /// any request; the managers that the scene holds beside it (tweens, alerts, popups, hero
+        /// bodies, the tutorial, the support desk, the screen switcher) follow, their scene references blank objects.
         /// </summary>
         public static void CreateBootScene(string serverAddress)
         {
@@ -85,7 +87,19 @@ namespace GameStart
                 Prefabs.Create(typeof(QLAlertBehaviour)).GetComponent<RectTransform>());
             alerts.SetActive(true);
             Prefabs.Create(typeof(PopupManager)).SetActive(true);
-            Prefabs.Create(typeof(SceneSwitcher)).SetActive(true);
+            var bodies = Prefabs.Create(typeof(HeroBodiesManager));
+            // The hero's body renderer prefab holds no body: the body is loaded for the hero.
+            var bodyRenderer = Prefabs.Create(typeof(HeroBodyBehaviour));
+            SetSceneReference(bodyRenderer.GetComponent<HeroBodyBehaviour>(), "HeroBody", null);
+            SetSceneReference(bodies.GetComponent<HeroBodiesManager>(), "_heroBodyRendererPrefab", bodyRenderer);
+            bodies.SetActive(true);
+            Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
+            new GameObject("Helpshift").AddComponent<QLHelpshiftBehaviour>();
+            // The switcher's test decoration and skills stay empty in the scene.
+            var switcher = Prefabs.Create(typeof(SceneSwitcher));
+            foreach (var field in new[] { "TestBattleDecoration", "TestActiveSkill", "TestPassiveSkill" })
+                SetSceneReference(switcher.GetComponent<SceneSwitcher>(), field, null);
+            switcher.SetActive(true);
         }
 
         /// <summary>
@@ -118,11 +132,9 @@ namespace GameStart
                 return;
             }
             Debug.Log(string.Format(CultureInfo.InvariantCulture, "hero: {0}, level {1}", hero.Stats.Name, hero.Stats.Level));
-            foreach (var item in GameMaster.World.Items.Data.Container)
+            foreach (var item in GameMaster.World.Items.GetAllItems())
             {
-                var gearItem = GameMaster.World.Items.GetItem(item.Id);
-                Debug.Log(string.Format(CultureInfo.InvariantCulture, "item {0}: {1}, level {2}", item.Id,
-                    gearItem != null ? gearItem.Name : item.TemplateID.ToString(CultureInfo.InvariantCulture), item.Level));
+                Debug.Log(string.Format(CultureInfo.InvariantCulture, "item {0}: {1}, level {2}", item.ID, item.Name, item.Level));
             }
         }
     }

@@ -100,7 +100,7 @@ namespace GameTests.Framework
 			Assert.InRange(waited.Elapsed.TotalSeconds, 4.5, 15);
 			var stalled = FileStorage.Default.GetFilesForDirectory("anr");
 			Assert.Single(stalled);
-			Assert.Contains("recent log lines", FileStorage.Default.LoadText(stalled[0]));
+			Assert.Contains("recent log lines", FileStorage.Default.LoadText("anr/" + stalled[0]));
 
 			FrameworkHost.PumpUntil(() => false, 1);
 			Assert.True(FrameworkHost.Logged(FrameworkHost.Warnings, "ANR warning"));

@@ -341,7 +341,8 @@ namespace GameTests.Framework
 		public void CompressedFileReadsBackAndExpiredFilesAreRemoved()
 		{
 			var storage = FileStorage.Default;
-			storage.SaveFile("rules/packed.txt", "hello hello hello", null, true, false);
+			var packed = System.Text.Encoding.UTF8.GetBytes("hello hello hello");
+			storage.SaveFile("rules/packed.txt", packed, 0, packed.Length, null, true, false);
 			Assert.Equal("hello hello hello", storage.LoadText("rules/packed.txt", true));
 			Assert.NotEqual("hello hello hello", storage.LoadText("rules/packed.txt"));
 
@@ -350,7 +351,7 @@ namespace GameTests.Framework
 			storage.SaveFile("rules/long.png", "x", new Dictionary<string, object> { { "ttl", 3600.0 } }, false, true);
 			Thread.Sleep(20);
 			storage.RemoveOldFiles();
-			Assert.Equal(new[] { "rules/long.png", "rules/old.png", "rules/packed.txt" }, storage.GetFilesForDirectory("rules"));
+			Assert.Equal(new[] { "long.png", "old.png", "packed.txt" }, storage.GetFilesForDirectory("rules"));
 		}
 
 		[Fact]

@@ -17,7 +17,7 @@ namespace GameFramework.Tests
         private static string ResourcesRoot()
         {
             var env = Environment.GetEnvironmentVariable("GAME_RESOURCES_DIR");
-            return string.IsNullOrEmpty(env) ? Path.Combine(Application.dataPath, "Resources") : env;
+            return string.IsNullOrEmpty(env) ? Path.Combine(AppContext.BaseDirectory, "Resources") : env;
         }
 
         [Fact]

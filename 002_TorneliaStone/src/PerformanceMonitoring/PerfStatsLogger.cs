@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
@@ -126,7 +127,7 @@ namespace Tornelia.Stone.PerformanceMonitoring
 
 		public IList<string> GetSavedFiles()
 		{
-			var onDisk = new List<string>(_config.FileStorage.GetFilesForDirectory(_config.OutputPath));
+			var onDisk = _config.FileStorage.GetFilesForDirectory(_config.OutputPath).Select(f => _config.OutputPath + "/" + f).ToList();
 			lock (_saved)
 			{
 				_saved.RemoveAll(f => !_config.FileStorage.FileExistsRelativePath(f));

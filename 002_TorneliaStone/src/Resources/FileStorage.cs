@@ -122,10 +122,14 @@ namespace Tornelia.Stone.Resources
 			return _fileSystem.File.Exists(GetAbsolutePath(relativePath));
 		}
 
-		public bool SaveFile(string relativePath, string content, Dictionary<string, object> meta = null, bool compress = false, bool withMeta = false)
+		/// <summary>
+		/// Saves a text as it is (read back by LoadText without decompressing); a critical save that
+		/// fails on a full disk raises OnDiskFullEvent as critical.
+		/// </summary>
+		public bool SaveFile(string relativePath, string content, Dictionary<string, object> meta = null, bool critical = false, bool withMeta = false)
 		{
 			var bytes = Encoding.UTF8.GetBytes(content ?? string.Empty);
-			return SaveFile(relativePath, bytes, 0, bytes.Length, meta, compress, withMeta);
+			return Save(relativePath, bytes, 0, bytes.Length, meta, false, withMeta, critical);
 		}
 
 		public bool SaveFile(string relativePath, byte[] data, int offset, int length, Dictionary<string, object> meta, bool compress, bool withMeta)
@@ -266,7 +270,7 @@ namespace Tornelia.Stone.Resources
 		}
 
 		/// <summary>
-		/// Paths, relative to the root, of the files in a folder (meta files left out), sorted.
+		/// The names of the files in a folder (meta files left out), sorted.
 		/// </summary>
 		public string[] GetFilesForDirectory(string relativeDirectory)
 		{
@@ -275,7 +279,7 @@ namespace Tornelia.Stone.Resources
 				return new string[0];
 			return _fileSystem.Directory.GetFiles(dir)
 				.Where(f => !f.EndsWith(META_EXTENSION) && !f.EndsWith(".tmp"))
-				.Select(f => _fileSystem.Path.GetRelativePath(PersistentDataPath, f))
+				.Select(f => _fileSystem.Path.GetFileName(f))
 				.OrderBy(f => f, StringComparer.Ordinal)
 				.ToArray();
 		}

@@ -77,7 +77,8 @@ namespace UnityEngine
             t.localScale = st.localScale;
             if (!(st is RectTransform)) t.localPosition = st.localPosition;
             GameObject go = new GameObject(source.name, t);
-            go.activeSelfFlag = isRoot ? false : source.activeSelfFlag;
+            // inactive until it is parented under the (inactive) root, so no script of it runs early
+            go.activeSelfFlag = false;
             go.tag = source.tag;
             go.layer = source.layer;
             map[source] = go;
@@ -96,6 +97,7 @@ namespace UnityEngine
                 if (child.destroyed) continue;
                 GameObject childCopy = CloneTree(child.gameObject, map, false);
                 childCopy.transform.SetParent(t, false);
+                childCopy.activeSelfFlag = child.gameObject.activeSelfFlag;
             }
             return go;
         }

@@ -125,7 +125,7 @@ namespace UnityEngine
     }
 
     // Assets shipped with the program, read from the folder GAME_RESOURCES_DIR (else "Resources"
-    // under Application.dataPath). Text and binary files load as TextAsset, images as Texture2D, the
+    // next to the program). Text and binary files load as TextAsset, images as Texture2D, the
     // blank prefabs that the host registered (Prefabs) as GameObject; a path with no file gives null,
     // as in the engine.
     public static class Resources
@@ -137,7 +137,7 @@ namespace UnityEngine
             get
             {
                 string env = Environment.GetEnvironmentVariable("GAME_RESOURCES_DIR");
-                return string.IsNullOrEmpty(env) ? Path.Combine(Application.dataPath, "Resources") : env;
+                return string.IsNullOrEmpty(env) ? Path.Combine(AppContext.BaseDirectory, "Resources") : env;
             }
         }
 

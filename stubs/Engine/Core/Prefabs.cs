@@ -55,13 +55,16 @@ namespace UnityEngine
         }
 
         // A blank child object for a reference to a game object, a transform or a component that can
-        // be added; other references (art, assets, abstract types) stay empty.
+        // be added; a reference named as a prefab or template gets a blank object of its own, inactive
+        // and outside the hierarchy, as an asset. Other references (art, abstract types) stay empty.
         static Object Placeholder(Transform parent, string name, Type type, int depth)
         {
             bool isObject = type == typeof(GameObject);
             if (!isObject && (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract)) return null;
             GameObject child = new GameObject(name);
-            child.transform.SetParent(parent, false);
+            string lower = name.ToLowerInvariant();
+            if (lower.Contains("prefab") || lower.Contains("template")) child.SetActive(false);
+            else child.transform.SetParent(parent, false);
             if (isObject) return child;
             if (type == typeof(Transform)) return child.transform;
             if (type == typeof(RectTransform)) return child.AddComponent<RectTransform>();
