@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Network.Tests;
 using Questland;
 using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
@@ -29,8 +30,32 @@ namespace GameTests.Battle
 			if (camera != null && DistanceEnablerOptimized.DoUpdate) camera.MonsterEncountered();
 		}
 
+		/// <summary>
+		/// Opens the battle screen the program's way: the stage's battle scheduled, the switcher
+		/// shows the quest battle screen (leaving a battle screen still open first).
+		/// </summary>
+		public static void Open(BattleAttackMode mode)
+		{
+			GameplaySettings.TestDots.Set(true);
+			GameplaySettings.AutoBattle.Set(mode);
+			Register();
+			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+			if (GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Battle)
+			{
+				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
+				GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+			}
+			GameMaster.Hero.Activity.ScheduledBattle = new HeroActivity.ScheduledBattleInfo
+			{
+				LocationID = 7, StageNumber = 1, Mode = BattleMode.Normal, Difficulty = BattleDifficulty.Normal
+			};
+			GameMaster.Switcher.ShowQuestBattleScreen();
+		}
+
 		public static void Register()
 		{
+			if (QLHelpshiftBehaviour.Instance == null)
+				new GameObject("QLHelpshiftBehaviour").AddComponent<QLHelpshiftBehaviour>();
 			// The boot scene's editor-only test assets stay empty; the hero's body manager is set up
 			// as the loading screen does.
 			GameMaster.Switcher.TestBattleDecoration = null;
