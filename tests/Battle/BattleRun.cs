@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Questland;
 using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
@@ -29,7 +28,7 @@ namespace GameTests.Battle
 		/// </summary>
 		public Action<BattleFlow> Decide;
 
-		public BattleRun(BattleInfo replayOf = null, [CallerFilePath] string here = "")
+		public BattleRun(BattleInfo replayOf = null)
 		{
 			GameplaySettings.TestDots.Set(true);
 			if (replayOf != null)
@@ -40,8 +39,11 @@ namespace GameTests.Battle
 			}
 			else
 			{
-				var path = Path.Combine(Path.GetDirectoryName(here), "battle.json");
-				Info = new BattleReplayParser().Parse(JsonHelper.Deserialize<Dictionary<string, object>>(File.ReadAllText(path)));
+				// The battle the stand-in server answers the stage's battle begin request with.
+				var path = Path.Combine(AppContext.BaseDirectory, "Battle/data/battlenew/battlebegin.json");
+				var answer = JsonHelper.Deserialize<Dictionary<string, object>>(File.ReadAllText(path));
+				var data = (Dictionary<string, object>)answer["data"];
+				Info = new BattleReplayParser().Parse((Dictionary<string, object>)data["battle"]);
 			}
 
 			Flow = new BattleFlow(Info);

@@ -30,7 +30,7 @@ namespace GameTests.Battle
 				session.Send(new ClientInitRequest());
 				BattleHud.Open(BattleAttackMode.FullAuto);
 
-				GameSession.RunUntil(() => { BattleHud.CameraPathFrame(); return session.Server.Requests.Any(r => r.Path == "battlenew/battleend/"); });
+				GameSession.RunUntil(() => { BattleHud.CameraPathFrame(); return session.Server.Requests.Any(r => r.Path == "battlenew/battleend/"); }, 30);
 
 				var begin = session.Server.Requests.Single(r => r.Path == "battlenew/battlebegin/").Fields;
 				Assert.Equal(new[] { "7", "1", "normal" }, new[] { begin["locationID"], begin["stageNO"], begin["difficulty"] });
@@ -56,12 +56,12 @@ namespace GameTests.Battle
 				GameMaster.Events.AddDelegate(GameEventType.BattlePlayerDecisionStart, ask);
 				BattleHud.Open(BattleAttackMode.Manual);
 
-				GameSession.RunUntil(() => { BattleHud.CameraPathFrame(); return asked.Count > 0; });
+				GameSession.RunUntil(() => { BattleHud.CameraPathFrame(); return asked.Count > 0; }, 30);
 				// What the hero's dots board raises once the player merges a melee dot on the wolf.
 				var wolf = asked[0].Defenders.Single();
 				GameMaster.Events.Rise(GameEventType.BattlePlayerDecisionEnd,
 					new BattlePlayerDecisionEndEventParam { Warrior = wolf, DotsMerged = BattleRun.MeleeDot });
-				GameSession.RunUntil(() => Attacks().Any(a => a.Type == AttackType.Spell));
+				GameSession.RunUntil(() => Attacks().Any(a => a.Type == AttackType.Spell), 30);
 				GameMaster.Events.RemoveDelegate(GameEventType.BattlePlayerDecisionStart, ask);
 				GameplaySettings.AutoBattle.Set(BattleAttackMode.FullAuto);
 				GameMaster.Events.Rise(GameEventType.BattleAutoAttackChanged);
