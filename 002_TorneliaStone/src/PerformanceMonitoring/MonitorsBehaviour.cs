@@ -36,7 +36,9 @@ namespace Tornelia.Stone.PerformanceMonitoring
 			if (Instance != null)
 				return Instance;
 
-			PerfMonitor.Instance.Initialize(perfConfig);
+			// A monitor that is off gets no config: no stats logger, sender or session is made.
+			var perfOn = perfConfig != null && perfConfig.Enabled;
+			PerfMonitor.Instance.Initialize(perfOn ? perfConfig : null);
 			FlowProfiler.FlowProfiler.MemoryStatsPrinter = milestone =>
 				GLog.Info("[memory] ", milestone, ": ", (GC.GetTotalMemory(false) / 1024), " KB managed");
 
@@ -46,6 +48,7 @@ namespace Tornelia.Stone.PerformanceMonitoring
 			behaviour._anrDetector = new ANRDetector(getLogs, true);
 			behaviour._anrDetector.Start();
 			Instance = behaviour;
+			GLog.Info("monitors started: ANR detector on, performance monitor ", perfOn ? "on" : "off");
 			return behaviour;
 		}
 

@@ -67,6 +67,15 @@ namespace Questland
 			}
 		}
 
+		/// <summary>The kept lines of this session, oldest first (what an ANR report saves).</summary>
+		public static string GetLogs()
+		{
+			lock (Lock)
+			{
+				return string.Join("\n", Lines);
+			}
+		}
+
 		public static int LoggedErrorsCount
 		{
 			get { lock (Lock) { return LoggedErrors.Count; } }

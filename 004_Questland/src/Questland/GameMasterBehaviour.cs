@@ -31,6 +31,17 @@ namespace Questland
 		private void Start()
 		{
 			Tornelia.Stone.Threading.Dispatcher.InitializeOnMainThread();
+			// The framework's monitors: the stalled-main-thread detector, and the performance
+			// monitor while the game's profiler setting is on.
+			Tornelia.Stone.PerformanceMonitoring.MonitorsBehaviour.StartMonitors(new Tornelia.Stone.PerformanceMonitoring.PerfMonitor.Config
+			{
+				Enabled = GameplaySettings.ProfilerEnabled.Get(),
+				DeviceName = SystemInfo.deviceModel,
+				DeviceID = Device.ID,
+				Platform = Device.Platform == Platform.iOS ? Stone.Performance.Platform.IOS : Stone.Performance.Platform.Android,
+				OSLevel = SystemInfo.operatingSystem,
+				GameVersion = GameMaster.BundleVersion
+			}, ErrorLogger.GetLogs);
 			DontDestroyOnLoad(transform.gameObject);
 			Timer.GenerateTimestamp();
 			AppleWatchConnector.Initialize();

@@ -7,6 +7,7 @@ namespace Questland
 
 	using Tornelia.Stone;
 	using Tornelia.Stone.Extensions;
+	using Tornelia.Stone.FlowProfiler;
 	using Tornelia.Stone.Resources;
 	using Tornelia.Stone.Network;
 	using Tornelia.Stone.Threading;

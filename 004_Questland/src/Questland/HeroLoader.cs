@@ -1,3 +1,4 @@
+using Tornelia.Stone.FlowProfiler;
 using Tornelia.Stone.Network;
 using UnityEngine;
 using System;

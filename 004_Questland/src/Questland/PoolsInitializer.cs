@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Tornelia.Stone.Extensions;
+using Tornelia.Stone.FlowProfiler;
 
 namespace Questland {
     /// <summary>

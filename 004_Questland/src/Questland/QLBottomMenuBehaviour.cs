@@ -4,6 +4,7 @@ using System.Linq;
 
 using Tornelia.Questland.Battle;
 using Tornelia.Stone.Extensions;
+using Tornelia.Stone.FlowProfiler;
 
 using Tornelia.Questland.Battle;
 

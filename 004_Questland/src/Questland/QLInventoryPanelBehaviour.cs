@@ -5,6 +5,7 @@ using Facebook.MiniJSON;
 using Tornelia.Questland;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
+using Tornelia.Stone.FlowProfiler;
 using MobileNativeBridge;
 using TMPro;
 using UnityEngine;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
+using Tornelia.Stone.FlowProfiler;
 using Tornelia.Stone.Network;
 using Tornelia.Stone.Resources;
 using Tornelia.Stone.Utils;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Tornelia.Stone;
 using Tornelia.Stone.Extensions;
+using Tornelia.Stone.FlowProfiler;
 
 using TMPro;
 using UnityEngine;

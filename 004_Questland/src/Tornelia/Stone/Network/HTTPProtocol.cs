@@ -222,7 +222,7 @@ namespace Tornelia.Stone.Network
 			if( _connectionDuration <= 0 && _webRequest.IsDone && !_webRequest.HasFailed && _webRequest.ResponseCode == Questland.NetworkSettings.Http.OK )
 			{
 				_connectionDuration = Questland.RuntimeProfiler.ElapsedMillisenods() - _sendTimestamp;
-				Questland.Flows.AddEvent( string.Format( @"({1} ms) web: {0}", _request.URL(), _connectionDuration ) );
+				Tornelia.Stone.FlowProfiler.Flows.AddWebEvent( string.Format( @"({1} ms) web: {0}", _request.URL(), _connectionDuration ), _connectionDuration );
 			}
 
 			// First pass after completion: log the reply, check it, then either queue it or go on
@@ -323,7 +323,7 @@ namespace Tornelia.Stone.Network
 			if( _connectionDuration <= 0 && _webRequest.IsDone && !_webRequest.HasFailed && _webRequest.ResponseCode == Questland.NetworkSettings.Http.OK )
 			{
 				_connectionDuration = Questland.RuntimeProfiler.ElapsedMillisenods() - _sendTimestamp;
-				Questland.Flows.AddEvent( string.Format( @"({1} ms) web: {0}", _request.URL(), _connectionDuration ) );
+				Tornelia.Stone.FlowProfiler.Flows.AddWebEvent( string.Format( @"({1} ms) web: {0}", _request.URL(), _connectionDuration ), _connectionDuration );
 			}
 
 			_request.CheckServerResponse( _webRequest, _form );
