@@ -40,6 +40,33 @@ namespace GameFramework.Tests
         }
 
         [Fact]
+        public void AnAssetTheGameLetsGoIsUnloadedAndReadAfreshOnItsNextLoad()
+        {
+            var folder = Path.Combine(ResourcesRoot(), "framework_tests");
+            Directory.CreateDirectory(folder);
+            var file = Path.Combine(folder, "motd.txt");
+            File.WriteAllText(file, "first words");
+            Assert.Equal("first words", LoadText("framework_tests/motd"));
+
+            // While the game's cache holds it, neither a changed file nor an unload reaches it.
+            File.WriteAllText(file, "second words");
+            Resources.UnloadUnusedAssets();
+            Assert.Equal("first words", LoadText("framework_tests/motd"));
+
+            // Released by the game's cache, the unload drops it.
+            ResourceLoader.ClearFileCache();
+            Resources.UnloadUnusedAssets();
+            Assert.Equal("second words", LoadText("framework_tests/motd"));
+        }
+
+        private static string LoadText(string path)
+        {
+            string text = null;
+            ResourceLoader.LoadAsync<TextAsset>(path, a => text = a.text);
+            return text;
+        }
+
+        [Fact]
         public void AStreamingAssetsTextIsReadOverFramesAndLayersReachEveryChild()
         {
             File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "framework_listing.txt"), "a.bundle\nb.bundle");

@@ -201,9 +201,14 @@ namespace UnityEngine
             return (Object[])typed;
         }
 
+        // Loaded assets that nothing else holds any more are dropped; a later Load reads them afresh.
         public static AsyncOperation UnloadUnusedAssets()
         {
+            var held = loaded.ToDictionary(p => p.Key, p => new WeakReference<Object>(p.Value));
+            loaded.Clear();
             GC.Collect();
+            foreach (var p in held)
+                if (p.Value.TryGetTarget(out Object asset)) loaded[p.Key] = asset;
             AsyncOperation op = new AsyncOperation();
             op.Finish();
             return op;
