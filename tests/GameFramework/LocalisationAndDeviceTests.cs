@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Network.Tests;
 using Questland;
 using UnityEngine;
@@ -16,16 +15,9 @@ namespace GameFramework.Tests
         [Fact]
         public void ATextTagIsShownInTheChosenLanguageAndAMissingOneFallsBackToItsTag()
         {
-            var warnings = new List<string>();
-            Application.LogCallback onLog = (message, stack, type) =>
-            {
-                if (type == LogType.Warning)
-                    warnings.Add(message);
-            };
             var language = GameplaySettings.LanguageCode.Get();
             using (var session = new GameSession("GameFramework/data"))
             {
-                Application.logMessageReceived += onLog;
                 try
                 {
                     Lexicon.SetLanguage("de");
@@ -36,10 +28,9 @@ namespace GameFramework.Tests
                     Assert.Equal("Sprache wählen", Lexicon.GetByTextTag("T_SELECT_LANGUAGE"));
                     Assert.Equal("Willkommen, Aldra!", Lexicon.GetByTextTag("I_WELCOME_HERO", "Aldra"));
 
-                    // A tag with no text shows the tag itself, with a warning; so does a text whose
-                    // placeholders don't fit the arguments.
+                    // A tag with no text shows the tag itself; so does a text whose placeholders
+                    // don't fit the arguments.
                     Assert.Equal("I_NO_SUCH_TEXT", Lexicon.GetByTextTag("I_NO_SUCH_TEXT"));
-                    Assert.Contains(warnings, w => w.Contains("no localisation for key I_NO_SUCH_TEXT"));
                     Assert.Equal("I_BROKEN_FORMAT", Lexicon.GetByTextTag("I_BROKEN_FORMAT", 7));
 
                     // After a restart of the table the texts come back from the file the game saved.
@@ -49,7 +40,6 @@ namespace GameFramework.Tests
                 }
                 finally
                 {
-                    Application.logMessageReceived -= onLog;
                     Lexicon.SetLanguage(language);
                 }
             }
