@@ -93,7 +93,7 @@ namespace GameTests.Framework
 			var monitors = MonitorsBehaviour.StartMonitors(StatsConfig(), () => "recent log lines");
 			FrameworkHost.PumpUntil(() => false, 3);
 			foreach (var earlier in FileStorage.Default.GetFilesForDirectory("anr"))
-				FileStorage.Default.RemoveFile(earlier);
+				FileStorage.Default.RemoveFile("anr/" + earlier);
 
 			// The main thread now runs no frame: after five seconds the detector saves a report.
 			var waited = System.Diagnostics.Stopwatch.StartNew();

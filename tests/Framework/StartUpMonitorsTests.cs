@@ -24,7 +24,7 @@ namespace GameTests.Framework
 				EngineLoop.RunFrame();
 				// Stalls saved before this test (earlier tests, earlier runs) are not its business.
 				foreach (var earlier in FileStorage.Default.GetFilesForDirectory("anr"))
-					FileStorage.Default.RemoveFile(earlier);
+					FileStorage.Default.RemoveFile("anr/" + earlier);
 				ErrorLogger.LogStat("last line before the stall", false);
 
 				// No frame runs: after five seconds the detector saves what it knows.
@@ -33,7 +33,7 @@ namespace GameTests.Framework
 				while ((saved = FileStorage.Default.GetFilesForDirectory("anr")).Length == 0 && waited.Elapsed.TotalSeconds < 12)
 					Thread.Sleep(100);
 				Assert.InRange(waited.Elapsed.TotalSeconds, 4.5, 12);
-				Assert.Contains("[Stat] last line before the stall", FileStorage.Default.LoadText(Assert.Single(saved)));
+				Assert.Contains("[Stat] last line before the stall", FileStorage.Default.LoadText("anr/" + Assert.Single(saved)));
 
 				// The main thread runs again: the report is logged and its file removed.
 				EngineLoop.RunFrame();

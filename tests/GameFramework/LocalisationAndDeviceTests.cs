@@ -59,7 +59,10 @@ namespace GameFramework.Tests
                     session.Server.Requests.FindLast(r => r.Path == "client/checkstaticdata/").Fields["graphics_quality"]);
 
                 var optimization = GameMaster.Optimization;
-                // A screen on its way in is never slowed down; the test waits for it to settle.
+                // A screen on its way in is never slowed down; the test waits for it to settle on
+                // the empty screen, which asks for nothing.
+                Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition()));
+                GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
                 Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition()));
                 try
                 {
