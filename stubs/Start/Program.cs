@@ -64,7 +64,7 @@ namespace GameStart
         /// The boot scene: the engine creates its objects and calls Awake on each as it is made. The
         /// game master comes first and the game's server setting is pointed at the address before
         /// any request; the managers that the scene holds beside it (tweens, alerts, popups, the
-        /// screen switcher) follow, their scene references blank objects.
+        /// screen switcher, tutorials, the support desk) follow, their scene references blank objects.
         /// </summary>
         public static void CreateBootScene(string serverAddress)
         {
@@ -86,6 +86,8 @@ namespace GameStart
             alerts.SetActive(true);
             Prefabs.Create(typeof(PopupManager)).SetActive(true);
             Prefabs.Create(typeof(SceneSwitcher)).SetActive(true);
+            Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
+            new GameObject("QLHelpshiftBehaviour").AddComponent<QLHelpshiftBehaviour>();
         }
 
         /// <summary>

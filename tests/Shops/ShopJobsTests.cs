@@ -1,0 +1,190 @@
+using System.Linq;
+using Network.Tests;
+using Questland;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+namespace GameTests.Shops
+{
+	/// <summary>
+	/// The shop, store, chest, spin, daily reward and energy jobs, each from the game's own host
+	/// (the switcher, the popup manager, a shop's slot, the store object) on the world that the
+	/// client/init answer of Shops/data fills.
+	/// </summary>
+	public class ShopJobsTests
+	{
+		internal const string Data = "Shops/data";
+
+		internal static GameSession Start()
+		{
+			var session = new GameSession(Data);
+			session.Send(new ClientInitRequest());
+			return session;
+		}
+
+		internal static T Screen<T>(SceneSwitcher.GameplayScreen screen) where T : Component
+		{
+			Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
+			GameMaster.Switcher.ShowScreen(screen, null, null, true);
+			GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null);
+			return GameMaster.Switcher.GetCurrentPanel().GetComponent<T>();
+		}
+
+		internal static T Popup<T>(PopupType type, string name, object parameter = null) where T : GenericPopupBehaviour
+		{
+			Prefabs.Register("MixedGraphics/gui_popup_" + name.ToLower() + "/" + name, typeof(T));
+			PopupManager.Instance.ShowPopup(type, parameter);
+			GameSession.RunUntil(() => PopupManager.Instance.GetCurrentPopup() is T);
+			return PopupManager.Instance.GetCurrentPopup() as T;
+		}
+
+		internal static string Text(Component host, string field)
+		{
+			return host.transform.Find(field).GetComponent<TMP_Text>().text;
+		}
+
+		[Fact]
+		public void BarterShop_ListsOffersAndBuysOneForGold()
+		{
+			using (var session = Start())
+			{
+				var shop = GameMaster.World.BarterShops.GetShop(BarterShopType.PVP);
+				var offers = shop.GetOffers(0);
+				offers.Sort();
+				var slot = Object.Instantiate(Prefabs.Create(typeof(QLBarterShopOfferSlot))).GetComponent<QLBarterShopOfferSlot>();
+				slot.gameObject.SetActive(true);
+				slot.SetSlot(offers[0], shop.Currency, shop.ID, shop.Type);
+				Assert.Equal("0/2", Text(slot, "_limit"));
+				Assert.Equal("owned 0", Text(slot, "_ownedAmount"));
+
+				slot.OnClickBuy();
+				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "shops/bartershopbuy/"));
+				GameSession.RunUntil(() => GameMaster.World.Items.GetItem(9004) != null);
+
+				// the offer below the hero's level sorts last; the sold-out one stays listed
+				Assert.Equal(new long[] { 71, 73, 72 }, offers.Select(o => o.ID));
+				var sent = session.Server.Requests.Last(r => r.Path == "shops/bartershopbuy/");
+				Assert.Equal("7", sent.Fields["shopID"]);
+				Assert.Equal("71", sent.Fields["componentID"]);
+				Assert.Equal(950, GameMaster.Hero.Stats.Money.Basic);
+				Assert.Equal(1, shop.GetOffers(0).First(o => o.ID == 71).Uses);
+				Assert.Equal("owned 1", Text(slot, "_ownedAmount"));
+			}
+		}
+
+		[Fact]
+		public void Store_ListsBillingProducts_LeavesAPurchaseUnpaid_VerifiesAPaidOne()
+		{
+			using (var session = Start())
+			{
+				var products = GameMaster.Store.GetAllProducts();
+				Assert.Contains(products, p => p.ProductType == Store.ProductType.Gems1 && p.ID == "com.tornelia.questland.gems_1");
+				Assert.DoesNotContain(products, p => p.ProductType == Store.ProductType.Unknown);
+
+				GameMaster.Store.BuyProduct(Store.ProductType.Gems1, 7);
+				GameSession.RunUntil(() => false, 0.3);
+				Assert.DoesNotContain(session.Server.Requests, r => r.Path.StartsWith("payments/"));
+				Assert.Equal(40, GameMaster.Hero.Stats.Money.Premium);
+
+				// the shop hands over a paid purchase: it stays pending until the server verifies it
+				var paid = UnityPurchasing.PurchaseForTest("com.tornelia.questland.gems_1", "GPA.0001", "{}");
+				Assert.Equal(PurchaseProcessingResult.Pending, paid);
+
+				Store.ProductType bought = Store.ProductType.Unknown;
+				GameMaster.Events.AddDelegate(GameEventType.ProductPurchased, e => bought = ((PremiumStoreProduct.Verified)e.Parameter).Type);
+				var verification = session.Send(new PaymentsAndroidConfirmRequest("{}", new System.Collections.Generic.List<int> { 7 }, "com.tornelia.questland.gems_1", null, null));
+
+				Assert.True(verification.IsSucces());
+				Assert.Equal("7", session.Server.Requests.Last().Fields["products_subids[]"]);
+				Assert.Equal(Store.ProductType.Gems1, bought);
+				Assert.Equal(140, GameMaster.Hero.Stats.Money.Premium);
+			}
+		}
+
+		[Fact]
+		public void ChestOpening_SendsTheOpeningAndBuildsTheBeltAroundTheWonItem()
+		{
+			using (var session = Start())
+			{
+				Draws draws = null;
+				GameMaster.Events.AddDelegate(GameEventType.ChestRewardReady, e => draws = e.Parameter as Draws);
+				Prefabs.Register("UUI/Panels/UUIChestOpeningPanel", typeof(QLChestOpeningPanel));
+
+				GameMaster.Switcher.ShowChestOpening(GameMaster.World.ChestShop.GetChestById(31));
+				GameSession.RunUntil(() => draws != null && draws.GetDraw(0).BeltItems.Count == 9);
+
+				var sent = session.Server.Requests.Last(r => r.Path == "chestshop/buy/");
+				Assert.Equal("31", sent.Fields["chestID"]);
+				Assert.Equal("premium", sent.Fields["method"]);
+				var draw = draws.GetDraw(0);
+				// the won item is put five places before the belt's end
+				Assert.Equal(2003u, draw.BeltItems[draw.BeltItems.Count - 1 - 5].TemplateID);
+				Assert.Equal(15, GameMaster.Hero.Stats.Money.Premium);
+				Assert.NotNull(GameMaster.World.Items.GetItem(9005));
+			}
+		}
+
+		[Fact]
+		public void SpinWheel_SpinsForGemsAndLandsOnTheServersSlot()
+		{
+			using (var session = Start())
+			{
+				SpinResult result = null;
+				GameMaster.Events.AddDelegate(GameEventType.SpinResult, e => result = e.Parameter as SpinResult);
+				var panel = Screen<QLSpinPanelBehaviour>(SceneSwitcher.GameplayScreen.Spin);
+				panel.SelectedSpinType = SpinType.Normal;
+				panel.Setup();
+
+				panel.OnClickForGemsButton();
+				GameSession.RunUntil(() => result != null);
+				// the wheel's animation calls these when it slows down and ends
+				panel.gameObject.SendMessage("IsReadyToStopSpinning", null, SendMessageOptions.DontRequireReceiver);
+				panel.gameObject.SendMessage("OnAnimationEnd", null, SendMessageOptions.DontRequireReceiver);
+
+				Assert.Contains(session.Server.Requests, r => r.Path == "spin/buy/");
+				Assert.Equal(new[] { 2 }, result.SlotsToShow);
+				Assert.Equal(30, GameMaster.Hero.Stats.Money.Premium);
+				Assert.Equal(45f, panel.transform.Find("_wholeCircle").localEulerAngles.z);
+				Assert.Equal(20, GameMaster.World.Spins.GetSpin(SpinType.Normal).GetSpinPrice(1).Premium);
+			}
+		}
+
+		[Fact]
+		public void DailyBonus_ClaimsTodaysRewardFromThePopup()
+		{
+			using (var session = Start())
+			{
+				var popup = Popup<QLDailyBonusPopupBehaviour>(PopupType.DailyBonus, "UUIDailyBonusPopup", false);
+
+				popup.GetReward();
+				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/dailybonus/"));
+				GameSession.RunUntil(() => GameMaster.Hero.Stats.DailyBonusRewardsTaken == 1);
+
+				Assert.Equal("getbonus", session.Server.Requests.Last(r => r.Path == "user/dailybonus/").Fields["task"]);
+				Assert.Equal(1350, GameMaster.Hero.Stats.Money.Basic);
+				// the next one waits for the day's timer
+				Assert.Null(GameMaster.World.DailyBonus.CurrentReward());
+			}
+		}
+
+		[Fact]
+		public void EnergyPopup_BuysEnergyForGems()
+		{
+			using (var session = Start())
+			{
+				var popup = Popup<QLEnergyPopupBehaviour>(PopupType.EnergyPopup, "UUIEnergyPopup");
+				Assert.Equal("2 left", Text(popup, "_txtEnergyLeft"));
+
+				popup.BuyEnergy();
+				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/buyenergy/"));
+				GameSession.RunUntil(() => false, 0.3);
+
+				Assert.Equal(80, GameMaster.Hero.Stats.Energy);
+				Assert.Equal(20, GameMaster.Hero.Stats.Money.Premium);
+				Assert.Equal("1 left", Text(popup, "_txtEnergyLeft"));
+			}
+		}
+	}
+}

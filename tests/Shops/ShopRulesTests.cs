@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static GameTests.Shops.ShopJobsTests;
+
+namespace GameTests.Shops
+{
+	/// <summary>
+	/// The rules the shop jobs rest on: what is listed, what a shortage or a limit stops before any
+	/// request, what an empty answer and a refused request leave behind.
+	/// </summary>
+	public class ShopRulesTests
+	{
+		[Fact]
+		public void ShopLists_FollowSlotsLevelsAndLimits()
+		{
+			using (Start())
+			{
+				var premium = GameMaster.World.Shops.GetShopByType(ShopType.Premium);
+				var barter = GameMaster.World.BarterShops.GetShop(BarterShopType.PVP);
+
+				Assert.Equal(new uint[] { 2003, 2004 }, premium.Items.Select(i => i.TemplateID));
+				Assert.Equal(2004u, premium.GetItemAtSlot(2).TemplateID);
+				Assert.Empty(barter.GetOffers(1));
+				Assert.Null(GameMaster.World.BarterShops.GetShop(BarterShopType.Event));
+				var offers = barter.GetOffers(0);
+				Assert.Equal(1, offers.First(o => o.ID == 73).Uses);
+				Assert.Equal(new uint[] { 1 }, barter.GetItemsCurrencies(0).Select(c => c.TemplateID));
+			}
+		}
+
+		[Fact]
+		public void BarterBuy_ShortOfGold_SendsNothingAndKeepsTheWallet()
+		{
+			using (var session = Start())
+			{
+				var shop = GameMaster.World.BarterShops.GetShop(BarterShopType.PVP);
+				var offer = shop.GetOffers(0).First(o => o.ID == 72);
+				var slot = Object.Instantiate(Prefabs.Create(typeof(QLBarterShopOfferSlot))).GetComponent<QLBarterShopOfferSlot>();
+				slot.gameObject.SetActive(true);
+				slot.SetSlot(offer, shop.Currency, shop.ID, shop.Type);
+
+				slot.OnClickBuy();
+				GameSession.RunUntil(() => false, 0.3);
+
+				Assert.DoesNotContain(session.Server.Requests, r => r.Path == "shops/bartershopbuy/");
+				Assert.Equal(1250, GameMaster.Hero.Stats.Money.Basic);
+				Assert.Equal("no limit", Text(slot, "_limit"));
+			}
+		}
+
+		[Fact]
+		public void EnergyPopup_SecondBuyCostsMoreThanTheGemsLeft()
+		{
+			using (var session = Start())
+			{
+				var popup = Popup<QLEnergyPopupBehaviour>(PopupType.EnergyPopup, "UUIEnergyPopup");
+				popup.BuyEnergy();
+				popup.BuyEnergy();
+				GameSession.RunUntil(() => false, 0.3);
+
+				Assert.Single(session.Server.Requests, r => r.Path == "user/buyenergy/");
+				Assert.Equal(60, GameMaster.World.Config.GetEnergyBuyPrice());
+				Assert.Equal(20, GameMaster.Hero.Stats.Money.Premium);
+			}
+		}
+
+		[Fact]
+		public void DailyPoints_CollectsAReachedRewardOnly()
+		{
+			using (var session = Start())
+			{
+				Assert.Equal(1, GameMaster.World.DailyPoints.DailyPointsRewardCount());
+				var slot = Object.Instantiate(Prefabs.Create(typeof(QLQuestPointRewardSlot))).GetComponent<QLQuestPointRewardSlot>();
+				slot.gameObject.SetActive(true);
+				var gold = slot.transform.Find("_goldButton").GetComponent<Button>();
+
+				slot.SetReward(GameMaster.World.DailyPoints.GetDailyRewardByNumber(2));
+				gold.onClick.Invoke();
+				slot.SetReward(GameMaster.World.DailyPoints.GetDailyRewardByNumber(1));
+				gold.onClick.Invoke();
+				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "quests/collectdailytasksreward/"));
+				GameSession.RunUntil(() => GameMaster.Hero.Stats.DailyTasksTaken == 1);
+
+				Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "quests/collectdailytasksreward/").Fields["rewardNO"]);
+				Assert.Equal(1400, GameMaster.Hero.Stats.Money.Basic);
+				Assert.True(GameMaster.World.DailyPoints.GetDailyRewardByNumber(1).IsTaken);
+				Assert.Equal(0, GameMaster.World.DailyPoints.DailyPointsRewardCount());
+			}
+		}
+
+		[Fact]
+		public void StoreVerification_WithNoConfirmedProduct_GivesNothing()
+		{
+			using (var session = Start())
+			{
+				var bought = new List<object>();
+				GameMaster.Events.AddDelegate(GameEventType.ProductPurchased, e => bought.Add(e.Parameter));
+
+				var request = session.Send(new PaymentsAppleConfirmRequest("receipt", null, "com.tornelia.questland.gems_2", null, null));
+
+				Assert.True(request.IsSucces());
+				Assert.Empty(bought);
+				Assert.Equal(40, GameMaster.Hero.Stats.Money.Premium);
+			}
+		}
+
+		[Fact]
+		public void ChestTenOpenings_RefusedByTheServer_LeaveTheWorldAndReloadTheGame()
+		{
+			using (var session = Start())
+			{
+				var request = session.Send(new ChestShopBuy10Request(31));
+				GameSession.RunUntil(() => NetworkManager.IsReloading);
+
+				Assert.False(request.IsSucces());
+				Assert.Equal("31", session.Server.Requests.Last().Fields["chestID"]);
+				Assert.Equal(40, GameMaster.Hero.Stats.Money.Premium);
+				Assert.Null(GameMaster.World.Items.GetItem(9005));
+				Assert.True(NetworkManager.IsReloading);
+			}
+		}
+	}
+}
