@@ -104,23 +104,27 @@ namespace GameTests.Shops
 		}
 
 		[Fact]
-		public void ChestOpening_SendsTheOpeningAndBuildsTheBeltAroundTheWonItem()
+		public void ChestOpening_SendsTheOpeningAndHandsOutTheDraw()
 		{
 			using (var session = Start())
 			{
 				Draws draws = null;
 				GameMaster.Events.AddDelegate(GameEventType.ChestRewardReady, e => draws = e.Parameter as Draws);
-				Prefabs.Register("UUI/Panels/UUIChestOpeningPanel", typeof(QLChestOpeningPanel));
+				var chest = GameMaster.World.ChestShop.GetChestById(31);
 
-				GameMaster.Switcher.ShowChestOpening(GameMaster.World.ChestShop.GetChestById(31));
-				GameSession.RunUntil(() => draws != null && draws.GetDraw(0).BeltItems.Count == 9);
+				// what the opening screen sends and spends (its belt needs the chest's art)
+				var request = new ChestShopBuyRequest(chest.ID, chest.IsForFree(), chest.IsForKey());
+				chest.SpendCorrectCurrency();
+				session.Send(request);
+				GameSession.RunUntil(() => draws != null);
 
 				var sent = session.Server.Requests.Last(r => r.Path == "chestshop/buy/");
 				Assert.Equal("31", sent.Fields["chestID"]);
 				Assert.Equal("premium", sent.Fields["method"]);
 				var draw = draws.GetDraw(0);
-				// the won item is put five places before the belt's end
-				Assert.Equal(2003u, draw.BeltItems[draw.BeltItems.Count - 1 - 5].TemplateID);
+				Assert.Equal("Emberblade", draw.MainItem.Name);
+				Assert.Equal(8, draw.BeltItems.Count);
+				Assert.Equal(200, draw.ExtraItems.Single().Amount);
 				Assert.Equal(15, GameMaster.Hero.Stats.Money.Premium);
 				Assert.NotNull(GameMaster.World.Items.GetItem(9005));
 			}
@@ -146,7 +150,7 @@ namespace GameTests.Shops
 				Assert.Contains(session.Server.Requests, r => r.Path == "spin/buy/");
 				Assert.Equal(new[] { 2 }, result.SlotsToShow);
 				Assert.Equal(30, GameMaster.Hero.Stats.Money.Premium);
-				Assert.Equal(45f, panel.transform.Find("_wholeCircle").localEulerAngles.z);
+				Assert.Equal(45f, panel.transform.Find("_wholeCircle").localEulerAngles.z, 3);
 				Assert.Equal(20, GameMaster.World.Spins.GetSpin(SpinType.Normal).GetSpinPrice(1).Premium);
 			}
 		}

@@ -114,13 +114,15 @@ namespace GameTests.Shops
 		{
 			using (var session = Start())
 			{
+				var drawn = false;
+				GameMaster.Events.AddDelegate(GameEventType.ChestRewardReady, e => drawn = true);
 				var request = session.Send(new ChestShopBuy10Request(31));
 				GameSession.RunUntil(() => NetworkManager.IsReloading);
 
 				Assert.False(request.IsSucces());
 				Assert.Equal("31", session.Server.Requests.Last().Fields["chestID"]);
 				Assert.Equal(40, GameMaster.Hero.Stats.Money.Premium);
-				Assert.Null(GameMaster.World.Items.GetItem(9005));
+				Assert.False(drawn);
 				Assert.True(NetworkManager.IsReloading);
 			}
 		}
