@@ -20,6 +20,8 @@ namespace GameTests.Shops
 		internal static GameSession Start()
 		{
 			var session = new GameSession(Data);
+			// the game's data tree, as its DataRoot sets it (a test elsewhere may have pointed it at its own)
+			DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
 			session.Send(new ClientInitRequest());
 			return session;
 		}
@@ -35,6 +37,7 @@ namespace GameTests.Shops
 		internal static T Popup<T>(PopupType type, string name, object parameter = null) where T : GenericPopupBehaviour
 		{
 			Prefabs.Register("MixedGraphics/gui_popup_" + name.ToLower() + "/" + name, typeof(T));
+			PopupManager.Instance.CloseAllPopups();
 			PopupManager.Instance.ShowPopup(type, parameter);
 			GameSession.RunUntil(() => PopupManager.Instance.GetCurrentPopup() is T);
 			return PopupManager.Instance.GetCurrentPopup() as T;
