@@ -94,6 +94,28 @@ namespace GameTests.Shops
 		}
 
 		[Fact]
+		public void EventMilestones_OnlyATierTheScoreReachesIsCollected()
+		{
+			using (var session = Start())
+			{
+				var miniEvent = GameMaster.World.MiniEvents.Get(4);
+				var tiers = miniEvent.GetMilestones().Select(t => new MiniEventMilestone(t, GameMaster.World.HeroMiniEvents.Get(4))).ToList();
+				Assert.Equal(new[] { true, false }, tiers.Select(t => t.CanBeClaimed()));
+
+				tiers[0].Claim(tiers[0].Index);
+				session.Send(new CollectMiniEventMilestoneRequest(tiers[0].Index + 1, tiers[0].ID));
+
+				var sent = session.Server.Requests.Last();
+				Assert.Equal("1", sent.Fields["tier"]);
+				Assert.Equal("4", sent.Fields["mini_event"]);
+				Assert.Equal(1750, GameMaster.Hero.Stats.Money.Basic);
+				var after = new MiniEventMilestone(miniEvent.GetMilestones()[0], GameMaster.World.HeroMiniEvents.Get(4));
+				Assert.True(after.IsClaimed);
+				Assert.False(after.CanBeClaimed());
+			}
+		}
+
+		[Fact]
 		public void StoreVerification_WithNoConfirmedProduct_GivesNothing()
 		{
 			using (var session = Start())
