@@ -30,6 +30,13 @@ namespace Network.Tests
             else
                 GameStart.Program.PointGameAtServer(Server.Address);
             EngineLoop.RunFrame();
+            if (Questland.NetworkManager.IsReloading)
+            {
+                // A reload that an earlier test left waiting on its alert goes on as the alert's
+                // button would take it: to the loading screen.
+                typeof(Questland.NetworkManager).GetMethod("ReloadInternal", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
+                RunUntil(() => !Questland.NetworkManager.IsReloading);
+            }
         }
 
         /// <summary>Sends the request through the game's network and runs frames until it ends.</summary>
