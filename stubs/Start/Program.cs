@@ -48,11 +48,14 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The game's own server setting: the worker list the server may send ("workers_ips"), used
-        /// by address, and the content host list; both hold only the stand-in's address.
+        /// The game's own server setting: the worker lists the server may send ("workers_ips", used
+        /// by address, and the worker hosts), and the content host list; all hold only the stand-in's
+        /// address.
         /// </summary>
         public static void PointGameAtServer(string address)
         {
+            // The worker host list too, which the game falls back to after a failed request.
+            NetworkSettings.UpdateFullWorkers(new List<string> { address });
             NetworkSettings.ForceWorkerIP();
             NetworkSettings.UpdateWorkersIPs(new List<string> { address });
             NetworkSettings.ClearCdnDomains();
