@@ -1,0 +1,75 @@
+using System;
+using System.Reflection;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+
+namespace Events.Tests
+{
+    /// <summary>
+    /// The game joined to the stand-in server answering from Events/data, its world filled by the
+    /// game's own client/init request; screens opened through the switcher from blank prefabs.
+    /// </summary>
+    internal static class EventsWorld
+    {
+        public static GameSession Start(string dataFolder = "Events/data")
+        {
+            var session = new GameSession(dataFolder);
+            // The boot scene's support desk object: the switcher refreshes it on every screen change.
+            if (QLHelpshiftBehaviour.Instance == null)
+                new GameObject("QLHelpshiftBehaviour").AddComponent<QLHelpshiftBehaviour>();
+            // The button that every button loader spawns inside itself.
+            Prefabs.Register("UUI/QLButton", typeof(QLButton));
+            session.Send(new ClientInitRequest());
+            return session;
+        }
+
+        /// <summary>
+        /// Registers the screen's blank panel, lets the prepare action complete it as its layout
+        /// would, shows the screen through the switcher and returns the live panel.
+        /// </summary>
+        public static T Show<T>(SceneSwitcher.GameplayScreen screen, Action<T> prepare = null) where T : Component
+        {
+            var prefab = Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
+            prepare?.Invoke(prefab.GetComponent<T>());
+            GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition(), 3);
+            if (GameMaster.Switcher.CurrentScreen == screen)
+            {
+                GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
+                GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition(), 3);
+            }
+            GameMaster.Switcher.ShowScreen(screen);
+            T live = null;
+            GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition()
+                && (live = Find<T>()) != null && live.gameObject.activeInHierarchy, 5);
+            return live;
+        }
+
+        private static T Find<T>() where T : Component
+        {
+            foreach (var c in UnityEngine.Object.FindObjectsOfType<T>())
+                if (c.gameObject.activeInHierarchy) return c;
+            return null;
+        }
+
+        public static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var info = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (info != null) { info.SetValue(target, value); return; }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        public static object Get(object target, string field)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var info = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (info != null) return info.GetValue(target);
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+    }
+}
