@@ -18,6 +18,11 @@ namespace Events.Tests
             // The boot scene's support desk object: the switcher refreshes it on every screen change.
             if (QLHelpshiftBehaviour.Instance == null)
                 new GameObject("QLHelpshiftBehaviour").AddComponent<QLHelpshiftBehaviour>();
+            // The boot scene's tutorial manager (its highlighter and dialogue blank).
+            if (QLTutorialManager.Instance == null)
+                Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
+            // The badge that screens put on their tabs and buttons.
+            Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
             // The button that every button loader spawns inside itself.
             Prefabs.Register("UUI/QLButton", typeof(QLButton));
             session.Send(new ClientInitRequest());

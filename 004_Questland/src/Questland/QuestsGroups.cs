@@ -75,7 +75,8 @@ namespace Questland
 					{
 						QuestsGroupQuest groupQuest = group.Quests[g];
 						long limit = groupQuest.DoneLimit;
-						long times = groupQuest.HeroQuestsGroupQuest.CompletedTimes;
+						// A quest the hero has not done yet has no record: done 0 times.
+						long times = groupQuest.HeroQuestsGroupQuest?.CompletedTimes ?? 0;
 						if (limit > 0 && times < limit)
 						{
 							completed++;
