@@ -50,6 +50,20 @@ namespace Events.Tests
             return live;
         }
 
+        /// <summary>
+        /// Registers the popup's blank prefab where the popup manager looks for it (its local
+        /// popups and the popups' graphics), shows it through the manager and returns it.
+        /// </summary>
+        public static T ShowPopup<T>(PopupType type, string assetName, object parameter = null) where T : Component
+        {
+            Prefabs.Register("Prefabs/UUI/Popups/" + assetName, typeof(T));
+            Prefabs.Register("MixedGraphics/gui_popup_" + assetName.ToLower() + "/" + assetName, typeof(T));
+            PopupManager.Instance.ShowPopup(type, parameter);
+            T live = null;
+            GameSession.RunUntil(() => (live = Find<T>()) != null, 3);
+            return live;
+        }
+
         private static T Find<T>() where T : Component
         {
             foreach (var c in UnityEngine.Object.FindObjectsOfType<T>())
