@@ -284,13 +284,17 @@ namespace GameServerStandIn
                     continue;
                 }
                 var head = part.Substring(0, split);
-                var nameAt = head.IndexOf("name=\"", StringComparison.Ordinal);
+                var nameAt = head.IndexOf("; name=", StringComparison.Ordinal);
                 if (nameAt < 0)
                 {
                     continue;
                 }
-                var nameEnd = head.IndexOf('"', nameAt + 6);
-                var name = head.Substring(nameAt + 6, nameEnd - nameAt - 6);
+                // The name is a quoted string or a plain token (name="title" or name=title).
+                nameAt += 7;
+                var quoted = nameAt < head.Length && head[nameAt] == '"';
+                var nameEnd = quoted ? head.IndexOf('"', nameAt + 1) : head.IndexOfAny(new[] { ';', '\r', '\n' }, nameAt);
+                var name = quoted ? head.Substring(nameAt + 1, nameEnd - nameAt - 1)
+                    : head.Substring(nameAt, (nameEnd < 0 ? head.Length : nameEnd) - nameAt).Trim();
                 var value = part.Substring(split + 4);
                 if (value.EndsWith("\r\n", StringComparison.Ordinal))
                 {
