@@ -20,7 +20,13 @@ namespace Events.Tests
                 new GameObject("QLHelpshiftBehaviour").AddComponent<QLHelpshiftBehaviour>();
             // The boot scene's tutorial manager (its highlighter and dialogue blank).
             if (QLTutorialManager.Instance == null)
-                Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
+            {
+                var tutorials = Prefabs.Create(typeof(QLTutorialManager));
+                // The highlighter and the dialogue fade in and out through their canvas groups.
+                foreach (var field in new[] { "_widgetHighlighter", "_npcDialog" })
+                    ((Component)Get(tutorials.GetComponent<QLTutorialManager>(), field)).gameObject.AddComponent<CanvasGroup>();
+                tutorials.SetActive(true);
+            }
             // The badge that screens put on their tabs and buttons.
             Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
             // The button that every button loader spawns inside itself.

@@ -11,7 +11,7 @@ namespace Events.Tests
     {
         // The quests screen as its layout holds it: one page of quests with a grid of quest slots,
         // and the question marks of the four tabs.
-        private static void QuestsLayout(QLQuestPanelBehaviour panel)
+        internal static void QuestsLayout(QLQuestPanelBehaviour panel)
         {
             var page = Prefabs.Create(typeof(QLQuestPage));
             page.transform.SetParent(panel.transform, false);
