@@ -31,6 +31,8 @@ namespace Events.Tests
             Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
             // The button that every button loader spawns inside itself.
             Prefabs.Register("UUI/QLButton", typeof(QLButton));
+            // The game's data tree (a test of the tree alone may have pointed the shared root elsewhere).
+            DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
             session.Send(new ClientInitRequest());
             return session;
         }
@@ -53,6 +55,10 @@ namespace Events.Tests
             T live = null;
             GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition()
                 && (live = Find<T>()) != null && live.gameObject.activeInHierarchy, 5);
+            if (live == null)
+                throw new InvalidOperationException("screen " + screen + " not shown; current " + GameMaster.Switcher.CurrentScreen
+                    + ", in transition " + GameMaster.Switcher.DuringTransition() + ", switching enabled "
+                    + GameMaster.Switcher.IsSceneSwitchingEnabled() + ", reloading " + NetworkManager.IsReloading);
             return live;
         }
 
