@@ -15,6 +15,11 @@ namespace Events.Tests
         public static GameSession Start(string dataFolder = "Events/data")
         {
             var session = new GameSession(dataFolder);
+            // The boot scene's tweens manager (a scene of another test may have replaced and
+            // destroyed the serving one): the switcher's fades play through it.
+            var tweens = typeof(GameMaster).Assembly.GetType("Tornelia.Stone.TweensManager", true);
+            if (tweens.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
+                new GameObject("TweensManager").AddComponent(tweens);
             // The boot scene's support desk object: the switcher refreshes it on every screen change.
             if (QLHelpshiftBehaviour.Instance == null)
                 new GameObject("QLHelpshiftBehaviour").AddComponent<QLHelpshiftBehaviour>();
@@ -45,7 +50,9 @@ namespace Events.Tests
         {
             var prefab = Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
             prepare?.Invoke(prefab.GetComponent<T>());
-            GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition(), 3);
+            // A switch an earlier test left unfinished is aborted the way a reload aborts it.
+            if (!GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition(), 3))
+                GameMaster.Switcher.CancelScreenChange();
             if (GameMaster.Switcher.CurrentScreen == screen)
             {
                 GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);

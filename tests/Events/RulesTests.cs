@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Linq;
+using Network.Tests;
+using UnityEngine;
+using Questland;
+using Xunit;
+
+namespace Events.Tests
+{
+    public class RulesTests
+    {
+        private static List<object> Alerts()
+        {
+            return ((System.Collections.IList)EventsWorld.Get(AlertManager.Instance, "_alerts")).Cast<object>().ToList();
+        }
+
+        // The alerts shown since the snapshot (alerts shown before may close meanwhile).
+        private static int NewAlerts(List<object> before)
+        {
+            return Alerts().Count(a => !before.Contains(a));
+        }
+
+        // A hero below the docks' level: the journey screen is refused with the locked notice.
+        [Fact]
+        public void LockedFeatureAndEmptyLists()
+        {
+            using (EventsWorld.Start("Events/data/locked"))
+            {
+                GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition(), 3);
+                var screen = GameMaster.Switcher.CurrentScreen;
+                var alerts = Alerts();
+
+                Assert.False(GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Journey));
+                Assert.Equal(screen, GameMaster.Switcher.CurrentScreen);
+                Assert.Equal(1, NewAlerts(alerts));
+
+                // The journeys' list is replaced whole by the one the server sends, here empty.
+                Assert.Equal(0, GameMaster.World.JourneyMissions.Count);
+            }
+        }
+
+        // A stage whose energy cost is above the hero's energy, or whose lower difficulty is
+        // not won yet, is not started; a milestone above the group's points is not claimable, and
+        // a reached one is claimed once however often it is tapped.
+        [Fact]
+        public void StagesAndMilestonesNotReadyAreRefused()
+        {
+            GameplaySettings.TestDots.Set(false);
+            using (var session = EventsWorld.Start())
+            {
+                var alerts = Alerts();
+                var energy = GameMaster.Hero.Stats.Energy;
+
+                GameMaster.Hero.Activity.StartNewBattle(1, 1, BattleMode.Normal, BattleDifficulty.Hell, null);
+                GameMaster.Hero.Activity.StartNewBattle(2, 1, BattleMode.Normal, BattleDifficulty.Hard, null);
+
+                Assert.Equal(1, NewAlerts(alerts));
+                Assert.Equal(energy, GameMaster.Hero.Stats.Energy);
+
+                var group = GameMaster.World.QuestsGroups.Get(41);
+                Assert.False(group.Milestones[1].CanBeClaimed());
+                var claims = 0;
+                group.Milestones[0].ClaimReward(() => claims++, null);
+                group.Milestones[0].ClaimReward(() => claims++, null);
+                GameSession.RunUntil(() => claims > 0, 3);
+                EngineLoop.RunFrame();
+
+                Assert.Equal(1, session.Server.Requests.Count(r => r.Path == "questgroups/milestonecollect/"));
+                Assert.DoesNotContain(session.Server.Requests, r => r.Path == "battle/battlebegin/");
+            }
+        }
+    }
+}
