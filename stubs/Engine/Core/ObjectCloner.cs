@@ -77,7 +77,9 @@ namespace UnityEngine
             t.localScale = st.localScale;
             if (!(st is RectTransform)) t.localPosition = st.localPosition;
             GameObject go = new GameObject(source.name, t);
-            go.activeSelfFlag = isRoot ? false : source.activeSelfFlag;
+            // Every copy stays inactive until it hangs under the (inactive) root, so no script of a
+            // child runs before its fields are copied either.
+            go.activeSelfFlag = false;
             go.tag = source.tag;
             go.layer = source.layer;
             map[source] = go;
@@ -96,6 +98,7 @@ namespace UnityEngine
                 if (child.destroyed) continue;
                 GameObject childCopy = CloneTree(child.gameObject, map, false);
                 childCopy.transform.SetParent(t, false);
+                childCopy.activeSelfFlag = child.gameObject.activeSelfFlag;
             }
             return go;
         }
