@@ -19,6 +19,14 @@ namespace Network.Tests
     /// </summary>
     public sealed class GameSession : IDisposable
     {
+        /// <summary>Each test run saves the game's data in a folder of its own.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void OwnDataFolder()
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_DATA_DIR")))
+                Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+        }
+
         public readonly LocalGameServer Server;
 
         public GameSession(string dataFolder)
