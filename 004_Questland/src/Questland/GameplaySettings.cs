@@ -187,7 +187,7 @@ namespace Questland
 
 		public static readonly Setting<bool> Cataclysm = new Setting<bool>("gs_cataclysm");
 
-		public static readonly Setting<GuildSearchFilter> GuildSearchFilter = new Setting<GuildSearchFilter>("gs_guild_search_filter");
+		public static readonly Setting<GuildSearchFilter> GuildSearchFilter = new Setting<GuildSearchFilter>("gs_guild_search_filter", new GuildSearchFilter());
 
 		public static readonly Setting<int> LastGuildID = new Setting<int>("gs_guild_last_id");
 

@@ -77,7 +77,7 @@ namespace UnityEngine
             t.localScale = st.localScale;
             if (!(st is RectTransform)) t.localPosition = st.localPosition;
             GameObject go = new GameObject(source.name, t);
-            go.activeSelfFlag = isRoot ? false : source.activeSelfFlag;
+            go.activeSelfFlag = false;
             go.tag = source.tag;
             go.layer = source.layer;
             map[source] = go;
@@ -97,6 +97,8 @@ namespace UnityEngine
                 GameObject childCopy = CloneTree(child.gameObject, map, false);
                 childCopy.transform.SetParent(t, false);
             }
+            // a child keeps its own state once under the (inactive) root: no script runs before the copy
+            if (!isRoot) go.activeSelfFlag = source.activeSelfFlag;
             return go;
         }
 

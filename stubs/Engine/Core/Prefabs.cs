@@ -54,17 +54,17 @@ namespace UnityEngine
             }
         }
 
-        // A blank child object for a reference to a game object, a transform or a component that can
+        // A blank child object (a user interface object, as the prefab) for a reference to a game object, a transform or a component that can
         // be added; other references (art, assets, abstract types) stay empty.
         static Object Placeholder(Transform parent, string name, Type type, int depth)
         {
             bool isObject = type == typeof(GameObject);
             if (!isObject && (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract)) return null;
             GameObject child = new GameObject(name);
+            RectTransform rect = child.AddComponent<RectTransform>();
             child.transform.SetParent(parent, false);
             if (isObject) return child;
-            if (type == typeof(Transform)) return child.transform;
-            if (type == typeof(RectTransform)) return child.AddComponent<RectTransform>();
+            if (type == typeof(Transform) || type == typeof(RectTransform)) return rect;
             Component component = child.GetComponent(type) ?? child.AddComponent(type);
             if (depth < 2 && component is MonoBehaviour) Fill(component, depth + 1);
             return component;

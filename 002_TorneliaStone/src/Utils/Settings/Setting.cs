@@ -152,6 +152,9 @@ namespace Tornelia.Stone.Utils
 		private T DefaultValue()
 		{
 			var type = typeof(T);
+			// an object default is handed out as a copy, so modifying the value never changes the default
+			if (_defaultValue != null && type.IsClass && type != typeof(string))
+				return (T)_serializer.Deserialize<T>(_serializer.Serialize(_defaultValue, Storage.EncryptDecrypt), Storage.EncryptDecrypt);
 			if (_defaultValue != null || !typeof(System.Collections.IEnumerable).IsAssignableFrom(type) || type == typeof(string) || type.GetConstructor(Type.EmptyTypes) == null)
 				return _defaultValue;
 			return Activator.CreateInstance<T>();
