@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Network.Tests;
 using Questland;
 using Xunit;
@@ -8,18 +7,13 @@ namespace Guild.Tests
 {
     public class GuildSearchTests
     {
-        private static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-        }
-
         [Fact]
         public void ANewcomerSearchesWithTheFilterAndJoinsAPublicGuild()
         {
             using (var session = GuildWorld.Start(GuildWorld.Newcomer))
             {
                 var panel = GuildWorld.ShowScreen<QLGuildChoicePanelBehaviour>(SceneSwitcher.GameplayScreen.GuildChoice);
-                var grid = Field<QLLoopGrid>(Field<QLGuildSearchBehviour>(panel, "_guildSearchBehaviour"), "_grid");
+                var grid = GuildWorld.Field<QLLoopGrid>(GuildWorld.Field<QLGuildSearchBehviour>(panel, "_guildSearchBehaviour"), "_grid");
                 GameSession.RunUntil(() => grid.ItemsCount() > 0);
 
                 // A hero outside a guild searches with the filter on and full guilds left out.

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Network.Tests;
 using Questland;
 using UnityEngine;
@@ -21,6 +22,14 @@ namespace Guild.Tests
         public static GameSession Start(string dataFolder)
         {
             var session = new GameSession(dataFolder);
+            // The boot scene lives on from the test before: its popups are closed first.
+            PopupManager.Instance.CleanQueuedPopups();
+            PopupManager.Instance.CloseAllPopups();
+            GameSession.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpened());
+            // and the screen of the test before is left for an empty one
+            GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+            if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
+                GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
             session.Send(new ClientInitRequest());
             return session;
         }
@@ -33,6 +42,39 @@ namespace Guild.Tests
             GameMaster.Switcher.ShowScreen(screen);
             GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == screen && !GameMaster.Switcher.DuringTransition());
             return Object.FindObjectsOfType<T>().First(s => s.gameObject.activeInHierarchy);
+        }
+
+        /// <summary>Opens the popup through the popup manager and returns its script once it is shown.</summary>
+        public static T ShowPopup<T>(PopupType type, string assetName, object parameter = null) where T : GenericPopupBehaviour
+        {
+            Prefabs.Register("MixedGraphics/gui_popup_" + assetName.ToLower() + "/" + assetName, typeof(T));
+            PopupManager.Instance.ShowPopup(type, parameter);
+            GameSession.RunUntil(() => Object.FindObjectsOfType<T>().Any(p => p.gameObject.activeInHierarchy));
+            return Object.FindObjectsOfType<T>().First(p => p.gameObject.activeInHierarchy);
+        }
+
+        /// <summary>The hero's guild as the game's guild list holds it (the list class is the game's own, internal).</summary>
+        public static Questland.Guild MyGuild()
+        {
+            var guildsType = typeof(GameMaster).Assembly.GetType("Questland.Guilds", true);
+            var guilds = typeof(Di).GetMethod("Resolve").MakeGenericMethod(guildsType).Invoke(null, null);
+            return (Questland.Guild)guildsType.GetMethod("GetMyGuild").Invoke(guilds, null);
+        }
+
+        /// <summary>
+        /// The text of the alert shown last. The alerts are spawned under the alert manager from its
+        /// prefab, which the boot scene holds as a blank inactive one, so they are looked up there.
+        /// </summary>
+        public static string LastAlert()
+        {
+            var alerts = Field<Transform>(AlertManager.Instance, "_spawnPoint").GetComponentsInChildren<QLAlertBehaviour>(true);
+            return alerts.Length == 0 ? null : Field<TMPro.TextMeshProUGUI>(alerts.Last(), "_alertLabel").text;
+        }
+
+        /// <summary>A serialized field of a screen's script, as the layout would wire it.</summary>
+        public static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
         /// <summary>The value of the last request of that path the server got, for the field.</summary>
