@@ -35,9 +35,10 @@ namespace Guild.Tests
         }
 
         /// <summary>Shows the screen through the switcher and returns its script once it is shown.</summary>
-        public static T ShowScreen<T>(SceneSwitcher.GameplayScreen screen) where T : MonoBehaviour
+        public static T ShowScreen<T>(SceneSwitcher.GameplayScreen screen, System.Action<T> wireLayout = null) where T : MonoBehaviour
         {
-            Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
+            var prefab = Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
+            wireLayout?.Invoke(prefab.GetComponent<T>());
             GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
             GameMaster.Switcher.ShowScreen(screen);
             GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == screen && !GameMaster.Switcher.DuringTransition());
@@ -75,6 +76,12 @@ namespace Guild.Tests
         public static T Field<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        /// <summary>Wires a serialized field of a blank prefab, as the layout would.</summary>
+        public static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
 
         /// <summary>The value of the last request of that path the server got, for the field.</summary>

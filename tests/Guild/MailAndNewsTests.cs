@@ -1,0 +1,74 @@
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Guild.Tests
+{
+    public class MailAndNewsTests
+    {
+        /// <summary>The mailbox screen; its message row is a blank one holding the row's script, as the layout wires it.</summary>
+        private static QLMailboxPanelBehaviour ShowMailbox()
+        {
+            var panel = GuildWorld.ShowScreen<QLMailboxPanelBehaviour>(SceneSwitcher.GameplayScreen.Mailbox, layout =>
+                GuildWorld.SetField(layout, "_prefabToSpawn", Prefabs.Create(typeof(QLMailMessageBehaviour)).GetComponent<RectTransform>()));
+            GameSession.RunUntil(() => GameMaster.World.MailBox.GetMessage(102) != null);
+            return panel;
+        }
+
+        [Fact]
+        public void TheHeroReadsHisMailClaimsTheGoldAndClearsTheMailbox()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Member))
+            {
+                var mailbox = ShowMailbox();
+                Assert.Equal(new uint[] { 101, 102 }, GameMaster.World.MailBox.GetAllMessages().Select(m => m.ID).OrderBy(id => id));
+
+                mailbox.OnClickClaimAllButton();
+                Assert.True(GameMaster.World.MailBox.GetMessage(101).AttachmentTaken);
+                Assert.Equal(5300, GameMaster.Hero.Stats.Money.Basic);
+
+                mailbox.OnClickClearAllButton();
+                Assert.Empty(GameMaster.World.MailBox.GetAllMessages());
+                Assert.True(GuildWorld.Field<TMPro.TextMeshProUGUI>(mailbox, "_mailboxIsEmpty").gameObject.activeSelf);
+                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "messages/deleteall/")));
+                Assert.Contains(session.Server.Requests, r => r.Path == "messages/collectall/");
+            }
+        }
+
+        [Fact]
+        public void AMessageWithItsRewardUnclaimedStaysWhenTheMailboxIsCleared()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Member))
+            {
+                var mailbox = ShowMailbox();
+
+                mailbox.OnClickClearAllButton();
+
+                Assert.Equal(101u, GameMaster.World.MailBox.GetAllMessages().Single().ID);
+                Assert.Equal(1, GameMaster.Hero.Data.UnreadMessages);
+                // Nothing is left to delete: a second clear sends nothing more.
+                mailbox.OnClickClearAllButton();
+                GameSession.RunUntil(() => false, 0.3);
+                Assert.Single(session.Server.Requests, r => r.Path == "messages/deleteall/");
+            }
+        }
+
+        [Fact]
+        public void TheNewsFeedShowsStartedNewsUntilTheyAreSeen()
+        {
+            using (GuildWorld.Start(GuildWorld.Member))
+            {
+                GameplaySettings.NewsSeen.Delete();
+                // The season news starts in 2100.
+                var news = GameMaster.World.NewsFeed.ObtainNews.Single();
+                Assert.Equal("Guild wars begin", news.Header);
+                Assert.True(news.IsNew);
+
+                news.MarkSeen();
+                Assert.False(news.IsNew);
+            }
+        }
+    }
+}
