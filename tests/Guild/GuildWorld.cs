@@ -25,7 +25,8 @@ namespace Guild.Tests
             // The boot scene lives on from the test before: its popups are closed first.
             PopupManager.Instance.CleanQueuedPopups();
             PopupManager.Instance.CloseAllPopups();
-            GameSession.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpened());
+            GameSession.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpened()
+                && !Object.FindObjectsOfType<GenericPopupBehaviour>().Any(p => p.gameObject.activeInHierarchy), 3);
             // and the screen of the test before is left for an empty one
             GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
             if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
@@ -50,7 +51,7 @@ namespace Guild.Tests
         {
             Prefabs.Register("MixedGraphics/gui_popup_" + assetName.ToLower() + "/" + assetName, typeof(T));
             PopupManager.Instance.ShowPopup(type, parameter);
-            GameSession.RunUntil(() => Object.FindObjectsOfType<T>().Any(p => p.gameObject.activeInHierarchy));
+            GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(type) && Object.FindObjectsOfType<T>().Any(p => p.gameObject.activeInHierarchy));
             return Object.FindObjectsOfType<T>().First(p => p.gameObject.activeInHierarchy);
         }
 
