@@ -1,0 +1,38 @@
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Guild.Tests
+{
+    public class PvpLeagueTests
+    {
+        [Fact]
+        public void TheLeagueScreenShowsTheHerosLeagueHisPromotionStreakAndBattleHistory()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Member))
+            {
+                GameplaySettings.LastPvpRecalculationDay.Delete();
+                Prefabs.Register("MixedGraphics/gui_popup_uuileaguepromotionpopup/UUILeaguePromotionPopup", typeof(Questland.LeaguePopups.QLLeaguePromotionPopupBehaviour));
+                var league = GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League);
+                Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.PvpLeaguePromotionInfoPopup)));
+
+                Assert.Equal("3", GuildWorld.Sent(session, "pvp/getleaguerankingdata/", "league"));
+                var heroLeague = GameMaster.World.Leagues.GetHeroLeague();
+                Assert.Equal(new[] { 901, 777, 903 }, heroLeague.GetRanking().Select(p => p.HeroId));
+                Assert.Equal(2, heroLeague.GetCurrentHeroLeaguePosition());
+                // From league 4 up to 3.
+                Assert.True(GameMaster.World.PvpLeaguePromotionInfo.IsPromoted);
+                // A streak of 6: past the tier of 5, short of the tier of 10.
+                Assert.Equal(3, GameMaster.World.Winstreak.CurrentTier);
+                Assert.Equal(2, GameMaster.World.PvpRewards.GetLeagueRewards(3).Count);
+
+                PopupManager.Instance.CloseAllPopups();
+                league.OnClickPvpHistoryButton();
+                Assert.True(GameSession.RunUntil(() => GameMaster.World.PvpLeagueBattleHistory.Battles.Count == 2));
+                Assert.Equal(new[] { false, true }, GameMaster.World.PvpLeagueBattleHistory.Battles.Select(b => b.IsWon));
+            }
+        }
+    }
+}
