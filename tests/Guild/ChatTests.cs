@@ -38,7 +38,9 @@ namespace Guild.Tests
                 GuildWorld.Field<TMP_InputField>(chat, "_messageInput").text = "Raid at eight?";
                 chat.SendChatMessage();
 
-                Assert.True(GameSession.RunUntil(() => ShownSlots(chat) == 1));
+                Assert.True(GameSession.RunUntil(() => Di.Resolve<Chat>().GetMessages(Chat.KIND_GUILD, true).Count == 1));
+                chat.SelectTab(QLChatPopupBehaviour.Tab.Guild);
+                Assert.Equal(1, ShownSlots(chat));
                 Assert.Equal("guild", GuildWorld.Sent(session, "chat/sendmessage/", "kind"));
                 Assert.Equal("12", GuildWorld.Sent(session, "chat/sendmessage/", "target_id"));
                 Assert.Equal(777, Di.Resolve<Chat>().GetMessages(Chat.KIND_GUILD, true).Single().SenderID);

@@ -34,5 +34,18 @@ namespace Guild.Tests
                 Assert.Equal(new[] { false, true }, GameMaster.World.PvpLeagueBattleHistory.Battles.Select(b => b.IsWon));
             }
         }
+
+        [Fact]
+        public void AnArenaUnderMaintenanceRefusesTheRequestAndTheGameShowsTheMaintenanceScreen()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Member))
+            {
+                var request = session.Send(new PvpGetWinstreakRewardRequest(2));
+
+                Assert.Equal(Tornelia.Stone.Network.HTTPRequest.ErrorType.ArenaMaintenance, request.Error());
+                Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ArenaMaintenance));
+                Assert.Equal("2", GuildWorld.Sent(session, "pvp/getwinstreakreward/", "reward_no"));
+            }
+        }
     }
 }
