@@ -22,6 +22,13 @@ namespace Guild.Tests
         public static GameSession Start(string dataFolder)
         {
             var session = new GameSession(dataFolder);
+            // Tests of other areas may have put their own tweens manager in and destroyed it: the game's
+            // transitions run on tweens, so the boot scene gets one again when none is left.
+            var tweens = typeof(GameMaster).Assembly.GetType("Tornelia.Stone.TweensManager", true);
+            if (tweens.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
+                new GameObject("TweensManager").AddComponent(tweens);
+            // and may have pointed the data entities at a tree of their own: the game's data root is the one.
+            DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
             // The boot scene lives on from the test before: its popups are closed first.
             PopupManager.Instance.CleanQueuedPopups();
             PopupManager.Instance.CloseAllPopups();
