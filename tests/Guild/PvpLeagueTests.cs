@@ -47,5 +47,25 @@ namespace Guild.Tests
                 Assert.Equal("2", GuildWorld.Sent(session, "pvp/getwinstreakreward/", "reward_no"));
             }
         }
+
+        [Fact]
+        public void AHeroWithoutALeagueSeesTheUnrankedRankingAndHisEnemies()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Newcomer))
+            {
+                // The layout holds a cup per league, the unranked one last.
+                GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, layout =>
+                    GuildWorld.SetField(layout, "_cupIcons", new System.Collections.Generic.List<GameObject> { new GameObject("unranked cup") }));
+                Assert.True(GameSession.RunUntil(() => GameMaster.World.Leagues.GetHeroLeague()?.UnrankedHeroPosition == 12));
+
+                var unranked = GameMaster.World.Leagues.GetHeroLeague();
+                Assert.True(unranked.IsUnranked);
+                Assert.Equal(905, unranked.GetUnrankedRankingPosition(1).HeroId);
+                Assert.Equal(907, unranked.GetUnrankedEnemies().Single().HeroId);
+                Assert.Equal("1", GuildWorld.Sent(session, "pvp/getunrankedranking/", "init"));
+                // The enemies came with the ranking: they are not asked for again.
+                Assert.DoesNotContain(session.Server.Requests, r => r.Path == "pvp/getunrankedenemies/");
+            }
+        }
     }
 }
