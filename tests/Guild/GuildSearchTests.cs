@@ -1,0 +1,33 @@
+using System.Linq;
+using Network.Tests;
+using Questland;
+using Xunit;
+
+namespace Guild.Tests
+{
+    public class GuildSearchTests
+    {
+        [Fact]
+        public void ANewcomerSearchesWithTheFilterAndJoinsAPublicGuild()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Newcomer))
+            {
+                var panel = GuildWorld.ShowScreen<QLGuildChoicePanelBehaviour>(SceneSwitcher.GameplayScreen.GuildChoice);
+                var grid = GuildWorld.Field<QLLoopGrid>(GuildWorld.Field<QLGuildSearchBehviour>(panel, "_guildSearchBehaviour"), "_grid");
+                GameSession.RunUntil(() => grid.ItemsCount() > 0);
+
+                // A hero outside a guild searches with the filter on and full guilds left out.
+                Assert.Equal("0", GuildWorld.Sent(session, "guild/searchguild/", "include_full"));
+                Assert.Equal("3", GuildWorld.Sent(session, "guild/searchguild/", "type"));
+                Assert.Equal(3, grid.ItemsCount());
+
+                var ironOaths = grid.GetCreatedBehaviours().Cast<QLGuildSlotBehaviour>().First();
+                ironOaths.SendJoinRequest();
+                GameSession.RunUntil(() => GameMaster.Hero.Stats.GuildID > 0);
+
+                Assert.Equal("12", GuildWorld.Sent(session, "guild/sendjoinrequest/", "guild_id"));
+                Assert.Equal(12, GameMaster.Hero.Stats.GuildID);
+            }
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Guild.Tests
+{
+    public class PvpLeagueTests
+    {
+        [Fact]
+        public void TheLeagueScreenShowsTheHerosLeagueHisPromotionStreakAndBattleHistory()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Member))
+            {
+                GameplaySettings.LastPvpRecalculationDay.Delete();
+                Prefabs.Register("MixedGraphics/gui_popup_uuileaguepromotionpopup/UUILeaguePromotionPopup", typeof(Questland.LeaguePopups.QLLeaguePromotionPopupBehaviour));
+                var league = GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League);
+                Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.PvpLeaguePromotionInfoPopup)));
+
+                Assert.Equal("3", GuildWorld.Sent(session, "pvp/getleaguerankingdata/", "league"));
+                var heroLeague = GameMaster.World.Leagues.GetHeroLeague();
+                Assert.Equal(new[] { 901, 777, 903 }, heroLeague.GetRanking().Select(p => p.HeroId));
+                Assert.Equal(2, heroLeague.GetCurrentHeroLeaguePosition());
+                // From league 4 up to 3.
+                Assert.True(GameMaster.World.PvpLeaguePromotionInfo.IsPromoted);
+                // A streak of 6: past the tier of 5, short of the tier of 10.
+                Assert.Equal(3, GameMaster.World.Winstreak.CurrentTier);
+                Assert.Equal(2, GameMaster.World.PvpRewards.GetLeagueRewards(3).Count);
+
+                PopupManager.Instance.CloseAllPopups();
+                league.OnClickPvpHistoryButton();
+                Assert.True(GameSession.RunUntil(() => GameMaster.World.PvpLeagueBattleHistory.Battles.Count == 2));
+                Assert.Equal(new[] { false, true }, GameMaster.World.PvpLeagueBattleHistory.Battles.Select(b => b.IsWon));
+            }
+        }
+
+        [Fact]
+        public void AnArenaUnderMaintenanceRefusesTheRequestAndTheGameShowsTheMaintenanceScreen()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Member))
+            {
+                var request = session.Send(new PvpGetWinstreakRewardRequest(2));
+
+                Assert.Equal(Tornelia.Stone.Network.HTTPRequest.ErrorType.ArenaMaintenance, request.Error());
+                Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ArenaMaintenance));
+                Assert.Equal("2", GuildWorld.Sent(session, "pvp/getwinstreakreward/", "reward_no"));
+            }
+        }
+
+        [Fact]
+        public void AHeroWithoutALeagueSeesTheUnrankedRankingAndHisEnemies()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Newcomer))
+            {
+                // The layout holds a cup per league, the unranked one last.
+                GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, layout =>
+                    GuildWorld.SetField(layout, "_cupIcons", new System.Collections.Generic.List<GameObject> { new GameObject("unranked cup") }));
+                Assert.True(GameSession.RunUntil(() => GameMaster.World.Leagues.GetHeroLeague()?.UnrankedHeroPosition == 12));
+
+                var unranked = GameMaster.World.Leagues.GetHeroLeague();
+                Assert.True(unranked.IsUnranked);
+                Assert.Equal(905, unranked.GetUnrankedRankingPosition(1).HeroId);
+                Assert.Equal(907, unranked.GetUnrankedEnemies().Single().HeroId);
+                Assert.Equal("1", GuildWorld.Sent(session, "pvp/getunrankedranking/", "init"));
+                // The enemies came with the ranking: they are not asked for again.
+                Assert.DoesNotContain(session.Server.Requests, r => r.Path == "pvp/getunrankedenemies/");
+            }
+        }
+    }
+}
