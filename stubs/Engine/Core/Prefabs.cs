@@ -13,6 +13,9 @@ namespace UnityEngine
     {
         const BindingFlags FieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Dictionary<string, GameObject> registered = new Dictionary<string, GameObject>();
+        // The blank prefabs: kept inactive so that no script of theirs runs, while their copies come
+        // out active, as copies of an asset do.
+        static readonly HashSet<GameObject> assets = new HashSet<GameObject>(ReferenceEqualityComparer.Instance);
 
         /// <summary>Registers a blank prefab holding the script under the resource path.</summary>
         public static GameObject Register(string path, Type script)
@@ -28,9 +31,15 @@ namespace UnityEngine
         {
             GameObject prefab = new GameObject(script.Name);
             prefab.SetActive(false);
+            assets.Add(prefab);
             prefab.AddComponent<RectTransform>();
             Fill(prefab.GetComponent(script) ?? prefab.AddComponent(script), 0);
             return prefab;
+        }
+
+        internal static bool IsAsset(GameObject go)
+        {
+            return assets.Contains(go);
         }
 
         internal static GameObject Find(string path)
@@ -65,7 +74,11 @@ namespace UnityEngine
             GameObject child = new GameObject(name);
             RectTransform rect = child.AddComponent<RectTransform>();
             string lower = name.ToLowerInvariant();
-            if (lower.Contains("prefab") || lower.Contains("template")) child.SetActive(false);
+            if (lower.Contains("prefab") || lower.Contains("template"))
+            {
+                child.SetActive(false);
+                assets.Add(child);
+            }
             else child.transform.SetParent(parent, false);
             if (isObject) return child;
             if (type == typeof(Transform) || type == typeof(RectTransform)) return rect;
