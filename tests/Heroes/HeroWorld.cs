@@ -14,8 +14,15 @@ namespace Heroes.Tests
 		public static GameSession Start()
 		{
 			var session = new GameSession("Heroes/data");
+			PopupManager.Instance.Clear(true, true);
+			// The tutorial layer of the game's scene (no tutorial runs for this hero).
+			if (QLTutorialManager.Instance == null)
+				UnityEngine.Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
 			Assert.True(session.Send(new ClientCheckStaticDataRequest()).IsSucces());
 			Assert.True(session.Send(new ClientInitRequest()).IsSucces());
+			// The frames after the answer, where the parsers' next-frame events (inventory changed) go out.
+			for (int i = 0; i < 3; i++)
+				UnityEngine.EngineLoop.RunFrame();
 			return session;
 		}
 	}

@@ -49,6 +49,8 @@ namespace Questland
 
 		public Hero()
 		{
+			// The hero's pet setups: the server's "hero_pet_groups", setup number to the pets' item ids.
+			_petConfigsEntity = new InterEntity(false, "data", "hero_pet_groups");
 			Stats = new HeroStats(this);
 			Gear = new HeroGear(this);
 			Activity = new HeroActivity(this);
