@@ -25,7 +25,7 @@ namespace Heroes.Tests
 				Assert.Equal(9001, helm.ID);
 				Assert.Equal(15f, helm.GetStat(GearItem.StatType.Defence));
 				var vest = GameMaster.Hero.Gear.GetAllEquippedItems()[GearItem.EquipSlot.Chest];
-				Assert.Equal(55f, vest.GetStat(GearItem.StatType.Health));
+				Assert.Equal(115f, vest.GetStat(GearItem.StatType.Health));
 				Object.Destroy(panel);
 			}
 		}

@@ -1,0 +1,95 @@
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Heroes.Tests
+{
+	/// <summary>Job 4: boosting an item with a duplicate in the boost popup, and upgrading it with essence.</summary>
+	public class UpgradeTests
+	{
+		static QLItemBoostPopupBehaviour OpenBoost(long itemId)
+		{
+			var prefab = Prefabs.Register("MixedGraphics/gui_popup_uuiboostpopup/UUIBoostPopup", typeof(QLItemBoostPopupBehaviour));
+			prefab.AddComponent<CanvasGroup>();
+			Layout.Rows(prefab, typeof(QLItemBoostPopupBehaviour), 4);
+			PopupManager.Instance.ShowPopup(PopupType.ItemBoost, itemId);
+			QLItemBoostPopupBehaviour popup = null;
+			GameSession.RunUntil(() => (popup = Object.FindObjectOfType<QLItemBoostPopupBehaviour>()) != null);
+			return popup;
+		}
+
+		[Fact]
+		public void BoostingPaysWithTheDuplicateAndMakesTheItemStronger()
+		{
+			using (var session = HeroWorld.Start())
+			{
+				var popup = OpenBoost(9003);
+				popup.OnClickBoost();
+				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/boost/"));
+				GameSession.RunUntil(() => false, 0.3);
+
+				var boost = session.Server.Requests.Single(r => r.Path == "crafting/boost/");
+				Assert.Equal("9003", boost.Fields["itemID"]);
+				Assert.Equal("9004", boost.Fields["items"]);
+				Assert.Null(GameMaster.World.Items.GetItem(9004));
+				var blade = GameMaster.World.Items.GetItem(9003);
+				Assert.Equal(1, blade.BoostLevel);
+				// Attack 40, boosted once at 5 %.
+				Assert.Equal(42f, blade.GetStat(GearItem.StatType.Attack));
+				PopupManager.Instance.Clear(true, true);
+			}
+		}
+
+		[Fact]
+		public void WithoutADuplicateTheBoostSendsNothing()
+		{
+			using (var session = HeroWorld.Start())
+			{
+				var popup = OpenBoost(9002);
+				popup.OnClickBoost();
+				EngineLoop.RunFrame();
+
+				Assert.DoesNotContain(session.Server.Requests, r => r.Path == "crafting/boost/");
+				Assert.Equal(0, GameMaster.World.Items.GetItem(9002).BoostLevel);
+				PopupManager.Instance.Clear(true, true);
+			}
+		}
+
+		[Fact]
+		public void UpgradingPaysTheLevelsEssence()
+		{
+			using (var session = HeroWorld.Start())
+			{
+				var blade = GameMaster.World.Items.GetItem(9003);
+				blade.Upgrade();
+				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/upgrade/"));
+
+				var upgrade = session.Server.Requests.Single(r => r.Path == "crafting/upgrade/");
+				Assert.Equal("9003", upgrade.Fields["itemID"]);
+				Assert.Equal("0", upgrade.Fields["mode"]);
+				// Level 1 to 2 costs 150 essence of 2000.
+				Assert.Equal(1850, GameMaster.World.Items.GetItem(9006).Amount);
+				Assert.Equal(2, GameMaster.World.Items.GetItem(9003).Level);
+				Assert.Equal(44f, GameMaster.World.Items.GetItem(9003).GetStat(GearItem.StatType.Attack));
+			}
+		}
+
+		[Fact]
+		public void NotEnoughEssenceLeavesTheItemAndSendsNothing()
+		{
+			using (var session = HeroWorld.Start())
+			{
+				// The vest at level 14 needs 2130 essence; the hero has 2000.
+				Assert.Equal(2130, Equations.GetNextLevelCost(14));
+				GameMaster.World.Items.GetItem(9002).Upgrade();
+				EngineLoop.RunFrame();
+
+				Assert.DoesNotContain(session.Server.Requests, r => r.Path == "crafting/upgrade/");
+				Assert.Equal(14, GameMaster.World.Items.GetItem(9002).Level);
+				Assert.Equal(2000, GameMaster.World.Items.GetItem(9006).Amount);
+			}
+		}
+	}
+}
