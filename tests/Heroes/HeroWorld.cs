@@ -19,6 +19,10 @@ namespace Heroes.Tests
 			if (QLTutorialManager.Instance == null)
 				UnityEngine.Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
 			Assert.True(session.Send(new ClientCheckStaticDataRequest()).IsSucces());
+			// A fresh start: items an earlier test's answers added are dropped, the init's items come back.
+			foreach (var item in System.Linq.Enumerable.ToList(GameMaster.World.Items.GetAllItems()))
+				if (item.ID > 9009)
+					GameMaster.World.Items.RemoveItem(item.ID);
 			Assert.True(session.Send(new ClientInitRequest()).IsSucces());
 			// The frames after the answer, where the parsers' next-frame events (inventory changed) go out.
 			for (int i = 0; i < 3; i++)

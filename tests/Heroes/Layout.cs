@@ -19,7 +19,8 @@ namespace Heroes.Tests
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
 				{
-					if (!f.FieldType.IsGenericType || f.FieldType.GetGenericTypeDefinition() != typeof(List<>))
+					if (!f.FieldType.IsGenericType || f.FieldType.GetGenericTypeDefinition() != typeof(List<>)
+						|| !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
 						continue;
 					Type element = f.FieldType.GetGenericArguments()[0];
 					if (!typeof(Component).IsAssignableFrom(element) && element != typeof(GameObject))

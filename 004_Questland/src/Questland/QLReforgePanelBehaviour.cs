@@ -671,9 +671,8 @@ namespace Questland
         private void SpendCurrencies(GearItem reforgeCurrency)
         {
             int tmpReforgeCost = GameMaster.World.Config.ReforgePointCost;
-            // ChangeItemAmount receives a positive product here, namely attempts ×
-            // ReforgePointCost. Example: 10 attempts × 5 gives 50.
-            GameMaster.World.Items.ChangeItemAmount(reforgeCurrency, _possibleReforges * tmpReforgeCost);
+            // The attempts' cost is taken off the currency: 10 attempts × 5 take 50.
+            GameMaster.World.Items.ChangeItemAmount(reforgeCurrency, -_possibleReforges * tmpReforgeCost);
 
             if (_isForPremium)
             {

@@ -1,0 +1,94 @@
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Heroes.Tests
+{
+	/// <summary>Job 5: reforging in the forge's reforge screen, extracting and merging by their recipes.</summary>
+	public class CraftingTests
+	{
+		[Fact]
+		public void TheReforgeScreenPaysAnAttemptForTheFirstWornItem()
+		{
+			using (var session = HeroWorld.Start())
+			{
+				var prefab = Prefabs.Register("UUI/Panels/UUIReforgePanel", typeof(QLReforgePanelBehaviour));
+				prefab.AddComponent<CanvasGroup>();
+				Layout.Rows(prefab, typeof(QLReforgePanelBehaviour), 3);
+				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Reforge);
+				QLReforgePanelBehaviour panel = null;
+				Assert.True(GameSession.RunUntil(() => (panel = Object.FindObjectOfType<QLReforgePanelBehaviour>()) != null));
+
+				panel.OnClickReforge();
+				// The screen is left before the answer: its refresh draws the item's big icon, which
+				// needs the layout.
+				Object.Destroy(panel.gameObject);
+				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/reforge/"));
+				var reforge = session.Server.Requests.Single(r => r.Path == "crafting/reforge/");
+				// The first worn item (the helm, 5 reforge points), one attempt for gold.
+				Assert.Equal("9001", reforge.Fields["itemID"]);
+				Assert.Equal("0", reforge.Fields["premium"]);
+				Assert.Equal("1", reforge.Fields["attempts"]);
+				Assert.Equal(15, GameMaster.World.Items.GetItem(9010).Amount);
+				Assert.Equal(1150, GameMaster.Hero.Stats.Money.Basic);
+
+				// The kept result, told to the server; its answer carries the item's new reforge stats.
+				Assert.True(session.Send(new CraftingItemReforgeAcceptRequest(9001)).IsSucces());
+				// Defence 14.7 from level and boost, plus the 3 the reforge gave.
+				Assert.Equal(18f, GameMaster.World.Items.GetItem(9001).GetStat(GearItem.StatType.Defence));
+			}
+		}
+
+		[Fact]
+		public void ExtractingIsPaidFirstThenGivesTheRecipesItem()
+		{
+			using (var session = HeroWorld.Start())
+			{
+				var recipe = GameMaster.World.ExtractRecipes.Get(71, false);
+				Assert.Equal(2005u, recipe.ResultItem.TemplateID);
+				Assert.True(recipe.Paid < recipe.Price);
+
+				// Not paid up: refused on the spot.
+				recipe.Craft();
+				EngineLoop.RunFrame();
+				Assert.DoesNotContain(session.Server.Requests, r => r.Path == "crafting/extract/");
+
+				bool paid = false;
+				recipe.Pay(2, () => paid = true);
+				GameSession.RunUntil(() => paid);
+				Assert.Equal("2", session.Server.Requests.Single(r => r.Path == "crafting/payextract/").Fields["count"]);
+				Assert.Equal(3, recipe.Paid);
+
+				bool done = false;
+				recipe.Craft(() => done = true);
+				GameSession.RunUntil(() => done);
+				Assert.Equal("71", session.Server.Requests.Single(r => r.Path == "crafting/extract/").Fields["recipeID"]);
+				Assert.Equal(2005u, GameMaster.World.Items.GetItem(9011).TemplateID);
+			}
+		}
+
+		[Fact]
+		public void MergingSpendsItsComponentsAndGold()
+		{
+			using (var session = HeroWorld.Start())
+			{
+				var recipe = GameMaster.World.MergeRecipes.GetById(61, true);
+				Assert.True(recipe.IsCraftable());
+
+				bool done = false;
+				recipe.Craft(new long[] { 9005, 9004 }, () => done = true);
+				GameSession.RunUntil(() => done);
+
+				var merge = session.Server.Requests.Single(r => r.Path == "crafting/merge/");
+				Assert.Equal("61", merge.Fields["recipeID"]);
+				Assert.Equal("9005,9004", merge.Fields["items"]);
+				Assert.Null(GameMaster.World.Items.GetItem(9005));
+				Assert.Null(GameMaster.World.Items.GetItem(9004));
+				Assert.Equal(750, GameMaster.Hero.Stats.Money.Basic);
+				Assert.Equal(2005u, GameMaster.World.Items.GetItem(9012).TemplateID);
+			}
+		}
+	}
+}
