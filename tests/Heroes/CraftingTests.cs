@@ -65,7 +65,7 @@ namespace Heroes.Tests
 				recipe.Craft(() => done = true);
 				GameSession.RunUntil(() => done);
 				Assert.Equal("71", session.Server.Requests.Single(r => r.Path == "crafting/extract/").Fields["recipeID"]);
-				Assert.Equal(2005u, GameMaster.World.Items.GetItem(9011).TemplateID);
+				Assert.Equal(2005u, GameMaster.World.Items.GetItem(9101).TemplateID);
 			}
 		}
 
@@ -87,7 +87,7 @@ namespace Heroes.Tests
 				Assert.Null(GameMaster.World.Items.GetItem(9005));
 				Assert.Null(GameMaster.World.Items.GetItem(9004));
 				Assert.Equal(750, GameMaster.Hero.Stats.Money.Basic);
-				Assert.Equal(2005u, GameMaster.World.Items.GetItem(9012).TemplateID);
+				Assert.Equal(2005u, GameMaster.World.Items.GetItem(9102).TemplateID);
 			}
 		}
 	}

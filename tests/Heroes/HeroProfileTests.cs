@@ -25,7 +25,8 @@ namespace Heroes.Tests
 				Assert.Equal(9001, helm.ID);
 				Assert.Equal(15f, helm.GetStat(GearItem.StatType.Defence));
 				var vest = GameMaster.Hero.Gear.GetAllEquippedItems()[GearItem.EquipSlot.Chest];
-				Assert.Equal(115f, vest.GetStat(GearItem.StatType.Health));
+				// The vest: health 50 + 5 a level at level 14, and its active set bonus (+10 % with the helm worn).
+				Assert.Equal(127f, vest.GetStat(GearItem.StatType.Health));
 				Object.Destroy(panel);
 			}
 		}

@@ -21,7 +21,7 @@ namespace Heroes.Tests
 			Assert.True(session.Send(new ClientCheckStaticDataRequest()).IsSucces());
 			// A fresh start: items an earlier test's answers added are dropped, the init's items come back.
 			foreach (var item in System.Linq.Enumerable.ToList(GameMaster.World.Items.GetAllItems()))
-				if (item.ID > 9009)
+				if (item.ID >= 9100)
 					GameMaster.World.Items.RemoveItem(item.ID);
 			Assert.True(session.Send(new ClientInitRequest()).IsSucces());
 			// The frames after the answer, where the parsers' next-frame events (inventory changed) go out.

@@ -1,0 +1,70 @@
+using System.Linq;
+using Questland;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Heroes.Tests
+{
+	/// <summary>Job 7: the collection panel's bonuses, the slots' unlock rules and the wearable sets' progress.</summary>
+	public class CollectionTests
+	{
+		static string Text(GameObject panel, string field)
+		{
+			return panel.transform.Find(field).GetComponent<TextMeshProUGUI>().text;
+		}
+
+		[Fact]
+		public void TheFirstCollectionShowsItsSlotBonusAndTheSetsWorn()
+		{
+			using (HeroWorld.Start())
+			{
+				var panel = Prefabs.Create(typeof(QLCollectionsPanelBehaviour));
+				panel.transform.Find("_bonusesAmount").GetComponent<TMPContentWidthFitter>();
+				panel.SetActive(true);
+				EngineLoop.RunFrame();
+
+				// The ring in slot 1 (a magic slot upgraded 20 %): 20 % of its magic 30.
+				Assert.Equal("+6", Text(panel, "_magicValue"));
+				Assert.Equal("--", Text(panel, "_damageValue"));
+				Assert.Equal("150", Text(panel, "_currencyLabel"));
+				Assert.True(panel.transform.Find("_normalModeObject").gameObject.activeSelf);
+				Assert.False(panel.transform.Find("_lvlToLow").gameObject.activeSelf);
+				Object.Destroy(panel);
+			}
+		}
+
+		[Fact]
+		public void SlotsUnlockInOrderOnceTheLevelAndScrollsAllow()
+		{
+			using (HeroWorld.Start())
+			{
+				var stats = GameMaster.Hero.Stats;
+				Assert.Equal(1, stats.GetCollectionUnlockedSlots(CollectionsType.Collection1));
+				// Slot 2: level 3 + 5 reached, 150 scrolls for a cost of 100.
+				Assert.True(stats.CollectionSlotCanBeUnlocked(CollectionsType.Collection1, 2));
+				// Slot 3 before slot 2: no.
+				Assert.False(stats.CollectionSlotCanBeUnlocked(CollectionsType.Collection1, 3));
+				// The second collection opens at level 30; the hero is 12.
+				Assert.False(stats.CollectionSlotCanBeUnlocked(CollectionsType.Collection2, 1));
+			}
+		}
+
+		[Fact]
+		public void ASetBonusCountsOnlyWhenItsPartnerIsWorn()
+		{
+			using (HeroWorld.Start())
+			{
+				var vest = GameMaster.World.Items.GetItem(9002);
+				var blade = GameMaster.World.Items.GetItem(9003);
+				Assert.Equal("Ember Set", GameMaster.World.WearableSets.GetSetName(blade.WearableSetID));
+
+				// The vest's bonus needs the helm, which is worn; the blade's needs the Ember Guard, which is not.
+				Assert.Equal(new[] { true }, GameMaster.Hero.Gear.AreItemsInAnySlot(vest.GetCombinedEffects()));
+				Assert.Equal(new[] { false }, GameMaster.Hero.Gear.AreItemsInAnySlot(blade.GetCombinedEffects()));
+				Assert.Equal(1, vest.GetActiveCombinedEffectsCount());
+				Assert.Equal(0, blade.GetActiveCombinedEffectsCount());
+			}
+		}
+	}
+}
