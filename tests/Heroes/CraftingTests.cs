@@ -17,6 +17,8 @@ namespace Heroes.Tests
 				var prefab = Prefabs.Register("UUI/Panels/UUIReforgePanel", typeof(QLReforgePanelBehaviour));
 				prefab.AddComponent<CanvasGroup>();
 				Layout.Rows(prefab, typeof(QLReforgePanelBehaviour), 3);
+				// A switch left hanging (a screen without its layout) would hold this one back.
+				GameMaster.Switcher.CancelScreenChange();
 				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Reforge);
 				QLReforgePanelBehaviour panel = null;
 				Assert.True(GameSession.RunUntil(() => (panel = Object.FindObjectOfType<QLReforgePanelBehaviour>()) != null));

@@ -15,6 +15,14 @@ namespace Heroes.Tests
 		{
 			var session = new GameSession("Heroes/data");
 			PopupManager.Instance.Clear(true, true);
+			// A tween manager serves the screens' fades (a test elsewhere may have left the game
+			// with none, its own destroyed).
+			var tweens = typeof(Tornelia.Stone.TweenBase).Assembly.GetType("Tornelia.Stone.TweensManager", true);
+			if (tweens.GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null) == null)
+				new UnityEngine.GameObject("TweensManager").AddComponent(tweens);
+			// The entities read the game's own data root (a test of the data entities may have left
+			// them pointed at one of its own).
+			DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
 			// The tutorial layer of the game's scene (no tutorial runs for this hero).
 			if (QLTutorialManager.Instance == null)
 				UnityEngine.Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
