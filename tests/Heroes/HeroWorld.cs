@@ -11,7 +11,22 @@ namespace Heroes.Tests
 	/// </summary>
 	public static class HeroWorld
 	{
-		public static GameSession Start()
+		/// <summary>The game joined to the stand-in server answering from Heroes/data.</summary>
+		public sealed class Session : System.IDisposable
+		{
+			public GameSession Game;
+			public GameServerStandIn.LocalGameServer Server => Game.Server;
+			public T Send<T>(T request) where T : Tornelia.Stone.Network.HTTPRequest => Game.Send(request);
+
+			/// <summary>Lets the requests still on their way get their answers before the server goes.</summary>
+			public void Dispose()
+			{
+				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0, 3);
+				Game.Dispose();
+			}
+		}
+
+		public static Session Start()
 		{
 			var session = new GameSession("Heroes/data");
 			PopupManager.Instance.Clear(true, true);
@@ -35,7 +50,7 @@ namespace Heroes.Tests
 			// The frames after the answer, where the parsers' next-frame events (inventory changed) go out.
 			for (int i = 0; i < 3; i++)
 				UnityEngine.EngineLoop.RunFrame();
-			return session;
+			return new Session { Game = session };
 		}
 	}
 }
