@@ -55,9 +55,9 @@ namespace Heroes.Tests
 				Assert.Equal(new long[] { 9003, 9004, 9005 }, gear.OrderBy(id => id));
 
 				Register();
-				var popup = Open(new QLHeroInventoryPopupBehaviour.Config { ItemsToChoose = gear });
-				// Rarity first: the two legendary blades, then the common helm.
-				Assert.Equal(new long[] { 9003, 9004, 9005 }, Listed(popup));
+				var popup = Open(new QLHeroInventoryPopupBehaviour.Config { ItemsToChoose = new HashSet<long> { 9005, 9004, 9003 } });
+				// By rarity: the legendary blades (equal, in the order given), then the common helm.
+				Assert.Equal(new long[] { 9004, 9003, 9005 }, Listed(popup));
 
 				var commonOnly = new ItemFilter { FilterCategory = ItemFilterCategory.Wearable };
 				commonOnly.AddRequiredQuality(GearItem.ItemQuality.Common);
@@ -67,7 +67,7 @@ namespace Heroes.Tests
 		}
 
 		[Fact]
-		public void AnEmptyChoiceOpensNoListButAnAlert()
+		public void AnEmptyChoiceClosesThePopupAtOnce()
 		{
 			using (HeroWorld.Start())
 			{
@@ -75,7 +75,6 @@ namespace Heroes.Tests
 				PopupManager.Instance.ShowPopup(PopupType.HeroInventory, new QLHeroInventoryPopupBehaviour.Config { ItemsToChoose = new HashSet<long>() });
 				for (int i = 0; i < 20; i++) EngineLoop.RunFrame();
 
-				// It closes itself at once.
 				Assert.False(PopupManager.Instance.IsPopupVisible(PopupType.HeroInventory));
 				PopupManager.Instance.Clear(true, true);
 				EngineLoop.RunFrame();
