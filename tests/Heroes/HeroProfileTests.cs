@@ -1,3 +1,4 @@
+using System.Linq;
 using Questland;
 using TMPro;
 using UnityEngine;
@@ -8,6 +9,11 @@ namespace Heroes.Tests
 	/// <summary>Job 1: the hero panel and the stats the game computes from the gear worn.</summary>
 	public class HeroProfileTests
 	{
+		static string Text(GameObject panel, string child)
+		{
+			return panel.transform.Find(child).GetComponent<TextMeshProUGUI>().text;
+		}
+
 		[Fact]
 		public void HeroPanelShowsTheHeroAndGearStatsComeFromTemplateLevelAndBoost()
 		{
@@ -27,6 +33,27 @@ namespace Heroes.Tests
 				var vest = GameMaster.Hero.Gear.GetAllEquippedItems()[GearItem.EquipSlot.Chest];
 				// The vest: health 50 + 5 a level at level 14, and its active set bonus (+10 % with the helm worn).
 				Assert.Equal(127f, vest.GetStat(GearItem.StatType.Health));
+				Object.Destroy(panel);
+			}
+		}
+
+		[Fact]
+		public void AnotherHerosProfileShowsTheirStatsAndTheirGearsOwnStats()
+		{
+			using (var session = HeroWorld.Start())
+			{
+				Assert.True(session.Send(new UserGetProfileRequest(777)).IsSucces());
+				Assert.Equal("777", session.Server.Requests.Find(r => r.Path == "user/getprofile/").Fields["hero_id"]);
+
+				var panel = Layout.Rows(Prefabs.Create(typeof(QLHeroProfileStatsPanel)), typeof(QLHeroProfileStatsPanel), 4);
+				panel.SetActive(true);
+				panel.GetComponent<QLHeroProfileStatsPanel>().SetContent(777);
+				// Health, attack, defence, magic.
+				Assert.Equal(new[] { "900", "120", "80", "40" }, Enumerable.Range(0, 4).Select(i => Text(panel, "_stats" + i)));
+
+				// Their blade: attack 40 + 4 a level at level 3, boosted twice at 5 %: 48 * 1.1.
+				var blade = GameMaster.World.HeroProfileItems.GetEquippedItemsForHero(777)[GearItem.EquipSlot.MainHand];
+				Assert.Equal(53f, blade.GetStat(GearItem.StatType.Attack));
 				Object.Destroy(panel);
 			}
 		}
