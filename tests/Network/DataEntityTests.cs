@@ -92,6 +92,7 @@ namespace GameTests.Network
         public void InterEntitySeesDataThatArrivesLaterAndTurnsInvalidWhenRemoved()
         {
             var root = new Entity(new Policies());
+            var gamesRoot = InterEntity.DataRoot;
             InterEntity.DataRoot = root;
             var items = new InterEntity(false, InterEntity.ROOT, "items");
             Assert.False(items.IsValid);
@@ -103,6 +104,7 @@ namespace GameTests.Network
             Assert.Equal(new List<string> { "a=4", "b=2" }, levels);
             Assert.Equal(1, items.ChildrenCount());
             Assert.Equal(0, InterEntity.Value<int>(items, false, "a", "lvl"));
+            InterEntity.DataRoot = gamesRoot;
         }
 
         [Fact]

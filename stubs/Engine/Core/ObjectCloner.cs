@@ -55,7 +55,7 @@ namespace UnityEngine
                 rt.position = st.position;
                 rt.rotation = st.rotation;
             }
-            root.activeSelfFlag = sourceGo.activeSelfFlag || Prefabs.IsAsset(sourceGo);
+            root.activeSelfFlag = sourceGo.activeSelfFlag;
             if (root.activeInHierarchy) Lifecycle.HierarchyActiveChanged(root, true);
             return map[original];
         }

@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Builds the solution, then runs the tests of each folder under tests/ in a process of its own: the
+# engine stand-in and the game's singletons (game master, world, screens, popups) are one per
+# process, as on a device, so one area's game is not handed on to the next area's tests.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+dotnet build Game.slnx
+failed=0
+for area in BattleSimulatorTests. GameTests.Framework. GameFramework.Tests. "GameTests.Network.|FullyQualifiedName~Network.Tests." \
+    GameTests.Battle. Heroes.Tests. Guild.Tests. GameTests.Shops. Events.Tests.; do
+    dotnet test tests/GameTests.csproj --no-build --filter "FullyQualifiedName~$area" || failed=1
+done
+exit $failed
