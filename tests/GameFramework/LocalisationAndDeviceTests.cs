@@ -60,10 +60,11 @@ namespace GameFramework.Tests
 
                 var optimization = GameMaster.Optimization;
                 // A screen on its way in is never slowed down; the test waits for it to settle on
-                // the empty screen, which asks for nothing.
+                // the empty screen, which asks for nothing, with no popup (an earlier test's) open.
                 Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition()));
                 GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
-                Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition()));
+                PopupManager.Instance.CloseAllPopups();
+                Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition() && PopupManager.Instance.GetCurrentPopup() == null));
                 try
                 {
                     // With no screen or popup asking otherwise, saving is at its strongest: a third
