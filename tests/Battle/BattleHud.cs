@@ -45,6 +45,8 @@ namespace GameTests.Battle
 				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
 				GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
 			}
+			// What the left battle's fight info was told while it closed is not this battle's.
+			Told.Clear();
 			GameMaster.Hero.Activity.ScheduledBattle = new HeroActivity.ScheduledBattleInfo
 			{
 				LocationID = 7, StageNumber = 1, Mode = BattleMode.Normal, Difficulty = BattleDifficulty.Normal
@@ -79,7 +81,6 @@ namespace GameTests.Battle
 				bodies.SetActive(true);
 				HeroBodiesManager.Instance.Initialize();
 			}
-			Told.Clear();
 			var panel = Prefabs.Register("UUI/Panels/UUIBattlePanel", typeof(QLBattleBehaviour));
 			Set(panel.GetComponent<QLBattleBehaviour>(), "DownloadScreenTemplate", Prefabs.Create(typeof(BattleDownloadBehaviour)));
 
