@@ -2,7 +2,8 @@
 // don't exist here. The host (the start program, a test) registers a blank prefab for a resource
 // path, naming the script that the prefab holds: an inactive object carrying that script, each of
 // the script's serialized object references a blank child object (with a component of the field's
-// type), so that the script's own code runs. Resources.Load hands the prefab out; nothing is drawn.
+// type; a serialized list or array is empty, as the engine loads one), so that the script's own code
+// runs. Resources.Load hands the prefab out; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -48,6 +49,8 @@ namespace UnityEngine
                     if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))
                         || f.IsDefined(typeof(NonSerializedAttribute), false) || f.GetValue(script) != null)
                         continue;
+                    if (f.FieldType.IsArray) { f.SetValue(script, Array.CreateInstance(f.FieldType.GetElementType(), 0)); continue; }
+                    if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) { f.SetValue(script, Activator.CreateInstance(f.FieldType)); continue; }
                     Object value = Placeholder(script.transform, f.Name, f.FieldType, depth);
                     if (value != null) f.SetValue(script, value);
                 }
