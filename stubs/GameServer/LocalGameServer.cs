@@ -166,7 +166,8 @@ namespace GameServerStandIn
             while (true)
             {
                 var b = stream.ReadByte();
-                if (b < 0)
+                // A plain HTTP server: a TLS handshake (its first byte 0x16) is refused by closing.
+                if (b < 0 || (b == 0x16 && headerBytes.Count == 0))
                 {
                     return null;
                 }

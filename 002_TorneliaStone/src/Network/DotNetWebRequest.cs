@@ -130,6 +130,9 @@ namespace Tornelia.Stone.Network
 			{
 				HasFailed = true;
 				Error = e is OperationCanceledException ? "Request timeout" : e.Message;
+				// A failed TLS handshake reports the code the game's network settings read as one.
+				if (e is HttpRequestException http && http.HttpRequestError == HttpRequestError.SecureConnectionError)
+					ResponseCode = -1202;
 			}
 			finally
 			{

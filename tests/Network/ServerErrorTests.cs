@@ -1,0 +1,72 @@
+using System.Linq;
+using Questland;
+using TMPro;
+using Tornelia.Stone.Network;
+using UnityEngine;
+using Xunit;
+
+namespace Network.Tests
+{
+    public class ServerErrorTests
+    {
+        private static string AlertText()
+        {
+            var alert = PopupManager.Instance.GetCurrentPopup() as QLPopupBehaviour;
+            return alert != null ? alert.transform.Find("_message").GetComponent<TextMeshProUGUI>().text : string.Empty;
+        }
+
+        [Fact]
+        public void AnErrorAnswer_IsNotRetried_ShowsTheServerErrorAlert_AndItsButtonReloads()
+        {
+            Prefabs.Register("Prefabs/UUI/Popups/UUIAlertPopup", typeof(QLPopupBehaviour));
+            using (var session = new GameSession("Network/data"))
+            {
+                var request = session.Send(new JourneyCollectRequest(77));
+
+                Assert.Equal(HTTPRequest.ErrorType.ServerError, request.Error());
+                Assert.Equal(500, request.HttpCode);
+                Assert.Equal("journey already collected", request.ErrorMessage());
+                var title = Lexicon.Get(LexiconTags.T_SERVER_ERROR);
+                var message = Lexicon.Get(LexiconTags.I_SERVER_ERROR_MESSAGE, request.ErrorMessage());
+                Assert.True(GameSession.RunUntil(() => AlertText().Contains(title) && AlertText().Contains(message)));
+                Assert.True(Questland.NetworkManager.IsReloading);
+                var sent = Assert.Single(session.Server.Requests, r => r.Path == "journey/collect/");
+                Assert.Equal("77", sent.Fields["journeyID"]);
+
+                ((QLPopupBehaviour)PopupManager.Instance.GetCurrentPopup()).Button1Pressed();
+                Assert.True(GameSession.RunUntil(() => !Questland.NetworkManager.IsReloading));
+                Assert.Equal(SceneSwitcher.GameplayScreen.Loading, GameMaster.Switcher.CurrentScreen);
+            }
+        }
+
+        [Fact]
+        public void ARequestThatTimesOut_IsRetriedUntilTheConnectionProblemAlert()
+        {
+            Prefabs.Register("Prefabs/UUI/Popups/UUIAlertPopup", typeof(QLPopupBehaviour));
+            var timeout = WebRequestFactory.Default.Timeout;
+            WebRequestFactory.Default.Timeout = new WebTimeout { TotalSeconds = 1 };
+            try
+            {
+                using (var session = new GameSession("Network/data"))
+                {
+                    var request = new ClientWakeUpRequest();
+
+                    GameMaster.Network.SendRequest(request);
+
+                    Assert.True(GameSession.RunUntil(() => GameMaster.Network.NetworkProblem(), 5));
+                    var title = Lexicon.GetByTextTag("T_CONNECTION_PROBLEM");
+                    Assert.True(GameSession.RunUntil(() => AlertText().Contains(title), 45));
+                    Assert.Contains(Lexicon.GetByTextTag("I_CHECK_NETWORK_SETTINGS"), AlertText());
+                    Assert.Equal(HTTPRequest.ErrorType.TooManyRetries, request.Error());
+                    var sent = session.Server.Requests.Where(r => r.Path == "client/wakeup/").ToList();
+                    Assert.True(sent.Count > 1);
+                    Assert.All(sent, r => Assert.Equal(request.Id.ToString(), r.Fields["req_id"]));
+                }
+            }
+            finally
+            {
+                WebRequestFactory.Default.Timeout = timeout;
+            }
+        }
+    }
+}
