@@ -33,8 +33,9 @@ namespace Network.Tests
             if (Questland.NetworkManager.IsReloading)
             {
                 // A reload that an earlier test left waiting on its alert goes on as the alert's
-                // button would take it: to the loading screen.
+                // button would take it: to the loading screen, the alert closed.
                 typeof(Questland.NetworkManager).GetMethod("ReloadInternal", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
+                PopupManager.Instance.CloseAllPopups();
                 RunUntil(() => !Questland.NetworkManager.IsReloading);
             }
         }

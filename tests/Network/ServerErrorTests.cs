@@ -9,7 +9,7 @@ namespace Network.Tests
 {
     public class ServerErrorTests
     {
-        private static string AlertText()
+        internal static string AlertText()
         {
             var alert = PopupManager.Instance.GetCurrentPopup() as QLPopupBehaviour;
             return alert != null ? alert.transform.Find("_message").GetComponent<TextMeshProUGUI>().text : string.Empty;

@@ -322,7 +322,7 @@ namespace Tornelia.Stone.Network
                 // dArrData is just data[i], so this only catches null elements.
                 if (itemData == null && itemDataList == null && dArrData == null)
                 {
-                    Log.Message(MessageType.Warning, "wrong item data type: " + data[i].GetType());
+                    Log.Message(MessageType.Warning, "wrong item data type: " + data[i]?.GetType());
                     continue;
                 }
 
