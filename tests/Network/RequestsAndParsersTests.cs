@@ -69,5 +69,53 @@ namespace Network.Tests
                 Assert.Equal("tok-7f3", GameplaySettings.DeviceToken.Get());
             }
         }
+    
+
+        [Fact]
+        public void RequestQueue_SendsAForcedRequestFirst_AndDropsTheWaitingOnesWhenOneFails()
+        {
+            ServerErrorTests.RegisterAlertPopup();
+            using (var session = new GameSession("Network/data"))
+            {
+                var answered = new List<string>();
+                GameMaster.Network.SendRequest(new ClientOpenScreenRequest(SceneSwitcher.GameplayScreen.EventsPanelNew), r => answered.Add(r.URL()));
+                GameMaster.Network.SendRequest(new ShopSellRequest(null), r => answered.Add(r.URL()));
+                GameMaster.Network.SendRequest(new ItemSendGiftBoxRequest(new Dictionary<int, int>(), 1), r => answered.Add(r.URL()), true);
+                Assert.True(GameSession.RunUntil(() => answered.Count == 3));
+                Assert.Equal(new[] { "item/sendgiftbox/", "client/openscreen/", "shops/sell/" }, answered);
+                Assert.Equal(answered, session.Server.Requests.Select(r => r.Path));
+
+                var failing = new BankGetRequest();
+                GameMaster.Network.SendRequest(failing);
+                GameMaster.Network.SendRequest(new JourneyReloadRequest(), r => answered.Add(r.URL()));
+                Assert.True(ServerErrorTests.WaitForReloadAlert());
+                Assert.Equal((HTTPRequest.ErrorType.ServerError, "mising request status"), (failing.Error(), failing.ErrorMessage()));
+                Assert.Equal(3, answered.Count);
+                Assert.Equal(0, GameMaster.Network.RequestsToSendCount());
+                Assert.DoesNotContain(session.Server.Requests, r => r.Path == "journey/reload/");
+                ServerErrorTests.PressAlertButton();
+            }
+        }
+
+        [Fact]
+        public void Answers_WithListDataAnIgnoredErrorOrAnUnknownStatus()
+        {
+            ServerErrorTests.RegisterAlertPopup();
+            using (var session = new GameSession("Network/data"))
+            {
+                var listData = session.Send(new JourneyReloadRequest());
+                Assert.True(GameSession.RunUntil(() => listData.Parsed));
+                Assert.True(listData.IsSucces());
+
+                var ignored = session.Send(new JourneyShipsRequest());
+                Assert.Equal((HTTPRequest.ErrorType.InternalServerError, "internal server error"), (ignored.Error(), ignored.ErrorMessage()));
+                Assert.True(ServerErrorTests.WaitForReloadAlert());
+
+                var unknown = session.Send(new JourneyListRequest());
+                Assert.Equal((HTTPRequest.ErrorType.UnknownStatus, "status: banana"), (unknown.Error(), unknown.ErrorMessage()));
+                Assert.Equal(3, session.Server.Requests.Count);
+                ServerErrorTests.PressAlertButton();
+            }
+        }
     }
 }

@@ -9,16 +9,36 @@ namespace Network.Tests
 {
     public class ServerErrorTests
     {
+        // The alert popup's prefab: its script on a canvas with a canvas group, which it fades in and out.
+        internal static void RegisterAlertPopup()
+        {
+            var prefab = Prefabs.Register("Prefabs/UUI/Popups/UUIAlertPopup", typeof(QLPopupBehaviour));
+            prefab.AddComponent<Canvas>();
+            prefab.AddComponent<CanvasGroup>();
+        }
+
         internal static string AlertText()
         {
             var alert = PopupManager.Instance.GetCurrentPopup() as QLPopupBehaviour;
             return alert != null ? alert.transform.Find("_message").GetComponent<TextMeshProUGUI>().text : string.Empty;
         }
 
+        internal static void PressAlertButton()
+        {
+            ((QLPopupBehaviour)PopupManager.Instance.GetCurrentPopup()).Button1Pressed();
+            Assert.True(GameSession.RunUntil(() => !Questland.NetworkManager.IsReloading && PopupManager.Instance.GetCurrentPopup() == null));
+        }
+
+        // The alert that a failed request's reload shows once the game is cleaned up.
+        internal static bool WaitForReloadAlert(double seconds = 10)
+        {
+            return GameSession.RunUntil(() => Questland.NetworkManager.IsReloading, seconds) && GameSession.RunUntil(() => AlertText().Length > 0);
+        }
+
         [Fact]
         public void AnErrorAnswer_IsNotRetried_ShowsTheServerErrorAlert_AndItsButtonReloads()
         {
-            Prefabs.Register("Prefabs/UUI/Popups/UUIAlertPopup", typeof(QLPopupBehaviour));
+            RegisterAlertPopup();
             using (var session = new GameSession("Network/data"))
             {
                 var request = session.Send(new JourneyCollectRequest(77));
@@ -33,8 +53,7 @@ namespace Network.Tests
                 var sent = Assert.Single(session.Server.Requests, r => r.Path == "journey/collect/");
                 Assert.Equal("77", sent.Fields["journeyID"]);
 
-                ((QLPopupBehaviour)PopupManager.Instance.GetCurrentPopup()).Button1Pressed();
-                Assert.True(GameSession.RunUntil(() => !Questland.NetworkManager.IsReloading));
+                PressAlertButton();
                 Assert.Equal(SceneSwitcher.GameplayScreen.Loading, GameMaster.Switcher.CurrentScreen);
             }
         }
@@ -42,7 +61,7 @@ namespace Network.Tests
         [Fact]
         public void ARequestThatTimesOut_IsRetriedUntilTheConnectionProblemAlert()
         {
-            Prefabs.Register("Prefabs/UUI/Popups/UUIAlertPopup", typeof(QLPopupBehaviour));
+            RegisterAlertPopup();
             var timeout = WebRequestFactory.Default.Timeout;
             WebRequestFactory.Default.Timeout = new WebTimeout { TotalSeconds = 1 };
             try
@@ -61,6 +80,7 @@ namespace Network.Tests
                     var sent = session.Server.Requests.Where(r => r.Path == "client/wakeup/").ToList();
                     Assert.True(sent.Count > 1);
                     Assert.All(sent, r => Assert.Equal(request.Id.ToString(), r.Fields["req_id"]));
+                    PressAlertButton();
                 }
             }
             finally
