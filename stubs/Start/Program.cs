@@ -96,7 +96,12 @@ namespace GameStart
             SetSceneReference(bodyRenderer.GetComponent<HeroBodyBehaviour>(), "HeroBody", null);
             SetSceneReference(bodies.GetComponent<HeroBodiesManager>(), "_heroBodyRendererPrefab", bodyRenderer);
             bodies.SetActive(true);
-            Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
+            // The tutorial's highlighter and dialogue fade in and out through their canvas groups.
+            var tutorials = Prefabs.Create(typeof(QLTutorialManager));
+            foreach (var field in new[] { "_widgetHighlighter", "_npcDialog" })
+                ((Component)tutorials.GetComponent<QLTutorialManager>().GetType().GetField(field, System.Reflection.BindingFlags.Instance
+                    | System.Reflection.BindingFlags.NonPublic).GetValue(tutorials.GetComponent<QLTutorialManager>())).gameObject.AddComponent<CanvasGroup>();
+            tutorials.SetActive(true);
             new GameObject("Helpshift").AddComponent<QLHelpshiftBehaviour>();
             // The switcher's test decoration and skills stay empty in the scene.
             var switcher = Prefabs.Create(typeof(SceneSwitcher));

@@ -32,7 +32,9 @@ namespace Questland
 
 		private static T CreateUnder<T>(Transform parent, string name) where T : Component
 		{
+			// An icon is a user interface object: the grids place it by its rect.
 			var gameObject = new GameObject(name);
+			gameObject.AddComponent<RectTransform>();
 			if (parent != null)
 			{
 				gameObject.transform.SetParent(parent, false);

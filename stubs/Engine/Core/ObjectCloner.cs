@@ -55,7 +55,7 @@ namespace UnityEngine
                 rt.position = st.position;
                 rt.rotation = st.rotation;
             }
-            root.activeSelfFlag = sourceGo.activeSelfFlag;
+            root.activeSelfFlag = sourceGo.activeSelfFlag || Prefabs.IsAsset(sourceGo);
             if (root.activeInHierarchy) Lifecycle.HierarchyActiveChanged(root, true);
             return map[original];
         }
