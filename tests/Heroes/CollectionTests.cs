@@ -9,11 +9,6 @@ namespace Heroes.Tests
 	/// <summary>Job 7: the collection panel's bonuses, the slots' unlock rules and the wearable sets' progress.</summary>
 	public class CollectionTests
 	{
-		static string Text(GameObject panel, string field)
-		{
-			return panel.transform.Find(field).GetComponent<TextMeshProUGUI>().text;
-		}
-
 		[Fact]
 		public void TheFirstCollectionShowsItsSlotBonusAndTheSetsWorn()
 		{
@@ -25,9 +20,9 @@ namespace Heroes.Tests
 				EngineLoop.RunFrame();
 
 				// The ring in slot 1 (a magic slot upgraded 20 %): 20 % of its magic 30.
-				Assert.Equal("+6", Text(panel, "_magicValue"));
-				Assert.Equal("--", Text(panel, "_damageValue"));
-				Assert.Equal("150", Text(panel, "_currencyLabel"));
+				Assert.Equal("+6", HeroWorld.Text(panel, "_magicValue"));
+				Assert.Equal("--", HeroWorld.Text(panel, "_damageValue"));
+				Assert.Equal("150", HeroWorld.Text(panel, "_currencyLabel"));
 				Assert.True(panel.transform.Find("_normalModeObject").gameObject.activeSelf);
 				Assert.False(panel.transform.Find("_lvlToLow").gameObject.activeSelf);
 				Object.Destroy(panel);

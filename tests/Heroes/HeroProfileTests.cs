@@ -9,11 +9,6 @@ namespace Heroes.Tests
 	/// <summary>Job 1: the hero panel and the stats the game computes from the gear worn.</summary>
 	public class HeroProfileTests
 	{
-		static string Text(GameObject panel, string child)
-		{
-			return panel.transform.Find(child).GetComponent<TextMeshProUGUI>().text;
-		}
-
 		[Fact]
 		public void HeroPanelShowsTheHeroAndGearStatsComeFromTemplateLevelAndBoost()
 		{
@@ -49,7 +44,7 @@ namespace Heroes.Tests
 				panel.SetActive(true);
 				panel.GetComponent<QLHeroProfileStatsPanel>().SetContent(777);
 				// Health, attack, defence, magic.
-				Assert.Equal(new[] { "900", "120", "80", "40" }, Enumerable.Range(0, 4).Select(i => Text(panel, "_stats" + i)));
+				Assert.Equal(new[] { "900", "120", "80", "40" }, Enumerable.Range(0, 4).Select(i => HeroWorld.Text(panel, "_stats" + i)));
 
 				// Their blade: attack 40 + 4 a level at level 3, boosted twice at 5 %: 48 * 1.1.
 				var blade = GameMaster.World.HeroProfileItems.GetEquippedItemsForHero(777)[GearItem.EquipSlot.MainHand];

@@ -11,6 +11,12 @@ namespace Heroes.Tests
 	/// </summary>
 	public static class HeroWorld
 	{
+		/// <summary>The text of a panel's child named as the panel's field.</summary>
+		public static string Text(UnityEngine.GameObject panel, string child)
+		{
+			return panel.transform.Find(child).GetComponent<TMPro.TextMeshProUGUI>().text;
+		}
+
 		/// <summary>The game joined to the stand-in server answering from Heroes/data.</summary>
 		public sealed class Session : System.IDisposable
 		{
