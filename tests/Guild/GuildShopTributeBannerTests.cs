@@ -1,3 +1,4 @@
+using System.Linq;
 using Network.Tests;
 using Questland;
 using UnityEngine;
@@ -59,6 +60,26 @@ namespace Guild.Tests
                 Assert.Equal("damage", GuildWorld.Sent(session, "guild/academytribute/", "attribute"));
                 Assert.Equal("2", GuildWorld.Sent(session, "guild/academytribute/", "number"));
                 Object.Destroy(slot.gameObject);
+            }
+        }
+            [Fact]
+        public void TheOfficerSavesTheGuildBannerWithTheSymbolTheGuildCollected()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Member))
+            {
+                session.Send(new GuildGetGuildRequest(12));
+                var profile = GuildWorld.ShowPopup<QLGuildCreatePopupBehaviour>(PopupType.GuildCreate, "UUIGuildCreatePopup");
+                // The profile edits the guild's own banner; the banner editor swaps a part in that list
+                // (its preview needs the banner's layout: the stick picture and the part template).
+                var banner = GuildWorld.Field<System.Collections.Generic.List<int>>(profile, "_bannerTemplateIds");
+                Assert.Equal(new[] { 501, 612, 720 }, banner);
+                banner[2] = 733;
+
+                profile.OnClickChange();
+                Assert.True(GameSession.RunUntil(() => GuildWorld.MyGuild().BannerTemplateIDs.Contains(733)));
+                Assert.Equal("501,612,733", GuildWorld.Sent(session, "guild/editguild/", "banner"));
+                Assert.Equal("12", GuildWorld.Sent(session, "guild/editguild/", "guild_id"));
+                Assert.True(GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(PopupType.GuildCreate)));
             }
         }
     }
