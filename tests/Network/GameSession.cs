@@ -37,6 +37,9 @@ namespace Network.Tests
                 GameStart.Program.CreateBootScene(Server.Address);
             else
                 GameStart.Program.PointGameAtServer(Server.Address);
+            // Requests an earlier test left queued or retrying went to its server: they are dropped,
+            // as a reload drops them.
+            GameMaster.Network.ClearRequestQueue();
             EngineLoop.RunFrame();
             if (Questland.NetworkManager.IsReloading)
             {
