@@ -7,7 +7,7 @@ cd "$(dirname "$0")/.."
 dotnet build Game.slnx
 failed=0
 for area in BattleSimulatorTests. GameTests.Framework. GameFramework.Tests. "GameTests.Network.|FullyQualifiedName~Network.Tests." \
-    GameTests.Battle. Heroes.Tests. Guild.Tests. GameTests.Shops. Events.Tests.; do
+    GameTests.Battle. Heroes.Tests. Guild.Tests. GameTests.Shops. Events.Tests. Screens.Tests. Popups.Tests.; do
     dotnet test tests/GameTests.csproj --no-build --filter "FullyQualifiedName~$area" || failed=1
 done
 exit $failed
