@@ -152,7 +152,13 @@ namespace Questland
             {PopupType.PetConfigSelection, "UUIPetConfigSelectionPopup"},
             {PopupType.PetSkillUpgrade, "UUIUpgradePetSkillPopup"},
             {PopupType.PetEvolve, "UUIEvolvePetPopup"},
-            {PopupType.BattleEnemyDescription, "UUIBattleEnemyPopup"}
+            {PopupType.BattleEnemyDescription, "UUIBattleEnemyPopup"},
+            {PopupType.GlyphTransmutation, "UUIGlyphUpgradePopup"},
+            {PopupType.TalentSkillsHoldPopup, "UUIPetHoldBehaviour"},
+            {PopupType.FindThemAll, "UUIFindThemAllPopup"},
+            {PopupType.IntensityInfo, "UUIIntensityTooltipPopup"},
+            {PopupType.QuestCriterium, "UUIQuestCriteriumInfoPopup"},
+            {PopupType.ChampionshipsRewards, "UUIChampionshipsRankingRewardsPopup"}
         };
 
         private readonly Dictionary<PopupType, GenericPopupBehaviour> _popups = new Dictionary<PopupType, GenericPopupBehaviour>();

@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+
+namespace Popups.Tests
+{
+    /// <summary>
+    /// The game joined to the stand-in server answering from Popups/data, its world filled by the
+    /// game's own client/init; popups come from blank prefabs holding their scripts, where the popup
+    /// manager's map names them.
+    /// </summary>
+    internal static class PopupsWorld
+    {
+        public static GameSession Start()
+        {
+            var session = new GameSession("Popups/data");
+            var tweens = typeof(GameMaster).Assembly.GetType("Tornelia.Stone.TweensManager", true);
+            if (tweens.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
+                new GameObject("TweensManager").AddComponent(tweens);
+            DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
+            // The boot scene lives on from the test before: its popups are closed first.
+            PopupManager.Instance.CleanQueuedPopups();
+            PopupManager.Instance.CloseAllPopups();
+            GameSession.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpened(), 3);
+            Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
+            Prefabs.Register("UUI/QLButton", typeof(QLButton));
+            session.Send(new ClientInitRequest());
+            return session;
+        }
+
+        /// <summary>The popup's blank prefab, where the popup manager loads the map's asset name from.</summary>
+        public static GameObject Popup(string assetName, Type script)
+        {
+            return Prefabs.Register("MixedGraphics/gui_popup_" + assetName.ToLower() + "/" + assetName, script);
+        }
+
+        /// <summary>Runs frames until the popup of that type is shown, and returns its script.</summary>
+        public static T Shown<T>(PopupType type) where T : GenericPopupBehaviour
+        {
+            GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(type), 3);
+            return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(p => p.PopupType == type && p.gameObject.activeInHierarchy);
+        }
+
+        public static T Get<T>(object target, string field)
+        {
+            return (T)Field(target, field).GetValue(target);
+        }
+
+        /// <summary>Wires a serialized field of a blank prefab, as the layout would.</summary>
+        public static void Set(object target, string field, object value)
+        {
+            Field(target, field).SetValue(target, value);
+        }
+
+        private static FieldInfo Field(object target, string field)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var info = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (info != null) return info;
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        public static string Text(object target, string field)
+        {
+            return Get<TMPro.TMP_Text>(target, field).text;
+        }
+    }
+}

@@ -1,0 +1,105 @@
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Popups.Tests
+{
+    /// <summary>
+    /// The championship's details screen: its quests' slots (as its grid sets them up from the
+    /// group) and its ranking page.
+    /// </summary>
+    public class QuestsGroupPopupsTests
+    {
+        private static QLQuestsGroupDetailsSlot QuestSlot(QuestsGroup group)
+        {
+            var slot = Prefabs.Create(typeof(QLQuestsGroupDetailsSlot));
+            slot.SetActive(true);
+            var behaviour = slot.GetComponent<QLQuestsGroupDetailsSlot>();
+            behaviour.Setup(group.Quests.Single());
+            return behaviour;
+        }
+
+        // A quest hunting a mob with no stage of its own: "go" opens the list of the stages where
+        // the mob stands; the details button opens the quest criteria.
+        [Fact]
+        public void AQuestSlotShowsWhereItsMobStandsAndItsCriteria()
+        {
+            using (PopupsWorld.Start())
+            {
+                PopupsWorld.Popup("UUIFindThemAllPopup", typeof(FindThemAllPopupBehaviour));
+                PopupsWorld.Popup("UUIQuestCriteriumInfoPopup", typeof(QLQuestCriteriumInfoPopupBehaviour));
+                var slot = QuestSlot(GameMaster.World.QuestsGroups.Get(42));
+
+                slot.GoToQuestPlace();
+
+                var find = PopupsWorld.Shown<FindThemAllPopupBehaviour>(PopupType.FindThemAll);
+                Assert.NotNull(find);
+                Assert.Equal(55, PopupsWorld.Get<FindThemAllParams>(find, "_parameters").TargetMobID);
+                Assert.Equal("Grey Wolf", PopupsWorld.Text(find, "_mobName"));
+                Assert.Equal(2, PopupsWorld.Get<QLLoopGrid>(find, "_slotsLoopGrid").ItemsCount());
+
+                slot.ShowDetailsPopup();
+
+                var criteria = PopupsWorld.Shown<QLQuestCriteriumInfoPopupBehaviour>(PopupType.QuestCriterium);
+                Assert.NotNull(criteria);
+            }
+        }
+
+        // The ranking page's rewards button lists the championship's tiers with the points each
+        // needs on the ladder the server sent.
+        [Fact]
+        public void TheRankingPageShowsTheChampionshipsRewardTiers()
+        {
+            using (var session = PopupsWorld.Start())
+            {
+                var rewardsPrefab = PopupsWorld.Popup("UUIChampionshipsRankingRewardsPopup", typeof(QLChampionshipsRankingRewardsPopupBehaviour));
+                var group = GameMaster.World.QuestsGroups.Get(42);
+                var panelObject = Prefabs.Create(typeof(QLQuestsGroupRankingPanel));
+                panelObject.SetActive(true);
+                var panel = panelObject.GetComponent<QLQuestsGroupRankingPanel>();
+                panel.Setup(group, true);
+                GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "rankings/getleagueranking/")
+                    && group.GetRanking() != null, 3);
+
+                panel.ShowRewards();
+
+                var rewards = PopupsWorld.Shown<QLChampionshipsRankingRewardsPopupBehaviour>(PopupType.ChampionshipsRewards);
+                Assert.NotNull(rewards);
+                Assert.Equal("QE", session.Server.Requests.Last(r => r.Path == "rankings/getleagueranking/").Fields["type"]);
+                var slots = rewards.GetComponentsInChildren<QLChampionshipsRewardsRankingSlotBehaviour>();
+                Assert.Equal(new[] { "Champion", "Contender" }, slots.Select(s => PopupsWorld.Text(s, "_tierName")));
+                // The points of the last place of each tier: first 900, tenth none.
+                Assert.Equal(new[] { "900", "0" }, slots.Select(s => PopupsWorld.Text(s, "_requiredScore")));
+            }
+        }
+
+        // Pressing the intensity info shows its tooltip; with no finger left on the screen the
+        // tooltip closes itself.
+        [Fact]
+        public void TheIntensityInfoShowsItsTooltipWhilePressed()
+        {
+            using (PopupsWorld.Start())
+            {
+                PopupsWorld.Popup("UUIIntensityTooltipPopup", typeof(Questlamd.QLIntensityTooltipPopupBehaviour));
+                var opened = false;
+                GameEventsManager.GameEventDelegate onOpened = e => opened |= (PopupType)e.Parameter == PopupType.IntensityInfo;
+                GameMaster.Events.AddDelegate(GameEventType.PopupOpened, onOpened);
+                try
+                {
+                    var info = new GameObject("IntensityInfo").AddComponent<QLIntensityInfoBehaviour>();
+                    info.OnPointerDown(new PointerEventData(EventSystem.current));
+
+                    Assert.True(GameSession.RunUntil(() => opened, 3));
+                    Assert.True(GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(PopupType.IntensityInfo), 3));
+                }
+                finally
+                {
+                    GameMaster.Events.RemoveDelegate(GameEventType.PopupOpened, onOpened);
+                }
+            }
+        }
+    }
+}
