@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Popups.Tests
+{
+    public class PetAndGlyphPopupsTests
+    {
+        // The pet's popup, opened by tapping the pet, opens the skill upgrade popup with the pet:
+        // its skill cap is the first evolve level's (5).
+        [Fact]
+        public void ThePetPopupsUpgradeButtonShowsThePetsSkillCap()
+        {
+            using (PopupsWorld.Start())
+            {
+                PopupsWorld.Popup("UUIPetPopup", typeof(QLPetPopupBehaviour));
+                PopupsWorld.Popup("UUIUpgradePetSkillPopup", typeof(UUIUpgradePetSkillPopupBehaviour));
+                var pet = GameMaster.World.Items.GetItem(9008);
+                pet.ShowPopup();
+                var petPopup = PopupsWorld.Shown<QLPetPopupBehaviour>(PopupType.Pet);
+
+                petPopup.OnClickUpgradeButton();
+
+                var upgrade = PopupsWorld.Shown<UUIUpgradePetSkillPopupBehaviour>(PopupType.PetSkillUpgrade);
+                Assert.NotNull(upgrade);
+                Assert.Same(pet, PopupsWorld.Get<GearItem>(upgrade, "_pet"));
+                Assert.Equal("MAX 5", PopupsWorld.Text(upgrade, "_maxSkillLevel"));
+            }
+        }
+
+        // The first tutorial shows the talent it hands out in the pets' hold popup, which stays
+        // open without a finger on it.
+        [Fact]
+        public void TheFirstTutorialShowsTheEquippedTalentsSkills()
+        {
+            using (PopupsWorld.Start())
+            {
+                PopupsWorld.Popup("UUIPetHoldBehaviour", typeof(QLPetSkillsPopupBehaviour));
+                var talent = GameMaster.World.Items.GetItem(9008);
+                var tutorial = new TutorialInitialCataclysm();
+                typeof(TutorialInitialCataclysm).GetMethod("OnGetEquippedTalent", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(tutorial, new object[] { new GameEvent(GameEventType.TutorialCustomEvent, talent, null) });
+
+                var hold = PopupsWorld.Shown<QLPetSkillsPopupBehaviour>(PopupType.TalentSkillsHoldPopup);
+                Assert.NotNull(hold);
+                for (var i = 0; i < 3; i++)
+                    EngineLoop.RunFrame();
+                Assert.True(PopupManager.Instance.IsPopupVisible(PopupType.TalentSkillsHoldPopup));
+                var config = PopupsWorld.Get<QLPetSkillsPopupBehaviour.Config>(hold, "_config");
+                Assert.Same(talent, config.Pet);
+                Assert.False(config.CloseOnUpdate);
+            }
+        }
+
+        // An orb slot's upgrade button opens the glyph upgrade popup on that orb.
+        [Fact]
+        public void AnOrbSlotsUpgradeButtonShowsTheOrbInTheUpgradePopup()
+        {
+            using (PopupsWorld.Start())
+            {
+                PopupsWorld.Popup("UUIGlyphUpgradePopup", typeof(QLGlyphUpgradePopupBehaviour));
+                var orb = GameMaster.World.Items.GetItem(9020);
+                var slotObject = Prefabs.Create(typeof(QLOrbSlotBehaviour));
+                slotObject.SetActive(true);
+                var slot = slotObject.GetComponent<QLOrbSlotBehaviour>();
+                slot.Setup(orb, true, new List<long> { 9020 });
+
+                slot.OnClickUpgradeButton();
+
+                var upgrade = PopupsWorld.Shown<QLGlyphUpgradePopupBehaviour>(PopupType.GlyphTransmutation);
+                Assert.NotNull(upgrade);
+                Assert.Equal("Ember Orb", PopupsWorld.Text(upgrade, "_glyphName"));
+                Assert.EndsWith(" 3", PopupsWorld.Text(upgrade, "_glyphLevel"));
+                Assert.Equal(9020L, PopupsWorld.Get<long>(upgrade, "_orbId"));
+            }
+        }
+    }
+}
