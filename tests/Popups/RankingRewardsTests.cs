@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Popups.Tests
+{
+    public class RankingRewardsTests
+    {
+        // A tier of the guild battle event's league (places 1 to 3): its rewards button opens the
+        // guild ranking's reward popup with the members' and the leader's rewards.
+        [Fact]
+        public void AGuildTiersRewardsButtonShowsItsMembersAndLeadersRewards()
+        {
+            using (var session = PopupsWorld.Start())
+            {
+                PopupsWorld.Popup("UUIGuildRankingRewardPopup", typeof(TierRewardsPopup));
+                // The league's layout: its tier slot and its tiers' art (one tier, named as is).
+                var settings = ScriptableObject.CreateInstance<TiersSettings>();
+                settings.TiersSetup = new List<TiersSettings.TierSetup> { new TiersSettings.TierSetup { Index = 0, TierNameTag = "Bronze Guilds", TranslateName = false } };
+                settings.TiersRankingsSetup = new List<TiersSettings.TierRankingsSetup> { new TiersSettings.TierRankingsSetup { RankingType = "battle_event" } };
+                var leagueObject = Prefabs.Create(typeof(GuildRankingLeague));
+                var league = leagueObject.GetComponent<GuildRankingLeague>();
+                PopupsWorld.Set(league, "_tiersSettings", settings);
+                leagueObject.SetActive(true);
+
+                league.Setup(new GuildLeaguesSettings.LeagueSetup { ID = 0, Tiers = settings });
+                var slots = PopupsWorld.Get<Dictionary<int, QLTierRankingSlotBehaviour>>(league, "_tierSlots");
+                GameSession.RunUntil(() => slots.Count > 0, 3);
+                Assert.Equal("battle_event_guild", session.Server.Requests.Last(r => r.Path == "rankings/getguildranking/").Fields["type"]);
+
+                slots[0].OnClickOpenRewardsPopup();
+
+                var rewards = PopupsWorld.Shown<TierRewardsPopup>(PopupType.GuildRankingReward);
+                Assert.NotNull(rewards);
+                Assert.StartsWith("Bronze Guilds ", PopupsWorld.Text(rewards, "_tierNameAndRewards"));
+                Assert.Equal(new uint[] { 3001 }, Icons(rewards, "_spawnedIcons"));
+                Assert.Equal(new uint[] { 3002 }, Icons(rewards, "_spawnedLeaderIcons"));
+            }
+        }
+
+        private static IEnumerable<uint> Icons(TierRewardsPopup popup, string field)
+        {
+            return PopupsWorld.Get<Dictionary<int, QLItemIcon>>(popup, field).Values
+                .Where(i => i.gameObject.activeSelf).Select(i => i.Item.TemplateID);
+        }
+    }
+}
