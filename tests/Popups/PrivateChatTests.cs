@@ -1,0 +1,41 @@
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Popups.Tests
+{
+    public class PrivateChatTests
+    {
+        // A private chat started with Kara (901): her message is loaded, and the message the hero
+        // types is sent to her when he ends editing the input.
+        [Fact]
+        public void APrivateMessageIsSentWhenTheInputIsDone()
+        {
+            using (var session = PopupsWorld.Start())
+            {
+                // The input's keyboard overlay (art): a blank object holding its script. The popup's class is
+                // internal to the game, so its prefab names it by type.
+                Prefabs.Register("Prefabs/GUI/General/KeyboardHelper", typeof(KeyboardHelper));
+                PopupsWorld.Popup("UUIPrivateChatPopup", typeof(GameMaster).Assembly.GetType("Questland.QLPrivateChatPopupBehaviour", true));
+
+                Di.Resolve<Chat>().StartPrivateChat(901);
+
+                var chat = PopupsWorld.Shown<GenericPopupBehaviour>(PopupType.ChatPrivate);
+                Assert.NotNull(chat);
+                Assert.True(GameSession.RunUntil(() => Di.Resolve<Chat>().GetPrivateMessages(901, true).Count == 1, 3));
+                var input = chat.GetComponentInChildren<TMPInputFieldHelper>();
+                input.TmpInputField.text = "See you at the gate";
+                input.TmpInputField.onEndEdit.Invoke(input.TmpInputField.text);
+
+                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "chat/sendmessage/"), 3));
+                var sent = session.Server.Requests.Single(r => r.Path == "chat/sendmessage/");
+                Assert.Equal("private", sent.Fields["kind"]);
+                Assert.Equal("901", sent.Fields["target_id"]);
+                Assert.Equal("See you at the gate", sent.Fields["msg"]);
+                Assert.True(GameSession.RunUntil(() => Di.Resolve<Chat>().GetPrivateMessages(901, true).Count == 2, 3));
+            }
+        }
+    }
+}
