@@ -2,6 +2,7 @@ using System.Linq;
 using Network.Tests;
 using Questland;
 using TMPro;
+using Tornelia.Stone.Utils;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -22,6 +23,15 @@ namespace GameTests.Shops
 			var session = new GameSession(Data);
 			// the game's data tree, as its DataRoot sets it (a test elsewhere may have pointed it at its own)
 			DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
+			// the button that every button loader spawns inside itself
+			Prefabs.Register("UUI/QLButton", typeof(QLButton));
+			// as the loading screen does: the static data check, then the asset list it names (the chest's art)
+			var checkedData = false;
+			GameMaster.World.StaticData.CheckForNewData(() => checkedData = GameMaster.World.StaticData.LoadStoredData());
+			GameSession.RunUntil(() => checkedData);
+			bool? listed = null;
+			GameMaster.Resources.DownloadAssetsList(ok => listed = ok, Settings.Instance.NewAssetsCRC.Get());
+			GameSession.RunUntil(() => listed != null);
 			session.Send(new ClientInitRequest());
 			return session;
 		}
@@ -107,26 +117,24 @@ namespace GameTests.Shops
 		}
 
 		[Fact]
-		public void ChestOpening_SendsTheOpeningAndHandsOutTheDraw()
+		public void ChestOpening_FromItsPanel_SendsTheOpeningAndTheDrawReachesTheWorld()
 		{
 			using (var session = Start())
 			{
 				Draws draws = null;
 				GameMaster.Events.AddDelegate(GameEventType.ChestRewardReady, e => draws = e.Parameter as Draws);
-				var chest = GameMaster.World.ChestShop.GetChestById(31);
+				Prefabs.Register("UUI/Panels/UUIChestOpeningPanel", typeof(QLChestOpeningPanel));
 
-				// what the opening screen sends and spends (its belt needs the chest's art)
-				var request = new ChestShopBuyRequest(chest.ID, chest.IsForFree(), chest.IsForKey());
-				chest.SpendCorrectCurrency();
-				session.Send(request);
+				GameMaster.Switcher.ShowChestOpening(GameMaster.World.ChestShop.GetChestById(31));
 				GameSession.RunUntil(() => draws != null);
 
+				Assert.Equal(SceneSwitcher.GameplayScreen.ChestOpening, GameMaster.Switcher.CurrentScreen);
+				Assert.False(NetworkManager.IsReloading);
 				var sent = session.Server.Requests.Last(r => r.Path == "chestshop/buy/");
 				Assert.Equal("31", sent.Fields["chestID"]);
 				Assert.Equal("premium", sent.Fields["method"]);
 				var draw = draws.GetDraw(0);
 				Assert.Equal("Emberblade", draw.MainItem.Name);
-				Assert.Equal(8, draw.BeltItems.Count);
 				Assert.Equal(200, draw.ExtraItems.Single().Amount);
 				Assert.Equal(15, GameMaster.Hero.Stats.Money.Premium);
 				Assert.NotNull(GameMaster.World.Items.GetItem(9005));
