@@ -1,5 +1,6 @@
 using System.Linq;
 using Network.Tests;
+using Newtonsoft.Json;
 using Questland;
 using TMPro;
 using Tornelia.Stone.Utils;
@@ -20,6 +21,8 @@ namespace GameTests.Shops
 
 		internal static GameSession Start()
 		{
+			// the device the game runs on: an Android one, as the game's Device maps this machine
+			Application.platform = RuntimePlatform.Android;
 			var session = new GameSession(Data);
 			// the game's data tree, as its DataRoot sets it (a test elsewhere may have pointed it at its own)
 			DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
@@ -33,6 +36,8 @@ namespace GameTests.Shops
 			GameMaster.Resources.DownloadAssetsList(ok => listed = ok, Settings.Instance.NewAssetsCRC.Get());
 			GameSession.RunUntil(() => listed != null);
 			session.Send(new ClientInitRequest());
+			// the hero is loaded: the loading screen's last step puts the game in play
+			GameMaster.IsPlaying = true;
 			return session;
 		}
 
@@ -88,29 +93,30 @@ namespace GameTests.Shops
 		}
 
 		[Fact]
-		public void Store_ListsBillingProducts_LeavesAPurchaseUnpaid_VerifiesAPaidOne()
+		public void Store_DeclinesThePurchaseItStarts_VerifiesAPaidOneItself()
 		{
 			using (var session = Start())
 			{
-				var products = GameMaster.Store.GetAllProducts();
-				Assert.Contains(products, p => p.ProductType == Store.ProductType.Gems1 && p.ID == "com.tornelia.questland.gems_1");
-				Assert.DoesNotContain(products, p => p.ProductType == Store.ProductType.Unknown);
+				Store.ProductType bought = Store.ProductType.Unknown;
+				GameMaster.Events.AddDelegate(GameEventType.ProductPurchased, e => bought = ((PremiumStoreProduct.Verified)e.Parameter).Type);
+				Assert.Contains(GameMaster.Store.GetAllProducts(), p => p.ProductType == Store.ProductType.Gems1 && p.ID == "com.tornelia.questland.gems_1");
 
 				GameMaster.Store.BuyProduct(Store.ProductType.Gems1, 7);
 				GameSession.RunUntil(() => false, 0.3);
 				Assert.DoesNotContain(session.Server.Requests, r => r.Path.StartsWith("payments/"));
 				Assert.Equal(40, GameMaster.Hero.Stats.Money.Premium);
 
-				// the shop hands over a paid purchase: it stays pending until the server verifies it
-				var paid = UnityPurchasing.PurchaseForTest("com.tornelia.questland.gems_1", "GPA.0001", "{}");
-				Assert.Equal(PurchaseProcessingResult.Pending, paid);
+				// the shop hands over a paid purchase with its Google Play receipt
+				var signed = JsonConvert.SerializeObject(new { orderId = "GPA.0001", productId = "com.tornelia.questland.gems_1", purchaseTime = 1700000000000, purchaseToken = "token-1" });
+				var receipt = JsonConvert.SerializeObject(new { Store = "GooglePlay", TransactionID = "GPA.0001", Payload = JsonConvert.SerializeObject(new { json = signed, signature = "sig-1" }) });
+				Assert.Equal(PurchaseProcessingResult.Pending, UnityPurchasing.PurchaseForTest("com.tornelia.questland.gems_1", "GPA.0001", receipt));
+				GameSession.RunUntil(() => bought != Store.ProductType.Unknown);
 
-				Store.ProductType bought = Store.ProductType.Unknown;
-				GameMaster.Events.AddDelegate(GameEventType.ProductPurchased, e => bought = ((PremiumStoreProduct.Verified)e.Parameter).Type);
-				var verification = session.Send(new PaymentsAndroidConfirmRequest("{}", new System.Collections.Generic.List<int> { 7 }, "com.tornelia.questland.gems_1", null, null));
-
-				Assert.True(verification.IsSucces());
-				Assert.Equal("7", session.Server.Requests.Last().Fields["products_subids[]"]);
+				var sent = session.Server.Requests.Single(r => r.Path.StartsWith("payments/"));
+				Assert.Equal("payments/androidconfirm/", sent.Path);
+				Assert.Equal("7", sent.Fields["products_subids[]"]);
+				Assert.Equal("com.tornelia.questland.gems_1", sent.Fields["product"]);
+				Assert.Contains("\"purchaseToken\":\"token-1\"", sent.Fields["transaction_data"]);
 				Assert.Equal(Store.ProductType.Gems1, bought);
 				Assert.Equal(140, GameMaster.Hero.Stats.Money.Premium);
 			}

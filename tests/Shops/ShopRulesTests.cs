@@ -3,6 +3,7 @@ using System.Linq;
 using Network.Tests;
 using Questland;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 using static GameTests.Shops.ShopJobsTests;
@@ -116,16 +117,18 @@ namespace GameTests.Shops
 		}
 
 		[Fact]
-		public void StoreVerification_WithNoConfirmedProduct_GivesNothing()
+		public void StorePurchase_WithoutAGooglePlayReceipt_IsNotSentForVerification()
 		{
 			using (var session = Start())
 			{
 				var bought = new List<object>();
 				GameMaster.Events.AddDelegate(GameEventType.ProductPurchased, e => bought.Add(e.Parameter));
+				GameMaster.Store.BuyProduct(Store.ProductType.Gems1, 7);
 
-				var request = session.Send(new PaymentsAppleConfirmRequest("receipt", null, "com.tornelia.questland.gems_2", null, null));
+				UnityPurchasing.PurchaseForTest("com.tornelia.questland.gems_1", "GPA.0002", "{\"Store\":\"GooglePlay\"}");
+				GameSession.RunUntil(() => false, 0.3);
 
-				Assert.True(request.IsSucces());
+				Assert.DoesNotContain(session.Server.Requests, r => r.Path.StartsWith("payments/"));
 				Assert.Empty(bought);
 				Assert.Equal(40, GameMaster.Hero.Stats.Money.Premium);
 			}

@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.Application: the running program's platform, folders
+// Stand-in for the engine's UnityEngine.Application: the running program's platform (its host may set it), folders
 // (under GAME_DATA_DIR, else a folder in the system temp folder), version and log event.
 using System;
 using System.IO;
@@ -74,10 +74,8 @@ namespace UnityEngine
         public static string dataPath { get { return Sub("data"); } }
         public static string streamingAssetsPath { get { return Sub("streaming"); } }
 
-        public static RuntimePlatform platform
-        {
-            get { return RuntimePlatform.LinuxPlayer; }
-        }
+        /// <summary>The platform the program runs as: this machine's, unless its host sets another.</summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 
         public static bool isEditor
         {
