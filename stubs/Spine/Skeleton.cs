@@ -76,12 +76,27 @@ namespace Spine
     public class Animation
     {
         public string Name;
+        /// <summary>Seconds; a blank animation lasts no time.</summary>
+        public float Duration;
+        /// <summary>The keys of the animation's event timeline.</summary>
+        public List<Event> Events = new List<Event>();
     }
 
     public class SkeletonData
     {
         public Skin DefaultSkin;
         public ExposedList<Animation> Animations = new ExposedList<Animation>();
+
+        /// <summary>Null when no animation has the name.</summary>
+        public Animation FindAnimation(string animationName)
+        {
+            foreach (Animation a in Animations)
+            {
+                if (a.Name == animationName) return a;
+            }
+
+            return null;
+        }
     }
 
     public class Skeleton
@@ -116,5 +131,7 @@ namespace Spine
     public class Event
     {
         public string String;
+        /// <summary>Seconds into the animation.</summary>
+        public float Time;
     }
 }

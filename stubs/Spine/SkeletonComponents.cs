@@ -1,10 +1,23 @@
-// Stand-in for the Spine runtime's engine components (SkeletonRenderer, SkeletonAnimation,
-// BoneFollower, the [SpineAnimation] inspector attribute). Without skeleton data, which only art
-// assets supply, a renderer stays invalid: skeleton and state are null, as in the runtime.
+// Stand-in for the Spine runtime's engine components (SkeletonDataAsset, SkeletonRenderer,
+// SkeletonAnimation, BoneFollower, the [SpineAnimation] inspector attribute). Without skeleton data,
+// which only art assets supply, a renderer stays invalid: skeleton and state are null, as in the
+// runtime. With it, SkeletonAnimation plays its animation on its state each frame.
 using UnityEngine;
+
+/// <summary>The art's skeleton data.</summary>
+public class SkeletonDataAsset : ScriptableObject
+{
+    public Spine.SkeletonData Data;
+
+    public Spine.SkeletonData GetSkeletonData(bool quiet)
+    {
+        return Data;
+    }
+}
 
 public class SkeletonRenderer : MonoBehaviour
 {
+    public SkeletonDataAsset skeletonDataAsset;
     public Spine.Skeleton skeleton;
     public string[] submeshSeparators = new string[0];
 
@@ -19,13 +32,20 @@ public class SkeletonRenderer : MonoBehaviour
         get { return skeleton; }
     }
 
+    /// <summary>As in the runtime, the skeleton is built when the component wakes.</summary>
+    protected void Awake()
+    {
+        Reset();
+    }
+
     /// <summary>
-    /// Rebuilds the skeleton from its skeleton data. No skeleton data loads here, so, as the
-    /// runtime does without data, the renderer is left invalid.
+    /// Rebuilds the skeleton from its skeleton data; without data, as in the runtime, the renderer
+    /// is left invalid.
     /// </summary>
     public virtual void Reset()
     {
-        skeleton = null;
+        Spine.SkeletonData data = skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(false) : null;
+        skeleton = data == null ? null : new Spine.Skeleton { Data = data };
     }
 }
 
@@ -34,13 +54,24 @@ public class SkeletonAnimation : SkeletonRenderer
     public Spine.AnimationState state;
     public float timeScale = 1f;
 
+    public bool loop;
+
     /// <summary>The animation played on track 0.</summary>
     public string AnimationName;
 
+    /// <summary>A new state playing AnimationName, once the skeleton is rebuilt.</summary>
     public override void Reset()
     {
         base.Reset();
         state = null;
+        if (!valid) return;
+        state = new Spine.AnimationState();
+        if (!string.IsNullOrEmpty(AnimationName)) state.SetAnimation(0, skeleton.Data.FindAnimation(AnimationName), loop);
+    }
+
+    protected void Update()
+    {
+        if (state != null) state.Update(Time.deltaTime * timeScale);
     }
 }
 

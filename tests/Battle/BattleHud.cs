@@ -10,33 +10,40 @@ using UnityEngine;
 namespace GameTests.Battle
 {
 	/// <summary>
-	/// What the battle screen's layout would hold, as blank prefabs: the panel with its loading
-	/// overlay, the HUD elements it loads (the hero's and each enemy's body view end their moves at
-	/// once, the fight info records what it is told), the default spell and passive animations
-	/// (the game's own MultipleSpellsBehaviour, hitting after 0.05 s) and the battle template with
-	/// one camera path a wave.
+	/// What the battle screen's layout would hold, as blank prefabs with the game's own scripts: the
+	/// panel with its loading overlay, the HUD pieces it loads (the fight info, the hero's dots grid
+	/// and its dots, each enemy's piece with the monster's Spine body), the spells and the default
+	/// spell and passive animations (hitting after 0.05 s), and the battle template with one camera
+	/// path a wave and the hero's camera.
 	/// </summary>
 	public static class BattleHud
 	{
-		public static readonly List<string> Told = new List<string>();
-
 		/// <summary>
 		/// One frame of the art's camera path: while the battle camera travels, its path reaches the
 		/// wave's monsters (the path's event at the monster).
 		/// </summary>
-		public static void CameraPathFrame()
+		public static bool Frame()
 		{
 			var camera = UnityEngine.Object.FindObjectOfType<BattleCameraBehaviour>();
-			if (camera != null && DistanceEnablerOptimized.DoUpdate) camera.MonsterEncountered();
+			if (camera == null || !DistanceEnablerOptimized.DoUpdate) return true;
+			foreach (var path in camera.GetComponentsInChildren<CameraPathAnimator>())
+			{
+				if (path.percentage < 1 || Arrived.Contains(path)) continue;
+				camera.MonsterEncountered();
+				if (!DistanceEnablerOptimized.DoUpdate) Arrived.Add(path);
+			}
+			return true;
 		}
+
+		private static readonly HashSet<CameraPathAnimator> Arrived = new HashSet<CameraPathAnimator>();
 
 		/// <summary>
 		/// Opens the battle screen the program's way: the stage's battle scheduled, the switcher
 		/// shows the quest battle screen (leaving a battle screen still open first).
 		/// </summary>
-		public static void Open(BattleAttackMode mode)
+		public static void Open(BattleAttackMode mode, bool testDots = true)
 		{
-			GameplaySettings.TestDots.Set(true);
+			GameplaySettings.TestDots.Set(testDots);
 			GameplaySettings.AutoBattle.Set(mode);
 			Register();
 			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
@@ -45,8 +52,7 @@ namespace GameTests.Battle
 				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
 				GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
 			}
-			// What the left battle's fight info was told while it closed is not this battle's.
-			Told.Clear();
+			Arrived.Clear();
 			GameMaster.Hero.Activity.ScheduledBattle = new HeroActivity.ScheduledBattleInfo
 			{
 				LocationID = 7, StageNumber = 1, Mode = BattleMode.Normal, Difficulty = BattleDifficulty.Normal
@@ -84,12 +90,26 @@ namespace GameTests.Battle
 			var panel = Prefabs.Register("UUI/Panels/UUIBattlePanel", typeof(QLBattleBehaviour));
 			Set(panel.GetComponent<QLBattleBehaviour>(), "DownloadScreenTemplate", Prefabs.Create(typeof(BattleDownloadBehaviour)));
 
-			foreach (var name in new[] { "AttackNumbersDots", "Skip", "CampaignTopBar", "MeleeAnimator", "Blood",
-				"EnemySpell_Fireball", "EnemySpell_Blizzard", "EnemySpell_Heal", "EnemySelection" })
+			// The HUD pieces: blank, or holding the game's own script where the battle needs it.
+			foreach (var name in new[] { "AttackNumbersDots", "AttackNumbers", "History", "Passives", "AutoAttackMode", "Skip",
+				"CampaignTopBar", "Hero", "MeleeAnimator", "Blood", "EnemySelection", "EnemyMarker" })
 				Hud(name, typeof(RectTransform));
-			Hud("FightInfo", typeof(FightInfoView));
-			Hud("HeroDots", typeof(BodyView));
-			Hud("EnemyDots", typeof(BodyView));
+			Hud("FightInfo", typeof(QLBattleGuiFightInfoBehaviour));
+			Hud("HeroDots", typeof(QLBattleGuiHeroDotsBehaviour));
+			// An enemy's piece carries its body: the monster's Spine skeleton.
+			EnemyBody(Hud("EnemyDots", typeof(RectTransform)));
+			EnemyBody(Hud("Enemy", typeof(RectTransform)));
+			foreach (var name in new[] { "Spell_Fireball", "Spell_Blizzard", "Spell_Heal", "EnemySpell_Fireball", "EnemySpell_Blizzard", "EnemySpell_Heal" })
+				BlankSpell(Hud(name, typeof(SpellBehaviour)).GetComponent<SpellBehaviour>());
+			// A dot of the hero's board: its art holds one crystal a colour.
+			var dot = Prefabs.Register("MixedGraphics/maindottemplate/maindottemplate", typeof(BattleDotBehaviour));
+			var crystals = new DotCrystal[3];
+			for (int i = 0; i < crystals.Length; i++)
+			{
+				crystals[i] = new GameObject("crystal" + i).AddComponent<DotCrystal>();
+				crystals[i].transform.SetParent(dot.transform, false);
+			}
+			Set(dot.GetComponent<BattleDotBehaviour>(), "_options", new[] { new BattleDotBehaviour.DotOptions { Crystals = crystals } });
 
 			Spells("uuibattlegui_spell_default_dots", false);
 			Spells("uuibattlegui_passive_default", true);
@@ -108,24 +128,59 @@ namespace GameTests.Battle
 				paths.Add(path.AddComponent<CameraPathAnimator>());
 			}
 			Set(camera, "_animationPaths", paths);
+			// The hero is seen through the battle camera: its animator plays the hero's moves.
+			camera.gameObject.AddComponent<Animator>();
+			camera.gameObject.AddComponent<HeroCameraBehaviour>();
 		}
 
-		private static void Hud(string name, Type script)
+		private static GameObject Hud(string name, Type script)
 		{
-			Prefabs.Register("MixedGraphics/uuibattlegui_" + name.ToLower() + "/UUIBattleGUI_" + name, script);
+			return Prefabs.Register("MixedGraphics/uuibattlegui_" + name.ToLower() + "/UUIBattleGUI_" + name, script);
 		}
 
 		private static void Spells(string name, bool passive)
 		{
 			var spells = Prefabs.Register("MixedGraphics/" + name + "/" + name, typeof(MultipleSpellsBehaviour));
 			Set(spells.GetComponent<MultipleSpellsBehaviour>(), "_isPassiveSpell", passive);
-			// A spell with no art: no animator, particles, camera or positioning objects.
 			foreach (var spell in spells.GetComponentsInChildren<SpellBehaviour>(true))
-			{
-				foreach (var f in typeof(SpellBehaviour).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) f.SetValue(spell, null);
-				Set(spell, "_hitDelaySec", 0.05f);
-			}
+				BlankSpell(spell);
+		}
+
+		/// <summary>
+		/// A spell with no art: no animator, particles, camera or positioning objects; it hits after 0.05 s.
+		/// </summary>
+		private static void BlankSpell(SpellBehaviour spell)
+		{
+			foreach (var f in typeof(SpellBehaviour).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) f.SetValue(spell, null);
+			Set(spell, "_hitDelaySec", 0.05f);
+		}
+
+		/// <summary>
+		/// The monster's body: a Spine skeleton whose blank animations last no time; the attack
+		/// animation's events are the hit ("attack") and the end of the move ("next_attack").
+		/// </summary>
+		private static void EnemyBody(GameObject hud)
+		{
+			var body = Prefabs.Create(typeof(SpineEnemyBehaviour));
+			body.transform.SetParent(hud.transform, false);
+			body.AddComponent<EnemyHideOnDeathBehaviour>();
+			body.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Sprites/Default")) };
+			var data = new Spine.SkeletonData();
+			var attack = new Spine.Animation { Name = "attack" };
+			attack.Events.Add(new Spine.Event { String = "attack" });
+			attack.Events.Add(new Spine.Event { String = "next_attack" });
+			data.Animations.Items = new[] { attack, new Spine.Animation { Name = "hit" }, new Spine.Animation { Name = "death" } };
+			data.Animations.Count = 3;
+			var asset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+			asset.Data = data;
+			var enemy = body.GetComponent<SpineEnemyBehaviour>();
+			var skeleton = body.GetComponentInChildren<SkeletonAnimation>(true);
+			skeleton.skeletonDataAsset = asset;
+			Set(enemy, "_attackAnimations", new[] { "attack" });
+			Set(enemy, "_hitAnimations", new[] { "hit" });
+			Set(enemy, "_deathAnimations", new[] { "death" });
+			body.SetActive(true);
 		}
 
 		private static void Set(object target, string field, object value)
@@ -138,61 +193,6 @@ namespace GameTests.Battle
 				return;
 			}
 			throw new MissingFieldException(target.GetType().Name, field);
-		}
-
-		/// <summary>
-		/// The fight info: every attack and passive it is told of.
-		/// </summary>
-		public class FightInfoView : MonoBehaviour, IAttackView, IPassivesNotificationView
-		{
-			public event EventHandler<PassiveEventArgs> OnEffectFinished = delegate { };
-
-			public void Clear() { }
-			public void HandleAttackPerforming(object sender, AttackEventArgs e) { }
-
-			public void HandleAttackHit(object sender, AttackEventArgs e)
-			{
-				Told.Add(e.Attack.Type + ":" + e.Attack.GetAttacker().ID);
-			}
-
-			public void HandlePassiveActivated(object sender, PassiveEventArgs args)
-			{
-				Told.Add("+" + args.Warrior.InitialStats.ID + ":" + args.Passive.Stats.Buff);
-				OnEffectFinished(this, args);
-			}
-
-			public void HandlePassiveDeactivated(object sender, PassiveEventArgs args)
-			{
-				Told.Add("-" + args.Warrior.InitialStats.ID + ":" + args.Passive.Stats.Buff);
-				OnEffectFinished(this, args);
-			}
-		}
-
-		/// <summary>
-		/// A warrior's body: its moves hit and end at once (the hero's spells are played by the spell
-		/// animations, as the enemies' spells on the hero once they hit), every defence ends at once.
-		/// </summary>
-		public class BodyView : MonoBehaviour, IWarriorListenerView, IWarriorActionView
-		{
-			public event EventHandler<WarriorEventArgs> OnAttackHit = delegate { };
-			public event EventHandler<WarriorEventArgs> OnAttackFinished = delegate { };
-			public event EventHandler<WarriorEventArgs> OnDefenseFinished = delegate { };
-
-			public void Clear() { }
-			public void HandleInit(object sender, WarriorEventArgs e) { }
-			public void HandlePerformedAttackHit(object sender, WarriorEventArgs e) { }
-
-			public void HandleAttack(object sender, WarriorEventArgs e)
-			{
-				if (e.Attack.Type == AttackType.Spell && e.Warrior.IsPlayer) return;
-				OnAttackHit(this, e);
-				OnAttackFinished(this, e);
-			}
-
-			public void HandleDefense(object sender, WarriorEventArgs e)
-			{
-				OnDefenseFinished(this, e);
-			}
 		}
 	}
 }

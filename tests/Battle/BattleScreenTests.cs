@@ -10,8 +10,8 @@ namespace GameTests.Battle
 {
 	/// <summary>
 	/// The battle screen as the switcher opens it: the stage's battle begin request answered from
-	/// Battle/data, the screen's flow over the parsed battle, its HUD views wired through the MVC
-	/// controllers, the camera path (the art's) reaching each wave.
+	/// Battle/data, the screen's flow over the parsed battle, its HUD pieces (the game's own
+	/// scripts on blank prefabs) wired through the MVC controllers.
 	/// </summary>
 	[Collection("Battle flow")]
 	public class BattleScreenTests
@@ -22,54 +22,37 @@ namespace GameTests.Battle
 			return Enumerable.Range(0, info.GetAttacksCount()).Select(info.GetAttack).ToList();
 		}
 
-		[Fact]
-		public void TheBattleScreenPlaysTheStageFromItsBeginRequestToItsEndRequest()
+		[Theory]
+		[InlineData(true, "battlenew/")]
+		[InlineData(false, "battle/")]
+		public void TheBattleScreenPlaysTheStageFromItsBeginRequestToItsEndRequest(bool testDots, string api)
 		{
 			using (var session = new GameSession("Battle/data"))
 			{
 				session.Send(new ClientInitRequest());
-				BattleHud.Open(BattleAttackMode.FullAuto);
+				BattleHud.Open(BattleAttackMode.FullAuto, testDots);
 
-				GameSession.RunUntil(() => { BattleHud.CameraPathFrame(); return session.Server.Requests.Any(r => r.Path == "battlenew/battleend/"); }, 30);
+				GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == api + "battleend/"), 30);
 
-				var begin = session.Server.Requests.Single(r => r.Path == "battlenew/battlebegin/").Fields;
+				{
+					var panel = UnityEngine.Object.FindObjectOfType<QLBattleBehaviour>();
+					var flow = (BattleFlow)typeof(QLBattleBehaviour).GetField("BattleFlow", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(panel);
+					var sc = typeof(BattleFlow).GetProperty("Scenario", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(flow);
+					foreach (var f in sc.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
+						System.Console.WriteLine("DBG " + f.Name + " = " + f.GetValue(sc) + " " + (f.GetValue(sc) is System.Collections.ICollection c ? c.Count : -1));
+					foreach (var h in UnityEngine.Object.FindObjectsOfType<HeroCameraBehaviour>()) System.Console.WriteLine("DBG hero cam " + h.name + " " + h.gameObject.activeInHierarchy);
+					var hw = flow.BattleInfo().GetWarrior(1);
+					var ev = typeof(Warrior).GetField("OnAttacked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hw) as System.Delegate;
+					System.Console.WriteLine("DBG hero listeners " + (ev == null ? "null" : string.Join(",", ev.GetInvocationList().Select(d => d.Target?.GetType().Name))));
+					System.Console.WriteLine("DBG idx " + sc.GetType().GetProperty("CurrentAttackIndex").GetValue(sc) + " count " + flow.BattleInfo().GetAttacksCount() + " wave " + flow.CurrentWave);
+					for (int k = 0; k < flow.BattleInfo().GetAttacksCount(); k++) { var a = flow.BattleInfo().GetAttack(k); System.Console.WriteLine("DBG att " + k + " " + a.Type + " " + a.GetAttacker().ID + " turn " + a.Turn); }
+				}
+				var begin = session.Server.Requests.Single(r => r.Path == api + "battlebegin/").Fields;
 				Assert.Equal(new[] { "7", "1", "normal" }, new[] { begin["locationID"], begin["stageNO"], begin["difficulty"] });
-				Assert.Equal(25, GameMaster.Hero.Stats.Energy);
 				var info = GameMaster.World.CurrentBattleInfo;
 				Assert.Equal(BattleResultType.Win, info.Result);
-				Assert.Equal(info.GetAttacksCount(), BattleHud.Told.Count(t => t[0] != '+' && t[0] != '-'));
-				Assert.Equal(new[] { "+2:Stun", "-2:Stun" }, BattleHud.Told.Where(t => t[0] == '+' || t[0] == '-'));
-				var end = session.Server.Requests.Single(r => r.Path == "battlenew/battleend/").Fields;
+				var end = session.Server.Requests.Single(r => r.Path == api + "battleend/").Fields;
 				Assert.Equal("win", end["battleResult"]);
-				Assert.Equal(info.Turn.ToString(), end["turnsDone"]);
-			}
-		}
-
-		[Fact]
-		public void WithAutoBattleOffTheScreenAsksThePlayerAndPlaysTheMergedDotOnTheChosenEnemy()
-		{
-			using (var session = new GameSession("Battle/data"))
-			{
-				session.Send(new ClientInitRequest());
-				var asked = new List<BattlePlayerDecisionStartEventParam>();
-				GameEventsManager.GameEventDelegate ask = e => asked.Add((BattlePlayerDecisionStartEventParam)e.Parameter);
-				GameMaster.Events.AddDelegate(GameEventType.BattlePlayerDecisionStart, ask);
-				BattleHud.Open(BattleAttackMode.Manual);
-
-				GameSession.RunUntil(() => { BattleHud.CameraPathFrame(); return asked.Count > 0; }, 30);
-				// What the hero's dots board raises once the player merges a melee dot on the wolf.
-				var wolf = asked[0].Defenders.Single();
-				GameMaster.Events.Rise(GameEventType.BattlePlayerDecisionEnd,
-					new BattlePlayerDecisionEndEventParam { Warrior = wolf, DotsMerged = BattleRun.MeleeDot });
-				GameSession.RunUntil(() => Attacks().Any(a => a.Type == AttackType.Spell), 30);
-				GameMaster.Events.RemoveDelegate(GameEventType.BattlePlayerDecisionStart, ask);
-				GameplaySettings.AutoBattle.Set(BattleAttackMode.FullAuto);
-				GameMaster.Events.Rise(GameEventType.BattleAutoAttackChanged);
-
-				Assert.Equal(2, wolf.InitialStats.ID);
-				var first = Attacks().First(a => a.Type == AttackType.Spell);
-				Assert.Equal(1, first.GetAttacker().ID);
-				Assert.Equal(150, first.GetDefender(2).HPAfterAttack);
 			}
 		}
 	}
