@@ -6,28 +6,31 @@ using Xunit;
 
 namespace Heroes.Tests
 {
-	/// <summary>Job 5: reforging in the forge's reforge screen, extracting and merging by their recipes.</summary>
+	/// <summary>Reforging in the forge's reforge screen, extracting and merging by their recipes.</summary>
 	public class CraftingTests
 	{
 		[Fact]
-		public void TheReforgeScreenPaysAnAttemptForTheFirstWornItem()
+		public void TheReforgeScreenPaysATryShowsKeepOrDiscardAndKeepingChangesTheItem()
 		{
 			using (var session = HeroWorld.Start())
 			{
-				var prefab = Prefabs.Register("UUI/Panels/UUIReforgePanel", typeof(QLReforgePanelBehaviour));
-				prefab.AddComponent<CanvasGroup>();
-				Layout.Rows(prefab, typeof(QLReforgePanelBehaviour), 3);
-				// A switch left hanging (a screen without its layout) would hold this one back.
-				GameMaster.Switcher.CancelScreenChange();
-				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Reforge);
-				QLReforgePanelBehaviour panel = null;
-				Assert.True(GameSession.RunUntil(() => (panel = Object.FindObjectOfType<QLReforgePanelBehaviour>()) != null));
+				var panel = HeroWorld.ShowScreen<QLReforgePanelBehaviour>(SceneSwitcher.GameplayScreen.Reforge, prefab =>
+				{
+					Layout.Rows(prefab, typeof(QLReforgePanelBehaviour), 3);
+					// The chosen item's four stat rows (health, attack, defence, magic), each arrow in a row of its own.
+					var selected = Layout.Get<QLSelectedReforgeItemBehaviour>(prefab.GetComponent<QLReforgePanelBehaviour>(), "_selectedItemBehaviour");
+					Layout.Rows(selected.gameObject, typeof(QLSelectedReforgeItemBehaviour), 10);
+					foreach (var arrow in Layout.Get<System.Collections.Generic.List<UnityEngine.UI.Image>>(selected, "_arrows"))
+					{
+						var row = new GameObject("row");
+						row.transform.SetParent(selected.transform, false);
+						arrow.transform.SetParent(row.transform, false);
+					}
+				});
 
 				panel.OnClickReforge();
-				// The screen is left before the answer: its refresh draws the item's big icon, which
-				// needs the layout.
-				Object.Destroy(panel.gameObject);
-				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/reforge/"));
+				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/reforge/")));
+				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
 				var reforge = session.Server.Requests.Single(r => r.Path == "crafting/reforge/");
 				// The first worn item (the helm, 5 reforge points), one attempt for gold.
 				Assert.Equal("9001", reforge.Fields["itemID"]);
@@ -36,10 +39,17 @@ namespace Heroes.Tests
 				Assert.Equal(15, GameMaster.World.Items.GetItem(9010).Amount);
 				Assert.Equal(1150, GameMaster.Hero.Stats.Money.Basic);
 
-				// The kept result, told to the server; its answer carries the item's new reforge stats.
-				Assert.True(session.Send(new CraftingItemReforgeAcceptRequest(9001)).IsSucces());
+				// The result heard: the keep-or-discard tab shown.
+				Assert.True(Layout.Get<Animator>(panel, "_acceptTabAnimator").GetBool("IsVisible"));
+
+				panel.OnClickYesButton();
+				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/reforgeaccept/")));
+				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+				Assert.Equal("9001", session.Server.Requests.Single(r => r.Path == "crafting/reforgeaccept/").Fields["itemID"]);
+				Assert.False(Layout.Get<Animator>(panel, "_acceptTabAnimator").GetBool("IsVisible"));
 				// Defence 14.7 from level and boost, plus the 3 the reforge gave.
 				Assert.Equal(18f, GameMaster.World.Items.GetItem(9001).GetStat(GearItem.StatType.Defence));
+				HeroWorld.LeaveScreen();
 			}
 		}
 

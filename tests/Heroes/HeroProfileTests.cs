@@ -1,4 +1,5 @@
 using System.Linq;
+using Network.Tests;
 using Questland;
 using TMPro;
 using UnityEngine;
@@ -6,7 +7,7 @@ using Xunit;
 
 namespace Heroes.Tests
 {
-	/// <summary>Job 1: the hero panel and the stats the game computes from the gear worn.</summary>
+	/// <summary>The hero panel, another hero's profile popup, and the stats the game computes from the gear worn.</summary>
 	public class HeroProfileTests
 	{
 		[Fact]
@@ -33,23 +34,36 @@ namespace Heroes.Tests
 		}
 
 		[Fact]
-		public void AnotherHerosProfileShowsTheirStatsAndTheirGearsOwnStats()
+		public void AnotherHerosProfilePopupShowsTheirStatsLeagueAndButtonsAndCloses()
 		{
 			using (var session = HeroWorld.Start())
 			{
-				Assert.True(session.Send(new UserGetProfileRequest(777)).IsSucces());
+				var prefab = Prefabs.Register("MixedGraphics/gui_popup_uuiheroprofilepopup/UUIHeroProfilePopup", typeof(QLHeroProfilePopupBehaviour));
+				prefab.AddComponent<CanvasGroup>();
+				Layout.Rows(Layout.Get<QLHeroProfileStatsPanel>(prefab.GetComponent<QLHeroProfilePopupBehaviour>(), "_statsObject").gameObject, typeof(QLHeroProfileStatsPanel), 4);
+				PopupManager.Instance.ShowPopup(PopupType.HeroProfile, new QLHeroProfilePopupBehaviour.Config { HeroID = 777 });
+				QLHeroProfilePopupBehaviour popup = null;
+				Assert.True(GameSession.RunUntil(() => (popup = Object.FindObjectOfType<QLHeroProfilePopupBehaviour>()) != null
+					&& popup.gameObject.activeInHierarchy && session.Server.Requests.Any(r => r.Path == "pvp/getleaguerankingdata/")));
+				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+				EngineLoop.RunFrame();
+
 				Assert.Equal("777", session.Server.Requests.Find(r => r.Path == "user/getprofile/").Fields["hero_id"]);
-
-				var panel = Layout.Rows(Prefabs.Create(typeof(QLHeroProfileStatsPanel)), typeof(QLHeroProfileStatsPanel), 4);
-				panel.SetActive(true);
-				panel.GetComponent<QLHeroProfileStatsPanel>().SetContent(777);
+				Assert.Equal("Bren", HeroWorld.Text(popup.gameObject, "_heroName"));
 				// Health, attack, defence, magic.
-				Assert.Equal(new[] { "900", "120", "80", "40" }, Enumerable.Range(0, 4).Select(i => HeroWorld.Text(panel, "_stats" + i)));
-
+				var stats = Layout.Get<QLHeroProfileStatsPanel>(popup, "_statsObject").gameObject;
+				Assert.Equal(new[] { "900", "120", "80", "40" }, Enumerable.Range(0, 4).Select(i => HeroWorld.Text(stats, "_stats" + i)));
+				// Past the body: his league's place, the chat with him offered, the loading gone.
+				Assert.NotEqual(string.Empty, HeroWorld.Text(popup.gameObject, "_leagueRank"));
+				Assert.True(Layout.Get<QLButtonLoader>(popup, "_chatButton").gameObject.activeSelf);
+				Assert.False(Layout.Get<GameObject>(popup, "_loading").activeSelf);
 				// Their blade: attack 40 + 4 a level at level 3, boosted twice at 5 %: 48 * 1.1.
 				var blade = GameMaster.World.HeroProfileItems.GetEquippedItemsForHero(777)[GearItem.EquipSlot.MainHand];
 				Assert.Equal(53f, blade.GetStat(GearItem.StatType.Attack));
-				Object.Destroy(panel);
+
+				popup.Close();
+				Assert.True(GameSession.RunUntil(() => !popup.gameObject.activeInHierarchy));
+				PopupManager.Instance.Clear(true, true);
 			}
 		}
 	}

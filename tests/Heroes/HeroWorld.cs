@@ -32,6 +32,31 @@ namespace Heroes.Tests
 			}
 		}
 
+		/// <summary>
+		/// Shows the screen through the switcher from its blank prefab (the layout wired first) and
+		/// returns its script once it is shown.
+		/// </summary>
+		public static T ShowScreen<T>(SceneSwitcher.GameplayScreen screen, System.Action<UnityEngine.GameObject> layout = null) where T : UnityEngine.MonoBehaviour
+		{
+			var prefab = UnityEngine.Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
+			prefab.AddComponent<UnityEngine.CanvasGroup>();
+			layout?.Invoke(prefab);
+			// A switch left hanging (a screen of an earlier test) would hold this one back.
+			GameMaster.Switcher.CancelScreenChange();
+			GameMaster.Switcher.ShowScreen(screen);
+			T panel = null;
+			Assert.True(GameSession.RunUntil(() => (panel = System.Linq.Enumerable.FirstOrDefault(UnityEngine.Object.FindObjectsOfType<T>(), p => p.gameObject.activeInHierarchy)) != null
+				&& !GameMaster.Switcher.DuringTransition()));
+			return panel;
+		}
+
+		/// <summary>Leaves the screen shown for an empty one, as the switcher does.</summary>
+		public static void LeaveScreen()
+		{
+			GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
+			GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
+		}
+
 		public static Session Start()
 		{
 			var session = new GameSession("Heroes/data");
@@ -47,6 +72,8 @@ namespace Heroes.Tests
 			// The tutorial layer of the game's scene (no tutorial runs for this hero).
 			if (QLTutorialManager.Instance == null)
 				UnityEngine.Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
+			// The big item icon's prefab: its frames, level, boost and stars are blank children.
+			UnityEngine.Prefabs.Register("UUI/Icons/ItemIconBig", typeof(QlItemIconBig));
 			Assert.True(session.Send(new ClientCheckStaticDataRequest()).IsSucces());
 			// A fresh start: items an earlier test's answers added are dropped, the init's items come back.
 			foreach (var item in System.Linq.Enumerable.ToList(GameMaster.World.Items.GetAllItems()))

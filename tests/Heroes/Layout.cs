@@ -30,13 +30,43 @@ namespace Heroes.Tests
 						continue;
 					for (int i = 0; i < count; i++)
 					{
-						var row = new GameObject(f.Name + i);
+						// A row holding a script of the game is a blank prefab of its own, its references filled.
+						var row = element.Assembly == script.Assembly ? Prefabs.Create(element) : new GameObject();
+						row.name = f.Name + i;
 						row.transform.SetParent(prefab.transform, false);
-						list.Add(element == typeof(GameObject) ? (object)row : row.AddComponent(element));
+						row.SetActive(true);
+						list.Add(element == typeof(GameObject) ? (object)row : row.GetComponent(element) ?? row.AddComponent(element));
 					}
 				}
 			}
 			return prefab;
+		}
+
+		/// <summary>What the layout sets in a script's serialized field.</summary>
+		public static void Set(object script, string field, object value)
+		{
+			for (Type t = script.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+				if (f != null)
+				{
+					f.SetValue(script, value);
+					return;
+				}
+			}
+			throw new MissingFieldException(script.GetType().Name, field);
+		}
+
+		/// <summary>The object a script's serialized field holds.</summary>
+		public static T Get<T>(object script, string field)
+		{
+			for (Type t = script.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+				if (f != null)
+					return (T)f.GetValue(script);
+			}
+			throw new MissingFieldException(script.GetType().Name, field);
 		}
 	}
 }

@@ -1,45 +1,93 @@
+using System;
+using System.Linq;
 using Network.Tests;
 using Questland;
+using UnityEngine;
 using Xunit;
 
 namespace Heroes.Tests
 {
-	/// <summary>Job 6: the look bought in the barber shop and a change of sex, sent as the barber shop sends them.</summary>
+	/// <summary>The look changed in the barber shop and bought when the hero leaves it.</summary>
 	public class LookTests
 	{
+		/// <summary>The barber shop with its hair tab and its skin colour tab, and its slots' prefabs.</summary>
+		static QLBarberShopPanelBehaviour OpenBarberShop()
+		{
+			return HeroWorld.ShowScreen<QLBarberShopPanelBehaviour>(SceneSwitcher.GameplayScreen.BarberShop, prefab =>
+			{
+				var shop = prefab.GetComponent<QLBarberShopPanelBehaviour>();
+				Layout.Rows(prefab, typeof(QLBarberShopPanelBehaviour), 2);
+				var tabs = Layout.Get<System.Collections.Generic.List<QLBarberShopTab>>(shop, "_tabs");
+				tabs[0]._group = BodyPartGroup.Hair;
+				Layout.Set(tabs[0], "_part", HeroBody.Element.Hair);
+				tabs[1]._group = BodyPartGroup.SkinColor;
+				Layout.Set(shop, "_bodyPartSlotPrefab", Prefabs.Create(typeof(QLBodyPartSlot)));
+				Layout.Set(shop, "_bodyColorSlotPrefab", Prefabs.Create(typeof(QLBodyColorSlot)));
+			});
+		}
+
+		static string[] Sent(GameServerStandIn.LocalGameServer server, string path, string field)
+		{
+			var body = Uri.UnescapeDataString(server.Requests.Single(r => r.Path == path).Body);
+			return body.Split('&').Where(p => p.StartsWith(field + "=")).Select(p => p.Substring(field.Length + 1)).ToArray();
+		}
+
 		[Fact]
-		public void BuyingAHaircutSendsThePartsAndColoursAndTheAnswerChangesTheLook()
+		public void PickingHairAndSkinThenLeavingBuysTheNewLook()
 		{
 			using (var session = HeroWorld.Start())
 			{
-				Assert.Equal(3, GameMaster.Hero.Body.GetElementIndex(HeroBody.Element.Hair));
+				var shop = OpenBarberShop();
+				// The hair tab is open: a slot for each of her hair parts; the crest is tapped.
+				var crest = shop.GetComponentsInChildren<QLBodyPartSlot>().Single(s => s.GetPartId() == 7);
+				crest.GetComponentInChildren<QLItemIcon>().ItemSelected();
+				var tabs = Layout.Get<System.Collections.Generic.List<QLBarberShopTab>>(shop, "_tabs");
+				shop.OpenTab(tabs[1]);
+				shop.GetComponentsInChildren<QLBodyColorSlot>().Single(s => s.ColorIndex == 2).ItemSelected();
 
-				Assert.True(session.Send(new BarbershopBuyMultiRequest(new System.Collections.Generic.List<int> { 7 }, 2, 1)).IsSucces());
+				HeroWorld.LeaveScreen();
+				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "barbershop/buymulti/")));
+				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
 
-				var buy = session.Server.Requests.Find(r => r.Path == "barbershop/buymulti/");
-				Assert.Equal("7", buy.Fields["productIDs[]"]);
-				Assert.Equal("2", buy.Fields["hairColor"]);
-				Assert.Equal("1", buy.Fields["skinColor"]);
+				Assert.Contains("7", Sent(session.Server, "barbershop/buymulti/", "productIDs[]"));
+				Assert.DoesNotContain("3", Sent(session.Server, "barbershop/buymulti/", "productIDs[]"));
+				Assert.Equal("2", Sent(session.Server, "barbershop/buymulti/", "skinColor").Single());
+				Assert.DoesNotContain(session.Server.Requests, r => r.Path == "user/changesex/");
+				// The answer's look.
 				Assert.Equal(7, GameMaster.Hero.Body.GetElementIndex(HeroBody.Element.Hair));
-				Assert.Equal(2, GameMaster.Hero.Body.GetHairColorIndex());
-				// What the answer didn't name stays.
-				Assert.Equal(2, GameMaster.Hero.Body.GetElementIndex(HeroBody.Element.Eyes));
+				Assert.Equal(2, GameMaster.Hero.Body.GetBodyColorIndex());
 			}
 		}
 
 		[Fact]
-		public void ChangingSexTurnsTheHeroMaleWithTheNewLook()
+		public void ChangingSexInTheBarberShopSendsTheChangeOfSex()
 		{
 			using (var session = HeroWorld.Start())
 			{
-				Assert.Equal(HeroCharacteristics.Gender.Female, GameMaster.Hero.Stats.Gender);
+				var shop = OpenBarberShop();
+				shop.OnClickFemaleSwitch();
+				HeroWorld.LeaveScreen();
+				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/changesex/")));
+				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
 
-				Assert.True(session.Send(new ChangeSexRequest(new System.Collections.Generic.List<int> { 12 }, 4, 1)).IsSucces());
-
-				Assert.Equal("12", session.Server.Requests.Find(r => r.Path == "user/changesex/").Fields["productIDs[]"]);
+				// His parts: the only male hair and beard there are.
+				Assert.Equal(new[] { "12", "4" }, Sent(session.Server, "user/changesex/", "productIDs[]").OrderByDescending(int.Parse));
+				Assert.DoesNotContain(session.Server.Requests, r => r.Path == "barbershop/buymulti/");
 				Assert.Equal(HeroCharacteristics.Gender.Male, GameMaster.Hero.Stats.Gender);
-				Assert.Equal(12, GameMaster.Hero.Body.GetElementIndex(HeroBody.Element.Hair));
-				Assert.Equal(4, GameMaster.Hero.Body.GetElementIndex(HeroBody.Element.FacialHair));
+			}
+		}
+
+		[Fact]
+		public void LeavingTheBarberShopUnchangedSendsNothing()
+		{
+			using (var session = HeroWorld.Start())
+			{
+				OpenBarberShop();
+				HeroWorld.LeaveScreen();
+				GameSession.RunUntil(() => false, 0.3);
+
+				Assert.DoesNotContain(session.Server.Requests, r => r.Path == "barbershop/buymulti/" || r.Path == "user/changesex/");
+				Assert.Equal(3, GameMaster.Hero.Body.GetElementIndex(HeroBody.Element.Hair));
 			}
 		}
 	}

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Heroes.Tests
 {
-	/// <summary>Job 4: boosting an item with a duplicate in the boost popup, and upgrading it with essence.</summary>
+	/// <summary>Boosting an item with a duplicate in the boost popup, and upgrading it with essence in the upgrade popup.</summary>
 	public class UpgradeTests
 	{
 		static QLItemBoostPopupBehaviour OpenBoost(long itemId)
@@ -57,38 +57,58 @@ namespace Heroes.Tests
 			}
 		}
 
+		static QLItemUpgradePopupBehaviour OpenUpgrade(long itemId)
+		{
+			var prefab = Prefabs.Register("MixedGraphics/gui_popup_uuiitemupgradepopup/UUIItemUpgradePopup", typeof(QLItemUpgradePopupBehaviour));
+			prefab.AddComponent<CanvasGroup>();
+			PopupManager.Instance.ShowPopup(PopupType.ItemUpgrade, itemId);
+			QLItemUpgradePopupBehaviour popup = null;
+			Assert.True(GameSession.RunUntil(() => (popup = Object.FindObjectOfType<QLItemUpgradePopupBehaviour>()) != null && popup.gameObject.activeInHierarchy));
+			return popup;
+		}
+
 		[Fact]
-		public void UpgradingPaysTheLevelsEssence()
+		public void TheUpgradePopupCountsTheCostAndPaysTheLevelsEssence()
 		{
 			using (var session = HeroWorld.Start())
 			{
-				var blade = GameMaster.World.Items.GetItem(9003);
-				blade.Upgrade();
-				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/upgrade/"));
+				var popup = OpenUpgrade(9003);
+				// Level 1 to 2 costs 150 essence of 2000.
+				Assert.Equal("150", HeroWorld.Text(popup.gameObject, "_etherniumCost"));
+				Assert.Equal("2000", HeroWorld.Text(popup.gameObject, "_etherniumAmount"));
+
+				popup.OnClickUpgrade();
+				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/upgrade/")));
+				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+				// The upgrade animation's end (an event of its art) shows the item as it is now.
+				popup.gameObject.SendMessage("AnimationEnd", null, SendMessageOptions.DontRequireReceiver);
 
 				var upgrade = session.Server.Requests.Single(r => r.Path == "crafting/upgrade/");
 				Assert.Equal("9003", upgrade.Fields["itemID"]);
 				Assert.Equal("0", upgrade.Fields["mode"]);
-				// Level 1 to 2 costs 150 essence of 2000.
 				Assert.Equal(1850, GameMaster.World.Items.GetItem(9006).Amount);
 				Assert.Equal(2, GameMaster.World.Items.GetItem(9003).Level);
 				Assert.Equal(44f, GameMaster.World.Items.GetItem(9003).GetStat(GearItem.StatType.Attack));
+				Assert.Equal("1850", HeroWorld.Text(popup.gameObject, "_etherniumAmount"));
+				PopupManager.Instance.Clear(true, true);
 			}
 		}
 
 		[Fact]
-		public void NotEnoughEssenceLeavesTheItemAndSendsNothing()
+		public void WithTooLittleEssenceTheUpgradePopupSendsNothing()
 		{
 			using (var session = HeroWorld.Start())
 			{
 				// The vest at level 14 needs 2130 essence; the hero has 2000.
+				var popup = OpenUpgrade(9002);
 				Assert.Equal(2130, Equations.GetNextLevelCost(14));
-				GameMaster.World.Items.GetItem(9002).Upgrade();
+				popup.OnClickUpgrade();
 				EngineLoop.RunFrame();
 
 				Assert.DoesNotContain(session.Server.Requests, r => r.Path == "crafting/upgrade/");
 				Assert.Equal(14, GameMaster.World.Items.GetItem(9002).Level);
 				Assert.Equal(2000, GameMaster.World.Items.GetItem(9006).Amount);
+				PopupManager.Instance.Clear(true, true);
 			}
 		}
 	}

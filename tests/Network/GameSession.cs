@@ -37,6 +37,8 @@ namespace Network.Tests
                 GameStart.Program.CreateBootScene(Server.Address);
             else
                 GameStart.Program.PointGameAtServer(Server.Address);
+            // What the loading screen does for the world before the hero is loaded: the hero's body.
+            HeroBodiesManager.Instance.Initialize();
             // Requests an earlier test left queued or retrying went to its server: they are dropped,
             // as a reload drops them.
             GameMaster.Network.ClearRequestQueue();

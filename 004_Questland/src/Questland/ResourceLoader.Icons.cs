@@ -4,8 +4,8 @@ namespace Questland
 {
 	/// <summary>
 	/// The loader's item icons: each call makes a new icon under the given parent, on the parent's
-	/// layer. The icons' art comes from the asset bundles; without them an icon is its component
-	/// alone.
+	/// layer. The small icons' art comes from the asset bundles; without them an icon is its
+	/// component alone. The big icon is a prefab of its own.
 	/// </summary>
 	public static partial class ResourceLoader
 	{
@@ -24,10 +24,15 @@ namespace Questland
 			return icon;
 		}
 
-		/// <summary>The big icon of the item details and upgrade popups.</summary>
+		private const string BigIconPath = "UUI/Icons/ItemIconBig";
+
+		/// <summary>The big icon of the item details and upgrade popups, made from its prefab.</summary>
 		public static QlItemIconBig CreateBigIcon(Transform parent)
 		{
-			return CreateUnder<QlItemIconBig>(parent, "ItemIconBig");
+			var icon = Object.Instantiate(Load<GameObject>(BigIconPath), parent, false);
+			if (parent != null)
+				SetLayer(icon.transform, parent.gameObject.layer);
+			return icon.GetComponent<QlItemIconBig>();
 		}
 
 		private static T CreateUnder<T>(Transform parent, string name) where T : Component
