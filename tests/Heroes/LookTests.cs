@@ -38,12 +38,13 @@ namespace Heroes.Tests
 			using (var session = HeroWorld.Start())
 			{
 				var shop = OpenBarberShop();
-				// The hair tab is open: a slot for each of her hair parts; the crest is tapped.
+				// The hair tab is open: a slot for each of her hair parts; the crest is tapped, then the
+				// light skin in the skin colour tab.
 				var crest = shop.GetComponentsInChildren<QLBodyPartSlot>().Single(s => s.GetPartId() == 7);
 				crest.GetComponentInChildren<QLItemIcon>().ItemSelected();
 				var tabs = Layout.Get<System.Collections.Generic.List<QLBarberShopTab>>(shop, "_tabs");
 				shop.OpenTab(tabs[1]);
-				shop.GetComponentsInChildren<QLBodyColorSlot>().Single(s => s.ColorIndex == 2).ItemSelected();
+				shop.GetComponentsInChildren<QLBodyColorSlot>().Single(s => s.ColorIndex == 0).ItemSelected();
 
 				HeroWorld.LeaveScreen();
 				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "barbershop/buymulti/")));
@@ -51,11 +52,13 @@ namespace Heroes.Tests
 
 				Assert.Contains("7", Sent(session.Server, "barbershop/buymulti/", "productIDs[]"));
 				Assert.DoesNotContain("3", Sent(session.Server, "barbershop/buymulti/", "productIDs[]"));
-				Assert.Equal("2", Sent(session.Server, "barbershop/buymulti/", "skinColor").Single());
+				// Her skin turned light, her hair colour kept.
+				Assert.Equal("0", Sent(session.Server, "barbershop/buymulti/", "skinColor").Single());
+				Assert.Equal("1", Sent(session.Server, "barbershop/buymulti/", "hairColor").Single());
 				Assert.DoesNotContain(session.Server.Requests, r => r.Path == "user/changesex/");
 				// The answer's look.
 				Assert.Equal(7, GameMaster.Hero.Body.GetElementIndex(HeroBody.Element.Hair));
-				Assert.Equal(2, GameMaster.Hero.Body.GetBodyColorIndex());
+				Assert.Equal(0, GameMaster.Hero.Body.GetBodyColorIndex());
 			}
 		}
 
