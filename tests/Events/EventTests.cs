@@ -15,33 +15,48 @@ namespace Events.Tests
             return ((IDictionary)EventsWorld.Get(panel, field)).Keys.Cast<SubeventType>().OrderBy(t => t);
         }
 
-        // The events screen builds its tab menus from the running event; the event's progress
-        // and its ranking, fetched from the server, are what the sub-event pages read.
+        // The events screen builds its tab menus from the running event; a sub-event's page comes
+        // from the graphics the asset list names (a blank page here) and shows its milestones;
+        // its ranking button fetches the ranking and opens it.
         [Fact]
-        public void EventsScreenShowsSubEventsProgressAndRanking()
+        public void EventsScreenShowsTheSubEventPageWithMilestonesAndRanking()
         {
             using (var session = EventsWorld.Start())
             {
                 Prefabs.Register("UUI/UUIEventMarkerNew", typeof(QLEventMarkerBehaviour));
+                Prefabs.Register("UUI/SubEvents/" + SubeventType.SpendPremium, typeof(NewSpendPremiumEvent));
                 var panel = EventsWorld.Show<QLNewEventsPanelBehaviour>(SceneSwitcher.GameplayScreen.EventsPanelNew,
                     p => EventsWorld.Set(p, "_bottomButtonPrefab", Prefabs.Create(typeof(QLEventBottomButtonBehaviour))));
 
-                // One tab menu a running tab, the one of higher priority first; each sub-event's
-                // page comes from the event's graphics bundle, absent here, so its marker and
-                // button are taken down again.
+                // One tab menu a running tab, the one of higher priority first; the daily top-up
+                // is never shown.
                 var tabs = (IDictionary<int, QLEventTabMenuBehaviour>)EventsWorld.Get(panel, "_spawnedTabs");
                 Assert.Equal(new[] { 2, 1 }, tabs.OrderBy(t => t.Key).Select(t => ((EventTab)EventsWorld.Get(t.Value, "_eventTab")).Id));
-                Assert.Empty(Keys(panel, "_spawnedLoadingPanels"));
-                Assert.Empty(Keys(panel, "_spawnedButtons"));
-                var eventNew = GameMaster.World.EventNew;
-                Assert.Equal(new[] { SubeventType.SpendPremium, SubeventType.TopupPremiumDaily },
-                    eventNew.GetTab(1).GetSubEventsForThisTab().Select(s => s.Type));
-                Assert.Equal(240, eventNew.Progress.GetSubEventProgress(SubeventType.SpendPremium));
+                Assert.Equal(new[] { SubeventType.SpendPremium }, Keys(panel, "_spawnedButtons"));
+                var page = (NewSpendPremiumEvent)((IDictionary)EventsWorld.Get(panel, "_spawnedSubEvents"))[SubeventType.SpendPremium];
+                Assert.True(page.gameObject.activeInHierarchy);
+                var milestones = page.GetComponentsInChildren<EventMilestoneBehaviour>();
+                Assert.Equal(2, milestones.Length);
+                Assert.Equal(240, GameMaster.World.EventNew.Progress.GetSubEventProgress(SubeventType.SpendPremium));
 
-                session.Send(new EventsGetRankingsRequest());
-
-                var ranking = eventNew.Ranking.GetRanking(SubeventType.SpendPremium);
-                Assert.Equal(new[] { "Borin", "Aldra" }, ranking.Data.RankingPositions.Select(p => p.HeroName));
+                // The popup's layout colours its background by the sub-event's kind.
+                EventsWorld.RegisterPopup<QLNewEventRankingPopupBehaviour>("UUINewEventRankingPopup",
+                    p => EventsWorld.Set(p, "_backgroundColors", new List<Color> { Color.red, Color.white, Color.grey }));
+                ((QLSubeventRankingTabBehaviour)EventsWorld.Get(page, "RankingTab")).OnClickRankingButtons();
+                QLNewEventRankingPopupBehaviour popup = null;
+                GameSession.RunUntil(() => (popup = EventsWorld.Find<QLNewEventRankingPopupBehaviour>()) != null, 3);
+                try
+                {
+                    Assert.Contains(session.Server.Requests, r => r.Path == "events/getrankings/");
+                    Assert.NotNull(popup);
+                    var ranking = GameMaster.World.EventNew.Ranking.GetRanking(SubeventType.SpendPremium);
+                    Assert.Equal(new[] { "Borin", "Aldra" }, ranking.Data.RankingPositions.Select(p => p.HeroName));
+                    Assert.Equal(2, ((IDictionary)EventsWorld.Get(popup, "_spawnedSlots")).Count);
+                }
+                finally
+                {
+                    PopupManager.Instance.CloseAllPopups();
+                }
             }
         }
     }

@@ -39,6 +39,15 @@ namespace Events.Tests
             // The game's data tree (a test of the tree alone may have pointed the shared root elsewhere).
             DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
             session.Send(new ClientInitRequest());
+            // The loading screen's part: the asset list that the static data names is fetched and
+            // the assets kept at hand are preloaded (the event milestones' blank template).
+            Prefabs.Register("UUI/UUIMilestoneTemplateNew", typeof(EventMilestoneBehaviour));
+            GameMaster.Resources.Setup(NetworkSettings.GetCdnURL(), Device.PlaformGraphicName);
+            var listed = false;
+            GameMaster.Resources.DownloadAssetsList(ok => listed = true, Tornelia.Stone.Utils.Settings.Instance.NewAssetsCRC.Get());
+            GameSession.RunUntil(() => listed, 5);
+            InitialAssetsPreloader.PreloadAssets();
+            GameSession.RunUntil(() => InitialAssetsPreloader.AreAllAssetsPreloaded, 3);
             return session;
         }
 
@@ -75,15 +84,24 @@ namespace Events.Tests
         /// </summary>
         public static T ShowPopup<T>(PopupType type, string assetName, object parameter = null) where T : Component
         {
-            Prefabs.Register("Prefabs/UUI/Popups/" + assetName, typeof(T));
-            Prefabs.Register("MixedGraphics/gui_popup_" + assetName.ToLower() + "/" + assetName, typeof(T));
+            RegisterPopup<T>(assetName);
             PopupManager.Instance.ShowPopup(type, parameter);
             T live = null;
             GameSession.RunUntil(() => (live = Find<T>()) != null, 3);
             return live;
         }
 
-        private static T Find<T>() where T : Component
+        /// <summary>The popup's blank prefab where the popup manager looks for it.</summary>
+        public static void RegisterPopup<T>(string assetName, Action<T> prepare = null) where T : Component
+        {
+            foreach (var path in new[] { "Prefabs/UUI/Popups/" + assetName, "MixedGraphics/gui_popup_" + assetName.ToLower() + "/" + assetName })
+            {
+                var prefab = Prefabs.Register(path, typeof(T));
+                prepare?.Invoke(prefab.GetComponent<T>());
+            }
+        }
+
+        public static T Find<T>() where T : Component
         {
             foreach (var c in UnityEngine.Object.FindObjectsOfType<T>())
                 if (c.gameObject.activeInHierarchy) return c;
