@@ -91,6 +91,24 @@ namespace Events.Tests
             return live;
         }
 
+        /// <summary>
+        /// The dialogue's blank character, and the NPC's blank picture as its bundle holds it: a
+        /// child "npc" holding the NPC's script, drawn as an image (no skeleton animation or mesh
+        /// of its own), its text writer on a text.
+        /// </summary>
+        public static void RegisterNpc(NPCType type)
+        {
+            Prefabs.Register("UUI/NPC", typeof(NpcCharacter));
+            var picture = Prefabs.Register("UUI/NPC/" + type, typeof(RectTransform));
+            var npc = Prefabs.Create(typeof(QLNPCBehaviour));
+            npc.name = "npc";
+            npc.transform.SetParent(picture.transform, false);
+            var behaviour = npc.GetComponent<QLNPCBehaviour>();
+            Set(behaviour, "_skeletonAnimation", null);
+            Set(behaviour, "_npcRenderer", null);
+            ((Component)Get(behaviour, "_writerEffect")).gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        }
+
         /// <summary>The popup's blank prefab where the popup manager looks for it.</summary>
         public static void RegisterPopup<T>(string assetName, Action<T> prepare = null) where T : Component
         {

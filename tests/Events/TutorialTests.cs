@@ -1,23 +1,35 @@
 using System.Linq;
 using Network.Tests;
 using Questland;
+using UnityEngine;
 using Xunit;
 
 namespace Events.Tests
 {
     public class TutorialTests
     {
-        // The first tutorial resumes after the hero's saved step (the item upgraded) on the
-        // quests screen: the quest claimed there carries the step it completes, and the step
-        // waiting for the level-up popup ends when the popup opens and is saved to the server.
+        private static bool PlayerTaps(System.Action tap)
+        {
+            tap();
+            return false;
+        }
+
+        // The first tutorial resumes after the hero's saved step (the first battle won) on the
+        // quests screen: the quest claimed there carries the step it completes and is saved; the
+        // claim-rewards popup shows the reward (its graphics named by the asset list) until the
+        // player closes it; Tara's dialogue ends on the player's taps, its step is saved and the
+        // next step starts.
         [Fact]
-        public void TutorialStepsAdvanceOnTheirActionsAndAreSaved()
+        public void TutorialDialogueEndsOnTapsIsSavedAndTheNextStepStarts()
         {
             // A device of this version whose hero is made.
             GameplaySettings.HeroCreated.Set(true);
             GameplaySettings.TutorialVersion.Set(4);
             using (var session = EventsWorld.Start())
             {
+                EventsWorld.RegisterNpc(NPCType.Tara);
+                EventsWorld.RegisterPopup<QLClaimRewardsPopup>("UUIClaimRewardsPopup");
+
                 GameplaySettings.LastQuestType.Set(QuestType.Quest);
                 var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests, QuestTests.QuestsLayout);
                 var tutorials = QLTutorialManager.Instance;
@@ -29,20 +41,33 @@ namespace Events.Tests
                     Assert.Equal(TutorialElementType.QuestSlotClaimButton, claimStep.ElementType);
 
                     // The player taps the highlighted claim button of the done quest.
+                    claimStep.OnStepEnded();
                     var grid = (QLLoopGrid)EventsWorld.Get(panel.GetComponentInChildren<QLQuestPage>(), "_grid");
                     grid.GetCreatedBehaviours().Cast<QLQuestSlotBehaviour>().First(s => s.GetQuestID() == 701).CollectReward();
-                    claimStep.OnStepEnded();
-                    Assert.Equal(PopupType.LevelUp, tutorial.GetCurrentStep().WaitForPopup);
+                    QLClaimRewardsPopup rewards = null;
+                    GameSession.RunUntil(() => (rewards = EventsWorld.Find<QLClaimRewardsPopup>()) != null
+                        && tutorial.GetCurrentStep().WaitForPopup == PopupType.ClaimRewards, 3);
+                    Assert.NotNull(rewards);
+                    Assert.Equal("35", session.Server.Requests.Single(r => r.Path == "quests/collect/").Fields["tutorial_step"]);
 
-                    EventsWorld.ShowPopup<QLLevelUpPopupBehaviour>(PopupType.LevelUp, "UUILevelUpPopup");
-                    GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/settutorialstep/"), 3);
+                    // The player taps through the rewards; the popup's hide animation ends it.
+                    GameSession.RunUntil(() => !rewards.gameObject.activeInHierarchy || (bool)EventsWorld.Get(rewards, "_isClosing")
+                        || PlayerTaps(rewards.NextReward), 2);
+                    if (rewards.gameObject.activeInHierarchy)
+                        rewards.FinishAndClose();
+                    GameSession.RunUntil(() => tutorial.GetCurrentStep().Dialogs != null
+                        && Object.FindObjectsOfType<QLNPCBehaviour>().Any(n => n.gameObject.activeInHierarchy), 3);
+                    var dialogueStep = tutorial.GetCurrentStep();
+                    Assert.Equal(NPCType.Tara, dialogueStep.Dialogs.Single().Type);
 
-                    var collect = session.Server.Requests.Single(r => r.Path == "quests/collect/");
-                    Assert.Equal("41", collect.Fields["tutorial_step"]);
-                    var saved = session.Server.Requests.Single(r => r.Path == "user/settutorialstep/");
-                    Assert.Equal("41", saved.Fields["step"]);
-                    Assert.Equal(PopupType.LevelUp, tutorial.GetCurrentStep().WaitForPopup);
-                    Assert.Equal(GameEventType.PopupClosed, tutorial.GetCurrentStep().EndingEvent);
+                    // The player taps the dialogue on to its end.
+                    var dialogue = (QLNPCDialogue)EventsWorld.Get(tutorials, "_npcDialog");
+                    GameSession.RunUntil(() => tutorial.GetCurrentStep() != dialogueStep || PlayerTaps(dialogue.TestDialog), 5);
+                    GameSession.RunUntil(() => session.Server.Requests.Count(r => r.Path == "user/settutorialstep/") == 2, 3);
+
+                    Assert.Equal(new[] { "35", "35" }, session.Server.Requests.Where(r => r.Path == "user/settutorialstep/").Select(r => r.Fields["step"]));
+                    Assert.Equal(TutorialElementType.QuestSlot, tutorial.GetCurrentStep().ElementType);
+                    Assert.Equal(dialogueStep, tutorial.GetStep(tutorial.StepIndex - 1));
                 }
                 finally
                 {
