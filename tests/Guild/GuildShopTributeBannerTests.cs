@@ -62,24 +62,35 @@ namespace Guild.Tests
                 Object.Destroy(slot.gameObject);
             }
         }
-            [Fact]
-        public void TheOfficerSavesTheGuildBannerWithTheSymbolTheGuildCollected()
+        [Fact]
+        public void TheOfficerRenamesTheGuildAndSavesTheBannerChangedInItsEditor()
         {
             using (var session = GuildWorld.Start(GuildWorld.Member))
             {
                 session.Send(new GuildGetGuildRequest(12));
                 var profile = GuildWorld.ShowPopup<QLGuildCreatePopupBehaviour>(PopupType.GuildCreate, "UUIGuildCreatePopup");
-                // The profile edits the guild's own banner; the banner editor swaps a part in that list
-                // (its preview needs the banner's layout: the stick picture and the part template).
-                var banner = GuildWorld.Field<System.Collections.Generic.List<int>>(profile, "_bannerTemplateIds");
-                Assert.Equal(new[] { 501, 612, 720 }, banner);
-                banner[2] = 733;
+                // Typing a new name enables Change.
+                Assert.False(GuildWorld.Field<QLButtonLoader>(profile, "_changeButton").IsEnabled);
+                GuildWorld.Field<TMPro.TMP_InputField>(profile, "_name").text = "Iron Vows";
+                Assert.True(GuildWorld.Field<QLButtonLoader>(profile, "_changeButton").IsEnabled);
 
-                profile.OnClickChange();
+                // The editor lists the symbols the guild may use: Oak (free) and Anvil (collected), not the locked Wolf.
+                Prefabs.Register("MixedGraphics/gui_popup_uuibannereditorpopup/UUIBannerEditorPopup", typeof(QLBannerEditorPopup));
+                profile.OnClickEditBanner();
+                GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BannerEditor));
+                var editor = Object.FindObjectsOfType<QLBannerEditorPopup>().First(p => p.gameObject.activeInHierarchy);
+                var slots = GuildWorld.Field<QLLoopGrid>(editor, "_loopGrid").GetCreatedBehaviours().Cast<QLGuildBannerSlot>().ToList();
+                Assert.Equal(new uint[] { 720, 733 }, slots.Select(s => s.TemplateID).OrderBy(id => id));
+                Assert.True(slots.Single(s => s.TemplateID == 720).IsSelected);
+                slots.Single(s => s.TemplateID == 733).OnClick();
+                editor.OnClickClose();
+
+                // Closing the editor saves the guild with the new name and the banner, the picked symbol in place of the old.
                 Assert.True(GameSession.RunUntil(() => GuildWorld.MyGuild().BannerTemplateIDs.Contains(733)));
                 Assert.Equal("501,612,733", GuildWorld.Sent(session, "guild/editguild/", "banner"));
-                Assert.Equal("12", GuildWorld.Sent(session, "guild/editguild/", "guild_id"));
-                Assert.True(GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(PopupType.GuildCreate)));
+                Assert.Equal("Iron Vows", GuildWorld.Sent(session, "guild/editguild/", "name"));
+                Assert.Equal("Iron Vows", GuildWorld.MyGuild().Name);
+                Assert.True(PopupManager.Instance.IsPopupVisible(PopupType.GuildCreate));
             }
         }
     }

@@ -38,6 +38,11 @@ namespace Guild.Tests
             GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
             if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
                 GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
+            // The button that every button loader spawns inside itself.
+            Prefabs.Register("UUI/QLButton", typeof(QLButton));
+            // The guild banner's prefab: its script with a blank stick picture and a blank part template.
+            var banner = Prefabs.Register("UUI/Guild/GuildBanner", typeof(GuildBannerBehaviour));
+            SetField(banner.GetComponent<GuildBannerBehaviour>(), "_stick", Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero));
             session.Send(new ClientInitRequest());
             return session;
         }

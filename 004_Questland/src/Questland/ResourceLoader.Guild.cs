@@ -30,10 +30,11 @@ namespace Questland
 			return avatar;
 		}
 
-		/// <summary>A guild banner built of its part layers, under the parent.</summary>
+		/// <summary>A guild banner built of its part layers, from its prefab, under the parent; null without the prefab.</summary>
 		public static GuildBannerBehaviour CreateBanner(Transform parent)
 		{
-			return CreateGuildObject<GuildBannerBehaviour>(parent, "GuildBanner");
+			var banner = LoadTemplateItem(Load<GameObject>("UUI/Guild/GuildBanner"), parent, true);
+			return banner == null ? null : banner.GetComponent<GuildBannerBehaviour>();
 		}
 
 		/// <summary>
