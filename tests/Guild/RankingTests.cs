@@ -1,48 +1,81 @@
+using System.Collections.Generic;
 using System.Linq;
 using Network.Tests;
 using Questland;
+using UnityEngine;
 using Xunit;
 
 namespace Guild.Tests
 {
     public class RankingTests
     {
+        /// <summary>A page of the hall of fame's layout: a blank one holding its script, under the panel.</summary>
+        private static T Page<T>(QLHallOfFamePanelBehaviour hall) where T : QLRankingPageBase
+        {
+            var page = Prefabs.Create(typeof(T));
+            page.transform.SetParent(hall.transform, false);
+            page.SetActive(true);
+            return page.GetComponent<T>();
+        }
+
+        // The hall of fame as its layout holds it: the power, hero power and boss pages, then the guilds' page.
+        private static void HallOfFameLayout(QLHallOfFamePanelBehaviour hall)
+        {
+            var pages = new List<QLRankingPageBase>();
+            foreach (var type in new[] { RankingType.Power, RankingType.HeroPower, RankingType.GlobalBossChallenge })
+            {
+                var page = Page<QLHeroRankingPage>(hall);
+                GuildWorld.SetField(page, "_rankingType", type);
+                pages.Add(page);
+            }
+            var guilds = Page<QLGuildsRankingPage>(hall);
+            pages.Add(guilds);
+            GuildWorld.SetField(hall, "_panels", pages);
+            GuildWorld.SetField(hall, "_guildsRankingPanel", guilds);
+        }
+
         [Fact]
-        public void TheHeroGuildAndTierRankingsComeInOrderWithTheHerosPlace()
+        public void TheHallOfFameShowsTheHeroPowerRankingWithTheHerosPlaceAndTheGuildsPage()
         {
             using (var session = GuildWorld.Start(GuildWorld.Member))
             {
-                session.Send(new RankingsGetHeroRankingRequest(RankingType.HeroPower));
-                var heroes = GameMaster.World.Rankings.GetRankingByType(RankingType.HeroPower);
-                Assert.Equal(new[] { 901, 903, 777 }, heroes.GetRankingPositions().Select(p => p.HeroId));
-                Assert.Equal(3, heroes.GetRankingPositions().Single(p => p.HeroId == 777).Position);
+                session.Send(new GuildGetGuildRequest(12));
+                var hall = GuildWorld.ShowScreen<QLHallOfFamePanelBehaviour>(SceneSwitcher.GameplayScreen.HallOfFame, HallOfFameLayout);
+                var heroPage = hall.GetComponentsInChildren<QLHeroRankingPage>().Single(p => p.GetRankingType() == RankingType.HeroPower);
+                var heroGrid = GuildWorld.Field<QLLoopGrid>(heroPage, "_grid");
+                Assert.True(GameSession.RunUntil(() => heroGrid.CreatedBehavioursCount == 3));
 
-                bool guildsIn = false;
-                Di.Resolve<GuildRankings>().Refresh("global_guild", () => guildsIn = true);
-                Assert.True(GameSession.RunUntil(() => guildsIn));
-                var guilds = Di.Resolve<GuildRankings>().GetRankingByType("global_guild").RankingPositions;
-                Assert.Equal(2, guilds.Single(g => g.GuildId == 12).Position);
+                // A row per hero in ladder order; the hero's own row, third, is marked.
+                var rows = heroGrid.GetCreatedBehaviours().Cast<QLPvpRankingSlot>().ToList();
+                Assert.Equal(new[] { "Aska\nLevel: 41", "Vel\nLevel: 22", "Borin\nLevel: 20" },
+                    rows.Select(r => GuildWorld.Field<TMPro.TextMeshProUGUI>(r, "_name").text));
+                Assert.Equal(new[] { Color.black, Color.black, Color.gray },
+                    rows.Select(r => GuildWorld.Field<UnityEngine.UI.Image>(r, "_background").color));
 
-                bool tiersIn = false;
-                Di.Resolve<TierRankings>().Refresh(TierRankings.BATTLE_EVENT, () => tiersIn = true);
-                Assert.True(GameSession.RunUntil(() => tiersIn));
-                var tiers = Di.Resolve<TierRankings>().GetByRankingType(TierRankings.BATTLE_EVENT);
-                // 1500 points: the middle tier (from 1000, under 5000), two of three tiers from the bottom.
-                Assert.Equal(302, tiers.GetMyTier().GetRewardId());
-                Assert.Equal(2f / 3f, tiers.TiersProgress(), 3);
-                Assert.Equal("battle_event", GuildWorld.Sent(session, "rankings/gettierranking/", "type"));
+                // The guilds' page: the guilds in ranking order, and the hero's guild in its own panel.
+                var guildsPage = hall.GetComponentInChildren<QLGuildsRankingPage>(true);
+                Assert.True(guildsPage.gameObject.activeSelf);
+                var guildRows = GuildWorld.Field<QLLoopGrid>(guildsPage, "_grid").GetCreatedBehaviours().Cast<QLGuildRankingSlotBehaviour>();
+                Assert.Equal(new[] { "Ash Crowns", "Iron Oaths", "Salt Road" },
+                    guildRows.Select(r => GuildWorld.Field<TMPro.TextMeshProUGUI>(r, "_name").text));
+                Assert.Equal("Iron Oaths", GuildWorld.Field<TMPro.TextMeshProUGUI>(GuildWorld.Field<QLGuildRankingSlotBehaviour>(guildsPage, "_myGuildSlot"), "_name").text);
             }
         }
 
         [Fact]
         public void ATierRankingIsNotReloadedBeforeItsCooldownAndAnUnknownOneIsDue()
         {
-            using (GuildWorld.Start(GuildWorld.Member))
+            using (var session = GuildWorld.Start(GuildWorld.Member))
             {
                 var rankings = Di.Resolve<TierRankings>();
                 bool tiersIn = false;
                 rankings.Refresh(TierRankings.BATTLE_EVENT, () => tiersIn = true);
-                GameSession.RunUntil(() => tiersIn);
+                Assert.True(GameSession.RunUntil(() => tiersIn));
+                // 1500 points: the middle tier (from 1000, under 5000), two of three tiers from the bottom.
+                var tiers = rankings.GetByRankingType(TierRankings.BATTLE_EVENT);
+                Assert.Equal(302, tiers.GetMyTier().GetRewardId());
+                Assert.Equal(2f / 3f, tiers.TiersProgress(), 3);
+                Assert.Equal("battle_event", GuildWorld.Sent(session, "rankings/gettierranking/", "type"));
 
                 Assert.False(rankings.IsNeedToBeRefreshed(TierRankings.BATTLE_EVENT));
                 Assert.True(rankings.TimeLeftToNextRefresh(TierRankings.BATTLE_EVENT) > 0);
