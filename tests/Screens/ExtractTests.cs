@@ -1,0 +1,51 @@
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Screens.Tests
+{
+	public class ExtractTests
+	{
+		[Fact]
+		public void TheForgesExtractScreen_ChoosesARecipe_PaysAndExtracts_ThenMerges()
+		{
+			using (var session = ScreensWorld.Start())
+			{
+				// the recipes popup's layout holds the recipe slot's prefab
+				var popup = ScreensWorld.PopupPrefab<QLExtractRecipesPopupBehaviour>("UUIExtractRecipesPopup");
+				ScreensWorld.Wire(popup, "_prefabToSpawn", Prefabs.Create(typeof(QLExtractRecipeSlot)).transform);
+				var forge = ScreensWorld.Screen<QLForgeMainPanelBehaviour>(SceneSwitcher.GameplayScreen.Forge, () => GameMaster.Switcher.ShowForgeScreen());
+				var panel = ScreensWorld.Screen<QLExtractPanelBehaviour>(SceneSwitcher.GameplayScreen.Extract, forge.GoToExtract);
+				Assert.Equal("", ScreensWorld.Text(panel, "_recipeName"));
+
+				// no recipe chosen yet: extracting opens the recipes to choose from
+				panel.OnClickExtract();
+				Assert.True(GameSession.RunUntil(() => ScreensWorld.Active<QLExtractRecipeSlot>() != null));
+				ScreensWorld.Active<QLExtractRecipeSlot>().OnClickSelect();
+				ScreensWorld.Active<QLExtractRecipesPopupBehaviour>().OnClickSelectRecipe();
+				Assert.Equal("71", ScreensWorld.Sent(session, "crafting/storelastrecipe/").Fields["recipeID"]);
+				GameSession.RunUntil(() => ScreensWorld.Active<QLExtractRecipesPopupBehaviour>() == null);
+				Assert.Equal("EMBER GUARD", ScreensWorld.Text(panel, "_recipeName"));
+				Assert.Equal("1/3", ScreensWorld.Text(panel, "_paidLabel"));
+
+				panel.OnClickPay();
+				Assert.Equal("1", ScreensWorld.Sent(session, "crafting/payextract/").Fields["count"]);
+				GameSession.RunUntil(() => ScreensWorld.Text(panel, "_paidLabel") == "3/3");
+				panel.OnClickExtract();
+				Assert.Equal("71", ScreensWorld.Sent(session, "crafting/extract/").Fields["recipeID"]);
+				Assert.True(GameSession.RunUntil(() => GameMaster.World.Items.GetItem(9101) != null));
+
+				// the event's merge recipe: chosen, merged from the unworn helm and blade
+				var recipe = panel.GetComponentsInChildren<QLMergeRecipeButton>().Single();
+				recipe.OnClick();
+				panel.OnClickMerge();
+				var merge = ScreensWorld.Sent(session, "crafting/merge/");
+				Assert.Equal("61", merge.Fields["recipeID"]);
+				Assert.Equal("9005,9004", merge.Fields["items"]);
+				Assert.Equal(750, GameMaster.Hero.Stats.Money.Basic);
+			}
+		}
+	}
+}

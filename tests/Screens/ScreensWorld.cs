@@ -1,0 +1,90 @@
+using System.Linq;
+using System.Reflection;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Screens.Tests
+{
+	/// <summary>
+	/// The screens' tests' world: the game joined to the stand-in server answering from Screens/data
+	/// (Aldra, level 12, her forge, chests, arena and event), the static data and the client's init
+	/// read by the game's own parsers, and screens and popups loaded by the game from blank prefabs.
+	/// </summary>
+	internal static class ScreensWorld
+	{
+		public static GameSession Start()
+		{
+			var session = new GameSession("Screens/data");
+			PopupManager.Instance.CleanQueuedPopups();
+			PopupManager.Instance.CloseAllPopups();
+			// The screens' fades run on tweens (a test elsewhere may have left the game with none).
+			var tweens = typeof(Tornelia.Stone.TweenBase).Assembly.GetType("Tornelia.Stone.TweensManager", true);
+			if (tweens.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
+				new GameObject("TweensManager").AddComponent(tweens);
+			DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
+			if (QLTutorialManager.Instance == null)
+				Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
+			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+			if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
+				GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
+			Assert.True(session.Send(new ClientCheckStaticDataRequest()).IsSucces());
+			// Items an earlier test's answers added are dropped; the init's come back.
+			foreach (var item in GameMaster.World.Items.GetAllItems().ToList())
+				if (item.ID >= 9100)
+					GameMaster.World.Items.RemoveItem(item.ID);
+			Assert.True(session.Send(new ClientInitRequest()).IsSucces());
+			for (int i = 0; i < 3; i++)
+				EngineLoop.RunFrame();
+			return session;
+		}
+
+		/// <summary>Registers the screen's blank panel, runs the caller and returns the panel once shown.</summary>
+		public static T Screen<T>(SceneSwitcher.GameplayScreen screen, System.Action caller) where T : Component
+		{
+			if (GameMaster.Switcher.GetPanel(screen) == null)
+				Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
+			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+			caller();
+			Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null
+				&& !GameMaster.Switcher.DuringTransition()));
+			return GameMaster.Switcher.GetCurrentPanel().GetComponent<T>();
+		}
+
+		/// <summary>The blank prefab of a popup, registered where the popup manager loads it.</summary>
+		public static T PopupPrefab<T>(string name) where T : Component
+		{
+			return Prefabs.Register("MixedGraphics/gui_popup_" + name.ToLower() + "/" + name, typeof(T)).GetComponent<T>();
+		}
+
+		public static T Active<T>() where T : Component
+		{
+			return Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
+		}
+
+		/// <summary>Runs frames until the server got a request of that path; returns the last one.</summary>
+		public static GameServerStandIn.ServerRequest Sent(GameSession session, string path)
+		{
+			GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == path));
+			return session.Server.Requests.LastOrDefault(r => r.Path == path);
+		}
+
+		/// <summary>A serialized field, wired as the layout would wire it.</summary>
+		public static void Wire(object target, string field, object value)
+		{
+			for (var t = target.GetType(); t != null; t = t.BaseType)
+			{
+				var info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if (info == null) continue;
+				info.SetValue(target, value);
+				return;
+			}
+		}
+
+		public static string Text(Component panel, string child)
+		{
+			return panel.transform.Find(child).GetComponent<TMPro.TextMeshProUGUI>().text;
+		}
+	}
+}
