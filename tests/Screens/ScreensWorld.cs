@@ -24,6 +24,8 @@ namespace Screens.Tests
 			if (tweens.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
 				new GameObject("TweensManager").AddComponent(tweens);
 			DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
+			// The button that every button loader spawns inside itself.
+			Prefabs.Register("UUI/QLButton", typeof(QLButton));
 			if (QLTutorialManager.Instance == null)
 				Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
 			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
