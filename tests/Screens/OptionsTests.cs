@@ -1,0 +1,38 @@
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Screens.Tests
+{
+	public class OptionsTests
+	{
+		/// <summary>
+		/// The bottom menu's options button opens the settings popup (no screen of its own); a
+		/// notification option switched there is sent packed with the others.
+		/// </summary>
+		[Fact]
+		public void TheBottomMenusOptions_SwitchThePrivateChatNotifications_AndSendTheOptions()
+		{
+			using (var session = ScreensWorld.Start())
+			{
+				Prefabs.Register("Prefabs/UUI/Popups/UUISettingsPopup", typeof(QLSettingsPopupBehaviour));
+				ScreensWorld.PopupPrefab<QLSettingsPopupBehaviour>("UUISettingsPopup");
+				var menu = Object.FindObjectOfType<QLBottomMenuBehaviour>();
+				if (menu == null)
+				{
+					menu = Object.Instantiate(Prefabs.Create(typeof(QLBottomMenuBehaviour))).GetComponent<QLBottomMenuBehaviour>();
+					menu.gameObject.SetActive(true);
+				}
+				Assert.True(GameMaster.Hero.Stats.Options.Get(HeroOptions.OptionType.GuildNotification));
+
+				menu.ShowOptions();
+				Assert.True(GameSession.RunUntil(() => ScreensWorld.Active<QLSettingsPopupBehaviour>() != null));
+				ScreensWorld.Active<QLSettingsPopupBehaviour>().TogglePrivateChatNotifications();
+
+				Assert.Equal("3", ScreensWorld.Sent(session, "user/setoptions/").Fields["bits"]);
+				Assert.True(GameMaster.Hero.Stats.Options.Get(HeroOptions.OptionType.PrivateChatNotification));
+			}
+		}
+	}
+}
