@@ -45,26 +45,22 @@ namespace Heroes.Tests
 		/// <summary>What the layout sets in a script's serialized field.</summary>
 		public static void Set(object script, string field, object value)
 		{
-			for (Type t = script.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-				if (f != null)
-				{
-					f.SetValue(script, value);
-					return;
-				}
-			}
-			throw new MissingFieldException(script.GetType().Name, field);
+			Field(script, field).SetValue(script, value);
 		}
 
 		/// <summary>The object a script's serialized field holds.</summary>
 		public static T Get<T>(object script, string field)
 		{
+			return (T)Field(script, field).GetValue(script);
+		}
+
+		static FieldInfo Field(object script, string field)
+		{
 			for (Type t = script.GetType(); t != null; t = t.BaseType)
 			{
 				FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
 				if (f != null)
-					return (T)f.GetValue(script);
+					return f;
 			}
 			throw new MissingFieldException(script.GetType().Name, field);
 		}
