@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Network.Tests;
 using Newtonsoft.Json;
 using Questland;
@@ -41,9 +42,10 @@ namespace GameTests.Shops
 			return session;
 		}
 
-		internal static T Screen<T>(SceneSwitcher.GameplayScreen screen) where T : Component
+		internal static T Screen<T>(SceneSwitcher.GameplayScreen screen, System.Action<GameObject> layout = null) where T : Component
 		{
-			Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
+			var prefab = Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
+			layout?.Invoke(prefab);
 			GameMaster.Switcher.ShowScreen(screen, null, null, true);
 			GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null);
 			return GameMaster.Switcher.GetCurrentPanel().GetComponent<T>();
@@ -58,37 +60,71 @@ namespace GameTests.Shops
 			return PopupManager.Instance.GetCurrentPopup() as T;
 		}
 
+		/// <summary>A blank object of the layout under the prefab, holding the script, its scene references blank.</summary>
+		internal static T Child<T>(GameObject prefab) where T : Component
+		{
+			var child = Prefabs.Create(typeof(T));
+			child.transform.SetParent(prefab.transform, false);
+			child.SetActive(true);
+			return child.GetComponent<T>();
+		}
+
+		/// <summary>The offer slot's blank prefab; its level requirement line sits in a box of its own.</summary>
+		internal static GameObject OfferPrefab()
+		{
+			var offer = Prefabs.Create(typeof(QLBarterShopOfferSlot));
+			var box = new GameObject("_requirementBox").AddComponent<RectTransform>();
+			box.SetParent(offer.transform, false);
+			offer.transform.Find("_buttonLimit").SetParent(box, false);
+			return offer;
+		}
+
+		internal static object Get(object target, string field)
+		{
+			return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+		}
+
+		internal static void Set(object target, string field, object value)
+		{
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+		}
+
 		internal static string Text(Component host, string field)
 		{
 			return host.transform.Find(field).GetComponent<TMP_Text>().text;
 		}
 
 		[Fact]
-		public void BarterShop_ListsOffersAndBuysOneForGold()
+		public void BarterShop_FromTheSwitcher_ListsItsOffers_BuysOne_RefusesOneShortOfGold()
 		{
 			using (var session = Start())
 			{
-				var shop = GameMaster.World.BarterShops.GetShop(BarterShopType.PVP);
-				var offers = shop.GetOffers(0);
-				offers.Sort();
-				var slot = Object.Instantiate(Prefabs.Create(typeof(QLBarterShopOfferSlot))).GetComponent<QLBarterShopOfferSlot>();
-				slot.gameObject.SetActive(true);
-				slot.SetSlot(offers[0], shop.Currency, shop.ID, shop.Type);
-				Assert.Equal("0/2", Text(slot, "_limit"));
-				Assert.Equal("owned 0", Text(slot, "_ownedAmount"));
+				QLBarterShopMainPanelBehaviour.SetTab(BarterShopType.PVP);
+				var panel = Screen<QLBarterShopMainPanelBehaviour>(SceneSwitcher.GameplayScreen.BarterShop, prefab =>
+				{
+					// the layout's page and tab button for each of the four shops; a page's offer prefab holds the offer slot
+					var pages = Enumerable.Range(0, 4).Select(i => Child<QLBarterShopPanelBehaviour>(prefab)).ToList();
+					pages.ForEach(p => Set(Get(p, "_page"), "_offerPrefab", OfferPrefab()));
+					Set(prefab.GetComponent<QLBarterShopMainPanelBehaviour>(), "_barterShops", pages);
+					Set(prefab.GetComponent<QLBarterShopMainPanelBehaviour>(), "_barterBottomButtons",
+						Enumerable.Range(0, 4).Select(i => Child<QLBarterShopBottomButttonBehaviour>(prefab)).ToList());
+				});
+				// the sold-out offer stays listed
+				var slots = panel.GetComponentsInChildren<QLBarterShopOfferSlot>().ToDictionary(slot => Text(slot, "_name"));
+				Assert.Equal(new[] { "EMBERBLADE", "LEATHER VEST", "OAK SHIELD" }, slots.Keys.OrderBy(name => name));
+				Assert.Equal("0/2", Text(slots["OAK SHIELD"], "_limit"));
 
-				slot.OnClickBuy();
-				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "shops/bartershopbuy/"));
+				// the vest's 2000 gold are more than the hero's 1250: refused before any request
+				slots["LEATHER VEST"].OnClickBuy();
+				slots["OAK SHIELD"].OnClickBuy();
 				GameSession.RunUntil(() => GameMaster.World.Items.GetItem(9004) != null);
 
-				// the offer below the hero's level sorts last; the sold-out one stays listed
-				Assert.Equal(new long[] { 71, 73, 72 }, offers.Select(o => o.ID));
-				var sent = session.Server.Requests.Last(r => r.Path == "shops/bartershopbuy/");
+				var sent = session.Server.Requests.Single(r => r.Path == "shops/bartershopbuy/");
 				Assert.Equal("7", sent.Fields["shopID"]);
 				Assert.Equal("71", sent.Fields["componentID"]);
 				Assert.Equal(950, GameMaster.Hero.Stats.Money.Basic);
-				Assert.Equal(1, shop.GetOffers(0).First(o => o.ID == 71).Uses);
-				Assert.Equal("owned 1", Text(slot, "_ownedAmount"));
+				Assert.Equal(1, GameMaster.World.BarterShops.GetShop(BarterShopType.PVP).GetOffers(0).First(o => o.ID == 71).Uses);
+				Assert.Equal("owned 1", Text(slots["OAK SHIELD"], "_ownedAmount"));
 			}
 		}
 

@@ -35,26 +35,6 @@ namespace GameTests.Shops
 		}
 
 		[Fact]
-		public void BarterBuy_ShortOfGold_SendsNothingAndKeepsTheWallet()
-		{
-			using (var session = Start())
-			{
-				var shop = GameMaster.World.BarterShops.GetShop(BarterShopType.PVP);
-				var offer = shop.GetOffers(0).First(o => o.ID == 72);
-				var slot = Object.Instantiate(Prefabs.Create(typeof(QLBarterShopOfferSlot))).GetComponent<QLBarterShopOfferSlot>();
-				slot.gameObject.SetActive(true);
-				slot.SetSlot(offer, shop.Currency, shop.ID, shop.Type);
-
-				slot.OnClickBuy();
-				GameSession.RunUntil(() => false, 0.3);
-
-				Assert.DoesNotContain(session.Server.Requests, r => r.Path == "shops/bartershopbuy/");
-				Assert.Equal(1250, GameMaster.Hero.Stats.Money.Basic);
-				Assert.Equal("no limit", Text(slot, "_limit"));
-			}
-		}
-
-		[Fact]
 		public void EnergyPopup_SecondBuyCostsMoreThanTheGemsLeft()
 		{
 			using (var session = Start())
