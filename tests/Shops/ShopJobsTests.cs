@@ -7,6 +7,7 @@ using TMPro;
 using Tornelia.Stone.Utils;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using UnityEngine.UI;
 using Xunit;
 
 namespace GameTests.Shops
@@ -205,6 +206,45 @@ namespace GameTests.Shops
 				Assert.Equal(30, GameMaster.Hero.Stats.Money.Premium);
 				Assert.Equal(45f, panel.transform.Find("_wholeCircle").localEulerAngles.z, 3);
 				Assert.Equal(20, GameMaster.World.Spins.GetSpin(SpinType.Normal).GetSpinPrice(1).Premium);
+			}
+		}
+
+		[Fact]
+		public void DailyPoints_OnTheDailyTasksPage_CollectTheReachedReward()
+		{
+			using (var session = Start())
+			{
+				Prefabs.Register("MixedGraphics/gui_popup_uuiclaimrewardspopup/UUIClaimRewardsPopup", typeof(QLClaimRewardsPopup));
+				Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
+				GameplaySettings.LastQuestType.Set(QuestType.DailyTask);
+				var panel = Screen<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests, prefab =>
+				{
+					// the daily tasks page, and on it the daily points: a widget per threshold and one for
+					// the total, a bar and a place per reward, the reward slot's prefab
+					var page = Child<QLQuestPage>(prefab);
+					Set(page, "_type", QuestType.DailyTask);
+					Set(prefab.GetComponent<QLQuestPanelBehaviour>(), "_panels", new System.Collections.Generic.List<QLQuestPageBase> { page });
+					Set(prefab.GetComponent<QLQuestPanelBehaviour>(), "_qmarksOfQuests", Enumerable.Range(0, 4).Select(i => new GameObject("qmark" + i)).ToList());
+					var points = Child<QLQuestPointBehaviour>(page.gameObject);
+					Set(points, "_pointWidgets", Enumerable.Range(0, 3).Select(i => Child<QLQuestPointWidget>(points.gameObject)).ToList());
+					Set(points, "_miniBars", Enumerable.Range(0, 2).Select(i => Child<QLProgressBar>(points.gameObject)).ToList());
+					Set(points, "_rewards", Enumerable.Range(0, 2).Select(i => Child<RectTransform>(points.gameObject).transform).ToList());
+					Set(points, "_slotPrefab", Prefabs.Create(typeof(QLQuestPointRewardSlot)));
+				});
+				var slots = panel.GetComponentsInChildren<QLQuestPointRewardSlot>();
+				Assert.Equal(new[] { "x150", "x10" }, slots.Select(slot => slot.transform.Find("_goldContainer").gameObject.activeSelf ? Text(slot, "_goldAmount") : Text(slot, "_premiumAmount")));
+
+				// the second reward wants 80 points, the hero has 60
+				slots[1].transform.Find("_premiumButton").GetComponent<Button>().onClick.Invoke();
+				slots[0].transform.Find("_goldButton").GetComponent<Button>().onClick.Invoke();
+				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "quests/collectdailytasksreward/"));
+				GameSession.RunUntil(() => false, 0.3);
+
+				Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "quests/collectdailytasksreward/").Fields["rewardNO"]);
+				Assert.Equal(1400, GameMaster.Hero.Stats.Money.Basic);
+				Assert.True(slots[0].transform.Find("_doneIcon").gameObject.activeSelf);
+				Assert.False(slots[1].transform.Find("_doneIcon").gameObject.activeSelf);
+				Assert.IsType<QLClaimRewardsPopup>(PopupManager.Instance.GetCurrentPopup());
 			}
 		}
 

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Network.Tests;
 using Questland;
-using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.UI;
 using Xunit;
 using static GameTests.Shops.ShopJobsTests;
 
@@ -47,30 +45,6 @@ namespace GameTests.Shops
 				Assert.Single(session.Server.Requests, r => r.Path == "user/buyenergy/");
 				Assert.Equal(60, GameMaster.World.Config.GetEnergyBuyPrice());
 				Assert.Equal(20, GameMaster.Hero.Stats.Money.Premium);
-			}
-		}
-
-		[Fact]
-		public void DailyPoints_CollectsAReachedRewardOnly()
-		{
-			using (var session = Start())
-			{
-				Assert.Equal(1, GameMaster.World.DailyPoints.DailyPointsRewardCount());
-				var slot = Object.Instantiate(Prefabs.Create(typeof(QLQuestPointRewardSlot))).GetComponent<QLQuestPointRewardSlot>();
-				slot.gameObject.SetActive(true);
-				var gold = slot.transform.Find("_goldButton").GetComponent<Button>();
-
-				slot.SetReward(GameMaster.World.DailyPoints.GetDailyRewardByNumber(2));
-				gold.onClick.Invoke();
-				slot.SetReward(GameMaster.World.DailyPoints.GetDailyRewardByNumber(1));
-				gold.onClick.Invoke();
-				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "quests/collectdailytasksreward/"));
-				GameSession.RunUntil(() => GameMaster.Hero.Stats.DailyTasksTaken == 1);
-
-				Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "quests/collectdailytasksreward/").Fields["rewardNO"]);
-				Assert.Equal(1400, GameMaster.Hero.Stats.Money.Basic);
-				Assert.True(GameMaster.World.DailyPoints.GetDailyRewardByNumber(1).IsTaken);
-				Assert.Equal(0, GameMaster.World.DailyPoints.DailyPointsRewardCount());
 			}
 		}
 
