@@ -1,0 +1,39 @@
+using TMPro;
+using Tornelia.Questland.Battle;
+using UnityEngine;
+
+namespace Questland
+{
+	/// <summary>
+	/// The arena battle's victory and defeat screens: the result against the battle's enemy hero;
+	/// continuing goes back to the win streak after a win streak fight, to the arena otherwise.
+	/// </summary>
+	public class QLPvpBattleResultPanelBehaviour : GenericPanel
+	{
+		[SerializeField] private TextMeshProUGUI _resultLabel;
+		[SerializeField] private TextMeshProUGUI _enemyNameLabel;
+
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+
+			var battle = GameMaster.World.CurrentBattleInfo;
+			var won = GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PvpVictoryScreen;
+			_resultLabel.text = Lexicon.GetByTextTag(won ? "T_VICTORY" : "T_DEFEAT");
+			var enemies = battle != null ? battle.GetAllDefenders() : null;
+			_enemyNameLabel.text = enemies != null && enemies.Count > 0 && enemies[0] != null ? enemies[0].InitialStats.Name : string.Empty;
+		}
+
+		public void OnClickContinue()
+		{
+			var battle = GameMaster.World.CurrentBattleInfo;
+			if (battle != null && battle.Config.Mode == BattleModeType.Winstreak)
+			{
+				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.PvpWinstreakScreen);
+				return;
+			}
+
+			GameMaster.Switcher.ShowArena();
+		}
+	}
+}
