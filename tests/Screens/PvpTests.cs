@@ -47,7 +47,7 @@ namespace Screens.Tests
 			{
 				var defeat = ScreensWorld.Screen<QLPvpBattleResultPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpDefeatScreen,
 					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.PvpDefeatScreen));
-				Assert.Equal(Lexicon.GetByTextTag("T_DEFEAT"), ScreensWorld.Text(defeat, "_resultLabel"));
+				Assert.Equal("Defeat", ScreensWorld.Text(defeat, "_resultLabel"));
 
 				ScreensWorld.Screen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, defeat.OnClickContinue);
 			}
