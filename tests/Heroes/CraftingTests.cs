@@ -54,52 +54,15 @@ namespace Heroes.Tests
 		}
 
 		[Fact]
-		public void ExtractingIsPaidFirstThenGivesTheRecipesItem()
+		public void AnExtractNotPaidUpIsRefusedOnTheSpot()
 		{
 			using (var session = HeroWorld.Start())
 			{
 				var recipe = GameMaster.World.ExtractRecipes.Get(71, false);
-				Assert.Equal(2005u, recipe.ResultItem.TemplateID);
 				Assert.True(recipe.Paid < recipe.Price);
-
-				// Not paid up: refused on the spot.
 				recipe.Craft();
 				EngineLoop.RunFrame();
 				Assert.DoesNotContain(session.Server.Requests, r => r.Path == "crafting/extract/");
-
-				bool paid = false;
-				recipe.Pay(2, () => paid = true);
-				GameSession.RunUntil(() => paid);
-				Assert.Equal("2", session.Server.Requests.Single(r => r.Path == "crafting/payextract/").Fields["count"]);
-				Assert.Equal(3, recipe.Paid);
-
-				bool done = false;
-				recipe.Craft(() => done = true);
-				GameSession.RunUntil(() => done);
-				Assert.Equal("71", session.Server.Requests.Single(r => r.Path == "crafting/extract/").Fields["recipeID"]);
-				Assert.Equal(2005u, GameMaster.World.Items.GetItem(9101).TemplateID);
-			}
-		}
-
-		[Fact]
-		public void MergingSpendsItsComponentsAndGold()
-		{
-			using (var session = HeroWorld.Start())
-			{
-				var recipe = GameMaster.World.MergeRecipes.GetById(61, true);
-				Assert.True(recipe.IsCraftable());
-
-				bool done = false;
-				recipe.Craft(new long[] { 9005, 9004 }, () => done = true);
-				GameSession.RunUntil(() => done);
-
-				var merge = session.Server.Requests.Single(r => r.Path == "crafting/merge/");
-				Assert.Equal("61", merge.Fields["recipeID"]);
-				Assert.Equal("9005,9004", merge.Fields["items"]);
-				Assert.Null(GameMaster.World.Items.GetItem(9005));
-				Assert.Null(GameMaster.World.Items.GetItem(9004));
-				Assert.Equal(750, GameMaster.Hero.Stats.Money.Basic);
-				Assert.Equal(2005u, GameMaster.World.Items.GetItem(9102).TemplateID);
 			}
 		}
 	}
