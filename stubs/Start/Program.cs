@@ -32,11 +32,7 @@ namespace GameStart
                 {
                     CopyFolder(args[2], Path.GetDirectoryName(Application.persistentDataPath));
                 }
-                // The screens' prefabs come from the asset bundles: the loading screen's, the world
-                // screen's and its buttons' badge are blank ones holding their scripts.
-                Prefabs.Register("UUI/Panels/UUILoadingPanel", typeof(QLLoadingPanelBehaviour));
-                Prefabs.Register("UUI/Panels/UUIWorldPanel", typeof(QLWorldPanelBehaviour));
-                Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
+                RegisterScreens();
                 CreateBootScene(server.Address);
 
                 EngineLoop.Run(frames);
@@ -48,17 +44,41 @@ namespace GameStart
         }
 
         /// <summary>
+        /// The screens' prefabs come from the asset bundles: the loading screen's (with its region
+        /// list and the list's region slot), the world screen's and its buttons' badge are blank ones
+        /// holding their scripts. The world screen's prefab is saved inactive: the switcher enables
+        /// its copy once the screen is current.
+        /// </summary>
+        public static void RegisterScreens()
+        {
+            var loading = Prefabs.Register("UUI/Panels/UUILoadingPanel", typeof(QLLoadingPanelBehaviour));
+            var regions = Prefabs.Create(typeof(QLRegionSelectionBehaviour));
+            regions.transform.SetParent(loading.transform, false);
+            regions.SetActive(true);
+            SetSceneReference(regions.GetComponent<QLRegionSelectionBehaviour>(), "_regionSlot", Prefabs.Create(typeof(QLRegionSlotBehaviour)));
+            SetSceneReference(loading.GetComponent<QLLoadingPanelBehaviour>(), "_regionSelector", regions);
+            Prefabs.Register("UUI/Panels/UUIWorldPanel", typeof(QLWorldPanelBehaviour), false);
+            Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
+        }
+
+        private static string _serverAddress;
+
+        /// <summary>
         /// The game's own server setting: the worker lists the server may send ("workers_ips", used
-        /// by address, and the worker hosts), and the content host list; all hold only the stand-in's
-        /// address.
+        /// by address, and the worker hosts), and the content host lists (by address and by name);
+        /// all hold only the stand-in's address. The lists are those of the region in use: a region
+        /// set later gets the same setting (see CreateBootScene).
         /// </summary>
         public static void PointGameAtServer(string address)
         {
+            _serverAddress = address;
             // The worker host list too, which the game falls back to after a failed request.
             NetworkSettings.UpdateFullWorkers(new List<string> { address });
             NetworkSettings.ForceWorkerIP();
             NetworkSettings.UpdateWorkersIPs(new List<string> { address });
+            // The content host by name too, which the game uses after a reset of its network settings.
             NetworkSettings.ClearCdnDomains();
+            NetworkSettings.AddCdnDomain(address);
             NetworkSettings.ClearCdnIPs();
             NetworkSettings.AddCdnIP(address);
             NetworkSettings.ForceCdnIP();
@@ -68,8 +88,9 @@ namespace GameStart
         /// <summary>
         /// The boot scene: the engine creates its objects and calls Awake on each as it is made. The
         /// game master comes first and the game's server setting is pointed at the address before
-        /// any request; the managers that the scene holds beside it (tweens, alerts, popups, hero
-        /// bodies, the tutorial, the support desk, the screen switcher) follow, their scene references blank objects.
+        /// any request; the managers that the scene holds beside it (tweens, alerts and the alert
+        /// popup, popups, icon pools, avatars, the profiler, hero bodies, the tutorial, the support
+        /// desk, the screen switcher) follow, their scene references blank objects.
         /// </summary>
         public static void CreateBootScene(string serverAddress)
         {
@@ -77,6 +98,9 @@ namespace GameStart
             gameMaster.AddComponent<GameMasterBehaviour>();
 
             PointGameAtServer(serverAddress);
+            // Each region the player picks is pointed at the stand-in as its lists come in use.
+            var regionSet = GameplaySettings.Region.AfterSet;
+            GameplaySettings.Region.AfterSet = region => { regionSet(region); PointGameAtServer(_serverAddress); };
             // The game's own log in full (its verbose setting), beside the engine's.
             GameplaySettings.LogVerbose.Set(true);
 
@@ -89,7 +113,18 @@ namespace GameStart
             SetSceneReference(alerts.GetComponent<AlertManager>(), "_alertPrefab",
                 Prefabs.Create(typeof(QLAlertBehaviour)).GetComponent<RectTransform>());
             alerts.SetActive(true);
+            // The alert popup (a reload's alert): its script on a canvas with a canvas group, which it fades in and out.
+            var alertPopup = Prefabs.Register("Prefabs/UUI/Popups/UUIAlertPopup", typeof(QLPopupBehaviour));
+            alertPopup.AddComponent<Canvas>();
+            alertPopup.AddComponent<CanvasGroup>();
             Prefabs.Create(typeof(PopupManager)).SetActive(true);
+            // The item icons' pools, the heroes' avatars (a blank default picture) and the
+            // session's profiler, which reads how the previous session ended.
+            Prefabs.Create(typeof(PoolsManagerBehaviour)).SetActive(true);
+            var avatars = Prefabs.Create(typeof(HeroAvatarGetter));
+            SetSceneReference(avatars.GetComponent<HeroAvatarGetter>(), "_defaultHeroAvatar", new Texture2D(1, 1));
+            avatars.SetActive(true);
+            new GameObject("RuntimeProfiler").AddComponent<RuntimeProfiler>();
             var bodies = Prefabs.Create(typeof(HeroBodiesManager));
             // The hero's body renderer prefab holds no body: the body is loaded for the hero.
             var bodyRenderer = Prefabs.Create(typeof(HeroBodyBehaviour));
@@ -132,6 +167,9 @@ namespace GameStart
 
         private static void PrintWorld()
         {
+            // How the previous session on this device ended (the game's check of its stored log), and the errors logged in this one.
+            Debug.Log("previous session crashed: " + RuntimeProfiler.AppCrashedPreviousSession);
+            Debug.Log("logged errors: " + ErrorLogger.LoggedErrorsCount);
             Debug.Log("screen: " + GameMaster.Switcher.CurrentScreen);
             var hero = GameMaster.World != null ? GameMaster.Hero : null;
             if (hero == null)

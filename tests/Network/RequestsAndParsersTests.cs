@@ -74,7 +74,6 @@ namespace Network.Tests
         [Fact]
         public void RequestQueue_SendsAForcedRequestFirst_AndDropsTheWaitingOnesWhenOneFails()
         {
-            ServerErrorTests.RegisterAlertPopup();
             using (var session = new GameSession("Network/data"))
             {
                 var answered = new List<string>();
@@ -100,7 +99,6 @@ namespace Network.Tests
         [Fact]
         public void Answers_WithListDataAnIgnoredErrorOrAnUnknownStatus()
         {
-            ServerErrorTests.RegisterAlertPopup();
             using (var session = new GameSession("Network/data"))
             {
                 var listData = session.Send(new JourneyReloadRequest());

@@ -9,14 +9,6 @@ namespace Network.Tests
 {
     public class ServerErrorTests
     {
-        // The alert popup's prefab: its script on a canvas with a canvas group, which it fades in and out.
-        internal static void RegisterAlertPopup()
-        {
-            var prefab = Prefabs.Register("Prefabs/UUI/Popups/UUIAlertPopup", typeof(QLPopupBehaviour));
-            prefab.AddComponent<Canvas>();
-            prefab.AddComponent<CanvasGroup>();
-        }
-
         internal static string AlertText()
         {
             var alert = PopupManager.Instance.GetCurrentPopup() as QLPopupBehaviour;
@@ -38,7 +30,6 @@ namespace Network.Tests
         [Fact]
         public void AnErrorAnswer_IsNotRetried_ShowsTheServerErrorAlert_AndItsButtonReloads()
         {
-            RegisterAlertPopup();
             using (var session = new GameSession("Network/data"))
             {
                 var request = session.Send(new JourneyCollectRequest(77));
@@ -61,7 +52,6 @@ namespace Network.Tests
         [Fact]
         public void ARequestThatTimesOut_IsRetriedUntilTheConnectionProblemAlert()
         {
-            RegisterAlertPopup();
             var timeout = WebRequestFactory.Default.Timeout;
             WebRequestFactory.Default.Timeout = new WebTimeout { TotalSeconds = 1 };
             try

@@ -1,14 +1,176 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using Questland;
+using TMPro;
+using Tornelia.Stone.Network;
+using UnityEngine;
 using Xunit;
+using Debug = UnityEngine.Debug;
+using Object = UnityEngine.Object;
 
 namespace Network.Tests
 {
     public class StartUpTests
     {
+        // The start program's server data with the files of a folder of these tests (Network/data/NAME) laid over it.
+        static string StartData(string overlay)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "start-data-" + Guid.NewGuid().ToString("N"));
+            foreach (var from in new[] { "data", Path.Combine("Network", "data", overlay) })
+            {
+                var root = Path.Combine(AppContext.BaseDirectory, from);
+                foreach (var file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+                {
+                    var target = Path.Combine(folder, Path.GetRelativePath(root, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target, true);
+                }
+            }
+            return folder;
+        }
+
+        // A first launch on a new device (the game's reset of the device's server data, then its reload to
+        // the loading screen); the region is picked on the loading screen's region list as its slot and
+        // the confirm button do.
+        static GameSession FirstLaunch(string overlay, RegionType region)
+        {
+            GameStart.Program.RegisterScreens();
+            var session = new GameSession(StartData(overlay));
+            GameplaySettings.ResetServerInfo();
+            Questland.NetworkManager.Reload();
+            Func<QLRegionSlotBehaviour> slot = () => Object.FindObjectsOfType<QLRegionSlotBehaviour>().FirstOrDefault(s => s.isActiveAndEnabled
+                && s.transform.Find("_regionName").GetComponent<TMP_Text>().text == Lexicon.GetRegion(region));
+            Assert.True(GameSession.RunUntil(() => slot() != null));
+            slot().Selected();
+            Object.FindObjectOfType<QLLoadingPanelBehaviour>().ConfirmRegionSelection();
+            return session;
+        }
+
+        static bool ReachWorld()
+        {
+            return GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.World
+                && GameMaster.Switcher.GetCurrentPanel() != null && GameMaster.Switcher.GetCurrentPanel().isActiveAndEnabled
+                && !GameMaster.Switcher.DuringTransition(), 20);
+        }
+
+        [Theory]
+        [InlineData(RegionType.Asia)]
+        [InlineData(RegionType.USA)]
+        public void AFirstLaunch_InThePickedRegion_ConnectsAndReachesTheWorld_OnTheStandInServerOnly(RegionType region)
+        {
+            var log = new List<string>();
+            Application.LogCallback keep = (message, stack, type) => log.Add(message);
+            Application.logMessageReceived += keep;
+            try
+            {
+                using (var session = FirstLaunch("start", region))
+                {
+                    Assert.True(ReachWorld());
+
+                    var connect = Assert.Single(session.Server.Requests, r => r.Path == "user/connectdevice/");
+                    Assert.Equal(ServerDictionary.GetRegionName(region), connect.Headers[HTTPRequest.HEADER_REGION]);
+                    Assert.Equal(region, GameplaySettings.Region.Get());
+                    Assert.Contains(session.Server.Requests, r => r.Path == "client/init/");
+                    Assert.Equal("Aldra", GameMaster.Hero.Stats.Name);
+                    Assert.DoesNotContain(log, line => line.Contains("203.0.113.") || line.Contains(".example"));
+                }
+            }
+            finally
+            {
+                Application.logMessageReceived -= keep;
+            }
+        }
+
+        [Fact]
+        public void AStaticPartWithAWrongChecksum_IsRetried_ThenTheReloadAlertOpens()
+        {
+            using (var session = FirstLaunch("wrongchecksum", RegionType.Europe))
+            {
+                Assert.True(GameSession.RunUntil(() => ServerErrorTests.AlertText().Length > 0, 30));
+
+                Assert.Equal(Lexicon.Get(LexiconTags.T_SERVER_ERROR), ((QLPopupBehaviour)PopupManager.Instance.GetCurrentPopup()).transform.Find("_title").GetComponent<TMP_Text>().text);
+                // the first check and five retries, each downloading the part again
+                Assert.Equal(6, session.Server.Requests.Count(r => r.Path == "client/checkstaticdata/"));
+                Assert.Equal(6, session.Server.Requests.Count(r => r.Path == "static/item_templates"));
+                Assert.DoesNotContain(session.Server.Requests, r => r.Path == "client/init/");
+                ServerErrorTests.PressAlertButton();
+            }
+        }
+
+        [Fact]
+        public void WithThePoolingFlagOn_TheStartUpReachesTheWorld_AndASlotsIconComesFromThePool()
+        {
+            Prefabs.Register("UUI/QLButton", typeof(QLButton));
+            using (FirstLaunch("start", RegionType.Europe))
+            {
+                Assert.True(ReachWorld());
+                Assert.True(GameMaster.Flags.IsUsingPoolingSystem);
+
+                var slot = Object.Instantiate(Prefabs.Create(typeof(QLInventorySlotWide))).GetComponent<QLInventorySlotWide>();
+                slot.SetSlot(9003);
+
+                // a copy of the pool's icon, where a slot without pools makes a new one ("ItemIcon")
+                Assert.Equal("ItemIcon(Clone)", slot.GetComponentInChildren<QLItemIcon>(true).name);
+                Assert.True(Object.FindObjectOfType<PoolsManagerBehaviour>().GetComponentsInChildren<QLItemIcon>(true).Length >= 100);
+            }
+        }
+
+        [Fact]
+        public void ReachingTheWorld_WithTheDailyBonusDue_OpensTheDailyBonusPopup()
+        {
+            Prefabs.Register("MixedGraphics/gui_popup_uuidailybonuspopup/UUIDailyBonusPopup", typeof(QLDailyBonusPopupBehaviour));
+            using (FirstLaunch("start", RegionType.Europe))
+            {
+                Assert.True(ReachWorld());
+
+                Assert.True(GameSession.RunUntil(() => PopupManager.Instance.GetCurrentPopup() is QLDailyBonusPopupBehaviour));
+                PopupManager.Instance.CloseAllPopups();
+            }
+        }
+
         [Fact]
         public void TheStartProgram_GoesThroughLoadingToTheWorldWithTheServersHero()
+        {
+            var output = RunStart(Path.Combine(AppContext.BaseDirectory, "device"));
+
+            Assert.Contains("POST /user/connectdevice/", output);
+            Assert.Contains("GET /static/item_templates", output);
+            Assert.Contains("POST /client/init/", output);
+            Assert.Contains("screen: World", output);
+            Assert.Contains("hero: Aldra, level 12", output);
+            Assert.Contains("item 9003: Emberblade, level 1", output);
+            Assert.Contains("previous session crashed: False", output);
+        }
+
+        [Fact]
+        public void AnExceptionLogged_IsCountedAndStored_AndTheNextSessionsCrashCheckFindsIt()
+        {
+            var device = Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid().ToString("N"));
+            using (new GameSession("Network/data"))
+            {
+                var errors = ErrorLogger.LoggedErrorsCount;
+                Debug.LogWarning("a slow frame");
+                Debug.LogError("a failed load");
+                Debug.LogException(new InvalidOperationException("a script failed"));
+
+                Assert.Equal(errors + 2, ErrorLogger.LoggedErrorsCount);
+                var log = Path.Combine(Application.persistentDataPath, "last_session.log");
+                Assert.True(GameSession.RunUntil(() => File.Exists(log) && File.ReadAllText(log).Contains("[Exception] InvalidOperationException: a script failed"), 15));
+                Assert.Contains("[Warning] a slow frame", File.ReadAllText(log));
+                // the next session on this device: the start program's device with this session's log
+                Directory.CreateDirectory(Path.Combine(device, "persistent"));
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "device", "persistent", "settings.settings"), Path.Combine(device, "persistent", "settings.settings"));
+                File.Copy(log, Path.Combine(device, "persistent", "last_session.log"));
+            }
+
+            Assert.Contains("previous session crashed: True", RunStart(device));
+            Directory.Delete(device, true);
+        }
+
+        static string RunStart(string deviceFolder)
         {
             var dataDir = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
             var start = new ProcessStartInfo("dotnet")
@@ -17,7 +179,7 @@ namespace Network.Tests
                 RedirectStandardError = true,
                 WorkingDirectory = AppContext.BaseDirectory
             };
-            foreach (var arg in new[] { "Start.dll", "900", "", Path.Combine(AppContext.BaseDirectory, "device") })
+            foreach (var arg in new[] { "Start.dll", "900", "", deviceFolder })
                 start.ArgumentList.Add(arg);
             start.Environment["GAME_DATA_DIR"] = dataDir;
 
@@ -29,14 +191,9 @@ namespace Network.Tests
                 process.WaitForExit();
 
                 Assert.Equal(0, process.ExitCode);
-                Assert.Contains("POST /user/connectdevice/", output);
-                Assert.Contains("GET /static/item_templates", output);
-                Assert.Contains("POST /client/init/", output);
-                Assert.Contains("screen: World", output);
-                Assert.Contains("hero: Aldra, level 12", output);
-                Assert.Contains("item 9003: Emberblade, level 1", output);
+                Directory.Delete(dataDir, true);
+                return output;
             }
-            Directory.Delete(dataDir, true);
         }
     }
 }

@@ -62,6 +62,8 @@ namespace Questland
 
 		private void HandleDebugLog(string message, string stackTrace, UnityEngine.LogType type)
 		{
+			// The session's log keeps the engine's lines with their type.
+			ErrorLogger.HandleDebugLog(message, stackTrace, type);
 			// On Android any logged exception shows an alert and reloads the game.
 			if (Application.platform == RuntimePlatform.Android && type == UnityEngine.LogType.Exception)
 			{

@@ -18,10 +18,14 @@ namespace UnityEngine
         // out active, as copies of an asset do.
         static readonly HashSet<GameObject> assets = new HashSet<GameObject>(ReferenceEqualityComparer.Instance);
 
-        /// <summary>Registers a blank prefab holding the script under the resource path.</summary>
-        public static GameObject Register(string path, Type script)
+        /// <summary>
+        /// Registers a blank prefab holding the script under the resource path; one saved inactive
+        /// (active false) gives inactive copies, which their user enables.
+        /// </summary>
+        public static GameObject Register(string path, Type script, bool active = true)
         {
             GameObject prefab = Create(script);
+            if (!active) assets.Remove(prefab);
             prefab.name = System.IO.Path.GetFileName(path);
             registered[path] = prefab;
             return prefab;
