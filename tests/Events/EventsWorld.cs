@@ -15,6 +15,8 @@ namespace Events.Tests
         public static GameSession Start(string dataFolder = "Events/data")
         {
             var session = new GameSession(dataFolder);
+            // An alert an earlier test left open is closed, as a new session has none.
+            PopupManager.Instance.CloseAllPopups();
             // The boot scene's tweens manager (a scene of another test may have replaced and
             // destroyed the serving one): the switcher's fades play through it.
             var tweens = typeof(GameMaster).Assembly.GetType("Tornelia.Stone.TweensManager", true);
