@@ -33,6 +33,8 @@ namespace GameStart
                     CopyFolder(args[2], Path.GetDirectoryName(Application.persistentDataPath));
                 }
                 RegisterScreens();
+                // The program runs as the device that the game's Device maps this machine to.
+                Application.platform = RuntimePlatform.Android;
                 CreateBootScene(server.Address);
 
                 EngineLoop.Run(frames);
