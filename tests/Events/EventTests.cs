@@ -59,5 +59,20 @@ namespace Events.Tests
                 }
             }
         }
+
+        // The battle event screen puts a tile on each of its modes; the event location's tile
+        // counts the stars owned and to win over its three difficulties (normal, hard, hell).
+        [Fact]
+        public void BattleEventScreenShowsTheEventLocationsStarsOverItsDifficulties()
+        {
+            using (EventsWorld.Start())
+            {
+                var panel = EventsWorld.Show<BattleEventPanelBehaviour>(SceneSwitcher.GameplayScreen.BattleEvent);
+
+                var tile = panel.GetComponentsInChildren<BattleEventModeSlotBehaviour>().Single();
+                Assert.Equal(EventMode.EventLocation, tile.GetSingleEventMode.ModeType);
+                Assert.Equal("2/9", ((TMPro.TextMeshProUGUI)EventsWorld.Get(tile, "_currentStarsProgress")).text);
+            }
+        }
     }
 }

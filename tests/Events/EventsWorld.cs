@@ -38,6 +38,8 @@ namespace Events.Tests
             Prefabs.Register("UUI/QLButton", typeof(QLButton));
             // The game's data tree (a test of the tree alone may have pointed the shared root elsewhere).
             DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
+            // Popups and alerts an earlier test left open or queued are cleared, as a reload clears them.
+            PopupManager.Instance.Clear(true, true);
             session.Send(new ClientInitRequest());
             // The loading screen's part: the asset list that the static data names is fetched and
             // the assets kept at hand are preloaded (the event milestones' blank template).
