@@ -50,7 +50,9 @@ namespace Guild.Tests
         /// <summary>Shows the screen through the switcher and returns its script once it is shown.</summary>
         public static T ShowScreen<T>(SceneSwitcher.GameplayScreen screen, System.Action<T> wireLayout = null) where T : MonoBehaviour
         {
-            var prefab = Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
+            // The game's loader keeps the prefab it loaded first: a screen shown again is wired on that one.
+            var path = "UUI/Panels/UUI" + screen + "Panel";
+            var prefab = Resources.Load<GameObject>(path) ?? Prefabs.Register(path, typeof(T));
             wireLayout?.Invoke(prefab.GetComponent<T>());
             GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
             GameMaster.Switcher.ShowScreen(screen);

@@ -9,7 +9,7 @@ namespace Guild.Tests
     public class PvpLeagueTests
     {
         [Fact]
-        public void TheLeagueScreenShowsTheHerosLeagueHisPromotionStreakAndBattleHistory()
+        public void TheLeagueScreenShowsTheHerosLeagueHisPromotionStreakAndTheBattleHistoryPopup()
         {
             using (var session = GuildWorld.Start(GuildWorld.Member))
             {
@@ -28,10 +28,18 @@ namespace Guild.Tests
                 Assert.Equal(3, GameMaster.World.Winstreak.CurrentTier);
                 Assert.Equal(2, GameMaster.World.PvpRewards.GetLeagueRewards(3).Count);
 
+                // The history button fetches the battles and opens the history: a row per battle, newest first.
                 PopupManager.Instance.CloseAllPopups();
+                Prefabs.Register("MixedGraphics/gui_popup_uuipvpbattlehistorypopup/UUIPvpBattleHistoryPopup", typeof(QLPvpBattleHistoryPopup));
                 league.OnClickPvpHistoryButton();
-                Assert.True(GameSession.RunUntil(() => GameMaster.World.PvpLeagueBattleHistory.Battles.Count == 2));
-                Assert.Equal(new[] { false, true }, GameMaster.World.PvpLeagueBattleHistory.Battles.Select(b => b.IsWon));
+                Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.PvpBattleHistory)));
+                var history = Object.FindObjectsOfType<QLPvpBattleHistoryPopup>().Single(p => p.gameObject.activeInHierarchy);
+                var rows = GuildWorld.Field<QLLoopGrid>(history, "_grid").GetCreatedBehaviours().Cast<QLPvpBattleHistorySlot>().ToList();
+                Assert.Equal(new[] { "Aska\nLevel: 41", "Tomm\nLevel: 18", "Vel\nLevel: 22" },
+                    rows.Select(r => GuildWorld.Field<TMPro.TextMeshProUGUI>(r, "_name").text));
+                // Lost, a draw, won.
+                Assert.Equal(new[] { false, false, true }, rows.Select(r => GuildWorld.Field<GameObject>(r, "_won").activeSelf));
+                Assert.Equal(new[] { true, false, false }, rows.Select(r => GuildWorld.Field<GameObject>(r, "_lost").activeSelf));
             }
         }
 
