@@ -38,6 +38,16 @@ namespace Guild.Tests
             GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
             if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
                 GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
+            // The hero avatars' getter beside the other managers of the boot scene, its default avatar a blank picture.
+            if (HeroAvatarGetter.Instance == null)
+            {
+                var avatars = Prefabs.Create(typeof(HeroAvatarGetter));
+                SetField(avatars.GetComponent<HeroAvatarGetter>(), "_defaultHeroAvatar", new Texture2D(2, 2));
+                avatars.SetActive(true);
+            }
+            // A hero's avatar: its script with a blank default picture.
+            var avatar = Prefabs.Register("UUI/HeroAvatar", typeof(QLHeroInfoAvatarBehaviour));
+            SetField(avatar.GetComponent<QLHeroInfoAvatarBehaviour>(), "_defaultAvatar", new Texture2D(2, 2));
             // The button that every button loader spawns inside itself.
             Prefabs.Register("UUI/QLButton", typeof(QLButton));
             // The guild banner's prefab: its script with a blank stick picture and a blank part template.

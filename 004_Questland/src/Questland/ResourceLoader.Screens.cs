@@ -395,20 +395,17 @@ namespace Questland
 			return CreateIconOptimized(parent, QLItemIconElements.InventoryFrame | QLItemIconElements.Amount | QLItemIconElements.Level);
 		}
 
-		/// <summary>A hero avatar of the given size at the position under the parent.</summary>
+		/// <summary>A hero avatar of the given size at the position under the parent, from its prefab; null without the prefab.</summary>
 		public static QLHeroInfoAvatarBehaviour CreateHeroAvatar(Transform parent, Vector2 localPosition, int size)
 		{
-			var gameObject = new GameObject("HeroAvatar");
-			var rect = gameObject.AddComponent<RectTransform>();
-			if (parent != null)
-			{
-				gameObject.transform.SetParent(parent, false);
-				gameObject.layer = parent.gameObject.layer;
-			}
+			var gameObject = LoadTemplateItem(Load<GameObject>("UUI/HeroAvatar"), parent, true);
+			if (gameObject == null)
+				return null;
 
+			var rect = gameObject.GetComponent<RectTransform>();
 			rect.anchoredPosition = localPosition;
 			rect.sizeDelta = new Vector2(size, size);
-			return gameObject.AddComponent<QLHeroInfoAvatarBehaviour>();
+			return gameObject.GetComponent<QLHeroInfoAvatarBehaviour>();
 		}
 
 		#endregion
