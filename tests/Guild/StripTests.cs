@@ -54,13 +54,18 @@ namespace Guild.Tests
                     GuildWorld.SetField(strip, "_cachedCanvasGroup", strip.gameObject.AddComponent<CanvasGroup>());
                     GuildWorld.SetField(bar, "_showOnScreens", new[] { GameMaster.Switcher.CurrentScreen });
                 });
+                // The world screen shows the bar; it starts hidden.
                 social.gameObject.SetActive(true);
                 var strips = social.GetComponentsInChildren<QLSocialBarStripBehaviour>(true);
                 Assert.True(GameSession.RunUntil(() => strips.Any(s => s.Assigned)));
 
+                // The newest message's sender, Newt, and the looter, Vel, get their (blank) avatars.
                 var avatar = chat.GetComponentInChildren<QLHeroInfoAvatarBehaviour>(true);
                 Assert.True(GameSession.RunUntil(() => GuildWorld.Field<RawImage>(avatar, "_rawImage").texture != null));
-                Assert.NotNull(GuildWorld.Field<RawImage>(strips.First(s => s.Assigned), "_avatarImage").texture);
+                Assert.Equal(950, GuildWorld.Field<int>(avatar, "_heroID"));
+                var looter = strips.First(s => s.Assigned);
+                Assert.Equal(903u, GuildWorld.Field<SocialBar>(looter, "_socialBarData").HeroId);
+                Assert.NotNull(GuildWorld.Field<RawImage>(looter, "_avatarImage").texture);
             }
         }
     }
