@@ -38,6 +38,16 @@ namespace Guild.Tests
             GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
             if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
                 GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
+            // The hero avatars' getter beside the other managers of the boot scene, its default avatar a blank picture.
+            if (HeroAvatarGetter.Instance == null)
+            {
+                var avatars = Prefabs.Create(typeof(HeroAvatarGetter));
+                SetField(avatars.GetComponent<HeroAvatarGetter>(), "_defaultHeroAvatar", new Texture2D(2, 2));
+                avatars.SetActive(true);
+            }
+            // A hero's avatar: its script with a blank default picture.
+            var avatar = Prefabs.Register("UUI/HeroAvatar", typeof(QLHeroInfoAvatarBehaviour));
+            SetField(avatar.GetComponent<QLHeroInfoAvatarBehaviour>(), "_defaultAvatar", new Texture2D(2, 2));
             // The button that every button loader spawns inside itself.
             Prefabs.Register("UUI/QLButton", typeof(QLButton));
             // The guild banner's prefab: its script with a blank stick picture and a blank part template.
@@ -50,7 +60,9 @@ namespace Guild.Tests
         /// <summary>Shows the screen through the switcher and returns its script once it is shown.</summary>
         public static T ShowScreen<T>(SceneSwitcher.GameplayScreen screen, System.Action<T> wireLayout = null) where T : MonoBehaviour
         {
-            var prefab = Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
+            // The game's loader keeps the prefab it loaded first: a screen shown again is wired on that one.
+            var path = "UUI/Panels/UUI" + screen + "Panel";
+            var prefab = Resources.Load<GameObject>(path) ?? Prefabs.Register(path, typeof(T));
             wireLayout?.Invoke(prefab.GetComponent<T>());
             GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
             GameMaster.Switcher.ShowScreen(screen);
