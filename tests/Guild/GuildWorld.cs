@@ -38,13 +38,6 @@ namespace Guild.Tests
             GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
             if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
                 GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
-            // The hero avatars' getter beside the other managers of the boot scene, its default avatar a blank picture.
-            if (HeroAvatarGetter.Instance == null)
-            {
-                var avatars = Prefabs.Create(typeof(HeroAvatarGetter));
-                SetField(avatars.GetComponent<HeroAvatarGetter>(), "_defaultHeroAvatar", new Texture2D(2, 2));
-                avatars.SetActive(true);
-            }
             // A hero's avatar: its script with a blank default picture.
             var avatar = Prefabs.Register("UUI/HeroAvatar", typeof(QLHeroInfoAvatarBehaviour));
             SetField(avatar.GetComponent<QLHeroInfoAvatarBehaviour>(), "_defaultAvatar", new Texture2D(2, 2));
