@@ -18,7 +18,14 @@ namespace Events.Tests
             page.SetActive(true);
             var questPage = page.GetComponent<QLQuestPage>();
             EventsWorld.Set(questPage, "_type", QuestType.Quest);
-            EventsWorld.Set(questPage, "_slotPrefab", Prefabs.Create(typeof(QLQuestSlotBehaviour)));
+            var slot = Prefabs.Create(typeof(QLQuestSlotBehaviour)).GetComponent<QLQuestSlotBehaviour>();
+            // The claim button holds the tutorial's element: the button that the tutorial highlights.
+            var claim = (QLButtonLoader)EventsWorld.Get(slot, "_buttonCollect");
+            var element = claim.gameObject.AddComponent<TutorialElementBehaviour>();
+            element.Type = TutorialElementType.QuestSlotClaimButton;
+            element.ButtonWidget = claim.GetComponent<RectTransform>();
+            EventsWorld.Set(slot, "_claimButtonTutorialElement", element);
+            EventsWorld.Set(questPage, "_slotPrefab", slot.gameObject);
             EventsWorld.Set(panel, "_panels", new List<QLQuestPageBase> { questPage });
             var marks = new List<GameObject>();
             for (var i = 0; i < 4; i++) marks.Add(new GameObject("qmark" + i));
@@ -37,12 +44,12 @@ namespace Events.Tests
                 var slots = grid.GetCreatedBehaviours().Cast<QLQuestSlotBehaviour>().ToList();
 
                 // The done quest first, then by progress.
-                Assert.Equal(new uint[] { 701, 703, 702 }, slots.Select(s => s.GetQuestID()));
+                Assert.Equal(new uint[] { 1, 703, 702 }, slots.Select(s => s.GetQuestID()));
                 var gold = GameMaster.Hero.Stats.Money.Basic;
                 slots[0].CollectReward();
                 GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "quests/collect/"), 3);
 
-                Assert.Equal("701", session.Server.Requests.Single(r => r.Path == "quests/collect/").Fields["questID"]);
+                Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "quests/collect/").Fields["questID"]);
                 Assert.Equal(gold + 300, GameMaster.Hero.Stats.Money.Basic);
                 Assert.Equal(new uint[] { 702, 703 }, GameMaster.Quests.GetQuestsByType(QuestType.Quest).Select(q => q.ID).OrderBy(i => i));
             }

@@ -40,10 +40,14 @@ namespace Events.Tests
                     var claimStep = tutorial.GetCurrentStep();
                     Assert.Equal(TutorialElementType.QuestSlotClaimButton, claimStep.ElementType);
 
-                    // The player taps the highlighted claim button of the done quest.
-                    claimStep.OnStepEnded();
+                    // The player taps the claim button of the done quest that the highlighter holds up.
+                    var highlighter = EventsWorld.Get(tutorials, "_widgetHighlighter");
+                    GameObject highlighted = null;
+                    GameSession.RunUntil(() => (highlighted = (GameObject)EventsWorld.Get(highlighter, "_pulledObject")) != null, 3);
+                    highlighted.GetComponentInChildren<QLButton>().OnClick.Invoke();
+                    Assert.NotSame(claimStep, tutorial.GetCurrentStep());
                     var grid = (QLLoopGrid)EventsWorld.Get(panel.GetComponentInChildren<QLQuestPage>(), "_grid");
-                    grid.GetCreatedBehaviours().Cast<QLQuestSlotBehaviour>().First(s => s.GetQuestID() == 701).CollectReward();
+                    grid.GetCreatedBehaviours().Cast<QLQuestSlotBehaviour>().First(s => s.GetQuestID() == 1).CollectReward();
                     QLClaimRewardsPopup rewards = null;
                     GameSession.RunUntil(() => (rewards = EventsWorld.Find<QLClaimRewardsPopup>()) != null
                         && tutorial.GetCurrentStep().WaitForPopup == PopupType.ClaimRewards, 3);

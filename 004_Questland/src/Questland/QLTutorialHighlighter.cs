@@ -578,6 +578,8 @@ namespace Questland
 				return false;
 
 			_tempWidgetName = _pulledObject.name;
+			// A tap on the copy ends the highlighted step.
+			_pulledObject.GetComponentInChildren<QLButton>()?.OnClick?.AddListener(() => _onClick?.Invoke());
 			// Scroll rects inside the copy are turned off so it cannot be dragged; HideWidgets
 			// turns them back on.
 			GetAndDisableDrags(_pulledObject);
