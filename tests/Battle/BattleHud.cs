@@ -114,6 +114,9 @@ namespace GameTests.Battle
 			Spells("uuibattlegui_spell_default_dots", false);
 			Spells("uuibattlegui_passive_default", true);
 
+			Prefabs.Register("MixedGraphics/gui_popup_uuibattlevictorypopup/UUIBattleVictoryPopup", typeof(QLVictoryPopup));
+			Prefabs.Register("MixedGraphics/gui_popup_uuibattledefeatpopup/UUIBattleDefeatPopup", typeof(QLBattleDefeatPopupBehaviour));
+
 			var template = Prefabs.Register("MixedGraphics/questbattle_template/questbattle_template", typeof(ForestBattleBehaviour));
 			var camera = template.GetComponentInChildren<BattleCameraBehaviour>(true);
 			var forest = template.GetComponent<ForestBattleBehaviour>();

@@ -34,25 +34,17 @@ namespace GameTests.Battle
 
 				GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == api + "battleend/"), 30);
 
-				{
-					var panel = UnityEngine.Object.FindObjectOfType<QLBattleBehaviour>();
-					var flow = (BattleFlow)typeof(QLBattleBehaviour).GetField("BattleFlow", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(panel);
-					var sc = typeof(BattleFlow).GetProperty("Scenario", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(flow);
-					foreach (var f in sc.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
-						System.Console.WriteLine("DBG " + f.Name + " = " + f.GetValue(sc) + " " + (f.GetValue(sc) is System.Collections.ICollection c ? c.Count : -1));
-					foreach (var h in UnityEngine.Object.FindObjectsOfType<HeroCameraBehaviour>()) System.Console.WriteLine("DBG hero cam " + h.name + " " + h.gameObject.activeInHierarchy);
-					var hw = flow.BattleInfo().GetWarrior(1);
-					var ev = typeof(Warrior).GetField("OnAttacked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hw) as System.Delegate;
-					System.Console.WriteLine("DBG hero listeners " + (ev == null ? "null" : string.Join(",", ev.GetInvocationList().Select(d => d.Target?.GetType().Name))));
-					System.Console.WriteLine("DBG idx " + sc.GetType().GetProperty("CurrentAttackIndex").GetValue(sc) + " count " + flow.BattleInfo().GetAttacksCount() + " wave " + flow.CurrentWave);
-					for (int k = 0; k < flow.BattleInfo().GetAttacksCount(); k++) { var a = flow.BattleInfo().GetAttack(k); System.Console.WriteLine("DBG att " + k + " " + a.Type + " " + a.GetAttacker().ID + " turn " + a.Turn); }
-				}
 				var begin = session.Server.Requests.Single(r => r.Path == api + "battlebegin/").Fields;
 				Assert.Equal(new[] { "7", "1", "normal" }, new[] { begin["locationID"], begin["stageNO"], begin["difficulty"] });
 				var info = GameMaster.World.CurrentBattleInfo;
 				Assert.Equal(BattleResultType.Win, info.Result);
 				var end = session.Server.Requests.Single(r => r.Path == api + "battleend/").Fields;
 				Assert.Equal("win", end["battleResult"]);
+				Assert.Equal(info.Turn.ToString(), end["turnsDone"]);
+				// Both waves fell to the hero's moves, computed by part 001's simulator.
+				Assert.All(new[] { 2, 3 }, id => Assert.False(info.GetWarrior(id).IsAlive));
+				Assert.True(info.GetWarrior(1).HPCurrent < 1000);
+				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory)));
 			}
 		}
 	}

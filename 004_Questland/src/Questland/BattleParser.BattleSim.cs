@@ -46,6 +46,7 @@ namespace Questland
             if (data == null || battleInfo == null) { return; }
 
             int lastSkillID = 0;
+            int lastUsedSkillID = 0;
             int? lastDotsMerged = null;
 
             int entriesCount = data.Count;
@@ -69,16 +70,16 @@ namespace Questland
                     case "D"  : ParseBonus(logEntry, battleInfo); break;         // bonus choice
                     // Only a skill entry keeps both values, so its effect entries right after it
                     // can pick them up.
-                    case "S"  : ParseAbilitySkill(logEntry, battleInfo, out lastSkillID, out lastDotsMerged); clearSkill = false; clearMerge = false; break; // skills with log entry
+                    case "S"  : lastUsedSkillID = ParseAbilitySkill(logEntry, battleInfo, out lastSkillID, out lastDotsMerged); clearSkill = false; clearMerge = false; break; // skills with log entry
                     // Effect entries keep the skill ID so several effects in a row share one
                     // animation, but merged dots last for one entry only.
-                    case "E"  : ParseAttackEffect(logEntry, battleInfo, lastSkillID, lastDotsMerged); clearSkill = false; break;            // skills effecting targets
-                    case "PE" : ParseAttackEffect(logEntry, battleInfo, lastSkillID, lastDotsMerged); clearSkill = false; break;            // passive effects messages
+                    case "E"  : ParseAttackEffect(logEntry, battleInfo, lastSkillID, lastDotsMerged, lastUsedSkillID); clearSkill = false; break;            // skills effecting targets
+                    case "PE" : ParseAttackEffect(logEntry, battleInfo, lastSkillID, lastDotsMerged, lastUsedSkillID); clearSkill = false; break;            // passive effects messages
 
                     default   : if(GameplaySettings.IsEditor()) GLog.Warning("unknown battle sim entry, type: " + type); break;
                 }
                 
-                if(clearSkill) { lastSkillID = 0; }
+                if(clearSkill) { lastSkillID = 0; lastUsedSkillID = 0; }
                 if(clearMerge) { lastDotsMerged = null; }
             }
         }
@@ -140,17 +141,28 @@ namespace Questland
 
 		
 		
-		private static void ParseAbilitySkill(List<object> data, BattleInfo battleInfo, out int skillID, out int? mergedDots)
+		/// <summary>
+		/// Returns the ID of the cast skill, which the following effect entries carry.
+		/// </summary>
+		private static int ParseAbilitySkill(List<object> data, BattleInfo battleInfo, out int skillID, out int? mergedDots)
         {
             skillID = 0;
             mergedDots = null;
 			
 			Battle.Warrior.Stats attackerStats = BattleParser.ParseWarriorStats(ConvertToDict(1, data));
-            if (attackerStats == null) { GLog.Error("missing attacker stats in pet skill parsing", data != null ? JsonHelper.Serialize(data) : "<empty data>"); return; }
+            if (attackerStats == null) { GLog.Error("missing attacker stats in pet skill parsing", data != null ? JsonHelper.Serialize(data) : "<empty data>"); return 0; }
+
+			// "+pos=N" is the position of the target the player chose (0 when the simulator picks
+			// it); the skill is logged against that defender of the current wave.
+			int position = 0;
+			string pos = data.OfType<string>().FirstOrDefault(value => value.StartsWith("+pos="));
+			if (pos != null) int.TryParse(pos.Substring(5), out position);
+			IWarriorModel[] defenders = position > 0 ? battleInfo.GetDefendersInWave(battleInfo.Wave) : null;
+			IWarriorModel chosen = defenders != null ? defenders.FirstOrDefault(d => d.InitialStats.Position == position) : null;
 
 			// Entry layout is [type, attacker stats, log strings...], so the log part starts at
 			// index 2.
-			Attack attack = ParseAttack(attackerStats, null, data.GetRange(2, data.Count - 2), battleInfo.Turn, battleInfo.Wave, AttackType.Spell, 0, null);
+			Attack attack = ParseAttack(attackerStats, chosen != null ? chosen.InitialStats : null, data.GetRange(2, data.Count - 2), battleInfo.Turn, battleInfo.Wave, AttackType.Spell, 0, null);
 			
             Attack.AttackerInfo attacker = attack.GetAttacker();
             // Resolves the skill ID parsed from "+skl" to its animation graphics ID; an unknown
@@ -162,9 +174,10 @@ namespace Questland
             // Skill entries go to the player log rather than being added to battleInfo; their
             // visible result comes from the following effect entries.
             BattlePlayerLog.AppendAttack(attack);
+            return attacker.UsedAttackID;
 		}
 		
-		private static void ParseAttackEffect(List<object> data, BattleInfo battleInfo, int lastSkillAssetID, int? lastMergedDots)
+		private static void ParseAttackEffect(List<object> data, BattleInfo battleInfo, int lastSkillAssetID, int? lastMergedDots, int lastUsedSkillID)
         {
 			Battle.Warrior.Stats attackerStats = BattleParser.ParseWarriorStats(ConvertToDict(1, data));
             if (attackerStats == null) { GLog.Error("missing attacker stats in effect parsing", data != null ? JsonHelper.Serialize(data) : "<empty data>"); return; }
@@ -174,6 +187,8 @@ namespace Questland
 
 			// Layout is [type, attacker, defender, log strings...], so the log starts at index 3.
 			Attack attack = ParseAttack(attackerStats, defenderStats, data.GetRange(3, data.Count - 3), battleInfo.Turn, battleInfo.Wave, AttackType.Spell, lastSkillAssetID, lastMergedDots);
+			// An effect is the work of the skill cast before it, unless it names its own.
+			if (attack.GetAttacker().UsedAttackID == 0) attack.GetAttacker().UsedAttackID = lastUsedSkillID;
 			
 			battleInfo.AddAttack(attack);
         }

@@ -11,7 +11,7 @@ using BattleSimulator2 = Tornelia.Questland.Battle2.BattleSimulator;
 namespace Tornelia.Questland.Battle
 {
 	/// <summary>
-	/// Wraps one of two battle simulators, chosen by GameplaySettings.TestDots, and a
+	/// Wraps the battle simulator (part 001's, under either GameplaySettings.TestDots setting) and a
 	/// BattleScenario. It turns player input, auto play and replay into attacks, and raises view
 	/// events for them.
 	/// </summary>
@@ -47,8 +47,7 @@ namespace Tornelia.Questland.Battle
 		public event DefendersWaveDefeatedDelegate OnDefendersWaveDefeated = () => { };
 
 		/// <summary>
-		/// Holds either simulator type. GetSimulator1 or GetSimulator2 returns null for the type
-		/// that was not created.
+		/// The one simulator: GetSimulator1 and GetSimulator2 both return it.
 		/// </summary>
 		private readonly object _battleSimulator;
 
@@ -95,8 +94,8 @@ namespace Tornelia.Questland.Battle
 				NotifyPassiveActivated,
 				NotifyPassiveDeactivated);
 
-			// TestDots is read again below and on every move. It must not change while a battle is
-			// running, or the wrong simulator cast will return null.
+			// Both settings run the same simulator, whose log the battle info reads alike; TestDots
+			// only chooses whether its opening log is read now or with the first move.
 			_battleSimulator = GameplaySettings.TestDots.Get()
 				? (object)new BattleSimulator2.BattleSimulator(JsonHelper.Deserialize<Dictionary<string, object>>(battleInfo.Config.RawData))
 				: new BattleSimulator2.BattleSimulator(JsonHelper.Deserialize<Dictionary<string, object>>(battleInfo.Config.RawData));
