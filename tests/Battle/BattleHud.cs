@@ -114,6 +114,7 @@ namespace GameTests.Battle
 			Spells("uuibattlegui_spell_default_dots", false);
 			Spells("uuibattlegui_passive_default", true);
 
+			Prefabs.Register("UUI/QLButton", typeof(QLButton));
 			Prefabs.Register("MixedGraphics/gui_popup_uuibattlevictorypopup/UUIBattleVictoryPopup", typeof(QLVictoryPopup));
 			Prefabs.Register("MixedGraphics/gui_popup_uuibattledefeatpopup/UUIBattleDefeatPopup", typeof(QLBattleDefeatPopupBehaviour));
 

@@ -45,6 +45,9 @@ namespace GameTests.Battle
 				Assert.All(new[] { 2, 3 }, id => Assert.False(info.GetWarrior(id).IsAlive));
 				Assert.True(info.GetWarrior(1).HPCurrent < 1000);
 				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory)));
+				// The popup's button (bound by its layout) leaves the battle for the location's stages.
+				UnityEngine.Object.FindObjectOfType<QLVictoryPopup>().NextBattle();
+				Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition() && GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap));
 			}
 		}
 	}
