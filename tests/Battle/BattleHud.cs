@@ -47,7 +47,7 @@ namespace GameTests.Battle
 			GameplaySettings.AutoBattle.Set(mode);
 			Register();
 			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
-			if (GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Battle)
+			if (GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Battle || GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap)
 			{
 				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
 				GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
@@ -92,10 +92,14 @@ namespace GameTests.Battle
 
 			// The HUD pieces: blank, or holding the game's own script where the battle needs it.
 			foreach (var name in new[] { "AttackNumbersDots", "AttackNumbers", "History", "Passives", "AutoAttackMode", "Skip",
-				"CampaignTopBar", "Hero", "MeleeAnimator", "Blood", "EnemySelection", "EnemyMarker" })
+				"CampaignTopBar", "Hero", "MeleeAnimator", "Blood" })
 				Hud(name, typeof(RectTransform));
 			Hud("FightInfo", typeof(QLBattleGuiFightInfoBehaviour));
 			Hud("HeroDots", typeof(QLBattleGuiHeroDotsBehaviour));
+			Hud("EnemyMarker", typeof(QLBattleGuiEnemyTapMarkerBehaviour));
+			// The enemy's selection: the arrow over the chosen enemy is a picture.
+			var selection = Hud("EnemySelection", typeof(QLBattleGuiEnemySelectionBehaviour)).GetComponent<QLBattleGuiEnemySelectionBehaviour>();
+			((GameObject)Get(selection, "_petArrowObj")).AddComponent<UnityEngine.UI.Image>();
 			// An enemy's piece carries its body: the monster's Spine skeleton.
 			EnemyBody(Hud("EnemyDots", typeof(RectTransform)));
 			EnemyBody(Hud("Enemy", typeof(RectTransform)));
@@ -185,6 +189,11 @@ namespace GameTests.Battle
 			Set(enemy, "_hitAnimations", new[] { "hit" });
 			Set(enemy, "_deathAnimations", new[] { "death" });
 			body.SetActive(true);
+		}
+
+		private static object Get(object target, string field)
+		{
+			return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 		}
 
 		private static void Set(object target, string field, object value)

@@ -42,12 +42,38 @@ namespace GameTests.Battle
 				Assert.Equal("win", end["battleResult"]);
 				Assert.Equal(info.Turn.ToString(), end["turnsDone"]);
 				// Both waves fell to the hero's moves, computed by part 001's simulator.
-				Assert.All(new[] { 2, 3 }, id => Assert.False(info.GetWarrior(id).IsAlive));
+				Assert.All(info.GetAllDefenders().Select(d => d.InitialStats.ID), id => Assert.False(info.GetWarrior(id).IsAlive));
 				Assert.True(info.GetWarrior(1).HPCurrent < 1000);
 				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory)));
 				// The popup's button (bound by its layout) leaves the battle for the location's stages.
 				UnityEngine.Object.FindObjectOfType<QLVictoryPopup>().NextBattle();
 				Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition() && GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap));
+			}
+		}
+	
+		[Fact]
+		public void ThePlayersChosenTargetIsSentInTheBattleLog()
+		{
+			using (var session = new GameSession("Battle/data"))
+			{
+				session.Send(new ClientInitRequest());
+				GameplaySettings.TestDots.Set(true);
+				var path = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Battle/data/battlenew/battlebegin.json");
+				var answer = Tornelia.Stone.Utils.JsonHelper.Deserialize<Dictionary<string, object>>(System.IO.File.ReadAllText(path));
+				var info = new BattleReplayParser().Parse((Dictionary<string, object>)((Dictionary<string, object>)answer["data"])["battle"]);
+				GameMaster.World.CurrentBattleInfo = info;
+				BattlePlayerLog.ClearLog();
+				var hero = new Dictionary<string, object> { { "id", 1 }, { "hp", 1000 }, { "hp0", 1000 } };
+
+				// Part 001's log of the player's move: a melee dot merged on the fox (position 2), the wave's second enemy.
+				BattleSimParser.ParseLog(new List<object>
+				{
+					new List<object> { "B", "turns=1" },
+					new List<object> { "S", hero, "+skl=101", "+move=8192", "+pos=2" },
+				}, info);
+
+				// merged dots - the fox's position - the skill
+				Assert.Equal("8192-2-101.", BattlePlayerLog.Get(info));
 			}
 		}
 	}
