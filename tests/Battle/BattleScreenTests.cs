@@ -4,6 +4,7 @@ using Network.Tests;
 using Questland;
 using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
+using UnityEngine;
 using Xunit;
 
 namespace GameTests.Battle
@@ -74,6 +75,40 @@ namespace GameTests.Battle
 
 				// merged dots - the fox's position - the skill
 				Assert.Equal("8192-2-101.", BattlePlayerLog.Get(info));
+			}
+		}
+	
+		private static readonly System.Reflection.FieldInfo LogRows =
+			typeof(QLBattleLogPopupBehaviour).GetField("_logsGroup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+		[Fact]
+		public void TheBattleLogReplaysTheStoredAttacksToTheSameResult()
+		{
+			using (var session = new GameSession("Battle/data"))
+			{
+				session.Send(new ClientInitRequest());
+				BattleHud.Open(BattleAttackMode.FullAuto, false);
+				GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/"), 30);
+				var info = GameMaster.World.CurrentBattleInfo;
+				var hp = info.GetAllWarriors().Select(w => w.HPCurrent).ToList();
+				var hits = new List<int>();
+				foreach (var attack in Attacks()) hits.Add(attack.ID);
+
+				// The log popup's layout: a vertical list of rows.
+				var logPopup = Prefabs.Register("MixedGraphics/gui_popup_uuibattlelogpopup/UUIBattleLogPopup", typeof(QLBattleLogPopupBehaviour));
+				var list = new GameObject("logs").AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+				list.transform.SetParent(logPopup.transform, false);
+				LogRows.SetValue(logPopup.GetComponent<QLBattleLogPopupBehaviour>(), list);
+				PopupManager.Instance.ShowPopup(PopupType.BattleLog);
+				GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleLog));
+
+				Assert.Equal(BattleResultType.Win, info.Result);
+				Assert.Equal(hp, info.GetAllWarriors().Select(w => w.HPCurrent).ToList());
+				Assert.Equal(hits, Attacks().Select(a => a.ID).ToList());
+				// The log's rows, one a replayed attack and turn.
+				var popup = UnityEngine.Object.FindObjectOfType<QLBattleLogPopupBehaviour>();
+				var rows = (Component)LogRows.GetValue(popup);
+				Assert.True(rows.transform.childCount > 0);
 			}
 		}
 	}
