@@ -45,6 +45,10 @@ namespace GameTests.Battle
 				// Both waves fell to the hero's moves, computed by part 001's simulator.
 				Assert.All(info.GetAllDefenders().Select(d => d.InitialStats.ID), id => Assert.False(info.GetWarrior(id).IsAlive));
 				Assert.True(info.GetWarrior(1).HPCurrent < 1000);
+				// Each enemy's Spine body was told of its attacks and of the hits it took, the last its death.
+				var bodies = UnityEngine.Object.FindObjectsOfType<SpineEnemyBehaviour>();
+				Assert.Equal(info.GetAllDefenders().Count, bodies.Length);
+				Assert.All(bodies, b => Assert.Equal("death", b.GetComponentInChildren<SkeletonAnimation>(true).AnimationName));
 				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory)));
 				// The popup's button (bound by its layout) leaves the battle for the location's stages.
 				UnityEngine.Object.FindObjectOfType<QLVictoryPopup>().NextBattle();
