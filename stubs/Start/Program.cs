@@ -131,6 +131,8 @@ namespace GameStart
             // The hero's body renderer prefab holds no body: the body is loaded for the hero.
             var bodyRenderer = Prefabs.Create(typeof(HeroBodyBehaviour));
             SetSceneReference(bodyRenderer.GetComponent<HeroBodyBehaviour>(), "HeroBody", null);
+            // Other heroes' bodies (an opponent's) come from the same renderer prefab.
+            SetSceneReference(bodies.GetComponent<HeroBodiesManager>(), "_heroBodyPrefab", bodyRenderer.GetComponent<HeroBodyBehaviour>());
             SetSceneReference(bodies.GetComponent<HeroBodiesManager>(), "_heroBodyRendererPrefab", bodyRenderer);
             bodies.SetActive(true);
             // The tutorial's highlighter and dialogue fade in and out through their canvas groups.

@@ -37,19 +37,29 @@ namespace Screens.Tests
 		}
 
 		/// <summary>
-		/// The arena battle's end shows the defeat screen; with no win streak fight behind it, going
-		/// on leads to the arena.
+		/// A league fight started from an opponent's slot: the answer's battle is played on the arena
+		/// battle screen by the game's battle scripts to its end, which sends the league fight's end
+		/// and shows the victory screen against the opponent.
 		/// </summary>
 		[Fact]
-		public void TheArenaBattlesDefeatScreen_ShowsTheDefeat_AndGoesOnToTheArena()
+		public void AnArenaFight_IsPlayedToItsEnd_AndShowsTheVictory()
 		{
-			using (ScreensWorld.Start())
+			ArenaHud.Bodies();
+			using (var session = ScreensWorld.Start())
 			{
-				var defeat = ScreensWorld.Screen<QLPvpBattleResultPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpDefeatScreen,
-					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.PvpDefeatScreen));
-				Assert.Equal("Defeat", ScreensWorld.Text(defeat, "_resultLabel"));
+				var winstreak = ScreensWorld.Screen<QLPvpWinstreakPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpWinstreakScreen,
+					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.PvpWinstreakScreen));
+				Assert.True(GameSession.RunUntil(() => Enemies(winstreak).Length == 2));
+				ArenaHud.Register();
+				winstreak.GetComponentsInChildren<QLPvpOpponentSlot>()[0].Figth();
+				Assert.Equal("901", ScreensWorld.Sent(session, "pvp/fightstart/").Fields["opponent_id"]);
+				Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ArenaBattle));
 
-				ScreensWorld.Screen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, defeat.OnClickContinue);
+				var victory = ScreensWorld.Screen<QLPvpBattleResultPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpVictoryScreen,
+					() => GameSession.RunUntil(() => ArenaHud.Frame() && GameMaster.Switcher.CurrentScreen != SceneSwitcher.GameplayScreen.ArenaBattle, 30));
+				Assert.Equal("Win", ScreensWorld.Sent(session, "pvp/leaguefightend/").Fields["verify_result"]);
+				Assert.Equal("Victory", ScreensWorld.Text(victory, "_resultLabel"));
+				Assert.Equal("Orm", ScreensWorld.Text(victory, "_enemyNameLabel"));
 			}
 		}
 	}
