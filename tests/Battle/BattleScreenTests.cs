@@ -4,6 +4,7 @@ using Network.Tests;
 using Questland;
 using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
+using UnityEngine;
 using Xunit;
 
 namespace GameTests.Battle
@@ -42,12 +43,76 @@ namespace GameTests.Battle
 				Assert.Equal("win", end["battleResult"]);
 				Assert.Equal(info.Turn.ToString(), end["turnsDone"]);
 				// Both waves fell to the hero's moves, computed by part 001's simulator.
-				Assert.All(new[] { 2, 3 }, id => Assert.False(info.GetWarrior(id).IsAlive));
+				Assert.All(info.GetAllDefenders().Select(d => d.InitialStats.ID), id => Assert.False(info.GetWarrior(id).IsAlive));
 				Assert.True(info.GetWarrior(1).HPCurrent < 1000);
+				// Each enemy's Spine body was told of its attacks and of the hits it took, the last its death.
+				var bodies = UnityEngine.Object.FindObjectsOfType<SpineEnemyBehaviour>();
+				Assert.Equal(info.GetAllDefenders().Count, bodies.Length);
+				Assert.All(bodies, b => Assert.Equal("death", b.GetComponentInChildren<SkeletonAnimation>(true).AnimationName));
 				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory)));
 				// The popup's button (bound by its layout) leaves the battle for the location's stages.
 				UnityEngine.Object.FindObjectOfType<QLVictoryPopup>().NextBattle();
 				Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition() && GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap));
+			}
+		}
+	
+		[Fact]
+		public void ThePlayersChosenTargetIsSentInTheBattleLog()
+		{
+			using (var session = new GameSession("Battle/data"))
+			{
+				session.Send(new ClientInitRequest());
+				GameplaySettings.TestDots.Set(true);
+				var path = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Battle/data/battlenew/battlebegin.json");
+				var answer = Tornelia.Stone.Utils.JsonHelper.Deserialize<Dictionary<string, object>>(System.IO.File.ReadAllText(path));
+				var info = new BattleReplayParser().Parse((Dictionary<string, object>)((Dictionary<string, object>)answer["data"])["battle"]);
+				GameMaster.World.CurrentBattleInfo = info;
+				BattlePlayerLog.ClearLog();
+				var hero = new Dictionary<string, object> { { "id", 1 }, { "hp", 1000 }, { "hp0", 1000 } };
+
+				// Part 001's log of the player's move: a melee dot merged on the fox (position 2), the wave's second enemy.
+				BattleSimParser.ParseLog(new List<object>
+				{
+					new List<object> { "B", "turns=1" },
+					new List<object> { "S", hero, "+skl=101", "+move=8192", "+pos=2" },
+				}, info);
+
+				// merged dots - the fox's position - the skill
+				Assert.Equal("8192-2-101.", BattlePlayerLog.Get(info));
+			}
+		}
+	
+		private static readonly System.Reflection.FieldInfo LogRows =
+			typeof(QLBattleLogPopupBehaviour).GetField("_logsGroup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+		[Fact]
+		public void TheBattleLogReplaysTheStoredAttacksToTheSameResult()
+		{
+			using (var session = new GameSession("Battle/data"))
+			{
+				session.Send(new ClientInitRequest());
+				BattleHud.Open(BattleAttackMode.FullAuto, false);
+				GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/"), 30);
+				var info = GameMaster.World.CurrentBattleInfo;
+				var hp = info.GetAllWarriors().Select(w => w.HPCurrent).ToList();
+				var hits = new List<int>();
+				foreach (var attack in Attacks()) hits.Add(attack.ID);
+
+				// The log popup's layout: a vertical list of rows.
+				var logPopup = Prefabs.Register("MixedGraphics/gui_popup_uuibattlelogpopup/UUIBattleLogPopup", typeof(QLBattleLogPopupBehaviour));
+				var list = new GameObject("logs").AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+				list.transform.SetParent(logPopup.transform, false);
+				LogRows.SetValue(logPopup.GetComponent<QLBattleLogPopupBehaviour>(), list);
+				PopupManager.Instance.ShowPopup(PopupType.BattleLog);
+				GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleLog));
+
+				Assert.Equal(BattleResultType.Win, info.Result);
+				Assert.Equal(hp, info.GetAllWarriors().Select(w => w.HPCurrent).ToList());
+				Assert.Equal(hits, Attacks().Select(a => a.ID).ToList());
+				// The log's rows, one a replayed attack and turn.
+				var popup = UnityEngine.Object.FindObjectOfType<QLBattleLogPopupBehaviour>();
+				var rows = (Component)LogRows.GetValue(popup);
+				Assert.True(rows.transform.childCount > 0);
 			}
 		}
 	}
