@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using GameTests.Battle;
-using Tornelia.Questland.Battle;
 using Questland;
+using Tornelia.Questland.Battle;
 using UnityEngine;
 
 namespace Screens.Tests
@@ -13,13 +13,6 @@ namespace Screens.Tests
 	/// </summary>
 	internal static class ArenaHud
 	{
-		/// <summary>The heroes' blank bodies (the player's and the opponent's), before the hero's body loads.</summary>
-		public static void Bodies()
-		{
-			foreach (var gender in new[] { "Female", "Male" })
-				Prefabs.Register("Heroes/Bodies/Human_" + gender + "_Warrior", typeof(SpineBodyBehaviour));
-		}
-
 		public static void Register()
 		{
 			// The player's setting: the battle plays itself.
@@ -40,26 +33,20 @@ namespace Screens.Tests
 		public static bool Frame()
 		{
 			var presentation = Object.FindObjectOfType<PvpBattlePresentationAndDownloadBehaviour>();
-			if (presentation != null && Played.Add(presentation.GetComponentInChildren<Animator>(true)))
-				Ended.Clear();
-			if (presentation != null && Triggered(presentation, "StartPresentation") && Ended.Add("StartPresentation"))
+			if (presentation != null && Ends(presentation, "StartPresentation"))
 				presentation.OnAnimationPresentationFinish();
-			if (presentation != null && Triggered(presentation, "StartGame") && Ended.Add("StartGame"))
+			if (presentation != null && Ends(presentation, "StartGame"))
 				presentation.ShowAnimationFinished();
-			if (++dbg % 500 == 0) System.Console.WriteLine("DBG pres=" + (presentation != null) + " trig=" + (presentation == null ? "" : string.Join(",", presentation.GetComponentInChildren<Animator>(true).parameters.Select(p => p.name)))
-				+ " main=" + (HeroBodiesManager.MainHeroBody == null ? "null" : (HeroBodiesManager.MainHeroBody.CurrentBody == null ? "nobody" : "body")) + " ended=" + string.Join(",", Ended) + " turn=" + GameMaster.World.CurrentBattleInfo.Turn + " res=" + GameMaster.World.CurrentBattleInfo.Result
-				+ " cam=" + (Object.FindObjectOfType<BattleCameraBehaviour>() != null) + " dots=" + GameplaySettings.TestDots.Get() + " auto=" + GameplaySettings.AutoBattle.Get()
-				+ " paths=" + string.Join(",", Object.FindObjectsOfType<CameraPathAnimator>().Select(p => p.percentage)) + " dist=" + DistanceEnablerOptimized.DoUpdate);
 			return BattleHud.Frame();
 		}
 
-		static int dbg;
-		private static readonly HashSet<Animator> Played = new HashSet<Animator>();
-		private static readonly HashSet<string> Ended = new HashSet<string>();
+		private static readonly HashSet<(int, string)> Ended = new HashSet<(int, string)>();
 
-		private static bool Triggered(Component presentation, string trigger)
+		/// <summary>True once, on the first frame after the presentation's animator got the trigger.</summary>
+		private static bool Ends(Component presentation, string trigger)
 		{
-			return presentation.GetComponentInChildren<Animator>(true).parameters.Any(p => p.name == trigger);
+			return presentation.GetComponentInChildren<Animator>(true).parameters.Any(p => p.name == trigger)
+				&& Ended.Add((presentation.GetInstanceID(), trigger));
 		}
 	}
 }

@@ -44,12 +44,11 @@ namespace Screens.Tests
 		[Fact]
 		public void AnArenaFight_IsPlayedToItsEnd_AndShowsTheVictory()
 		{
-			ArenaHud.Bodies();
 			using (var session = ScreensWorld.Start())
 			{
 				var winstreak = ScreensWorld.Screen<QLPvpWinstreakPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpWinstreakScreen,
 					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.PvpWinstreakScreen));
-				Assert.True(GameSession.RunUntil(() => Enemies(winstreak).Length == 2));
+				Assert.True(GameSession.RunUntil(() => Enemies(winstreak).FirstOrDefault() == "Aska\nLevel: 14"));
 				ArenaHud.Register();
 				winstreak.GetComponentsInChildren<QLPvpOpponentSlot>()[0].Figth();
 				Assert.Equal("901", ScreensWorld.Sent(session, "pvp/fightstart/").Fields["opponent_id"]);
@@ -59,7 +58,7 @@ namespace Screens.Tests
 					() => GameSession.RunUntil(() => ArenaHud.Frame() && GameMaster.Switcher.CurrentScreen != SceneSwitcher.GameplayScreen.ArenaBattle, 30));
 				Assert.Equal("Win", ScreensWorld.Sent(session, "pvp/leaguefightend/").Fields["verify_result"]);
 				Assert.Equal("Victory", ScreensWorld.Text(victory, "_resultLabel"));
-				Assert.Equal("Orm", ScreensWorld.Text(victory, "_enemyNameLabel"));
+				Assert.Equal("Aska", ScreensWorld.Text(victory, "_enemyNameLabel"));
 			}
 		}
 	}

@@ -10,12 +10,16 @@ namespace Screens.Tests
 	/// <summary>
 	/// The screens' tests' world: the game joined to the stand-in server answering from Screens/data
 	/// (Aldra, level 12, her forge, chests, arena and event), the static data and the client's init
-	/// read by the game's own parsers, and screens and popups loaded by the game from blank prefabs.
+	/// read by the game's own parsers, and screens, popups and the heroes' bodies loaded by the game
+	/// from blank prefabs.
 	/// </summary>
 	internal static class ScreensWorld
 	{
 		public static GameSession Start()
 		{
+			// The heroes' blank bodies (the player's and an opponent's), there before the hero's loads.
+			foreach (var gender in new[] { "Female", "Male" })
+				Prefabs.Register("Heroes/Bodies/Human_" + gender + "_Warrior", typeof(SpineBodyBehaviour));
 			var session = new GameSession("Screens/data");
 			PopupManager.Instance.CleanQueuedPopups();
 			PopupManager.Instance.CloseAllPopups();

@@ -18,7 +18,9 @@ namespace Questland
 			base.OnEnable();
 
 			var battle = GameMaster.World.CurrentBattleInfo;
-			var won = GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PvpVictoryScreen;
+			// The panel may be enabled as its screen loads, before the switcher names it current: the
+			// battle's own result tells the victory from the defeat.
+			var won = battle != null && battle.Result == BattleResultType.Win;
 			_resultLabel.text = Lexicon.GetByTextTag(won ? "T_VICTORY" : "T_DEFEAT");
 			var enemies = battle != null ? battle.GetAllDefenders() : null;
 			_enemyNameLabel.text = enemies != null && enemies.Count > 0 && enemies[0] != null ? enemies[0].InitialStats.Name : string.Empty;
