@@ -39,7 +39,7 @@ namespace Screens.Tests
 		/// <summary>
 		/// A league fight started from an opponent's slot: the answer's battle is played on the arena
 		/// battle screen by the game's battle scripts to its end, which sends the league fight's end
-		/// and shows the victory screen against the opponent.
+		/// and shows the victory screen against the opponent; going on leads to the arena.
 		/// </summary>
 		[Fact]
 		public void AnArenaFight_IsPlayedToItsEnd_AndShowsTheVictory()
@@ -59,6 +59,10 @@ namespace Screens.Tests
 				Assert.Equal("Win", ScreensWorld.Sent(session, "pvp/leaguefightend/").Fields["verify_result"]);
 				Assert.Equal("Victory", ScreensWorld.Text(victory, "_resultLabel"));
 				Assert.Equal("Aska", ScreensWorld.Text(victory, "_enemyNameLabel"));
+				// The opponent fell to the hero's moves, computed by part 001's simulator.
+				Assert.False(GameMaster.World.CurrentBattleInfo.GetWarrior(-901).IsAlive);
+
+				ScreensWorld.Screen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, victory.OnClickContinue);
 			}
 		}
 	}
