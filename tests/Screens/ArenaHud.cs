@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.Linq;
+using GameTests.Battle;
+using Questland;
+using Tornelia.Questland.Battle;
+using UnityEngine;
+
+namespace Screens.Tests
+{
+	/// <summary>
+	/// The arena battle screen's blank prefab with the game's own scripts: the battle HUD of the
+	/// battle screen, the PvP presentation as the loading overlay, the enemy hero's piece.
+	/// </summary>
+	internal static class ArenaHud
+	{
+		public static void Register()
+		{
+			// The player's setting: the battle plays itself.
+			GameplaySettings.AutoBattle.Set(BattleAttackMode.FullAuto);
+			GameplaySettings.TestDots.Set(false);
+			BattleHud.Register();
+			var panel = Prefabs.Register("UUI/Panels/UUIArenaBattlePanel", typeof(QLArenaBattleBehaviour));
+			ScreensWorld.Wire(panel.GetComponent<QLArenaBattleBehaviour>(), "DownloadScreenTemplate",
+				Prefabs.Create(typeof(PvpBattlePresentationAndDownloadBehaviour)));
+			ScreensWorld.Wire(panel.GetComponent<QLArenaBattleBehaviour>(), "_heroEnemyTemplate", Prefabs.Create(typeof(EnemyHeroBehaviour)));
+			Prefabs.Register("MixedGraphics/uuibattlegui_arenaenemy/UUIBattleGUI_ArenaEnemy", typeof(RectTransform));
+		}
+
+		/// <summary>
+		/// One frame of the art: the battle camera's path; the presentation's animator, once told to
+		/// start, ends its intro, and once told to start the game, ends its hiding.
+		/// </summary>
+		public static bool Frame()
+		{
+			var presentation = Object.FindObjectOfType<PvpBattlePresentationAndDownloadBehaviour>();
+			if (presentation != null && Ends(presentation, "StartPresentation"))
+				presentation.OnAnimationPresentationFinish();
+			if (presentation != null && Ends(presentation, "StartGame"))
+				presentation.ShowAnimationFinished();
+			return BattleHud.Frame();
+		}
+
+		private static readonly HashSet<(int, string)> Ended = new HashSet<(int, string)>();
+
+		/// <summary>True once, on the first frame after the presentation's animator got the trigger.</summary>
+		private static bool Ends(Component presentation, string trigger)
+		{
+			return presentation.GetComponentInChildren<Animator>(true).parameters.Any(p => p.name == trigger)
+				&& Ended.Add((presentation.GetInstanceID(), trigger));
+		}
+	}
+}
