@@ -125,7 +125,7 @@ namespace Questland
             {
                 // Falls back to the World screen when the server response left no battle info.
                 GameMaster.Network.SendRequest(new PvpLeagueFightStartRequest(tmpPositionToAttack),
-                    request => { GameMaster.Switcher.ShowScreen(GameMaster.World.CurrentBattleInfo != null ? SceneSwitcher.GameplayScreen.Battle : SceneSwitcher.GameplayScreen.World); });
+                    request => { GameMaster.Switcher.ShowScreen(GameMaster.World.CurrentBattleInfo != null ? SceneSwitcher.GameplayScreen.ArenaBattle : SceneSwitcher.GameplayScreen.World); });
             });
             
         }
@@ -135,7 +135,7 @@ namespace Questland
             GameMaster.Switcher.ShowEmptyScreen(() =>
             {
                 GameMaster.Network.SendRequest(new PvpUnrankedFightStartRequest(heroId),
-                    request => { GameMaster.Switcher.ShowScreen(GameMaster.World.CurrentBattleInfo != null ? SceneSwitcher.GameplayScreen.Battle : SceneSwitcher.GameplayScreen.World); });
+                    request => { GameMaster.Switcher.ShowScreen(GameMaster.World.CurrentBattleInfo != null ? SceneSwitcher.GameplayScreen.ArenaBattle : SceneSwitcher.GameplayScreen.World); });
             });
 
         }

@@ -538,7 +538,7 @@ namespace Questland
                             // screen instead of the battle.
                             GameMaster.Switcher.ShowScreen((SceneSwitcher.GameplayScreen)(GameMaster.World.CurrentBattleInfo == null
                                     ? SceneSwitcher.GameplayScreen.World
-                                    : SceneSwitcher.GameplayScreen.Battle));
+                                    : SceneSwitcher.GameplayScreen.ArenaBattle));
                         });
                 });
             }

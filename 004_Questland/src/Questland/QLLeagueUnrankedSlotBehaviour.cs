@@ -205,7 +205,7 @@ namespace Questland
                     GameMaster.Network.SendRequest(new PvpUnrankedFightStartRequest(heroId), (request) =>
                     {
                         GameMaster.Switcher.ShowScreen(GameMaster.World.CurrentBattleInfo != null
-                            ? SceneSwitcher.GameplayScreen.Battle
+                            ? SceneSwitcher.GameplayScreen.ArenaBattle
                             : SceneSwitcher.GameplayScreen.World);
                     });
                 });
