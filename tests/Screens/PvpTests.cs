@@ -1,6 +1,7 @@
 using System.Linq;
 using Network.Tests;
 using Questland;
+using UnityEngine;
 using Xunit;
 
 namespace Screens.Tests
@@ -37,21 +38,23 @@ namespace Screens.Tests
 		}
 
 		/// <summary>
-		/// A league fight started from an opponent's slot: the answer's battle is played on the arena
-		/// battle screen by the game's battle scripts to its end, which sends the league fight's end
-		/// and shows the victory screen against the opponent; going on leads to the arena.
+		/// A league fight started from an opponent's ranking slot on the league screen: the answer's
+		/// battle is played on the arena battle screen by the game's battle scripts to its end, which
+		/// sends the league fight's end and shows the victory screen against the opponent; going on
+		/// leads back to the league.
 		/// </summary>
 		[Fact]
 		public void AnArenaFight_IsPlayedToItsEnd_AndShowsTheVictory()
 		{
 			using (var session = ScreensWorld.Start())
 			{
-				var winstreak = ScreensWorld.Screen<QLPvpWinstreakPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpWinstreakScreen,
-					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.PvpWinstreakScreen));
-				Assert.True(GameSession.RunUntil(() => Enemies(winstreak).FirstOrDefault() == "Aska\nLevel: 14"));
+				var league = ScreensWorld.Screen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League,
+					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.League), LeagueLayout);
+				// Aldra, second, may fight Aska, first, alone.
+				Assert.True(GameSession.RunUntil(() => FightSlots(league).Length == 1));
 				ArenaHud.Register();
-				winstreak.GetComponentsInChildren<QLPvpOpponentSlot>()[0].Figth();
-				Assert.Equal("901", ScreensWorld.Sent(session, "pvp/fightstart/").Fields["opponent_id"]);
+				FightSlots(league)[0].LeagueBeginFight();
+				Assert.Equal("0", ScreensWorld.Sent(session, "pvp/leaguefightstart/").Fields["league_place"]);
 				Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ArenaBattle));
 
 				var victory = ScreensWorld.Screen<QLPvpBattleResultPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpVictoryScreen,
@@ -64,6 +67,25 @@ namespace Screens.Tests
 
 				ScreensWorld.Screen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, victory.OnClickContinue);
 			}
+		}
+
+		/// <summary>The league screen's blank layout: a button per tab, a cup per league, the ranking's rows.</summary>
+		private static void LeagueLayout(QLLeaguePanelBehaviour layout)
+		{
+			ScreensWorld.Wire(layout, "_buttons", Enumerable.Range(0, 3)
+				.Select(i => Prefabs.Create(typeof(QLLeagueBottomMenuButton)).GetComponent<QLLeagueBottomMenuButton>()).ToList());
+			ScreensWorld.Wire(layout, "_cupIcons", Enumerable.Range(0, 3).Select(i => new GameObject("cup")).ToList());
+			// A row without the details part.
+			var row = Prefabs.Create(typeof(QLLeagueRankingSlotBehaviour));
+			ScreensWorld.Wire(row.GetComponent<QLLeagueRankingSlotBehaviour>(), "_leagueSlotDetails", null);
+			ScreensWorld.Wire(layout.GetComponentInChildren<QLLeagueRankingBehaviour>(true), "_leagueSlotPrefab", row);
+		}
+
+		/// <summary>The league's ranking rows showing their fight button.</summary>
+		private static QLLeagueRankingSlotBehaviour[] FightSlots(QLLeaguePanelBehaviour league)
+		{
+			return league.GetComponentsInChildren<QLLeagueRankingSlotBehaviour>()
+				.Where(s => s.transform.Find("_buttonFight").gameObject.activeSelf).ToArray();
 		}
 	}
 }

@@ -46,11 +46,14 @@ namespace Screens.Tests
 			return session;
 		}
 
-		/// <summary>Registers the screen's blank panel, runs the caller and returns the panel once shown.</summary>
-		public static T Screen<T>(SceneSwitcher.GameplayScreen screen, System.Action caller) where T : Component
+		/// <summary>Registers the screen's blank panel (wired by the layout), runs the caller and returns the panel once shown.</summary>
+		public static T Screen<T>(SceneSwitcher.GameplayScreen screen, System.Action caller, System.Action<T> layout = null) where T : Component
 		{
 			if (GameMaster.Switcher.GetPanel(screen) == null)
-				Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
+			{
+				var prefab = Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
+				layout?.Invoke(prefab.GetComponent<T>());
+			}
 			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
 			caller();
 			Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null
