@@ -56,29 +56,41 @@ namespace GameTests.Battle
 			}
 		}
 	
+		private static readonly System.Reflection.FieldInfo SelectionWarrior =
+			typeof(QLBattleGuiEnemySelectionBehaviour).GetField("_warrior", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
 		[Fact]
 		public void ThePlayersChosenTargetIsSentInTheBattleLog()
 		{
 			using (var session = new GameSession("Battle/data"))
 			{
 				session.Send(new ClientInitRequest());
-				GameplaySettings.TestDots.Set(true);
-				var path = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Battle/data/battlenew/battlebegin.json");
-				var answer = Tornelia.Stone.Utils.JsonHelper.Deserialize<Dictionary<string, object>>(System.IO.File.ReadAllText(path));
-				var info = new BattleReplayParser().Parse((Dictionary<string, object>)((Dictionary<string, object>)answer["data"])["battle"]);
-				GameMaster.World.CurrentBattleInfo = info;
-				BattlePlayerLog.ClearLog();
-				var hero = new Dictionary<string, object> { { "id", 1 }, { "hp", 1000 }, { "hp0", 1000 } };
-
-				// Part 001's log of the player's move: a melee dot merged on the fox (position 2), the wave's second enemy.
-				BattleSimParser.ParseLog(new List<object>
+				BattleHud.Open(BattleAttackMode.Manual, true);
+				var positions = new List<int>();
+				BattleDotsGridBehaviour grid = null;
+				// Each decision: the player taps the wave's last living enemy, then a dot of the board.
+				while (GameSession.RunUntil(() => BattleHud.Frame() && (session.Server.Requests.Any(r => r.Path == "battlenew/battleend/")
+					|| ((grid = UnityEngine.Object.FindObjectOfType<BattleDotsGridBehaviour>()) != null && grid.MovesEnabled)), 30)
+					&& !session.Server.Requests.Any(r => r.Path == "battlenew/battleend/"))
 				{
-					new List<object> { "B", "turns=1" },
-					new List<object> { "S", hero, "+skl=101", "+move=8192", "+pos=2" },
-				}, info);
+					var target = UnityEngine.Object.FindObjectsOfType<QLBattleGuiEnemySelectionBehaviour>()
+						.Where(s => s.gameObject.activeInHierarchy && SelectionWarrior.GetValue(s) is IWarriorModel w && w.IsAlive)
+						.OrderBy(s => ((IWarriorModel)SelectionWarrior.GetValue(s)).InitialStats.Position).Last();
+					target.Tapped();
+					positions.Add(((IWarriorModel)SelectionWarrior.GetValue(target)).InitialStats.Position);
+					var dot = grid.GetComponentsInChildren<BattleDotDragBehaviour>().First();
+					var tap = new UnityEngine.EventSystems.PointerEventData(null);
+					dot.OnPointerDown(tap);
+					dot.OnPointerUp(tap);
+					GameSession.RunUntil(() => !grid.MovesEnabled);
+				}
 
-				// merged dots - the fox's position - the skill
-				Assert.Equal("8192-2-101.", BattlePlayerLog.Get(info));
+				var end = session.Server.Requests.Single(r => r.Path == "battlenew/battleend/").Fields;
+				Assert.Equal("win", end["battleResult"]);
+				// merged dots - the chosen enemy's position - the skill, one a move; the first chosen is no wave's first.
+				var moves = end["battleLog"].Split('.', System.StringSplitOptions.RemoveEmptyEntries);
+				Assert.Equal(positions, moves.Take(positions.Count).Select(m => int.Parse(m.Split('-')[1])));
+				Assert.NotEqual(1, positions[0]);
 			}
 		}
 	
@@ -98,21 +110,24 @@ namespace GameTests.Battle
 				var hits = new List<int>();
 				foreach (var attack in Attacks()) hits.Add(attack.ID);
 
+				GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory));
 				// The log popup's layout: a vertical list of rows.
 				var logPopup = Prefabs.Register("MixedGraphics/gui_popup_uuibattlelogpopup/UUIBattleLogPopup", typeof(QLBattleLogPopupBehaviour));
 				var list = new GameObject("logs").AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
 				list.transform.SetParent(logPopup.transform, false);
 				LogRows.SetValue(logPopup.GetComponent<QLBattleLogPopupBehaviour>(), list);
+				// Its templates of a turn's marker and of an attack's row.
+				foreach (var template in new[] { ("_roundTemplate", typeof(QLBattleLogRoundSlotBehaviour)), ("_slotTemplate", typeof(QLBattleLogSlotBehaviour)) })
+					typeof(QLBattleLogPopupBehaviour).GetField(template.Item1, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+						.SetValue(logPopup.GetComponent<QLBattleLogPopupBehaviour>(), Prefabs.Create(template.Item2));
 				PopupManager.Instance.ShowPopup(PopupType.BattleLog);
-				GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleLog));
+				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleLog)));
 
 				Assert.Equal(BattleResultType.Win, info.Result);
 				Assert.Equal(hp, info.GetAllWarriors().Select(w => w.HPCurrent).ToList());
 				Assert.Equal(hits, Attacks().Select(a => a.ID).ToList());
 				// The log's rows, one a replayed attack and turn.
-				var popup = UnityEngine.Object.FindObjectOfType<QLBattleLogPopupBehaviour>();
-				var rows = (Component)LogRows.GetValue(popup);
-				Assert.True(rows.transform.childCount > 0);
+				Assert.True(GameSession.RunUntil(() => UnityEngine.Object.FindObjectsOfType<QLBattleLogPopupBehaviour>().Any(p => ((Component)LogRows.GetValue(p)).transform.childCount > 0)));
 			}
 		}
 	}

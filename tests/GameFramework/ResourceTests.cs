@@ -32,6 +32,9 @@ namespace GameFramework.Tests
             ResourceLoader.LoadAsync<TextAsset>("framework_tests/greeting", a => first = a);
             ResourceLoader.LoadAsync<TextAsset>("framework_tests/greeting", a => second = a);
             ResourceLoader.LoadAsync<TextAsset>("framework_tests/nothing_here", a => { missing = a; missingCalled = true; });
+            // As an asynchronous load, the asset comes on a later frame.
+            Assert.Null(first);
+            EngineLoop.Run(1);
 
             Assert.Equal("hello from the resources", first.text);
             Assert.Same(first, second);
@@ -63,6 +66,7 @@ namespace GameFramework.Tests
         {
             string text = null;
             ResourceLoader.LoadAsync<TextAsset>(path, a => text = a.text);
+            EngineLoop.Run(1);
             return text;
         }
 

@@ -16,6 +16,7 @@ namespace Questland
 		private const int AssetsCount = 3;
 
 		private static int _loadedCount;
+		private static bool _started;
 
 		public static BoostSet BoostSettings { get; private set; }
 
@@ -30,6 +31,9 @@ namespace Questland
 
 		public static void PreloadAssets()
 		{
+			if (_started)
+				return;
+			_started = true;
 			_loadedCount = 0;
 			ResourceLoader.LoadAsync<BoostSet>(BoostSettingsPath, asset =>
 			{

@@ -72,9 +72,7 @@ namespace Questland
 		/// </summary>
 		public static GameObject LoadPopupButton(CustomButtons type, bool forceNonTablet = false)
 		{
-			GameObject button = null;
-			LoadAsync<GameObject>("UUI/Buttons/" + type, prefab => button = prefab, forceNonTablet);
-			return button;
+			return LoadVariant<GameObject>("UUI/Buttons/" + type, forceNonTablet);
 		}
 
 		/// <summary>

@@ -21,10 +21,17 @@ namespace Questland
 
 		/// <summary>
 		/// Loads the asset of that path (its tablet variant first on tablets, unless told not to),
-		/// from the cache when it was loaded before, and hands it to onLoaded; null when there is no
-		/// such asset.
+		/// from the cache when it was loaded before, and hands it to onLoaded on a later frame; null when
+		/// there is no such asset.
 		/// </summary>
 		public static void LoadAsync<T>(string path, Action<T> onLoaded, bool forceNonTablet = false) where T : Object
+		{
+			var asset = LoadVariant<T>(path, forceNonTablet);
+			if (onLoaded != null)
+				Tornelia.Stone.Utils.CoroutineRunner.Run(CallBack(onLoaded, asset));
+		}
+
+		private static T LoadVariant<T>(string path, bool forceNonTablet) where T : Object
 		{
 			T asset = null;
 			if (!string.IsNullOrEmpty(path))
@@ -34,9 +41,13 @@ namespace Questland
 				if (asset == null)
 					asset = Load<T>(path);
 			}
+			return asset;
+		}
 
-			if (onLoaded != null)
-				onLoaded(asset);
+		private static IEnumerator CallBack<T>(Action<T> onLoaded, T asset)
+		{
+			yield return null;
+			onLoaded(asset);
 		}
 
 		/// <summary>
