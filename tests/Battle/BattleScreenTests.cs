@@ -24,11 +24,12 @@ namespace GameTests.Battle
 		}
 
 		[Theory]
-		[InlineData(true, "battlenew/")]
-		[InlineData(false, "battle/")]
-		public void TheBattleScreenPlaysTheStageFromItsBeginRequestToItsEndRequest(bool testDots, string api)
+		[InlineData(true, "battlenew/", "Battle/data")]
+		[InlineData(false, "battle/", "Battle/data")]
+		[InlineData(false, "battle/", "Battle/data/defeat")]
+		public void TheBattleScreenPlaysTheStageFromItsBeginRequestToItsEndRequest(bool testDots, string api, string data)
 		{
-			using (var session = new GameSession("Battle/data"))
+			using (var session = new GameSession(data))
 			{
 				session.Send(new ClientInitRequest());
 				BattleHud.Open(BattleAttackMode.FullAuto, testDots);
@@ -38,10 +39,19 @@ namespace GameTests.Battle
 				var begin = session.Server.Requests.Single(r => r.Path == api + "battlebegin/").Fields;
 				Assert.Equal(new[] { "7", "1", "normal" }, new[] { begin["locationID"], begin["stageNO"], begin["difficulty"] });
 				var info = GameMaster.World.CurrentBattleInfo;
-				Assert.Equal(BattleResultType.Win, info.Result);
 				var end = session.Server.Requests.Single(r => r.Path == api + "battleend/").Fields;
-				Assert.Equal("win", end["battleResult"]);
 				Assert.Equal(info.Turn.ToString(), end["turnsDone"]);
+				if (data == "Battle/data/defeat")
+				{
+					// The wave's blows felled the hero: the defeat popup opens.
+					Assert.Equal(BattleResultType.Lost, info.Result);
+					Assert.Equal("lost", end["battleResult"]);
+					Assert.False(info.GetWarrior(1).IsAlive);
+					Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleDefeat)));
+					return;
+				}
+				Assert.Equal(BattleResultType.Win, info.Result);
+				Assert.Equal("win", end["battleResult"]);
 				// Both waves fell to the hero's moves, computed by part 001's simulator.
 				Assert.All(info.GetAllDefenders().Select(d => d.InitialStats.ID), id => Assert.False(info.GetWarrior(id).IsAlive));
 				Assert.True(info.GetWarrior(1).HPCurrent < 1000);
