@@ -140,5 +140,35 @@ namespace GameTests.Battle
 				Assert.True(GameSession.RunUntil(() => UnityEngine.Object.FindObjectsOfType<QLBattleLogPopupBehaviour>().Any(p => ((Component)LogRows.GetValue(p)).transform.childCount > 0)));
 			}
 		}
+
+		[Fact]
+		public void TheBattleRecreatedFromItsReplayDataEndsTheSame()
+		{
+			using (var session = new GameSession("Battle/data"))
+			{
+				session.Send(new ClientInitRequest());
+				BattleHud.Open(BattleAttackMode.FullAuto, false);
+				GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/"), 30);
+				var played = GameMaster.World.CurrentBattleInfo;
+				var hp = played.GetAllWarriors().Select(w => w.HPCurrent).ToList();
+				var turns = played.Turn;
+
+				// The battle's replay data, as stored when it ended, recreates it on the battle screen.
+				var data = BattlePlayerLog.GetBattleInfoDebug(played);
+				var info = new BattleReplay().Generate(data);
+				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
+				GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+				GameMaster.World.CurrentBattleInfo = info;
+				QLBattleBehaviour.IsRecreatingBattle = true;
+				BattleHud.Open(BattleAttackMode.FullAuto, false);
+				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && info.Result != BattleResultType.UnknownYet, 30));
+
+				Assert.Equal(BattleResultType.Win, info.Result);
+				Assert.Equal(turns, info.Turn);
+				// The last blow's health lands as its hit plays.
+				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && info.GetAllWarriors().Select(w => w.HPCurrent).SequenceEqual(hp), 10));
+				Assert.Single(session.Server.Requests, r => r.Path == "battle/battlebegin/");
+			}
+		}
 	}
 }
