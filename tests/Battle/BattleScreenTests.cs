@@ -24,11 +24,12 @@ namespace GameTests.Battle
 		}
 
 		[Theory]
-		[InlineData(true, "battlenew/")]
-		[InlineData(false, "battle/")]
-		public void TheBattleScreenPlaysTheStageFromItsBeginRequestToItsEndRequest(bool testDots, string api)
+		[InlineData(true, "battlenew/", "Battle/data")]
+		[InlineData(false, "battle/", "Battle/data")]
+		[InlineData(false, "battle/", "Battle/data/defeat")]
+		public void TheBattleScreenPlaysTheStageFromItsBeginRequestToItsEndRequest(bool testDots, string api, string data)
 		{
-			using (var session = new GameSession("Battle/data"))
+			using (var session = new GameSession(data))
 			{
 				session.Send(new ClientInitRequest());
 				BattleHud.Open(BattleAttackMode.FullAuto, testDots);
@@ -38,10 +39,19 @@ namespace GameTests.Battle
 				var begin = session.Server.Requests.Single(r => r.Path == api + "battlebegin/").Fields;
 				Assert.Equal(new[] { "7", "1", "normal" }, new[] { begin["locationID"], begin["stageNO"], begin["difficulty"] });
 				var info = GameMaster.World.CurrentBattleInfo;
-				Assert.Equal(BattleResultType.Win, info.Result);
 				var end = session.Server.Requests.Single(r => r.Path == api + "battleend/").Fields;
-				Assert.Equal("win", end["battleResult"]);
 				Assert.Equal(info.Turn.ToString(), end["turnsDone"]);
+				if (data == "Battle/data/defeat")
+				{
+					// The wave's blows felled the hero: the defeat popup opens.
+					Assert.Equal(BattleResultType.Lost, info.Result);
+					Assert.Equal("lost", end["battleResult"]);
+					Assert.False(info.GetWarrior(1).IsAlive);
+					Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleDefeat)));
+					return;
+				}
+				Assert.Equal(BattleResultType.Win, info.Result);
+				Assert.Equal("win", end["battleResult"]);
 				// Both waves fell to the hero's moves, computed by part 001's simulator.
 				Assert.All(info.GetAllDefenders().Select(d => d.InitialStats.ID), id => Assert.False(info.GetWarrior(id).IsAlive));
 				Assert.True(info.GetWarrior(1).HPCurrent < 1000);
@@ -56,29 +66,41 @@ namespace GameTests.Battle
 			}
 		}
 	
+		private static readonly System.Reflection.FieldInfo SelectionWarrior =
+			typeof(QLBattleGuiEnemySelectionBehaviour).GetField("_warrior", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
 		[Fact]
 		public void ThePlayersChosenTargetIsSentInTheBattleLog()
 		{
 			using (var session = new GameSession("Battle/data"))
 			{
 				session.Send(new ClientInitRequest());
-				GameplaySettings.TestDots.Set(true);
-				var path = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Battle/data/battlenew/battlebegin.json");
-				var answer = Tornelia.Stone.Utils.JsonHelper.Deserialize<Dictionary<string, object>>(System.IO.File.ReadAllText(path));
-				var info = new BattleReplayParser().Parse((Dictionary<string, object>)((Dictionary<string, object>)answer["data"])["battle"]);
-				GameMaster.World.CurrentBattleInfo = info;
-				BattlePlayerLog.ClearLog();
-				var hero = new Dictionary<string, object> { { "id", 1 }, { "hp", 1000 }, { "hp0", 1000 } };
-
-				// Part 001's log of the player's move: a melee dot merged on the fox (position 2), the wave's second enemy.
-				BattleSimParser.ParseLog(new List<object>
+				BattleHud.Open(BattleAttackMode.Manual, true);
+				var positions = new List<int>();
+				BattleDotsGridBehaviour grid = null;
+				// Each decision: the player taps the wave's last living enemy, then a dot of the board.
+				while (GameSession.RunUntil(() => BattleHud.Frame() && (session.Server.Requests.Any(r => r.Path == "battlenew/battleend/")
+					|| ((grid = UnityEngine.Object.FindObjectOfType<BattleDotsGridBehaviour>()) != null && grid.MovesEnabled)), 30)
+					&& !session.Server.Requests.Any(r => r.Path == "battlenew/battleend/"))
 				{
-					new List<object> { "B", "turns=1" },
-					new List<object> { "S", hero, "+skl=101", "+move=8192", "+pos=2" },
-				}, info);
+					var target = UnityEngine.Object.FindObjectsOfType<QLBattleGuiEnemySelectionBehaviour>()
+						.Where(s => s.gameObject.activeInHierarchy && SelectionWarrior.GetValue(s) is IWarriorModel w && w.IsAlive)
+						.OrderBy(s => ((IWarriorModel)SelectionWarrior.GetValue(s)).InitialStats.Position).Last();
+					target.Tapped();
+					positions.Add(((IWarriorModel)SelectionWarrior.GetValue(target)).InitialStats.Position);
+					var dot = grid.GetComponentsInChildren<BattleDotDragBehaviour>().First();
+					var tap = new UnityEngine.EventSystems.PointerEventData(null);
+					dot.OnPointerDown(tap);
+					dot.OnPointerUp(tap);
+					GameSession.RunUntil(() => !grid.MovesEnabled);
+				}
 
-				// merged dots - the fox's position - the skill
-				Assert.Equal("8192-2-101.", BattlePlayerLog.Get(info));
+				var end = session.Server.Requests.Single(r => r.Path == "battlenew/battleend/").Fields;
+				Assert.Equal("win", end["battleResult"]);
+				// merged dots - the chosen enemy's position - the skill, one a move; the first chosen is no wave's first.
+				var moves = end["battleLog"].Split('.', System.StringSplitOptions.RemoveEmptyEntries);
+				Assert.Equal(positions, moves.Take(positions.Count).Select(m => int.Parse(m.Split('-')[1])));
+				Assert.NotEqual(1, positions[0]);
 			}
 		}
 	
@@ -98,21 +120,54 @@ namespace GameTests.Battle
 				var hits = new List<int>();
 				foreach (var attack in Attacks()) hits.Add(attack.ID);
 
+				GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory));
 				// The log popup's layout: a vertical list of rows.
 				var logPopup = Prefabs.Register("MixedGraphics/gui_popup_uuibattlelogpopup/UUIBattleLogPopup", typeof(QLBattleLogPopupBehaviour));
 				var list = new GameObject("logs").AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
 				list.transform.SetParent(logPopup.transform, false);
 				LogRows.SetValue(logPopup.GetComponent<QLBattleLogPopupBehaviour>(), list);
+				// Its templates of a turn's marker and of an attack's row.
+				foreach (var template in new[] { ("_roundTemplate", typeof(QLBattleLogRoundSlotBehaviour)), ("_slotTemplate", typeof(QLBattleLogSlotBehaviour)) })
+					typeof(QLBattleLogPopupBehaviour).GetField(template.Item1, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+						.SetValue(logPopup.GetComponent<QLBattleLogPopupBehaviour>(), Prefabs.Create(template.Item2));
 				PopupManager.Instance.ShowPopup(PopupType.BattleLog);
-				GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleLog));
+				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleLog)));
 
 				Assert.Equal(BattleResultType.Win, info.Result);
 				Assert.Equal(hp, info.GetAllWarriors().Select(w => w.HPCurrent).ToList());
 				Assert.Equal(hits, Attacks().Select(a => a.ID).ToList());
 				// The log's rows, one a replayed attack and turn.
-				var popup = UnityEngine.Object.FindObjectOfType<QLBattleLogPopupBehaviour>();
-				var rows = (Component)LogRows.GetValue(popup);
-				Assert.True(rows.transform.childCount > 0);
+				Assert.True(GameSession.RunUntil(() => UnityEngine.Object.FindObjectsOfType<QLBattleLogPopupBehaviour>().Any(p => ((Component)LogRows.GetValue(p)).transform.childCount > 0)));
+			}
+		}
+
+		[Fact]
+		public void TheBattleRecreatedFromItsReplayDataEndsTheSame()
+		{
+			using (var session = new GameSession("Battle/data"))
+			{
+				session.Send(new ClientInitRequest());
+				BattleHud.Open(BattleAttackMode.FullAuto, false);
+				GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/"), 30);
+				var played = GameMaster.World.CurrentBattleInfo;
+				var hp = played.GetAllWarriors().Select(w => w.HPCurrent).ToList();
+				var turns = played.Turn;
+
+				// The battle's replay data, as stored when it ended, recreates it on the battle screen.
+				var data = BattlePlayerLog.GetBattleInfoDebug(played);
+				var info = new BattleReplay().Generate(data);
+				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
+				GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+				GameMaster.World.CurrentBattleInfo = info;
+				QLBattleBehaviour.IsRecreatingBattle = true;
+				BattleHud.Open(BattleAttackMode.FullAuto, false);
+				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && info.Result != BattleResultType.UnknownYet, 30));
+
+				Assert.Equal(BattleResultType.Win, info.Result);
+				Assert.Equal(turns, info.Turn);
+				// The last blow's health lands as its hit plays.
+				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && info.GetAllWarriors().Select(w => w.HPCurrent).SequenceEqual(hp), 10));
+				Assert.Single(session.Server.Requests, r => r.Path == "battle/battlebegin/");
 			}
 		}
 	}
