@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Network.Tests;
 using Questland;
@@ -19,11 +20,18 @@ namespace GameTests.Battle
 	public static class BattleHud
 	{
 		/// <summary>
-		/// One frame of the art's camera path: while the battle camera travels, its path reaches the
-		/// wave's monsters (the path's event at the monster).
+		/// One frame of the art: while the battle camera travels, its path reaches the wave's
+		/// monsters (the path's event at the monster); a passive's animation, started or stopped,
+		/// plays its clip, whose event is the hit.
 		/// </summary>
 		public static bool Frame()
 		{
+			foreach (var helper in Resources.FindObjectsOfTypeAll<SpellBehaviourHelper>())
+				if (helper.IsPassive && helper.Animator.parameters.Any(p => p.name == "start"))
+				{
+					helper.Animator.ResetTrigger("start");
+					helper.HitEnemy();
+				}
 			var camera = UnityEngine.Object.FindObjectOfType<BattleCameraBehaviour>();
 			if (camera == null || !DistanceEnablerOptimized.DoUpdate) return true;
 			foreach (var path in camera.GetComponentsInChildren<CameraPathAnimator>())
@@ -91,11 +99,14 @@ namespace GameTests.Battle
 			Set(panel.GetComponent<QLBattleBehaviour>(), "DownloadScreenTemplate", Prefabs.Create(typeof(BattleDownloadBehaviour)));
 
 			// The HUD pieces: blank, or holding the game's own script where the battle needs it.
-			foreach (var name in new[] { "AttackNumbersDots", "AttackNumbers", "History", "Passives", "AutoAttackMode", "Skip",
-				"CampaignTopBar", "Hero", "MeleeAnimator", "Blood" })
+			foreach (var name in new[] { "AttackNumbersDots", "AttackNumbers", "History", "AutoAttackMode", "Skip",
+				"CampaignTopBar", "MeleeAnimator", "Blood" })
 				Hud(name, typeof(RectTransform));
 			Hud("FightInfo", typeof(QLBattleGuiFightInfoBehaviour));
-			Hud("HeroDots", typeof(QLBattleGuiHeroDotsBehaviour));
+			Hud("Passives", typeof(QLBattleGuiPassivesActivationsBehaviour));
+			// The hero's piece holds the row of her passives' icons.
+			PassiveRow(Hud("Hero", typeof(RectTransform)));
+			PassiveRow(Hud("HeroDots", typeof(QLBattleGuiHeroDotsBehaviour)));
 			Hud("EnemyMarker", typeof(QLBattleGuiEnemyTapMarkerBehaviour));
 			// The enemy's selection: the arrow over the chosen enemy is a picture.
 			var selection = Hud("EnemySelection", typeof(QLBattleGuiEnemySelectionBehaviour)).GetComponent<QLBattleGuiEnemySelectionBehaviour>();
@@ -120,7 +131,8 @@ namespace GameTests.Battle
 
 			Prefabs.Register("UUI/QLButton", typeof(QLButton));
 			Prefabs.Register("MixedGraphics/gui_popup_uuibattlevictorypopup/UUIBattleVictoryPopup", typeof(QLVictoryPopup));
-			Prefabs.Register("MixedGraphics/gui_popup_uuibattledefeatpopup/UUIBattleDefeatPopup", typeof(QLBattleDefeatPopupBehaviour));
+			// The defeat popup fades in through its canvas group.
+			Prefabs.Register("MixedGraphics/gui_popup_uuibattledefeatpopup/UUIBattleDefeatPopup", typeof(QLBattleDefeatPopupBehaviour)).AddComponent<CanvasGroup>();
 
 			var template = Prefabs.Register("MixedGraphics/questbattle_template/questbattle_template", typeof(ForestBattleBehaviour));
 			var camera = template.GetComponentInChildren<BattleCameraBehaviour>(true);
@@ -146,12 +158,34 @@ namespace GameTests.Battle
 			return Prefabs.Register("MixedGraphics/uuibattlegui_" + name.ToLower() + "/UUIBattleGUI_" + name, script);
 		}
 
+		private static void PassiveRow(GameObject hud)
+		{
+			var row = Prefabs.Create(typeof(QLBattleGuiPassiveBehaviour));
+			row.transform.SetParent(hud.transform, false);
+			Set(row.GetComponent<QLBattleGuiPassiveBehaviour>(), "_template", Prefabs.Create(typeof(QLPassiveIconBehaviour)));
+			row.SetActive(true);
+		}
+
+		/// <summary>
+		/// The spells' animations; a passive's animation plays on a copy of its blank template (a
+		/// part of the spell), at the warrior.
+		/// </summary>
 		private static void Spells(string name, bool passive)
 		{
 			var spells = Prefabs.Register("MixedGraphics/" + name + "/" + name, typeof(MultipleSpellsBehaviour));
 			Set(spells.GetComponent<MultipleSpellsBehaviour>(), "_isPassiveSpell", passive);
 			foreach (var spell in spells.GetComponentsInChildren<SpellBehaviour>(true))
+			{
+				var position = Get(spell, "_positioningObject");
+				var template = (SpellBehaviourHelper)Get(spell, "_spellTemplate");
 				BlankSpell(spell);
+				if (!passive) continue;
+				Set(spell, "_positioningObject", position);
+				template.transform.SetParent(spell.transform, false);
+				template.gameObject.SetActive(true);
+				Set(spell, "_spellTemplate", template);
+				Set(template, "_spellBehaviour", spell);
+			}
 		}
 
 		/// <summary>

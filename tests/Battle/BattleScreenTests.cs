@@ -66,6 +66,33 @@ namespace GameTests.Battle
 			}
 		}
 	
+		private static readonly System.Reflection.FieldInfo PassiveTold =
+			typeof(QLBattleGuiPassiveBehaviour).GetField("_args", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+		[Theory]
+		[InlineData(true, "battlenew/")]
+		[InlineData(false, "battle/")]
+		public void TheViewsAreToldOfEachAttackPassiveAndSpell(bool testDots, string api)
+		{
+			using (var session = new GameSession("Battle/data"))
+			{
+				session.Send(new ClientInitRequest());
+				BattleHud.Open(BattleAttackMode.FullAuto, testDots);
+				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == api + "battleend/"), 30));
+
+				var info = GameMaster.World.CurrentBattleInfo;
+				// The hero's healing spell also raised her attack for three turns: her row of passives
+				// shows its icon; under test dots its animation played at her.
+				var rows = Resources.FindObjectsOfTypeAll<QLBattleGuiPassiveBehaviour>().Where(row => PassiveTold.GetValue(row) != null).ToList();
+				Assert.Contains(rows, row => ((PassiveEventArgs)PassiveTold.GetValue(row)).Warrior.InitialStats.ID == 1
+					&& ((PassiveEventArgs)PassiveTold.GetValue(row)).Passive.Stats.Value == 50);
+				Assert.All(rows, row => Assert.NotEmpty(row.GetComponentsInChildren<QLPassiveIconBehaviour>(true)));
+				if (testDots)
+					Assert.Contains(Resources.FindObjectsOfTypeAll<SpellBehaviourHelper>(), h => h.PassiveArgs != null && h.PassiveArgs.Warrior.InitialStats.ID == 1
+						&& h.PositioningObject.parent.GetComponent<HeroCameraBehaviour>() != null);
+			}
+		}
+
 		private static readonly System.Reflection.FieldInfo SelectionWarrior =
 			typeof(QLBattleGuiEnemySelectionBehaviour).GetField("_warrior", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
