@@ -12,9 +12,9 @@ namespace GameTests.Battle
 	/// <summary>
 	/// What the battle screen's layout would hold, as blank prefabs with the game's own scripts: the
 	/// panel with its loading overlay, the HUD pieces it loads (the fight info, the hero's dots grid
-	/// and its dots, each enemy's piece with the monster's Spine body), the spells and the default
-	/// spell and passive animations (hitting after 0.05 s), and the battle template with one camera
-	/// path a wave and the hero's camera.
+	/// and its dots), the monsters of the stage's bundles (each with its Spine body), the spells and
+	/// the default spell and passive animations (hitting after 0.05 s), and the battle template with
+	/// one camera path a wave and the hero's camera.
 	/// </summary>
 	public static class BattleHud
 	{
@@ -46,6 +46,11 @@ namespace GameTests.Battle
 			GameplaySettings.TestDots.Set(testDots);
 			GameplaySettings.AutoBattle.Set(mode);
 			Register();
+			// The loading screen's part: the asset list that the static data names is fetched.
+			GameMaster.Resources.Setup(NetworkSettings.GetCdnURL(), Device.PlaformGraphicName);
+			var listed = false;
+			GameMaster.Resources.DownloadAssetsList(ok => listed = true, Tornelia.Stone.Utils.Settings.Instance.NewAssetsCRC.Get());
+			GameSession.RunUntil(() => listed, 5);
 			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
 			if (GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Battle || GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap)
 			{
@@ -100,9 +105,11 @@ namespace GameTests.Battle
 			// The enemy's selection: the arrow over the chosen enemy is a picture.
 			var selection = Hud("EnemySelection", typeof(QLBattleGuiEnemySelectionBehaviour)).GetComponent<QLBattleGuiEnemySelectionBehaviour>();
 			((GameObject)Get(selection, "_petArrowObj")).AddComponent<UnityEngine.UI.Image>();
-			// An enemy's piece carries its body: the monster's Spine skeleton.
-			EnemyBody(Hud("EnemyDots", typeof(RectTransform)));
-			EnemyBody(Hud("Enemy", typeof(RectTransform)));
+			// An enemy's piece is blank; its body is the monster its bundle names (Battle/data/assets).
+			Hud("EnemyDots", typeof(RectTransform));
+			Hud("Enemy", typeof(RectTransform));
+			foreach (var name in new[] { "Wolf", "Fox", "Bear" })
+				Monster("Battle/Monsters/" + name);
 			foreach (var name in new[] { "Spell_Fireball", "Spell_Blizzard", "Spell_Heal", "EnemySpell_Fireball", "EnemySpell_Blizzard", "EnemySpell_Heal" })
 				BlankSpell(Hud(name, typeof(SpellBehaviour)).GetComponent<SpellBehaviour>());
 			// A dot of the hero's board: its art holds one crystal a colour.
@@ -165,13 +172,12 @@ namespace GameTests.Battle
 		}
 
 		/// <summary>
-		/// The monster's body: a Spine skeleton whose blank animations last no time; the attack
+		/// A monster's prefab, its body: a Spine skeleton whose blank animations last no time; the attack
 		/// animation's events are the hit ("attack") and the end of the move ("next_attack").
 		/// </summary>
-		private static void EnemyBody(GameObject hud)
+		private static void Monster(string path)
 		{
-			var body = Prefabs.Create(typeof(SpineEnemyBehaviour));
-			body.transform.SetParent(hud.transform, false);
+			var body = Prefabs.Register(path, typeof(SpineEnemyBehaviour));
 			body.AddComponent<EnemyHideOnDeathBehaviour>();
 			body.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Sprites/Default")) };
 			var data = new Spine.SkeletonData();
@@ -188,7 +194,6 @@ namespace GameTests.Battle
 			Set(enemy, "_attackAnimations", new[] { "attack" });
 			Set(enemy, "_hitAnimations", new[] { "hit" });
 			Set(enemy, "_deathAnimations", new[] { "death" });
-			body.SetActive(true);
 		}
 
 		private static object Get(object target, string field)

@@ -33,6 +33,9 @@ namespace GameTests.Battle
 			{
 				session.Send(new ClientInitRequest());
 				BattleHud.Open(BattleAttackMode.FullAuto, testDots);
+				// As the level loads, each enemy's object is the monster that its graphic's bundle names.
+				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && GameMaster.World.CurrentBattleInfo is { } loading && loading.GetAllDefenders()
+					.All(d => d.CustomData is WarriorCustomData c && c.GameObject != null && c.GameObject.name.StartsWith(d.InitialStats.Name)), 10));
 
 				GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == api + "battleend/"), 30);
 

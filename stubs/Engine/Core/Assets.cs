@@ -1,6 +1,7 @@
 // Stand-in for the engine's asset types (UnityEngine.Texture, Texture2D, RenderTexture, Sprite,
 // Material, Shader, TextAsset, ScriptableObject, AssetBundle, MaterialPropertyBlock): they keep what
-// is set on them; art is blank (textures hold transparent pixels unless an image was loaded).
+// is set on them; art is blank (textures hold transparent pixels unless an image was loaded; a
+// bundle's bytes are its name as text).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -455,25 +456,26 @@ namespace UnityEngine
         }
     }
 
-    // A bundle of assets. Bundles are read from files that hold their assets' names; the assets
-    // themselves are blank placeholders.
+    // A bundle of assets. A blank bundle's bytes are its name as text (an engine's bundle carries
+    // its name in its data), whether loaded from a file or from memory; its assets are blank
+    // placeholders.
     public class AssetBundle : Object
     {
         public static AssetBundleCreateRequest LoadFromFileAsync(string path)
         {
             byte[] data = File.Exists(path) ? File.ReadAllBytes(path) : null;
-            return new AssetBundleCreateRequest(data == null ? null : FromBytes(data, Path.GetFileName(path)));
+            return new AssetBundleCreateRequest(data == null ? null : FromBytes(data));
         }
 
         public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary)
         {
-            return new AssetBundleCreateRequest(binary == null ? null : FromBytes(binary, "memory"));
+            return new AssetBundleCreateRequest(binary == null ? null : FromBytes(binary));
         }
 
-        static AssetBundle FromBytes(byte[] data, string name)
+        static AssetBundle FromBytes(byte[] data)
         {
             AssetBundle b = new AssetBundle();
-            b.name = name;
+            b.name = Encoding.UTF8.GetString(data);
             return b;
         }
     }
