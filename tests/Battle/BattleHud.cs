@@ -116,9 +116,10 @@ namespace GameTests.Battle
 			// The enemy's selection: the arrow over the chosen enemy is a picture.
 			var selection = Hud("EnemySelection", typeof(QLBattleGuiEnemySelectionBehaviour)).GetComponent<QLBattleGuiEnemySelectionBehaviour>();
 			((GameObject)Get(selection, "_petArrowObj")).AddComponent<UnityEngine.UI.Image>();
-			// An enemy's piece is blank; its body is the monster its bundle names (Battle/data/assets).
-			Hud("EnemyDots", typeof(RectTransform));
-			Hud("Enemy", typeof(RectTransform));
+			// An enemy's piece holds the row of its passives' icons; its body is the monster its
+			// bundle names (Battle/data/assets).
+			PassiveRow(Hud("EnemyDots", typeof(RectTransform)));
+			PassiveRow(Hud("Enemy", typeof(RectTransform)));
 			foreach (var name in new[] { "Wolf", "Fox", "Bear" })
 				Monster("Battle/Monsters/" + name);
 			foreach (var name in new[] { "Spell_Fireball", "Spell_Blizzard", "Spell_Heal", "EnemySpell_Fireball", "EnemySpell_Blizzard", "EnemySpell_Heal" })

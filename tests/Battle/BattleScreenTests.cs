@@ -58,10 +58,6 @@ namespace GameTests.Battle
 				// Both waves fell to the hero's moves, computed by part 001's simulator.
 				Assert.All(info.GetAllDefenders().Select(d => d.InitialStats.ID), id => Assert.False(info.GetWarrior(id).IsAlive));
 				Assert.True(info.GetWarrior(1).HPCurrent < 1000);
-				// Each enemy's Spine body was told of its attacks and of the hits it took, the last its death.
-				var bodies = UnityEngine.Object.FindObjectsOfType<SpineEnemyBehaviour>();
-				Assert.Equal(info.GetAllDefenders().Count, bodies.Length);
-				Assert.All(bodies, b => Assert.Equal("death", b.GetComponentInChildren<SkeletonAnimation>(true).AnimationName));
 				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory)));
 				// The popup's button (bound by its layout) leaves the battle for the location's stages.
 				UnityEngine.Object.FindObjectOfType<QLVictoryPopup>().NextBattle();
@@ -71,6 +67,8 @@ namespace GameTests.Battle
 	
 		private static readonly System.Reflection.FieldInfo PassiveTold =
 			typeof(QLBattleGuiPassiveBehaviour).GetField("_args", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		private static readonly System.Reflection.FieldInfo SpellAt =
+			typeof(SpellBehaviour).GetField("EnemyData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
 		[Theory]
 		[InlineData(true, "battlenew/")]
@@ -84,15 +82,22 @@ namespace GameTests.Battle
 				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == api + "battleend/"), 30));
 
 				var info = GameMaster.World.CurrentBattleInfo;
-				// The hero's healing spell also raised her attack for three turns: her row of passives
-				// shows its icon; under test dots its animation played at her.
+				// Each monster's Spine body was told of its attacks and of the hits it took, the last its death.
+				var bodies = UnityEngine.Object.FindObjectsOfType<SpineEnemyBehaviour>();
+				Assert.Equal(info.GetAllDefenders().Count, bodies.Length);
+				Assert.All(bodies, b => Assert.Equal("death", b.GetComponentInChildren<SkeletonAnimation>(true).AnimationName));
+				// The hero's spells played at the monsters they struck.
+				Assert.Contains(Resources.FindObjectsOfTypeAll<SpellBehaviour>(), s => SpellAt.GetValue(s) is WarriorCustomData at && bodies.Contains(at.GameObject.GetComponent<SpineEnemyBehaviour>()));
+				// The hero's healing spell raised her attack for three turns, the Bear's blow its own for
+				// two: each one's row of passives shows the icon; under test dots the passive's animation
+				// played at the hero and at the Bear's monster.
 				var rows = Resources.FindObjectsOfTypeAll<QLBattleGuiPassiveBehaviour>().Where(row => PassiveTold.GetValue(row) != null).ToList();
-				Assert.Contains(rows, row => ((PassiveEventArgs)PassiveTold.GetValue(row)).Warrior.InitialStats.ID == 1
-					&& ((PassiveEventArgs)PassiveTold.GetValue(row)).Passive.Stats.Value == 50);
+				Assert.Equal(new[] { 1, 3 }, rows.Select(row => ((PassiveEventArgs)PassiveTold.GetValue(row)).Warrior.InitialStats.ID).OrderBy(id => id));
 				Assert.All(rows, row => Assert.NotEmpty(row.GetComponentsInChildren<QLPassiveIconBehaviour>(true)));
-				if (testDots)
-					Assert.Contains(Resources.FindObjectsOfTypeAll<SpellBehaviourHelper>(), h => h.PassiveArgs != null && h.PassiveArgs.Warrior.InitialStats.ID == 1
-						&& h.PositioningObject.parent.GetComponent<HeroCameraBehaviour>() != null);
+				if (!testDots) return;
+				var played = Resources.FindObjectsOfTypeAll<SpellBehaviourHelper>().Where(h => h.PassiveArgs != null).ToList();
+				Assert.Contains(played, h => h.PassiveArgs.Warrior.InitialStats.ID == 1 && h.PositioningObject.parent.GetComponent<HeroCameraBehaviour>() != null);
+				Assert.Contains(played, h => h.PassiveArgs.Warrior.InitialStats.ID == 3 && h.PositioningObject.parent.GetComponent<SpineEnemyBehaviour>() != null);
 			}
 		}
 
