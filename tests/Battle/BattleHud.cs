@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Network.Tests;
 using Questland;
@@ -12,18 +13,25 @@ namespace GameTests.Battle
 	/// <summary>
 	/// What the battle screen's layout would hold, as blank prefabs with the game's own scripts: the
 	/// panel with its loading overlay, the HUD pieces it loads (the fight info, the hero's dots grid
-	/// and its dots, each enemy's piece with the monster's Spine body), the spells and the default
-	/// spell and passive animations (hitting after 0.05 s), and the battle template with one camera
-	/// path a wave and the hero's camera.
+	/// and its dots), the monsters of the stage's bundles (each with its Spine body), the spells and
+	/// the default spell and passive animations (hitting after 0.05 s), and the battle template with
+	/// one camera path a wave and the hero's camera.
 	/// </summary>
 	public static class BattleHud
 	{
 		/// <summary>
-		/// One frame of the art's camera path: while the battle camera travels, its path reaches the
-		/// wave's monsters (the path's event at the monster).
+		/// One frame of the art: while the battle camera travels, its path reaches the wave's
+		/// monsters (the path's event at the monster); a passive's animation, started or stopped,
+		/// plays its clip, whose event is the hit.
 		/// </summary>
 		public static bool Frame()
 		{
+			foreach (var helper in Resources.FindObjectsOfTypeAll<SpellBehaviourHelper>())
+				if (helper.IsPassive && helper.Animator.parameters.Any(p => p.name == "start"))
+				{
+					helper.Animator.ResetTrigger("start");
+					helper.HitEnemy();
+				}
 			var camera = UnityEngine.Object.FindObjectOfType<BattleCameraBehaviour>();
 			if (camera == null || !DistanceEnablerOptimized.DoUpdate) return true;
 			foreach (var path in camera.GetComponentsInChildren<CameraPathAnimator>())
@@ -46,6 +54,11 @@ namespace GameTests.Battle
 			GameplaySettings.TestDots.Set(testDots);
 			GameplaySettings.AutoBattle.Set(mode);
 			Register();
+			// The loading screen's part: the asset list that the static data names is fetched.
+			GameMaster.Resources.Setup(NetworkSettings.GetCdnURL(), Device.PlaformGraphicName);
+			var listed = false;
+			GameMaster.Resources.DownloadAssetsList(ok => listed = true, Tornelia.Stone.Utils.Settings.Instance.NewAssetsCRC.Get());
+			GameSession.RunUntil(() => listed, 5);
 			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
 			if (GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Battle || GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap)
 			{
@@ -91,18 +104,24 @@ namespace GameTests.Battle
 			Set(panel.GetComponent<QLBattleBehaviour>(), "DownloadScreenTemplate", Prefabs.Create(typeof(BattleDownloadBehaviour)));
 
 			// The HUD pieces: blank, or holding the game's own script where the battle needs it.
-			foreach (var name in new[] { "AttackNumbersDots", "AttackNumbers", "History", "Passives", "AutoAttackMode", "Skip",
-				"CampaignTopBar", "Hero", "MeleeAnimator", "Blood" })
+			foreach (var name in new[] { "AttackNumbersDots", "AttackNumbers", "History", "AutoAttackMode", "Skip",
+				"CampaignTopBar", "MeleeAnimator", "Blood" })
 				Hud(name, typeof(RectTransform));
 			Hud("FightInfo", typeof(QLBattleGuiFightInfoBehaviour));
-			Hud("HeroDots", typeof(QLBattleGuiHeroDotsBehaviour));
+			Hud("Passives", typeof(QLBattleGuiPassivesActivationsBehaviour));
+			// The hero's piece holds the row of her passives' icons.
+			PassiveRow(Hud("Hero", typeof(RectTransform)));
+			PassiveRow(Hud("HeroDots", typeof(QLBattleGuiHeroDotsBehaviour)));
 			Hud("EnemyMarker", typeof(QLBattleGuiEnemyTapMarkerBehaviour));
 			// The enemy's selection: the arrow over the chosen enemy is a picture.
 			var selection = Hud("EnemySelection", typeof(QLBattleGuiEnemySelectionBehaviour)).GetComponent<QLBattleGuiEnemySelectionBehaviour>();
 			((GameObject)Get(selection, "_petArrowObj")).AddComponent<UnityEngine.UI.Image>();
-			// An enemy's piece carries its body: the monster's Spine skeleton.
-			EnemyBody(Hud("EnemyDots", typeof(RectTransform)));
-			EnemyBody(Hud("Enemy", typeof(RectTransform)));
+			// An enemy's piece holds the row of its passives' icons; its body is the monster its
+			// bundle names (Battle/data/assets).
+			PassiveRow(Hud("EnemyDots", typeof(RectTransform)));
+			PassiveRow(Hud("Enemy", typeof(RectTransform)));
+			foreach (var name in new[] { "Wolf", "Fox", "Bear" })
+				Monster("Battle/Monsters/" + name);
 			foreach (var name in new[] { "Spell_Fireball", "Spell_Blizzard", "Spell_Heal", "EnemySpell_Fireball", "EnemySpell_Blizzard", "EnemySpell_Heal" })
 				BlankSpell(Hud(name, typeof(SpellBehaviour)).GetComponent<SpellBehaviour>());
 			// A dot of the hero's board: its art holds one crystal a colour.
@@ -120,7 +139,8 @@ namespace GameTests.Battle
 
 			Prefabs.Register("UUI/QLButton", typeof(QLButton));
 			Prefabs.Register("MixedGraphics/gui_popup_uuibattlevictorypopup/UUIBattleVictoryPopup", typeof(QLVictoryPopup));
-			Prefabs.Register("MixedGraphics/gui_popup_uuibattledefeatpopup/UUIBattleDefeatPopup", typeof(QLBattleDefeatPopupBehaviour));
+			// The defeat popup fades in through its canvas group.
+			Prefabs.Register("MixedGraphics/gui_popup_uuibattledefeatpopup/UUIBattleDefeatPopup", typeof(QLBattleDefeatPopupBehaviour)).AddComponent<CanvasGroup>();
 
 			var template = Prefabs.Register("MixedGraphics/questbattle_template/questbattle_template", typeof(ForestBattleBehaviour));
 			var camera = template.GetComponentInChildren<BattleCameraBehaviour>(true);
@@ -146,12 +166,34 @@ namespace GameTests.Battle
 			return Prefabs.Register("MixedGraphics/uuibattlegui_" + name.ToLower() + "/UUIBattleGUI_" + name, script);
 		}
 
+		private static void PassiveRow(GameObject hud)
+		{
+			var row = Prefabs.Create(typeof(QLBattleGuiPassiveBehaviour));
+			row.transform.SetParent(hud.transform, false);
+			Set(row.GetComponent<QLBattleGuiPassiveBehaviour>(), "_template", Prefabs.Create(typeof(QLPassiveIconBehaviour)));
+			row.SetActive(true);
+		}
+
+		/// <summary>
+		/// The spells' animations; a passive's animation plays on a copy of its blank template (a
+		/// part of the spell), at the warrior.
+		/// </summary>
 		private static void Spells(string name, bool passive)
 		{
 			var spells = Prefabs.Register("MixedGraphics/" + name + "/" + name, typeof(MultipleSpellsBehaviour));
 			Set(spells.GetComponent<MultipleSpellsBehaviour>(), "_isPassiveSpell", passive);
 			foreach (var spell in spells.GetComponentsInChildren<SpellBehaviour>(true))
+			{
+				var position = Get(spell, "_positioningObject");
+				var template = (SpellBehaviourHelper)Get(spell, "_spellTemplate");
 				BlankSpell(spell);
+				if (!passive) continue;
+				Set(spell, "_positioningObject", position);
+				template.transform.SetParent(spell.transform, false);
+				template.gameObject.SetActive(true);
+				Set(spell, "_spellTemplate", template);
+				Set(template, "_spellBehaviour", spell);
+			}
 		}
 
 		/// <summary>
@@ -165,13 +207,12 @@ namespace GameTests.Battle
 		}
 
 		/// <summary>
-		/// The monster's body: a Spine skeleton whose blank animations last no time; the attack
+		/// A monster's prefab, its body: a Spine skeleton whose blank animations last no time; the attack
 		/// animation's events are the hit ("attack") and the end of the move ("next_attack").
 		/// </summary>
-		private static void EnemyBody(GameObject hud)
+		private static void Monster(string path)
 		{
-			var body = Prefabs.Create(typeof(SpineEnemyBehaviour));
-			body.transform.SetParent(hud.transform, false);
+			var body = Prefabs.Register(path, typeof(SpineEnemyBehaviour));
 			body.AddComponent<EnemyHideOnDeathBehaviour>();
 			body.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Sprites/Default")) };
 			var data = new Spine.SkeletonData();
@@ -188,7 +229,6 @@ namespace GameTests.Battle
 			Set(enemy, "_attackAnimations", new[] { "attack" });
 			Set(enemy, "_hitAnimations", new[] { "hit" });
 			Set(enemy, "_deathAnimations", new[] { "death" });
-			body.SetActive(true);
 		}
 
 		private static object Get(object target, string field)
