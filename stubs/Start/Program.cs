@@ -32,7 +32,6 @@ namespace GameStart
                 {
                     CopyFolder(args[2], Path.GetDirectoryName(Application.persistentDataPath));
                 }
-                RegisterScreens();
                 // The program runs as the device that the game's Device maps this machine to.
                 Application.platform = RuntimePlatform.Android;
                 CreateBootScene(server.Address);
@@ -49,10 +48,12 @@ namespace GameStart
         /// The screens' prefabs come from the asset bundles: the loading screen's (with its region
         /// list and the list's region slot), the world screen's and its buttons' badge are blank ones
         /// holding their scripts. The world screen's prefab is saved inactive: the switcher enables
-        /// its copy once the screen is current.
+        /// its copy once the screen is current. The other placeholders follow (Placeholders).
         /// </summary>
         public static void RegisterScreens()
         {
+            if (Resources.Load<GameObject>("UUI/Panels/UUILoadingPanel") != null)
+                return;
             var loading = Prefabs.Register("UUI/Panels/UUILoadingPanel", typeof(QLLoadingPanelBehaviour));
             var regions = Prefabs.Create(typeof(QLRegionSelectionBehaviour));
             regions.transform.SetParent(loading.transform, false);
@@ -60,7 +61,7 @@ namespace GameStart
             SetSceneReference(regions.GetComponent<QLRegionSelectionBehaviour>(), "_regionSlot", Prefabs.Create(typeof(QLRegionSlotBehaviour)));
             SetSceneReference(loading.GetComponent<QLLoadingPanelBehaviour>(), "_regionSelector", regions);
             Prefabs.Register("UUI/Panels/UUIWorldPanel", typeof(QLWorldPanelBehaviour), false);
-            Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
+            Placeholders.RegisterAll();
         }
 
         private static string _serverAddress;
@@ -96,6 +97,7 @@ namespace GameStart
         /// </summary>
         public static void CreateBootScene(string serverAddress)
         {
+            RegisterScreens();
             var gameMaster = new GameObject("GameMasterBehaviour");
             gameMaster.AddComponent<GameMasterBehaviour>();
 
