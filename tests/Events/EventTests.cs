@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Network.Tests;
 using Questland;
-using UnityEngine;
 using Xunit;
 
 namespace Events.Tests
@@ -23,10 +22,7 @@ namespace Events.Tests
         {
             using (var session = EventsWorld.Start())
             {
-                Prefabs.Register("UUI/UUIEventMarkerNew", typeof(QLEventMarkerBehaviour));
-                Prefabs.Register("UUI/SubEvents/" + SubeventType.SpendPremium, typeof(NewSpendPremiumEvent));
-                var panel = EventsWorld.Show<QLNewEventsPanelBehaviour>(SceneSwitcher.GameplayScreen.EventsPanelNew,
-                    p => EventsWorld.Set(p, "_bottomButtonPrefab", Prefabs.Create(typeof(QLEventBottomButtonBehaviour))));
+                var panel = EventsWorld.Show<QLNewEventsPanelBehaviour>(SceneSwitcher.GameplayScreen.EventsPanelNew);
 
                 // One tab menu a running tab, the one of higher priority first; the daily top-up
                 // is never shown.
@@ -39,9 +35,6 @@ namespace Events.Tests
                 Assert.Equal(2, milestones.Length);
                 Assert.Equal(240, GameMaster.World.EventNew.Progress.GetSubEventProgress(SubeventType.SpendPremium));
 
-                // The popup's layout colours its background by the sub-event's kind.
-                EventsWorld.RegisterPopup<QLNewEventRankingPopupBehaviour>("UUINewEventRankingPopup",
-                    p => EventsWorld.Set(p, "_backgroundColors", new List<Color> { Color.red, Color.white, Color.grey }));
                 ((QLSubeventRankingTabBehaviour)EventsWorld.Get(page, "RankingTab")).OnClickRankingButtons();
                 QLNewEventRankingPopupBehaviour popup = null;
                 GameSession.RunUntil(() => (popup = EventsWorld.Find<QLNewEventRankingPopupBehaviour>()) != null, 3);

@@ -25,19 +25,6 @@ namespace Events.Tests
             // The boot scene's support desk object: the switcher refreshes it on every screen change.
             if (QLHelpshiftBehaviour.Instance == null)
                 new GameObject("QLHelpshiftBehaviour").AddComponent<QLHelpshiftBehaviour>();
-            // The boot scene's tutorial manager (its highlighter and dialogue blank).
-            if (QLTutorialManager.Instance == null)
-            {
-                var tutorials = Prefabs.Create(typeof(QLTutorialManager));
-                // The highlighter and the dialogue fade in and out through their canvas groups.
-                foreach (var field in new[] { "_widgetHighlighter", "_npcDialog" })
-                    ((Component)Get(tutorials.GetComponent<QLTutorialManager>(), field)).gameObject.AddComponent<CanvasGroup>();
-                tutorials.SetActive(true);
-            }
-            // The badge that screens put on their tabs and buttons.
-            Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
-            // The button that every button loader spawns inside itself.
-            Prefabs.Register("UUI/QLButton", typeof(QLButton));
             // The game's data tree (a test of the tree alone may have pointed the shared root elsewhere).
             DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
             // Popups and alerts an earlier test left open or queued are cleared, as a reload clears them.
@@ -45,7 +32,6 @@ namespace Events.Tests
             session.Send(new ClientInitRequest());
             // The loading screen's part: the asset list that the static data names is fetched and
             // the assets kept at hand are preloaded (the event milestones' blank template).
-            Prefabs.Register("UUI/UUIMilestoneTemplateNew", typeof(EventMilestoneBehaviour));
             GameMaster.Resources.Setup(NetworkSettings.GetCdnURL(), Device.PlaformGraphicName);
             var listed = false;
             GameMaster.Resources.DownloadAssetsList(ok => listed = true, Tornelia.Stone.Utils.Settings.Instance.NewAssetsCRC.Get());
@@ -55,14 +41,9 @@ namespace Events.Tests
             return session;
         }
 
-        /// <summary>
-        /// Registers the screen's blank panel, lets the prepare action complete it as its layout
-        /// would, shows the screen through the switcher and returns the live panel.
-        /// </summary>
-        public static T Show<T>(SceneSwitcher.GameplayScreen screen, Action<T> prepare = null) where T : Component
+        /// <summary>Shows the screen through the switcher and returns the live panel.</summary>
+        public static T Show<T>(SceneSwitcher.GameplayScreen screen) where T : Component
         {
-            var prefab = Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
-            prepare?.Invoke(prefab.GetComponent<T>());
             // A switch an earlier test left unfinished is aborted the way a reload aborts it.
             if (!GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition(), 3))
                 GameMaster.Switcher.CancelScreenChange();
@@ -82,45 +63,13 @@ namespace Events.Tests
             return live;
         }
 
-        /// <summary>
-        /// Registers the popup's blank prefab where the popup manager looks for it (its local
-        /// popups and the popups' graphics), shows it through the manager and returns it.
-        /// </summary>
-        public static T ShowPopup<T>(PopupType type, string assetName, object parameter = null) where T : Component
+        /// <summary>Shows the popup through the popup manager and returns it.</summary>
+        public static T ShowPopup<T>(PopupType type, object parameter = null) where T : Component
         {
-            RegisterPopup<T>(assetName);
             PopupManager.Instance.ShowPopup(type, parameter);
             T live = null;
             GameSession.RunUntil(() => (live = Find<T>()) != null, 3);
             return live;
-        }
-
-        /// <summary>
-        /// The dialogue's blank character, and the NPC's blank picture as its bundle holds it: a
-        /// child "npc" holding the NPC's script, drawn as an image (no skeleton animation or mesh
-        /// of its own), its text writer on a text.
-        /// </summary>
-        public static void RegisterNpc(NPCType type)
-        {
-            Prefabs.Register("UUI/NPC", typeof(NpcCharacter));
-            var picture = Prefabs.Register("UUI/NPC/" + type, typeof(RectTransform));
-            var npc = Prefabs.Create(typeof(QLNPCBehaviour));
-            npc.name = "npc";
-            npc.transform.SetParent(picture.transform, false);
-            var behaviour = npc.GetComponent<QLNPCBehaviour>();
-            Set(behaviour, "_skeletonAnimation", null);
-            Set(behaviour, "_npcRenderer", null);
-            ((Component)Get(behaviour, "_writerEffect")).gameObject.AddComponent<TMPro.TextMeshProUGUI>();
-        }
-
-        /// <summary>The popup's blank prefab where the popup manager looks for it.</summary>
-        public static void RegisterPopup<T>(string assetName, Action<T> prepare = null) where T : Component
-        {
-            foreach (var path in new[] { "Prefabs/UUI/Popups/" + assetName, "MixedGraphics/gui_popup_" + assetName.ToLower() + "/" + assetName })
-            {
-                var prefab = Prefabs.Register(path, typeof(T));
-                prepare?.Invoke(prefab.GetComponent<T>());
-            }
         }
 
         public static T Find<T>() where T : Component
@@ -128,16 +77,6 @@ namespace Events.Tests
             foreach (var c in UnityEngine.Object.FindObjectsOfType<T>())
                 if (c.gameObject.activeInHierarchy) return c;
             return null;
-        }
-
-        public static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var info = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (info != null) { info.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
         }
 
         public static object Get(object target, string field)

@@ -1,6 +1,5 @@
 using System.Linq;
 using Questland;
-using UnityEngine;
 using Xunit;
 
 namespace Events.Tests
@@ -20,8 +19,7 @@ namespace Events.Tests
         {
             using (var session = EventsWorld.Start())
             {
-                var panel = EventsWorld.Show<QLJourneyPanelBehaviour>(SceneSwitcher.GameplayScreen.Journey,
-                    p => EventsWorld.Set(p, "_missionSlotPrefab", Prefabs.Create(typeof(QLJourneyMissionBehaviour)).transform));
+                var panel = EventsWorld.Show<QLJourneyPanelBehaviour>(SceneSwitcher.GameplayScreen.Journey);
                 Assert.Equal("3/5", ((TMPro.TextMeshProUGUI)EventsWorld.Get(panel, "_completedJourneysCounter")).text);
 
                 Slot(panel, 0).OnClickStartButton();

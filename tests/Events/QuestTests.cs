@@ -2,34 +2,17 @@ using System.Collections.Generic;
 using System.Linq;
 using Network.Tests;
 using Questland;
-using UnityEngine;
 using Xunit;
 
 namespace Events.Tests
 {
     public class QuestTests
     {
-        // The quests screen as its layout holds it: one page of quests with a grid of quest slots,
-        // and the question marks of the four tabs.
-        internal static void QuestsLayout(QLQuestPanelBehaviour panel)
+        // The slots of the quests' page (the screen's other page holds the daily tasks).
+        internal static List<QLQuestSlotBehaviour> QuestSlots(QLQuestPanelBehaviour panel)
         {
-            var page = Prefabs.Create(typeof(QLQuestPage));
-            page.transform.SetParent(panel.transform, false);
-            page.SetActive(true);
-            var questPage = page.GetComponent<QLQuestPage>();
-            EventsWorld.Set(questPage, "_type", QuestType.Quest);
-            var slot = Prefabs.Create(typeof(QLQuestSlotBehaviour)).GetComponent<QLQuestSlotBehaviour>();
-            // The claim button holds the tutorial's element: the button that the tutorial highlights.
-            var claim = (QLButtonLoader)EventsWorld.Get(slot, "_buttonCollect");
-            var element = claim.gameObject.AddComponent<TutorialElementBehaviour>();
-            element.Type = TutorialElementType.QuestSlotClaimButton;
-            element.ButtonWidget = claim.GetComponent<RectTransform>();
-            EventsWorld.Set(slot, "_claimButtonTutorialElement", element);
-            EventsWorld.Set(questPage, "_slotPrefab", slot.gameObject);
-            EventsWorld.Set(panel, "_panels", new List<QLQuestPageBase> { questPage });
-            var marks = new List<GameObject>();
-            for (var i = 0; i < 4; i++) marks.Add(new GameObject("qmark" + i));
-            EventsWorld.Set(panel, "_qmarksOfQuests", marks);
+            var page = panel.GetComponentsInChildren<QLQuestPage>().Single(p => p.GetQuestType() == QuestType.Quest);
+            return ((QLLoopGrid)EventsWorld.Get(page, "_grid")).GetCreatedBehaviours().Cast<QLQuestSlotBehaviour>().ToList();
         }
 
         [Fact]
@@ -38,23 +21,46 @@ namespace Events.Tests
             using (var session = EventsWorld.Start())
             {
                 GameplaySettings.LastQuestType.Set(QuestType.Quest);
-                var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests, QuestsLayout);
-                GameSession.RunUntil(() => panel.GetComponentsInChildren<QLQuestSlotBehaviour>().Length == 3, 2);
-                var grid = (QLLoopGrid)EventsWorld.Get(panel.GetComponentInChildren<QLQuestPage>(), "_grid");
-                var slots = grid.GetCreatedBehaviours().Cast<QLQuestSlotBehaviour>().ToList();
+                var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
+                GameSession.RunUntil(() => QuestSlots(panel).Count == 4, 2);
+                var slots = QuestSlots(panel);
 
                 // The done quest first, then by progress.
-                Assert.Equal(new uint[] { 1, 703, 702 }, slots.Select(s => s.GetQuestID()));
+                Assert.Equal(new uint[] { 1, 703, 702, 704 }, slots.Select(s => s.GetQuestID()));
                 var gold = GameMaster.Hero.Stats.Money.Basic;
                 slots[0].CollectReward();
                 GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "quests/collect/"), 3);
 
                 Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "quests/collect/").Fields["questID"]);
                 Assert.Equal(gold + 300, GameMaster.Hero.Stats.Money.Basic);
-                Assert.Equal(new uint[] { 702, 703 }, GameMaster.Quests.GetQuestsByType(QuestType.Quest).Select(q => q.ID).OrderBy(i => i));
+                Assert.Equal(new uint[] { 702, 703, 704 }, GameMaster.Quests.GetQuestsByType(QuestType.Quest).Select(q => q.ID).OrderBy(i => i));
             }
         }
-    
+
+        // A quest's details show its requirement's difficulty in stars: one for a Normal quest,
+        // two for a Hard one and three for a Hell one.
+        [Fact]
+        public void QuestDetailsLightAStarForEachDifficulty()
+        {
+            using (EventsWorld.Start())
+            {
+                GameplaySettings.LastQuestType.Set(QuestType.Quest);
+                var slots = QuestSlots(EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests));
+                var lit = new List<int>();
+                foreach (var id in new uint[] { 704, 702, 703 })
+                {
+                    slots.Single(s => s.GetQuestID() == id).Selected();
+                    QLQuestDetailsPopup details = null;
+                    GameSession.RunUntil(() => (details = EventsWorld.Find<QLQuestDetailsPopup>()) != null, 3);
+                    lit.Add(details.GetComponentInChildren<QLQuestCriterium>()._stars.Count(star => star.activeSelf));
+                    details.HidePopup();
+                    GameSession.RunUntil(() => EventsWorld.Find<QLQuestDetailsPopup>() == null, 3);
+                }
+
+                Assert.Equal(new[] { 1, 2, 3 }, lit);
+            }
+        }
+
         // A quests group: its progress (quests still open under their limits, points) and the
         // milestone the points reach, claimed through the group's own milestone.
         [Fact]

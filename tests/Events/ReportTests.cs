@@ -27,7 +27,6 @@ namespace Events.Tests
         [Fact]
         public void BugReportIsSentWhenTheServerTurnsTheReporterOn()
         {
-            Prefabs.Register("BugReporterUUI", typeof(BugReporterBehaviour));
             using (var session = EventsWorld.Start())
             {
                 var reporter = Reporter();
@@ -56,7 +55,7 @@ namespace Events.Tests
             using (var session = EventsWorld.Start())
             {
                 CrossRegionSettings.AppReviewPopupShowed.Set(false);
-                var popup = EventsWorld.ShowPopup<QLAppReviewPopup>(PopupType.AppReview, "UUIAppReview");
+                var popup = EventsWorld.ShowPopup<QLAppReviewPopup>(PopupType.AppReview);
 
                 popup.OnClickRemind();
                 Assert.False(CrossRegionSettings.AppReviewPopupShowed.Get());

@@ -23,7 +23,7 @@ namespace Events.Tests
             using (EventsWorld.Start())
             {
                 CrossRegionSettings.SetLocalNotification(NotificationManager.NotificationType.JourneyFinished, true);
-                var popup = EventsWorld.ShowPopup<QLSettingsPopupBehaviour>(PopupType.SetttingsPopup, "UUISettingsPopup");
+                var popup = EventsWorld.ShowPopup<QLSettingsPopupBehaviour>(PopupType.SetttingsPopup);
 
                 popup.ToggleJourneyNotifications();
 

@@ -17,67 +17,74 @@ namespace Events.Tests
         // The first tutorial resumes after the hero's saved step (the first battle won) on the
         // quests screen: the quest claimed there carries the step it completes and is saved; the
         // claim-rewards popup shows the reward (its graphics named by the asset list) until the
-        // player closes it; Tara's dialogue ends on the player's taps, its step is saved and the
-        // next step starts.
+        // player closes it; on an Android device (which reloads the game on any exception) Tara's
+        // picture plays its skeleton, her dialogue ends on the player's taps, its step is saved and
+        // the next step starts.
         [Fact]
         public void TutorialDialogueEndsOnTapsIsSavedAndTheNextStepStarts()
         {
-            // A device of this version whose hero is made.
-            GameplaySettings.HeroCreated.Set(true);
-            GameplaySettings.TutorialVersion.Set(4);
-            using (var session = EventsWorld.Start())
+            // An Android device of this version whose hero is made.
+            var platform = Application.platform;
+            Application.platform = RuntimePlatform.Android;
+            try
             {
-                EventsWorld.RegisterNpc(NPCType.Tara);
-                EventsWorld.RegisterPopup<QLClaimRewardsPopup>("UUIClaimRewardsPopup");
-
-                GameplaySettings.LastQuestType.Set(QuestType.Quest);
-                var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests, QuestTests.QuestsLayout);
-                var tutorials = QLTutorialManager.Instance;
-                try
+                GameplaySettings.HeroCreated.Set(true);
+                GameplaySettings.TutorialVersion.Set(4);
+                using (var session = EventsWorld.Start())
                 {
-                    Assert.True(tutorials.StartTutorial(TutorialType.Initial));
-                    var tutorial = (Tutorial)EventsWorld.Get(tutorials, "_tutorial");
-                    var claimStep = tutorial.GetCurrentStep();
-                    Assert.Equal(TutorialElementType.QuestSlotClaimButton, claimStep.ElementType);
+                    GameplaySettings.LastQuestType.Set(QuestType.Quest);
+                    var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
+                    var tutorials = QLTutorialManager.Instance;
+                    try
+                    {
+                        Assert.True(tutorials.StartTutorial(TutorialType.Initial));
+                        var tutorial = (Tutorial)EventsWorld.Get(tutorials, "_tutorial");
+                        var claimStep = tutorial.GetCurrentStep();
+                        Assert.Equal(TutorialElementType.QuestSlotClaimButton, claimStep.ElementType);
 
-                    // The player taps the claim button of the done quest that the highlighter holds up.
-                    var highlighter = EventsWorld.Get(tutorials, "_widgetHighlighter");
-                    GameObject highlighted = null;
-                    GameSession.RunUntil(() => (highlighted = (GameObject)EventsWorld.Get(highlighter, "_pulledObject")) != null, 3);
-                    highlighted.GetComponentInChildren<QLButton>().OnClick.Invoke();
-                    Assert.NotSame(claimStep, tutorial.GetCurrentStep());
-                    var grid = (QLLoopGrid)EventsWorld.Get(panel.GetComponentInChildren<QLQuestPage>(), "_grid");
-                    grid.GetCreatedBehaviours().Cast<QLQuestSlotBehaviour>().First(s => s.GetQuestID() == 1).CollectReward();
-                    QLClaimRewardsPopup rewards = null;
-                    GameSession.RunUntil(() => (rewards = EventsWorld.Find<QLClaimRewardsPopup>()) != null
-                        && tutorial.GetCurrentStep().WaitForPopup == PopupType.ClaimRewards, 3);
-                    Assert.NotNull(rewards);
-                    Assert.Equal("35", session.Server.Requests.Single(r => r.Path == "quests/collect/").Fields["tutorial_step"]);
+                        // The player taps the claim button of the done quest that the highlighter holds up.
+                        var highlighter = EventsWorld.Get(tutorials, "_widgetHighlighter");
+                        GameObject highlighted = null;
+                        GameSession.RunUntil(() => (highlighted = (GameObject)EventsWorld.Get(highlighter, "_pulledObject")) != null, 3);
+                        highlighted.GetComponentInChildren<QLButton>().OnClick.Invoke();
+                        Assert.NotSame(claimStep, tutorial.GetCurrentStep());
+                        QuestTests.QuestSlots(panel).First(s => s.GetQuestID() == 1).CollectReward();
+                        QLClaimRewardsPopup rewards = null;
+                        GameSession.RunUntil(() => (rewards = EventsWorld.Find<QLClaimRewardsPopup>()) != null
+                            && tutorial.GetCurrentStep().WaitForPopup == PopupType.ClaimRewards, 3);
+                        Assert.NotNull(rewards);
+                        Assert.Equal("35", session.Server.Requests.Single(r => r.Path == "quests/collect/").Fields["tutorial_step"]);
 
-                    // The player taps through the rewards; the popup's hide animation ends it.
-                    GameSession.RunUntil(() => !rewards.gameObject.activeInHierarchy || (bool)EventsWorld.Get(rewards, "_isClosing")
-                        || PlayerTaps(rewards.NextReward), 2);
-                    if (rewards.gameObject.activeInHierarchy)
-                        rewards.FinishAndClose();
-                    GameSession.RunUntil(() => tutorial.GetCurrentStep().Dialogs != null
-                        && Object.FindObjectsOfType<QLNPCBehaviour>().Any(n => n.gameObject.activeInHierarchy), 3);
-                    var dialogueStep = tutorial.GetCurrentStep();
-                    Assert.Equal(NPCType.Tara, dialogueStep.Dialogs.Single().Type);
+                        // The player taps through the rewards; the popup's hide animation ends it.
+                        GameSession.RunUntil(() => !rewards.gameObject.activeInHierarchy || (bool)EventsWorld.Get(rewards, "_isClosing")
+                            || PlayerTaps(rewards.NextReward), 2);
+                        if (rewards.gameObject.activeInHierarchy)
+                            rewards.FinishAndClose();
+                        GameSession.RunUntil(() => tutorial.GetCurrentStep().Dialogs != null
+                            && Object.FindObjectsOfType<QLNPCBehaviour>().Any(n => n.gameObject.activeInHierarchy), 3);
+                        var dialogueStep = tutorial.GetCurrentStep();
+                        Assert.Equal(NPCType.Tara, dialogueStep.Dialogs.Single().Type);
 
-                    // The player taps the dialogue on to its end.
-                    var dialogue = (QLNPCDialogue)EventsWorld.Get(tutorials, "_npcDialog");
-                    GameSession.RunUntil(() => tutorial.GetCurrentStep() != dialogueStep || PlayerTaps(dialogue.TestDialog), 5);
-                    GameSession.RunUntil(() => session.Server.Requests.Count(r => r.Path == "user/settutorialstep/") == 2, 3);
+                        // The player taps the dialogue on to its end.
+                        var dialogue = (QLNPCDialogue)EventsWorld.Get(tutorials, "_npcDialog");
+                        GameSession.RunUntil(() => tutorial.GetCurrentStep() != dialogueStep || PlayerTaps(dialogue.TestDialog), 5);
+                        GameSession.RunUntil(() => session.Server.Requests.Count(r => r.Path == "user/settutorialstep/") == 2, 3);
 
-                    Assert.Equal(new[] { "35", "35" }, session.Server.Requests.Where(r => r.Path == "user/settutorialstep/").Select(r => r.Fields["step"]));
-                    Assert.Equal(TutorialElementType.QuestSlot, tutorial.GetCurrentStep().ElementType);
-                    Assert.Equal(dialogueStep, tutorial.GetStep(tutorial.StepIndex - 1));
+                        Assert.Equal(new[] { "35", "35" }, session.Server.Requests.Where(r => r.Path == "user/settutorialstep/").Select(r => r.Fields["step"]));
+                        Assert.Equal(TutorialElementType.QuestSlot, tutorial.GetCurrentStep().ElementType);
+                        Assert.Equal(dialogueStep, tutorial.GetStep(tutorial.StepIndex - 1));
+                        Assert.False(NetworkManager.IsReloading);
+                    }
+                    finally
+                    {
+                        QLTutorialManager.BreakTutorial();
+                        PopupManager.Instance.CloseAllPopups();
+                    }
                 }
-                finally
-                {
-                    QLTutorialManager.BreakTutorial();
-                    PopupManager.Instance.CloseAllPopups();
-                }
+            }
+            finally
+            {
+                Application.platform = platform;
             }
         }
     }

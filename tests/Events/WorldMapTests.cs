@@ -8,29 +8,17 @@ namespace Events.Tests
 {
     public class WorldMapTests
     {
-        // The battle map puts a button on each location of the world; a stage of a location is
-        // started as the stage list's fight button does, paid in energy.
+        // The battle map puts a button on each location of the world; a stage is chosen as the
+        // player does: the location's button opens its stages, the first stage's slot its details,
+        // and the details' fight button schedules the stage's battle and opens the battle screen.
         [Fact]
-        public void MapShowsLocationsAndAStageStarts()
+        public void MapShowsLocationsAndAStageIsChosen()
         {
             // The classic battles' locations (the battle tests may leave the test-dots battles on).
             GameplaySettings.TestDots.Set(false);
-            using (var session = EventsWorld.Start())
+            using (EventsWorld.Start())
             {
-                var map = EventsWorld.Show<QLBattleMapBehaviour>(SceneSwitcher.GameplayScreen.BattleMap,
-                    p =>
-                    {
-                        // A location button with its three star rewards.
-                        var button = Prefabs.Create(typeof(QLBattleButtonBehaviour));
-                        EventsWorld.Set(button.GetComponent<QLBattleButtonBehaviour>(), "_lockImages", Enumerable.Range(0, 3)
-                            .Select(i => new GameObject("lock" + i).AddComponent<UnityEngine.UI.Image>()).ToList());
-                        EventsWorld.Set(button.GetComponent<QLBattleButtonBehaviour>(), "_collectedIcons", Enumerable.Range(0, 3)
-                            .Select(i => new GameObject("collected" + i)).ToList());
-                        EventsWorld.Set(p, "_buttonTemplate", button);
-                        // The difficulty panel's six skulls.
-                        EventsWorld.Set(p, "_skullList", Enumerable.Range(0, 6)
-                            .Select(i => new GameObject("skull" + i).AddComponent<UnityEngine.UI.Image>()).ToList());
-                    });
+                var map = EventsWorld.Show<QLBattleMapBehaviour>(SceneSwitcher.GameplayScreen.BattleMap);
                 var buttons = map.GetComponentsInChildren<QLBattleButtonBehaviour>(true);
                 Assert.Equal(new[] { "WHISPERING FOREST", "BLACK SWAMP" },
                     buttons.Select(b => ((TMPro.TextMeshProUGUI)EventsWorld.Get(b, "_locationName")).text));
@@ -38,14 +26,31 @@ namespace Events.Tests
                 // The swamp's first stage is not open yet: its button is locked.
                 Assert.Equal(new[] { false, true }, buttons.Select(b => ((Component)EventsWorld.Get(b, "_iconLocked")).gameObject.activeSelf));
 
-                var started = false;
-                GameMaster.Hero.Activity.StartNewBattle(1, 1, BattleMode.Normal, BattleDifficulty.Normal, () => started = true);
-                GameSession.RunUntil(() => started, 3);
+                try
+                {
+                    buttons[0].ButtonSelected();
+                    // The stage lists settle on their popup (they hand it their reward particles).
+                    QLStageListPopup stages = null;
+                    GameSession.RunUntil(() => (stages = EventsWorld.Find<QLStageListPopup>()) != null
+                        && stages.ObjectsToMoveFromCameraOnHide.Count > 0, 3);
+                    stages.GetComponentsInChildren<QLStageSlotBehaviour>().First().ShowStageInfo();
+                    QLStageSlotBigBehaviour details = null;
+                    GameSession.RunUntil(() => (details = EventsWorld.Find<QLStageSlotBigBehaviour>()) != null, 3);
+                    Assert.Equal(1, details.GetStageNumber());
+                    details.StartBattle();
 
-                var begin = session.Server.Requests.Single(r => r.Path == "battle/battlebegin/");
-                Assert.Equal("1", begin.Fields["locationID"]);
-                Assert.Equal("1", begin.Fields["stageNO"]);
-                Assert.Equal(1, GameMaster.Hero.Stats.Energy);
+                    var scheduled = GameMaster.Hero.Activity.ScheduledBattle;
+                    Assert.Equal((1, 1, BattleDifficulty.Normal), (scheduled.LocationID, scheduled.StageNumber, scheduled.Difficulty));
+                    Assert.False(PopupManager.Instance.IsPopupVisible(PopupType.BattleStages));
+                    Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Battle, 3));
+                }
+                finally
+                {
+                    // The battle itself is left to the battle screen: the switch is aborted as a reload aborts it.
+                    GameMaster.Switcher.CancelScreenChange();
+                    GameMaster.Hero.Activity.ScheduledBattle = null;
+                    PopupManager.Instance.CloseAllPopups();
+                }
             }
         }
     }

@@ -113,11 +113,11 @@ namespace Questland
 
         private void SetDifficultyStars()
         {
-            // Stars accumulate with difficulty: Average lights one, Hard two, Extreme three; lower
+            // Stars accumulate with difficulty: Normal lights one, Hard two, Hell three; lower
             // difficulties light none.
-            _stars[0].SetActive((int)_difficulty >= (int)BattleDifficulty.Average);
+            _stars[0].SetActive((int)_difficulty >= (int)BattleDifficulty.Normal);
             _stars[1].SetActive((int)_difficulty >= (int)BattleDifficulty.Hard);
-            _stars[2].SetActive((int)_difficulty >= (int)BattleDifficulty.Extreme);
+            _stars[2].SetActive((int)_difficulty >= (int)BattleDifficulty.Hell);
         }
 
         private void SetRequiredItemIcon(Quest quest)

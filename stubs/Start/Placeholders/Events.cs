@@ -1,0 +1,188 @@
+// Part of the start program: the placeholders of the quests, events, journeys, battle map, tutorial
+// and reports: the screens' panels with the pages, slots and buttons their layouts hold, their
+// popups, the tutorial's NPC pictures, the event pages by sub-event type and the bug reporter.
+using System.Collections.Generic;
+using System.Linq;
+using Questland;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace GameStart
+{
+    public static partial class Placeholders
+    {
+        static partial void Events()
+        {
+            Panel<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests, QuestsLayout);
+            Popup<QLQuestDetailsPopup>(PopupType.QuestDetails, QuestDetailsLayout);
+            Popup<QLClaimRewardsPopup>(PopupType.ClaimRewards);
+            // The tutorial's dialogue character and the pictures of the NPCs that its steps name.
+            Piece<NpcCharacter>("UUI/NPC");
+            foreach (var type in new[] { NPCType.Holger, NPCType.Tara, NPCType.Barnaby, NPCType.Simon })
+                Npc(type);
+
+            // The events screen: its bottom buttons, the markers, the milestone template that the
+            // loading screen preloads and the page of each sub-event that has one.
+            Panel<QLNewEventsPanelBehaviour>(SceneSwitcher.GameplayScreen.EventsPanelNew,
+                p => Set(p, "_bottomButtonPrefab", Template<QLEventBottomButtonBehaviour>().gameObject));
+            Piece<QLEventMarkerBehaviour>("UUI/UUIEventMarkerNew");
+            Piece<EventMilestoneBehaviour>("UUI/UUIMilestoneTemplateNew");
+            SubEvents<NewSpendPremiumEvent>(SubeventType.SpendPremium, SubeventType.TopupPremium);
+            SubEvents<SpendAndTopupBehaviour>(SubeventType.SpendPremiumDaily);
+            SubEvents<ShopEvent>(SubeventType.ShopSale, SubeventType.NewShopProducts);
+            SubEvents<NewBattleCampaignEvent>(SubeventType.BattleLoot, SubeventType.BattleExperience,
+                SubeventType.BattleItemUpgradeCurrency, SubeventType.BattleGold);
+            SubEvents<NewCraftTab>(SubeventType.ChallengeCraft);
+            SubEvents<NewChestEvent>(SubeventType.Chest1, SubeventType.Chest2, SubeventType.Chest3, SubeventType.Chest4, SubeventType.Chest5,
+                SubeventType.Chest6, SubeventType.Chest7, SubeventType.Chest8, SubeventType.Chest9, SubeventType.Chest10);
+            SubEvents<NewSpinEvent>(SubeventType.Spin1, SubeventType.Spin2, SubeventType.Spin3, SubeventType.Spin4, SubeventType.Spin5);
+            // The ranking's background is coloured by the sub-event's kind.
+            Popup<QLNewEventRankingPopupBehaviour>(PopupType.EventRankingNew,
+                p => Set(p, "_backgroundColors", new List<Color> { Color.red, Color.white, Color.grey }));
+            Panel<BattleEventPanelBehaviour>(SceneSwitcher.GameplayScreen.BattleEvent);
+
+            Panel<QLJourneyPanelBehaviour>(SceneSwitcher.GameplayScreen.Journey,
+                p => Set(p, "_missionSlotPrefab", Template<QLJourneyMissionBehaviour>().transform));
+            Panel<QLBattleMapBehaviour>(SceneSwitcher.GameplayScreen.BattleMap, BattleMapLayout);
+            Popup<QLStageListPopup>(PopupType.BattleStages, StagesLayout);
+            Popup<QLStageListInfoPopup>(PopupType.BattleStageInfo, StageInfoLayout);
+
+            Popup<QLAppReviewPopup>(PopupType.AppReview);
+            Popup<QLSettingsPopupBehaviour>(PopupType.SetttingsPopup);
+            Piece<BugReporterBehaviour>("BugReporterUUI");
+        }
+
+        /// <summary>
+        /// The quests screen: the daily tasks' page (with its points and their rewards) and the
+        /// quests' page, each a grid of quest slots whose claim button is the tutorial's element,
+        /// and the question marks of the four tabs.
+        /// </summary>
+        private static void QuestsLayout(QLQuestPanelBehaviour panel)
+        {
+            var slot = Template<QLQuestSlotBehaviour>();
+            var claim = (QLButtonLoader)Get(slot, "_buttonCollect");
+            var element = claim.gameObject.AddComponent<TutorialElementBehaviour>();
+            element.Type = TutorialElementType.QuestSlotClaimButton;
+            element.ButtonWidget = claim.GetComponent<RectTransform>();
+            Set(slot, "_claimButtonTutorialElement", element);
+            var pages = new List<QLQuestPageBase>();
+            foreach (var type in new[] { QuestType.DailyTask, QuestType.Quest })
+            {
+                var page = ChildOf<QLQuestPage>(panel);
+                Set(page, "_type", type);
+                Set(page, "_slotPrefab", slot.gameObject);
+                pages.Add(page);
+            }
+            var points = ChildOf<QLQuestPointBehaviour>(pages[0]);
+            Set(points, "_pointWidgets", ChildrenOf<QLQuestPointWidget>(points, 3));
+            Set(points, "_miniBars", ChildrenOf<QLProgressBar>(points, 2));
+            Set(points, "_rewards", ChildrenOf<RectTransform>(points, 2).Select(r => (Transform)r).ToList());
+            Set(points, "_slotPrefab", Template<QLQuestPointRewardSlot>().gameObject);
+            Set(panel, "_panels", pages);
+            Set(panel, "_qmarksOfQuests", ObjectsOf(panel, 4));
+        }
+
+        /// <summary>
+        /// The quest's details: the five rewards (experience, gold, gems, item, upgrade currency) with
+        /// their texts, and the quest's requirement with its three difficulty stars.
+        /// </summary>
+        private static void QuestDetailsLayout(QLQuestDetailsPopup popup)
+        {
+            popup._rewards = ObjectsOf(popup, 5).ToArray();
+            popup._rewardInfo = ChildrenOf<TMPro.TextMeshProUGUI>(popup, 5).ToArray();
+            var requirement = ChildOf<QLQuestCriterium>(popup);
+            requirement._stars = ObjectsOf(requirement, 3);
+            popup._requirements = new[] { requirement };
+        }
+
+        /// <summary>
+        /// The battle map: its scroll over the map holding the locations' buttons, a location button
+        /// with its three star rewards, and the difficulty panel's six skulls.
+        /// </summary>
+        private static void BattleMapLayout(QLBattleMapBehaviour map)
+        {
+            ((ScrollRect)Get(map, "_mapScrollRect")).content = ((GameObject)Get(map, "_mapContainer")).GetComponent<RectTransform>();
+            var button = Template<QLBattleButtonBehaviour>();
+            Set(button, "_lockImages", ChildrenOf<Image>(button, 3));
+            Set(button, "_collectedIcons", ObjectsOf(button, 3));
+            Set(map, "_buttonTemplate", button.gameObject);
+            Set(map, "_skullList", ChildrenOf<Image>(map, 6));
+        }
+
+        /// <summary>
+        /// The battle stages: a page of a location's stages (a slot a stage, with its three stars
+        /// won and not won; the location's three star rewards, their particles and done marks), and
+        /// the dots of the pages.
+        /// </summary>
+        private static void StagesLayout(QLStageListPopup popup)
+        {
+            var list = Template<QLStageListBehaviour>();
+            Set(list, "_rectStarRewardsContainer", ChildrenOf<RectTransform>(list, 3));
+            Set(list, "_rewardParticles", ObjectsOf(list, 3));
+            Set(list, "_rewardDoneIcons", ObjectsOf(list, 3));
+            var slot = Template<QLStageSlotBehaviour>();
+            Set(slot, "_stars", ObjectsOf(slot, 3));
+            Set(slot, "_inactiveStars", ObjectsOf(slot, 3));
+            Set(list, "_stageSlotPrefab", slot.gameObject);
+            Set(popup, "_listPrefab", list.gameObject);
+            Set(popup, "_paginationPrefab", Template<QLStagePaginationSlot>().gameObject);
+        }
+
+        /// <summary>
+        /// A stage's details, a page a stage: its stars and skulls, the fight button; the pets'
+        /// variant of the page is the same blank page.
+        /// </summary>
+        private static void StageInfoLayout(QLStageListInfoPopup popup)
+        {
+            var slot = Template<QLStageSlotBigBehaviour>();
+            Set(slot, "_stars", ChildrenOf<Image>(slot, 3));
+            Set(slot, "_skulls", ObjectsOf(slot, 3));
+            Set(popup, "_slotPrefab", slot.gameObject);
+            Set(popup, "_slotPrefabWithPets", slot.gameObject);
+            Set(popup, "_paginationPrefab", Template<QLStageInfoPaginationBehaviour>().gameObject);
+        }
+
+        /// <summary>
+        /// The NPC's picture as its bundle holds it: a child "npc" holding the NPC's script, drawn as
+        /// an image of its skeleton (the skeleton's data blank, no renderer of its own), its text
+        /// writer on a text.
+        /// </summary>
+        private static void Npc(NPCType type)
+        {
+            var picture = Piece<RectTransform>("UUI/NPC/" + type);
+            var npc = ChildOf<QLNPCBehaviour>(picture.transform);
+            npc.name = "npc";
+            var skeleton = ((QLNPCImage)Get(npc, "_npcSprite")).GetComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            skeleton.skeletonDataAsset.Data = new Spine.SkeletonData();
+            Set(npc, "_skeletonAnimation", skeleton);
+            Set(npc, "_npcRenderer", null);
+            ((Component)Get(npc, "_writerEffect")).gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+        }
+
+        private static void SubEvents<T>(params SubeventType[] types) where T : QLNewSubEventBehaviour
+        {
+            foreach (var type in types)
+                Piece<T>("UUI/SubEvents/" + type);
+        }
+
+        private static List<T> ChildrenOf<T>(Component parent, int count) where T : Component
+        {
+            return Enumerable.Range(0, count).Select(i => ChildOf<T>(parent)).ToList();
+        }
+
+        private static List<GameObject> ObjectsOf(Component parent, int count)
+        {
+            return ChildrenOf<RectTransform>(parent, count).Select(r => r.gameObject).ToList();
+        }
+
+        /// <summary>A blank child object holding the script, as a layout places it under its parent.</summary>
+        private static T ChildOf<T>(Component parent) where T : Component
+        {
+            var child = Prefabs.Create(typeof(T));
+            child.transform.SetParent(parent.transform, false);
+            child.SetActive(true);
+            return child.GetComponent<T>();
+        }
+    }
+}
