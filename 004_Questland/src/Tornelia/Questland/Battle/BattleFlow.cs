@@ -378,7 +378,10 @@ namespace Tornelia.Questland.Battle
 				}
 				else
 				{
-					bool complete = GetSimulator1().ExecuteSingleMove(GenerateMove(dots, targetIndex, attackID));
+					// Without dots the hero's chosen skill goes to the simulator as its colour and
+					// spirits, "sim:colour-spirits-target"; no chosen skill leaves the move to its AI.
+					var skill = GetSimulator1().GetAllFightersFromCurrentWave(false, 1)[0].GetAllActiveSkills().Find(s => s.Id == attackID);
+					bool complete = GetSimulator1().ExecuteSingleMove(skill != null ? string.Format("sim:{0}-{1}-{2}", skill.Color, skill.RequiredSpirits, targetIndex) : GenerateMove(dots, targetIndex, attackID));
 					simulationInfo = GetSimulator1().GetBattleSimJson(complete);
 				}
 				Scenario.BattleInfo.AddAttacks(simulationInfo);
