@@ -139,40 +139,81 @@ namespace GameTests.Battle
 			}
 		}
 	
-		private static readonly System.Reflection.FieldInfo LogRows =
-			typeof(QLBattleLogPopupBehaviour).GetField("_logsGroup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		/// <summary>
+		/// After a won and after a lost stage the result popup's battle log button opens the log
+		/// the setting chooses, replayed from the battle's start to the same result: its rows.
+		/// </summary>
+		[Theory]
+		[InlineData(true, "Battle/data")]
+		[InlineData(false, "Battle/data")]
+		[InlineData(true, "Battle/data/defeat")]
+		[InlineData(false, "Battle/data/defeat")]
+		public void TheResultPopupsBattleLogButtonOpensTheLogReplayedToTheSameResult(bool newLog, string data)
+		{
+			using (var session = new GameSession(data))
+			{
+				session.Send(new ClientInitRequest());
+				GameplaySettings.IsNewBattleLogEnabled.Set(newLog);
+				BattleHud.Open(BattleAttackMode.FullAuto, false);
+				var won = data == "Battle/data";
+				Assert.True(GameSession.RunUntil(() => BattleHud.Frame()
+					&& PopupManager.Instance.IsPopupVisible(won ? PopupType.BattleVictory : PopupType.BattleDefeat), 30));
+				var info = GameMaster.World.CurrentBattleInfo;
+				var result = info.Result;
+				var hp = info.GetAllWarriors().Select(w => w.HPCurrent).ToList();
+				var hits = Attacks().Select(a => a.ID).ToList();
 
+				if (won) UnityEngine.Object.FindObjectOfType<QLVictoryPopup>().ShowBattleLog();
+				else UnityEngine.Object.FindObjectOfType<QLBattleDefeatPopupBehaviour>().OnClickBattleLog();
+				var log = newLog ? PopupType.BattleLogNew : PopupType.BattleLog;
+				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(log)));
+
+				Assert.Equal(won ? BattleResultType.Win : BattleResultType.Lost, result);
+				Assert.Equal(result, info.Result);
+				Assert.Equal(hp, info.GetAllWarriors().Select(w => w.HPCurrent).ToList());
+				Assert.Equal(hits, Attacks().Select(a => a.ID).ToList());
+				// The log's rows, one a replayed attack and turn.
+				Assert.True(GameSession.RunUntil(() => newLog
+					? UnityEngine.Object.FindObjectsOfType<QLBattleLogAttackSlot>().Length > 0
+					: UnityEngine.Object.FindObjectsOfType<QLBattleLogSlotBehaviour>().Length > 0));
+				PopupManager.Instance.CloseAllPopups();
+			}
+		}
+
+		/// <summary>
+		/// A stage chosen on the battle map: the location's stage list, the stage's slot opens its
+		/// info, whose fight button starts the stage's battle, which plays to its victory.
+		/// </summary>
 		[Fact]
-		public void TheBattleLogReplaysTheStoredAttacksToTheSameResult()
+		public void AStageChosenFromTheBattleMapPlaysToItsVictory()
 		{
 			using (var session = new GameSession("Battle/data"))
 			{
 				session.Send(new ClientInitRequest());
-				BattleHud.Open(BattleAttackMode.FullAuto, false);
-				GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/"), 30);
-				var info = GameMaster.World.CurrentBattleInfo;
-				var hp = info.GetAllWarriors().Select(w => w.HPCurrent).ToList();
-				var hits = new List<int>();
-				foreach (var attack in Attacks()) hits.Add(attack.ID);
+				BattleHud.Ready(BattleAttackMode.FullAuto, false);
+				var energy = GameMaster.Hero.Stats.Energy;
+				// The map's location button opens the location's stage list; the player taps the
+				// stage, then the fight button of its info.
+				PopupManager.Instance.ShowPopup(PopupType.BattleStages, new QLStageListBehaviour.Config
+				{
+					LocationType = GameMaster.World.BattleLocations.GetLocationById(7).Type
+				});
+				QLStageSlotBehaviour stage = null;
+				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleStages)
+					&& (stage = UnityEngine.Object.FindObjectOfType<QLStageSlotBehaviour>()) != null));
+				// The player reads the list a moment (its rewards' particles join the popup after five frames).
+				for (int i = 0; i < 10; i++) EngineLoop.RunFrame();
+				stage.ShowStageInfo();
+				QLStageSlotBigBehaviour info = null;
+				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleStageInfo)
+					&& (info = UnityEngine.Object.FindObjectOfType<QLStageSlotBigBehaviour>()) != null));
+				info.StartBattle();
 
-				GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory));
-				// The log popup's layout: a vertical list of rows.
-				var logPopup = Prefabs.Register("MixedGraphics/gui_popup_uuibattlelogpopup/UUIBattleLogPopup", typeof(QLBattleLogPopupBehaviour));
-				var list = new GameObject("logs").AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
-				list.transform.SetParent(logPopup.transform, false);
-				LogRows.SetValue(logPopup.GetComponent<QLBattleLogPopupBehaviour>(), list);
-				// Its templates of a turn's marker and of an attack's row.
-				foreach (var template in new[] { ("_roundTemplate", typeof(QLBattleLogRoundSlotBehaviour)), ("_slotTemplate", typeof(QLBattleLogSlotBehaviour)) })
-					typeof(QLBattleLogPopupBehaviour).GetField(template.Item1, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-						.SetValue(logPopup.GetComponent<QLBattleLogPopupBehaviour>(), Prefabs.Create(template.Item2));
-				PopupManager.Instance.ShowPopup(PopupType.BattleLog);
-				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleLog)));
-
-				Assert.Equal(BattleResultType.Win, info.Result);
-				Assert.Equal(hp, info.GetAllWarriors().Select(w => w.HPCurrent).ToList());
-				Assert.Equal(hits, Attacks().Select(a => a.ID).ToList());
-				// The log's rows, one a replayed attack and turn.
-				Assert.True(GameSession.RunUntil(() => UnityEngine.Object.FindObjectsOfType<QLBattleLogPopupBehaviour>().Any(p => ((Component)LogRows.GetValue(p)).transform.childCount > 0)));
+				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory), 30));
+				var begin = session.Server.Requests.Single(r => r.Path == "battle/battlebegin/").Fields;
+				Assert.Equal(new[] { "7", "1", "normal" }, new[] { begin["locationID"], begin["stageNO"], begin["difficulty"] });
+				Assert.Equal("win", session.Server.Requests.Single(r => r.Path == "battle/battleend/").Fields["battleResult"]);
+				Assert.Equal(energy - 5, GameMaster.Hero.Stats.Energy);
 			}
 		}
 

@@ -8,8 +8,8 @@ using UnityEngine;
 namespace Screens.Tests
 {
 	/// <summary>
-	/// The arena battle screen's blank prefab with the game's own scripts: the battle HUD of the
-	/// battle screen, the PvP presentation as the loading overlay, the enemy hero's piece.
+	/// The arena battle screen on the start program's placeholders (stubs/Start/Placeholders/Battle.cs):
+	/// the player's battle setting, and the art's part while it plays.
 	/// </summary>
 	internal static class ArenaHud
 	{
@@ -18,12 +18,6 @@ namespace Screens.Tests
 			// The player's setting: the battle plays itself.
 			GameplaySettings.AutoBattle.Set(BattleAttackMode.FullAuto);
 			GameplaySettings.TestDots.Set(false);
-			BattleHud.Register();
-			var panel = Prefabs.Register("UUI/Panels/UUIArenaBattlePanel", typeof(QLArenaBattleBehaviour));
-			ScreensWorld.Wire(panel.GetComponent<QLArenaBattleBehaviour>(), "DownloadScreenTemplate",
-				Prefabs.Create(typeof(PvpBattlePresentationAndDownloadBehaviour)));
-			ScreensWorld.Wire(panel.GetComponent<QLArenaBattleBehaviour>(), "_heroEnemyTemplate", Prefabs.Create(typeof(EnemyHeroBehaviour)));
-			Prefabs.Register("MixedGraphics/uuibattlegui_arenaenemy/UUIBattleGUI_ArenaEnemy", typeof(RectTransform));
 		}
 
 		/// <summary>

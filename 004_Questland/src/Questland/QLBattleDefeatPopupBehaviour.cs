@@ -120,7 +120,7 @@ namespace Questland
         public void OnClickBattleLog()
         {
             // Opens the battle log on top and leaves this popup open.
-            PopupManager.Instance.ShowPopup(GameplaySettings.IsNewBattleLogEnabled.Get() ? PopupType.NewBattleLog : PopupType.BattleLog);
+            PopupManager.Instance.ShowPopup(GameplaySettings.IsNewBattleLogEnabled.Get() ? PopupType.BattleLogNew : PopupType.BattleLog);
         }
 
         /// <summary>

@@ -92,7 +92,7 @@ namespace Questland
         public void OnClickBattleLog()
         {
             // Opens the log on top without closing this popup.
-            PopupManager.Instance.ShowPopup(GameplaySettings.IsNewBattleLogEnabled.Get() ? PopupType.NewBattleLog : PopupType.BattleLog);
+            PopupManager.Instance.ShowPopup(GameplaySettings.IsNewBattleLogEnabled.Get() ? PopupType.BattleLogNew : PopupType.BattleLog);
         }
 
         public void AnimateHide()

@@ -277,8 +277,8 @@ namespace Questland
 		public void OnBattleLogClicked()
 		{
 			var popup = GameplaySettings.IsNewBattleLogEnabled.Get()
-				? PopupType.QLBattleLogAdvanced
-				: PopupType.QLBattleLog;
+				? PopupType.BattleLogNew
+				: PopupType.BattleLog;
 			PopupManager.Instance.ShowPopup(popup);
 		}
 	}

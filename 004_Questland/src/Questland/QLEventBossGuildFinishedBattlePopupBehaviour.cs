@@ -360,7 +360,7 @@ namespace Questland
 
 		public void OnBattleLogClicked()
 		{
-			PopupManager.Instance.ShowPopup (GameplaySettings.IsNewBattleLogEnabled.Get () ? PopupType.BattleLog : PopupType.BattleLogLegacy);
+			PopupManager.Instance.ShowPopup (GameplaySettings.IsNewBattleLogEnabled.Get () ? PopupType.BattleLogNew : PopupType.BattleLog);
 		}
 	}
 }

@@ -420,7 +420,7 @@ namespace Questland
         {
             bool newBattleLogEnabled = GameplaySettings.IsNewBattleLogEnabled.Get();
             
-            var popupType = newBattleLogEnabled ? PopupType.RepeatableBattleTest : PopupType.RepeatableBattle;
+            var popupType = newBattleLogEnabled ? PopupType.BattleLogNew : PopupType.BattleLog;
             
             PopupManager.Instance.ShowPopup(popupType, null);
         }

@@ -554,7 +554,7 @@ namespace Questland
 
         public void ShowBattleLog()
         {
-            PopupManager.Instance.ShowPopup(GameplaySettings.IsNewBattleLogEnabled.Get() ? PopupType.BattleLogPopup : PopupType.BattleLogPopupMk1);
+            PopupManager.Instance.ShowPopup(GameplaySettings.IsNewBattleLogEnabled.Get() ? PopupType.BattleLogNew : PopupType.BattleLog);
         }
     }
 }

@@ -1,0 +1,192 @@
+// Part of the start program: the battle's placeholders. The battle screen's panel with its download
+// overlay, the HUD pieces it loads (the fight info, the passives' notices, the hero's dots grid and
+// its dots, enemy markers and selections, rows of passive icons), the monsters of the stages' bundles
+// (each a Spine body), the spells and the passives' animation, the battle template with its camera
+// paths and the hero's camera, the result popups and the battle logs; the arena battle's panel; the
+// battle map's stage list and the stage info popup that starts a stage's battle.
+using System.Collections.Generic;
+using Questland;
+using Tornelia.Questland.Battle;
+using UnityEngine;
+
+namespace GameStart
+{
+    public static partial class Placeholders
+    {
+        static partial void Battle()
+        {
+            Panel<QLBattleBehaviour>(SceneSwitcher.GameplayScreen.Battle,
+                p => Set(p, "DownloadScreenTemplate", Template<BattleDownloadBehaviour>().gameObject));
+
+            // The HUD pieces: blank, or holding the game's own script where the battle needs it.
+            foreach (var name in new[] { "AttackNumbersDots", "AttackNumbers", "History", "AutoAttackMode", "Skip",
+                "CampaignTopBar", "MeleeAnimator", "Blood" })
+                Hud<RectTransform>(name);
+            Hud<QLBattleGuiFightInfoBehaviour>("FightInfo");
+            Hud<QLBattleGuiPassivesActivationsBehaviour>("Passives");
+            // The hero's and an enemy's pieces hold the row of their passives' icons.
+            foreach (var name in new[] { "Hero", "EnemyDots", "Enemy" })
+                PassiveRow(Hud<RectTransform>(name));
+            PassiveRow(Hud<QLBattleGuiHeroDotsBehaviour>("HeroDots"));
+            Hud<QLBattleGuiEnemyTapMarkerBehaviour>("EnemyMarker");
+            // The enemy's selection: the arrow over the chosen enemy is a picture.
+            Hud<QLBattleGuiEnemySelectionBehaviour>("EnemySelection",
+                s => ((GameObject)Get(s, "_petArrowObj")).AddComponent<UnityEngine.UI.Image>());
+            // The enemies' bodies: the monsters their bundles name.
+            foreach (var name in new[] { "Wolf", "Fox", "Bear" })
+                Piece<SpineEnemyBehaviour>("Battle/Monsters/" + name, Monster);
+            foreach (var name in new[] { "Spell_Fireball", "Spell_Blizzard", "Spell_Heal", "EnemySpell_Fireball", "EnemySpell_Blizzard", "EnemySpell_Heal" })
+                Hud<SpellBehaviour>(name, BlankSpell);
+            // A dot of the hero's board: its art holds one crystal a colour.
+            Piece<BattleDotBehaviour>("MixedGraphics/maindottemplate/maindottemplate", dot =>
+            {
+                var crystals = new DotCrystal[3];
+                for (int i = 0; i < crystals.Length; i++)
+                {
+                    crystals[i] = new GameObject("crystal" + i).AddComponent<DotCrystal>();
+                    crystals[i].transform.SetParent(dot.transform, false);
+                }
+                Set(dot, "_options", new[] { new BattleDotBehaviour.DotOptions { Crystals = crystals } });
+            });
+            Spells("uuibattlegui_spell_default_dots", false);
+            Spells("uuibattlegui_passive_default", true);
+
+            Piece<ForestBattleBehaviour>("MixedGraphics/questbattle_template/questbattle_template", BattleTemplate);
+
+            Popup<QLVictoryPopup>(PopupType.BattleVictory);
+            Popup<QLBattleDefeatPopupBehaviour>(PopupType.BattleDefeat);
+            // The logs' lists and their rows: a turn's marker and an attack's row; the new log's
+            // comparison, waves, turns, attacks, health bars and result.
+            Popup<QLBattleLogPopupBehaviour>(PopupType.BattleLog, log =>
+            {
+                var list = new GameObject("logs").AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+                list.transform.SetParent(log.transform, false);
+                Set(log, "_logsGroup", list);
+                Set(log, "_roundTemplate", Template<QLBattleLogRoundSlotBehaviour>().gameObject);
+                Set(log, "_slotTemplate", Template<QLBattleLogSlotBehaviour>().gameObject);
+            });
+            Popup<QLBattleLogNewPopupBehaviour>(PopupType.BattleLogNew, log =>
+            {
+                var turn = Template<QLBattleLogTurnSlot>().gameObject;
+                Set(log, "_progressTemplate", Template<QLBattleLogProgressBars>().gameObject);
+                Set(log, "_heroCompareTemplate", Template<QLBattleLogHeroComparer>().gameObject);
+                Set(log, "_winLoseTemplate", Template<QLBattleLogWinSlot>().gameObject);
+                Set(log, "_waveTemplate", Template<QLBattleLogWave>(wave => Set(wave, "_turnTemplate", turn)).gameObject);
+                Set(log, "_slotTemplate", Template<QLBattleLogAttackSlot>().gameObject);
+                Set(log, "_turnTemplate", turn);
+            });
+
+            // The battle map's stage list: a page per location listing its stages' slots, and the
+            // stage info popup a slot opens: a page per stage, each with its fight button.
+            Popup<QLStageListPopup>(PopupType.BattleStages, stages =>
+            {
+                Set(stages, "_listPrefab", Template<QLStageListBehaviour>(list =>
+                    Set(list, "_stageSlotPrefab", Template<QLStageSlotBehaviour>().gameObject)).gameObject);
+                Set(stages, "_paginationPrefab", Template<QLStagePaginationSlot>().gameObject);
+            });
+            Popup<QLStageListInfoPopup>(PopupType.BattleStageInfo, info =>
+            {
+                Set(info, "_slotPrefab", Template<QLStageSlotBigBehaviour>().gameObject);
+                Set(info, "_slotPrefabWithPets", null);
+                Set(info, "_paginationPrefab", Template<QLStageInfoPaginationBehaviour>().gameObject);
+            });
+
+            // The arena battle: the battle screen's scripts with the PvP presentation as the loading
+            // overlay and the enemy hero's piece.
+            Panel<QLArenaBattleBehaviour>(SceneSwitcher.GameplayScreen.ArenaBattle, p =>
+            {
+                Set(p, "DownloadScreenTemplate", Template<PvpBattlePresentationAndDownloadBehaviour>().gameObject);
+                Set(p, "_heroEnemyTemplate", Template<EnemyHeroBehaviour>().gameObject);
+            });
+            Hud<RectTransform>("ArenaEnemy");
+        }
+
+        private static GameObject Hud<T>(string name, System.Action<T> layout = null) where T : Component
+        {
+            return Piece("MixedGraphics/uuibattlegui_" + name.ToLower() + "/UUIBattleGUI_" + name, layout);
+        }
+
+        private static void PassiveRow(GameObject hud)
+        {
+            var row = Template<QLBattleGuiPassiveBehaviour>(r => Set(r, "_template", Template<QLPassiveIconBehaviour>().gameObject));
+            row.transform.SetParent(hud.transform, false);
+            row.gameObject.SetActive(true);
+        }
+
+        /// <summary>
+        /// The spells' animations; a passive's animation plays on a copy of its blank template (a
+        /// part of the spell), at the warrior.
+        /// </summary>
+        private static void Spells(string name, bool passive)
+        {
+            var spells = Piece<MultipleSpellsBehaviour>("MixedGraphics/" + name + "/" + name, s => Set(s, "_isPassiveSpell", passive));
+            foreach (var spell in spells.GetComponentsInChildren<SpellBehaviour>(true))
+            {
+                var position = Get(spell, "_positioningObject");
+                var template = (SpellBehaviourHelper)Get(spell, "_spellTemplate");
+                BlankSpell(spell);
+                if (!passive) continue;
+                Set(spell, "_positioningObject", position);
+                template.transform.SetParent(spell.transform, false);
+                template.gameObject.SetActive(true);
+                Set(spell, "_spellTemplate", template);
+                Set(template, "_spellBehaviour", spell);
+            }
+        }
+
+        /// <summary>
+        /// A spell with no art: no animator, particles, camera or positioning objects; it hits after 0.05 s.
+        /// </summary>
+        private static void BlankSpell(SpellBehaviour spell)
+        {
+            foreach (var f in typeof(SpellBehaviour).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic
+                | System.Reflection.BindingFlags.DeclaredOnly))
+                if (typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(spell, null);
+            Set(spell, "_hitDelaySec", 0.05f);
+        }
+
+        /// <summary>
+        /// A monster's body: a Spine skeleton whose blank animations last no time; the attack
+        /// animation's events are the hit ("attack") and the end of the move ("next_attack").
+        /// </summary>
+        private static void Monster(SpineEnemyBehaviour enemy)
+        {
+            enemy.gameObject.AddComponent<EnemyHideOnDeathBehaviour>();
+            enemy.gameObject.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Sprites/Default")) };
+            var data = new Spine.SkeletonData();
+            var attack = new Spine.Animation { Name = "attack" };
+            attack.Events.Add(new Spine.Event { String = "attack" });
+            attack.Events.Add(new Spine.Event { String = "next_attack" });
+            data.Animations.Items = new[] { attack, new Spine.Animation { Name = "hit" }, new Spine.Animation { Name = "death" } };
+            data.Animations.Count = 3;
+            var asset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            asset.Data = data;
+            enemy.GetComponentInChildren<SkeletonAnimation>(true).skeletonDataAsset = asset;
+            Set(enemy, "_attackAnimations", new[] { "attack" });
+            Set(enemy, "_hitAnimations", new[] { "hit" });
+            Set(enemy, "_deathAnimations", new[] { "death" });
+        }
+
+        /// <summary>
+        /// The quest battle's template: two waves' monster places, one camera path a wave and the
+        /// hero seen through the battle camera, whose animator plays the hero's moves.
+        /// </summary>
+        private static void BattleTemplate(ForestBattleBehaviour forest)
+        {
+            var camera = forest.GetComponentInChildren<BattleCameraBehaviour>(true);
+            forest._monsterPositions = new[] { new GameObject("wave0").transform, new GameObject("wave1").transform };
+            foreach (var anchor in forest._monsterPositions) anchor.SetParent(forest.transform, false);
+            var paths = new List<CameraPathAnimator>();
+            for (int i = 0; i < 2; i++)
+            {
+                var path = new GameObject("path" + i);
+                path.SetActive(false);
+                path.transform.SetParent(camera.transform, false);
+                paths.Add(path.AddComponent<CameraPathAnimator>());
+            }
+            Set(camera, "_animationPaths", paths);
+            camera.gameObject.AddComponent<Animator>();
+            camera.gameObject.AddComponent<HeroCameraBehaviour>();
+        }
+    }
+}
