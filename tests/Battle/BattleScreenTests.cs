@@ -172,11 +172,10 @@ namespace GameTests.Battle
 				Assert.Equal(result, info.Result);
 				Assert.Equal(hp, info.GetAllWarriors().Select(w => w.HPCurrent).ToList());
 				Assert.Equal(hits, Attacks().Select(a => a.ID).ToList());
-				// The log's rows, one a replayed attack and turn.
+				// The log's rows, one a replayed attack.
 				Assert.True(GameSession.RunUntil(() => newLog
-					? UnityEngine.Object.FindObjectsOfType<QLBattleLogAttackSlot>().Length > 0
-					: UnityEngine.Object.FindObjectsOfType<QLBattleLogSlotBehaviour>().Length > 0));
-				PopupManager.Instance.CloseAllPopups();
+					? UnityEngine.Object.FindObjectOfType<QLBattleLogNewPopupBehaviour>().GetComponentsInChildren<QLBattleLogAttackSlot>().Any()
+					: UnityEngine.Object.FindObjectOfType<QLBattleLogPopupBehaviour>().GetComponentsInChildren<QLBattleLogSlotBehaviour>().Any()));
 			}
 		}
 

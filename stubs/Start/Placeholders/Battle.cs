@@ -87,6 +87,7 @@ namespace GameStart
             Popup<QLStageListInfoPopup>(PopupType.BattleStageInfo, info =>
             {
                 Set(info, "_slotPrefab", Template<QLStageSlotBigBehaviour>().gameObject);
+                // No page with the pets' slots: the test dots' battles take the plain page.
                 Set(info, "_slotPrefabWithPets", null);
                 Set(info, "_paginationPrefab", Template<QLStageInfoPaginationBehaviour>().gameObject);
             });
