@@ -2,8 +2,7 @@
 // overlay, the HUD pieces it loads (the fight info, the passives' notices, the hero's dots grid and
 // its dots, enemy markers and selections, rows of passive icons), the monsters of the stages' bundles
 // (each a Spine body), the spells and the passives' animation, the battle template with its camera
-// paths and the hero's camera, the result popups and the battle logs; the arena battle's panel; the
-// battle map's stage list and the stage info popup that starts a stage's battle.
+// paths and the hero's camera, the result popups and the battle logs; the arena battle's panel.
 using System.Collections.Generic;
 using Questland;
 using Tornelia.Questland.Battle;
@@ -24,9 +23,21 @@ namespace GameStart
                 Hud<RectTransform>(name);
             Hud<QLBattleGuiFightInfoBehaviour>("FightInfo");
             Hud<QLBattleGuiPassivesActivationsBehaviour>("Passives");
-            // The hero's and an enemy's pieces hold the row of their passives' icons.
-            foreach (var name in new[] { "Hero", "EnemyDots", "Enemy" })
+            // The hero's and an enemy's pieces hold the row of their passives' icons; the hero's
+            // piece without test dots holds her panel's row of spell buttons.
+            foreach (var name in new[] { "EnemyDots", "Enemy" })
                 PassiveRow(Hud<RectTransform>(name));
+            PassiveRow(Hud<QLBattleGuiHeroBehaviour>("Hero", hero =>
+            {
+                var buttons = new QLSpellButtonBehaviour[9];
+                for (int i = 0; i < buttons.Length; i++)
+                {
+                    buttons[i] = Template<QLSpellButtonBehaviour>();
+                    buttons[i].transform.SetParent(hero.transform, false);
+                    buttons[i].gameObject.SetActive(true);
+                }
+                Set(hero, "_spellButtons", buttons);
+            }));
             PassiveRow(Hud<QLBattleGuiHeroDotsBehaviour>("HeroDots"));
             Hud<QLBattleGuiEnemyTapMarkerBehaviour>("EnemyMarker");
             // The enemy's selection: the arrow over the chosen enemy is a picture.
@@ -74,22 +85,6 @@ namespace GameStart
                 Set(log, "_waveTemplate", Template<QLBattleLogWave>(wave => Set(wave, "_turnTemplate", turn)).gameObject);
                 Set(log, "_slotTemplate", Template<QLBattleLogAttackSlot>().gameObject);
                 Set(log, "_turnTemplate", turn);
-            });
-
-            // The battle map's stage list: a page per location listing its stages' slots, and the
-            // stage info popup a slot opens: a page per stage, each with its fight button.
-            Popup<QLStageListPopup>(PopupType.BattleStages, stages =>
-            {
-                Set(stages, "_listPrefab", Template<QLStageListBehaviour>(list =>
-                    Set(list, "_stageSlotPrefab", Template<QLStageSlotBehaviour>().gameObject)).gameObject);
-                Set(stages, "_paginationPrefab", Template<QLStagePaginationSlot>().gameObject);
-            });
-            Popup<QLStageListInfoPopup>(PopupType.BattleStageInfo, info =>
-            {
-                Set(info, "_slotPrefab", Template<QLStageSlotBigBehaviour>().gameObject);
-                // No page with the pets' slots: the test dots' battles take the plain page.
-                Set(info, "_slotPrefabWithPets", null);
-                Set(info, "_paginationPrefab", Template<QLStageInfoPaginationBehaviour>().gameObject);
             });
 
             // The arena battle: the battle screen's scripts with the PvP presentation as the loading
