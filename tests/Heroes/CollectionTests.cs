@@ -14,10 +14,7 @@ namespace Heroes.Tests
 		{
 			using (HeroWorld.Start())
 			{
-				var panel = Prefabs.Create(typeof(QLCollectionsPanelBehaviour));
-				panel.transform.Find("_bonusesAmount").GetComponent<TMPContentWidthFitter>();
-				panel.SetActive(true);
-				EngineLoop.RunFrame();
+				var panel = HeroWorld.ShowScreen<QLMainHeroPanelBehaviour>(SceneSwitcher.GameplayScreen.MainHero).GetComponentInChildren<QLCollectionsPanelBehaviour>().gameObject;
 
 				// The ring in slot 1 (a magic slot upgraded 20 %): 20 % of its magic 30.
 				Assert.Equal("+6", HeroWorld.Text(panel, "_magicValue"));
@@ -25,7 +22,7 @@ namespace Heroes.Tests
 				Assert.Equal("150", HeroWorld.Text(panel, "_currencyLabel"));
 				Assert.True(panel.transform.Find("_normalModeObject").gameObject.activeSelf);
 				Assert.False(panel.transform.Find("_lvlToLow").gameObject.activeSelf);
-				Object.Destroy(panel);
+				HeroWorld.LeaveScreen();
 			}
 		}
 

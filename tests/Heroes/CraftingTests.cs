@@ -14,19 +14,7 @@ namespace Heroes.Tests
 		{
 			using (var session = HeroWorld.Start())
 			{
-				var panel = HeroWorld.ShowScreen<QLReforgePanelBehaviour>(SceneSwitcher.GameplayScreen.Reforge, prefab =>
-				{
-					Layout.Rows(prefab, typeof(QLReforgePanelBehaviour), 3);
-					// The chosen item's four stat rows (health, attack, defence, magic), each arrow in a row of its own.
-					var selected = Layout.Get<QLSelectedReforgeItemBehaviour>(prefab.GetComponent<QLReforgePanelBehaviour>(), "_selectedItemBehaviour");
-					Layout.Rows(selected.gameObject, typeof(QLSelectedReforgeItemBehaviour), 10);
-					foreach (var arrow in Layout.Get<System.Collections.Generic.List<UnityEngine.UI.Image>>(selected, "_arrows"))
-					{
-						var row = new GameObject("row");
-						row.transform.SetParent(selected.transform, false);
-						arrow.transform.SetParent(row.transform, false);
-					}
-				});
+				var panel = HeroWorld.ShowScreen<QLReforgePanelBehaviour>(SceneSwitcher.GameplayScreen.Reforge);
 
 				panel.OnClickReforge();
 				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/reforge/")));
@@ -40,13 +28,13 @@ namespace Heroes.Tests
 				Assert.Equal(1150, GameMaster.Hero.Stats.Money.Basic);
 
 				// The result heard: the keep-or-discard tab shown.
-				Assert.True(Layout.Get<Animator>(panel, "_acceptTabAnimator").GetBool("IsVisible"));
+				Assert.True(HeroWorld.Get<Animator>(panel, "_acceptTabAnimator").GetBool("IsVisible"));
 
 				panel.OnClickYesButton();
 				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/reforgeaccept/")));
 				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
 				Assert.Equal("9001", session.Server.Requests.Single(r => r.Path == "crafting/reforgeaccept/").Fields["itemID"]);
-				Assert.False(Layout.Get<Animator>(panel, "_acceptTabAnimator").GetBool("IsVisible"));
+				Assert.False(HeroWorld.Get<Animator>(panel, "_acceptTabAnimator").GetBool("IsVisible"));
 				// Defence 14.7 from level and boost, plus the 3 the reforge gave.
 				Assert.Equal(18f, GameMaster.World.Items.GetItem(9001).GetStat(GearItem.StatType.Defence));
 				HeroWorld.LeaveScreen();

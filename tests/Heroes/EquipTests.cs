@@ -13,10 +13,8 @@ namespace Heroes.Tests
 		{
 			using (var session = HeroWorld.Start())
 			{
-				InventoryTests.Register();
-				var panel = Prefabs.Create(typeof(QLHeroPanelBehaviour));
-				panel.SetActive(true);
-				panel.GetComponent<QLHeroPanelBehaviour>().EquippedSlotSelected(GearItem.EquipSlot.MainHand);
+				var panel = HeroWorld.ShowScreen<QLMainHeroPanelBehaviour>(SceneSwitcher.GameplayScreen.MainHero);
+				panel.GetComponentInChildren<QLHeroPanelBehaviour>().EquippedSlotSelected(GearItem.EquipSlot.MainHand);
 				var popup = InventoryTests.Open(null);
 				Assert.Equal(new long[] { 9003, 9004 }, InventoryTests.Listed(popup).OrderBy(id => id));
 
@@ -28,8 +26,8 @@ namespace Heroes.Tests
 				Assert.Equal("1", put.Fields["collectionNO"]);
 				Assert.Equal(9003, GameMaster.Hero.Gear.GetEquippedItemAtSlot(GearItem.EquipSlot.MainHand).ID);
 				Assert.Equal(1100, GameMaster.Hero.Data.HeroPower);
-				Object.Destroy(panel);
 				PopupManager.Instance.Clear(true, true);
+				HeroWorld.LeaveScreen();
 			}
 		}
 

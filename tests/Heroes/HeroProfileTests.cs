@@ -15,9 +15,7 @@ namespace Heroes.Tests
 		{
 			using (HeroWorld.Start())
 			{
-				var panel = Prefabs.Create(typeof(QLHeroPanelBehaviour));
-				panel.SetActive(true);
-				EngineLoop.RunFrame();
+				var panel = HeroWorld.ShowScreen<QLMainHeroPanelBehaviour>(SceneSwitcher.GameplayScreen.MainHero).GetComponentInChildren<QLHeroPanelBehaviour>();
 
 				Assert.Equal("Aldra", panel.transform.Find("_heroNameLabel").GetComponent<TextMeshProUGUI>().text);
 				Assert.Equal("987", panel.transform.Find("_powerValue").GetComponent<TextMeshProUGUI>().text);
@@ -29,7 +27,7 @@ namespace Heroes.Tests
 				var vest = GameMaster.Hero.Gear.GetAllEquippedItems()[GearItem.EquipSlot.Chest];
 				// The vest: health 50 + 5 a level at level 14, and its active set bonus (+10 % with the helm worn).
 				Assert.Equal(127f, vest.GetStat(GearItem.StatType.Health));
-				Object.Destroy(panel);
+				HeroWorld.LeaveScreen();
 			}
 		}
 
@@ -38,9 +36,6 @@ namespace Heroes.Tests
 		{
 			using (var session = HeroWorld.Start())
 			{
-				var prefab = Prefabs.Register("MixedGraphics/gui_popup_uuiheroprofilepopup/UUIHeroProfilePopup", typeof(QLHeroProfilePopupBehaviour));
-				prefab.AddComponent<CanvasGroup>();
-				Layout.Rows(Layout.Get<QLHeroProfileStatsPanel>(prefab.GetComponent<QLHeroProfilePopupBehaviour>(), "_statsObject").gameObject, typeof(QLHeroProfileStatsPanel), 4);
 				PopupManager.Instance.ShowPopup(PopupType.HeroProfile, new QLHeroProfilePopupBehaviour.Config { HeroID = 777 });
 				QLHeroProfilePopupBehaviour popup = null;
 				Assert.True(GameSession.RunUntil(() => (popup = Object.FindObjectOfType<QLHeroProfilePopupBehaviour>()) != null
@@ -51,12 +46,12 @@ namespace Heroes.Tests
 				Assert.Equal("777", session.Server.Requests.Find(r => r.Path == "user/getprofile/").Fields["hero_id"]);
 				Assert.Equal("Bren", HeroWorld.Text(popup.gameObject, "_heroName"));
 				// Health, attack, defence, magic.
-				var stats = Layout.Get<QLHeroProfileStatsPanel>(popup, "_statsObject").gameObject;
+				var stats = HeroWorld.Get<QLHeroProfileStatsPanel>(popup, "_statsObject").gameObject;
 				Assert.Equal(new[] { "900", "120", "80", "40" }, Enumerable.Range(0, 4).Select(i => HeroWorld.Text(stats, "_stats" + i)));
 				// Past the body: his league's place, the chat with him offered, the loading gone.
 				Assert.NotEqual(string.Empty, HeroWorld.Text(popup.gameObject, "_leagueRank"));
-				Assert.True(Layout.Get<QLButtonLoader>(popup, "_chatButton").gameObject.activeSelf);
-				Assert.False(Layout.Get<GameObject>(popup, "_loading").activeSelf);
+				Assert.True(HeroWorld.Get<QLButtonLoader>(popup, "_chatButton").gameObject.activeSelf);
+				Assert.False(HeroWorld.Get<GameObject>(popup, "_loading").activeSelf);
 				// Their blade: attack 40 + 4 a level at level 3, boosted twice at 5 %: 48 * 1.1.
 				var blade = GameMaster.World.HeroProfileItems.GetEquippedItemsForHero(777)[GearItem.EquipSlot.MainHand];
 				Assert.Equal(53f, blade.GetStat(GearItem.StatType.Attack));

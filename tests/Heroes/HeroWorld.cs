@@ -32,15 +32,15 @@ namespace Heroes.Tests
 			}
 		}
 
-		/// <summary>
-		/// Shows the screen through the switcher from its blank prefab (the layout wired first) and
-		/// returns its script once it is shown.
-		/// </summary>
-		public static T ShowScreen<T>(SceneSwitcher.GameplayScreen screen, System.Action<UnityEngine.GameObject> layout = null) where T : UnityEngine.MonoBehaviour
+		/// <summary>The object a script's serialized field holds.</summary>
+		public static T Get<T>(object script, string field)
 		{
-			var prefab = UnityEngine.Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
-			prefab.AddComponent<UnityEngine.CanvasGroup>();
-			layout?.Invoke(prefab);
+			return (T)GameStart.Placeholders.Get(script, field);
+		}
+
+		/// <summary>Shows the screen through the switcher and returns its script once it is shown.</summary>
+		public static T ShowScreen<T>(SceneSwitcher.GameplayScreen screen) where T : UnityEngine.MonoBehaviour
+		{
 			// A switch left hanging (a screen of an earlier test) would hold this one back.
 			GameMaster.Switcher.CancelScreenChange();
 			GameMaster.Switcher.ShowScreen(screen);
@@ -61,19 +61,9 @@ namespace Heroes.Tests
 		{
 			var session = new GameSession("Heroes/data");
 			PopupManager.Instance.Clear(true, true);
-			// A tween manager serves the screens' fades (a test elsewhere may have left the game
-			// with none, its own destroyed).
-			var tweens = typeof(Tornelia.Stone.TweenBase).Assembly.GetType("Tornelia.Stone.TweensManager", true);
-			if (tweens.GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null) == null)
-				new UnityEngine.GameObject("TweensManager").AddComponent(tweens);
 			// The entities read the game's own data root (a test of the data entities may have left
 			// them pointed at one of its own).
 			DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
-			// The tutorial layer of the game's scene (no tutorial runs for this hero).
-			if (QLTutorialManager.Instance == null)
-				UnityEngine.Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
-			// The big item icon's prefab: its frames, level, boost and stars are blank children.
-			UnityEngine.Prefabs.Register("UUI/Icons/ItemIconBig", typeof(QlItemIconBig));
 			Assert.True(session.Send(new ClientCheckStaticDataRequest()).IsSucces());
 			// A fresh start: items an earlier test's answers added are dropped, the init's items come back.
 			foreach (var item in System.Linq.Enumerable.ToList(GameMaster.World.Items.GetAllItems()))

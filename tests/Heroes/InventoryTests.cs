@@ -10,8 +10,6 @@ namespace Heroes.Tests
 	/// <summary>Job 2: the hero's inventory listed, filtered and sorted by the game's inventory popup.</summary>
 	public class InventoryTests
 	{
-		internal const string InventoryPopup = "MixedGraphics/gui_popup_uuiheroinventorypopup/UUIHeroInventoryPopup";
-
 		/// <summary>The items the popup's list put in its grid, in order.</summary>
 		internal static List<long> Listed(QLHeroInventoryPopupBehaviour popup)
 		{
@@ -28,12 +26,6 @@ namespace Heroes.Tests
 			var config = (QLItemIcon.Config)typeof(QLSelectionListBehaviour).GetMethod("GetItemConfig", BindingFlags.Instance | BindingFlags.NonPublic)
 				.Invoke(list, new object[] { GameMaster.World.Items.GetItem(itemId) });
 			config.OnItemSelected(itemId);
-		}
-
-		/// <summary>The blank popup, its root holding the canvas group a popup's root has.</summary>
-		internal static void Register()
-		{
-			Prefabs.Register(InventoryPopup, typeof(QLHeroInventoryPopupBehaviour)).AddComponent<CanvasGroup>();
 		}
 
 		/// <summary>Opens the popup through the popup manager (no config: the caller already asked for it).</summary>
@@ -54,7 +46,6 @@ namespace Heroes.Tests
 				var gear = GameMaster.Hero.Gear.GetInventoryItemIdsByType(InventoryType.Gear, InventorySort.None);
 				Assert.Equal(new long[] { 9003, 9004, 9005 }, gear.OrderBy(id => id));
 
-				Register();
 				var popup = Open(new QLHeroInventoryPopupBehaviour.Config { ItemsToChoose = new HashSet<long> { 9005, 9004, 9003 } });
 				// By rarity: the legendary blades (equal, in the order given), then the common helm.
 				Assert.Equal(new long[] { 9004, 9003, 9005 }, Listed(popup));
@@ -71,7 +62,6 @@ namespace Heroes.Tests
 		{
 			using (HeroWorld.Start())
 			{
-				Register();
 				PopupManager.Instance.ShowPopup(PopupType.HeroInventory, new QLHeroInventoryPopupBehaviour.Config { ItemsToChoose = new HashSet<long>() });
 				for (int i = 0; i < 20; i++) EngineLoop.RunFrame();
 

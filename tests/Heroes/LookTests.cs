@@ -10,22 +10,6 @@ namespace Heroes.Tests
 	/// <summary>The look changed in the barber shop and bought when the hero leaves it.</summary>
 	public class LookTests
 	{
-		/// <summary>The barber shop with its hair tab and its skin colour tab, and its slots' prefabs.</summary>
-		static QLBarberShopPanelBehaviour OpenBarberShop()
-		{
-			return HeroWorld.ShowScreen<QLBarberShopPanelBehaviour>(SceneSwitcher.GameplayScreen.BarberShop, prefab =>
-			{
-				var shop = prefab.GetComponent<QLBarberShopPanelBehaviour>();
-				Layout.Rows(prefab, typeof(QLBarberShopPanelBehaviour), 2);
-				var tabs = Layout.Get<System.Collections.Generic.List<QLBarberShopTab>>(shop, "_tabs");
-				tabs[0]._group = BodyPartGroup.Hair;
-				Layout.Set(tabs[0], "_part", HeroBody.Element.Hair);
-				tabs[1]._group = BodyPartGroup.SkinColor;
-				Layout.Set(shop, "_bodyPartSlotPrefab", Prefabs.Create(typeof(QLBodyPartSlot)));
-				Layout.Set(shop, "_bodyColorSlotPrefab", Prefabs.Create(typeof(QLBodyColorSlot)));
-			});
-		}
-
 		static string[] Sent(GameServerStandIn.LocalGameServer server, string path, string field)
 		{
 			var body = Uri.UnescapeDataString(server.Requests.Single(r => r.Path == path).Body);
@@ -37,12 +21,12 @@ namespace Heroes.Tests
 		{
 			using (var session = HeroWorld.Start())
 			{
-				var shop = OpenBarberShop();
+				var shop = HeroWorld.ShowScreen<QLBarberShopPanelBehaviour>(SceneSwitcher.GameplayScreen.BarberShop);
 				// The hair tab is open: a slot for each of her hair parts; the crest is tapped, then the
 				// light skin in the skin colour tab.
 				var crest = shop.GetComponentsInChildren<QLBodyPartSlot>().Single(s => s.GetPartId() == 7);
 				crest.GetComponentInChildren<QLItemIcon>().ItemSelected();
-				var tabs = Layout.Get<System.Collections.Generic.List<QLBarberShopTab>>(shop, "_tabs");
+				var tabs = HeroWorld.Get<System.Collections.Generic.List<QLBarberShopTab>>(shop, "_tabs");
 				shop.OpenTab(tabs[1]);
 				shop.GetComponentsInChildren<QLBodyColorSlot>().Single(s => s.ColorIndex == 0).ItemSelected();
 
@@ -67,7 +51,7 @@ namespace Heroes.Tests
 		{
 			using (var session = HeroWorld.Start())
 			{
-				var shop = OpenBarberShop();
+				var shop = HeroWorld.ShowScreen<QLBarberShopPanelBehaviour>(SceneSwitcher.GameplayScreen.BarberShop);
 				shop.OnClickFemaleSwitch();
 				HeroWorld.LeaveScreen();
 				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/changesex/")));
@@ -85,7 +69,7 @@ namespace Heroes.Tests
 		{
 			using (var session = HeroWorld.Start())
 			{
-				OpenBarberShop();
+				HeroWorld.ShowScreen<QLBarberShopPanelBehaviour>(SceneSwitcher.GameplayScreen.BarberShop);
 				HeroWorld.LeaveScreen();
 				GameSession.RunUntil(() => false, 0.3);
 

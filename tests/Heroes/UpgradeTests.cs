@@ -11,9 +11,6 @@ namespace Heroes.Tests
 	{
 		static QLItemBoostPopupBehaviour OpenBoost(long itemId)
 		{
-			var prefab = Prefabs.Register("MixedGraphics/gui_popup_uuiboostpopup/UUIBoostPopup", typeof(QLItemBoostPopupBehaviour));
-			prefab.AddComponent<CanvasGroup>();
-			Layout.Rows(prefab, typeof(QLItemBoostPopupBehaviour), 4);
 			PopupManager.Instance.ShowPopup(PopupType.ItemBoost, itemId);
 			QLItemBoostPopupBehaviour popup = null;
 			GameSession.RunUntil(() => (popup = Object.FindObjectOfType<QLItemBoostPopupBehaviour>()) != null);
@@ -59,8 +56,6 @@ namespace Heroes.Tests
 
 		static QLItemUpgradePopupBehaviour OpenUpgrade(long itemId)
 		{
-			var prefab = Prefabs.Register("MixedGraphics/gui_popup_uuiitemupgradepopup/UUIItemUpgradePopup", typeof(QLItemUpgradePopupBehaviour));
-			prefab.AddComponent<CanvasGroup>();
 			PopupManager.Instance.ShowPopup(PopupType.ItemUpgrade, itemId);
 			QLItemUpgradePopupBehaviour popup = null;
 			Assert.True(GameSession.RunUntil(() => (popup = Object.FindObjectOfType<QLItemUpgradePopupBehaviour>()) != null && popup.gameObject.activeInHierarchy));

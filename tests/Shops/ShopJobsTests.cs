@@ -28,8 +28,6 @@ namespace GameTests.Shops
 			var session = new GameSession(Data);
 			// the game's data tree, as its DataRoot sets it (a test elsewhere may have pointed it at its own)
 			DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
-			// the button that every button loader spawns inside itself
-			Prefabs.Register("UUI/QLButton", typeof(QLButton));
 			// as the loading screen does: the static data check, then the asset list it names (the chest's art)
 			var checkedData = false;
 			GameMaster.World.StaticData.CheckForNewData(() => checkedData = GameMaster.World.StaticData.LoadStoredData());
@@ -43,51 +41,19 @@ namespace GameTests.Shops
 			return session;
 		}
 
-		internal static T Screen<T>(SceneSwitcher.GameplayScreen screen, System.Action<GameObject> layout = null) where T : Component
+		internal static T Screen<T>(SceneSwitcher.GameplayScreen screen) where T : Component
 		{
-			var prefab = Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
-			layout?.Invoke(prefab);
 			GameMaster.Switcher.ShowScreen(screen, null, null, true);
 			GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null);
 			return GameMaster.Switcher.GetCurrentPanel().GetComponent<T>();
 		}
 
-		internal static T Popup<T>(PopupType type, string name, object parameter = null) where T : GenericPopupBehaviour
+		internal static T Popup<T>(PopupType type, object parameter = null) where T : GenericPopupBehaviour
 		{
-			Prefabs.Register("MixedGraphics/gui_popup_" + name.ToLower() + "/" + name, typeof(T));
 			PopupManager.Instance.CloseAllPopups();
 			PopupManager.Instance.ShowPopup(type, parameter);
 			GameSession.RunUntil(() => PopupManager.Instance.GetCurrentPopup() is T);
 			return PopupManager.Instance.GetCurrentPopup() as T;
-		}
-
-		/// <summary>A blank object of the layout under the prefab, holding the script, its scene references blank.</summary>
-		internal static T Child<T>(GameObject prefab) where T : Component
-		{
-			var child = Prefabs.Create(typeof(T));
-			child.transform.SetParent(prefab.transform, false);
-			child.SetActive(true);
-			return child.GetComponent<T>();
-		}
-
-		/// <summary>The offer slot's blank prefab; its level requirement line sits in a box of its own.</summary>
-		internal static GameObject OfferPrefab()
-		{
-			var offer = Prefabs.Create(typeof(QLBarterShopOfferSlot));
-			var box = new GameObject("_requirementBox").AddComponent<RectTransform>();
-			box.SetParent(offer.transform, false);
-			offer.transform.Find("_buttonLimit").SetParent(box, false);
-			return offer;
-		}
-
-		internal static object Get(object target, string field)
-		{
-			return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-		}
-
-		internal static void Set(object target, string field, object value)
-		{
-			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 		}
 
 		internal static string Text(Component host, string field)
@@ -101,15 +67,7 @@ namespace GameTests.Shops
 			using (var session = Start())
 			{
 				QLBarterShopMainPanelBehaviour.SetTab(BarterShopType.PVP);
-				var panel = Screen<QLBarterShopMainPanelBehaviour>(SceneSwitcher.GameplayScreen.BarterShop, prefab =>
-				{
-					// the layout's page and tab button for each of the four shops; a page's offer prefab holds the offer slot
-					var pages = Enumerable.Range(0, 4).Select(i => Child<QLBarterShopPanelBehaviour>(prefab)).ToList();
-					pages.ForEach(p => Set(Get(p, "_page"), "_offerPrefab", OfferPrefab()));
-					Set(prefab.GetComponent<QLBarterShopMainPanelBehaviour>(), "_barterShops", pages);
-					Set(prefab.GetComponent<QLBarterShopMainPanelBehaviour>(), "_barterBottomButtons",
-						Enumerable.Range(0, 4).Select(i => Child<QLBarterShopBottomButttonBehaviour>(prefab)).ToList());
-				});
+				var panel = Screen<QLBarterShopMainPanelBehaviour>(SceneSwitcher.GameplayScreen.BarterShop);
 				// the sold-out offer stays listed
 				var slots = panel.GetComponentsInChildren<QLBarterShopOfferSlot>().ToDictionary(slot => Text(slot, "_name"));
 				Assert.Equal(new[] { "EMBERBLADE", "LEATHER VEST", "OAK SHIELD" }, slots.Keys.OrderBy(name => name));
@@ -166,7 +124,6 @@ namespace GameTests.Shops
 			{
 				Draws draws = null;
 				GameMaster.Events.AddDelegate(GameEventType.ChestRewardReady, e => draws = e.Parameter as Draws);
-				Prefabs.Register("UUI/Panels/UUIChestOpeningPanel", typeof(QLChestOpeningPanel));
 
 				GameMaster.Switcher.ShowChestOpening(GameMaster.World.ChestShop.GetChestById(31));
 				GameSession.RunUntil(() => draws != null);
@@ -214,23 +171,8 @@ namespace GameTests.Shops
 		{
 			using (var session = Start())
 			{
-				Prefabs.Register("MixedGraphics/gui_popup_uuiclaimrewardspopup/UUIClaimRewardsPopup", typeof(QLClaimRewardsPopup));
-				Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
 				GameplaySettings.LastQuestType.Set(QuestType.DailyTask);
-				var panel = Screen<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests, prefab =>
-				{
-					// the daily tasks page, and on it the daily points: a widget per threshold and one for
-					// the total, a bar and a place per reward, the reward slot's prefab
-					var page = Child<QLQuestPage>(prefab);
-					Set(page, "_type", QuestType.DailyTask);
-					Set(prefab.GetComponent<QLQuestPanelBehaviour>(), "_panels", new System.Collections.Generic.List<QLQuestPageBase> { page });
-					Set(prefab.GetComponent<QLQuestPanelBehaviour>(), "_qmarksOfQuests", Enumerable.Range(0, 4).Select(i => new GameObject("qmark" + i)).ToList());
-					var points = Child<QLQuestPointBehaviour>(page.gameObject);
-					Set(points, "_pointWidgets", Enumerable.Range(0, 3).Select(i => Child<QLQuestPointWidget>(points.gameObject)).ToList());
-					Set(points, "_miniBars", Enumerable.Range(0, 2).Select(i => Child<QLProgressBar>(points.gameObject)).ToList());
-					Set(points, "_rewards", Enumerable.Range(0, 2).Select(i => Child<RectTransform>(points.gameObject).transform).ToList());
-					Set(points, "_slotPrefab", Prefabs.Create(typeof(QLQuestPointRewardSlot)));
-				});
+				var panel = Screen<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
 				var slots = panel.GetComponentsInChildren<QLQuestPointRewardSlot>();
 				Assert.Equal(new[] { "x150", "x10" }, slots.Select(slot => slot.transform.Find("_goldContainer").gameObject.activeSelf ? Text(slot, "_goldAmount") : Text(slot, "_premiumAmount")));
 
@@ -253,7 +195,7 @@ namespace GameTests.Shops
 		{
 			using (var session = Start())
 			{
-				var popup = Popup<QLDailyBonusPopupBehaviour>(PopupType.DailyBonus, "UUIDailyBonusPopup", false);
+				var popup = Popup<QLDailyBonusPopupBehaviour>(PopupType.DailyBonus, false);
 
 				popup.GetReward();
 				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/dailybonus/"));
@@ -271,7 +213,7 @@ namespace GameTests.Shops
 		{
 			using (var session = Start())
 			{
-				var popup = Popup<QLEnergyPopupBehaviour>(PopupType.EnergyPopup, "UUIEnergyPopup");
+				var popup = Popup<QLEnergyPopupBehaviour>(PopupType.EnergyPopup);
 				Assert.Equal("2 left", Text(popup, "_txtEnergyLeft"));
 
 				popup.BuyEnergy();

@@ -1,0 +1,117 @@
+// Part of the start program: the placeholders of the hero's screens and popups (the hero screen
+// with its hero and collections pages, the forge's reforge screen, the barber shop, the inventory,
+// boost, upgrade and another hero's profile popups, the big item icon).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using Questland;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace GameStart
+{
+    public static partial class Placeholders
+    {
+        static partial void Heroes()
+        {
+            // The big item icon: its frames, level, boost and stars are blank children.
+            Piece<QlItemIconBig>("UUI/Icons/ItemIconBig");
+            // The hero screen: its pages (the hero and the first collection) in its snapping view, a
+            // tab for each page and the seven tab badges.
+            Panel<QLMainHeroPanelBehaviour>(SceneSwitcher.GameplayScreen.MainHero, panel =>
+            {
+                panel.gameObject.AddComponent<CanvasGroup>();
+                var menu = (ScrollRect)Get(panel, "_menuScroll");
+                menu.content = ChildOf<RectTransform>(menu);
+                menu.viewport = ChildOf<RectTransform>(menu);
+                var badges = (List<Transform>)Get(panel, "_badges");
+                for (var i = 0; i < 7; i++)
+                {
+                    badges.Add(new GameObject("badge" + i).AddComponent<RectTransform>());
+                    badges[i].SetParent(panel.transform, false);
+                }
+                var pages = new Dictionary<QLMainHeroPanelBehaviour.HeroPanelTabs, GameObject>
+                {
+                    { QLMainHeroPanelBehaviour.HeroPanelTabs.Hero, ChildOf<QLHeroPanelBehaviour>(panel).gameObject },
+                    { QLMainHeroPanelBehaviour.HeroPanelTabs.Collections1, ChildOf<QLCollectionsPanelBehaviour>(panel).gameObject }
+                };
+                var setup = typeof(QLMainHeroPanelBehaviour).GetNestedType("TabSetup", BindingFlags.NonPublic);
+                var tabs = Enum.GetValues(typeof(QLMainHeroPanelBehaviour.HeroPanelTabs));
+                var setups = Array.CreateInstance(setup, tabs.Length - 1);
+                for (var i = 0; i < setups.Length; i++)
+                {
+                    var tab = (QLMainHeroPanelBehaviour.HeroPanelTabs)tabs.GetValue(i);
+                    GameObject page;
+                    pages.TryGetValue(tab, out page);
+                    var entry = Activator.CreateInstance(setup);
+                    Set(entry, "TabMenuId", i);
+                    Set(entry, "TabType", tab);
+                    Set(entry, "CenterTarget", page);
+                    setups.SetValue(entry, i);
+                }
+                Set(panel, "_tabSetups", setups);
+            });
+            // The forge's reforge screen: three rows of each list; the chosen item's stat rows, each
+            // arrow in a row of its own.
+            Panel<QLReforgePanelBehaviour>(SceneSwitcher.GameplayScreen.Reforge, panel =>
+            {
+                panel.gameObject.AddComponent<CanvasGroup>();
+                StatRows(panel, 3);
+                var selected = (QLSelectedReforgeItemBehaviour)Get(panel, "_selectedItemBehaviour");
+                StatRows(selected, 10);
+                foreach (var arrow in (List<Image>)Get(selected, "_arrows"))
+                {
+                    var row = new GameObject("row");
+                    row.transform.SetParent(selected.transform, false);
+                    arrow.transform.SetParent(row.transform, false);
+                }
+            });
+            // The barber shop: its hair tab and its skin colour tab, and its slots' prefabs.
+            Panel<QLBarberShopPanelBehaviour>(SceneSwitcher.GameplayScreen.BarberShop, shop =>
+            {
+                shop.gameObject.AddComponent<CanvasGroup>();
+                StatRows(shop, 2);
+                var tabs = (List<QLBarberShopTab>)Get(shop, "_tabs");
+                tabs[0]._group = BodyPartGroup.Hair;
+                Set(tabs[0], "_part", HeroBody.Element.Hair);
+                tabs[1]._group = BodyPartGroup.SkinColor;
+                Set(shop, "_bodyPartSlotPrefab", Template<QLBodyPartSlot>().gameObject);
+                Set(shop, "_bodyColorSlotPrefab", Template<QLBodyColorSlot>().gameObject);
+            });
+            Popup<QLHeroInventoryPopupBehaviour>(PopupType.HeroInventory);
+            // The boost popup's four stat rows (health, attack, defence, magic).
+            Popup<QLItemBoostPopupBehaviour>(PopupType.ItemBoost, popup => StatRows(popup, 4));
+            Popup<QLItemUpgradePopupBehaviour>(PopupType.ItemUpgrade);
+            Popup<QLHeroProfilePopupBehaviour>(PopupType.HeroProfile, popup => StatRows((QLHeroProfileStatsPanel)Get(popup, "_statsObject"), 4));
+        }
+
+        /// <summary>
+        /// The rows a layout gives a script's empty lists of labels and objects (a popup's four stat
+        /// rows: health, attack, defence, magic): blank children, as many as the layout has; a row
+        /// holding a script of the game is a blank prefab of its own, its references filled.
+        /// </summary>
+        private static void StatRows(Component script, int count)
+        {
+            for (var t = script.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.FieldType.IsGenericType || f.FieldType.GetGenericTypeDefinition() != typeof(List<>)
+                        || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+                        continue;
+                    var element = f.FieldType.GetGenericArguments()[0];
+                    var list = (IList)f.GetValue(script);
+                    if (!typeof(Component).IsAssignableFrom(element) && element != typeof(GameObject) || list == null || list.Count > 0)
+                        continue;
+                    for (var i = 0; i < count; i++)
+                    {
+                        var row = element.Assembly == script.GetType().Assembly ? Prefabs.Create(element) : new GameObject();
+                        row.name = f.Name + i;
+                        row.transform.SetParent(script.transform, false);
+                        row.SetActive(true);
+                        list.Add(element == typeof(GameObject) ? (object)row : row.GetComponent(element) ?? row.AddComponent(element));
+                    }
+                }
+        }
+    }
+}
