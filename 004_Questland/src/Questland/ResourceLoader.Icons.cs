@@ -4,8 +4,8 @@ namespace Questland
 {
 	/// <summary>
 	/// The loader's item icons: each call makes a new icon under the given parent, on the parent's
-	/// layer. The small icons' art comes from the asset bundles; without them an icon is its
-	/// component alone. The big icon is a prefab of its own.
+	/// layer. The small icons' art comes from the asset bundles: an icon is a copy of its prefab,
+	/// or without one its component alone. The big icon is a prefab of its own.
 	/// </summary>
 	public static partial class ResourceLoader
 	{
@@ -24,7 +24,8 @@ namespace Questland
 			return icon;
 		}
 
-		private const string BigIconPath = "UUI/Icons/ItemIconBig";
+		private const string IconsFolder = "UUI/Icons/";
+		private const string BigIconPath = IconsFolder + "ItemIconBig";
 
 		/// <summary>The big icon of the item details and upgrade popups, made from its prefab.</summary>
 		public static QlItemIconBig CreateBigIcon(Transform parent)
@@ -37,7 +38,17 @@ namespace Questland
 
 		private static T CreateUnder<T>(Transform parent, string name) where T : Component
 		{
-			// An icon is a user interface object: the grids place it by its rect.
+			// An icon is a copy of its prefab where the art gives one (its image, frame and labels).
+			var prefab = Load<GameObject>(IconsFolder + name);
+			if (prefab != null)
+			{
+				var icon = Object.Instantiate(prefab, parent, false);
+				icon.name = name;
+				if (parent != null)
+					SetLayer(icon.transform, parent.gameObject.layer);
+				return icon.GetComponent<T>();
+			}
+			// Else a user interface object: the grids place it by its rect.
 			var gameObject = new GameObject(name);
 			gameObject.AddComponent<RectTransform>();
 			if (parent != null)

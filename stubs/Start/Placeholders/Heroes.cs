@@ -15,7 +15,9 @@ namespace GameStart
     {
         static partial void Heroes()
         {
-            // The big item icon: its frames, level, boost and stars are blank children.
+            // The item icons, small and big: their image, frames, labels (level, boost, amount) and
+            // stars are blank children.
+            Piece<QLItemIcon>("UUI/Icons/ItemIcon");
             Piece<QlItemIconBig>("UUI/Icons/ItemIconBig");
             // The hero screen: its pages (the hero and the first collection) in its snapping view, a
             // tab for each page and the seven tab badges.
