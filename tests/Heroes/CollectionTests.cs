@@ -1,7 +1,5 @@
 using System.Linq;
 using Questland;
-using TMPro;
-using UnityEngine;
 using Xunit;
 
 namespace Heroes.Tests

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Network.Tests;
 using Questland;
-using UnityEngine;
 using Xunit;
 
 namespace Heroes.Tests

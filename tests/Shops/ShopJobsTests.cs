@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Network.Tests;
 using Newtonsoft.Json;
 using Questland;
@@ -118,7 +117,7 @@ namespace GameTests.Shops
 		}
 
 		[Fact]
-		public void ChestOpening_FromItsPanel_SendsTheOpeningAndTheDrawReachesTheWorld()
+		public void ChestOpening_FromItsPanel_SendsTheOpeningTheDrawReachesTheWorldAndThePanelIsLeft()
 		{
 			using (var session = Start())
 			{
@@ -138,6 +137,17 @@ namespace GameTests.Shops
 				Assert.Equal(200, draw.ExtraItems.Single().Amount);
 				Assert.Equal(15, GameMaster.Hero.Stats.Money.Premium);
 				Assert.NotNull(GameMaster.World.Items.GetItem(9005));
+
+				// the belt stops at the drawn item and the chest opens; its animation shows the
+				// reward, whose buttons wake after the flags' delay; back goes to the chests' shop
+				var panel = GameMaster.Switcher.ChestOpeningPanel();
+				var chest = (Animator)GameStart.Placeholders.Get(panel, "_chestAnimator");
+				Assert.True(GameSession.RunUntil(() => chest.GetBool("isReady")));
+				panel.ShowReward();
+				GameSession.RunUntil(() => false, GameMaster.Flags.ChestButtonEnableDelay + 0.1);
+				panel.GoBack();
+				Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PremiumShops && !GameMaster.Switcher.DuringTransition()));
+				Assert.False(NetworkManager.IsReloading);
 			}
 		}
 
