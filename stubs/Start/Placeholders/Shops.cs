@@ -37,16 +37,31 @@ namespace GameStart
                 belt.ACFast = belt.ACSlow = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             });
             Panel<QLSpinPanelBehaviour>(SceneSwitcher.GameplayScreen.Spin);
-            // The quests screen's daily tasks page and on it the daily points: a widget per threshold
-            // and one for the total, a bar and a place per reward, the reward slot's prefab; the
-            // question marks of the four tabs.
+            // The quests screen: the daily tasks page and the quests page, each listing quest slots
+            // (the claim button holds the tutorial's element, the button that the tutorial
+            // highlights), the question marks of the four tabs; on the daily tasks page the daily
+            // points: a widget per threshold and one for the total, a bar and a place per reward, the
+            // reward slot's prefab.
             Panel<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests, panel =>
             {
-                var page = ChildOf<QLQuestPage>(panel);
-                Set(page, "_type", QuestType.DailyTask);
-                Set(panel, "_panels", new List<QLQuestPageBase> { page });
+                var slot = Template<QLQuestSlotBehaviour>(quest =>
+                {
+                    var claim = (QLButtonLoader)Get(quest, "_buttonCollect");
+                    var element = claim.gameObject.AddComponent<TutorialElementBehaviour>();
+                    element.Type = TutorialElementType.QuestSlotClaimButton;
+                    element.ButtonWidget = claim.GetComponent<RectTransform>();
+                    Set(quest, "_claimButtonTutorialElement", element);
+                });
+                var pages = new[] { QuestType.DailyTask, QuestType.Quest }.Select(type =>
+                {
+                    var page = ChildOf<QLQuestPage>(panel);
+                    Set(page, "_type", type);
+                    Set(page, "_slotPrefab", slot.gameObject);
+                    return (QLQuestPageBase)page;
+                }).ToList();
+                Set(panel, "_panels", pages);
                 Set(panel, "_qmarksOfQuests", Enumerable.Range(0, 4).Select(i => ChildOf<RectTransform>(panel).gameObject).ToList());
-                var points = ChildOf<QLQuestPointBehaviour>(page);
+                var points = ChildOf<QLQuestPointBehaviour>(pages[0]);
                 Set(points, "_pointWidgets", Enumerable.Range(0, 3).Select(i => ChildOf<QLQuestPointWidget>(points)).ToList());
                 Set(points, "_miniBars", Enumerable.Range(0, 2).Select(i => ChildOf<QLProgressBar>(points)).ToList());
                 Set(points, "_rewards", Enumerable.Range(0, 2).Select(i => ChildOf<RectTransform>(points).transform).ToList());
