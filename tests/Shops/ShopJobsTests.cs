@@ -139,12 +139,13 @@ namespace GameTests.Shops
 				Assert.NotNull(GameMaster.World.Items.GetItem(9005));
 
 				// the belt stops at the drawn item and the chest opens; its animation shows the
-				// reward, whose buttons wake after the flags' delay; back goes to the chests' shop
+				// reward, whose buttons wake first (the flags' delay); back goes to the chests' shop
 				var panel = GameMaster.Switcher.ChestOpeningPanel();
 				var chest = (Animator)GameStart.Placeholders.Get(panel, "_chestAnimator");
 				Assert.True(GameSession.RunUntil(() => chest.GetBool("isReady")));
 				panel.ShowReward();
-				GameSession.RunUntil(() => false, GameMaster.Flags.ChestButtonEnableDelay + 0.1);
+				var reward = (QLRewardPanel)GameStart.Placeholders.Get(panel, "_rewardPanel");
+				Assert.True(GameSession.RunUntil(() => reward.gameObject.activeSelf));
 				panel.GoBack();
 				Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PremiumShops && !GameMaster.Switcher.DuringTransition()));
 				Assert.False(NetworkManager.IsReloading);
