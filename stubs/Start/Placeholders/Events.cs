@@ -175,14 +175,5 @@ namespace GameStart
         {
             return ChildrenOf<RectTransform>(parent, count).Select(r => r.gameObject).ToList();
         }
-
-        /// <summary>A blank child object holding the script, as a layout places it under its parent.</summary>
-        private static T ChildOf<T>(Component parent) where T : Component
-        {
-            var child = Prefabs.Create(typeof(T));
-            child.transform.SetParent(parent.transform, false);
-            child.SetActive(true);
-            return child.GetComponent<T>();
-        }
     }
 }
