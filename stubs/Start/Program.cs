@@ -144,6 +144,14 @@ namespace GameStart
                     | System.Reflection.BindingFlags.NonPublic).GetValue(tutorials.GetComponent<QLTutorialManager>())).gameObject.AddComponent<CanvasGroup>();
             tutorials.SetActive(true);
             new GameObject("Helpshift").AddComponent<QLHelpshiftBehaviour>();
+            // --- menus: the root canvas and, under it, the interface loader, which spawns the
+            // bottom and top menus under its expanded canvas once they are loaded.
+            var canvasRoot = Prefabs.Create(typeof(CanvasRootBehaviour));
+            var interfaceLoader = Prefabs.Create(typeof(QLInterfaceLoader));
+            interfaceLoader.transform.SetParent(canvasRoot.transform, false);
+            interfaceLoader.SetActive(true);
+            canvasRoot.SetActive(true);
+            // --- end of menus
             // The switcher's test decoration and skills stay empty in the scene.
             var switcher = Prefabs.Create(typeof(SceneSwitcher));
             foreach (var field in new[] { "TestBattleDecoration", "TestActiveSkill", "TestPassiveSkill" })

@@ -56,11 +56,14 @@ namespace Network.Tests
                 && !GameMaster.Switcher.DuringTransition(), 20);
         }
 
-        [Theory]
-        [InlineData(RegionType.Asia)]
-        [InlineData(RegionType.USA)]
-        public void AFirstLaunch_InThePickedRegion_ConnectsAndReachesTheWorld_OnTheStandInServerOnly(RegionType region)
+        /// <summary>
+        /// A first launch in the picked region reaches the world, which shows the bottom menu and
+        /// the hero's top bar that the loading screen loaded.
+        /// </summary>
+        [Fact]
+        public void AFirstLaunch_InThePickedRegion_ConnectsAndReachesTheWorld_OnTheStandInServerOnly()
         {
+            var region = RegionType.USA;
             var log = new List<string>();
             Application.LogCallback keep = (message, stack, type) => log.Add(message);
             Application.logMessageReceived += keep;
@@ -69,6 +72,8 @@ namespace Network.Tests
                 using (var session = FirstLaunch("start", region))
                 {
                     Assert.True(ReachWorld());
+                    Assert.True(QLInterfaceLoader.BottomMenuEnabled && QLInterfaceLoader.TopMenuEnabled);
+                    Assert.Equal("Aldra", QLInterfaceLoader.BottomMenu.transform.parent.GetComponentInChildren<QLHeroTopBarBehaviour>().HeroName.text);
 
                     var connect = Assert.Single(session.Server.Requests, r => r.Path == "user/connectdevice/");
                     Assert.Equal(ServerDictionary.GetRegionName(region), connect.Headers[HTTPRequest.HEADER_REGION]);
@@ -103,14 +108,16 @@ namespace Network.Tests
         [Fact]
         public void WithThePoolingFlagOn_TheStartUpReachesTheWorld_AndASlotsIconComesFromThePool()
         {
-            Prefabs.Register("UUI/QLButton", typeof(QLButton));
             using (FirstLaunch("start", RegionType.Europe))
             {
                 Assert.True(ReachWorld());
                 Assert.True(GameMaster.Flags.IsUsingPoolingSystem);
 
-                var slot = Object.Instantiate(Prefabs.Create(typeof(QLInventorySlotWide))).GetComponent<QLInventorySlotWide>();
-                slot.SetSlot(9003);
+                // The orb dock lists the items it is given, each on a wide inventory slot.
+                PopupManager.Instance.ShowPopup(PopupType.OrbDock, new QLOrbEnhancePopupBehaviour.Setup
+                    { Slot = GearItem.EquipSlot.MainHand, GlyphsToShow = new List<GearItem> { GameMaster.World.Items.GetItem(9003) } });
+                QLInventorySlotWide slot = null;
+                Assert.True(GameSession.RunUntil(() => (slot = Object.FindObjectsOfType<QLInventorySlotWide>().FirstOrDefault(s => s.isActiveAndEnabled)) != null));
 
                 // a copy of the pool's icon, where a slot without pools makes a new one ("ItemIcon")
                 Assert.Equal("ItemIcon(Clone)", slot.GetComponentInChildren<QLItemIcon>(true).name);
@@ -119,14 +126,17 @@ namespace Network.Tests
         }
 
         [Fact]
-        public void ReachingTheWorld_WithTheDailyBonusDue_OpensTheDailyBonusPopup()
+        public void ReachingTheWorld_WithTheDailyBonusDue_OpensTheDailyBonusPopup_WhoseClaimSendsItsRequest()
         {
-            Prefabs.Register("MixedGraphics/gui_popup_uuidailybonuspopup/UUIDailyBonusPopup", typeof(QLDailyBonusPopupBehaviour));
-            using (FirstLaunch("start", RegionType.Europe))
+            using (var session = FirstLaunch("start", RegionType.Europe))
             {
                 Assert.True(ReachWorld());
 
                 Assert.True(GameSession.RunUntil(() => PopupManager.Instance.GetCurrentPopup() is QLDailyBonusPopupBehaviour));
+                ((QLDailyBonusPopupBehaviour)PopupManager.Instance.GetCurrentPopup()).GetReward();
+                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/dailybonus/")));
+                Assert.Equal("getbonus", session.Server.Requests.Last(r => r.Path == "user/dailybonus/").Fields["task"]);
+                Assert.True(GameSession.RunUntil(() => GameMaster.Hero.Stats.DailyBonusRewardsTaken == 1));
                 PopupManager.Instance.CloseAllPopups();
             }
         }

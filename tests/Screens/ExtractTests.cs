@@ -1,7 +1,6 @@
 using System.Linq;
 using Network.Tests;
 using Questland;
-using UnityEngine;
 using Xunit;
 
 namespace Screens.Tests
@@ -13,9 +12,6 @@ namespace Screens.Tests
 		{
 			using (var session = ScreensWorld.Start())
 			{
-				// the recipes popup's layout holds the recipe slot's prefab
-				var popup = ScreensWorld.PopupPrefab<QLExtractRecipesPopupBehaviour>("UUIExtractRecipesPopup");
-				ScreensWorld.Wire(popup, "_prefabToSpawn", Prefabs.Create(typeof(QLExtractRecipeSlot)).transform);
 				var forge = ScreensWorld.Screen<QLForgeMainPanelBehaviour>(SceneSwitcher.GameplayScreen.Forge, () => GameMaster.Switcher.ShowForgeScreen());
 				var panel = ScreensWorld.Screen<QLExtractPanelBehaviour>(SceneSwitcher.GameplayScreen.Extract, forge.GoToExtract);
 				Assert.Equal("", ScreensWorld.Text(panel, "_recipeName"));

@@ -1,6 +1,5 @@
 using Network.Tests;
 using Questland;
-using UnityEngine;
 using Xunit;
 
 namespace Screens.Tests
@@ -16,14 +15,7 @@ namespace Screens.Tests
 		{
 			using (var session = ScreensWorld.Start())
 			{
-				Prefabs.Register("Prefabs/UUI/Popups/UUISettingsPopup", typeof(QLSettingsPopupBehaviour));
-				ScreensWorld.PopupPrefab<QLSettingsPopupBehaviour>("UUISettingsPopup");
-				var menu = Object.FindObjectOfType<QLBottomMenuBehaviour>();
-				if (menu == null)
-				{
-					menu = Object.Instantiate(Prefabs.Create(typeof(QLBottomMenuBehaviour))).GetComponent<QLBottomMenuBehaviour>();
-					menu.gameObject.SetActive(true);
-				}
+				var menu = ScreensWorld.BottomMenu();
 				Assert.True(GameMaster.Hero.Stats.Options.Get(HeroOptions.OptionType.GuildNotification));
 
 				menu.ShowOptions();

@@ -1,7 +1,6 @@
 using System.Linq;
 using Network.Tests;
 using Questland;
-using UnityEngine;
 using Xunit;
 
 namespace Screens.Tests
@@ -49,7 +48,7 @@ namespace Screens.Tests
 			using (var session = ScreensWorld.Start())
 			{
 				var league = ScreensWorld.Screen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League,
-					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.League), LeagueLayout);
+					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.League));
 				// Aldra, second, may fight Aska, first, alone.
 				Assert.True(GameSession.RunUntil(() => FightSlots(league).Length == 1));
 				ArenaHud.Register();
@@ -67,18 +66,6 @@ namespace Screens.Tests
 
 				ScreensWorld.Screen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, victory.OnClickContinue);
 			}
-		}
-
-		/// <summary>The league screen's blank layout: a button per tab, a cup per league, the ranking's rows.</summary>
-		private static void LeagueLayout(QLLeaguePanelBehaviour layout)
-		{
-			ScreensWorld.Wire(layout, "_buttons", Enumerable.Range(0, 3)
-				.Select(i => Prefabs.Create(typeof(QLLeagueBottomMenuButton)).GetComponent<QLLeagueBottomMenuButton>()).ToList());
-			ScreensWorld.Wire(layout, "_cupIcons", Enumerable.Range(0, 3).Select(i => new GameObject("cup")).ToList());
-			// A row without the details part.
-			var row = Prefabs.Create(typeof(QLLeagueRankingSlotBehaviour));
-			ScreensWorld.Wire(row.GetComponent<QLLeagueRankingSlotBehaviour>(), "_leagueSlotDetails", null);
-			ScreensWorld.Wire(layout.GetComponentInChildren<QLLeagueRankingBehaviour>(true), "_leagueSlotPrefab", row);
 		}
 
 		/// <summary>The league's ranking rows showing their fight button.</summary>

@@ -11,15 +11,12 @@ namespace Screens.Tests
 	/// The screens' tests' world: the game joined to the stand-in server answering from Screens/data
 	/// (Aldra, level 12, her forge, chests, arena and event), the static data and the client's init
 	/// read by the game's own parsers, and screens, popups and the heroes' bodies loaded by the game
-	/// from blank prefabs.
+	/// from the start program's blank prefabs.
 	/// </summary>
 	internal static class ScreensWorld
 	{
 		public static GameSession Start()
 		{
-			// The heroes' blank bodies (the player's and an opponent's), there before the hero's loads.
-			foreach (var gender in new[] { "Female", "Male" })
-				Prefabs.Register("Heroes/Bodies/Human_" + gender + "_Warrior", typeof(SpineBodyBehaviour));
 			var session = new GameSession("Screens/data");
 			PopupManager.Instance.CleanQueuedPopups();
 			PopupManager.Instance.CloseAllPopups();
@@ -28,10 +25,9 @@ namespace Screens.Tests
 			if (tweens.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
 				new GameObject("TweensManager").AddComponent(tweens);
 			DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
-			// The button that every button loader spawns inside itself.
-			Prefabs.Register("UUI/QLButton", typeof(QLButton));
-			if (QLTutorialManager.Instance == null)
-				Prefabs.Create(typeof(QLTutorialManager)).SetActive(true);
+			// What the loading screen does: the start-up assets, the menus among them.
+			InitialAssetsPreloader.PreloadAssets();
+			GameSession.RunUntil(() => InitialAssetsPreloader.AreAllAssetsPreloaded);
 			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
 			if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
 				GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
@@ -46,14 +42,9 @@ namespace Screens.Tests
 			return session;
 		}
 
-		/// <summary>Registers the screen's blank panel (wired by the layout), runs the caller and returns the panel once shown.</summary>
-		public static T Screen<T>(SceneSwitcher.GameplayScreen screen, System.Action caller, System.Action<T> layout = null) where T : Component
+		/// <summary>Runs the caller and returns the screen's panel once shown.</summary>
+		public static T Screen<T>(SceneSwitcher.GameplayScreen screen, System.Action caller) where T : Component
 		{
-			if (GameMaster.Switcher.GetPanel(screen) == null)
-			{
-				var prefab = Prefabs.Register("UUI/Panels/UUI" + screen + "Panel", typeof(T));
-				layout?.Invoke(prefab.GetComponent<T>());
-			}
 			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
 			caller();
 			Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null
@@ -61,10 +52,12 @@ namespace Screens.Tests
 			return GameMaster.Switcher.GetCurrentPanel().GetComponent<T>();
 		}
 
-		/// <summary>The blank prefab of a popup, registered where the popup manager loads it.</summary>
-		public static T PopupPrefab<T>(string name) where T : Component
+		/// <summary>Goes to the world, which shows the menus; returns the bottom menu.</summary>
+		public static QLBottomMenuBehaviour BottomMenu()
 		{
-			return Prefabs.Register("MixedGraphics/gui_popup_" + name.ToLower() + "/" + name, typeof(T)).GetComponent<T>();
+			Screen<QLWorldPanelBehaviour>(SceneSwitcher.GameplayScreen.World, GameMaster.Switcher.ShowExploreScreen);
+			Assert.True(QLInterfaceLoader.BottomMenuEnabled && QLInterfaceLoader.TopMenuEnabled);
+			return QLInterfaceLoader.BottomMenu;
 		}
 
 		public static T Active<T>() where T : Component

@@ -4,7 +4,8 @@ namespace Questland
 {
 	/// <summary>
 	/// Loads at start-up the assets the game keeps at hand for its whole run: the boost animation
-	/// settings and the milestone template; item icons are made through it. AreAllAssetsPreloaded
+	/// settings, the milestone template and the bottom and top menus, handed to the interface
+	/// loader; item icons are made through it. AreAllAssetsPreloaded
 	/// turns true once every asset has been asked for and answered (an asset that is missing stays
 	/// null).
 	/// </summary>
@@ -13,7 +14,9 @@ namespace Questland
 		private const string BoostSettingsPath = "Settings/BoostSet";
 		private const string BigBoostSettingsPath = "Settings/BigBoostSet";
 		private const string MilestoneTemplatePath = "UUI/UUIMilestoneTemplateNew";
-		private const int AssetsCount = 3;
+		private const string BottomMenuPath = "UUI/UUIBottomMenu";
+		private const string TopMenuPath = "UUI/UUIHeroTopBar";
+		private const int AssetsCount = 5;
 
 		private static int _loadedCount;
 		private static bool _started;
@@ -48,6 +51,16 @@ namespace Questland
 			ResourceLoader.LoadAsync<GameObject>(MilestoneTemplatePath, asset =>
 			{
 				UUIMilestoneTemplateNew = asset;
+				_loadedCount++;
+			});
+			ResourceLoader.LoadAsync<GameObject>(BottomMenuPath, asset =>
+			{
+				QLInterfaceLoader.OnBottomMenuLoaded(asset);
+				_loadedCount++;
+			});
+			ResourceLoader.LoadAsync<GameObject>(TopMenuPath, asset =>
+			{
+				QLInterfaceLoader.OnTopMenuLoaded(asset);
 				_loadedCount++;
 			});
 		}

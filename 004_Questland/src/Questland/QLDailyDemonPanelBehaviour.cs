@@ -1,0 +1,35 @@
+using TMPro;
+using UnityEngine;
+
+namespace Questland
+{
+	/// <summary>
+	/// The daily demon screen: asks the server for the day's demon boss when shown, and counts
+	/// down to the time the daily bosses change.
+	/// </summary>
+	public class QLDailyDemonPanelBehaviour : GenericPanel
+	{
+		[SerializeField] private TextMeshProUGUI _timerLabel;
+
+		private int _secondsLeft = -1;
+
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+			_secondsLeft = -1;
+			GameMaster.Network.SendRequest(new BossesGetDailyDemonBossRequest());
+		}
+
+		private void Update()
+		{
+			var secondsLeft = Timer.HasTimer(TimerType.TowerReload) ? Timer.GetSecondsLeft(TimerType.TowerReload) : 0;
+			if (secondsLeft == _secondsLeft)
+			{
+				return;
+			}
+
+			_secondsLeft = secondsLeft;
+			_timerLabel.text = secondsLeft > 0 ? StringFormatter.TimeWithSymbols(secondsLeft) : string.Empty;
+		}
+	}
+}
