@@ -30,8 +30,6 @@ namespace GameStart
             Panel<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, LeagueLayout);
             Panel<QLPvpBattleResultPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpVictoryScreen);
 
-            Popup<QLSettingsPopupBehaviour>(PopupType.SetttingsPopup);
-            Popup<QLDailyBonusPopupBehaviour>(PopupType.DailyBonus);
             // The orb dock's list: its slot prefab holds the wide inventory slot.
             Popup<QLOrbDockPopupBehaviour>(PopupType.OrbDock, popup =>
                 Set(popup, "_glyphSlotPrefab", Template<QLInventorySlotWide>().gameObject));
