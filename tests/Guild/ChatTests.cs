@@ -11,7 +11,7 @@ namespace Guild.Tests
     {
         private static QLChatPopupBehaviour ShowChat()
         {
-            return GuildWorld.ShowPopup<QLChatPopupBehaviour>(PopupType.Chat, "UUIChatPopup");
+            return GuildWorld.ShowPopup<QLChatPopupBehaviour>(PopupType.Chat);
         }
 
         private static int ShownSlots(QLChatPopupBehaviour chat)

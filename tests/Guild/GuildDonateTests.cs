@@ -8,12 +8,10 @@ namespace Guild.Tests
 {
     public class GuildDonateTests
     {
-        /// <summary>The donations page of the guild house as its layout holds it: a blank one, shown.</summary>
+        /// <summary>The donations page of the guild house screen.</summary>
         private static QLGuildDonate ShowDonations()
         {
-            var page = Object.Instantiate(Prefabs.Create(typeof(QLGuildDonate)));
-            page.SetActive(true);
-            return page.GetComponent<QLGuildDonate>();
+            return GuildWorld.ShowScreen<QLGuildHousePanel>(SceneSwitcher.GameplayScreen.GuildHouse).GetComponentInChildren<QLGuildDonate>();
         }
 
         [Fact]
@@ -21,6 +19,8 @@ namespace Guild.Tests
         {
             using (var session = GuildWorld.Start(GuildWorld.Member))
             {
+                // Leaving the guild house marks its donation badge seen: a test before may have left it.
+                GameplaySettings.GuildDonationsBadgeSeen.Delete();
                 session.Send(new GuildGetGuildRequest(12));
                 var page = ShowDonations();
                 Assert.True(Di.Resolve<GuildTreasures>().CanDonateGuild());
@@ -34,7 +34,6 @@ namespace Guild.Tests
                 Assert.Equal("1", GuildWorld.Sent(session, "guild/treasuredonate/", "treasure_id"));
                 // One tier a day: the guild asks for no more.
                 Assert.False(Di.Resolve<GuildTreasures>().CanDonateGuild());
-                Object.Destroy(page.gameObject);
             }
         }
 
@@ -54,7 +53,6 @@ namespace Guild.Tests
                 Assert.False(Di.Resolve<GuildTreasures>().Get(2).CanDonate());
                 Assert.Equal(100, GameMaster.Hero.Stats.Money.Premium);
                 Assert.DoesNotContain(session.Server.Requests, r => r.Path == "guild/treasuredonate/");
-                Object.Destroy(page.gameObject);
             }
         }
     }

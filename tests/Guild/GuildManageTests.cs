@@ -15,7 +15,7 @@ namespace Guild.Tests
             {
                 session.Send(new GuildGetGuildRequest(12));
 
-                var requests = GuildWorld.ShowPopup<QLGuildJoinRequestsPopupBehaviour>(PopupType.GuildJoinRequests, "UUIGuildJoinRequestsPopup");
+                var requests = GuildWorld.ShowPopup<QLGuildJoinRequestsPopupBehaviour>(PopupType.GuildJoinRequests);
                 Assert.Equal(1, GuildWorld.Field<QLLoopGrid>(requests, "_grid").ItemsCount());
                 requests.AcceptAllRequests();
                 GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "guild/handlejoinrequest/"));
@@ -23,7 +23,7 @@ namespace Guild.Tests
                 Assert.Equal("1", GuildWorld.Sent(session, "guild/handlejoinrequest/", "accept"));
 
                 PopupManager.Instance.HidePopup(PopupType.GuildJoinRequests);
-                var notification = GuildWorld.ShowPopup<QLGuildSendNotificationPopup>(PopupType.GuildSendNotification, "UUIGuildSendNotificationPopup");
+                var notification = GuildWorld.ShowPopup<QLGuildSendNotificationPopup>(PopupType.GuildSendNotification);
                 GuildWorld.Field<TMP_InputField>(notification, "_txtInput").text = "Raid at eight";
                 notification.OnClickSend();
                 Assert.True(GameSession.RunUntil(() => GuildWorld.LastAlert() == "L_GUILD_NOT_SEND"));
@@ -48,7 +48,7 @@ namespace Guild.Tests
                 Assert.False(guild.CanGiveOwnership(902, out error));
 
                 // The rank popup dims every choice for him; a rank sent anyway is refused by the server.
-                var rank = GuildWorld.ShowPopup<UUIGuildChangeRankPopup>(PopupType.GuildChangeRank, "UUIGuildChangeRankPopup",
+                var rank = GuildWorld.ShowPopup<UUIGuildChangeRankPopup>(PopupType.GuildChangeRank,
                     new UUIGuildChangeRankPopup.Config { Guild = guild, HeroID = 902 });
                 Assert.True(GuildWorld.Field<UnityEngine.GameObject>(rank, "_buttonOfficerHover").activeSelf);
                 Assert.True(GuildWorld.Field<UnityEngine.GameObject>(rank, "_buttonMemberHover").activeSelf);
@@ -64,7 +64,7 @@ namespace Guild.Tests
             using (var session = GuildWorld.Start(GuildWorld.Member))
             {
                 session.Send(new GuildGetGuildRequest(12));
-                var notification = GuildWorld.ShowPopup<QLGuildSendNotificationPopup>(PopupType.GuildSendNotification, "UUIGuildSendNotificationPopup");
+                var notification = GuildWorld.ShowPopup<QLGuildSendNotificationPopup>(PopupType.GuildSendNotification);
                 var input = GuildWorld.Field<TMP_InputField>(notification, "_txtInput");
 
                 input.text = string.Empty;

@@ -1,7 +1,6 @@
 using System.Linq;
 using Network.Tests;
 using Questland;
-using UnityEngine;
 using Xunit;
 
 namespace Guild.Tests
@@ -13,14 +12,7 @@ namespace Guild.Tests
         {
             using (var session = GuildWorld.Start(GuildWorld.Newcomer))
             {
-                var panel = GuildWorld.ShowScreen<QLGuildChoicePanelBehaviour>(SceneSwitcher.GameplayScreen.GuildChoice, layout =>
-                {
-                    // The guild slot's requirements fade through their canvas group; the member's page holds the guild preview.
-                    var requirements = GuildWorld.Field<GuildRequirementWidget>(GuildWorld.Field<QLGuildSlotBehaviour>(
-                        GuildWorld.Field<QLGuildSearchBehviour>(layout, "_guildSearchBehaviour"), "_slotTemplate"), "_guildReqWidget");
-                    GuildWorld.SetField(requirements, "_canvasGroup", requirements.GetComponent<CanvasGroup>() ?? requirements.gameObject.AddComponent<CanvasGroup>());
-                    GuildWorld.SetField(layout, "_guildPreviewPrefab", Prefabs.Create(typeof(QLGuildPreviewBehaviour)));
-                });
+                var panel = GuildWorld.ShowScreen<QLGuildChoicePanelBehaviour>(SceneSwitcher.GameplayScreen.GuildChoice);
                 var grid = GuildWorld.Field<QLLoopGrid>(GuildWorld.Field<QLGuildSearchBehviour>(panel, "_guildSearchBehaviour"), "_grid");
                 GameSession.RunUntil(() => grid.ItemsCount() > 0);
 

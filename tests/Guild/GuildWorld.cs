@@ -8,8 +8,8 @@ namespace Guild.Tests
 {
     /// <summary>
     /// The guild tests' world: the game joined to the stand-in server answering from a data folder
-    /// of this area, the hero filled by the game's own client/init, and screens opened the
-    /// program's way (the switcher loading a blank prefab that holds the screen's script).
+    /// of this area, the hero filled by the game's own client/init, and screens and popups opened the
+    /// program's way (the switcher and the popup manager loading the start program's placeholders).
     /// </summary>
     internal static class GuildWorld
     {
@@ -38,25 +38,13 @@ namespace Guild.Tests
             GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
             if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
                 GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
-            // A hero's avatar: its script with a blank default picture.
-            var avatar = Prefabs.Register("UUI/HeroAvatar", typeof(QLHeroInfoAvatarBehaviour));
-            SetField(avatar.GetComponent<QLHeroInfoAvatarBehaviour>(), "_defaultAvatar", new Texture2D(2, 2));
-            // The button that every button loader spawns inside itself.
-            Prefabs.Register("UUI/QLButton", typeof(QLButton));
-            // The guild banner's prefab: its script with a blank stick picture and a blank part template.
-            var banner = Prefabs.Register("UUI/Guild/GuildBanner", typeof(GuildBannerBehaviour));
-            SetField(banner.GetComponent<GuildBannerBehaviour>(), "_stick", Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero));
             session.Send(new ClientInitRequest());
             return session;
         }
 
         /// <summary>Shows the screen through the switcher and returns its script once it is shown.</summary>
-        public static T ShowScreen<T>(SceneSwitcher.GameplayScreen screen, System.Action<T> wireLayout = null) where T : MonoBehaviour
+        public static T ShowScreen<T>(SceneSwitcher.GameplayScreen screen) where T : MonoBehaviour
         {
-            // The game's loader keeps the prefab it loaded first: a screen shown again is wired on that one.
-            var path = "UUI/Panels/UUI" + screen + "Panel";
-            var prefab = Resources.Load<GameObject>(path) ?? Prefabs.Register(path, typeof(T));
-            wireLayout?.Invoke(prefab.GetComponent<T>());
             GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
             GameMaster.Switcher.ShowScreen(screen);
             GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == screen && !GameMaster.Switcher.DuringTransition());
@@ -64,9 +52,8 @@ namespace Guild.Tests
         }
 
         /// <summary>Opens the popup through the popup manager and returns its script once it is shown.</summary>
-        public static T ShowPopup<T>(PopupType type, string assetName, object parameter = null) where T : GenericPopupBehaviour
+        public static T ShowPopup<T>(PopupType type, object parameter = null) where T : GenericPopupBehaviour
         {
-            Prefabs.Register("MixedGraphics/gui_popup_" + assetName.ToLower() + "/" + assetName, typeof(T));
             PopupManager.Instance.ShowPopup(type, parameter);
             GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(type) && Object.FindObjectsOfType<T>().Any(p => p.gameObject.activeInHierarchy));
             return Object.FindObjectsOfType<T>().First(p => p.gameObject.activeInHierarchy);
@@ -94,12 +81,6 @@ namespace Guild.Tests
         public static T Field<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-        }
-
-        /// <summary>Wires a serialized field of a blank prefab, as the layout would.</summary>
-        public static void SetField(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
 
         /// <summary>The value of the last request of that path the server got, for the field.</summary>

@@ -1,18 +1,16 @@
 using System.Linq;
 using Network.Tests;
 using Questland;
-using UnityEngine;
 using Xunit;
 
 namespace Guild.Tests
 {
     public class MailAndNewsTests
     {
-        /// <summary>The mailbox screen; its message row is a blank one holding the row's script, as the layout wires it.</summary>
+        /// <summary>The mailbox screen, once the hero's messages are in.</summary>
         private static QLMailboxPanelBehaviour ShowMailbox()
         {
-            var panel = GuildWorld.ShowScreen<QLMailboxPanelBehaviour>(SceneSwitcher.GameplayScreen.Mailbox, layout =>
-                GuildWorld.SetField(layout, "_prefabToSpawn", Prefabs.Create(typeof(QLMailMessageBehaviour)).GetComponent<RectTransform>()));
+            var panel = GuildWorld.ShowScreen<QLMailboxPanelBehaviour>(SceneSwitcher.GameplayScreen.Mailbox);
             GameSession.RunUntil(() => GameMaster.World.MailBox.GetMessage(102) != null);
             return panel;
         }

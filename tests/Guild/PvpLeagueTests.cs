@@ -14,7 +14,6 @@ namespace Guild.Tests
             using (var session = GuildWorld.Start(GuildWorld.Member))
             {
                 GameplaySettings.LastPvpRecalculationDay.Delete();
-                Prefabs.Register("MixedGraphics/gui_popup_uuileaguepromotionpopup/UUILeaguePromotionPopup", typeof(Questland.LeaguePopups.QLLeaguePromotionPopupBehaviour));
                 var league = GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League);
                 Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.PvpLeaguePromotionInfoPopup)));
 
@@ -30,7 +29,6 @@ namespace Guild.Tests
 
                 // The history button fetches the battles and opens the history: a row per battle, newest first.
                 PopupManager.Instance.CloseAllPopups();
-                Prefabs.Register("MixedGraphics/gui_popup_uuipvpbattlehistorypopup/UUIPvpBattleHistoryPopup", typeof(QLPvpBattleHistoryPopup));
                 league.OnClickPvpHistoryButton();
                 Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.PvpBattleHistory)));
                 var history = Object.FindObjectsOfType<QLPvpBattleHistoryPopup>().Single(p => p.gameObject.activeInHierarchy);
@@ -61,9 +59,7 @@ namespace Guild.Tests
         {
             using (var session = GuildWorld.Start(GuildWorld.Newcomer))
             {
-                // The layout holds a cup per league, the unranked one last.
-                GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, layout =>
-                    GuildWorld.SetField(layout, "_cupIcons", new System.Collections.Generic.List<GameObject> { new GameObject("unranked cup") }));
+                GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League);
                 Assert.True(GameSession.RunUntil(() => GameMaster.World.Leagues.GetHeroLeague()?.UnrankedHeroPosition == 12));
 
                 var unranked = GameMaster.World.Leagues.GetHeroLeague();

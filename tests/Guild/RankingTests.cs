@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Network.Tests;
 using Questland;
@@ -9,38 +8,13 @@ namespace Guild.Tests
 {
     public class RankingTests
     {
-        /// <summary>A page of the hall of fame's layout: a blank one holding its script, under the panel.</summary>
-        private static T Page<T>(QLHallOfFamePanelBehaviour hall) where T : QLRankingPageBase
-        {
-            var page = Prefabs.Create(typeof(T));
-            page.transform.SetParent(hall.transform, false);
-            page.SetActive(true);
-            return page.GetComponent<T>();
-        }
-
-        // The hall of fame as its layout holds it: the power, hero power and boss pages, then the guilds' page.
-        private static void HallOfFameLayout(QLHallOfFamePanelBehaviour hall)
-        {
-            var pages = new List<QLRankingPageBase>();
-            foreach (var type in new[] { RankingType.Power, RankingType.HeroPower, RankingType.GlobalBossChallenge })
-            {
-                var page = Page<QLHeroRankingPage>(hall);
-                GuildWorld.SetField(page, "_rankingType", type);
-                pages.Add(page);
-            }
-            var guilds = Page<QLGuildsRankingPage>(hall);
-            pages.Add(guilds);
-            GuildWorld.SetField(hall, "_panels", pages);
-            GuildWorld.SetField(hall, "_guildsRankingPanel", guilds);
-        }
-
         [Fact]
         public void TheHallOfFameShowsTheHeroPowerRankingWithTheHerosPlaceAndTheGuildsPage()
         {
             using (var session = GuildWorld.Start(GuildWorld.Member))
             {
                 session.Send(new GuildGetGuildRequest(12));
-                var hall = GuildWorld.ShowScreen<QLHallOfFamePanelBehaviour>(SceneSwitcher.GameplayScreen.HallOfFame, HallOfFameLayout);
+                var hall = GuildWorld.ShowScreen<QLHallOfFamePanelBehaviour>(SceneSwitcher.GameplayScreen.HallOfFame);
                 var heroPage = hall.GetComponentsInChildren<QLHeroRankingPage>().Single(p => p.GetRankingType() == RankingType.HeroPower);
                 var heroGrid = GuildWorld.Field<QLLoopGrid>(heroPage, "_grid");
                 Assert.True(GameSession.RunUntil(() => heroGrid.CreatedBehavioursCount == 3));

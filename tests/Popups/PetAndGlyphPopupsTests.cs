@@ -16,8 +16,6 @@ namespace Popups.Tests
         {
             using (PopupsWorld.Start())
             {
-                PopupsWorld.Popup("UUIPetPopup", typeof(QLPetPopupBehaviour));
-                PopupsWorld.Popup("UUIUpgradePetSkillPopup", typeof(UUIUpgradePetSkillPopupBehaviour));
                 var pet = GameMaster.World.Items.GetItem(9008);
                 pet.ShowPopup();
                 var petPopup = PopupsWorld.Shown<QLPetPopupBehaviour>(PopupType.Pet);
@@ -38,7 +36,6 @@ namespace Popups.Tests
         {
             using (PopupsWorld.Start())
             {
-                PopupsWorld.Popup("UUIPetHoldBehaviour", typeof(QLPetSkillsPopupBehaviour));
                 var talent = GameMaster.World.Items.GetItem(9008);
                 var tutorial = new TutorialInitialCataclysm();
                 typeof(TutorialInitialCataclysm).GetMethod("OnGetEquippedTalent", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -61,7 +58,6 @@ namespace Popups.Tests
         {
             using (PopupsWorld.Start())
             {
-                PopupsWorld.Popup("UUIGlyphUpgradePopup", typeof(QLGlyphUpgradePopupBehaviour));
                 var orb = GameMaster.World.Items.GetItem(9020);
                 var slotObject = Prefabs.Create(typeof(QLOrbSlotBehaviour));
                 slotObject.SetActive(true);

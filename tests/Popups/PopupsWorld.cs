@@ -9,7 +9,7 @@ namespace Popups.Tests
 {
     /// <summary>
     /// The game joined to the stand-in server answering from Popups/data, its world filled by the
-    /// game's own client/init; popups come from blank prefabs holding their scripts, where the popup
+    /// game's own client/init; popups come from the start program's placeholders, where the popup
     /// manager's map names them.
     /// </summary>
     internal static class PopupsWorld
@@ -25,16 +25,8 @@ namespace Popups.Tests
             PopupManager.Instance.CleanQueuedPopups();
             PopupManager.Instance.CloseAllPopups();
             GameSession.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpened(), 3);
-            Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
-            Prefabs.Register("UUI/QLButton", typeof(QLButton));
             session.Send(new ClientInitRequest());
             return session;
-        }
-
-        /// <summary>The popup's blank prefab, where the popup manager loads the map's asset name from.</summary>
-        public static GameObject Popup(string assetName, Type script)
-        {
-            return Prefabs.Register("MixedGraphics/gui_popup_" + assetName.ToLower() + "/" + assetName, script);
         }
 
         /// <summary>Runs frames until the popup of that type is shown, and returns its script.</summary>
@@ -49,7 +41,6 @@ namespace Popups.Tests
             return (T)Field(target, field).GetValue(target);
         }
 
-        /// <summary>Wires a serialized field of a blank prefab, as the layout would.</summary>
         public static void Set(object target, string field, object value)
         {
             Field(target, field).SetValue(target, value);

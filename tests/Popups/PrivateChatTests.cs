@@ -15,11 +15,6 @@ namespace Popups.Tests
         {
             using (var session = PopupsWorld.Start())
             {
-                // The input's keyboard overlay (art): a blank object holding its script. The popup's class is
-                // internal to the game, so its prefab names it by type.
-                Prefabs.Register("Prefabs/GUI/General/KeyboardHelper", typeof(KeyboardHelper));
-                PopupsWorld.Popup("UUIPrivateChatPopup", typeof(GameMaster).Assembly.GetType("Questland.QLPrivateChatPopupBehaviour", true));
-
                 Di.Resolve<Chat>().StartPrivateChat(901);
 
                 var chat = PopupsWorld.Shown<GenericPopupBehaviour>(PopupType.ChatPrivate);

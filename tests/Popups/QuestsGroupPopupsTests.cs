@@ -29,8 +29,6 @@ namespace Popups.Tests
         {
             using (PopupsWorld.Start())
             {
-                PopupsWorld.Popup("UUIFindThemAllPopup", typeof(FindThemAllPopupBehaviour));
-                PopupsWorld.Popup("UUIQuestCriteriumInfoPopup", typeof(QLQuestCriteriumInfoPopupBehaviour));
                 var slot = QuestSlot(GameMaster.World.QuestsGroups.Get(42));
 
                 slot.GoToQuestPlace();
@@ -55,7 +53,6 @@ namespace Popups.Tests
         {
             using (var session = PopupsWorld.Start())
             {
-                var rewardsPrefab = PopupsWorld.Popup("UUIChampionshipsRankingRewardsPopup", typeof(QLChampionshipsRankingRewardsPopupBehaviour));
                 var group = GameMaster.World.QuestsGroups.Get(42);
                 var panelObject = Prefabs.Create(typeof(QLQuestsGroupRankingPanel));
                 panelObject.SetActive(true);
@@ -83,7 +80,6 @@ namespace Popups.Tests
         {
             using (PopupsWorld.Start())
             {
-                PopupsWorld.Popup("UUIIntensityTooltipPopup", typeof(Questlamd.QLIntensityTooltipPopupBehaviour));
                 var opened = false;
                 GameEventsManager.GameEventDelegate onOpened = e => opened |= (PopupType)e.Parameter == PopupType.IntensityInfo;
                 GameMaster.Events.AddDelegate(GameEventType.PopupOpened, onOpened);

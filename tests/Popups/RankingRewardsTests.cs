@@ -16,7 +16,6 @@ namespace Popups.Tests
         {
             using (var session = PopupsWorld.Start())
             {
-                PopupsWorld.Popup("UUIGuildRankingRewardPopup", typeof(TierRewardsPopup));
                 // The league's layout: its tier slot and its tiers' art (one tier, named as is).
                 var settings = ScriptableObject.CreateInstance<TiersSettings>();
                 settings.TiersSetup = new List<TiersSettings.TierSetup> { new TiersSettings.TierSetup { Index = 0, TierNameTag = "Bronze Guilds", TranslateName = false } };

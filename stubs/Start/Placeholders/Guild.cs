@@ -1,0 +1,115 @@
+// Part of the start program: the placeholders of the guild, social and PvP screens and pieces (the
+// hero avatar, the guild banner, the guild, mailbox, league and hall of fame screens, the strips the
+// world screen holds), with the references their layouts give the game's scripts.
+using System.Collections.Generic;
+using PygmyMonkey.ColorPalette;
+using Questland;
+using UnityEngine;
+using Screen = Questland.SceneSwitcher.GameplayScreen;
+
+namespace GameStart
+{
+    public static partial class Placeholders
+    {
+        /// <summary>The leagues the league screen holds a cup for (the unranked cup follows them).</summary>
+        private const int LeagueCups = 10;
+
+        /// <summary>The guild coin, the guild shop's currency (the server's tpl_item_guild_currency).</summary>
+        private const uint GuildCoin = 4001;
+
+        static partial void Guild()
+        {
+            // A hero's avatar: its script with a blank default picture.
+            Piece<QLHeroInfoAvatarBehaviour>("UUI/HeroAvatar", avatar => Set(avatar, "_defaultAvatar", new Texture2D(2, 2)));
+            // The guild banner: its script with a blank stick picture and a blank part template.
+            Piece<GuildBannerBehaviour>("UUI/Guild/GuildBanner",
+                banner => Set(banner, "_stick", Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero)));
+            Panel<QLGuildChoicePanelBehaviour>(Screen.GuildChoice, choice =>
+            {
+                // The guild slot's requirements fade through their canvas group; the member's page holds the guild preview.
+                var requirements = (GuildRequirementWidget)Get(Get(Get(choice, "_guildSearchBehaviour"), "_slotTemplate"), "_guildReqWidget");
+                Set(requirements, "_canvasGroup", requirements.gameObject.AddComponent<CanvasGroup>());
+                Set(choice, "_guildPreviewPrefab", Template<QLGuildPreviewBehaviour>().gameObject);
+            });
+            // The guild house's pages: the donations, then the academy with its tribute slots.
+            Panel<QLGuildHousePanel>(Screen.GuildHouse, house =>
+            {
+                Child<QLGuildDonate>(house);
+                var academy = Child<QLGuildAcademy>(house);
+                Set(academy, "_tributeSlots", new[] { Child<QLGuildTributeSlot>(academy), Child<QLGuildTributeSlot>(academy), Child<QLGuildTributeSlot>(academy) });
+            });
+            // The guild shop: a page and a tab button per shop (limited, unlimited), the offer slot, the guild coin.
+            Panel<QLGuildShopPanel>(Screen.GuildShop, shop =>
+            {
+                var pages = new List<QLGuildShopPageBehaviour>();
+                var buttons = new List<QLGuildShopBottomButtonBehaviour>();
+                for (int i = 0; i < 2; i++)
+                {
+                    var page = Child<QLGuildShopPageBehaviour>(shop);
+                    Set(page, "_offerPrefab", Template<QLGuildShopOfferSlot>().gameObject);
+                    pages.Add(page);
+                    buttons.Add(Child<QLGuildShopBottomButtonBehaviour>(shop));
+                }
+                Set(shop, "_guildShops", pages);
+                Set(shop, "_guildBottomButtons", buttons);
+                Set(shop, "_currencyTplId", GuildCoin);
+            });
+            // The mailbox's message row.
+            Panel<QLMailboxPanelBehaviour>(Screen.Mailbox,
+                mailbox => Set(mailbox, "_prefabToSpawn", Template<QLMailMessageBehaviour>().GetComponent<RectTransform>()));
+            // A cup per league, the unranked one last.
+            Panel<QLLeaguePanelBehaviour>(Screen.League, league =>
+            {
+                var cups = (List<GameObject>)Get(league, "_cupIcons");
+                for (int i = 0; i <= LeagueCups; i++)
+                    cups.Add(Child<RectTransform>(league).gameObject);
+            });
+            // The hall of fame: the power, hero power and boss pages, then the guilds' page.
+            Panel<QLHallOfFamePanelBehaviour>(Screen.HallOfFame, hall =>
+            {
+                var pages = new List<QLRankingPageBase>();
+                foreach (var type in new[] { RankingType.Power, RankingType.HeroPower, RankingType.GlobalBossChallenge })
+                {
+                    var page = Child<QLHeroRankingPage>(hall);
+                    Set(page, "_rankingType", type);
+                    pages.Add(page);
+                }
+                var guilds = Child<QLGuildsRankingPage>(hall);
+                pages.Add(guilds);
+                Set(hall, "_panels", pages);
+                Set(hall, "_guildsRankingPanel", guilds);
+            });
+            // The world screen holds the chat strip (a slot of the global chat with its avatar's place)
+            // and the social bar, whose strips fade through their canvas groups and move by their rects.
+            var world = Resources.Load<GameObject>("UUI/Panels/UUIWorldPanel").transform;
+            var chat = Child<QLChatMinimizedBehaviour>(world);
+            ((List<string>)Get(chat, "_showOnScreens")).Add(Screen.World.ToString());
+            var chatSlot = Child<QLChatSlotBehaviour>(chat);
+            Set(chatSlot, "_avatarConfig", new QLHeroInfoAvatarBehaviour.AvatarConfig { Parent = chatSlot.transform });
+            Set(chat, "_globalChat", new[] { chatSlot });
+            var social = Child<QLSocialBarBehaviour>(world);
+            social.gameObject.AddComponent<CanvasGroup>();
+            var strip = (QLSocialBarStripBehaviour)Get(social, "_socialStripPrefab");
+            Set(strip, "_cachedRectTransform", strip.GetComponent<RectTransform>());
+            Set(strip, "_cachedCanvasGroup", strip.gameObject.AddComponent<CanvasGroup>());
+            Set(social, "_showOnScreens", new[] { Screen.World });
+            // The palette of the items' rarities, whose colours name a looter's item.
+            if (ColorPaletteData.Singleton.fromName("Item_Quality#2") == null)
+            {
+                var quality = new ColorPalette { name = "Item_Quality#2" };
+                for (int i = 0; i < 8; i++)
+                    quality.colorInfoList.Add(new ColorInfo { name = "q" + i, color = Color.white });
+                ColorPaletteData.Singleton.colorPaletteList.Add(quality);
+            }
+        }
+
+        /// <summary>A part of a layout: a blank object holding the script, shown under the parent.</summary>
+        private static T Child<T>(Component parent) where T : Component
+        {
+            var part = Template<T>();
+            part.transform.SetParent(parent.transform, false);
+            part.gameObject.SetActive(true);
+            return part;
+        }
+    }
+}
