@@ -13,13 +13,14 @@ namespace Popups.Tests
     /// </summary>
     public class QuestsGroupPopupsTests
     {
-        private static QLQuestsGroupDetailsSlot QuestSlot(QuestsGroup group)
+        /// <summary>The group's details screen, shown as the game opens it.</summary>
+        private static QLQuestsGroupDetailsPanelRoot ShowDetails(QuestsGroup group)
         {
-            var slot = Prefabs.Create(typeof(QLQuestsGroupDetailsSlot));
-            slot.SetActive(true);
-            var behaviour = slot.GetComponent<QLQuestsGroupDetailsSlot>();
-            behaviour.Setup(group.Quests.Single());
-            return behaviour;
+            GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+            GameMaster.Switcher.ShowQuestsGroupDetailsPanel(group);
+            GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel
+                && !GameMaster.Switcher.DuringTransition());
+            return Object.FindObjectsOfType<QLQuestsGroupDetailsPanelRoot>().First(p => p.gameObject.activeInHierarchy);
         }
 
         // A quest hunting a mob with no stage of its own: "go" opens the list of the stages where
@@ -29,7 +30,9 @@ namespace Popups.Tests
         {
             using (PopupsWorld.Start())
             {
-                var slot = QuestSlot(GameMaster.World.QuestsGroups.Get(42));
+                var details = ShowDetails(GameMaster.World.QuestsGroups.Get(42));
+                Assert.True(GameSession.RunUntil(() => details.GetComponentInChildren<QLQuestsGroupDetailsSlot>() != null, 3));
+                var slot = details.GetComponentInChildren<QLQuestsGroupDetailsSlot>();
 
                 slot.GoToQuestPlace();
 

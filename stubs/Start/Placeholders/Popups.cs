@@ -2,6 +2,7 @@
 // popups, where the popup manager loads them, and the keyboard overlay of the chats' input.
 using Questland;
 using Questland.LeaguePopups;
+using UnityEngine;
 
 namespace GameStart
 {
@@ -31,6 +32,29 @@ namespace GameStart
             Popup<QLQuestCriteriumInfoPopupBehaviour>(PopupType.QuestCriterium);
             Popup<QLChampionshipsRankingRewardsPopupBehaviour>(PopupType.ChampionshipsRewards);
             Popup<Questlamd.QLIntensityTooltipPopupBehaviour>(PopupType.IntensityInfo);
+            // The quests group's details screen, whose quest slots and ranking page open the quest and ranking popups.
+            Panel<QLQuestsGroupDetailsPanelRoot>(SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel, root =>
+            {
+                // The quests' page and the ranking page, with their parts in full.
+                foreach (var page in new[] { "_detailsPanel", "_rankingPanel" })
+                    Object.DestroyImmediate(((Component)Get(root, page)).gameObject);
+                var details = Child<QLQuestsGroupDetailsPanel>(root);
+                Set(root, "_detailsPanel", details);
+                Set(root, "_rankingPanel", Child<QLQuestsGroupRankingPanel>(root));
+                Set(details, "_detailsSlotPrefab", Template<QLQuestsGroupDetailsSlot>());
+                // The group's own slot on top, in the look of its kind (normal, event, championship).
+                foreach (var field in new[] { "_questSlotPrefab", "_questSlotPrefabChampionships" })
+                {
+                    var slot = (QLQuestsGroupSlot)Get(details, field);
+                    foreach (var look in new[] { "_normalQuestsSlotSettings", "_eventQuestsSlotSettings", "_championshipsSlotSettings" })
+                    {
+                        var settings = ScriptableObject.CreateInstance<QLQuestsGroupSlotSettings>();
+                        settings._rewardTemplate = Template<QLQuestsGroupRewardBehaviour>();
+                        settings._detailSlotPrefab = Template<QLQuestsGroupDetailsSlot>();
+                        Set(slot, look, settings);
+                    }
+                }
+            });
         }
     }
 }
