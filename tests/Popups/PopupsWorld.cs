@@ -25,6 +25,10 @@ namespace Popups.Tests
             PopupManager.Instance.CleanQueuedPopups();
             PopupManager.Instance.CloseAllPopups();
             GameSession.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpened(), 3);
+            // and the screen of the test before is left for an empty one.
+            GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+            if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
+                GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
             session.Send(new ClientInitRequest());
             return session;
         }

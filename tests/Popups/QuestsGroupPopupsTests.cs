@@ -57,12 +57,9 @@ namespace Popups.Tests
             using (var session = PopupsWorld.Start())
             {
                 var group = GameMaster.World.QuestsGroups.Get(42);
-                var panelObject = Prefabs.Create(typeof(QLQuestsGroupRankingPanel));
-                panelObject.SetActive(true);
-                var panel = panelObject.GetComponent<QLQuestsGroupRankingPanel>();
-                panel.Setup(group, true);
-                GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "rankings/getleagueranking/")
-                    && group.GetRanking() != null, 3);
+                var panel = ShowDetails(group).GetComponentInChildren<QLQuestsGroupRankingPanel>();
+                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "rankings/getleagueranking/")
+                    && group.GetRanking() != null));
 
                 panel.ShowRewards();
 
