@@ -45,11 +45,6 @@ namespace Popups.Tests
             return (T)Field(target, field).GetValue(target);
         }
 
-        public static void Set(object target, string field, object value)
-        {
-            Field(target, field).SetValue(target, value);
-        }
-
         private static FieldInfo Field(object target, string field)
         {
             for (var t = target.GetType(); t != null; t = t.BaseType)

@@ -16,16 +16,10 @@ namespace Popups.Tests
         {
             using (var session = PopupsWorld.Start())
             {
-                // The league's layout: its tier slot and its tiers' art (one tier, named as is).
-                var settings = ScriptableObject.CreateInstance<TiersSettings>();
-                settings.TiersSetup = new List<TiersSettings.TierSetup> { new TiersSettings.TierSetup { Index = 0, TierNameTag = "Bronze Guilds", TranslateName = false } };
-                settings.TiersRankingsSetup = new List<TiersSettings.TierRankingsSetup> { new TiersSettings.TierRankingsSetup { RankingType = "battle_event" } };
-                var leagueObject = Prefabs.Create(typeof(GuildRankingLeague));
-                var league = leagueObject.GetComponent<GuildRankingLeague>();
-                PopupsWorld.Set(league, "_tiersSettings", settings);
-                leagueObject.SetActive(true);
-
-                league.Setup(new GuildLeaguesSettings.LeagueSetup { ID = 0, Tiers = settings });
+                // The guild battle event's ranking, as the game opens it: the guilds' ranking is fetched, then shown.
+                GameMaster.Switcher.ShowGuildsRanking("battle_event_guild");
+                Assert.True(GameSession.RunUntil(() => Object.FindObjectsOfType<GuildRankingLeague>().Any(l => l.gameObject.activeInHierarchy)));
+                var league = Object.FindObjectsOfType<GuildRankingLeague>().First(l => l.gameObject.activeInHierarchy);
                 var slots = PopupsWorld.Get<Dictionary<int, QLTierRankingSlotBehaviour>>(league, "_tierSlots");
                 GameSession.RunUntil(() => slots.Count > 0, 3);
                 Assert.Equal("battle_event_guild", session.Server.Requests.Last(r => r.Path == "rankings/getguildranking/").Fields["type"]);

@@ -2,6 +2,7 @@
 // hero avatar, the guild banner, the guild, mailbox, league and hall of fame screens, the strips the
 // world screen holds), with the references their layouts give the game's scripts.
 using System.Collections.Generic;
+using System.Linq;
 using PygmyMonkey.ColorPalette;
 using Questland;
 using UnityEngine;
@@ -79,6 +80,29 @@ namespace GameStart
                 Set(hall, "_panels", pages);
                 Set(hall, "_guildsRankingPanel", guilds);
             });
+            // The guilds' ranking (both its screens): the guild battle event's leagues, each with its tiers
+            // (named as is), a tier slot per tier and the guilds' ranking of the league.
+            var tiers = ScriptableObject.CreateInstance<TiersSettings>();
+            tiers.TiersSetup = new List<TiersSettings.TierSetup>();
+            foreach (var tier in new[] { "Bronze Guilds", "Silver Guilds", "Gold Guilds" })
+                tiers.TiersSetup.Add(new TiersSettings.TierSetup { Index = tiers.TiersSetup.Count, TierNameTag = tier, TranslateName = false });
+            tiers.TiersRankingsSetup = new List<TiersSettings.TierRankingsSetup> { new TiersSettings.TierRankingsSetup { RankingType = "battle_event" } };
+            var leagues = ScriptableObject.CreateInstance<GuildLeaguesSettings>();
+            leagues.Leagues = new[] { 0, 1, 2 }.Select(id => new GuildLeaguesSettings.LeagueSetup { ID = id, Tiers = tiers }).ToArray();
+            var scores = ScriptableObject.CreateInstance<GuildsRankingsSetting>();
+            Set(scores, "_rankingsSetups", new List<GuildsRankingsSetting.RankingSetup> { new GuildsRankingsSetting.RankingSetup { RankingType = "battle_event_guild" } });
+            foreach (var screen in new[] { Screen.GuildsRanking, Screen.GuildsRankingV2 })
+                Panel<GuildRankingPanelBehaviour>(screen, ranking =>
+                {
+                    Set(ranking, "_setting", scores);
+                    Set(ranking, "_guildRankingLeaguesSettings", leagues);
+                    var rewards = Get(ranking, "_leagueRewards");
+                    Set(rewards, "_guildRankingLeagueTemplate", Template<GuildRankingLeague>(league => Set(league, "_tiersSettings", tiers)));
+                    Set(rewards, "_guildRankingLeaguesSettings", leagues);
+                    var guilds = Get(ranking, "_guildsRanking");
+                    Set(guilds, "_rankingsTemplate", Template<GuildRankingRanking>(guild => Set(guild, "_setting", scores)));
+                    Set(guilds, "_guildRankingLeaguesSettings", leagues);
+                });
             // The world screen holds the chat strip (a slot of the global chat with its avatar's place)
             // and the social bar, whose strips fade through their canvas groups and move by their rects.
             var world = Resources.Load<GameObject>("UUI/Panels/UUIWorldPanel").transform;
