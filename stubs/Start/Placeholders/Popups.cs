@@ -10,7 +10,13 @@ namespace GameStart
     {
         static partial void Popups()
         {
-            Popup<QLChatPopupBehaviour>(PopupType.Chat);
+            // The chat holds its clock: a label and the clock's format (the server's UTC time after its prefix).
+            Popup<QLChatPopupBehaviour>(PopupType.Chat, chat =>
+            {
+                var clock = Child<ChatClock>(chat);
+                Set(clock, "_chatClockFormattingInfo", "[UTC ]{dd/MM HH:mm}");
+                Set(clock, "_currentTimeLabel", clock.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
+            });
             // The private chat's class is internal to the game: its prefab names it by type.
             typeof(Placeholders).GetMethod("Popup").MakeGenericMethod(typeof(GameMaster).Assembly.GetType("Questland.QLPrivateChatPopupBehaviour", true))
                 .Invoke(null, new object[] { PopupType.ChatPrivate, null });
@@ -35,14 +41,8 @@ namespace GameStart
             // The quests group's details screen, whose quest slots and ranking page open the quest and ranking popups.
             Panel<QLQuestsGroupDetailsPanelRoot>(SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel, root =>
             {
-                // The quests' page and the ranking page, with their parts in full.
-                foreach (var page in new[] { "_detailsPanel", "_rankingPanel" })
-                    Object.DestroyImmediate(((Component)Get(root, page)).gameObject);
-                var details = Child<QLQuestsGroupDetailsPanel>(root);
-                Set(root, "_detailsPanel", details);
-                Set(root, "_rankingPanel", Child<QLQuestsGroupRankingPanel>(root));
-                Set(details, "_detailsSlotPrefab", Template<QLQuestsGroupDetailsSlot>());
-                // The group's own slot on top, in the look of its kind (normal, event, championship).
+                // The group's own slot on top of the quests' page, in the look of its kind (normal, event, championship).
+                var details = Get(root, "_detailsPanel");
                 foreach (var field in new[] { "_questSlotPrefab", "_questSlotPrefabChampionships" })
                 {
                     var slot = (QLQuestsGroupSlot)Get(details, field);
@@ -50,7 +50,6 @@ namespace GameStart
                     {
                         var settings = ScriptableObject.CreateInstance<QLQuestsGroupSlotSettings>();
                         settings._rewardTemplate = Template<QLQuestsGroupRewardBehaviour>();
-                        settings._detailSlotPrefab = Template<QLQuestsGroupDetailsSlot>();
                         Set(slot, look, settings);
                     }
                 }
