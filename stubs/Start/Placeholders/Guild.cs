@@ -35,47 +35,36 @@ namespace GameStart
             // The guild house's pages: the donations, then the academy with its tribute slots.
             Panel<QLGuildHousePanel>(Screen.GuildHouse, house =>
             {
-                Child<QLGuildDonate>(house);
-                var academy = Child<QLGuildAcademy>(house);
-                Set(academy, "_tributeSlots", new[] { Child<QLGuildTributeSlot>(academy), Child<QLGuildTributeSlot>(academy), Child<QLGuildTributeSlot>(academy) });
+                ChildOf<QLGuildDonate>(house);
+                var academy = ChildOf<QLGuildAcademy>(house);
+                Set(academy, "_tributeSlots", ChildrenOf<QLGuildTributeSlot>(academy, 3).ToArray());
             });
             // The guild shop: a page and a tab button per shop (limited, unlimited), the offer slot, the guild coin.
             Panel<QLGuildShopPanel>(Screen.GuildShop, shop =>
             {
-                var pages = new List<QLGuildShopPageBehaviour>();
-                var buttons = new List<QLGuildShopBottomButtonBehaviour>();
-                for (int i = 0; i < 2; i++)
-                {
-                    var page = Child<QLGuildShopPageBehaviour>(shop);
+                var pages = ChildrenOf<QLGuildShopPageBehaviour>(shop, 2);
+                foreach (var page in pages)
                     Set(page, "_offerPrefab", Template<QLGuildShopOfferSlot>().gameObject);
-                    pages.Add(page);
-                    buttons.Add(Child<QLGuildShopBottomButtonBehaviour>(shop));
-                }
                 Set(shop, "_guildShops", pages);
-                Set(shop, "_guildBottomButtons", buttons);
+                Set(shop, "_guildBottomButtons", ChildrenOf<QLGuildShopBottomButtonBehaviour>(shop, 2));
                 Set(shop, "_currencyTplId", GuildCoin);
             });
             // The mailbox's message row.
             Panel<QLMailboxPanelBehaviour>(Screen.Mailbox,
                 mailbox => Set(mailbox, "_prefabToSpawn", Template<QLMailMessageBehaviour>().GetComponent<RectTransform>()));
             // A cup per league, the unranked one last.
-            Panel<QLLeaguePanelBehaviour>(Screen.League, league =>
-            {
-                var cups = (List<GameObject>)Get(league, "_cupIcons");
-                for (int i = 0; i <= LeagueCups; i++)
-                    cups.Add(Child<RectTransform>(league).gameObject);
-            });
+            Panel<QLLeaguePanelBehaviour>(Screen.League, league => Set(league, "_cupIcons", ObjectsOf(league, LeagueCups + 1)));
             // The hall of fame: the power, hero power and boss pages, then the guilds' page.
             Panel<QLHallOfFamePanelBehaviour>(Screen.HallOfFame, hall =>
             {
                 var pages = new List<QLRankingPageBase>();
                 foreach (var type in new[] { RankingType.Power, RankingType.HeroPower, RankingType.GlobalBossChallenge })
                 {
-                    var page = Child<QLHeroRankingPage>(hall);
+                    var page = ChildOf<QLHeroRankingPage>(hall);
                     Set(page, "_rankingType", type);
                     pages.Add(page);
                 }
-                var guilds = Child<QLGuildsRankingPage>(hall);
+                var guilds = ChildOf<QLGuildsRankingPage>(hall);
                 pages.Add(guilds);
                 Set(hall, "_panels", pages);
                 Set(hall, "_guildsRankingPanel", guilds);
@@ -106,12 +95,12 @@ namespace GameStart
             // The world screen holds the chat strip (a slot of the global chat with its avatar's place)
             // and the social bar, whose strips fade through their canvas groups and move by their rects.
             var world = Resources.Load<GameObject>("UUI/Panels/UUIWorldPanel").transform;
-            var chat = Child<QLChatMinimizedBehaviour>(world);
+            var chat = ChildOf<QLChatMinimizedBehaviour>(world);
             ((List<string>)Get(chat, "_showOnScreens")).Add(Screen.World.ToString());
-            var chatSlot = Child<QLChatSlotBehaviour>(chat);
+            var chatSlot = ChildOf<QLChatSlotBehaviour>(chat);
             Set(chatSlot, "_avatarConfig", new QLHeroInfoAvatarBehaviour.AvatarConfig { Parent = chatSlot.transform });
             Set(chat, "_globalChat", new[] { chatSlot });
-            var social = Child<QLSocialBarBehaviour>(world);
+            var social = ChildOf<QLSocialBarBehaviour>(world);
             social.gameObject.AddComponent<CanvasGroup>();
             var strip = (QLSocialBarStripBehaviour)Get(social, "_socialStripPrefab");
             Set(strip, "_cachedRectTransform", strip.GetComponent<RectTransform>());
@@ -125,15 +114,6 @@ namespace GameStart
                     quality.colorInfoList.Add(new ColorInfo { name = "q" + i, color = Color.white });
                 ColorPaletteData.Singleton.colorPaletteList.Add(quality);
             }
-        }
-
-        /// <summary>A part of a layout: a blank object holding the script, shown under the parent.</summary>
-        private static T Child<T>(Component parent) where T : Component
-        {
-            var part = Template<T>();
-            part.transform.SetParent(parent.transform, false);
-            part.gameObject.SetActive(true);
-            return part;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace GameStart
             // The chat holds its clock: a label and the clock's format (the server's UTC time after its prefix).
             Popup<QLChatPopupBehaviour>(PopupType.Chat, chat =>
             {
-                var clock = Child<ChatClock>(chat);
+                var clock = ChildOf<ChatClock>(chat);
                 Set(clock, "_chatClockFormattingInfo", "[UTC ]{dd/MM HH:mm}");
                 Set(clock, "_currentTimeLabel", clock.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
             });
