@@ -9,7 +9,7 @@ namespace Popups.Tests
 {
     /// <summary>
     /// The game joined to the stand-in server answering from Popups/data, its world filled by the
-    /// game's own client/init; popups come from blank prefabs holding their scripts, where the popup
+    /// game's own client/init; popups come from the start program's placeholders, where the popup
     /// manager's map names them.
     /// </summary>
     internal static class PopupsWorld
@@ -25,16 +25,12 @@ namespace Popups.Tests
             PopupManager.Instance.CleanQueuedPopups();
             PopupManager.Instance.CloseAllPopups();
             GameSession.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpened(), 3);
-            Prefabs.Register("UUI/Badges/QLBadgeNew", typeof(QLBadge));
-            Prefabs.Register("UUI/QLButton", typeof(QLButton));
+            // and the screen of the test before is left for an empty one.
+            GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+            if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
+                GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
             session.Send(new ClientInitRequest());
             return session;
-        }
-
-        /// <summary>The popup's blank prefab, where the popup manager loads the map's asset name from.</summary>
-        public static GameObject Popup(string assetName, Type script)
-        {
-            return Prefabs.Register("MixedGraphics/gui_popup_" + assetName.ToLower() + "/" + assetName, script);
         }
 
         /// <summary>Runs frames until the popup of that type is shown, and returns its script.</summary>
@@ -47,12 +43,6 @@ namespace Popups.Tests
         public static T Get<T>(object target, string field)
         {
             return (T)Field(target, field).GetValue(target);
-        }
-
-        /// <summary>Wires a serialized field of a blank prefab, as the layout would.</summary>
-        public static void Set(object target, string field, object value)
-        {
-            Field(target, field).SetValue(target, value);
         }
 
         private static FieldInfo Field(object target, string field)

@@ -13,13 +13,14 @@ namespace Popups.Tests
     /// </summary>
     public class QuestsGroupPopupsTests
     {
-        private static QLQuestsGroupDetailsSlot QuestSlot(QuestsGroup group)
+        /// <summary>The group's details screen, shown as the game opens it.</summary>
+        private static QLQuestsGroupDetailsPanelRoot ShowDetails(QuestsGroup group)
         {
-            var slot = Prefabs.Create(typeof(QLQuestsGroupDetailsSlot));
-            slot.SetActive(true);
-            var behaviour = slot.GetComponent<QLQuestsGroupDetailsSlot>();
-            behaviour.Setup(group.Quests.Single());
-            return behaviour;
+            GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+            GameMaster.Switcher.ShowQuestsGroupDetailsPanel(group);
+            GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel
+                && !GameMaster.Switcher.DuringTransition());
+            return Object.FindObjectsOfType<QLQuestsGroupDetailsPanelRoot>().First(p => p.gameObject.activeInHierarchy);
         }
 
         // A quest hunting a mob with no stage of its own: "go" opens the list of the stages where
@@ -29,9 +30,9 @@ namespace Popups.Tests
         {
             using (PopupsWorld.Start())
             {
-                PopupsWorld.Popup("UUIFindThemAllPopup", typeof(FindThemAllPopupBehaviour));
-                PopupsWorld.Popup("UUIQuestCriteriumInfoPopup", typeof(QLQuestCriteriumInfoPopupBehaviour));
-                var slot = QuestSlot(GameMaster.World.QuestsGroups.Get(42));
+                var details = ShowDetails(GameMaster.World.QuestsGroups.Get(42));
+                Assert.True(GameSession.RunUntil(() => details.GetComponentInChildren<QLQuestsGroupDetailsSlot>() != null, 3));
+                var slot = details.GetComponentInChildren<QLQuestsGroupDetailsSlot>();
 
                 slot.GoToQuestPlace();
 
@@ -55,14 +56,10 @@ namespace Popups.Tests
         {
             using (var session = PopupsWorld.Start())
             {
-                var rewardsPrefab = PopupsWorld.Popup("UUIChampionshipsRankingRewardsPopup", typeof(QLChampionshipsRankingRewardsPopupBehaviour));
                 var group = GameMaster.World.QuestsGroups.Get(42);
-                var panelObject = Prefabs.Create(typeof(QLQuestsGroupRankingPanel));
-                panelObject.SetActive(true);
-                var panel = panelObject.GetComponent<QLQuestsGroupRankingPanel>();
-                panel.Setup(group, true);
-                GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "rankings/getleagueranking/")
-                    && group.GetRanking() != null, 3);
+                var panel = ShowDetails(group).GetComponentInChildren<QLQuestsGroupRankingPanel>();
+                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "rankings/getleagueranking/")
+                    && group.GetRanking() != null));
 
                 panel.ShowRewards();
 
@@ -83,7 +80,6 @@ namespace Popups.Tests
         {
             using (PopupsWorld.Start())
             {
-                PopupsWorld.Popup("UUIIntensityTooltipPopup", typeof(Questlamd.QLIntensityTooltipPopupBehaviour));
                 var opened = false;
                 GameEventsManager.GameEventDelegate onOpened = e => opened |= (PopupType)e.Parameter == PopupType.IntensityInfo;
                 GameMaster.Events.AddDelegate(GameEventType.PopupOpened, onOpened);

@@ -1,0 +1,59 @@
+// Part of the start program: the placeholders of the guild, chat, PvP, pet, glyph, quest and ranking
+// popups, where the popup manager loads them, and the keyboard overlay of the chats' input.
+using Questland;
+using Questland.LeaguePopups;
+using UnityEngine;
+
+namespace GameStart
+{
+    public static partial class Placeholders
+    {
+        static partial void Popups()
+        {
+            // The chat holds its clock: a label and the clock's format (the server's UTC time after its prefix).
+            Popup<QLChatPopupBehaviour>(PopupType.Chat, chat =>
+            {
+                var clock = ChildOf<ChatClock>(chat);
+                Set(clock, "_chatClockFormattingInfo", "[UTC ]{dd/MM HH:mm}");
+                Set(clock, "_currentTimeLabel", clock.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
+            });
+            // The private chat's class is internal to the game: its prefab names it by type.
+            typeof(Placeholders).GetMethod("Popup").MakeGenericMethod(typeof(GameMaster).Assembly.GetType("Questland.QLPrivateChatPopupBehaviour", true))
+                .Invoke(null, new object[] { PopupType.ChatPrivate, null });
+            // The input's keyboard overlay.
+            Piece<KeyboardHelper>("Prefabs/GUI/General/KeyboardHelper");
+            Popup<QLGuildJoinRequestsPopupBehaviour>(PopupType.GuildJoinRequests);
+            Popup<QLGuildSendNotificationPopup>(PopupType.GuildSendNotification);
+            Popup<UUIGuildChangeRankPopup>(PopupType.GuildChangeRank);
+            Popup<QLGuildCreatePopupBehaviour>(PopupType.GuildCreate);
+            Popup<QLBannerEditorPopup>(PopupType.BannerEditor);
+            Popup<TierRewardsPopup>(PopupType.GuildRankingReward);
+            Popup<QLLeaguePromotionPopupBehaviour>(PopupType.PvpLeaguePromotionInfoPopup);
+            Popup<QLPvpBattleHistoryPopup>(PopupType.PvpBattleHistory);
+            Popup<QLPetPopupBehaviour>(PopupType.Pet);
+            Popup<UUIUpgradePetSkillPopupBehaviour>(PopupType.PetSkillUpgrade);
+            Popup<QLPetSkillsPopupBehaviour>(PopupType.TalentSkillsHoldPopup);
+            Popup<QLGlyphUpgradePopupBehaviour>(PopupType.GlyphTransmutation);
+            Popup<FindThemAllPopupBehaviour>(PopupType.FindThemAll);
+            Popup<QLQuestCriteriumInfoPopupBehaviour>(PopupType.QuestCriterium);
+            Popup<QLChampionshipsRankingRewardsPopupBehaviour>(PopupType.ChampionshipsRewards);
+            Popup<Questlamd.QLIntensityTooltipPopupBehaviour>(PopupType.IntensityInfo);
+            // The quests group's details screen, whose quest slots and ranking page open the quest and ranking popups.
+            Panel<QLQuestsGroupDetailsPanelRoot>(SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel, root =>
+            {
+                // The group's own slot on top of the quests' page, in the look of its kind (normal, event, championship).
+                var details = Get(root, "_detailsPanel");
+                foreach (var field in new[] { "_questSlotPrefab", "_questSlotPrefabChampionships" })
+                {
+                    var slot = (QLQuestsGroupSlot)Get(details, field);
+                    foreach (var look in new[] { "_normalQuestsSlotSettings", "_eventQuestsSlotSettings", "_championshipsSlotSettings" })
+                    {
+                        var settings = ScriptableObject.CreateInstance<QLQuestsGroupSlotSettings>();
+                        settings._rewardTemplate = Template<QLQuestsGroupRewardBehaviour>();
+                        Set(slot, look, settings);
+                    }
+                }
+            });
+        }
+    }
+}
