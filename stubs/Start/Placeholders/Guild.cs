@@ -52,8 +52,6 @@ namespace GameStart
             // The mailbox's message row.
             Panel<QLMailboxPanelBehaviour>(Screen.Mailbox,
                 mailbox => Set(mailbox, "_prefabToSpawn", Template<QLMailMessageBehaviour>().GetComponent<RectTransform>()));
-            // A cup per league, the unranked one last.
-            Panel<QLLeaguePanelBehaviour>(Screen.League, league => Set(league, "_cupIcons", ObjectsOf(league, LeagueCups + 1)));
             // The hall of fame: the power, hero power and boss pages, then the guilds' page.
             Panel<QLHallOfFamePanelBehaviour>(Screen.HallOfFame, hall =>
             {

@@ -35,11 +35,11 @@ namespace GameStart
                 Set(popup, "_glyphSlotPrefab", Template<QLInventorySlotWide>().gameObject));
         }
 
-        /// <summary>The league screen's layout: a button per tab, a cup per league, the ranking's rows.</summary>
+        /// <summary>The league screen's layout: a button per tab, a cup per league and the unranked one, the ranking's rows.</summary>
         private static void LeagueLayout(QLLeaguePanelBehaviour layout)
         {
             Set(layout, "_buttons", Enumerable.Range(0, 3).Select(i => Template<QLLeagueBottomMenuButton>()).ToList());
-            Set(layout, "_cupIcons", Enumerable.Range(0, 3).Select(i => new GameObject("cup")).ToList());
+            Set(layout, "_cupIcons", ObjectsOf(layout, LeagueCups + 1));
             // A row without the details part.
             Set(layout.GetComponentInChildren<QLLeagueRankingBehaviour>(true), "_leagueSlotPrefab",
                 Template<QLLeagueRankingSlotBehaviour>(row => Set(row, "_leagueSlotDetails", null)).gameObject);
