@@ -22,12 +22,6 @@ namespace Spine
         float time;
         int loops;
 
-        /// <summary>The animation played on track 0, null when the track is empty.</summary>
-        public Animation Current
-        {
-            get { return current; }
-        }
-
         public void SetAnimation(int trackIndex, Animation animation, bool loop)
         {
             current = animation;

@@ -54,8 +54,6 @@ public class SkeletonAnimation : SkeletonRenderer
     public Spine.AnimationState state;
     public float timeScale = 1f;
 
-    public bool loop;
-
     /// <summary>The animation played on track 0.</summary>
     public string AnimationName;
 
@@ -66,7 +64,7 @@ public class SkeletonAnimation : SkeletonRenderer
         state = null;
         if (!valid) return;
         state = new Spine.AnimationState();
-        if (!string.IsNullOrEmpty(AnimationName)) state.SetAnimation(0, skeleton.Data.FindAnimation(AnimationName), loop);
+        if (!string.IsNullOrEmpty(AnimationName)) state.SetAnimation(0, skeleton.Data.FindAnimation(AnimationName), false);
     }
 
     protected void Update()

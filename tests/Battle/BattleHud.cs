@@ -15,8 +15,8 @@ namespace GameTests.Battle
 	public static class BattleHud
 	{
 		/// <summary>
-		/// One frame of the art: while the battle camera travels, its path reaches the wave's
-		/// monsters (the path's event at the monster); a passive's animation, started or stopped,
+		/// One frame of the art: while the battle camera travels, its played path reaches the
+		/// wave's monsters (the path's event at the monster); a passive's animation, started or stopped,
 		/// plays its clip, whose event is the hit.
 		/// </summary>
 		public static bool Frame()
@@ -31,7 +31,7 @@ namespace GameTests.Battle
 			if (camera == null || !DistanceEnablerOptimized.DoUpdate) return true;
 			foreach (var path in camera.GetComponentsInChildren<CameraPathAnimator>())
 			{
-				if (path.percentage < 1 || Arrived.Contains(path)) continue;
+				if (Arrived.Contains(path)) continue;
 				camera.MonsterEncountered();
 				if (!DistanceEnablerOptimized.DoUpdate) Arrived.Add(path);
 			}
