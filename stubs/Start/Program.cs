@@ -93,7 +93,8 @@ namespace GameStart
         /// game master comes first and the game's server setting is pointed at the address before
         /// any request; the managers that the scene holds beside it (tweens, alerts and the alert
         /// popup, popups, icon pools, avatars, the profiler, hero bodies, the tutorial, the support
-        /// desk, the screen switcher) follow, their scene references blank objects.
+        /// desk, the root canvas with the interface loader, the screen switcher) follow, their scene
+        /// references blank objects. The placeholders of the game's art are registered first.
         /// </summary>
         public static void CreateBootScene(string serverAddress)
         {
@@ -144,14 +145,13 @@ namespace GameStart
                     | System.Reflection.BindingFlags.NonPublic).GetValue(tutorials.GetComponent<QLTutorialManager>())).gameObject.AddComponent<CanvasGroup>();
             tutorials.SetActive(true);
             new GameObject("Helpshift").AddComponent<QLHelpshiftBehaviour>();
-            // --- menus: the root canvas and, under it, the interface loader, which spawns the
-            // bottom and top menus under its expanded canvas once they are loaded.
+            // The root canvas and, under it, the interface loader, which spawns the bottom and top
+            // menus under its expanded canvas once they are loaded.
             var canvasRoot = Prefabs.Create(typeof(CanvasRootBehaviour));
             var interfaceLoader = Prefabs.Create(typeof(QLInterfaceLoader));
             interfaceLoader.transform.SetParent(canvasRoot.transform, false);
             interfaceLoader.SetActive(true);
             canvasRoot.SetActive(true);
-            // --- end of menus
             // The switcher's test decoration and skills stay empty in the scene.
             var switcher = Prefabs.Create(typeof(SceneSwitcher));
             foreach (var field in new[] { "TestBattleDecoration", "TestActiveSkill", "TestPassiveSkill" })
