@@ -1,35 +1,16 @@
-using TMPro;
-using UnityEngine;
+using Tornelia.Stone.Network;
 
 namespace Questland
 {
 	/// <summary>
 	/// The daily demon screen: asks the server for the day's demon boss when shown, and counts
-	/// down to the time the daily bosses change.
+	/// down to the time the daily bosses change, as the daily dungeon screen does.
 	/// </summary>
-	public class QLDailyDemonPanelBehaviour : GenericPanel
+	public class QLDailyDemonPanelBehaviour : QLDailyDungeonPanelBehaviour
 	{
-		[SerializeField] private TextMeshProUGUI _timerLabel;
-
-		private int _secondsLeft = -1;
-
-		protected override void OnEnable()
+		protected override HTTPRequest BossRequest()
 		{
-			base.OnEnable();
-			_secondsLeft = -1;
-			GameMaster.Network.SendRequest(new BossesGetDailyDemonBossRequest());
-		}
-
-		private void Update()
-		{
-			var secondsLeft = Timer.HasTimer(TimerType.TowerReload) ? Timer.GetSecondsLeft(TimerType.TowerReload) : 0;
-			if (secondsLeft == _secondsLeft)
-			{
-				return;
-			}
-
-			_secondsLeft = secondsLeft;
-			_timerLabel.text = secondsLeft > 0 ? StringFormatter.TimeWithSymbols(secondsLeft) : string.Empty;
+			return new BossesGetDailyDemonBossRequest();
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using TMPro;
+using Tornelia.Stone.Network;
 using UnityEngine;
 
 namespace Questland
@@ -17,7 +18,13 @@ namespace Questland
 		{
 			base.OnEnable();
 			_secondsLeft = -1;
-			GameMaster.Network.SendRequest(new BossesGetDailyDungeonBossRequest());
+			GameMaster.Network.SendRequest(BossRequest());
+		}
+
+		/// <summary>The request for the day's boss of this screen.</summary>
+		protected virtual HTTPRequest BossRequest()
+		{
+			return new BossesGetDailyDungeonBossRequest();
 		}
 
 		private void Update()
