@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using System.Linq;
+using GameStart;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+using static Questland.SceneSwitcher;
+
+namespace Screens.Tests
+{
+	public class AllScreensTests
+	{
+		/// <summary>
+		/// What shows but throws: without the data its caller hands over (a battle its caller set
+		/// up, the hero's guild banner, the quest event picked in its slot, a popup's
+		/// parameter: a battle's reward, an item, a location's stages, a glyph, a message,
+		/// multiplier slots), without the energy stew's item template, or without its layout's
+		/// index pages (the items index); and the not-enough-gems popup, whose milestones read a
+		/// top-up sub-event that isn't running.
+		/// </summary>
+		private static readonly HashSet<object> KnownToThrow = new HashSet<object>
+		{
+			GameplayScreen.ItemsIndex, GameplayScreen.Battle3On3, GameplayScreen.ArenaBattle, GameplayScreen.EventBossBattle,
+			GameplayScreen.QuestEventDetails, GameplayScreen.QuestEventRanking,
+			PopupType.BattleVictoryAuto, PopupType.ItemComaprison, PopupType.BattleStages, PopupType.BattleStageInfo,
+			PopupType.Glyph, PopupType.MailMessage, PopupType.MultiplierLinks, PopupType.BannerEditor,
+			PopupType.EnergyPopup, PopupType.NotEnoughGems,
+		};
+
+		/// <summary>
+		/// Every screen with a panel class shows its panel through the switcher, and the popup
+		/// manager opens every popup of its map (but the old event ranking, which has no script);
+		/// none of them throws but those known to.
+		/// </summary>
+		[Fact]
+		public void EveryScreenShowsItsPanel_AndEveryPopupOfTheMapOpens()
+		{
+			using (var session = ScreensWorld.Start())
+			{
+				// The server's wake-up answer unlocks every feature, with the perks and shops they show.
+				Assert.True(session.Send(new ClientWakeUpRequest()).IsSucces());
+				var failed = new List<string>();
+				var thrown = new List<string>();
+				var opened = new List<PopupType>();
+				Application.LogCallback log = (message, trace, type) =>
+				{
+					if (type == LogType.Exception)
+						thrown.Add(message + " " + trace.Split('\n').FirstOrDefault(l => l.Contains(" in "))?.Trim());
+				};
+				GameEventsManager.GameEventDelegate open = e => opened.Add((PopupType)e.Parameter);
+				Application.logMessageReceived += log;
+				GameMaster.Events.AddDelegate(GameEventType.PopupOpened, open);
+				try
+				{
+					// The guild house is the hero's guild's: without one its academy throws inside a game
+					// event, which leaves the events manager rising for good.
+					foreach (var panel in Placeholders.ScreenPanels.Where(p => p.Key != GameplayScreen.GuildHouse))
+					{
+						thrown.Clear();
+						GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+						GameMaster.Switcher.ShowScreen(panel.Key);
+						var shown = GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == panel.Key && GameMaster.Switcher.GetCurrentPanel() != null
+							&& GameMaster.Switcher.GetCurrentPanel().gameObject.activeInHierarchy, 3) && GameMaster.Switcher.GetCurrentPanel().GetComponent(panel.Value) != null;
+						GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+						GameMaster.Switcher.ShowScreen(GameplayScreen.Empty);
+						GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
+						if (!shown || thrown.Count > 0 && !KnownToThrow.Contains(panel.Key))
+							failed.Add(panel.Key + (shown ? " threw: " : " not shown: ") + string.Join(" | ", thrown));
+					}
+					// Popups open over the world (a level-up waits out battles and the empty screen).
+					GameMaster.Switcher.ShowScreen(GameplayScreen.World);
+					GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == GameplayScreen.World && !GameMaster.Switcher.DuringTransition());
+					var popups = Placeholders.PopupMap("LocalPopupAssets").Keys.Concat(Placeholders.PopupMap("PopupAssets").Keys);
+					foreach (var type in popups.Where(t => t != PopupType.EventRanking))
+					{
+						PopupManager.Instance.CleanQueuedPopups();
+						PopupManager.Instance.CloseAllPopups();
+						thrown.Clear();
+						opened.Clear();
+						PopupManager.Instance.ShowPopup(type);
+						var shown = GameSession.RunUntil(() => opened.Contains(type) || PopupManager.Instance.IsPopupVisible(type), 3);
+						if (!shown || thrown.Count > 0 && !KnownToThrow.Contains(type))
+							failed.Add(type + (shown ? " threw: " : " not opened: ") + string.Join(" | ", thrown));
+					}
+				}
+				finally
+				{
+					Application.logMessageReceived -= log;
+					GameMaster.Events.RemoveDelegate(GameEventType.PopupOpened, open);
+					PopupManager.Instance.CloseAllPopups();
+				}
+				Assert.True(failed.Count == 0, string.Join("\n", failed));
+			}
+		}
+	}
+}
