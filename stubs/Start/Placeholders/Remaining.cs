@@ -270,6 +270,12 @@ namespace GameStart
                 case QLGuildPreviewPopupBehaviour guild:
                     Set(guild, "_guildPreviewPrefab", Template<QLGuildPreviewBehaviour>().gameObject);
                     break;
+                // The list of the resources' predefined looks is an asset of its own.
+                case QLNotEnoughResourcesPopupBehaviour resources:
+                    var looks = ScriptableObject.CreateInstance<NotEnoughResourcesPopupPredefinedSettings>();
+                    looks.Popups = new NotEnoughResourcesPopupSettings[0];
+                    Set(resources, "_popupPredefinedSettings", looks);
+                    break;
                 case QLOrbDetailsPopupBehaviour orb:
                     Set(orb, "_itemPrefab", Template<QLItemIcon>().gameObject);
                     break;
