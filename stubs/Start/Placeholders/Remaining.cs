@@ -1,7 +1,6 @@
 // Part of the start program: the screens and popups that no area wires, registered bare at the end.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Questland;
 using UnityEngine;
 using static Questland.SceneSwitcher;
@@ -239,12 +238,12 @@ namespace GameStart
                     break;
                 // The bank's pages and tabs: passive income, monthly card, gem invest.
                 case QLBankPanelBehaviour bank:
-                    Set(bank, "_screens", Parts<RectTransform>(bank, 3).Select(page => page.gameObject).ToList());
-                    Set(bank, "_tabs", Parts<UnityEngine.UI.Button>(bank, 3));
+                    Set(bank, "_screens", ObjectsOf(bank, 3));
+                    Set(bank, "_tabs", ChildrenOf<UnityEngine.UI.Button>(bank, 3));
                     break;
-                // A cup a league.
+                // A cup a league and the unranked one.
                 case var cups when cups is QLLeaguePreviewPanelBehaviour or QLUnrankedChallengePanelBehaviour:
-                    Set(cups, "_cupIcons", Parts<RectTransform>(cups, 10).Select(cup => cup.gameObject).ToList());
+                    Set(cups, "_cupIcons", ObjectsOf(cups, LeagueCups + 1));
                     break;
                 // The comparison's stat scales, smallest first, and its items' bonus containers
                 // and their health, attack, defence and magic bars.
@@ -252,20 +251,14 @@ namespace GameStart
                     Set(Get(compare, "_compareItemsBehaviour"), "_possibleScales", new List<int> { 100, 1000, 10000, 100000 });
                     foreach (var bonus in compare.GetComponentsInChildren<QLItemBonusBehaviour>(true))
                         foreach (var container in new[] { "_combinedEffectsContainer", "_combinedEffectSkillContainer" })
-                            Set(bonus, container, Parts<CanvasGroup>(bonus, 1)[0]);
+                            Set(bonus, container, ChildOf<CanvasGroup>(bonus));
                     foreach (var side in compare.GetComponentsInChildren<QLSingleItemCompareDetailsBehaviour>(true))
-                        Set(side, "_statBars", Enumerable.Range(0, 4).Select(i =>
-                        {
-                            var bar = Template<QLItemStatisticBarBehaviour>();
-                            bar.transform.SetParent(side.transform, false);
-                            bar.gameObject.SetActive(true);
-                            return bar;
-                        }).ToList());
+                        Set(side, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(side, 4));
                     break;
                 // The enemy's health, attack, defence and magic.
                 case Questland.Abilities.BattleEnemyHoldPopupBehaviour enemy:
-                    Set(enemy, "_stats", Parts<TMPro.TextMeshProUGUI>(enemy, 4).ToArray());
-                    Set(enemy, "_resistanceIcon", Parts<RectTransform>(enemy, 2).Select(icon => icon.gameObject).ToArray());
+                    Set(enemy, "_stats", ChildrenOf<TMPro.TextMeshProUGUI>(enemy, 4).ToArray());
+                    Set(enemy, "_resistanceIcon", ObjectsOf(enemy, 2).ToArray());
                     break;
                 case QLGuildPreviewPopupBehaviour guild:
                     Set(guild, "_guildPreviewPrefab", Template<QLGuildPreviewBehaviour>().gameObject);
@@ -293,16 +286,6 @@ namespace GameStart
                     Set(guilds, "_guildRankingLeaguesSettings", leagues);
                     break;
             }
-        }
-
-        private static List<T> Parts<T>(Component parent, int count) where T : Component
-        {
-            return Enumerable.Range(0, count).Select(i =>
-            {
-                var part = new GameObject(typeof(T).Name + i).AddComponent<RectTransform>();
-                part.SetParent(parent.transform, false);
-                return part.GetComponent<T>() ?? part.gameObject.AddComponent<T>();
-            }).ToList();
         }
     }
 }
