@@ -60,17 +60,16 @@ namespace GameFramework.Tests
 
                 var optimization = GameMaster.Optimization;
                 // A screen on its way in is never slowed down; the test waits for it to settle on
-                // the empty screen, which asks for nothing, with no popup (an earlier test's) open.
+                // the empty screen, whose panel asks for low saving, with no popup (an earlier test's) open.
                 Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition()));
                 GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
                 PopupManager.Instance.CloseAllPopups();
                 Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition() && PopupManager.Instance.GetCurrentPopup() == null));
                 try
                 {
-                    // With no screen or popup asking otherwise, saving is at its strongest: a third
-                    // of the production 60 frames, and the low quality preset.
+                    // The panel's low saving: half of the production 60 frames, and the low quality preset.
                     optimization.IsBatterySavingEnabled = true;
-                    Assert.Equal(20, Application.targetFrameRate);
+                    Assert.Equal(30, Application.targetFrameRate);
                     Assert.False(optimization.Current.Questbattle.UseHDPrefabs);
                     Assert.Equal(0.5f, optimization.Current.Questbattle.DrawDistanceMultiplier);
                     Assert.True(GameplaySettings.IsBatterySavingEnabled.Get());

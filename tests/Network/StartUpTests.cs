@@ -132,7 +132,13 @@ namespace Network.Tests
             {
                 Assert.True(ReachWorld());
 
-                Assert.True(GameSession.RunUntil(() => PopupManager.Instance.GetCurrentPopup() is QLDailyBonusPopupBehaviour));
+                // A later arrival at the world may first remind the player to connect an account: he closes it.
+                Assert.True(GameSession.RunUntil(() =>
+                {
+                    if (PopupManager.Instance.IsPopupVisible(PopupType.GameCenterConnectRemindPopup))
+                        PopupManager.Instance.HidePopup(PopupType.GameCenterConnectRemindPopup);
+                    return PopupManager.Instance.GetCurrentPopup() is QLDailyBonusPopupBehaviour;
+                }));
                 ((QLDailyBonusPopupBehaviour)PopupManager.Instance.GetCurrentPopup()).GetReward();
                 Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/dailybonus/")));
                 Assert.Equal("getbonus", session.Server.Requests.Last(r => r.Path == "user/dailybonus/").Fields["task"]);

@@ -28,7 +28,8 @@ namespace GameStart
             Popup<QLGuildCreatePopupBehaviour>(PopupType.GuildCreate);
             Popup<QLBannerEditorPopup>(PopupType.BannerEditor);
             Popup<TierRewardsPopup>(PopupType.GuildRankingReward);
-            Popup<QLLeaguePromotionPopupBehaviour>(PopupType.PvpLeaguePromotionInfoPopup);
+            // The promotion popup's cups: one a league and the unranked one.
+            Popup<QLLeaguePromotionPopupBehaviour>(PopupType.PvpLeaguePromotionInfoPopup, p => Set(p, "_cupIcons", ObjectsOf(p, LeagueCups + 1)));
             Popup<QLPvpBattleHistoryPopup>(PopupType.PvpBattleHistory);
             Popup<QLPetPopupBehaviour>(PopupType.Pet);
             Popup<UUIUpgradePetSkillPopupBehaviour>(PopupType.PetSkillUpgrade);
