@@ -245,5 +245,33 @@ namespace GameTests.Battle
 				Assert.Single(session.Server.Requests, r => r.Path == "battle/battlebegin/");
 			}
 		}
+
+		// In battle, pressing the hero's intensity area shows the intensity's tooltip; with no
+		// finger left on the screen the tooltip closes itself.
+		[Fact]
+		public void TheIntensityAreaShowsItsTooltipWhilePressed()
+		{
+			using (var session = new GameSession("Battle/data"))
+			{
+				session.Send(new ClientInitRequest());
+				BattleHud.Open(BattleAttackMode.Manual, false);
+				QLIntensityInfoBehaviour area = null;
+				Assert.True(GameSession.RunUntil(() => (area = Object.FindObjectOfType<QLIntensityInfoBehaviour>()) != null));
+				var opened = false;
+				GameEventsManager.GameEventDelegate onOpened = e => opened |= (PopupType)e.Parameter == PopupType.IntensityInfo;
+				GameMaster.Events.AddDelegate(GameEventType.PopupOpened, onOpened);
+				try
+				{
+					area.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+
+					Assert.True(GameSession.RunUntil(() => opened, 3));
+					Assert.True(GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(PopupType.IntensityInfo), 3));
+				}
+				finally
+				{
+					GameMaster.Events.RemoveDelegate(GameEventType.PopupOpened, onOpened);
+				}
+			}
+		}
 	}
 }

@@ -2,7 +2,6 @@ using System.Linq;
 using Network.Tests;
 using Questland;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Popups.Tests
@@ -70,31 +69,6 @@ namespace Popups.Tests
                 Assert.Equal(new[] { "Champion", "Contender" }, slots.Select(s => PopupsWorld.Text(s, "_tierName")));
                 // The points of the last place of each tier: first 900, tenth none.
                 Assert.Equal(new[] { "900", "0" }, slots.Select(s => PopupsWorld.Text(s, "_requiredScore")));
-            }
-        }
-
-        // Pressing the intensity info shows its tooltip; with no finger left on the screen the
-        // tooltip closes itself.
-        [Fact]
-        public void TheIntensityInfoShowsItsTooltipWhilePressed()
-        {
-            using (PopupsWorld.Start())
-            {
-                var opened = false;
-                GameEventsManager.GameEventDelegate onOpened = e => opened |= (PopupType)e.Parameter == PopupType.IntensityInfo;
-                GameMaster.Events.AddDelegate(GameEventType.PopupOpened, onOpened);
-                try
-                {
-                    var info = new GameObject("IntensityInfo").AddComponent<QLIntensityInfoBehaviour>();
-                    info.OnPointerDown(new PointerEventData(EventSystem.current));
-
-                    Assert.True(GameSession.RunUntil(() => opened, 3));
-                    Assert.True(GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(PopupType.IntensityInfo), 3));
-                }
-                finally
-                {
-                    GameMaster.Events.RemoveDelegate(GameEventType.PopupOpened, onOpened);
-                }
             }
         }
     }

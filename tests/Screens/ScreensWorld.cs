@@ -72,18 +72,6 @@ namespace Screens.Tests
 			return session.Server.Requests.LastOrDefault(r => r.Path == path);
 		}
 
-		/// <summary>A serialized field, wired as the layout would wire it.</summary>
-		public static void Wire(object target, string field, object value)
-		{
-			for (var t = target.GetType(); t != null; t = t.BaseType)
-			{
-				var info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (info == null) continue;
-				info.SetValue(target, value);
-				return;
-			}
-		}
-
 		public static string Text(Component panel, string child)
 		{
 			return panel.transform.Find(child).GetComponent<TMPro.TextMeshProUGUI>().text;

@@ -24,7 +24,7 @@ namespace GameStart
             Hud<QLBattleGuiFightInfoBehaviour>("FightInfo");
             Hud<QLBattleGuiPassivesActivationsBehaviour>("Passives");
             // The hero's and an enemy's pieces hold the row of their passives' icons; the hero's
-            // piece without test dots holds her panel's row of spell buttons.
+            // piece without test dots holds her panel's row of spell buttons and the intensity area.
             foreach (var name in new[] { "EnemyDots", "Enemy" })
                 PassiveRow(Hud<RectTransform>(name));
             PassiveRow(Hud<QLBattleGuiHeroBehaviour>("Hero", hero =>
@@ -37,6 +37,8 @@ namespace GameStart
                     buttons[i].gameObject.SetActive(true);
                 }
                 Set(hero, "_spellButtons", buttons);
+                // The intensity area, whose press shows the intensity's tooltip.
+                ChildOf<QLIntensityInfoBehaviour>(hero);
             }));
             PassiveRow(Hud<QLBattleGuiHeroDotsBehaviour>("HeroDots"));
             Hud<QLBattleGuiEnemyTapMarkerBehaviour>("EnemyMarker");
