@@ -191,12 +191,15 @@ namespace GameTests.Battle
 				session.Send(new ClientInitRequest());
 				BattleHud.Ready(BattleAttackMode.FullAuto, false);
 				var energy = GameMaster.Hero.Stats.Energy;
-				// The map's location button opens the location's stage list; the player taps the
-				// stage, then the fight button of its info.
-				PopupManager.Instance.ShowPopup(PopupType.BattleStages, new QLStageListBehaviour.Config
-				{
-					LocationType = GameMaster.World.BattleLocations.GetLocationById(7).Type
-				});
+				// On the battle map the player taps the location's button, which opens its stage list,
+				// then the stage, then the fight button of its info.
+				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.BattleMap);
+				var location = GameMaster.World.BattleLocations.GetLocationById(7).Type;
+				QLBattleButtonBehaviour button = null;
+				Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition() && (button = UnityEngine.Object.FindObjectsOfType<QLBattleButtonBehaviour>()
+					.FirstOrDefault(b => b.gameObject.activeInHierarchy && Equals(typeof(QLBattleButtonBehaviour).GetField("_locationType", System.Reflection.BindingFlags.NonPublic
+					| System.Reflection.BindingFlags.Instance).GetValue(b), location))) != null));
+				button.ButtonSelected();
 				QLStageSlotBehaviour stage = null;
 				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleStages)
 					&& (stage = UnityEngine.Object.FindObjectOfType<QLStageSlotBehaviour>()) != null));
