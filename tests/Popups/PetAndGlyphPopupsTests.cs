@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Network.Tests;
 using Questland;
@@ -52,17 +52,19 @@ namespace Popups.Tests
             }
         }
 
-        // An orb slot's upgrade button opens the glyph upgrade popup on that orb.
+        // The worn helm's details, opened from the hero screen, show its docked orb in an orb slot,
+        // whose upgrade button opens the glyph upgrade popup on that orb.
         [Fact]
         public void AnOrbSlotsUpgradeButtonShowsTheOrbInTheUpgradePopup()
         {
             using (PopupsWorld.Start())
             {
-                var orb = GameMaster.World.Items.GetItem(9020);
-                var slotObject = Prefabs.Create(typeof(QLOrbSlotBehaviour));
-                slotObject.SetActive(true);
-                var slot = slotObject.GetComponent<QLOrbSlotBehaviour>();
-                slot.Setup(orb, true, new List<long> { 9020 });
+                GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.MainHero);
+                QLHeroPanelBehaviour hero = null;
+                GameSession.RunUntil(() => (hero = UnityEngine.Object.FindObjectOfType<QLHeroPanelBehaviour>()) != null && !GameMaster.Switcher.DuringTransition(), 3);
+                hero.EquippedSlotSelected(GearItem.EquipSlot.Head);
+                var details = PopupsWorld.Shown<QLItemDetailsPopupBehaviour>(PopupType.ItemComaprison);
+                var slot = details.GetComponentsInChildren<QLOrbSlotBehaviour>().First(s => s.Orb != null && s.Orb.ID == 9020);
 
                 slot.OnClickUpgradeButton();
 

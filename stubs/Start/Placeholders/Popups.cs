@@ -1,5 +1,6 @@
 // Part of the start program: the placeholders of the guild, chat, PvP, pet, glyph, quest and ranking
 // popups, where the popup manager loads them, and the keyboard overlay of the chats' input.
+using System.Collections.Generic;
 using Questland;
 using Questland.LeaguePopups;
 using UnityEngine;
@@ -35,6 +36,20 @@ namespace GameStart
             Popup<UUIUpgradePetSkillPopupBehaviour>(PopupType.PetSkillUpgrade);
             Popup<QLPetSkillsPopupBehaviour>(PopupType.TalentSkillsHoldPopup);
             Popup<QLGlyphUpgradePopupBehaviour>(PopupType.GlyphTransmutation);
+            // The item details: the looping grid's three pages (the item shown and its neighbours), a
+            // page with the three orb slots (health, attack, defence) of the worn item's docked orbs,
+            // and its stats' four bars (health, attack, defence, magic) on their scale's steps.
+            Popup<QLItemDetailsPopupBehaviour>(PopupType.ItemComaprison, popup =>
+            {
+                Set(Get(popup, "_grid"), "_maxVisibleItems", 3);
+                Set(popup, "_contentPrefab", Template<QLItemDetailsBehaviour>(page =>
+                {
+                    Set(page, "_orbSlots", ChildrenOf<QLOrbSlotBehaviour>(page, 3));
+                    var stats = (Component)Get(page, "_itemStatisticsBehaviour");
+                    Set(stats, "_possibleScales", new List<int> { 100, 1000, 10000, 100000 });
+                    Set(stats, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(stats, 4));
+                }).gameObject);
+            });
             Popup<FindThemAllPopupBehaviour>(PopupType.FindThemAll);
             Popup<QLQuestCriteriumInfoPopupBehaviour>(PopupType.QuestCriterium);
             Popup<QLChampionshipsRankingRewardsPopupBehaviour>(PopupType.ChampionshipsRewards);
