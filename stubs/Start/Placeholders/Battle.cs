@@ -2,7 +2,7 @@
 // overlay, the HUD pieces it loads (the fight info, the passives' notices, the hero's dots grid and
 // its dots, enemy markers and selections, rows of passive icons), the monsters of the stages' bundles
 // (each a Spine body), the spells and the passives' animation, the battle template with its camera
-// paths and the hero's camera, the result popups and the battle logs; the arena battle's panel.
+// paths and the hero's camera, the battle logs; the arena battle's panel.
 using System.Collections.Generic;
 using Questland;
 using Tornelia.Questland.Battle;
@@ -66,8 +66,6 @@ namespace GameStart
 
             Piece<ForestBattleBehaviour>("MixedGraphics/questbattle_template/questbattle_template", BattleTemplate);
 
-            Popup<QLVictoryPopup>(PopupType.BattleVictory);
-            Popup<QLBattleDefeatPopupBehaviour>(PopupType.BattleDefeat);
             // The logs' lists and their rows: a turn's marker and an attack's row; the new log's
             // comparison, waves, turns, attacks, health bars and result.
             Popup<QLBattleLogPopupBehaviour>(PopupType.BattleLog, log =>

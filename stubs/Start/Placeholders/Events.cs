@@ -15,7 +15,6 @@ namespace GameStart
         {
             Panel<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests, QuestsLayout);
             Popup<QLQuestDetailsPopup>(PopupType.QuestDetails, QuestDetailsLayout);
-            Popup<QLClaimRewardsPopup>(PopupType.ClaimRewards);
             // The tutorial's dialogue character and the pictures of the NPCs that its steps name.
             Piece<NpcCharacter>("UUI/NPC");
             foreach (var type in new[] { NPCType.Holger, NPCType.Tara, NPCType.Barnaby, NPCType.Simon })
@@ -39,7 +38,6 @@ namespace GameStart
             // The ranking's background is coloured by the sub-event's kind.
             Popup<QLNewEventRankingPopupBehaviour>(PopupType.EventRankingNew,
                 p => Set(p, "_backgroundColors", new List<Color> { Color.red, Color.white, Color.grey }));
-            Panel<BattleEventPanelBehaviour>(SceneSwitcher.GameplayScreen.BattleEvent);
 
             Panel<QLJourneyPanelBehaviour>(SceneSwitcher.GameplayScreen.Journey,
                 p => Set(p, "_missionSlotPrefab", Template<QLJourneyMissionBehaviour>().transform));
@@ -47,8 +45,6 @@ namespace GameStart
             Popup<QLStageListPopup>(PopupType.BattleStages, StagesLayout);
             Popup<QLStageListInfoPopup>(PopupType.BattleStageInfo, StageInfoLayout);
 
-            Popup<QLAppReviewPopup>(PopupType.AppReview);
-            Popup<QLSettingsPopupBehaviour>(PopupType.SetttingsPopup);
             Piece<BugReporterBehaviour>("BugReporterUUI");
         }
 

@@ -1,6 +1,6 @@
 // Part of the start program: the placeholders of the hero's screens and popups (the hero screen
 // with its hero and collections pages, the forge's reforge screen, the barber shop, the inventory,
-// boost, upgrade and another hero's profile popups, the big item icon).
+// boost and another hero's profile popups, the item icons).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -81,10 +81,8 @@ namespace GameStart
                 Set(shop, "_bodyPartSlotPrefab", Template<QLBodyPartSlot>().gameObject);
                 Set(shop, "_bodyColorSlotPrefab", Template<QLBodyColorSlot>().gameObject);
             });
-            Popup<QLHeroInventoryPopupBehaviour>(PopupType.HeroInventory);
             // The boost popup's four stat rows (health, attack, defence, magic).
             Popup<QLItemBoostPopupBehaviour>(PopupType.ItemBoost, popup => StatRows(popup, 4));
-            Popup<QLItemUpgradePopupBehaviour>(PopupType.ItemUpgrade);
             Popup<QLHeroProfilePopupBehaviour>(PopupType.HeroProfile, popup => StatRows((QLHeroProfileStatsPanel)Get(popup, "_statsObject"), 4));
         }
 

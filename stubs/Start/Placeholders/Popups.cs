@@ -1,5 +1,5 @@
-// Part of the start program: the placeholders of the guild, chat, PvP, pet, glyph, quest and ranking
-// popups, where the popup manager loads them, and the keyboard overlay of the chats' input.
+// Part of the start program: the placeholders of the chat, PvP, item details and quest popups with
+// what their layouts hold, the quests group's details screen, and the keyboard overlay of the chats' input.
 using System.Collections.Generic;
 using Questland;
 using Questland.LeaguePopups;
@@ -18,24 +18,10 @@ namespace GameStart
                 Set(clock, "_chatClockFormattingInfo", "[UTC ]{dd/MM HH:mm}");
                 Set(clock, "_currentTimeLabel", clock.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
             });
-            // The private chat's class is internal to the game: its prefab names it by type.
-            typeof(Placeholders).GetMethod("Popup").MakeGenericMethod(typeof(GameMaster).Assembly.GetType("Questland.QLPrivateChatPopupBehaviour", true))
-                .Invoke(null, new object[] { PopupType.ChatPrivate, null });
             // The input's keyboard overlay.
             Piece<KeyboardHelper>("Prefabs/GUI/General/KeyboardHelper");
-            Popup<QLGuildJoinRequestsPopupBehaviour>(PopupType.GuildJoinRequests);
-            Popup<QLGuildSendNotificationPopup>(PopupType.GuildSendNotification);
-            Popup<UUIGuildChangeRankPopup>(PopupType.GuildChangeRank);
-            Popup<QLGuildCreatePopupBehaviour>(PopupType.GuildCreate);
-            Popup<QLBannerEditorPopup>(PopupType.BannerEditor);
-            Popup<TierRewardsPopup>(PopupType.GuildRankingReward);
             // The promotion popup's cups: one a league and the unranked one.
             Popup<QLLeaguePromotionPopupBehaviour>(PopupType.PvpLeaguePromotionInfoPopup, p => Set(p, "_cupIcons", ObjectsOf(p, LeagueCups + 1)));
-            Popup<QLPvpBattleHistoryPopup>(PopupType.PvpBattleHistory);
-            Popup<QLPetPopupBehaviour>(PopupType.Pet);
-            Popup<UUIUpgradePetSkillPopupBehaviour>(PopupType.PetSkillUpgrade);
-            Popup<QLPetSkillsPopupBehaviour>(PopupType.TalentSkillsHoldPopup);
-            Popup<QLGlyphUpgradePopupBehaviour>(PopupType.GlyphTransmutation);
             // The item details: the looping grid's three pages (the item shown and its neighbours), a
             // page with the three orb slots (health, attack, defence) of the worn item's docked orbs,
             // and its stats' four bars (health, attack, defence, magic) on their scale's steps.
@@ -50,10 +36,6 @@ namespace GameStart
                     Set(stats, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(stats, 4));
                 }).gameObject);
             });
-            Popup<FindThemAllPopupBehaviour>(PopupType.FindThemAll);
-            Popup<QLQuestCriteriumInfoPopupBehaviour>(PopupType.QuestCriterium);
-            Popup<QLChampionshipsRankingRewardsPopupBehaviour>(PopupType.ChampionshipsRewards);
-            Popup<Questlamd.QLIntensityTooltipPopupBehaviour>(PopupType.IntensityInfo);
             // The quests group's details screen, whose quest slots and ranking page open the quest and ranking popups.
             Panel<QLQuestsGroupDetailsPanelRoot>(SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel, root =>
             {

@@ -1,5 +1,4 @@
-// Part of the start program: the placeholders of the screens (the forge and its extract, the chest
-// shop, the daily dungeon and demon, the arena's win streak, league and result, the settings), of
+// Part of the start program: the placeholders of the screens (the daily demon, the league), of
 // their popups, slots and rows, and of the heroes' bodies, standing for the game's missing art.
 using System.Linq;
 using Questland;
@@ -15,20 +14,14 @@ namespace GameStart
             foreach (var gender in new[] { "Female", "Male" })
                 Piece<SpineBodyBehaviour>("Heroes/Bodies/Human_" + gender + "_Warrior");
 
-            Panel<QLChestShopPanelBehaviour>(SceneSwitcher.GameplayScreen.ChestShop);
-            Panel<QLDailyDungeonPanelBehaviour>(SceneSwitcher.GameplayScreen.DailyDungeon);
             Panel<QLDailyDemonPanelBehaviour>(SceneSwitcher.GameplayScreen.DailyDemon);
             // The daily demon's picture on its feature unlock popup.
             Piece<RectTransform>("UUI/FeatureUnlock/" + FeatureType.DailyDemon);
-            Panel<QLForgeMainPanelBehaviour>(SceneSwitcher.GameplayScreen.Forge);
-            Panel<QLExtractPanelBehaviour>(SceneSwitcher.GameplayScreen.Extract);
             // The recipes popup's layout holds the recipe slot's prefab.
             Popup<QLExtractRecipesPopupBehaviour>(PopupType.ExtractRecipes, popup =>
                 Set(popup, "_prefabToSpawn", Template<QLExtractRecipeSlot>().transform));
 
-            Panel<QLPvpWinstreakPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpWinstreakScreen);
             Panel<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, LeagueLayout);
-            Panel<QLPvpBattleResultPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpVictoryScreen);
 
             // The orb dock's list: its slot prefab holds the wide inventory slot.
             Popup<QLOrbDockPopupBehaviour>(PopupType.OrbDock, popup =>

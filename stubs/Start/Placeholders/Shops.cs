@@ -1,5 +1,5 @@
-// Part of the start program: the placeholders of the shops and their rewards (the barter shops,
-// the premium shops, the chest opening, the spin wheel, the daily bonus and energy popups; the claimed rewards popup is the events').
+// Part of the start program: the placeholders of the shops (the barter shops and the chest opening)
+// with what their layouts hold; the other shops' screens and popups are bare (Remaining.cs).
 using System.Collections.Generic;
 using System.Linq;
 using Questland;
@@ -26,7 +26,6 @@ namespace GameStart
                 Set(shop, "_barterShops", pages);
                 Set(shop, "_barterBottomButtons", Enumerable.Range(0, 4).Select(i => ChildOf<QLBarterShopBottomButttonBehaviour>(shop)).ToList());
             });
-            Panel<QLPremiumShopsBehaviour>(SceneSwitcher.GameplayScreen.PremiumShops);
             // The chest opening: the belt's slot prefab holds the slot script; the belt's curves
             // ease it to the drawn item.
             Panel<QLChestOpeningPanel>(SceneSwitcher.GameplayScreen.ChestOpening, panel =>
@@ -35,9 +34,6 @@ namespace GameStart
                 var belt = (QLDrawTween)Get(panel, "_drawTween");
                 belt.ACFast = belt.ACSlow = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             });
-            Panel<QLSpinPanelBehaviour>(SceneSwitcher.GameplayScreen.Spin);
-            Popup<QLDailyBonusPopupBehaviour>(PopupType.DailyBonus);
-            Popup<QLEnergyPopupBehaviour>(PopupType.EnergyPopup);
         }
     }
 }
