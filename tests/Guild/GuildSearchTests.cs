@@ -1,6 +1,7 @@
 using System.Linq;
 using Network.Tests;
 using Questland;
+using UnityEngine;
 using Xunit;
 
 namespace Guild.Tests
@@ -29,6 +30,30 @@ namespace Guild.Tests
                 Assert.Equal(12, GameMaster.Hero.Stats.GuildID);
                 // The screen turns to the member's page with the guild's preview.
                 Assert.True(GameSession.RunUntil(() => GuildWorld.Field<QLGuildPreviewBehaviour>(panel, "_guildPreview") != null));
+            }
+        }
+
+        [Fact]
+        public void EveryFoundGuildWithACountryIsListedAndABannerEditAfterwardsIsSaved()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Member))
+            {
+                session.Send(new GuildGetGuildRequest(12));
+                var panel = GuildWorld.ShowScreen<QLGuildChoicePanelBehaviour>(SceneSwitcher.GameplayScreen.GuildChoice);
+                var grid = GuildWorld.Field<QLLoopGrid>(GuildWorld.Field<QLGuildSearchBehviour>(panel, "_guildSearchBehaviour"), "_grid");
+
+                // A slot per found guild, each set up with its guild.
+                Assert.True(GameSession.RunUntil(() => grid.GetCreatedBehaviours().Cast<QLGuildSlotBehaviour>()
+                    .Select(s => GuildWorld.Field<Questland.Guild>(s, "_guild")?.ID).SequenceEqual(new int?[] { 21, 22, 23 })));
+
+                // The answers after the search's go on: the banner picked in the editor is saved.
+                GuildWorld.ShowPopup<QLGuildCreatePopupBehaviour>(PopupType.GuildCreate).OnClickEditBanner();
+                GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BannerEditor));
+                var editor = Object.FindObjectsOfType<QLBannerEditorPopup>().First(p => p.gameObject.activeInHierarchy);
+                GuildWorld.Field<QLLoopGrid>(editor, "_loopGrid").GetCreatedBehaviours().Cast<QLGuildBannerSlot>().Single(s => s.TemplateID == 733).OnClick();
+                editor.OnClickClose();
+                Assert.True(GameSession.RunUntil(() => GuildWorld.MyGuild().BannerTemplateIDs.Contains(733)));
+                Assert.Equal("501,612,733", GuildWorld.Sent(session, "guild/editguild/", "banner"));
             }
         }
     }

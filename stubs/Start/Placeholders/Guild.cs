@@ -27,9 +27,12 @@ namespace GameStart
                 banner => Set(banner, "_stick", Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero)));
             Panel<QLGuildChoicePanelBehaviour>(Screen.GuildChoice, choice =>
             {
-                // The guild slot's requirements fade through their canvas group; the member's page holds the guild preview.
-                var requirements = (GuildRequirementWidget)Get(Get(Get(choice, "_guildSearchBehaviour"), "_slotTemplate"), "_guildReqWidget");
+                // The guild slot's requirements fade through their canvas group, its flag draws on its raw image;
+                // the member's page holds the guild preview.
+                var slot = Get(Get(choice, "_guildSearchBehaviour"), "_slotTemplate");
+                var requirements = (GuildRequirementWidget)Get(slot, "_guildReqWidget");
                 Set(requirements, "_canvasGroup", requirements.gameObject.AddComponent<CanvasGroup>());
+                Flag((QLFlagComponent)Get(slot, "_flagComponent"));
                 Set(choice, "_guildPreviewPrefab", Template<QLGuildPreviewBehaviour>().gameObject);
             });
             // The guild house's pages: the donations, then the academy with its tribute slots.
@@ -112,6 +115,12 @@ namespace GameStart
                     quality.colorInfoList.Add(new ColorInfo { name = "q" + i, color = Color.white });
                 ColorPaletteData.Singleton.colorPaletteList.Add(quality);
             }
+        }
+
+        /// <summary>A country flag of a layout: the raw image it draws on, on its own object.</summary>
+        private static void Flag(QLFlagComponent flag)
+        {
+            Set(flag, "_rawImage", flag.gameObject.AddComponent<UnityEngine.UI.RawImage>());
         }
     }
 }
