@@ -35,6 +35,30 @@ namespace GameStart
                 Flag((QLFlagComponent)Get(slot, "_flagComponent"));
                 Set(choice, "_guildPreviewPrefab", Template<QLGuildPreviewBehaviour>().gameObject);
             });
+            // The flag picker: a page per region, its flags' slot and its scroll list (its content the slots' parent, its viewport).
+            Popup<QLGuildFlagPopup>(PopupType.GuildFlagSelect, picker =>
+            {
+                var regions = new List<QLFlagRegionSlot>();
+                foreach (FlagRegion region in System.Enum.GetValues(typeof(FlagRegion)))
+                {
+                    var slot = ChildOf<QLFlagRegionSlot>(picker);
+                    Set(slot, "_region", region);
+                    Set(slot, "_slotPrefab", Template<QLFlagRegionSubSlot>(flag => Flag((QLFlagComponent)Get(flag, "_flagComponent"))).gameObject);
+                    var scroll = (ScrollRectEx)Get(slot, "_scrollRect");
+                    scroll.content = (RectTransform)Get(slot, "_slotsParent");
+                    scroll.viewport = (RectTransform)Get(slot, "_viewport");
+                    regions.Add(slot);
+                }
+                Set(picker, "_slots", regions.ToArray());
+            });
+            // A guild's preview (from a ranking), and the one the promote members popup shows.
+            Popup<QLGuildPreviewPopupBehaviour>(PopupType.GuildPreview,
+                preview => Set(preview, "_guildPreviewPrefab", Template<QLGuildPreviewBehaviour>().gameObject));
+            Popup<QLGuildPromoteMembersPopupBehaviour>(PopupType.GuildPromoteMembers,
+                promote => Set(promote, "_guildPreviewTemplate", Template<QLGuildPreviewBehaviour>().gameObject));
+            // The guild shop's log: a row per purchase.
+            Popup<QLGuildShopLogPopup>(PopupType.GuildShopLogPopup,
+                log => Set(log, "_logSlotPrefab", Template<QLGuildShopLogSlot>().gameObject));
             // The guild house's pages: the donations, then the academy with its tribute slots.
             Panel<QLGuildHousePanel>(Screen.GuildHouse, house =>
             {
@@ -93,6 +117,52 @@ namespace GameStart
                     Set(guilds, "_rankingsTemplate", Template<GuildRankingRanking>(guild => Set(guild, "_setting", scores)));
                     Set(guilds, "_guildRankingLeaguesSettings", leagues);
                 });
+            // The league rewards: a cup per league and the reward row.
+            Popup<QLLeagueRewardPopupBehaviour>(PopupType.PvpLeagueRewards, rewards =>
+            {
+                Set(rewards, "_cupIcons", ObjectsOf(rewards, LeagueCups));
+                Set(rewards, "_slotPrefab", Template<QLLeagueRankingRewardSlot>().gameObject);
+            });
+            // The leagues' preview: a cup per league and the unranked one, the bottom button and the
+            // league's ranking tab with its rows (without the details part, as the league screen's).
+            Panel<QLLeaguePreviewPanelBehaviour>(Screen.LeaguePreview, preview =>
+            {
+                Set(preview, "_cupIcons", ObjectsOf(preview, LeagueCups + 1));
+                Set(preview, "_bottomButtonPrefab", Template<QLLeaguePreviewBottomMenuButton>().gameObject);
+                Set(preview, "_leagueTabPrefab", Template<QLLeagueRankingBehaviour>(tab => Set(tab, "_leagueSlotPrefab",
+                    Template<QLLeagueRankingSlotBehaviour>(row => Set(row, "_leagueSlotDetails", null)).gameObject)).gameObject);
+            });
+            // The unranked challenge: a cup per league and the unranked one, and its three enemies' slots.
+            Panel<QLUnrankedChallengePanelBehaviour>(Screen.UnrankedChallenge, unranked =>
+            {
+                Set(unranked, "_cupIcons", ObjectsOf(unranked, LeagueCups + 1));
+                Set(unranked, "_unrankedSlots", ChildrenOf<QLLeagueUnrankedSlotBehaviour>(unranked, 3));
+            });
+            // The tier ranking: the guilds' tiers (as the guilds' ranking) and a tab per page (tiers, top
+            // players), each with its button and its active mark.
+            Panel<QLTierRankingPanelBehaviour>(Screen.TiersRanking, ranking =>
+            {
+                Set(ranking, "_settings", tiers);
+                var tabs = (System.Collections.IList)Get(ranking, "_tabSetups");
+                var tabType = typeof(QLTierRankingPanelBehaviour).GetNestedType("TabSetup", System.Reflection.BindingFlags.NonPublic);
+                foreach (QLTierRankingPanelBehaviour.Tab page in System.Enum.GetValues(typeof(QLTierRankingPanelBehaviour.Tab)))
+                {
+                    var tab = System.Activator.CreateInstance(tabType);
+                    Set(tab, "Type", page);
+                    Set(tab, "Button", ChildOf<UnityEngine.UI.Button>(ranking));
+                    Set(tab, "IsActive", ChildOf<SwitchBehaviour>(ranking));
+                    Set(tab, "IndexToCenterOn", (int)page);
+                    tabs.Add(tab);
+                }
+            });
+            // The hero profile screen: its stats' four rows, and a tab button and its blink per page
+            // (the hero, the first and the second collection).
+            Panel<QLHeroProfilePanelBehaviour>(Screen.HeroProfile, profile =>
+            {
+                StatRows((QLHeroProfileStatsPanel)Get(profile, "_statsObject"), 4);
+                Set(profile, "_menuButtons", ChildrenOf<UnityEngine.UI.Button>(profile, 3));
+                Set(profile, "_blinkAndBumpObjects", ChildrenOf<QLBlinkAndBump>(profile, 3));
+            });
             // The world screen holds the chat strip (a slot of the global chat with its avatar's place)
             // and the social bar, whose strips fade through their canvas groups and move by their rects.
             var world = Resources.Load<GameObject>("UUI/Panels/UUIWorldPanel").transform;
