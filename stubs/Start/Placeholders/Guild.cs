@@ -59,6 +59,20 @@ namespace GameStart
             // The guild shop's log: a row per purchase.
             Popup<QLGuildShopLogPopup>(PopupType.GuildShopLogPopup,
                 log => Set(log, "_logSlotPrefab", Template<QLGuildShopLogSlot>().gameObject));
+            // The gift popups: the gift choice's item slot; the send popup's sort label and a sort button per order.
+            Popup<ChooseGiftPopupBehaviour>(PopupType.ChooseGiftPopup, choose => Set(choose, "_prefab", Template<ChooseGiftPopupSlotBehaviour>()));
+            Popup<SendGiftPopupBehaviour>(PopupType.SendGiftPopup, send =>
+            {
+                Set(send, "_sortByTexts", ChildrenOf<TMPro.TextMeshProUGUI>(send, 1).ToArray());
+                var sorts = new List<SortingMembersButton>();
+                foreach (HeroInfo.SortingType order in System.Enum.GetValues(typeof(HeroInfo.SortingType)))
+                {
+                    var button = ChildOf<SortingMembersButton>(send);
+                    button.Type = order;
+                    sorts.Add(button);
+                }
+                Set(send, "_sortButtons", sorts.ToArray());
+            });
             // The guild house's pages: the donations, then the academy with its tribute slots.
             Panel<QLGuildHousePanel>(Screen.GuildHouse, house =>
             {
