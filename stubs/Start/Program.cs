@@ -92,9 +92,9 @@ namespace GameStart
         /// The boot scene: the engine creates its objects and calls Awake on each as it is made. The
         /// game master comes first and the game's server setting is pointed at the address before
         /// any request; the managers that the scene holds beside it (tweens, alerts and the alert
-        /// popup, popups, icon pools, avatars, the profiler, hero bodies, the tutorial, the support
-        /// desk, the root canvas with the interface loader, the screen switcher) follow, their scene
-        /// references blank objects. The placeholders of the game's art are registered first.
+        /// popup, popups, icon pools, avatars and the avatars manager, the profiler, hero bodies,
+        /// the tutorial, the support desk, the root canvas with the interface loader, the screen
+        /// switcher) follow, their scene references blank objects. The placeholders of the game's art are registered first.
         /// </summary>
         public static void CreateBootScene(string serverAddress)
         {
@@ -129,6 +129,14 @@ namespace GameStart
             var avatars = Prefabs.Create(typeof(HeroAvatarGetter));
             SetSceneReference(avatars.GetComponent<HeroAvatarGetter>(), "_defaultHeroAvatar", new Texture2D(1, 1));
             avatars.SetActive(true);
+            // The avatars manager composes the heroes' portraits on copies of its generator prefab,
+            // which holds the body's, the hair's and the default material it tints and draws with.
+            var avatarsManager = Prefabs.Create(typeof(AvatarsManager));
+            var generator = Prefabs.Create(typeof(RuntimeAvatarGeneratorBehaviour)).GetComponent<RuntimeAvatarGeneratorBehaviour>();
+            foreach (var field in new[] { "_bodyMaterial", "_hairMaterial", "_defaultMaterial" })
+                SetSceneReference(generator, field, new Material((Shader)null));
+            SetSceneReference(avatarsManager.GetComponent<AvatarsManager>(), "_avatarGenerator", generator);
+            avatarsManager.SetActive(true);
             new GameObject("RuntimeProfiler").AddComponent<RuntimeProfiler>();
             var bodies = Prefabs.Create(typeof(HeroBodiesManager));
             // The hero's body renderer prefab holds no body: the body is loaded for the hero.

@@ -1,6 +1,10 @@
 // Part of the start program: the placeholders of the screens (the daily demon, the league), of
-// their popups, slots and rows, and of the heroes' bodies, standing for the game's missing art.
+// their popups, slots and rows, of the features' unlock pictures and of the heroes' bodies, standing
+// for the game's missing art.
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Questland;
 using UnityEngine;
 
@@ -10,13 +14,21 @@ namespace GameStart
     {
         static partial void Screens()
         {
-            // The heroes' blank bodies (the player's and an opponent's).
-            foreach (var gender in new[] { "Female", "Male" })
-                Piece<SpineBodyBehaviour>("Heroes/Bodies/Human_" + gender + "_Warrior");
+            // The heroes' blank bodies, one for each race, gender and class a hero may have.
+            foreach (HeroCharacteristics.Race race in Enum.GetValues(typeof(HeroCharacteristics.Race)))
+                foreach (HeroCharacteristics.Gender gender in Enum.GetValues(typeof(HeroCharacteristics.Gender)))
+                    foreach (HeroCharacteristics.FightingClass heroClass in Enum.GetValues(typeof(HeroCharacteristics.FightingClass)))
+                        if (heroClass != HeroCharacteristics.FightingClass.Unknown)
+                            Piece<SpineBodyBehaviour>("Heroes/Bodies/" + race + "_" + gender + "_" + heroClass);
 
             Panel<QLDailyDemonPanelBehaviour>(SceneSwitcher.GameplayScreen.DailyDemon);
-            // The daily demon's picture on its feature unlock popup.
-            Piece<RectTransform>("UUI/FeatureUnlock/" + FeatureType.DailyDemon);
+            // The picture on the feature unlock popup of each feature the server may unlock.
+            var features = (Dictionary<string, FeatureType>)typeof(ServerDictionary).GetField("Features", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (var feature in features.Values)
+                Piece<RectTransform>("UUI/FeatureUnlock/" + feature);
+            // The level-up popup's layout holds the reward slot's prefab, for the gear it rewards.
+            Popup<QLLevelUpPopupBehaviour>(PopupType.LevelUp, popup =>
+                Set(popup, "_rewardSlotPrefab", Template<QLRewardPopupSlot>().GetComponent<RectTransform>()));
             // The recipes popup's layout holds the recipe slot's prefab.
             Popup<QLExtractRecipesPopupBehaviour>(PopupType.ExtractRecipes, popup =>
                 Set(popup, "_prefabToSpawn", Template<QLExtractRecipeSlot>().transform));
