@@ -9,7 +9,7 @@ namespace Screens.Tests
 {
 	/// <summary>
 	/// The screens' tests' world: the game joined to the stand-in server answering from Screens/data
-	/// (Aldra, level 12, her forge, chests, arena and event), the static data and the client's init
+	/// (Aldra, a dwarf of level 12, her forge, chests, arena and event), the static data and the client's init
 	/// read by the game's own parsers, and screens, popups and the heroes' bodies loaded by the game
 	/// from the start program's blank prefabs.
 	/// </summary>
