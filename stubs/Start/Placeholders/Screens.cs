@@ -1,6 +1,6 @@
-// Part of the start program: the placeholders of the screens (the daily demon, the league), of
-// their popups, slots and rows, of the features' unlock pictures and of the heroes' bodies, standing
-// for the game's missing art.
+// Part of the start program: the placeholders of the screens (the daily demon, the league, the
+// secret code), of their popups (the level-up, the news info), slots and rows, of the features'
+// unlock pictures and of the heroes' bodies, standing for the game's missing art.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,6 +34,22 @@ namespace GameStart
                 Set(popup, "_prefabToSpawn", Template<QLExtractRecipeSlot>().transform));
 
             Panel<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, LeagueLayout);
+
+            // The secret code screen: its four pages (the hero's code and price list, a friend's code
+            // and price list) in its snapping view, and a menu button per page.
+            Panel<QLSecretCodePanelBehaviour>(SceneSwitcher.GameplayScreen.SecretCode, panel =>
+            {
+                var scroll = ((Component)Get(panel, "_centerOn")).gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+                scroll.content = ChildOf<RectTransform>(scroll);
+                Set(panel, "_pageList", ChildrenOf<Transform>(scroll.content, 4));
+                Set(panel, "_menuButtons", ObjectsOf(panel, 4));
+            });
+            // The news info popup: the blacksmith's and the goblin's icon in its icons' container.
+            Popup<QLInfoNewsPopup>(PopupType.InfoNews, popup =>
+            {
+                var manager = (QLInfoNewsManager)Get(popup, "_manager");
+                Set(manager, "_icons", ObjectsOf(((GameObject)Get(manager, "_iconsContainer")).transform, 2));
+            });
 
             // The orb dock's list: its slot prefab holds the wide inventory slot.
             Popup<QLOrbDockPopupBehaviour>(PopupType.OrbDock, popup =>
