@@ -1,9 +1,12 @@
 // Part of the start program: the battle's placeholders. The battle screen's panel with its download
-// overlay, the HUD pieces it loads (the fight info, the passives' notices, the hero's dots grid and
-// its dots, enemy markers and selections, rows of passive icons), the monsters of the stages' bundles
-// (each a Spine body), the spells and the passives' animation, the battle template with its camera
-// paths and the hero's camera, the battle logs; the arena battle's panel.
+// overlay, the HUD pieces it loads (the fight info, the passives' notices, the auto-mode and skip
+// buttons, the turn history, the attack numbers, the campaign's top bar, the rounds left, the melee
+// slashes, the blood, the hero's dots grid and its dots, enemy markers and selections, rows of
+// passive icons), the monsters of the stages' bundles (each a Spine body), the spells and the
+// passives' animation, the battle template with its camera paths and the hero's camera, the battle
+// logs; the arena battle's panel.
 using System.Collections.Generic;
+using System.Linq;
 using Questland;
 using Tornelia.Questland.Battle;
 using UnityEngine;
@@ -18,9 +21,63 @@ namespace GameStart
                 p => Set(p, "DownloadScreenTemplate", Template<BattleDownloadBehaviour>().gameObject));
 
             // The HUD pieces: blank, or holding the game's own script where the battle needs it.
-            foreach (var name in new[] { "AttackNumbersDots", "AttackNumbers", "History", "AutoAttackMode", "Skip",
-                "CampaignTopBar", "MeleeAnimator", "Blood" })
-                Hud<RectTransform>(name);
+            Hud<RectTransform>("AttackNumbersDots");
+            Hud<QLBattleGuiAttackModeBehaviour>("AutoAttackMode");
+            Hud<QLBattleGuiSkipBehaviour>("Skip");
+            Hud<QLBattleGuiRoundsLeftBehaviour>("RoundsLeft");
+            // The turn history: a scroll view over the old log's list (a turn's marker and an
+            // attack's row) or the new log's container (comparison, waves, turns, attacks, health bars).
+            Hud<QLBattleGuiHistoryBehaviour>("History", history =>
+            {
+                var scroll = (RectTransform)Get(history, "_scrollRect");
+                scroll.gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+                var list = new GameObject("logs").AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+                list.transform.SetParent(scroll, false);
+                Set(history, "_logsGroup", list);
+                ((RectTransform)Get(history, "_logsCotainerNew")).SetParent(scroll, false);
+                Set(history, "_roundTemplate", Template<QLBattleLogRoundSlotBehaviour>().gameObject);
+                Set(history, "_slotTemplate", Template<QLBattleLogSlotBehaviour>().gameObject);
+                var turn = Template<QLBattleLogTurnSlot>().gameObject;
+                Set(history, "_progressTemplate", Template<QLBattleLogProgressBars>().gameObject);
+                Set(history, "_heroCompareTemplate", Template<QLBattleLogHeroComparer>().gameObject);
+                Set(history, "_waveTemplate", Template<QLBattleLogWave>(wave => Set(wave, "_turnTemplate", turn)).gameObject);
+                Set(history, "_attackTemplate", Template<QLBattleLogAttackSlot>().gameObject);
+                Set(history, "_turnTemplateNew", turn);
+            });
+            // The attack numbers: a hidden label each for the enemy's and the hero's hits and critical hits.
+            Hud<QLBattleGuiAttackNumbersBehaviour>("AttackNumbers", numbers =>
+            {
+                foreach (var label in new[] { "_enemyHitLabelTemplate", "_enemyCritHitLabelTemplate", "_heroHitLabelTemplate", "_heroCritHitLabelTemplate" })
+                {
+                    var template = ChildOf<QLBattleGuiLogNumberBehaviour>(numbers).gameObject;
+                    template.SetActive(false);
+                    Set(numbers, label, template);
+                }
+            });
+            // The campaign's top bar: three wave slots and three stars, lit or faded.
+            Hud<QLBattleGuiCampaignTopBarBehaviour>("CampaignTopBar", bar =>
+            {
+                Set(bar, "_slots", ChildrenOf<QLProgressBarSlotBehaviour>((Component)Get(bar, "_group"), 3).ToArray());
+                Set(bar, "_starIcons", ChildrenOf<UnityEngine.UI.Image>(bar, 3));
+                Set(bar, "_activeStarColor", Color.white);
+                Set(bar, "_inactiveStarColor", Color.gray);
+            });
+            // The melee slashes: two places a normal and a critical hit, each with its animator.
+            Hud<QLBattleGuiMeleeAnimatorBehaviour>("MeleeAnimator", melee =>
+            {
+                foreach (var kind in new[] { "_attackContainer", "_critAttackContainer" })
+                {
+                    var places = ChildrenOf<RectTransform>(melee, 2);
+                    Set(melee, kind, places.Cast<Transform>().ToArray());
+                    Set(melee, kind.Replace("Container", "Animator"), places.Select(p => p.gameObject.AddComponent<Animator>()).ToArray());
+                }
+            });
+            // The blood over the screen shows below a third of the hero's health, beating faster as it falls.
+            Hud<QLBattleGuiBloodBehaviour>("Blood", blood =>
+            {
+                Set(blood, "_hpPctAnimStart", 0.3f);
+                Set(blood, "_maxAnimationSpeed", 3f);
+            });
             Hud<QLBattleGuiFightInfoBehaviour>("FightInfo");
             Hud<QLBattleGuiPassivesActivationsBehaviour>("Passives");
             // The hero's and an enemy's pieces hold the row of their passives' icons; the hero's
@@ -41,7 +98,8 @@ namespace GameStart
                 ChildOf<QLIntensityInfoBehaviour>(hero);
             }));
             PassiveRow(Hud<QLBattleGuiHeroDotsBehaviour>("HeroDots"));
-            Hud<QLBattleGuiEnemyTapMarkerBehaviour>("EnemyMarker");
+            // The enemy's marker: hidden until the player's decision shows it.
+            Hud<QLBattleGuiEnemyTapMarkerBehaviour>("EnemyMarker", m => ((RectTransform)Get(m, "_marker")).gameObject.SetActive(false));
             // The enemy's selection: the arrow over the chosen enemy is a picture.
             Hud<QLBattleGuiEnemySelectionBehaviour>("EnemySelection",
                 s => ((GameObject)Get(s, "_petArrowObj")).AddComponent<UnityEngine.UI.Image>());
