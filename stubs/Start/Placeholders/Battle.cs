@@ -145,6 +145,26 @@ namespace GameStart
                 Set(log, "_turnTemplate", turn);
             });
 
+            // The result popups: the victory's three stars; the auto battles' reward slot, one a battle.
+            Popup<QLVictoryPopup>(PopupType.BattleVictory, v => Set(v, "_starSprites", ChildrenOf<UnityEngine.UI.Image>(v, 3)));
+            Popup<QLAutoBattleVictoryPopup>(PopupType.BattleVictoryAuto, v => Set(v, "_slotPrefab", Template<QLAutoBattleRewardSlot>().gameObject));
+            // The pause popup's progress: a mark a wave, three.
+            Popup<QLBattlePausePopup>(PopupType.PauseBattle, p => Set(p, "_stageList", ChildrenOf<QLBattleStageProgress>(p, 3)));
+            // An enemy's description: its health, attack, defence and magic, its magic and melee
+            // immunity icons and three skill rows.
+            Popup<Questland.Abilities.BattleEnemyHoldPopupBehaviour>(PopupType.BattleEnemyDescription, enemy =>
+            {
+                Set(enemy, "_stats", ChildrenOf<TMPro.TextMeshProUGUI>(enemy, 4).ToArray());
+                Set(enemy, "_resistanceIcon", ObjectsOf(enemy, 2).ToArray());
+                Set(enemy, "_skillSlots", ChildrenOf<Questland.Abilities.BattleEnemyHoldPopupAbilitySkillBehaviour>(enemy, 3).ToArray());
+            });
+            // The event boss's popups: the guild boss's last attacks, three rows.
+            Popup<QLEventBossPopup>(PopupType.EventBossPopup, p => Set(p, "_logSlots", ChildrenOf<QLEventBossGuildAttackLogSlotBehaviour>(p, 3).ToArray()));
+            Popup<QLEventBossGuildFinishedBattlePopupBehaviour>(PopupType.EventGuildBossBattleResultPopup,
+                p => Set(p, "_logSlots", ChildrenOf<QLEventBossGuildAttackLogSlotBehaviour>(p, 3).ToArray()));
+            // The boss challenge screen: the menu's button of each page (the boss, the damage leaderboard).
+            Panel<QLBossChallengePanelBehaviour>(SceneSwitcher.GameplayScreen.BossChallenge, p => Set(p, "_menuButtons", ObjectsOf(p, 2)));
+
             // The arena battle: the battle screen's scripts with the PvP presentation as the loading
             // overlay and the enemy hero's piece.
             Panel<QLArenaBattleBehaviour>(SceneSwitcher.GameplayScreen.ArenaBattle, p =>
