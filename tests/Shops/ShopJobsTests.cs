@@ -146,9 +146,44 @@ namespace GameTests.Shops
 				panel.ShowReward();
 				var reward = (QLRewardPanel)GameStart.Placeholders.Get(panel, "_rewardPanel");
 				Assert.True(GameSession.RunUntil(() => reward.gameObject.activeSelf));
+				// (the server's answers list no premium item shop)
 				panel.GoBack();
 				Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PremiumShops && !GameMaster.Switcher.DuringTransition()));
 				Assert.False(NetworkManager.IsReloading);
+				var snap = (ScrollRectSnap)GameStart.Placeholders.Get(GameMaster.Switcher.PremiumShopsPanel(), "_snap");
+				Assert.Equal((int)QLPremiumShopsBehaviour.PremiumShopTabs.Chests, snap.GetCurrentIndex());
+			}
+		}
+
+		[Fact]
+		public void GemShop_OnThePremiumShopsGemsPage_ListsAPackPerGemProduct_ItsPurchaseStaysUnpaid()
+		{
+			using (var session = Start())
+			{
+				var log = new System.Collections.Generic.List<string>();
+				Application.LogCallback keep = (message, stack, type) => log.Add(message);
+				Application.logMessageReceived += keep;
+				try
+				{
+					// as the top bar's gems button does
+					GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.Gems, true);
+					GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PremiumShops && !GameMaster.Switcher.DuringTransition());
+					var snap = (ScrollRectSnap)GameStart.Placeholders.Get(GameMaster.Switcher.PremiumShopsPanel(), "_snap");
+					var offers = snap.GetCenteredObject().GetComponent<GemShopPanel>().GetComponentsInChildren<QLGemShopProduct>();
+					Assert.Equal(new[] { "100", "300", "550", "1200", "2500", "6500", "14000", "30000" }, offers.Select(offer => Text(offer, "_gems").Split(' ')[0]));
+					Assert.All(offers, offer => Assert.False(offer.transform.Find("_downloading").gameObject.activeSelf));
+
+					offers[2].Purchase();
+					GameSession.RunUntil(() => false, 0.3);
+				}
+				finally
+				{
+					Application.logMessageReceived -= keep;
+				}
+				Assert.Contains(log, line => line.Contains("InitiatePurchase: product( com.tornelia.questland.gems_3 ), subId: ( 9 )"));
+				Assert.Contains(log, line => line.Contains("PaymentDeclined"));
+				Assert.DoesNotContain(session.Server.Requests, r => r.Path.StartsWith("payments/"));
+				Assert.Equal(40, GameMaster.Hero.Stats.Money.Premium);
 			}
 		}
 
@@ -207,6 +242,11 @@ namespace GameTests.Shops
 			using (var session = Start())
 			{
 				var popup = Popup<QLDailyBonusPopupBehaviour>(PopupType.DailyBonus, false);
+				// a slot a day, in the days' order, today's the first
+				var days = popup.GetComponentsInChildren<QLRewardSlotBehaviour>();
+				Assert.Equal(new[] { 100, 0, 300 }, days.Select(day => day.SlotReward.GoldReward));
+				Assert.Equal(new[] { 0, 5, 0 }, days.Select(day => day.SlotReward.PremiumReward));
+				Assert.Equal(new[] { true, false, false }, days.Select(day => day.IsTodaySlot));
 
 				popup.GetReward();
 				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/dailybonus/"));

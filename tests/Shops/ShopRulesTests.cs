@@ -17,8 +17,10 @@ namespace GameTests.Shops
 		[Fact]
 		public void ShopLists_FollowSlotsLevelsAndLimits()
 		{
-			using (Start())
+			using (var session = Start())
 			{
+				// the client/init answer has no premium item shop; the shops' reload lists it
+				session.Send(new ShopItemsRequest());
 				var premium = GameMaster.World.Shops.GetShopByType(ShopType.Premium);
 				var barter = GameMaster.World.BarterShops.GetShop(BarterShopType.PVP);
 

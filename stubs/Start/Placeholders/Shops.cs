@@ -1,5 +1,6 @@
-// Part of the start program: the placeholders of the shops (the barter shops and the chest opening)
-// with what their layouts hold; the other shops' screens and popups are bare (Remaining.cs).
+// Part of the start program: the placeholders of the shops (the barter shops, the chest opening, the
+// premium shops and the gem shop, the daily bonus) with what their layouts hold; the other shops'
+// screens and popups are bare (Remaining.cs).
 using System.Collections.Generic;
 using System.Linq;
 using Questland;
@@ -34,6 +35,39 @@ namespace GameStart
                 var belt = (QLDrawTween)Get(panel, "_drawTween");
                 belt.ACFast = belt.ACSlow = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             });
+            Panel<GemShopPanel>(SceneSwitcher.GameplayScreen.PremiumItemsShop, GemShopLayout);
+            // The premium shops: the scroll, snapping to its pages, holds in its view the four pages
+            // of the tabs (premium items, chests, the special offers' panel, the gem shop).
+            Panel<QLPremiumShopsBehaviour>(SceneSwitcher.GameplayScreen.PremiumShops, shops =>
+            {
+                var scroll = (ScrollRectEx)Get(shops, "_scroll");
+                Object.DestroyImmediate(((Component)Get(shops, "_snap")).gameObject);
+                Set(shops, "_snap", scroll.gameObject.AddComponent<ScrollRectSnap>());
+                scroll.viewport = ChildOf<RectTransform>(scroll);
+                scroll.content = ChildOf<RectTransform>(scroll.viewport);
+                ChildrenOf<RectTransform>(scroll.content, 2);
+                ((Component)Get(shops, "_offersPanel")).transform.SetParent(scroll.content, false);
+                GemShopLayout(ChildOf<GemShopPanel>(scroll.content));
+            });
+            // The daily bonus: the slot of a day's reward.
+            Popup<QLDailyBonusPopupBehaviour>(PopupType.DailyBonus,
+                popup => Set(popup, "_rewardSlotPrefab", Template<QLRewardSlotBehaviour>().GetComponent<RectTransform>()));
+        }
+
+        /// <summary>
+        /// The gem shop: an offer for each gem pack, its gems, bonus gems, price and top-up points
+        /// texts and its downloading mark.
+        /// </summary>
+        private static void GemShopLayout(GemShopPanel shop)
+        {
+            var packs = new[] { Store.ProductType.Gems1, Store.ProductType.Gems2, Store.ProductType.Gems3, Store.ProductType.Gems4,
+                Store.ProductType.Gems5, Store.ProductType.Gems6, Store.ProductType.Gems7, Store.ProductType.Gems8 };
+            Set(shop, "_products", packs.Select(pack =>
+            {
+                var offer = ChildOf<QLGemShopProduct>(shop);
+                Set(offer, "_productType", pack);
+                return offer;
+            }).ToArray());
         }
     }
 }
