@@ -49,6 +49,23 @@ namespace GameStart
                 ((Component)Get(shops, "_offersPanel")).transform.SetParent(scroll.content, false);
                 GemShopLayout(ChildOf<GemShopPanel>(scroll.content));
             });
+            // The item shop: its six slots, each with its sold mark, and their price labels.
+            Panel<QLItemShopPanelBehaviour>(SceneSwitcher.GameplayScreen.ItemShop, shop =>
+            {
+                shop._shopItems = ChildrenOf<RectTransform>(shop, 6).Select(slot =>
+                {
+                    ChildOf<RectTransform>(slot).name = "sold";
+                    return (Transform)slot;
+                }).ToArray();
+                Set(shop, "_textPrices", ChildrenOf<TMPro.TextMeshProUGUI>(shop, 6).ToArray());
+            });
+            // The slots the popups' lists spawn: the earn gems popup's quest slot, the not enough
+            // gems popup's top-up reward, the featured items' slot.
+            Popup<QLEarnGemsPopup>(PopupType.EarnGems, popup => Set(popup, "_slotPrefab", Template<QLQuestSlotBehaviour>().gameObject));
+            Popup<QLNotEnoughPopupBehaviour>(PopupType.NotEnoughGems,
+                popup => Set(popup, "_TopUpRewardSlotPrefab", Template<QLNotEnoughTopupRewardBehaviour>().gameObject));
+            Popup<QLFeaturedItemsPopupBehaviour>(PopupType.FeaturedItemsPopup,
+                popup => Set(popup, "_featuredItemSlotPrefab", Template<QLFeaturedItemSlot>().gameObject));
             // The daily bonus: the slot of a day's reward.
             Popup<QLDailyBonusPopupBehaviour>(PopupType.DailyBonus,
                 popup => Set(popup, "_rewardSlotPrefab", Template<QLRewardSlotBehaviour>().GetComponent<RectTransform>()));
