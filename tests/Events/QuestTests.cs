@@ -61,6 +61,27 @@ namespace Events.Tests
             }
         }
 
+        // A day of three tiers of daily points shows a reward slot a tier; the reached first one
+        // is claimed from its slot: its request is sent and the claim-rewards popup opens.
+        [Fact]
+        public void DailyPointsShowThreeTiersAndClaimTheFirst()
+        {
+            using (var session = EventsWorld.Start())
+            {
+                GameplaySettings.LastQuestType.Set(QuestType.DailyTask);
+                var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
+                var slots = panel.GetComponentsInChildren<QLQuestPointRewardSlot>();
+                Assert.Equal(new[] { "x150", "x200", "x10" }, slots.Select(s =>
+                    ((TMPro.TextMeshProUGUI)EventsWorld.Get(s, s.transform.Find("_goldContainer").gameObject.activeSelf ? "_goldAmount" : "_premiumAmount")).text));
+
+                ((UnityEngine.UI.Button)EventsWorld.Get(slots[0], "_goldButton")).onClick.Invoke();
+                GameSession.RunUntil(() => PopupManager.Instance.GetCurrentPopup() is QLClaimRewardsPopup, 3);
+
+                Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "quests/collectdailytasksreward/").Fields["rewardNO"]);
+                Assert.IsType<QLClaimRewardsPopup>(PopupManager.Instance.GetCurrentPopup());
+            }
+        }
+
         // A quests group: its progress (quests still open under their limits, points) and the
         // milestone the points reach, claimed through the group's own milestone.
         [Fact]

@@ -14,6 +14,53 @@ namespace Events.Tests
             return false;
         }
 
+        // A new player (his hero made and saved) resumes on the quests screen, where the tutorial
+        // holds up the first quest's slot; his tap on it opens the quest's details and the
+        // tutorial goes on to their go button, on an Android device without a reload.
+        [Fact]
+        public void NewPlayersTutorialHighlightsTheFirstQuestWhoseTapOpensItsDetails()
+        {
+            var platform = Application.platform;
+            Application.platform = RuntimePlatform.Android;
+            try
+            {
+                GameplaySettings.HeroCreated.Set(true);
+                GameplaySettings.TutorialVersion.Set(4);
+                using (EventsWorld.Start("Events/data/newplayer"))
+                {
+                    GameplaySettings.LastQuestType.Set(QuestType.Quest);
+                    var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
+                    var tutorials = QLTutorialManager.Instance;
+                    try
+                    {
+                        Assert.True(tutorials.StartTutorial(TutorialType.Initial));
+                        var tutorial = (Tutorial)EventsWorld.Get(tutorials, "_tutorial");
+                        Assert.Equal(TutorialElementType.QuestSlot, tutorial.GetCurrentStep().ElementType);
+                        var slot = QuestTests.QuestSlots(panel).Single(s => s.GetQuestID() == 1);
+                        var highlighter = EventsWorld.Get(tutorials, "_widgetHighlighter");
+                        GameSession.RunUntil(() => EventsWorld.Get(highlighter, "_cachedWidget") == (object)slot.transform, 3);
+                        Assert.Same(slot.transform, EventsWorld.Get(highlighter, "_cachedWidget"));
+
+                        slot.Selected();
+                        GameSession.RunUntil(() => tutorial.GetCurrentStep().ElementType == TutorialElementType.QuestDetailsGoButton, 3);
+
+                        Assert.NotNull(EventsWorld.Find<QLQuestDetailsPopup>());
+                        Assert.Equal(TutorialElementType.QuestDetailsGoButton, tutorial.GetCurrentStep().ElementType);
+                        Assert.False(NetworkManager.IsReloading);
+                    }
+                    finally
+                    {
+                        QLTutorialManager.BreakTutorial();
+                        PopupManager.Instance.CloseAllPopups();
+                    }
+                }
+            }
+            finally
+            {
+                Application.platform = platform;
+            }
+        }
+
         // The first tutorial resumes after the hero's saved step (the first battle won) on the
         // quests screen: the quest claimed there carries the step it completes and is saved; the
         // claim-rewards popup shows the reward (its graphics named by the asset list) until the

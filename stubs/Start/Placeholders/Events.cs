@@ -48,14 +48,21 @@ namespace GameStart
             Piece<BugReporterBehaviour>("BugReporterUUI");
         }
 
+        // The most tiers of daily points a day can have: the points' page holds a point widget for
+        // the current points and one a tier, a bar and a reward place a tier.
+        private const int DailyPointTiers = 5;
+
         /// <summary>
         /// The quests screen: the daily tasks' page (with its points and their rewards) and the
-        /// quests' page, each a grid of quest slots whose claim button is the tutorial's element,
-        /// and the question marks of the four tabs.
+        /// quests' page, each a grid of quest slots, the slot and its claim button each the
+        /// tutorial's element, and the question marks of the four tabs.
         /// </summary>
         private static void QuestsLayout(QLQuestPanelBehaviour panel)
         {
             var slot = Template<QLQuestSlotBehaviour>();
+            var slotElement = slot.gameObject.AddComponent<TutorialElementBehaviour>();
+            slotElement.Type = TutorialElementType.QuestSlot;
+            Set(slot, "_tutorialElement", slotElement);
             var claim = (QLButtonLoader)Get(slot, "_buttonCollect");
             var element = claim.gameObject.AddComponent<TutorialElementBehaviour>();
             element.Type = TutorialElementType.QuestSlotClaimButton;
@@ -70,9 +77,9 @@ namespace GameStart
                 pages.Add(page);
             }
             var points = ChildOf<QLQuestPointBehaviour>(pages[0]);
-            Set(points, "_pointWidgets", ChildrenOf<QLQuestPointWidget>(points, 3));
-            Set(points, "_miniBars", ChildrenOf<QLProgressBar>(points, 2));
-            Set(points, "_rewards", ChildrenOf<RectTransform>(points, 2).Select(r => (Transform)r).ToList());
+            Set(points, "_pointWidgets", ChildrenOf<QLQuestPointWidget>(points, DailyPointTiers + 1));
+            Set(points, "_miniBars", ChildrenOf<QLProgressBar>(points, DailyPointTiers));
+            Set(points, "_rewards", ChildrenOf<RectTransform>(points, DailyPointTiers).Select(r => (Transform)r).ToList());
             Set(points, "_slotPrefab", Template<QLQuestPointRewardSlot>().gameObject);
             Set(panel, "_panels", pages);
             Set(panel, "_qmarksOfQuests", ObjectsOf(panel, 4));
