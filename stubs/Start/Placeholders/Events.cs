@@ -39,6 +39,8 @@ namespace GameStart
             Popup<QLNewEventRankingPopupBehaviour>(PopupType.EventRankingNew,
                 p => Set(p, "_backgroundColors", new List<Color> { Color.red, Color.white, Color.grey }));
 
+            Popup<QLEventLocationPopup>(PopupType.EventLocationPopup, EventLocationLayout);
+
             Panel<QLJourneyPanelBehaviour>(SceneSwitcher.GameplayScreen.Journey,
                 p => Set(p, "_missionSlotPrefab", Template<QLJourneyMissionBehaviour>().transform));
             Panel<QLBattleMapBehaviour>(SceneSwitcher.GameplayScreen.BattleMap, BattleMapLayout);
@@ -96,6 +98,40 @@ namespace GameStart
             var requirement = ChildOf<QLQuestCriterium>(popup);
             requirement._stars = ObjectsOf(requirement, 3);
             popup._requirements = new[] { requirement };
+        }
+
+        /// <summary>
+        /// The event location: a page a difficulty (normal, hard, hell), each with its stage slot
+        /// (three stars) and its three star rewards, and the difficulties' menu, a button each.
+        /// </summary>
+        private static void EventLocationLayout(QLEventLocationPopup popup)
+        {
+            var difficulties = new List<BattleDifficulty> { BattleDifficulty.Normal, BattleDifficulty.Hard, BattleDifficulty.Hell };
+            var slot = Template<QLEventLocationStageSlotBehaviour>(s => Set(s, "_stars", ChildrenOf<SwitchBehaviour>(s, 3)));
+            var pages = new List<QLEventLocationSinglePopup>();
+            var menu = (EventLocationDifficultyMenuBehaviour)Get(popup, "_menu");
+            var buttons = (System.Collections.IList)Get(menu, "_buttons");
+            foreach (var difficulty in difficulties)
+            {
+                var page = ChildOf<QLEventLocationSinglePopup>(popup);
+                Set(page, "_stageSlotPrefab", slot.gameObject);
+                Set(page, "_stars", Enumerable.Range(0, 3).Select(i => new QLEventLocationSinglePopup.LocationStars
+                {
+                    ProgressBar = ChildOf<QLProgressBar>(page), RequairedValue = ChildOf<TMPro.TextMeshProUGUI>(page),
+                    IsRewardCollected = ChildOf<SwitchBehaviour>(page), IsRewardToCollect = ChildOf<SwitchBehaviour>(page),
+                    IconParent = ChildOf<RectTransform>(page), Button = ChildOf<Button>(page)
+                }).ToList());
+                pages.Add(page);
+                var button = System.Activator.CreateInstance(buttons.GetType().GetGenericArguments()[0]);
+                foreach (var field in new[] { "IsLocked", "IsCurrent" })
+                    Set(button, field, ChildOf<SwitchBehaviour>(menu));
+                Set(button, "UnlockRequirementInfo", ChildOf<TMPro.TextMeshProUGUI>(menu));
+                Set(button, "Button", ChildOf<Button>(menu));
+                Set(button, "Difficulty", difficulty);
+                buttons.Add(button);
+            }
+            Set(popup, "_difficultyPopups", pages);
+            Set(popup, "_difficulties", difficulties);
         }
 
         /// <summary>
