@@ -15,9 +15,10 @@ namespace GameStart
         {
             Panel<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests, QuestsLayout);
             Popup<QLQuestDetailsPopup>(PopupType.QuestDetails, QuestDetailsLayout);
-            // The tutorial's dialogue character and the pictures of the NPCs that its steps name.
+            // The tutorial's dialogue character and the pictures of the NPCs that its steps and the
+            // locked location's popup name.
             Piece<NpcCharacter>("UUI/NPC");
-            foreach (var type in new[] { NPCType.Holger, NPCType.Tara, NPCType.Barnaby, NPCType.Simon })
+            foreach (var type in new[] { NPCType.Holger, NPCType.Tara, NPCType.Barnaby, NPCType.Simon, NPCType.Weasel })
                 Npc(type);
 
             // The events screen: its bottom buttons, the markers, the milestone template that the
@@ -40,6 +41,15 @@ namespace GameStart
                 p => Set(p, "_backgroundColors", new List<Color> { Color.red, Color.white, Color.grey }));
 
             Popup<QLEventLocationPopup>(PopupType.EventLocationPopup, EventLocationLayout);
+            // A quest event's details: its quest rows, each with its progress bar's layout group,
+            // and room for three rewards of the chosen milestone.
+            Panel<QLQuestEventDetailsPanel>(SceneSwitcher.GameplayScreen.QuestEventDetails, p =>
+            {
+                var row = Template<QLQuestEventDetailsSlot>();
+                Set(row, "_progressBarLayoutGroup", ChildOf<VerticalLayoutGroup>(row));
+                Set(p, "_detailsSlotPrefab", row);
+                Set(p, "_rewardsParents", ChildrenOf<RectTransform>(p, 3).Select(r => (Transform)r).ToArray());
+            });
 
             Panel<QLJourneyPanelBehaviour>(SceneSwitcher.GameplayScreen.Journey,
                 p => Set(p, "_missionSlotPrefab", Template<QLJourneyMissionBehaviour>().transform));
@@ -55,9 +65,9 @@ namespace GameStart
         private const int DailyPointTiers = 5;
 
         /// <summary>
-        /// The quests screen: the daily tasks' page (with its points and their rewards) and the
-        /// quests' page, each a grid of quest slots, the slot and its claim button each the
-        /// tutorial's element, and the question marks of the four tabs.
+        /// The quests screen: the daily tasks' page (with its points and their rewards), the quests'
+        /// and the goals' pages, each a grid of quest slots, the slot and its claim button each the
+        /// tutorial's element, the quest events' page, and the question marks of the four tabs.
         /// </summary>
         private static void QuestsLayout(QLQuestPanelBehaviour panel)
         {
@@ -71,13 +81,18 @@ namespace GameStart
             element.ButtonWidget = claim.GetComponent<RectTransform>();
             Set(slot, "_claimButtonTutorialElement", element);
             var pages = new List<QLQuestPageBase>();
-            foreach (var type in new[] { QuestType.DailyTask, QuestType.Quest })
+            foreach (var type in new[] { QuestType.DailyTask, QuestType.Quest, QuestType.Goal })
             {
                 var page = ChildOf<QLQuestPage>(panel);
                 Set(page, "_type", type);
                 Set(page, "_slotPrefab", slot.gameObject);
                 pages.Add(page);
             }
+            var events = ChildOf<QLQuestPageEvent>(panel);
+            Set(events, "_type", QuestType.Event);
+            pages.Add(events);
+            Set(panel, "_goalsPanel", pages[2]);
+            Set(panel, "_questEventsPanel", events);
             var points = ChildOf<QLQuestPointBehaviour>(pages[0]);
             Set(points, "_pointWidgets", ChildrenOf<QLQuestPointWidget>(points, DailyPointTiers + 1));
             Set(points, "_miniBars", ChildrenOf<QLProgressBar>(points, DailyPointTiers));
