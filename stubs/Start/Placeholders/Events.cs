@@ -183,12 +183,17 @@ namespace GameStart
         }
 
         /// <summary>
-        /// A stage's details, a page a stage: its stars and skulls, the fight button; the pets'
-        /// variant of the page is the same blank page.
+        /// A stage's details, a page a stage: its stars and skulls, the fight button, which is the
+        /// tutorial's element; the pets' variant of the page is the same blank page.
         /// </summary>
         private static void StageInfoLayout(QLStageListInfoPopup popup)
         {
             var slot = Template<QLStageSlotBigBehaviour>();
+            var fight = (QLButtonLoader)Get(slot, "_buttonBattle");
+            var element = fight.gameObject.AddComponent<TutorialElementBehaviour>();
+            element.Type = TutorialElementType.StageDetailsFightButton;
+            element.ButtonWidget = fight.GetComponent<RectTransform>();
+            Set(slot, "_fightButtonTutorialElement", element);
             Set(slot, "_stars", ChildrenOf<Image>(slot, 3));
             Set(slot, "_skulls", ObjectsOf(slot, 3));
             Set(popup, "_slotPrefab", slot.gameObject);
