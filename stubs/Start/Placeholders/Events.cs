@@ -15,9 +15,10 @@ namespace GameStart
         {
             Panel<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests, QuestsLayout);
             Popup<QLQuestDetailsPopup>(PopupType.QuestDetails, QuestDetailsLayout);
-            // The tutorial's dialogue character and the pictures of the NPCs that its steps name.
+            // The tutorial's dialogue character and the pictures of the NPCs that its steps and the
+            // locked location's popup name.
             Piece<NpcCharacter>("UUI/NPC");
-            foreach (var type in new[] { NPCType.Holger, NPCType.Tara, NPCType.Barnaby, NPCType.Simon })
+            foreach (var type in new[] { NPCType.Holger, NPCType.Tara, NPCType.Barnaby, NPCType.Simon, NPCType.Weasel })
                 Npc(type);
 
             // The events screen: its bottom buttons, the markers, the milestone template that the
@@ -39,6 +40,17 @@ namespace GameStart
             Popup<QLNewEventRankingPopupBehaviour>(PopupType.EventRankingNew,
                 p => Set(p, "_backgroundColors", new List<Color> { Color.red, Color.white, Color.grey }));
 
+            Popup<QLEventLocationPopup>(PopupType.EventLocationPopup, EventLocationLayout);
+            // A quest event's details: its quest rows, each with its progress bar's layout group,
+            // and room for three rewards of the chosen milestone.
+            Panel<QLQuestEventDetailsPanel>(SceneSwitcher.GameplayScreen.QuestEventDetails, p =>
+            {
+                var row = Template<QLQuestEventDetailsSlot>();
+                Set(row, "_progressBarLayoutGroup", ChildOf<VerticalLayoutGroup>(row));
+                Set(p, "_detailsSlotPrefab", row);
+                Set(p, "_rewardsParents", ChildrenOf<RectTransform>(p, 3).Select(r => (Transform)r).ToArray());
+            });
+
             Panel<QLJourneyPanelBehaviour>(SceneSwitcher.GameplayScreen.Journey,
                 p => Set(p, "_missionSlotPrefab", Template<QLJourneyMissionBehaviour>().transform));
             Panel<QLBattleMapBehaviour>(SceneSwitcher.GameplayScreen.BattleMap, BattleMapLayout);
@@ -48,31 +60,43 @@ namespace GameStart
             Piece<BugReporterBehaviour>("BugReporterUUI");
         }
 
+        // The most tiers of daily points a day can have: the points' page holds a point widget for
+        // the current points and one a tier, a bar and a reward place a tier.
+        private const int DailyPointTiers = 5;
+
         /// <summary>
-        /// The quests screen: the daily tasks' page (with its points and their rewards) and the
-        /// quests' page, each a grid of quest slots whose claim button is the tutorial's element,
-        /// and the question marks of the four tabs.
+        /// The quests screen: the daily tasks' page (with its points and their rewards), the quests'
+        /// and the goals' pages, each a grid of quest slots, the slot and its claim button each the
+        /// tutorial's element, the quest events' page, and the question marks of the four tabs.
         /// </summary>
         private static void QuestsLayout(QLQuestPanelBehaviour panel)
         {
             var slot = Template<QLQuestSlotBehaviour>();
+            var slotElement = slot.gameObject.AddComponent<TutorialElementBehaviour>();
+            slotElement.Type = TutorialElementType.QuestSlot;
+            Set(slot, "_tutorialElement", slotElement);
             var claim = (QLButtonLoader)Get(slot, "_buttonCollect");
             var element = claim.gameObject.AddComponent<TutorialElementBehaviour>();
             element.Type = TutorialElementType.QuestSlotClaimButton;
             element.ButtonWidget = claim.GetComponent<RectTransform>();
             Set(slot, "_claimButtonTutorialElement", element);
             var pages = new List<QLQuestPageBase>();
-            foreach (var type in new[] { QuestType.DailyTask, QuestType.Quest })
+            foreach (var type in new[] { QuestType.DailyTask, QuestType.Quest, QuestType.Goal })
             {
                 var page = ChildOf<QLQuestPage>(panel);
                 Set(page, "_type", type);
                 Set(page, "_slotPrefab", slot.gameObject);
                 pages.Add(page);
             }
+            var events = ChildOf<QLQuestPageEvent>(panel);
+            Set(events, "_type", QuestType.Event);
+            pages.Add(events);
+            Set(panel, "_goalsPanel", pages[2]);
+            Set(panel, "_questEventsPanel", events);
             var points = ChildOf<QLQuestPointBehaviour>(pages[0]);
-            Set(points, "_pointWidgets", ChildrenOf<QLQuestPointWidget>(points, 3));
-            Set(points, "_miniBars", ChildrenOf<QLProgressBar>(points, 2));
-            Set(points, "_rewards", ChildrenOf<RectTransform>(points, 2).Select(r => (Transform)r).ToList());
+            Set(points, "_pointWidgets", ChildrenOf<QLQuestPointWidget>(points, DailyPointTiers + 1));
+            Set(points, "_miniBars", ChildrenOf<QLProgressBar>(points, DailyPointTiers));
+            Set(points, "_rewards", ChildrenOf<RectTransform>(points, DailyPointTiers).Select(r => (Transform)r).ToList());
             Set(points, "_slotPrefab", Template<QLQuestPointRewardSlot>().gameObject);
             Set(panel, "_panels", pages);
             Set(panel, "_qmarksOfQuests", ObjectsOf(panel, 4));
@@ -89,6 +113,40 @@ namespace GameStart
             var requirement = ChildOf<QLQuestCriterium>(popup);
             requirement._stars = ObjectsOf(requirement, 3);
             popup._requirements = new[] { requirement };
+        }
+
+        /// <summary>
+        /// The event location: a page a difficulty (normal, hard, hell), each with its stage slot
+        /// (three stars) and its three star rewards, and the difficulties' menu, a button each.
+        /// </summary>
+        private static void EventLocationLayout(QLEventLocationPopup popup)
+        {
+            var difficulties = new List<BattleDifficulty> { BattleDifficulty.Normal, BattleDifficulty.Hard, BattleDifficulty.Hell };
+            var slot = Template<QLEventLocationStageSlotBehaviour>(s => Set(s, "_stars", ChildrenOf<SwitchBehaviour>(s, 3)));
+            var pages = new List<QLEventLocationSinglePopup>();
+            var menu = (EventLocationDifficultyMenuBehaviour)Get(popup, "_menu");
+            var buttons = (System.Collections.IList)Get(menu, "_buttons");
+            foreach (var difficulty in difficulties)
+            {
+                var page = ChildOf<QLEventLocationSinglePopup>(popup);
+                Set(page, "_stageSlotPrefab", slot.gameObject);
+                Set(page, "_stars", Enumerable.Range(0, 3).Select(i => new QLEventLocationSinglePopup.LocationStars
+                {
+                    ProgressBar = ChildOf<QLProgressBar>(page), RequairedValue = ChildOf<TMPro.TextMeshProUGUI>(page),
+                    IsRewardCollected = ChildOf<SwitchBehaviour>(page), IsRewardToCollect = ChildOf<SwitchBehaviour>(page),
+                    IconParent = ChildOf<RectTransform>(page), Button = ChildOf<Button>(page)
+                }).ToList());
+                pages.Add(page);
+                var button = System.Activator.CreateInstance(buttons.GetType().GetGenericArguments()[0]);
+                foreach (var field in new[] { "IsLocked", "IsCurrent" })
+                    Set(button, field, ChildOf<SwitchBehaviour>(menu));
+                Set(button, "UnlockRequirementInfo", ChildOf<TMPro.TextMeshProUGUI>(menu));
+                Set(button, "Button", ChildOf<Button>(menu));
+                Set(button, "Difficulty", difficulty);
+                buttons.Add(button);
+            }
+            Set(popup, "_difficultyPopups", pages);
+            Set(popup, "_difficulties", difficulties);
         }
 
         /// <summary>
@@ -125,12 +183,17 @@ namespace GameStart
         }
 
         /// <summary>
-        /// A stage's details, a page a stage: its stars and skulls, the fight button; the pets'
-        /// variant of the page is the same blank page.
+        /// A stage's details, a page a stage: its stars and skulls, the fight button, which is the
+        /// tutorial's element; the pets' variant of the page is the same blank page.
         /// </summary>
         private static void StageInfoLayout(QLStageListInfoPopup popup)
         {
             var slot = Template<QLStageSlotBigBehaviour>();
+            var fight = (QLButtonLoader)Get(slot, "_buttonBattle");
+            var element = fight.gameObject.AddComponent<TutorialElementBehaviour>();
+            element.Type = TutorialElementType.StageDetailsFightButton;
+            element.ButtonWidget = fight.GetComponent<RectTransform>();
+            Set(slot, "_fightButtonTutorialElement", element);
             Set(slot, "_stars", ChildrenOf<Image>(slot, 3));
             Set(slot, "_skulls", ObjectsOf(slot, 3));
             Set(popup, "_slotPrefab", slot.gameObject);
