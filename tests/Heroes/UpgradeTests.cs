@@ -54,9 +54,11 @@ namespace Heroes.Tests
 			}
 		}
 
+		/// <summary>Opens the upgrade popup on the item (0: the caller already asked for it) and returns it once shown.</summary>
 		static QLItemUpgradePopupBehaviour OpenUpgrade(long itemId)
 		{
-			PopupManager.Instance.ShowPopup(PopupType.ItemUpgrade, itemId);
+			if (itemId != 0)
+				PopupManager.Instance.ShowPopup(PopupType.ItemUpgrade, itemId);
 			QLItemUpgradePopupBehaviour popup = null;
 			Assert.True(GameSession.RunUntil(() => (popup = Object.FindObjectOfType<QLItemUpgradePopupBehaviour>()) != null && popup.gameObject.activeInHierarchy));
 			return popup;
@@ -85,6 +87,39 @@ namespace Heroes.Tests
 				Assert.Equal(2, GameMaster.World.Items.GetItem(9003).Level);
 				Assert.Equal(44f, GameMaster.World.Items.GetItem(9003).GetStat(GearItem.StatType.Attack));
 				Assert.Equal("1850", HeroWorld.Text(popup.gameObject, "_etherniumAmount"));
+				PopupManager.Instance.Clear(true, true);
+			}
+		}
+
+		// The blade's details, opened as a tap on it does: its page's upgrade opens the upgrade popup,
+		// and after the upgrade the page refreshes without a throw and its bonus shows the blade's set.
+		[Fact]
+		public void AfterAnUpgradeTheDetailsPageShowsTheItemsBonuses()
+		{
+			using (var session = HeroWorld.Start())
+			{
+				var thrown = new System.Collections.Generic.List<string>();
+				Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) thrown.Add(message); };
+				Application.logMessageReceived += log;
+				GameMaster.World.Items.GetItem(9003).ShowPopup();
+				QLItemDetailsBehaviour page = null;
+				Assert.True(GameSession.RunUntil(() => (page = Object.FindObjectsOfType<QLItemDetailsBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null));
+				page.OnClickUpgrade();
+				var popup = OpenUpgrade(0);
+				popup.OnClickUpgrade();
+				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/upgrade/")));
+				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+				popup.gameObject.SendMessage("AnimationEnd", null, SendMessageOptions.DontRequireReceiver);
+				EngineLoop.RunFrame();
+				Application.logMessageReceived -= log;
+
+				Assert.Empty(thrown);
+				Assert.Equal(2, GameMaster.World.Items.GetItem(9003).Level);
+				var bonus = HeroWorld.Get<QLItemBonusBehaviour>(page, "_itemBonusBehaviour");
+				var sets = HeroWorld.Get<System.Collections.Generic.List<QLCombineBonusPreviewBehaviour>>(bonus, "_combinedEffects");
+				Assert.Equal(new[] { true, false, false }, sets.Select(s => s.gameObject.activeSelf));
+				Assert.Contains("EMBER MIGHT", HeroWorld.Text(sets[0].gameObject, "_nameLabel"));
+				Assert.Equal(1f, HeroWorld.Get<CanvasGroup>(bonus, "_combinedEffectsContainer").alpha);
 				PopupManager.Instance.Clear(true, true);
 			}
 		}

@@ -1,6 +1,7 @@
 // Part of the start program: the placeholders of the chat, PvP, item details and quest popups with
 // what their layouts hold, the quests group's details screen, and the keyboard overlay of the chats' input.
 using System.Collections.Generic;
+using System.Linq;
 using Questland;
 using Questland.LeaguePopups;
 using UnityEngine;
@@ -20,11 +21,19 @@ namespace GameStart
             });
             // The input's keyboard overlay.
             Piece<KeyboardHelper>("Prefabs/GUI/General/KeyboardHelper");
-            // The promotion popup's cups: one a league and the unranked one.
-            Popup<QLLeaguePromotionPopupBehaviour>(PopupType.PvpLeaguePromotionInfoPopup, p => Set(p, "_cupIcons", ObjectsOf(p, LeagueCups + 1)));
+            // The promotion popup's cups and their overlay's colours: one a league and the unranked
+            // one; the overlay sits in a holder of its own, which a promotion shows.
+            Popup<QLLeaguePromotionPopupBehaviour>(PopupType.PvpLeaguePromotionInfoPopup, p =>
+            {
+                Set(p, "_cupIcons", ObjectsOf(p, LeagueCups + 1));
+                Set(p, "_cupOverlayColors", Enumerable.Range(0, LeagueCups + 1).Select(i => Color.Lerp(Color.white, Color.blue, i / (float)LeagueCups)).ToList());
+                ((Component)Get(p, "_overlay")).transform.SetParent(ChildOf<RectTransform>(p), false);
+            });
             // The item details: the looping grid's three pages (the item shown and its neighbours), a
             // page with the three orb slots (health, attack, defence) of the worn item's docked orbs,
-            // and its stats' four bars (health, attack, defence, magic) on their scale's steps.
+            // its stats' four bars (health, attack, defence, magic) on their scale's steps, its bonus
+            // with a preview per bonus set (three) and the passive skill's preview, and the bonus
+            // containers of the compare view's two items.
             Popup<QLItemDetailsPopupBehaviour>(PopupType.ItemComaprison, popup =>
             {
                 Set(Get(popup, "_grid"), "_maxVisibleItems", 3);
@@ -34,6 +43,13 @@ namespace GameStart
                     var stats = (Component)Get(page, "_itemStatisticsBehaviour");
                     Set(stats, "_possibleScales", new List<int> { 100, 1000, 10000, 100000 });
                     Set(stats, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(stats, 4));
+                    var bonus = (QLItemBonusBehaviour)Get(page, "_itemBonusBehaviour");
+                    Set(bonus, "_combinedEffects", ChildrenOf<QLCombineBonusPreviewBehaviour>(bonus, 3));
+                    Set(bonus, "_combinedEffectSkill", ChildOf<QLCombineBonusPreviewBehaviour>(bonus));
+                    var compare = (Component)Get(page, "_comparePrefab");
+                    foreach (var side in compare.GetComponentsInChildren<QLItemBonusBehaviour>(true))
+                        foreach (var container in new[] { "_combinedEffectsContainer", "_combinedEffectSkillContainer" })
+                            Set(side, container, ChildOf<CanvasGroup>(side));
                 }).gameObject);
             });
             // The quests group's details screen, whose quest slots and ranking page open the quest and ranking popups.
