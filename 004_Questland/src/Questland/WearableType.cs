@@ -6,9 +6,10 @@ namespace Questland
 	/// </summary>
 	public enum WearableType
 	{
-		AttackOrb,
+		// A gear type is its equip slot's value (WearableTypeHelper.GetIndexType casts the slot); the orbs follow the slots.
+		Head = GearItem.EquipSlot.Head, Chest, Hands, Legs, Ring, Amulet, MainHand, OffHand, Talisman = GearItem.EquipSlot.Talisman,
+		AttackOrb = GearItem.EquipSlot.COUNT,
 		DefenseOrb,
-		Head,
 		HealthOrb
 	}
 }

@@ -81,9 +81,58 @@ namespace GameStart
                 Set(shop, "_bodyPartSlotPrefab", Template<QLBodyPartSlot>().gameObject);
                 Set(shop, "_bodyColorSlotPrefab", Template<QLBodyColorSlot>().gameObject);
             });
+            // The items index: its paging scroll (the snap on it, its content in its viewport) with a page per tab (gear, orbs, set
+            // rewards) and a tab button each; the gear and orbs pages each hold a points bar and an
+            // index panel. Its grid template and the grid's slot template (an item frame) are blank.
+            Panel<QLItemsIndexPanelBehaviour>(SceneSwitcher.GameplayScreen.ItemsIndex, panel =>
+            {
+                panel.gameObject.AddComponent<CanvasGroup>();
+                var scroll = (ScrollRect)Get(panel, "_scroll");
+                scroll.viewport = ChildOf<RectTransform>(scroll);
+                scroll.content = ChildOf<RectTransform>(scroll.viewport);
+                Set(panel, "_snap", scroll.gameObject.AddComponent<ScrollRectSnap>());
+                var pages = ObjectsOf(scroll.content, 3);
+                Set(panel, "_tabs", pages.ToArray());
+                Set(panel, "_tabsButtons", ChildrenOf<ItemsIndexButton>(panel, 3).ToArray());
+                Set(panel, "_pointsBars", new[] { ChildOf<ItemsIndexPointsBar>(pages[0].transform), ChildOf<ItemsIndexPointsBar>(pages[1].transform) });
+                Set(panel, "_indexPanels", new[] { IndexPanel(pages[0], ItemsIndexType.Items, 9), IndexPanel(pages[1], ItemsIndexType.Orbs, 3) });
+            });
             // The boost popup's four stat rows (health, attack, defence, magic).
             Popup<QLItemBoostPopupBehaviour>(PopupType.ItemBoost, popup => StatRows(popup, 4));
             Popup<QLHeroProfilePopupBehaviour>(PopupType.HeroProfile, popup => StatRows((QLHeroProfileStatsPanel)Get(popup, "_statsObject"), 4));
+        }
+
+        /// <summary>
+        /// An index page's panel of gear (the nine slots) or orbs (the three stats): its scroll pages
+        /// through the tabs' markers (its content, in its viewport), its snap on it; its bottom menu, paged by a snap of its own,
+        /// holds a button per tab with its label and its hover, whose "BadgeNew" holds the tab's
+        /// badge; and a title per tab (art).
+        /// </summary>
+        private static QLGearIndexPanelBehaviour IndexPanel(GameObject page, ItemsIndexType type, int tabs)
+        {
+            var index = ChildOf<QLGearIndexPanelBehaviour>(page.transform);
+            Set(index, "_indexType", type);
+            var scroll = (ScrollRect)Get(index, "_scroll");
+            var markers = (RectTransform)Get(index, "_itemsMarkersParent");
+            scroll.viewport = ChildOf<RectTransform>(scroll);
+            markers.SetParent(scroll.viewport, false);
+            scroll.content = markers;
+            Set(index, "_snap", scroll.gameObject.AddComponent<ScrollRectSnap>());
+            var menu = ChildOf<ScrollRect>(index);
+            menu.content = ChildOf<RectTransform>(menu);
+            Set(index, "_bottomMenuSnap", menu.gameObject.AddComponent<ScrollRectSnap>());
+            var buttons = ChildrenOf<Button>(menu.content, tabs);
+            var hovers = new List<Image>();
+            foreach (var button in buttons)
+            {
+                ChildOf<TMPro.TextMeshProUGUI>(button);
+                hovers.Add(ChildOf<Image>(button));
+                ChildOf<RectTransform>(hovers[hovers.Count - 1]).name = "BadgeNew";
+            }
+            Set(index, "_buttons", buttons.ToArray());
+            Set(index, "_menuHovers", hovers);
+            Set(index, "_tabImages", new Sprite[tabs]);
+            return index;
         }
 
         /// <summary>
