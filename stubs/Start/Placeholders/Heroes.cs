@@ -1,6 +1,6 @@
 // Part of the start program: the placeholders of the hero's screens and popups (the hero screen
-// with its hero and collections pages, the forge's reforge screen, the barber shop, the inventory,
-// boost and another hero's profile popups, the item icons).
+// with its hero and collections pages, the forge's reforge and smelt screens, the items index, the
+// barber shop, the inventory, upgrade, boost and another hero's profile popups, the item icons).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -96,6 +96,27 @@ namespace GameStart
                 Set(panel, "_tabsButtons", ChildrenOf<ItemsIndexButton>(panel, 3).ToArray());
                 Set(panel, "_pointsBars", new[] { ChildOf<ItemsIndexPointsBar>(pages[0].transform), ChildOf<ItemsIndexPointsBar>(pages[1].transform) });
                 Set(panel, "_indexPanels", new[] { IndexPanel(pages[0], ItemsIndexType.Items, 9), IndexPanel(pages[1], ItemsIndexType.Orbs, 3) });
+            });
+            // The forge's smelt screen: its six slots (a button, the empty look and the icon's place each).
+            Panel<QLSmeltPanelBehaviour>(SceneSwitcher.GameplayScreen.ForgeSmelt, smelt =>
+            {
+                smelt.gameObject.AddComponent<CanvasGroup>();
+                StatRows(smelt, 6);
+            });
+            // The upgrade popup's health, attack, defence and magic rows (name, value, difference), now
+            // and at the next level.
+            Popup<QLItemUpgradePopupBehaviour>(PopupType.ItemUpgrade, popup =>
+            {
+                var stat = typeof(QLItemUpgradePopupBehaviour).GetNestedType("Stat", BindingFlags.NonPublic);
+                foreach (var rows in new[] { "_currentStats", "_nextStats" })
+                    foreach (var kind in new[] { GearItem.StatType.Health, GearItem.StatType.Attack, GearItem.StatType.Defence, GearItem.StatType.Magic })
+                    {
+                        var row = Activator.CreateInstance(stat);
+                        Set(row, "Kind", kind);
+                        foreach (var label in new[] { "Name", "Value", "Difference" })
+                            Set(row, label, ChildOf<TMPro.TextMeshProUGUI>(popup));
+                        ((IList)Get(popup, rows)).Add(row);
+                    }
             });
             // The boost popup's four stat rows (health, attack, defence, magic).
             Popup<QLItemBoostPopupBehaviour>(PopupType.ItemBoost, popup => StatRows(popup, 4));

@@ -1,4 +1,4 @@
-// Part of the start program: the placeholders of the chat, PvP, item details and quest popups with
+// Part of the start program: the placeholders of the chat, PvP, item details, bonus sets, orb swap and quest popups with
 // what their layouts hold, the quests group's details screen, and the keyboard overlay of the chats' input.
 using System.Collections.Generic;
 using System.Linq;
@@ -51,6 +51,15 @@ namespace GameStart
                         foreach (var container in new[] { "_combinedEffectsContainer", "_combinedEffectSkillContainer" })
                             Set(side, container, ChildOf<CanvasGroup>(side));
                 }).gameObject);
+            });
+            // The bonus sets popup, which the item details' bonus opens: a row per bonus set (three).
+            Popup<QLItemCombinedEffectsPopupBehaviour>(PopupType.ItemCombinedEffects, popup => Set(popup, "_effects", ChildrenOf<QLEffectRequiredItemSlotBehaviour>(popup, 3)));
+            // The orb swap popup: a slot icon per equip slot an orb docks into (head, chest, hands,
+            // legs, main hand, off hand, amulet, ring, talisman; art), on it and on its orb slots' prefab.
+            Popup<QLOrbSwapPopupBehaviour>(PopupType.GlyphSwap, swap =>
+            {
+                Set(swap, "_allSlotIcons", new List<Sprite>(new Sprite[9]));
+                Set(swap, "_glyphSlotPrefab", Template<QLInventorySlotWide>(slot => Set(slot, "_allSlotIcons", new List<Sprite>(new Sprite[9]))).gameObject);
             });
             // The quests group's details screen, whose quest slots and ranking page open the quest and ranking popups.
             Panel<QLQuestsGroupDetailsPanelRoot>(SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel, root =>
