@@ -197,6 +197,10 @@ namespace GameTests.Shops
 				var panel = Screen<QLSpinPanelBehaviour>(SceneSwitcher.GameplayScreen.Spin);
 				panel.SelectedSpinType = SpinType.Normal;
 				panel.Setup();
+				// the wheel's eight wedges: the spin's three slots show their items' icons, the others are hidden
+				var wedges = panel.transform.Find("_wholeCircle").GetComponentsInChildren<QLNewSpinSlot>(true);
+				Assert.Equal(new[] { true, true, true, false, false, false, false, false }, wedges.Select(w => w.gameObject.activeSelf));
+				Assert.All(wedges.Take(3), w => Assert.NotNull(w.GetComponentInChildren<QLItemIcon>()));
 
 				panel.OnClickForGemsButton();
 				GameSession.RunUntil(() => result != null);

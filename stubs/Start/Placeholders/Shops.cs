@@ -46,8 +46,28 @@ namespace GameStart
                 scroll.viewport = ChildOf<RectTransform>(scroll);
                 scroll.content = ChildOf<RectTransform>(scroll.viewport);
                 ChildrenOf<RectTransform>(scroll.content, 2);
-                ((Component)Get(shops, "_offersPanel")).transform.SetParent(scroll.content, false);
+                var offers = (QLSpecialOffersPanel)Get(shops, "_offersPanel");
+                offers.transform.SetParent(scroll.content, false);
                 GemShopLayout(ChildOf<GemShopPanel>(scroll.content));
+                // The special offers' slots: the list's slot and the newer one (with its whole
+                // list button), each holding an offer's view.
+                Set(offers, "_prefabOfferSlot", Template<QLSpecialOfferSlot>(slot => OfferLayout((QLSpecialOfferBehaviour)Get(slot, "_specialOfferBehaviour"))).gameObject);
+                Set(offers, "_prefabOfferSlot2", Template<QLSpecialOfferSlotNew>(slot => OfferLayout((QLSpecialOfferBehaviour)Get(slot, "_specialOfferBehaviour"))).gameObject);
+            });
+            // The special offer rotator: the offer prefab its loop grid spawns holds an offer's
+            // view, the dot prefab a page dot's image.
+            Panel<QLSpecialOfferRotatorPanelBehaviour>(SceneSwitcher.GameplayScreen.SpecialOfferRotator, rotator =>
+            {
+                Set(rotator, "_offerPrefab", Template<QLSpecialOfferBehaviour>(OfferLayout).gameObject);
+                Set(rotator, "_offerDotPrefab", Template<UnityEngine.UI.Image>().gameObject);
+            });
+            // The spin wheel: its eight wedges (the server's slots 1 to 8), each a reward's picture
+            // that an x10 spin's rewards fly off from and a slot showing the reward.
+            Panel<QLSpinPanelBehaviour>(SceneSwitcher.GameplayScreen.Spin, spin =>
+            {
+                var wheel = (Transform)Get(spin, "_wholeCircle");
+                Set(spin, "_slotsGraphics", ChildrenOf<UnityEngine.UI.Image>(wheel, 8));
+                Set(spin, "_newSpinSlots", ChildrenOf<QLNewSpinSlot>(wheel, 8));
             });
             // The item shop: its six slots, each with its sold mark, and their price labels.
             Panel<QLItemShopPanelBehaviour>(SceneSwitcher.GameplayScreen.ItemShop, shop =>
@@ -69,6 +89,20 @@ namespace GameStart
             // The daily bonus: the slot of a day's reward.
             Popup<QLDailyBonusPopupBehaviour>(PopupType.DailyBonus,
                 popup => Set(popup, "_rewardSlotPrefab", Template<QLRewardSlotBehaviour>().GetComponent<RectTransform>()));
+        }
+
+        /// <summary>
+        /// An offer's view: the reward slot prefab it spawns a slot per reward from (holding the
+        /// reward slot, whose rarity colour comes from the items' rarities palette) and its set of
+        /// swapped backgrounds (no sprites).
+        /// </summary>
+        private static void OfferLayout(QLSpecialOfferBehaviour offer)
+        {
+            Object.DestroyImmediate((GameObject)Get(offer, "_rewardSlot"));
+            Set(offer, "_rewardSlot", Template<SpecialOfferRewardSlot>(reward =>
+                ((QLImageColorPalette)Get(reward, "_colorPalette")).customPaletteIndex =
+                    PygmyMonkey.ColorPalette.ColorPaletteData.Singleton.getPaletteIndexFromName("Item_Quality#2")).gameObject);
+            Set(offer, "_themeImagesToSwap", new QLSpecialOfferBehaviour.BackgroundImageSet { SpriteSets = new List<Sprite>() });
         }
 
         /// <summary>
