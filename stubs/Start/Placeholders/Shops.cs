@@ -1,6 +1,7 @@
 // Part of the start program: the placeholders of the shops (the barter shops, the chest opening, the
-// premium shops and the gem shop, the daily bonus) with what their layouts hold; the other shops'
-// screens and popups are bare (Remaining.cs).
+// premium shops with their special offers and the gem shop, the special offer rotator, the spin
+// wheel, the item shop, the daily bonus) with what their layouts hold; the other shops' screens and
+// popups are bare (Remaining.cs).
 using System.Collections.Generic;
 using System.Linq;
 using Questland;
