@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Heroes.Tests
 {
-	/// <summary>The items index screen, opened from the world screen, and its tabs.</summary>
+	/// <summary>The items index screen, opened from the world screen, and its tabs; the hero's Emberblade
+	/// is in the index (its template's "si").</summary>
 	public class ItemsIndexTests
 	{
 		[Fact]
@@ -24,7 +25,13 @@ namespace Heroes.Tests
 				var tabs = HeroWorld.Get<GameObject[]>(index, "_tabs");
 				var panels = HeroWorld.Get<QLGearIndexPanelBehaviour[]>(index, "_indexPanels");
 				Assert.True(tabs[0].activeSelf);
-				Assert.Equal(GearItem.EquipSlot.MainHand, HeroWorld.Get<QLItemsIndexGrid>(panels[0], "_currentGrid").CurrentData.ItemSlot);
+				var gear = HeroWorld.Get<QLItemsIndexGrid>(panels[0], "_currentGrid");
+				Assert.Equal(GearItem.EquipSlot.MainHand, gear.CurrentData.ItemSlot);
+				// The main hand's grid: the discovered Emberblade in a lit frame.
+				Assert.Equal("1/1", HeroWorld.Get<TMPro.TextMeshProUGUI>(gear, "_countLabel").text);
+				var frame = Assert.IsType<QLIndexItemFrame>(Assert.Single(HeroWorld.Get<QLLoopGrid>(gear, "_grid").GetCreatedBehaviours()));
+				Assert.Equal(2003u, frame.ItemIcon.Item.TemplateID);
+				Assert.True(HeroWorld.Get<UnityEngine.UI.Image>(frame, "_imageActive").gameObject.activeSelf);
 
 				// The orbs tab's button.
 				index.OpenOrbsIndexTab();
