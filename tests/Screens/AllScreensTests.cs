@@ -21,7 +21,7 @@ namespace Screens.Tests
 		/// </summary>
 		private static readonly HashSet<object> KnownToThrow = new HashSet<object>
 		{
-			GameplayScreen.ItemsIndex, GameplayScreen.Battle3On3, GameplayScreen.ArenaBattle, GameplayScreen.EventBossBattle,
+			GameplayScreen.Battle3On3, GameplayScreen.ArenaBattle, GameplayScreen.EventBossBattle,
 			GameplayScreen.QuestEventDetails, GameplayScreen.QuestEventRanking,
 			PopupType.BattleVictoryAuto, PopupType.ItemComaprison, PopupType.BattleStages, PopupType.BattleStageInfo,
 			PopupType.Glyph, PopupType.MailMessage, PopupType.MultiplierLinks, PopupType.BannerEditor,
