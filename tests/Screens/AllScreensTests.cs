@@ -15,8 +15,7 @@ namespace Screens.Tests
 		/// What shows but throws: without the data its caller hands over (a battle its caller set
 		/// up, the hero's guild banner, the quest event picked in its slot, a popup's
 		/// parameter: a battle's reward, an item, a location's stages, a glyph, a message,
-		/// multiplier slots), without the energy stew's item template, or without its layout's
-		/// index pages (the items index); and the not-enough-gems popup, whose milestones read a
+		/// multiplier slots), or without the energy stew's item template; and the not-enough-gems popup, whose milestones read a
 		/// top-up sub-event that isn't running.
 		/// </summary>
 		private static readonly HashSet<object> KnownToThrow = new HashSet<object>

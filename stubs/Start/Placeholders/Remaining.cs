@@ -241,10 +241,6 @@ namespace GameStart
                     Set(bank, "_screens", ObjectsOf(bank, 3));
                     Set(bank, "_tabs", ChildrenOf<UnityEngine.UI.Button>(bank, 3));
                     break;
-                // A cup a league and the unranked one.
-                case var cups when cups is QLLeaguePreviewPanelBehaviour or QLUnrankedChallengePanelBehaviour:
-                    Set(cups, "_cupIcons", ObjectsOf(cups, LeagueCups + 1));
-                    break;
                 // The comparison's stat scales, smallest first, and its items' bonus containers
                 // and their health, attack, defence and magic bars.
                 case QLItemComparePopupBehaviour compare:
@@ -255,14 +251,6 @@ namespace GameStart
                     foreach (var side in compare.GetComponentsInChildren<QLSingleItemCompareDetailsBehaviour>(true))
                         Set(side, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(side, 4));
                     break;
-                // The enemy's health, attack, defence and magic.
-                case Questland.Abilities.BattleEnemyHoldPopupBehaviour enemy:
-                    Set(enemy, "_stats", ChildrenOf<TMPro.TextMeshProUGUI>(enemy, 4).ToArray());
-                    Set(enemy, "_resistanceIcon", ObjectsOf(enemy, 2).ToArray());
-                    break;
-                case QLGuildPreviewPopupBehaviour guild:
-                    Set(guild, "_guildPreviewPrefab", Template<QLGuildPreviewBehaviour>().gameObject);
-                    break;
                 // The list of the resources' predefined looks is an asset of its own.
                 case QLNotEnoughResourcesPopupBehaviour resources:
                     var looks = ScriptableObject.CreateInstance<NotEnoughResourcesPopupPredefinedSettings>();
@@ -271,19 +259,6 @@ namespace GameStart
                     break;
                 case QLOrbDetailsPopupBehaviour orb:
                     Set(orb, "_itemPrefab", Template<QLItemIcon>().gameObject);
-                    break;
-                // The rankings' score icons and the guild leagues' looks are assets of their own.
-                case GuildRankingPanelBehaviour ranking:
-                    var setting = ScriptableObject.CreateInstance<GuildsRankingsSetting>();
-                    Set(setting, "_rankingsSetups", new List<GuildsRankingsSetting.RankingSetup>());
-                    Set(ranking, "_setting", setting);
-                    var guilds = Get(ranking, "_guildsRanking");
-                    Set(Get(guilds, "_rankingsTemplate"), "_setting", setting);
-                    var leagues = ScriptableObject.CreateInstance<GuildLeaguesSettings>();
-                    leagues.Leagues = new[] { new GuildLeaguesSettings.LeagueSetup { Tiers = ScriptableObject.CreateInstance<TiersSettings>() } };
-                    Set(ranking, "_guildRankingLeaguesSettings", leagues);
-                    Set(Get(ranking, "_leagueRewards"), "_guildRankingLeaguesSettings", leagues);
-                    Set(guilds, "_guildRankingLeaguesSettings", leagues);
                     break;
             }
         }
