@@ -16,7 +16,8 @@ namespace Events.Tests
 
         // A new player (his hero made and saved) resumes on the quests screen, where the tutorial
         // holds up the first quest's slot; his tap on it opens the quest's details and the
-        // tutorial goes on to their go button, on an Android device without a reload.
+        // tutorial goes on to their go button, whose tap leads on to the battle map, on an Android
+        // device without a reload.
         [Fact]
         public void NewPlayersTutorialHighlightsTheFirstQuestWhoseTapOpensItsDetails()
         {
@@ -46,6 +47,12 @@ namespace Events.Tests
 
                         Assert.NotNull(EventsWorld.Find<QLQuestDetailsPopup>());
                         Assert.Equal(TutorialElementType.QuestDetailsGoButton, tutorial.GetCurrentStep().ElementType);
+
+                        // The player taps the highlighted copy of the go button: the tutorial waits for the battle map.
+                        GameObject go = null;
+                        GameSession.RunUntil(() => (go = (GameObject)EventsWorld.Get(highlighter, "_pulledObject")) != null, 3);
+                        go.GetComponentInChildren<QLButton>().OnClick.Invoke();
+                        Assert.Equal(SceneSwitcher.GameplayScreen.BattleMap, tutorial.GetCurrentStep().EndScreen);
                         Assert.False(NetworkManager.IsReloading);
                     }
                     finally

@@ -104,10 +104,15 @@ namespace GameStart
 
         /// <summary>
         /// The quest's details: the five rewards (experience, gold, gems, item, upgrade currency) with
-        /// their texts, and the quest's requirement with its three difficulty stars.
+        /// their texts, the quest's requirement with its three difficulty stars, and the go button,
+        /// which is the tutorial's element.
         /// </summary>
         private static void QuestDetailsLayout(QLQuestDetailsPopup popup)
         {
+            var go = (QLButtonLoader)Get(popup, "_buttonGo");
+            var element = go.gameObject.AddComponent<TutorialElementBehaviour>();
+            element.Type = TutorialElementType.QuestDetailsGoButton;
+            element.ButtonWidget = go.GetComponent<RectTransform>();
             popup._rewards = ObjectsOf(popup, 5).ToArray();
             popup._rewardInfo = ChildrenOf<TMPro.TextMeshProUGUI>(popup, 5).ToArray();
             var requirement = ChildOf<QLQuestCriterium>(popup);
