@@ -53,8 +53,36 @@ namespace Events.Tests
             }
         }
 
+        // A quest event's ranking, opened from its details (its slot on the quests screen's events
+        // page), starts on the tiers' tab; the players' tab's tap marks it and centres its page.
+        [Fact]
+        public void QuestEventRankingSwitchesToThePlayersTab()
+        {
+            using (EventsWorld.Start("Events/data/questevent"))
+            {
+                GameplaySettings.LastQuestType.Set(QuestType.Event);
+                var quests = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
+                quests.GetComponentsInChildren<QLQuestEventSlot>().Single().ShowQuestDetails();
+                QLQuestEventDetailsPanel details = null;
+                GameSession.RunUntil(() => (details = EventsWorld.Find<QLQuestEventDetailsPanel>()) != null && !GameMaster.Switcher.DuringTransition(), 5);
+                details.OpenRanking();
+                QLQuestEventRankingPanelBehaviour ranking = null;
+                GameSession.RunUntil(() => (ranking = EventsWorld.Find<QLQuestEventRankingPanelBehaviour>()) != null
+                    && !(bool)EventsWorld.Get(ranking, "_isLoading"), 5);
+
+                var tabs = ((IList)EventsWorld.Get(ranking, "_tabSetups")).Cast<object>().ToList();
+                System.Func<IEnumerable<bool>> marks = () => tabs.Select(t => ((SwitchBehaviour)EventsWorld.Get(t, "IsActive")).Value);
+                Assert.Equal(new[] { true, false }, marks());
+                ((UnityEngine.UI.Button)EventsWorld.Get(tabs[1], "Button")).onClick.Invoke();
+                Assert.Equal(new[] { false, true }, marks());
+                Assert.Same(((UnityEngine.Component)EventsWorld.Get(ranking, "_rankingScroll")).transform,
+                    ((ScrollRectSnap)EventsWorld.Get(ranking, "_tabsSnap")).GetCenteredObject());
+            }
+        }
+
         // The battle event screen puts a tile on each of its modes; the event location's tile
-        // counts the stars owned and to win over its three difficulties (normal, hard, hell).
+        // counts the stars owned and to win over its three difficulties (normal, hard, hell); its
+        // multipliers' tab switches to their page.
         [Fact]
         public void BattleEventScreenShowsTheEventLocationsStarsOverItsDifficulties()
         {
@@ -65,6 +93,16 @@ namespace Events.Tests
                 var tile = panel.GetComponentsInChildren<BattleEventModeSlotBehaviour>().Single();
                 Assert.Equal(EventMode.EventLocation, tile.GetSingleEventMode.ModeType);
                 Assert.Equal("2/9", ((TMPro.TextMeshProUGUI)EventsWorld.Get(tile, "_currentStarsProgress")).text);
+
+                // The multipliers' tab: its tap shows their page instead of the modes' and marks them seen.
+                var menu = (TabMenuBehaviour)EventsWorld.Get(panel, "_menu");
+                var tabs = (IList)EventsWorld.Get(menu, "_setups");
+                ((UnityEngine.UI.Button)EventsWorld.Get(tabs[1], "Button")).onClick.Invoke();
+                Assert.Equal(1, menu.CurrentTabId);
+                Assert.Equal(new[] { false, true }, tabs.Cast<object>().Select(t => ((SwitchBehaviour)EventsWorld.Get(t, "IsActive")).Value));
+                Assert.True(GameSession.RunUntil(() => ((UnityEngine.GameObject)EventsWorld.Get(panel, "_multipliersPanel")).activeInHierarchy
+                    && !tile.gameObject.activeInHierarchy, 2));
+                Assert.Contains(GameMaster.World.EventNew.Id, GameplaySettings.BattleEventMultiplierSeen.Get());
             }
         }
     }

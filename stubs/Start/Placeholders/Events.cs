@@ -51,6 +51,9 @@ namespace GameStart
                 Set(p, "_rewardsParents", ChildrenOf<RectTransform>(p, 3).Select(r => (Transform)r).ToArray());
             });
 
+            Panel<QLQuestEventRankingPanelBehaviour>(SceneSwitcher.GameplayScreen.QuestEventRanking, QuestEventRankingLayout);
+            Panel<BattleEventPanelBehaviour>(SceneSwitcher.GameplayScreen.BattleEvent, BattleEventLayout);
+
             Panel<QLJourneyPanelBehaviour>(SceneSwitcher.GameplayScreen.Journey,
                 p => Set(p, "_missionSlotPrefab", Template<QLJourneyMissionBehaviour>().transform));
             Panel<QLBattleMapBehaviour>(SceneSwitcher.GameplayScreen.BattleMap, BattleMapLayout);
@@ -152,6 +155,52 @@ namespace GameStart
             }
             Set(popup, "_difficultyPopups", pages);
             Set(popup, "_difficulties", difficulties);
+        }
+
+        /// <summary>
+        /// A quest event's ranking: the tabs' snap over its two pages (the tiers' and the players'
+        /// scrolls), and a tab a page, each with its button and its active mark, centred on its page.
+        /// </summary>
+        private static void QuestEventRankingLayout(QLQuestEventRankingPanelBehaviour ranking)
+        {
+            var snap = (ScrollRectSnap)Get(ranking, "_tabsSnap");
+            var scroll = snap.GetComponent<ScrollRect>();
+            scroll.content = ChildOf<RectTransform>(snap);
+            var pages = new[] { "_tiersScroll", "_rankingScroll" };
+            var tabs = (System.Collections.IList)Get(ranking, "_tabSetups");
+            foreach (QLQuestEventRankingPanelBehaviour.Tab page in System.Enum.GetValues(typeof(QLQuestEventRankingPanelBehaviour.Tab)))
+            {
+                ((Component)Get(ranking, pages[(int)page])).transform.SetParent(scroll.content, false);
+                var tab = System.Activator.CreateInstance(tabs.GetType().GetGenericArguments()[0]);
+                Set(tab, "Type", page);
+                Set(tab, "Button", ChildOf<Button>(ranking));
+                Set(tab, "IsActive", ChildOf<SwitchBehaviour>(ranking));
+                Set(tab, "IndexToCenterOn", (int)page);
+                tabs.Add(tab);
+            }
+        }
+
+        /// <summary>
+        /// The battle event screen's menu: a tab for the modes and one for the multipliers, each
+        /// with its button, its active mark and its page's switch; the multipliers' tab holds its badge.
+        /// </summary>
+        private static void BattleEventLayout(BattleEventPanelBehaviour panel)
+        {
+            var menu = (TabMenuBehaviour)Get(panel, "_menu");
+            var tabs = (System.Collections.IList)Get(menu, "_setups");
+            var pages = new[] { ((Component)Get(panel, "_parentForModes")).gameObject, (GameObject)Get(panel, "_multipliersPanel") };
+            for (var id = 0; id < pages.Length; id++)
+            {
+                var tab = System.Activator.CreateInstance(tabs.GetType().GetGenericArguments()[0]);
+                Set(tab, "Id", id);
+                Set(tab, "Button", ChildOf<Button>(menu));
+                Set(tab, "IsActive", ChildOf<SwitchBehaviour>(menu));
+                var page = ChildOf<SwitchBehaviour>(menu);
+                Set(page, "_trueObject", pages[id]);
+                Set(tab, "IsActiveTarget", page);
+                tabs.Add(tab);
+            }
+            Set(tabs[1], "BadgeParent", ChildOf<RectTransform>(menu).transform);
         }
 
         /// <summary>
