@@ -25,7 +25,7 @@ namespace Questland
 		public TextPosition TapTitlePosition;
 
 		private bool _registered;
-		private int _userData;
+		[SerializeField] private int _userData;
 
 
 		public int UserData

@@ -54,9 +54,10 @@ namespace GameStart
                     Set(numbers, label, template);
                 }
             });
-            // The campaign's top bar: three wave slots and three stars, lit or faded.
+            // The campaign's top bar, the tutorial's stage progress area: three wave slots and three stars, lit or faded.
             Hud<QLBattleGuiCampaignTopBarBehaviour>("CampaignTopBar", bar =>
             {
+                TutorialElement(bar, TutorialElementType.BattleTopStageProgressArea);
                 Set(bar, "_slots", ChildrenOf<QLProgressBarSlotBehaviour>((Component)Get(bar, "_group"), 3).ToArray());
                 Set(bar, "_starIcons", ChildrenOf<UnityEngine.UI.Image>(bar, 3));
                 Set(bar, "_activeStarColor", Color.white);
@@ -82,17 +83,30 @@ namespace GameStart
             Hud<QLBattleGuiPassivesActivationsBehaviour>("Passives");
             // The hero's and an enemy's pieces hold the row of their passives' icons; the hero's
             // piece without test dots holds her panel's row of spell buttons and the intensity area.
-            foreach (var name in new[] { "EnemyDots", "Enemy" })
-                PassiveRow(Hud<RectTransform>(name));
+            // The tutorial's elements: the enemy's piece (whose warrior the code names) and its
+            // health bar; the hero's piece as the battle's interface, the area of her spell
+            // buttons, the first button and her action points.
+            PassiveRow(Hud<RectTransform>("EnemyDots"));
+            PassiveRow(Hud<QLBattleGuiEnemyBehaviour>("Enemy", enemy =>
+            {
+                Set(enemy, "_tutorialElement", TutorialElement(enemy, TutorialElementType.BattleEnemy));
+                TutorialElement((Component)Get(enemy, "_healthBar"), TutorialElementType.BattleEnemyHealthBar).UserData = -1;
+                var cooldowns = (Component)Get(enemy, "_cooldownsBehaviour");
+                Set(cooldowns, "_cooldownBehaviours", ChildrenOf<QLBattleGuiEnemySkillCooldownBehaviour>(cooldowns, 2).ToArray());
+            }));
             PassiveRow(Hud<QLBattleGuiHeroBehaviour>("Hero", hero =>
             {
+                TutorialElement(hero, TutorialElementType.BattleGUIArea);
+                var area = TutorialElement(ChildOf<RectTransform>(hero), TutorialElementType.BattleSpellButtonsArea);
+                TutorialElement((Component)Get(hero, "_actionPoints"), TutorialElementType.BattleActionPoints);
                 var buttons = new QLSpellButtonBehaviour[9];
                 for (int i = 0; i < buttons.Length; i++)
                 {
                     buttons[i] = Template<QLSpellButtonBehaviour>();
-                    buttons[i].transform.SetParent(hero.transform, false);
+                    buttons[i].transform.SetParent(area.transform, false);
                     buttons[i].gameObject.SetActive(true);
                 }
+                TutorialElement(buttons[0], TutorialElementType.BattleSpellButton, true);
                 Set(hero, "_spellButtons", buttons);
                 // The intensity area, whose press shows the intensity's tooltip.
                 ChildOf<QLIntensityInfoBehaviour>(hero);

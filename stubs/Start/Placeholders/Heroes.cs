@@ -20,7 +20,8 @@ namespace GameStart
             Piece<QLItemIcon>("UUI/Icons/ItemIcon");
             Piece<QlItemIconBig>("UUI/Icons/ItemIconBig");
             // The hero screen: its pages (the hero and the first collection) in its snapping view, a
-            // tab for each page and the seven tab badges.
+            // tab for each page and the seven tab badges. The tutorial's elements: the gear tab's
+            // button, and on the hero page the stats' area and the off hand's slot.
             Panel<QLMainHeroPanelBehaviour>(SceneSwitcher.GameplayScreen.MainHero, panel =>
             {
                 panel.gameObject.AddComponent<CanvasGroup>();
@@ -33,9 +34,16 @@ namespace GameStart
                     badges.Add(new GameObject("badge" + i).AddComponent<RectTransform>());
                     badges[i].SetParent(panel.transform, false);
                 }
+                TutorialElement(ChildOf<Button>((Component)Get(panel, "_tabMenu")), TutorialElementType.HeroScreenGearTabButton, true);
+                var hero = ChildOf<QLHeroPanelBehaviour>(panel);
+                TutorialElement(ChildOf<RectTransform>(hero), TutorialElementType.MainHeroStatsArea);
+                var offhand = ChildOf<QLEquippedItemBehaviour>(hero);
+                offhand.EquipSlot = GearItem.EquipSlot.OffHand;
+                TutorialElement(offhand, TutorialElementType.HeroScreenEquippedOffhandButton, true);
+                Set(hero, "_gearSlots", new[] { offhand });
                 var pages = new Dictionary<QLMainHeroPanelBehaviour.HeroPanelTabs, GameObject>
                 {
-                    { QLMainHeroPanelBehaviour.HeroPanelTabs.Hero, ChildOf<QLHeroPanelBehaviour>(panel).gameObject },
+                    { QLMainHeroPanelBehaviour.HeroPanelTabs.Hero, hero.gameObject },
                     { QLMainHeroPanelBehaviour.HeroPanelTabs.Collections1, ChildOf<QLCollectionsPanelBehaviour>(panel).gameObject }
                 };
                 var setup = typeof(QLMainHeroPanelBehaviour).GetNestedType("TabSetup", BindingFlags.NonPublic);
@@ -104,9 +112,13 @@ namespace GameStart
                 StatRows(smelt, 6);
             });
             // The upgrade popup's health, attack, defence and magic rows (name, value, difference), now
-            // and at the next level.
+            // and at the next level; the tutorial's elements: the cost's area (the essence it costs),
+            // the upgrade button and the close button among the exit buttons.
             Popup<QLItemUpgradePopupBehaviour>(PopupType.ItemUpgrade, popup =>
             {
+                TutorialElement((Component)Get(popup, "_etherniumCost"), TutorialElementType.ItemUpgradeCostArea);
+                TutorialElement((Component)Get(popup, "_buttonUpgrade"), TutorialElementType.ItemUpgradePopupUpgradeButton, true);
+                TutorialElement(ChildOf<QLButtonLoader>(((GameObject)Get(popup, "_buttonExitParent")).transform), TutorialElementType.ItemUpgradePopupCloseButton, true);
                 var stat = typeof(QLItemUpgradePopupBehaviour).GetNestedType("Stat", BindingFlags.NonPublic);
                 foreach (var rows in new[] { "_currentStats", "_nextStats" })
                     foreach (var kind in new[] { GearItem.StatType.Health, GearItem.StatType.Attack, GearItem.StatType.Defence, GearItem.StatType.Magic })

@@ -33,12 +33,15 @@ namespace GameStart
             // page with the three orb slots (health, attack, defence) of the worn item's docked orbs,
             // its stats' four bars (health, attack, defence, magic) on their scale's steps, its bonus
             // with a preview per bonus set (three) and the passive skill's preview, and the bonus
-            // containers of the compare view's two items.
+            // containers of the compare view's two items; its equip and upgrade buttons are the
+            // tutorial's elements.
             Popup<QLItemDetailsPopupBehaviour>(PopupType.ItemComaprison, popup =>
             {
                 Set(Get(popup, "_grid"), "_maxVisibleItems", 3);
                 Set(popup, "_contentPrefab", Template<QLItemDetailsBehaviour>(page =>
                 {
+                    Set(page, "_equipButtonTutorialElement", TutorialElement((Component)Get(page, "_equipButton"), TutorialElementType.ItemDetailsPopupEquipButton, true));
+                    Set(page, "_upgradeButtonTutorialElement", TutorialElement((Component)Get(page, "_upgradeButton"), TutorialElementType.ItemDetailsPopupUpgradeButton, true));
                     Set(page, "_orbSlots", ChildrenOf<QLOrbSlotBehaviour>(page, 3));
                     var stats = (Component)Get(page, "_itemStatisticsBehaviour");
                     Set(stats, "_possibleScales", new List<int> { 100, 1000, 10000, 100000 });

@@ -38,7 +38,9 @@ namespace GameStart
             });
             Panel<GemShopPanel>(SceneSwitcher.GameplayScreen.PremiumItemsShop, GemShopLayout);
             // The premium shops: the scroll, snapping to its pages, holds in its view the four pages
-            // of the tabs (premium items, chests, the special offers' panel, the gem shop).
+            // of the tabs (premium items, chests, the special offers' panel, the gem shop). The
+            // chests' page holds a chest of each kind the tutorial opens for free (silver, golden,
+            // eternal), whose free button is the tutorial's element.
             Panel<QLPremiumShopsBehaviour>(SceneSwitcher.GameplayScreen.PremiumShops, shops =>
             {
                 var scroll = (ScrollRectEx)Get(shops, "_scroll");
@@ -46,7 +48,14 @@ namespace GameStart
                 Set(shops, "_snap", scroll.gameObject.AddComponent<ScrollRectSnap>());
                 scroll.viewport = ChildOf<RectTransform>(scroll);
                 scroll.content = ChildOf<RectTransform>(scroll.viewport);
-                ChildrenOf<RectTransform>(scroll.content, 2);
+                var chests = ChildrenOf<RectTransform>(scroll.content, 2)[1];
+                foreach (var (kind, type) in new[] { (ChestKind.ChestBronze, TutorialElementType.ChestScreenOpenFreeSilverChest),
+                    (ChestKind.ChestSilver, TutorialElementType.ChestScreenOpenFreeGoldenChest), (ChestKind.ChestGolden, TutorialElementType.ChestScreenOpenFreeEthernalChest) })
+                {
+                    var chest = ChildOf<QLChestBehaviour>(chests);
+                    chest.ChestKind = kind;
+                    TutorialElement((Component)Get(chest, "_openForFreeButton"), type, true);
+                }
                 var offers = (QLSpecialOffersPanel)Get(shops, "_offersPanel");
                 offers.transform.SetParent(scroll.content, false);
                 GemShopLayout(ChildOf<GemShopPanel>(scroll.content));
