@@ -75,14 +75,8 @@ namespace GameStart
         private static void QuestsLayout(QLQuestPanelBehaviour panel)
         {
             var slot = Template<QLQuestSlotBehaviour>();
-            var slotElement = slot.gameObject.AddComponent<TutorialElementBehaviour>();
-            slotElement.Type = TutorialElementType.QuestSlot;
-            Set(slot, "_tutorialElement", slotElement);
-            var claim = (QLButtonLoader)Get(slot, "_buttonCollect");
-            var element = claim.gameObject.AddComponent<TutorialElementBehaviour>();
-            element.Type = TutorialElementType.QuestSlotClaimButton;
-            element.ButtonWidget = claim.GetComponent<RectTransform>();
-            Set(slot, "_claimButtonTutorialElement", element);
+            Set(slot, "_tutorialElement", TutorialElement(slot, TutorialElementType.QuestSlot));
+            Set(slot, "_claimButtonTutorialElement", TutorialElement((QLButtonLoader)Get(slot, "_buttonCollect"), TutorialElementType.QuestSlotClaimButton, true));
             var pages = new List<QLQuestPageBase>();
             foreach (var type in new[] { QuestType.DailyTask, QuestType.Quest, QuestType.Goal })
             {
@@ -112,10 +106,7 @@ namespace GameStart
         /// </summary>
         private static void QuestDetailsLayout(QLQuestDetailsPopup popup)
         {
-            var go = (QLButtonLoader)Get(popup, "_buttonGo");
-            var element = go.gameObject.AddComponent<TutorialElementBehaviour>();
-            element.Type = TutorialElementType.QuestDetailsGoButton;
-            element.ButtonWidget = go.GetComponent<RectTransform>();
+            TutorialElement((QLButtonLoader)Get(popup, "_buttonGo"), TutorialElementType.QuestDetailsGoButton, true);
             popup._rewards = ObjectsOf(popup, 5).ToArray();
             popup._rewardInfo = ChildrenOf<TMPro.TextMeshProUGUI>(popup, 5).ToArray();
             var requirement = ChildOf<QLQuestCriterium>(popup);
@@ -167,17 +158,23 @@ namespace GameStart
             var scroll = snap.GetComponent<ScrollRect>();
             scroll.content = ChildOf<RectTransform>(snap);
             var pages = new[] { "_tiersScroll", "_rankingScroll" };
-            var tabs = (System.Collections.IList)Get(ranking, "_tabSetups");
             foreach (QLQuestEventRankingPanelBehaviour.Tab page in System.Enum.GetValues(typeof(QLQuestEventRankingPanelBehaviour.Tab)))
             {
                 ((Component)Get(ranking, pages[(int)page])).transform.SetParent(scroll.content, false);
-                var tab = System.Activator.CreateInstance(tabs.GetType().GetGenericArguments()[0]);
-                Set(tab, "Type", page);
-                Set(tab, "Button", ChildOf<Button>(ranking));
-                Set(tab, "IsActive", ChildOf<SwitchBehaviour>(ranking));
-                Set(tab, "IndexToCenterOn", (int)page);
-                tabs.Add(tab);
+                PageTab(ranking, page, (int)page);
             }
+        }
+
+        /// <summary>A tab of a screen's tab list ("_tabSetups"): its page's type, its button, its active mark and the page it centres on.</summary>
+        private static void PageTab(Component screen, object type, int page)
+        {
+            var tabs = (System.Collections.IList)Get(screen, "_tabSetups");
+            var tab = System.Activator.CreateInstance(tabs.GetType().GetGenericArguments()[0]);
+            Set(tab, "Type", type);
+            Set(tab, "Button", ChildOf<Button>(screen));
+            Set(tab, "IsActive", ChildOf<SwitchBehaviour>(screen));
+            Set(tab, "IndexToCenterOn", page);
+            tabs.Add(tab);
         }
 
         /// <summary>
@@ -243,11 +240,7 @@ namespace GameStart
         private static void StageInfoLayout(QLStageListInfoPopup popup)
         {
             var slot = Template<QLStageSlotBigBehaviour>();
-            var fight = (QLButtonLoader)Get(slot, "_buttonBattle");
-            var element = fight.gameObject.AddComponent<TutorialElementBehaviour>();
-            element.Type = TutorialElementType.StageDetailsFightButton;
-            element.ButtonWidget = fight.GetComponent<RectTransform>();
-            Set(slot, "_fightButtonTutorialElement", element);
+            Set(slot, "_fightButtonTutorialElement", TutorialElement((QLButtonLoader)Get(slot, "_buttonBattle"), TutorialElementType.StageDetailsFightButton, true));
             Set(slot, "_stars", ChildrenOf<Image>(slot, 3));
             Set(slot, "_skulls", ObjectsOf(slot, 3));
             Set(popup, "_slotPrefab", slot.gameObject);

@@ -157,17 +157,8 @@ namespace GameStart
             Panel<QLTierRankingPanelBehaviour>(Screen.TiersRanking, ranking =>
             {
                 Set(ranking, "_settings", tiers);
-                var tabs = (System.Collections.IList)Get(ranking, "_tabSetups");
-                var tabType = typeof(QLTierRankingPanelBehaviour).GetNestedType("TabSetup", System.Reflection.BindingFlags.NonPublic);
                 foreach (QLTierRankingPanelBehaviour.Tab page in System.Enum.GetValues(typeof(QLTierRankingPanelBehaviour.Tab)))
-                {
-                    var tab = System.Activator.CreateInstance(tabType);
-                    Set(tab, "Type", page);
-                    Set(tab, "Button", ChildOf<UnityEngine.UI.Button>(ranking));
-                    Set(tab, "IsActive", ChildOf<SwitchBehaviour>(ranking));
-                    Set(tab, "IndexToCenterOn", (int)page);
-                    tabs.Add(tab);
-                }
+                    PageTab(ranking, page, (int)page);
             });
             // The hero profile screen: its stats' four rows, and a tab button and its blink per page
             // (the hero, the first and the second collection).

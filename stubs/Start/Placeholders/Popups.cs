@@ -49,10 +49,7 @@ namespace GameStart
                     var bonus = (QLItemBonusBehaviour)Get(page, "_itemBonusBehaviour");
                     Set(bonus, "_combinedEffects", ChildrenOf<QLCombineBonusPreviewBehaviour>(bonus, 3));
                     Set(bonus, "_combinedEffectSkill", ChildOf<QLCombineBonusPreviewBehaviour>(bonus));
-                    var compare = (Component)Get(page, "_comparePrefab");
-                    foreach (var side in compare.GetComponentsInChildren<QLItemBonusBehaviour>(true))
-                        foreach (var container in new[] { "_combinedEffectsContainer", "_combinedEffectSkillContainer" })
-                            Set(side, container, ChildOf<CanvasGroup>(side));
+                    BonusContainers((Component)Get(page, "_comparePrefab"));
                 }).gameObject);
             });
             // The bonus sets popup, which the item details' bonus opens: a row per bonus set (three).
@@ -80,6 +77,14 @@ namespace GameStart
                     }
                 }
             });
+        }
+
+        /// <summary>The bonus containers of a comparison's items: their bonus sets' and their passive's.</summary>
+        private static void BonusContainers(Component compare)
+        {
+            foreach (var bonus in compare.GetComponentsInChildren<QLItemBonusBehaviour>(true))
+                foreach (var container in new[] { "_combinedEffectsContainer", "_combinedEffectSkillContainer" })
+                    Set(bonus, container, ChildOf<CanvasGroup>(bonus));
         }
     }
 }

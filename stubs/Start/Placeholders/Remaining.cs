@@ -245,9 +245,7 @@ namespace GameStart
                 // and their health, attack, defence and magic bars.
                 case QLItemComparePopupBehaviour compare:
                     Set(Get(compare, "_compareItemsBehaviour"), "_possibleScales", new List<int> { 100, 1000, 10000, 100000 });
-                    foreach (var bonus in compare.GetComponentsInChildren<QLItemBonusBehaviour>(true))
-                        foreach (var container in new[] { "_combinedEffectsContainer", "_combinedEffectSkillContainer" })
-                            Set(bonus, container, ChildOf<CanvasGroup>(bonus));
+                    BonusContainers(compare);
                     foreach (var side in compare.GetComponentsInChildren<QLSingleItemCompareDetailsBehaviour>(true))
                         Set(side, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(side, 4));
                     break;
