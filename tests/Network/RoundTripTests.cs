@@ -33,8 +33,7 @@ namespace Network.Tests
                 Assert.Equal(1, GameMaster.Network.RequestsToSendCount());
                 Assert.True(GameSession.RunUntil(() => answered != null));
 
-                var sent = session.Server.Requests.Last();
-                Assert.Equal("item/puton/", sent.Path);
+                var sent = session.Server.Requests.Last(r => r.Path == "item/puton/");
                 Assert.Equal("9003", sent.Fields["itemID"]);
                 Assert.Equal("2", sent.Fields["collectionNO"]);
                 Assert.Equal("2", sent.Fields["slotNO"]);

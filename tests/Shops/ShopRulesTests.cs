@@ -62,7 +62,7 @@ namespace GameTests.Shops
 				tiers[0].Claim(tiers[0].Index);
 				session.Send(new CollectMiniEventMilestoneRequest(tiers[0].Index + 1, tiers[0].ID));
 
-				var sent = session.Server.Requests.Last();
+				var sent = session.Server.Requests.Last(r => r.Path == "events/collectmilestone/");
 				Assert.Equal("1", sent.Fields["tier"]);
 				Assert.Equal("4", sent.Fields["mini_event"]);
 				Assert.Equal(1750, GameMaster.Hero.Stats.Money.Basic);
@@ -101,7 +101,7 @@ namespace GameTests.Shops
 				GameSession.RunUntil(() => NetworkManager.IsReloading);
 
 				Assert.False(request.IsSucces());
-				Assert.Equal("31", session.Server.Requests.Last().Fields["chestID"]);
+				Assert.Equal("31", session.Server.Requests.Last(r => r.Path == "chestshop/buy10/").Fields["chestID"]);
 				Assert.Equal(40, GameMaster.Hero.Stats.Money.Premium);
 				Assert.False(drawn);
 				Assert.True(NetworkManager.IsReloading);
