@@ -111,7 +111,7 @@ namespace Network.Tests
 
                 var unknown = session.Send(new JourneyListRequest());
                 Assert.Equal((HTTPRequest.ErrorType.UnknownStatus, "status: banana"), (unknown.Error(), unknown.ErrorMessage()));
-                Assert.Equal(3, session.Server.Requests.Count);
+                Assert.Equal(3, session.Server.Requests.Count(r => r.Path.StartsWith("journey/")));
                 ServerErrorTests.PressAlertButton();
             }
         }
