@@ -89,21 +89,24 @@ namespace GameStart
                 Set(shop, "_bodyPartSlotPrefab", Template<QLBodyPartSlot>().gameObject);
                 Set(shop, "_bodyColorSlotPrefab", Template<QLBodyColorSlot>().gameObject);
             });
-            // The items index: its paging scroll (the snap on it, its content in its viewport) with a page per tab (gear, orbs, set
-            // rewards) and a tab button each; the gear and orbs pages each hold a points bar and an
-            // index panel. Its grid template and the grid's slot template (an item frame) are blank.
+            // The items index: its paging scroll (the snap on it, its content in its viewport, as wide as its pages) with a page per
+            // tab (gear, orbs, set rewards) and a tab button each; the gear and orbs pages each hold a points bar and an
+            // index panel, and the set rewards page's index panel is the gear's (the sets are the gear's). Its grid template
+            // and the grid's slot template (an item frame) are blank.
             Panel<QLItemsIndexPanelBehaviour>(SceneSwitcher.GameplayScreen.ItemsIndex, panel =>
             {
                 panel.gameObject.AddComponent<CanvasGroup>();
                 var scroll = (ScrollRect)Get(panel, "_scroll");
                 scroll.viewport = ChildOf<RectTransform>(scroll);
                 scroll.content = ChildOf<RectTransform>(scroll.viewport);
+                scroll.content.sizeDelta = new Vector2(3 * scroll.viewport.rect.width, scroll.content.sizeDelta.y);
                 Set(panel, "_snap", scroll.gameObject.AddComponent<ScrollRectSnap>());
                 var pages = ObjectsOf(scroll.content, 3);
                 Set(panel, "_tabs", pages.ToArray());
                 Set(panel, "_tabsButtons", ChildrenOf<ItemsIndexButton>(panel, 3).ToArray());
                 Set(panel, "_pointsBars", new[] { ChildOf<ItemsIndexPointsBar>(pages[0].transform), ChildOf<ItemsIndexPointsBar>(pages[1].transform) });
-                Set(panel, "_indexPanels", new[] { IndexPanel(pages[0], ItemsIndexType.Items, 9), IndexPanel(pages[1], ItemsIndexType.Orbs, 3) });
+                var gear = IndexPanel(pages[0], ItemsIndexType.Items, 9);
+                Set(panel, "_indexPanels", new[] { gear, IndexPanel(pages[1], ItemsIndexType.Orbs, 3), gear });
             });
             // The forge's smelt screen: its six slots (a button, the empty look and the icon's place each).
             Panel<QLSmeltPanelBehaviour>(SceneSwitcher.GameplayScreen.ForgeSmelt, smelt =>
@@ -137,7 +140,7 @@ namespace GameStart
 
         /// <summary>
         /// An index page's panel of gear (the nine slots) or orbs (the three stats): its scroll pages
-        /// through the tabs' markers (its content, in its viewport), its snap on it; its bottom menu, paged by a snap of its own,
+        /// through the tabs' markers (its content, in its viewport, as wide as its tabs), its snap on it; its bottom menu, paged by a snap of its own,
         /// holds a button per tab with its label and its hover, whose "BadgeNew" holds the tab's
         /// badge; and a title per tab (art).
         /// </summary>
@@ -150,6 +153,7 @@ namespace GameStart
             scroll.viewport = ChildOf<RectTransform>(scroll);
             markers.SetParent(scroll.viewport, false);
             scroll.content = markers;
+            markers.sizeDelta = new Vector2(tabs * scroll.viewport.rect.width, markers.sizeDelta.y);
             Set(index, "_snap", scroll.gameObject.AddComponent<ScrollRectSnap>());
             var menu = ChildOf<ScrollRect>(index);
             menu.content = ChildOf<RectTransform>(menu);
