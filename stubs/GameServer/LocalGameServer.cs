@@ -13,9 +13,10 @@ namespace GameServerStandIn
 {
     /// <summary>
     /// Answers the client from a folder of data files, one per request path: the request
-    /// "POST /client/init/?rand=x" is answered with the file "client/init.json". Next to an answer
-    /// file, "NAME.code" may hold the HTTP status code to send (200 when absent) and "NAME.delay"
-    /// the milliseconds to wait before answering. A path without a file gets 404.
+    /// "POST /client/init/?rand=x" is answered with the file "client/init.json", whose bytes are sent
+    /// unchanged (a pack's bytes as well as a JSON answer). Next to an answer file, "NAME.code" may
+    /// hold the HTTP status code to send (200 when absent) and "NAME.delay" the milliseconds to wait
+    /// before answering. A path without a file gets 404.
     /// </summary>
     public sealed class LocalGameServer : IDisposable
     {
@@ -133,7 +134,7 @@ namespace GameServerStandIn
         private sealed class Answer
         {
             public int Code;
-            public string Body;
+            public byte[] Body;
             public string File;
             public int DelayMs;
         }
@@ -144,9 +145,9 @@ namespace GameServerStandIn
             var file = string.IsNullOrEmpty(relative) ? null : Path.GetFullPath(Path.Combine(_dataFolder, relative + ".json"));
             if (file == null || !file.StartsWith(_dataFolder, StringComparison.Ordinal) || !System.IO.File.Exists(file))
             {
-                return new Answer { Code = 404, Body = "{\"status\":\"error\",\"message\":\"unknown request: " + relative + "\"}" };
+                return new Answer { Code = 404, Body = Encoding.UTF8.GetBytes("{\"status\":\"error\",\"message\":\"unknown request: " + relative + "\"}") };
             }
-            var answer = new Answer { Code = 200, Body = System.IO.File.ReadAllText(file), File = relative + ".json" };
+            var answer = new Answer { Code = 200, Body = System.IO.File.ReadAllBytes(file), File = relative + ".json" };
             var stem = file.Substring(0, file.Length - ".json".Length);
             if (System.IO.File.Exists(stem + ".code"))
             {
@@ -306,9 +307,8 @@ namespace GameServerStandIn
             return fields;
         }
 
-        private static void WriteResponse(Stream stream, int code, string body)
+        private static void WriteResponse(Stream stream, int code, byte[] bytes)
         {
-            var bytes = Encoding.UTF8.GetBytes(body ?? string.Empty);
             var head = string.Format(CultureInfo.InvariantCulture,
                 "HTTP/1.1 {0} {1}\r\nContent-Type: application/json; charset=utf-8\r\nContent-Length: {2}\r\nConnection: close\r\n\r\n",
                 code, Reason(code), bytes.Length);
