@@ -1,9 +1,8 @@
-using System.Collections.Generic;
 using Network.Tests;
 using Questland;
-using Tornelia.Stone.Resources;
 using Tornelia.Stone.Utils;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Screens.Tests
@@ -11,25 +10,30 @@ namespace Screens.Tests
 	public class PortraitTests
 	{
 		[Fact]
-		public void AHerosPortrait_IsComposedByTheAvatarsManager_AndReachesItsRequester()
+		public void AHerosHairPackOnlyOnTheServer_IsDownloadedAndStored_AndHisPortraitIsComposedIntoTheChatStrip()
 		{
 			using (var session = ScreensWorld.Start())
 			{
 				// The loading screen's part: the asset list that the static data names. The hair's pack
-				// (a picture) is one the device stored in an earlier session.
+				// (a picture) is on the server only.
 				GameMaster.Resources.Setup(NetworkSettings.GetCdnURL(), Device.PlaformGraphicName);
 				var listed = false;
 				GameMaster.Resources.DownloadAssetsList(ok => listed = true, Settings.Instance.NewAssetsCRC.Get());
 				Assert.True(GameSession.RunUntil(() => listed));
-				var pack = new Texture2D(8, 8).EncodeToPNG();
-				FileStorage.Default.SaveFile("storage/" + GameMaster.Resources.GetAssetBundleInfo(4701).FileName, pack, 0, pack.Length, null, false, false);
 
-				// Brann's look comes with the server's avatars answer; the default portrait comes first.
-				var portraits = new List<Texture2D>();
-				HeroAvatarGetter.GetAvatar(930, portraits.Add, portraits);
-				Assert.True(GameSession.RunUntil(() => portraits.Count == 2));
-				Assert.Equal(128, portraits[1].width);
-				Assert.NotNull(ScreensWorld.Sent(session, "user/getheroavatars/"));
+				// The world's chat strip shows the global chat's newest message, from Brann, whose look
+				// comes with the chat's answer.
+				var world = ScreensWorld.Screen<QLWorldPanelBehaviour>(SceneSwitcher.GameplayScreen.World, GameMaster.Switcher.ShowExploreScreen);
+				var loaded = false;
+				Di.Resolve<Chat>().LazyLoad(0, Chat.KIND_GLOBAL, "0", true, (success, error, count) => loaded = success);
+				Assert.True(GameSession.RunUntil(() => loaded));
+
+				// His avatar starts as the default portrait, then gets the one composed from the pack.
+				var image = (RawImage)GameStart.Placeholders.Get(world.GetComponentInChildren<QLChatMinimizedBehaviour>(true)
+					.GetComponentInChildren<QLHeroInfoAvatarBehaviour>(true), "_rawImage");
+				Assert.True(GameSession.RunUntil(() => image.texture != null && image.texture.width == 128));
+				Assert.NotNull(ScreensWorld.Sent(session, "assets/bundles/471/"));
+				Assert.True(GameMaster.Resources.HasCachedAssetBundle(4701));
 			}
 		}
 	}
