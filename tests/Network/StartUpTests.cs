@@ -81,6 +81,15 @@ namespace Network.Tests
                     Assert.Contains(session.Server.Requests, r => r.Path == "client/init/");
                     Assert.Equal("Aldra", GameMaster.Hero.Stats.Name);
                     Assert.DoesNotContain(log, line => line.Contains("203.0.113.") || line.Contains(".example"));
+
+                    // The bottom menu's shop button opens the premium shops with the hero's VIP level; the next screen opens with no reload.
+                    QLInterfaceLoader.BottomMenu.GoToShop();
+                    Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PremiumShops && !GameMaster.Switcher.DuringTransition()));
+                    Assert.Equal(1, GameMaster.Hero.Activity.VipStatus().CurrentLevel());
+                    QLInterfaceLoader.BottomMenu.GoToHero();
+                    Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.MainHero && !GameMaster.Switcher.DuringTransition()));
+                    Assert.False(Questland.NetworkManager.IsReloading);
+                    Assert.DoesNotContain(log, line => line.Contains("NullReferenceException"));
                 }
             }
             finally
