@@ -176,8 +176,14 @@ namespace GameStart
             Popup<QLEventBossPopup>(PopupType.EventBossPopup, p => Set(p, "_logSlots", ChildrenOf<QLEventBossGuildAttackLogSlotBehaviour>(p, 3).ToArray()));
             Popup<QLEventBossGuildFinishedBattlePopupBehaviour>(PopupType.EventGuildBossBattleResultPopup,
                 p => Set(p, "_logSlots", ChildrenOf<QLEventBossGuildAttackLogSlotBehaviour>(p, 3).ToArray()));
-            // The boss challenge screen: the menu's button of each page (the boss, the damage leaderboard).
-            Panel<QLBossChallengePanelBehaviour>(SceneSwitcher.GameplayScreen.BossChallenge, p => Set(p, "_menuButtons", ObjectsOf(p, 2)));
+            // The boss challenge screen: the menu's button of each page (the boss, the damage leaderboard);
+            // the leaderboard's rows and the hero's own show their avatars.
+            Panel<QLBossChallengePanelBehaviour>(SceneSwitcher.GameplayScreen.BossChallenge, p =>
+            {
+                Set(p, "_menuButtons", ObjectsOf(p, 2));
+                Avatar((Component)Get(p, "_myLeaderboardStrip"));
+                Avatar((Component)Get(p, "_damageLeaderboardStripPrefab"));
+            });
 
             // The arena battle: the battle screen's scripts with the PvP presentation as the loading
             // overlay and the enemy hero's piece.

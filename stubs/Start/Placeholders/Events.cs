@@ -52,6 +52,9 @@ namespace GameStart
             });
 
             Panel<QLQuestEventRankingPanelBehaviour>(SceneSwitcher.GameplayScreen.QuestEventRanking, QuestEventRankingLayout);
+            // A quests group's details: its ranking page's rows show the players' avatars.
+            Panel<QLQuestsGroupDetailsPanelRoot>(SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel,
+                p => Avatar((Component)Get(Get(p, "_rankingPanel"), "_rankPositionPrefab")));
             Panel<BattleEventPanelBehaviour>(SceneSwitcher.GameplayScreen.BattleEvent, BattleEventLayout);
 
             Panel<QLJourneyPanelBehaviour>(SceneSwitcher.GameplayScreen.Journey,
@@ -150,10 +153,13 @@ namespace GameStart
 
         /// <summary>
         /// A quest event's ranking: the tabs' snap over its two pages (the tiers' and the players'
-        /// scrolls), and a tab a page, each with its button and its active mark, centred on its page.
+        /// scrolls), and a tab a page, each with its button and its active mark, centred on its page;
+        /// the hero's tier slot and the players' rows show their avatars.
         /// </summary>
         private static void QuestEventRankingLayout(QLQuestEventRankingPanelBehaviour ranking)
         {
+            Avatar((Component)Get(ranking, "_tierRankingSlot"));
+            Avatar((Component)Get(ranking, "_rankPositionPrefab"));
             var snap = (ScrollRectSnap)Get(ranking, "_tabsSnap");
             var scroll = snap.GetComponent<ScrollRect>();
             scroll.content = ChildOf<RectTransform>(snap);

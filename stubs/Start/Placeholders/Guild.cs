@@ -25,6 +25,9 @@ namespace GameStart
             // The guild banner: its script with a blank stick picture and a blank part template.
             Piece<GuildBannerBehaviour>("UUI/Guild/GuildBanner",
                 banner => Set(banner, "_stick", Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero)));
+            // A guild's preview (on the guild choice's member page, from a ranking, in the promote
+            // members popup): its member row shows the member's avatar.
+            var guildPreview = Template<QLGuildPreviewBehaviour>(p => Avatar((Component)Get(p, "_memberTemplate"))).gameObject;
             Panel<QLGuildChoicePanelBehaviour>(Screen.GuildChoice, choice =>
             {
                 // The guild slot's requirements fade through their canvas group, its flag draws on its raw image;
@@ -33,7 +36,7 @@ namespace GameStart
                 var requirements = (GuildRequirementWidget)Get(slot, "_guildReqWidget");
                 Set(requirements, "_canvasGroup", requirements.gameObject.AddComponent<CanvasGroup>());
                 Flag((QLFlagComponent)Get(slot, "_flagComponent"));
-                Set(choice, "_guildPreviewPrefab", Template<QLGuildPreviewBehaviour>().gameObject);
+                Set(choice, "_guildPreviewPrefab", guildPreview);
             });
             // The flag picker: a page per region, its flags' slot and its scroll list (its content the slots' parent, its viewport).
             Popup<QLGuildFlagPopup>(PopupType.GuildFlagSelect, picker =>
@@ -51,11 +54,8 @@ namespace GameStart
                 }
                 Set(picker, "_slots", regions.ToArray());
             });
-            // A guild's preview (from a ranking), and the one the promote members popup shows.
-            Popup<QLGuildPreviewPopupBehaviour>(PopupType.GuildPreview,
-                preview => Set(preview, "_guildPreviewPrefab", Template<QLGuildPreviewBehaviour>().gameObject));
-            Popup<QLGuildPromoteMembersPopupBehaviour>(PopupType.GuildPromoteMembers,
-                promote => Set(promote, "_guildPreviewTemplate", Template<QLGuildPreviewBehaviour>().gameObject));
+            Popup<QLGuildPreviewPopupBehaviour>(PopupType.GuildPreview, preview => Set(preview, "_guildPreviewPrefab", guildPreview));
+            Popup<QLGuildPromoteMembersPopupBehaviour>(PopupType.GuildPromoteMembers, promote => Set(promote, "_guildPreviewTemplate", guildPreview));
             // The guild shop's log: a row per purchase.
             Popup<QLGuildShopLogPopup>(PopupType.GuildShopLogPopup,
                 log => Set(log, "_logSlotPrefab", Template<QLGuildShopLogSlot>().gameObject));
@@ -93,7 +93,8 @@ namespace GameStart
             // The mailbox's message row.
             Panel<QLMailboxPanelBehaviour>(Screen.Mailbox,
                 mailbox => Set(mailbox, "_prefabToSpawn", Template<QLMailMessageBehaviour>().GetComponent<RectTransform>()));
-            // The hall of fame: the power, hero power and boss pages, then the guilds' page.
+            // The hall of fame: the power, hero power and boss pages (their rows with the heroes'
+            // avatars), then the guilds' page.
             Panel<QLHallOfFamePanelBehaviour>(Screen.HallOfFame, hall =>
             {
                 var pages = new List<QLRankingPageBase>();
@@ -101,6 +102,7 @@ namespace GameStart
                 {
                     var page = ChildOf<QLHeroRankingPage>(hall);
                     Set(page, "_rankingType", type);
+                    Avatar((Component)Get(page, "_slotPrefab"));
                     pages.Add(page);
                 }
                 var guilds = ChildOf<QLGuildsRankingPage>(hall);
@@ -109,7 +111,8 @@ namespace GameStart
                 Set(hall, "_guildsRankingPanel", guilds);
             });
             // The guilds' ranking (both its screens): the guild battle event's leagues, each with its tiers
-            // (named as is), a tier slot per tier and the guilds' ranking of the league.
+            // (named as is), a tier slot per tier and the guilds' ranking of the league; the hero's tier
+            // slot and the members' rows show their avatars.
             var tiers = ScriptableObject.CreateInstance<TiersSettings>();
             tiers.TiersSetup = new List<TiersSettings.TierSetup>();
             foreach (var tier in new[] { "Bronze Guilds", "Silver Guilds", "Gold Guilds" })
@@ -125,11 +128,16 @@ namespace GameStart
                     Set(ranking, "_setting", scores);
                     Set(ranking, "_guildRankingLeaguesSettings", leagues);
                     var rewards = Get(ranking, "_leagueRewards");
-                    Set(rewards, "_guildRankingLeagueTemplate", Template<GuildRankingLeague>(league => Set(league, "_tiersSettings", tiers)));
+                    Set(rewards, "_guildRankingLeagueTemplate", Template<GuildRankingLeague>(league =>
+                    {
+                        Set(league, "_tiersSettings", tiers);
+                        Avatar((Component)Get(league, "_tierRankingSlot"));
+                    }));
                     Set(rewards, "_guildRankingLeaguesSettings", leagues);
                     var guilds = Get(ranking, "_guildsRanking");
                     Set(guilds, "_rankingsTemplate", Template<GuildRankingRanking>(guild => Set(guild, "_setting", scores)));
                     Set(guilds, "_guildRankingLeaguesSettings", leagues);
+                    Avatar((Component)Get(ranking, "_playerPositionPrefab"));
                 });
             // The league rewards: a cup per league and the reward row.
             Popup<QLLeagueRewardPopupBehaviour>(PopupType.PvpLeagueRewards, rewards =>
@@ -138,25 +146,38 @@ namespace GameStart
                 Set(rewards, "_slotPrefab", Template<QLLeagueRankingRewardSlot>().gameObject);
             });
             // The leagues' preview: a cup per league and the unranked one, the bottom button and the
-            // league's ranking tab with its rows (without the details part, as the league screen's).
+            // league's ranking tab with its rows (without the details part, as the league screen's) and their avatars.
             Panel<QLLeaguePreviewPanelBehaviour>(Screen.LeaguePreview, preview =>
             {
                 Set(preview, "_cupIcons", ObjectsOf(preview, LeagueCups + 1));
                 Set(preview, "_bottomButtonPrefab", Template<QLLeaguePreviewBottomMenuButton>().gameObject);
                 Set(preview, "_leagueTabPrefab", Template<QLLeagueRankingBehaviour>(tab => Set(tab, "_leagueSlotPrefab",
-                    Template<QLLeagueRankingSlotBehaviour>(row => Set(row, "_leagueSlotDetails", null)).gameObject)).gameObject);
+                    LeagueRow().gameObject)).gameObject);
             });
-            // The unranked challenge: a cup per league and the unranked one, and its three enemies' slots.
+            // The unranked challenge: a cup per league and the unranked one, and its three enemies' slots,
+            // each with its avatar and its details part's health, attack, defence and magic labels and bars.
             Panel<QLUnrankedChallengePanelBehaviour>(Screen.UnrankedChallenge, unranked =>
             {
                 Set(unranked, "_cupIcons", ObjectsOf(unranked, LeagueCups + 1));
-                Set(unranked, "_unrankedSlots", ChildrenOf<QLLeagueUnrankedSlotBehaviour>(unranked, 3));
+                var slots = ChildrenOf<QLLeagueUnrankedSlotBehaviour>(unranked, 3);
+                foreach (var slot in slots)
+                {
+                    Avatar(slot);
+                    var details = slot.GetComponentInChildren<LeagueSlotDetailsBehaviour>(true);
+                    Set(details, "_stats", ChildrenOf<TMPro.TextMeshProUGUI>(details, 4).ToArray());
+                    Set(details, "_statBars", ChildrenOf<UnityEngine.UI.Image>(details, 4).ToArray());
+                }
+                Set(unranked, "_unrankedSlots", slots);
             });
+            // The win streak: its enemy's slot with his avatar.
+            Panel<QLPvpWinstreakPanelBehaviour>(Screen.PvpWinstreakScreen, streak => Avatar((Component)Get(streak, "_enemyTemplate")));
             // The tier ranking: the guilds' tiers (as the guilds' ranking) and a tab per page (tiers, top
-            // players), each with its button and its active mark.
+            // players), each with its button and its active mark; the hero's tier slot and the players' rows show their avatars.
             Panel<QLTierRankingPanelBehaviour>(Screen.TiersRanking, ranking =>
             {
                 Set(ranking, "_settings", tiers);
+                Avatar((Component)Get(ranking, "_tierRankingSlot"));
+                Avatar((Component)Get(ranking, "_rankPositionPrefab"));
                 foreach (QLTierRankingPanelBehaviour.Tab page in System.Enum.GetValues(typeof(QLTierRankingPanelBehaviour.Tab)))
                     PageTab(ranking, page, (int)page);
             });
@@ -174,7 +195,7 @@ namespace GameStart
             var chat = ChildOf<QLChatMinimizedBehaviour>(world);
             ((List<string>)Get(chat, "_showOnScreens")).Add(Screen.World.ToString());
             var chatSlot = ChildOf<QLChatSlotBehaviour>(chat);
-            Set(chatSlot, "_avatarConfig", new QLHeroInfoAvatarBehaviour.AvatarConfig { Parent = chatSlot.transform });
+            Avatar(chatSlot);
             Set(chat, "_globalChat", new[] { chatSlot });
             var social = ChildOf<QLSocialBarBehaviour>(world);
             social.gameObject.AddComponent<CanvasGroup>();
@@ -190,6 +211,22 @@ namespace GameStart
                     quality.colorInfoList.Add(new ColorInfo { name = "q" + i, color = Color.white });
                 ColorPaletteData.Singleton.colorPaletteList.Add(quality);
             }
+        }
+
+        /// <summary>A row's avatar config: the hero's avatar is made on the row itself.</summary>
+        private static void Avatar(Component row)
+        {
+            Set(row, "_avatarConfig", new QLHeroInfoAvatarBehaviour.AvatarConfig { Parent = row.transform });
+        }
+
+        /// <summary>A league ranking's row with its avatar, without the details part.</summary>
+        private static QLLeagueRankingSlotBehaviour LeagueRow()
+        {
+            return Template<QLLeagueRankingSlotBehaviour>(row =>
+            {
+                Set(row, "_leagueSlotDetails", null);
+                Avatar(row);
+            });
         }
 
         /// <summary>A country flag of a layout: the raw image it draws on, on its own object.</summary>

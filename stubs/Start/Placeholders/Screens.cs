@@ -56,14 +56,27 @@ namespace GameStart
                 Set(popup, "_glyphSlotPrefab", Template<QLInventorySlotWide>().gameObject));
         }
 
-        /// <summary>The league screen's layout: a button per tab, a cup per league and the unranked one, the ranking's rows.</summary>
+        /// <summary>
+        /// The league screen's layout: a button per tab, a cup per league and the unranked one, the
+        /// league's and the unranked ranking's rows, and the all leagues' page: a tile per league (a
+        /// background each, the hero's avatar on his league's) and the unranked one.
+        /// </summary>
         private static void LeagueLayout(QLLeaguePanelBehaviour layout)
         {
             Set(layout, "_buttons", Enumerable.Range(0, 3).Select(i => Template<QLLeagueBottomMenuButton>()).ToList());
             Set(layout, "_cupIcons", ObjectsOf(layout, LeagueCups + 1));
-            // A row without the details part.
-            Set(layout.GetComponentInChildren<QLLeagueRankingBehaviour>(true), "_leagueSlotPrefab",
-                Template<QLLeagueRankingSlotBehaviour>(row => Set(row, "_leagueSlotDetails", null)).gameObject);
+            var row = LeagueRow().gameObject;
+            Set(layout.GetComponentInChildren<QLLeagueRankingBehaviour>(true), "_leagueSlotPrefab", row);
+            Set(layout.GetComponentInChildren<QLLeagueUnrankedRanking>(true), "_leagueSlotPrefab", row);
+            var leagues = ChildOf<QLLeagueAllLeaguesTabBehaviour>(layout);
+            var tile = Template<QLLeagueSlotBehaviour>(slot =>
+            {
+                Set(slot, "_backgrounds", ObjectsOf(slot, LeagueCups));
+                Avatar(slot);
+            }).gameObject;
+            Set(leagues, "_slotPrefab", tile);
+            Set(leagues, "_slotPrefabSmall", tile);
+            Set(leagues, "_slotUnrankedPrefab", Template<QLUnrankedLeagueSlotBehaviour>().gameObject);
         }
     }
 }
