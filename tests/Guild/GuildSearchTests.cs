@@ -45,6 +45,10 @@ namespace Guild.Tests
                 // A slot per found guild, each set up with its guild.
                 Assert.True(GameSession.RunUntil(() => grid.GetCreatedBehaviours().Cast<QLGuildSlotBehaviour>()
                     .Select(s => GuildWorld.Field<Questland.Guild>(s, "_guild")?.ID).SequenceEqual(new int?[] { 21, 22, 23 })));
+                // The hero's guild page lists its members by rank, each with his avatar.
+                var preview = GuildWorld.Field<QLGuildPreviewBehaviour>(panel, "_guildPreview");
+                Assert.True(GameSession.RunUntil(() => preview.GetComponentsInChildren<QLGuildMemberSlotBehaviour>().Length == 4));
+                Assert.Equal(new[] { 901, 777, 903, 902 }, preview.GetComponentsInChildren<QLGuildMemberSlotBehaviour>().Select(GuildWorld.AvatarOf));
 
                 // The answers after the search's go on: the banner picked in the editor is saved.
                 GuildWorld.ShowPopup<QLGuildCreatePopupBehaviour>(PopupType.GuildCreate).OnClickEditBanner();

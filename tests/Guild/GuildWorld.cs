@@ -83,6 +83,12 @@ namespace Guild.Tests
             return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
+        /// <summary>The hero whose avatar a row shows: the avatar that the game made where the row's avatar config puts it.</summary>
+        public static int AvatarOf(Component row)
+        {
+            return Field<int>(row.GetComponentInChildren<QLHeroInfoAvatarBehaviour>(true), "_heroID");
+        }
+
         /// <summary>The value of the last request of that path the server got, for the field.</summary>
         public static string Sent(GameSession session, string path, string field)
         {

@@ -21,6 +21,8 @@ namespace Guild.Tests
                 var heroLeague = GameMaster.World.Leagues.GetHeroLeague();
                 Assert.Equal(new[] { 901, 777, 903 }, heroLeague.GetRanking().Select(p => p.HeroId));
                 Assert.Equal(2, heroLeague.GetCurrentHeroLeaguePosition());
+                // A row per hero, each with his avatar.
+                Assert.Equal(new[] { 901, 777, 903 }, league.GetComponentsInChildren<QLLeagueRankingSlotBehaviour>().Select(GuildWorld.AvatarOf));
                 // From league 4 up to 3.
                 Assert.True(GameMaster.World.PvpLeaguePromotionInfo.IsPromoted);
                 // A streak of 6: past the tier of 5, short of the tier of 10.
@@ -59,7 +61,7 @@ namespace Guild.Tests
         {
             using (var session = GuildWorld.Start(GuildWorld.Newcomer))
             {
-                GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League);
+                var league = GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League);
                 Assert.True(GameSession.RunUntil(() => GameMaster.World.Leagues.GetHeroLeague()?.UnrankedHeroPosition == 12));
 
                 var unranked = GameMaster.World.Leagues.GetHeroLeague();
@@ -69,6 +71,15 @@ namespace Guild.Tests
                 Assert.Equal("1", GuildWorld.Sent(session, "pvp/getunrankedranking/", "init"));
                 // The enemies came with the ranking: they are not asked for again.
                 Assert.DoesNotContain(session.Server.Requests, r => r.Path == "pvp/getunrankedenemies/");
+
+                // The challenge button opens the unranked challenge: a slot per enemy, with his avatar and his
+                // health, attack, defence and magic.
+                GuildWorld.Field<QLLeagueUnrankedRanking>(league, "_unrankedTabBehaviour").OnClickChallenge();
+                Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.UnrankedChallenge));
+                var slot = Object.FindObjectsOfType<QLLeagueUnrankedSlotBehaviour>().Single(s => s.gameObject.activeInHierarchy);
+                Assert.Equal(907, GuildWorld.AvatarOf(slot));
+                var stats = GuildWorld.Field<TMPro.TextMeshProUGUI[]>(slot.GetComponentInChildren<LeagueSlotDetailsBehaviour>(true), "_stats");
+                Assert.Equal(new[] { "4 800", "1 250", "980", "1 100" }, stats.Select(s => s.text.Split("</size> ")[1]));
             }
         }
     }

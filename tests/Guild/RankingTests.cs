@@ -23,6 +23,7 @@ namespace Guild.Tests
                 var rows = heroGrid.GetCreatedBehaviours().Cast<QLPvpRankingSlot>().ToList();
                 Assert.Equal(new[] { "Aska\nLevel: 41", "Vel\nLevel: 22", "Borin\nLevel: 20" },
                     rows.Select(r => GuildWorld.Field<TMPro.TextMeshProUGUI>(r, "_name").text));
+                Assert.Equal(new[] { 901, 903, 777 }, rows.Select(GuildWorld.AvatarOf));
                 Assert.Equal(new[] { Color.black, Color.black, Color.gray },
                     rows.Select(r => GuildWorld.Field<UnityEngine.UI.Image>(r, "_background").color));
 
