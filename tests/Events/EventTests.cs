@@ -45,6 +45,9 @@ namespace Events.Tests
                     var ranking = GameMaster.World.EventNew.Ranking.GetRanking(SubeventType.SpendPremium);
                     Assert.Equal(new[] { "Borin", "Aldra" }, ranking.Data.RankingPositions.Select(p => p.HeroName));
                     Assert.Equal(2, ((IDictionary)EventsWorld.Get(popup, "_spawnedSlots")).Count);
+                    // The rows' avatars: the look of a hero of the ranking that the device doesn't know is asked for.
+                    Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/getheroavatars/")
+                        && !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0));
                 }
                 finally
                 {

@@ -36,9 +36,13 @@ namespace GameStart
             SubEvents<NewChestEvent>(SubeventType.Chest1, SubeventType.Chest2, SubeventType.Chest3, SubeventType.Chest4, SubeventType.Chest5,
                 SubeventType.Chest6, SubeventType.Chest7, SubeventType.Chest8, SubeventType.Chest9, SubeventType.Chest10);
             SubEvents<NewSpinEvent>(SubeventType.Spin1, SubeventType.Spin2, SubeventType.Spin3, SubeventType.Spin4, SubeventType.Spin5);
-            // The ranking's background is coloured by the sub-event's kind.
-            Popup<QLNewEventRankingPopupBehaviour>(PopupType.EventRankingNew,
-                p => Set(p, "_backgroundColors", new List<Color> { Color.red, Color.white, Color.grey }));
+            // The ranking's background is coloured by the sub-event's kind; its rows and the hero's own show their avatars.
+            Popup<QLNewEventRankingPopupBehaviour>(PopupType.EventRankingNew, p =>
+            {
+                Set(p, "_backgroundColors", new List<Color> { Color.red, Color.white, Color.grey });
+                Avatar((Component)Get(p, "_slotPrefab"));
+                Avatar((Component)Get(p, "_myRankPosition"));
+            });
 
             Popup<QLEventLocationPopup>(PopupType.EventLocationPopup, EventLocationLayout);
             // A quest event's details: its quest rows, each with its progress bar's layout group,
