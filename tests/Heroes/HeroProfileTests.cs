@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
 using Network.Tests;
 using Questland;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Heroes.Tests
@@ -31,33 +33,97 @@ namespace Heroes.Tests
 			}
 		}
 
+		// A tap on his avatar in the world screen's chat strip, under his message in the global chat.
 		[Fact]
-		public void AnotherHerosProfilePopupShowsTheirStatsLeagueAndButtonsAndCloses()
+		public void AnotherHerosProfilePopupOpensFromTheChatStripAndShowsTheirStatsLeagueAndButtons()
 		{
 			using (var session = HeroWorld.Start())
 			{
-				PopupManager.Instance.ShowPopup(PopupType.HeroProfile, new QLHeroProfilePopupBehaviour.Config { HeroID = 777 });
+				var thrown = new List<string>();
+				Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) thrown.Add(message); };
+				Application.logMessageReceived += log;
+				var world = HeroWorld.ShowScreen<QLWorldPanelBehaviour>(SceneSwitcher.GameplayScreen.World);
+				int received = -1;
+				Di.Resolve<Chat>().LazyLoad(0, Chat.KIND_GLOBAL, "0", true, (success, error, count) => received = count);
+				Assert.True(GameSession.RunUntil(() => received >= 0));
+				// His message on the strip, and a tap on his avatar under it.
+				var slot = world.GetComponentInChildren<QLChatMinimizedBehaviour>(true).GetComponentInChildren<QLChatSlotBehaviour>(true);
+				Assert.True(GameSession.RunUntil(() => HeroWorld.Text(slot.gameObject, "_message") == "Anyone for the arena?"));
+				slot.GetComponentInChildren<QLHeroInfoAvatarBehaviour>(true).ShowHero();
 				QLHeroProfilePopupBehaviour popup = null;
 				Assert.True(GameSession.RunUntil(() => (popup = Object.FindObjectOfType<QLHeroProfilePopupBehaviour>()) != null
-					&& popup.gameObject.activeInHierarchy && session.Server.Requests.Any(r => r.Path == "pvp/getleaguerankingdata/")));
+					&& popup.gameObject.activeInHierarchy && !HeroWorld.Get<GameObject>(popup, "_loading").activeSelf));
 				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
 				EngineLoop.RunFrame();
+				Application.logMessageReceived -= log;
 
+				Assert.Empty(thrown);
 				Assert.Equal("777", session.Server.Requests.Find(r => r.Path == "user/getprofile/").Fields["hero_id"]);
 				Assert.Equal("Bren", HeroWorld.Text(popup.gameObject, "_heroName"));
 				// Health, attack, defence, magic.
 				var stats = HeroWorld.Get<QLHeroProfileStatsPanel>(popup, "_statsObject").gameObject;
 				Assert.Equal(new[] { "900", "120", "80", "40" }, Enumerable.Range(0, 4).Select(i => HeroWorld.Text(stats, "_stats" + i)));
-				// Past the body: his league's place, the chat with him offered, the loading gone.
+				// Past the body: his league's place, and the chat with him offered with its icon sized.
 				Assert.NotEqual(string.Empty, HeroWorld.Text(popup.gameObject, "_leagueRank"));
-				Assert.True(HeroWorld.Get<QLButtonLoader>(popup, "_chatButton").gameObject.activeSelf);
-				Assert.False(HeroWorld.Get<GameObject>(popup, "_loading").activeSelf);
+				var chatButton = HeroWorld.Get<QLButtonLoader>(popup, "_chatButton");
+				Assert.True(chatButton.gameObject.activeSelf);
+				var icon = HeroWorld.Get<Image>(chatButton.GetComponentInChildren<QLButton>(true), "_spriteIcon").GetComponent<LayoutElement>();
+				Assert.Equal((30f, 30f), (icon.minWidth, icon.minHeight));
 				// Their blade: attack 40 + 4 a level at level 3, boosted twice at 5 %: 48 * 1.1.
 				var blade = GameMaster.World.HeroProfileItems.GetEquippedItemsForHero(777)[GearItem.EquipSlot.MainHand];
 				Assert.Equal(53f, blade.GetStat(GearItem.StatType.Attack));
 
 				popup.Close();
 				Assert.True(GameSession.RunUntil(() => !popup.gameObject.activeInHierarchy));
+				PopupManager.Instance.Clear(true, true);
+				HeroWorld.LeaveScreen();
+			}
+		}
+
+		// His chest slot's tap in his profile opens his vest's details, a page mark per item he wears;
+		// the compare switch sets the hero's own vest beside his, each with its stats and bonus.
+		[Fact]
+		public void ComparingAnotherHerosItemShowsBothItemsStatsAndBonusesAndAPageMarkPerItem()
+		{
+			using (HeroWorld.Start())
+			{
+				var thrown = new List<string>();
+				Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) thrown.Add(message); };
+				Application.logMessageReceived += log;
+				GameMaster.World.HeroProfiles.Show(777);
+				QLHeroProfilePopupBehaviour profile = null;
+				Assert.True(GameSession.RunUntil(() => (profile = Object.FindObjectOfType<QLHeroProfilePopupBehaviour>()) != null
+					&& profile.gameObject.activeInHierarchy && GameMaster.World.HeroProfileItems.GetEquippedItemsForHero(777, GearItem.EquipSlot.Chest) != null));
+				profile.EquippedSlotSelected(GearItem.EquipSlot.Chest);
+				QLItemDetailsBehaviour page = null;
+				Assert.True(GameSession.RunUntil(() => (page = Object.FindObjectsOfType<QLItemDetailsBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy && p.GetItem()?.ID == 9302)) != null));
+				page.OnClickCompareSwitch();
+				// The bars count up to their values.
+				GameSession.RunUntil(() => false, 0.5);
+				Application.logMessageReceived -= log;
+
+				Assert.Empty(thrown);
+				// His vest and his blade, in the order of their slots; the vest's mark lit.
+				var details = Object.FindObjectOfType<QLItemDetailsPopupBehaviour>();
+				var marks = HeroWorld.Get<GameObject>(details, "_paginationParent").GetComponentsInChildren<QLItemPaginationIconBehaviour>();
+				Assert.Equal(new[] { (1, true), (6, false) }, marks.Select(m => (
+					HeroWorld.Get<List<Image>>(m, "_iconsSet").FindIndex(i => i.gameObject.activeSelf),
+					HeroWorld.Get<Image>(m, "_frameSprite").color == Color.white)));
+				// Health, attack, defence, magic. The hero's vest at level 14: health (50 + 5 * 13) * 1.1 with
+				// its set bonus active (the helm worn), and the magic her collections add; his at level 6: 50 + 5 * 5.
+				var compare = page.GetComponentInChildren<QLCompareItemDetailsPopupBehaviour>();
+				var sides = new[] { "_leftItemBehaviour", "_rightItemBehaviour" }.Select(f => HeroWorld.Get<QLSingleItemCompareDetailsBehaviour>(compare, f)).ToList();
+				Assert.Equal(new[] { "LEATHER VEST", "LEATHER VEST" }, sides.Select(s => HeroWorld.Text(s.gameObject, "_name")));
+				Assert.Equal(new[] { new[] { "127", "0", "0", "6" }, new[] { "75", "0", "0", "0" } },
+					sides.Select(s => HeroWorld.Get<List<QLItemStatisticBarBehaviour>>(s, "_statBars").Select(b => HeroWorld.Text(b.gameObject, "_statValueText")).ToArray()));
+				// Each vest's bonus set.
+				foreach (var bonus in sides.Select(s => HeroWorld.Get<QLItemBonusBehaviour>(s, "_itemBonusBehaviour")))
+				{
+					Assert.Equal(1f, HeroWorld.Get<CanvasGroup>(bonus, "_combinedEffectsContainer").alpha);
+					var sets = HeroWorld.Get<List<QLCombineBonusPreviewBehaviour>>(bonus, "_combinedEffects");
+					Assert.Equal(new[] { true, false, false }, sets.Select(b => b.gameObject.activeSelf));
+					Assert.EndsWith("ROAD KIT", HeroWorld.Text(sets[0].gameObject, "_nameLabel"));
+				}
 				PopupManager.Instance.Clear(true, true);
 			}
 		}

@@ -69,6 +69,8 @@ namespace Heroes.Tests
 			foreach (var item in System.Linq.Enumerable.ToList(GameMaster.World.Items.GetAllItems()))
 				if (item.ID >= 9100)
 					GameMaster.World.Items.RemoveItem(item.ID);
+			// Other heroes' profiles an earlier test fetched are dropped too: the game asks for them again.
+			GameMaster.World.HeroProfiles.RemoveAllObjects();
 			Assert.True(session.Send(new ClientInitRequest()).IsSucces());
 			// The frames after the answer, where the parsers' next-frame events (inventory changed) go out.
 			for (int i = 0; i < 3; i++)

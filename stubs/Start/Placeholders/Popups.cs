@@ -32,24 +32,30 @@ namespace GameStart
             // The item details: the looping grid's three pages (the item shown and its neighbours), a
             // page with the three orb slots (health, attack, defence) of the worn item's docked orbs,
             // its stats' four bars (health, attack, defence, magic) on their scale's steps, its bonus
-            // with a preview per bonus set (three) and the passive skill's preview, and the bonus
-            // containers of the compare view's two items; its equip and upgrade buttons are the
-            // tutorial's elements.
+            // with its previews, and the compare view; its equip and upgrade buttons are the
+            // tutorial's elements. A page mark per item of the pages: a slot icon per equip slot
+            // (head, chest, hands, legs, ring, amulet, main hand, off hand, talisman, orbs, pet) and
+            // a stat icon per collection stat (attack, health, defence, magic), lit for the item shown.
             Popup<QLItemDetailsPopupBehaviour>(PopupType.ItemComaprison, popup =>
             {
                 Set(Get(popup, "_grid"), "_maxVisibleItems", 3);
+                Set(popup, "_paginationPrefab", Template<QLItemPaginationIconBehaviour>(mark =>
+                {
+                    Set(mark, "_iconsSet", ChildrenOf<UnityEngine.UI.Image>(((GameObject)Get(mark, "_slotIconsParent")).transform, 11));
+                    Set(mark, "_statIcons", ChildrenOf<UnityEngine.UI.Image>(((GameObject)Get(mark, "_statIconsParent")).transform, 4));
+                    Set(mark, "_activeColor", Color.white);
+                    Set(mark, "_inactiveColor", Color.gray);
+                }).gameObject);
                 Set(popup, "_contentPrefab", Template<QLItemDetailsBehaviour>(page =>
                 {
                     Set(page, "_equipButtonTutorialElement", TutorialElement((Component)Get(page, "_equipButton"), TutorialElementType.ItemDetailsPopupEquipButton, true));
                     Set(page, "_upgradeButtonTutorialElement", TutorialElement((Component)Get(page, "_upgradeButton"), TutorialElementType.ItemDetailsPopupUpgradeButton, true));
                     Set(page, "_orbSlots", ChildrenOf<QLOrbSlotBehaviour>(page, 3));
                     var stats = (Component)Get(page, "_itemStatisticsBehaviour");
-                    Set(stats, "_possibleScales", new List<int> { 100, 1000, 10000, 100000 });
+                    Set(stats, "_possibleScales", StatScales());
                     Set(stats, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(stats, 4));
-                    var bonus = (QLItemBonusBehaviour)Get(page, "_itemBonusBehaviour");
-                    Set(bonus, "_combinedEffects", ChildrenOf<QLCombineBonusPreviewBehaviour>(bonus, 3));
-                    Set(bonus, "_combinedEffectSkill", ChildOf<QLCombineBonusPreviewBehaviour>(bonus));
-                    BonusContainers((Component)Get(page, "_comparePrefab"));
+                    BonusPreviews((Component)Get(page, "_itemBonusBehaviour"));
+                    Comparison((QLCompareItemDetailsPopupBehaviour)Get(page, "_comparePrefab"));
                 }).gameObject);
             });
             // The bonus sets popup, which the item details' bonus opens: a row per bonus set (three).
@@ -79,12 +85,34 @@ namespace GameStart
             });
         }
 
-        /// <summary>The bonus containers of a comparison's items: their bonus sets' and their passive's.</summary>
-        private static void BonusContainers(Component compare)
+        /// <summary>The scales of the items' stat bars, smallest first.</summary>
+        private static List<int> StatScales()
         {
-            foreach (var bonus in compare.GetComponentsInChildren<QLItemBonusBehaviour>(true))
+            return new List<int> { 100, 1000, 10000, 100000 };
+        }
+
+        /// <summary>An item's bonus: a preview per bonus set (three) and the passive skill's preview.</summary>
+        private static void BonusPreviews(Component bonus)
+        {
+            Set(bonus, "_combinedEffects", ChildrenOf<QLCombineBonusPreviewBehaviour>(bonus, 3));
+            Set(bonus, "_combinedEffectSkill", ChildOf<QLCombineBonusPreviewBehaviour>(bonus));
+        }
+
+        /// <summary>
+        /// A comparison of two items: its stat scales, and each item's health, attack, defence and
+        /// magic bars and its bonus, with its containers (its bonus sets' and its passive's) and previews.
+        /// </summary>
+        private static void Comparison(QLCompareItemDetailsPopupBehaviour compare)
+        {
+            Set(compare, "_possibleScales", StatScales());
+            foreach (var side in compare.GetComponentsInChildren<QLSingleItemCompareDetailsBehaviour>(true))
+            {
+                Set(side, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(side, 4));
+                var bonus = (Component)Get(side, "_itemBonusBehaviour");
                 foreach (var container in new[] { "_combinedEffectsContainer", "_combinedEffectSkillContainer" })
                     Set(bonus, container, ChildOf<CanvasGroup>(bonus));
+                BonusPreviews(bonus);
+            }
         }
     }
 }

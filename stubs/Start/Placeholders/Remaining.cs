@@ -241,13 +241,9 @@ namespace GameStart
                     Set(bank, "_screens", ObjectsOf(bank, 3));
                     Set(bank, "_tabs", ChildrenOf<UnityEngine.UI.Button>(bank, 3));
                     break;
-                // The comparison's stat scales, smallest first, and its items' bonus containers
-                // and their health, attack, defence and magic bars.
+                // The comparison of two items.
                 case QLItemComparePopupBehaviour compare:
-                    Set(Get(compare, "_compareItemsBehaviour"), "_possibleScales", new List<int> { 100, 1000, 10000, 100000 });
-                    BonusContainers(compare);
-                    foreach (var side in compare.GetComponentsInChildren<QLSingleItemCompareDetailsBehaviour>(true))
-                        Set(side, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(side, 4));
+                    Comparison((QLCompareItemDetailsPopupBehaviour)Get(compare, "_compareItemsBehaviour"));
                     break;
                 // The list of the resources' predefined looks is an asset of its own.
                 case QLNotEnoughResourcesPopupBehaviour resources:
