@@ -2,6 +2,7 @@ using System.Linq;
 using Network.Tests;
 using Questland;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Events.Tests
@@ -14,10 +15,22 @@ namespace Events.Tests
             return false;
         }
 
+        // The player's tap on the button of the highlighted copy, once the tutorial shows it: the
+        // press and the release.
+        private static void TapHighlightedCopy(object highlighter)
+        {
+            GameObject copy = null;
+            GameSession.RunUntil(() => (copy = (GameObject)EventsWorld.Get(highlighter, "_pulledObject")) != null, 3);
+            var button = copy.GetComponentInChildren<QLButton>().gameObject;
+            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+        }
+
         // A new player (his hero made and saved) resumes on the quests screen, where the tutorial
         // holds up the first quest's slot; his tap on it opens the quest's details and the
-        // tutorial goes on to their go button, whose tap leads on to the battle map, on an Android
-        // device without a reload.
+        // tutorial goes on to their go button. Tapping only the highlighted copies, as the player
+        // does: the go button opens the battle map and the quest's stage details, whose fight
+        // button starts the stage's battle, on an Android device without a reload.
         [Fact]
         public void NewPlayersTutorialHighlightsTheFirstQuestWhoseTapOpensItsDetails()
         {
@@ -27,6 +40,7 @@ namespace Events.Tests
             {
                 GameplaySettings.HeroCreated.Set(true);
                 GameplaySettings.TutorialVersion.Set(4);
+                GameplaySettings.TestDots.Set(false);
                 using (EventsWorld.Start("Events/data/newplayer"))
                 {
                     GameplaySettings.LastQuestType.Set(QuestType.Quest);
@@ -48,16 +62,27 @@ namespace Events.Tests
                         Assert.NotNull(EventsWorld.Find<QLQuestDetailsPopup>());
                         Assert.Equal(TutorialElementType.QuestDetailsGoButton, tutorial.GetCurrentStep().ElementType);
 
-                        // The player taps the highlighted copy of the go button: the tutorial waits for the battle map.
-                        GameObject go = null;
-                        GameSession.RunUntil(() => (go = (GameObject)EventsWorld.Get(highlighter, "_pulledObject")) != null, 3);
-                        go.GetComponentInChildren<QLButton>().OnClick.Invoke();
-                        Assert.Equal(SceneSwitcher.GameplayScreen.BattleMap, tutorial.GetCurrentStep().EndScreen);
+                        // The go button's copy goes to the quest's place: the battle map, and the stage's details.
+                        TapHighlightedCopy(highlighter);
+                        Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap
+                            && tutorial.GetCurrentStep().ElementType == TutorialElementType.StageDetailsFightButton, 5));
+                        var details = EventsWorld.Find<QLStageSlotBigBehaviour>();
+                        Assert.Equal(1, details.GetStageNumber());
+
+                        // The fight button's copy schedules the stage's battle and switches to the battle screen.
+                        TapHighlightedCopy(highlighter);
+                        var scheduled = GameMaster.Hero.Activity.ScheduledBattle;
+                        Assert.Equal((1, 1, BattleDifficulty.Normal), (scheduled.LocationID, scheduled.StageNumber, scheduled.Difficulty));
+                        Assert.True(GameMaster.Switcher.DuringTransition());
+                        Assert.Equal(SceneSwitcher.GameplayScreen.Battle, EventsWorld.Get(EventsWorld.Get(GameMaster.Switcher, "_nextScreenData"), "Screen"));
                         Assert.False(NetworkManager.IsReloading);
                     }
                     finally
                     {
                         QLTutorialManager.BreakTutorial();
+                        // The battle itself is left to the battle screen: the switch is aborted as a reload aborts it.
+                        GameMaster.Switcher.CancelScreenChange();
+                        GameMaster.Hero.Activity.ScheduledBattle = null;
                         PopupManager.Instance.CloseAllPopups();
                     }
                 }
@@ -87,7 +112,7 @@ namespace Events.Tests
                 using (var session = EventsWorld.Start())
                 {
                     GameplaySettings.LastQuestType.Set(QuestType.Quest);
-                    var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
+                    EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
                     var tutorials = QLTutorialManager.Instance;
                     try
                     {
@@ -97,12 +122,8 @@ namespace Events.Tests
                         Assert.Equal(TutorialElementType.QuestSlotClaimButton, claimStep.ElementType);
 
                         // The player taps the claim button of the done quest that the highlighter holds up.
-                        var highlighter = EventsWorld.Get(tutorials, "_widgetHighlighter");
-                        GameObject highlighted = null;
-                        GameSession.RunUntil(() => (highlighted = (GameObject)EventsWorld.Get(highlighter, "_pulledObject")) != null, 3);
-                        highlighted.GetComponentInChildren<QLButton>().OnClick.Invoke();
+                        TapHighlightedCopy(EventsWorld.Get(tutorials, "_widgetHighlighter"));
                         Assert.NotSame(claimStep, tutorial.GetCurrentStep());
-                        QuestTests.QuestSlots(panel).First(s => s.GetQuestID() == 1).CollectReward();
                         QLClaimRewardsPopup rewards = null;
                         GameSession.RunUntil(() => (rewards = EventsWorld.Find<QLClaimRewardsPopup>()) != null
                             && tutorial.GetCurrentStep().WaitForPopup == PopupType.ClaimRewards, 3);

@@ -1,7 +1,11 @@
 // Stands in for the engine's UnityEngine.Events module: UnityAction delegates and UnityEvent with
-// run-time listeners (AddListener/RemoveListener/RemoveAllListeners/Invoke).
+// run-time listeners (AddListener/RemoveListener/RemoveAllListeners/Invoke) and the persistent
+// listeners a layout sets (a target object and a method name, serialized, so that a copy made by
+// Instantiate keeps them, their target pointed at its clone; called by reflection before the
+// run-time ones).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -9,10 +13,24 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    /// <summary>Holds run-time listeners and calls them in the order they were added.</summary>
+    /// <summary>A listener set up in a layout: the method of the target object it calls.</summary>
+    [Serializable]
+    internal class PersistentCall
+    {
+        public Object m_Target;
+        public string m_MethodName;
+    }
+
+    /// <summary>
+    /// Holds the layout's listeners and the run-time ones; an event calls the layout's first, then
+    /// the run-time ones in the order they were added.
+    /// </summary>
     [Serializable]
     public abstract class UnityEventBase
     {
+        [SerializeField]
+        private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
         // Listeners added in code are not copied when the object is instantiated, as in the engine.
         [NonSerialized]
         private readonly List<Delegate> _listeners = new List<Delegate>();
@@ -36,15 +54,35 @@ namespace UnityEngine.Events
             return _listeners.ToArray();
         }
 
+        /// <summary>Removes the run-time listeners; those of the layout stay.</summary>
         public void RemoveAllListeners()
         {
             _listeners.Clear();
         }
 
-        /// <summary>Listeners set up in the editor; none exist here, only those added in code.</summary>
+        /// <summary>Listeners set up in the layout.</summary>
         public int GetPersistentEventCount()
         {
-            return 0;
+            return m_PersistentCalls.Count;
+        }
+
+        internal void AddPersistentCall(Object target, string methodName)
+        {
+            m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName });
+        }
+
+        /// <summary>Calls the layout's listeners whose target is alive, each a method without arguments.</summary>
+        protected void InvokePersistentCalls()
+        {
+            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+            {
+                if (call.m_Target == null)
+                    continue;
+                MethodInfo method = call.m_Target.GetType().GetMethod(call.m_MethodName,
+                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                if (method != null)
+                    ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.m_Target, method))();
+            }
         }
     }
 
@@ -56,6 +94,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (Delegate call in Listeners())
                 ((UnityAction)call)();
         }

@@ -82,7 +82,8 @@ namespace GameStart
             Hud<QLBattleGuiFightInfoBehaviour>("FightInfo");
             Hud<QLBattleGuiPassivesActivationsBehaviour>("Passives");
             // The hero's and an enemy's pieces hold the row of their passives' icons; the hero's
-            // piece without test dots holds her panel's row of spell buttons and the intensity area.
+            // piece without test dots holds her panel's row of spell buttons (a click picks the
+            // button's attack) and the intensity area.
             // The tutorial's elements: the enemy's piece (whose warrior the code names) and its
             // health bar; the hero's piece as the battle's interface, the area of her spell
             // buttons, the first button and her action points.
@@ -103,6 +104,7 @@ namespace GameStart
                 for (int i = 0; i < buttons.Length; i++)
                 {
                     buttons[i] = Template<QLSpellButtonBehaviour>();
+                    Click(buttons[i].gameObject.AddComponent<UnityEngine.UI.Button>(), buttons[i].Select);
                     buttons[i].transform.SetParent(area.transform, false);
                     buttons[i].gameObject.SetActive(true);
                 }

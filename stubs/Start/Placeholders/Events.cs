@@ -76,7 +76,7 @@ namespace GameStart
         {
             var slot = Template<QLQuestSlotBehaviour>();
             Set(slot, "_tutorialElement", TutorialElement(slot, TutorialElementType.QuestSlot));
-            Set(slot, "_claimButtonTutorialElement", TutorialElement((QLButtonLoader)Get(slot, "_buttonCollect"), TutorialElementType.QuestSlotClaimButton, true));
+            Set(slot, "_claimButtonTutorialElement", TutorialElement((QLButtonLoader)Get(slot, "_buttonCollect"), TutorialElementType.QuestSlotClaimButton, slot.CollectReward));
             var pages = new List<QLQuestPageBase>();
             foreach (var type in new[] { QuestType.DailyTask, QuestType.Quest, QuestType.Goal })
             {
@@ -102,14 +102,14 @@ namespace GameStart
         /// <summary>
         /// The quest's details: the five rewards (experience, gold, gems, item, upgrade currency) with
         /// their texts, the quest's requirement with its three difficulty stars, and the go button,
-        /// which is the tutorial's element.
+        /// which is the tutorial's element and goes to the requirement's place.
         /// </summary>
         private static void QuestDetailsLayout(QLQuestDetailsPopup popup)
         {
-            TutorialElement((QLButtonLoader)Get(popup, "_buttonGo"), TutorialElementType.QuestDetailsGoButton, true);
             popup._rewards = ObjectsOf(popup, 5).ToArray();
             popup._rewardInfo = ChildrenOf<TMPro.TextMeshProUGUI>(popup, 5).ToArray();
             var requirement = ChildOf<QLQuestCriterium>(popup);
+            TutorialElement((QLButtonLoader)Get(popup, "_buttonGo"), TutorialElementType.QuestDetailsGoButton, requirement.GoToQuest);
             requirement._stars = ObjectsOf(requirement, 3);
             popup._requirements = new[] { requirement };
         }
@@ -235,12 +235,13 @@ namespace GameStart
 
         /// <summary>
         /// A stage's details, a page a stage: its stars and skulls, the fight button, which is the
-        /// tutorial's element; the pets' variant of the page is the same blank page.
+        /// tutorial's element and starts the stage's battle; the pets' variant of the page is the
+        /// same blank page.
         /// </summary>
         private static void StageInfoLayout(QLStageListInfoPopup popup)
         {
             var slot = Template<QLStageSlotBigBehaviour>();
-            Set(slot, "_fightButtonTutorialElement", TutorialElement((QLButtonLoader)Get(slot, "_buttonBattle"), TutorialElementType.StageDetailsFightButton, true));
+            Set(slot, "_fightButtonTutorialElement", TutorialElement((QLButtonLoader)Get(slot, "_buttonBattle"), TutorialElementType.StageDetailsFightButton, slot.StartBattle));
             Set(slot, "_stars", ChildrenOf<Image>(slot, 3));
             Set(slot, "_skulls", ObjectsOf(slot, 3));
             Set(popup, "_slotPrefab", slot.gameObject);

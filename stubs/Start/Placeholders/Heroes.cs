@@ -34,7 +34,7 @@ namespace GameStart
                     badges.Add(new GameObject("badge" + i).AddComponent<RectTransform>());
                     badges[i].SetParent(panel.transform, false);
                 }
-                TutorialElement(ChildOf<Button>((Component)Get(panel, "_tabMenu")), TutorialElementType.HeroScreenGearTabButton, true);
+                TutorialElement(ChildOf<Button>((Component)Get(panel, "_tabMenu")), TutorialElementType.HeroScreenGearTabButton, panel.SwitchToGear);
                 var hero = ChildOf<QLHeroPanelBehaviour>(panel);
                 TutorialElement(ChildOf<RectTransform>(hero), TutorialElementType.MainHeroStatsArea);
                 var offhand = ChildOf<QLEquippedItemBehaviour>(hero);
@@ -117,8 +117,8 @@ namespace GameStart
             Popup<QLItemUpgradePopupBehaviour>(PopupType.ItemUpgrade, popup =>
             {
                 TutorialElement((Component)Get(popup, "_etherniumCost"), TutorialElementType.ItemUpgradeCostArea);
-                TutorialElement((Component)Get(popup, "_buttonUpgrade"), TutorialElementType.ItemUpgradePopupUpgradeButton, true);
-                TutorialElement(ChildOf<QLButtonLoader>(((GameObject)Get(popup, "_buttonExitParent")).transform), TutorialElementType.ItemUpgradePopupCloseButton, true);
+                TutorialElement((Component)Get(popup, "_buttonUpgrade"), TutorialElementType.ItemUpgradePopupUpgradeButton, popup.OnClickUpgrade);
+                TutorialElement(ChildOf<QLButtonLoader>(((GameObject)Get(popup, "_buttonExitParent")).transform), TutorialElementType.ItemUpgradePopupCloseButton, popup.OnClickClose);
                 var stat = typeof(QLItemUpgradePopupBehaviour).GetNestedType("Stat", BindingFlags.NonPublic);
                 foreach (var rows in new[] { "_currentStats", "_nextStats" })
                     foreach (var kind in new[] { GearItem.StatType.Health, GearItem.StatType.Attack, GearItem.StatType.Defence, GearItem.StatType.Magic })

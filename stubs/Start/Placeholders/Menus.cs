@@ -2,7 +2,10 @@
 // game loads at start-up and spawns under the interface loader's expanded canvas, standing for the
 // game's missing art.
 using Questland;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace GameStart
 {
@@ -12,12 +15,12 @@ namespace GameStart
         {
             // Both menus are canvases of their own, saved hidden: the screens that show them
             // (the world) enable their copies once a hero is there. The bottom menu's quest, hero
-            // and campaign buttons are the tutorial's elements.
+            // and campaign buttons are the tutorial's elements, each opening its screen.
             Piece<QLBottomMenuBehaviour>("UUI/UUIBottomMenu", menu =>
             {
-                foreach (var type in new[] { TutorialElementType.BottomMenuQuestButton, TutorialElementType.BottomMenuHeroButton,
-                    TutorialElementType.BottomMenuCampaginButton })
-                    TutorialElement(ChildOf<UnityEngine.UI.Button>(menu), type, true);
+                foreach (var (type, click) in new (TutorialElementType, UnityAction)[] { (TutorialElementType.BottomMenuQuestButton, menu.GoToQuests),
+                    (TutorialElementType.BottomMenuHeroButton, menu.GoToHero), (TutorialElementType.BottomMenuCampaginButton, menu.GoToCampaign) })
+                    TutorialElement(ChildOf<Button>(menu), type, click);
             }, false).AddComponent<Canvas>();
             Piece<QLHeroTopBarBehaviour>("UUI/UUIHeroTopBar", null, false).AddComponent<Canvas>();
             // The world screen's layout shows both menus.
@@ -37,6 +40,23 @@ namespace GameStart
             if (button)
                 element.ButtonWidget = on.GetComponent<RectTransform>();
             return element;
+        }
+
+        /// <summary>A button's element, the button's click wired to its handler as its layout wires it.</summary>
+        private static TutorialElementBehaviour TutorialElement(Component button, TutorialElementType type, UnityAction click)
+        {
+            Click(button, click);
+            return TutorialElement(button, type, true);
+        }
+
+        /// <summary>
+        /// The handler a layout wires to a button's click (a listener that the button's copies keep):
+        /// a button loader's click, which the button it spawns raises, or the button's own.
+        /// </summary>
+        private static void Click(Component button, UnityAction handler)
+        {
+            var loader = button as QLButtonLoader;
+            UnityEventTools.AddPersistentListener(loader != null ? (UnityEvent)Get(loader, "_onClick") : ((Button)button).onClick, handler);
         }
     }
 }

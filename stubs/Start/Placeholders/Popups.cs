@@ -40,8 +40,8 @@ namespace GameStart
                 Set(Get(popup, "_grid"), "_maxVisibleItems", 3);
                 Set(popup, "_contentPrefab", Template<QLItemDetailsBehaviour>(page =>
                 {
-                    Set(page, "_equipButtonTutorialElement", TutorialElement((Component)Get(page, "_equipButton"), TutorialElementType.ItemDetailsPopupEquipButton, true));
-                    Set(page, "_upgradeButtonTutorialElement", TutorialElement((Component)Get(page, "_upgradeButton"), TutorialElementType.ItemDetailsPopupUpgradeButton, true));
+                    Set(page, "_equipButtonTutorialElement", TutorialElement((Component)Get(page, "_equipButton"), TutorialElementType.ItemDetailsPopupEquipButton, page.OnClickEquip));
+                    Set(page, "_upgradeButtonTutorialElement", TutorialElement((Component)Get(page, "_upgradeButton"), TutorialElementType.ItemDetailsPopupUpgradeButton, page.OnClickUpgrade));
                     Set(page, "_orbSlots", ChildrenOf<QLOrbSlotBehaviour>(page, 3));
                     var stats = (Component)Get(page, "_itemStatisticsBehaviour");
                     Set(stats, "_possibleScales", new List<int> { 100, 1000, 10000, 100000 });

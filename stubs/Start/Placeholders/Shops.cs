@@ -54,7 +54,7 @@ namespace GameStart
                 {
                     var chest = ChildOf<QLChestBehaviour>(chests);
                     chest.ChestKind = kind;
-                    TutorialElement((Component)Get(chest, "_openForFreeButton"), type, true);
+                    TutorialElement((Component)Get(chest, "_openForFreeButton"), type, chest.OnClickBuy);
                 }
                 var offers = (QLSpecialOffersPanel)Get(shops, "_offersPanel");
                 offers.transform.SetParent(scroll.content, false);
