@@ -41,7 +41,7 @@ namespace Events.Tests
                 GameplaySettings.HeroCreated.Set(true);
                 GameplaySettings.TutorialVersion.Set(4);
                 GameplaySettings.TestDots.Set(false);
-                using (EventsWorld.Start("Events/data/newplayer"))
+                using (var session = EventsWorld.Start("Events/data/newplayer"))
                 {
                     GameplaySettings.LastQuestType.Set(QuestType.Quest);
                     var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
@@ -69,20 +69,21 @@ namespace Events.Tests
                         var details = EventsWorld.Find<QLStageSlotBigBehaviour>();
                         Assert.Equal(1, details.GetStageNumber());
 
-                        // The fight button's copy schedules the stage's battle and switches to the battle screen.
+                        // The fight button's copy schedules the stage's battle, whose screen asks the server to begin it.
                         TapHighlightedCopy(highlighter);
                         var scheduled = GameMaster.Hero.Activity.ScheduledBattle;
                         Assert.Equal((1, 1, BattleDifficulty.Normal), (scheduled.LocationID, scheduled.StageNumber, scheduled.Difficulty));
-                        Assert.True(GameMaster.Switcher.DuringTransition());
-                        Assert.Equal(SceneSwitcher.GameplayScreen.Battle, EventsWorld.Get(EventsWorld.Get(GameMaster.Switcher, "_nextScreenData"), "Screen"));
+                        Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Battle
+                            && session.Server.Requests.Any(r => r.Path == "battle/battlebegin/"), 8));
                         Assert.False(NetworkManager.IsReloading);
                     }
                     finally
                     {
                         QLTutorialManager.BreakTutorial();
-                        // The battle itself is left to the battle screen: the switch is aborted as a reload aborts it.
-                        GameMaster.Switcher.CancelScreenChange();
-                        GameMaster.Hero.Activity.ScheduledBattle = null;
+                        // The battle itself is left to the battle screen's tests: the player goes back to the battle map.
+                        GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition(), 5);
+                        GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.BattleMap);
+                        GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap && !GameMaster.Switcher.DuringTransition(), 5);
                         PopupManager.Instance.CloseAllPopups();
                     }
                 }
