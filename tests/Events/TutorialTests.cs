@@ -80,10 +80,6 @@ namespace Events.Tests
                     finally
                     {
                         QLTutorialManager.BreakTutorial();
-                        // The battle itself is left to the battle screen's tests: the player goes back to the battle map.
-                        GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition(), 5);
-                        GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.BattleMap);
-                        GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap && !GameMaster.Switcher.DuringTransition(), 5);
                         PopupManager.Instance.CloseAllPopups();
                     }
                 }
