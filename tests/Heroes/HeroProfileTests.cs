@@ -81,7 +81,7 @@ namespace Heroes.Tests
 		}
 
 		// His chest slot's tap in his profile opens his vest's details, a page mark per item he wears;
-		// the compare switch sets the hero's own vest beside his, each with its stats and bonus.
+		// the compare switch sets the hero's own vest beside his, each with its stats, orbs and bonus.
 		[Fact]
 		public void ComparingAnotherHerosItemShowsBothItemsStatsAndBonusesAndAPageMarkPerItem()
 		{
@@ -94,7 +94,13 @@ namespace Heroes.Tests
 				QLHeroProfilePopupBehaviour profile = null;
 				Assert.True(GameSession.RunUntil(() => (profile = Object.FindObjectOfType<QLHeroProfilePopupBehaviour>()) != null
 					&& profile.gameObject.activeInHierarchy && GameMaster.World.HeroProfileItems.GetEquippedItemsForHero(777, GearItem.EquipSlot.Chest) != null));
-				profile.EquippedSlotSelected(GearItem.EquipSlot.Chest);
+				// His slots show what he wears: the vest in the chest's, the blade in the main hand's, nothing on his head.
+				var slots = HeroWorld.Get<QLHeroProfileItemBehaviour[]>(profile, "_gearSlots");
+				var chest = slots.Single(s => s.EquipSlot == GearItem.EquipSlot.Chest);
+				Assert.Equal(9302, chest.Item.ID);
+				Assert.Equal(9301, slots.Single(s => s.EquipSlot == GearItem.EquipSlot.MainHand).Item.ID);
+				Assert.Null(slots.Single(s => s.EquipSlot == GearItem.EquipSlot.Head).Item);
+				chest.GetComponentInChildren<QLItemIcon>(true).ItemSelected();
 				QLItemDetailsBehaviour page = null;
 				Assert.True(GameSession.RunUntil(() => (page = Object.FindObjectsOfType<QLItemDetailsBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy && p.GetItem()?.ID == 9302)) != null));
 				page.OnClickCompareSwitch();
@@ -116,6 +122,13 @@ namespace Heroes.Tests
 				Assert.Equal(new[] { "LEATHER VEST", "LEATHER VEST" }, sides.Select(s => HeroWorld.Text(s.gameObject, "_name")));
 				Assert.Equal(new[] { new[] { "127", "0", "0", "6" }, new[] { "75", "0", "0", "0" } },
 					sides.Select(s => HeroWorld.Get<List<QLItemStatisticBarBehaviour>>(s, "_statBars").Select(b => HeroWorld.Text(b.gameObject, "_statValueText")).ToArray()));
+				// The orb docked in his vest, on his side only, in the health orbs' place and label (the
+				// first of health, attack, defence): the Vital Orb at level 4, health 20 + 2 * 3.
+				Assert.Equal(new[] { true, false, false }, HeroWorld.Get<List<RectTransform>>(sides[1], "_orbParents").Select(o => o.gameObject.activeSelf));
+				var labels = sides.Select(s => HeroWorld.Get<List<TextMeshProUGUI>>(s, "_orbValues").Select(l => l.text).ToList()).ToList();
+				Assert.StartsWith("+26 ", labels[1][0]);
+				Assert.Equal(new[] { "", "" }, labels[1].Skip(1));
+				Assert.Equal(new[] { "", "", "" }, labels[0]);
 				// Each vest's bonus set.
 				foreach (var bonus in sides.Select(s => HeroWorld.Get<QLItemBonusBehaviour>(s, "_itemBonusBehaviour")))
 				{

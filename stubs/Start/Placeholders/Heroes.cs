@@ -135,7 +135,19 @@ namespace GameStart
             });
             // The boost popup's four stat rows (health, attack, defence, magic).
             Popup<QLItemBoostPopupBehaviour>(PopupType.ItemBoost, popup => StatRows(popup, 4));
-            Popup<QLHeroProfilePopupBehaviour>(PopupType.HeroProfile, popup => StatRows((QLHeroProfileStatsPanel)Get(popup, "_statsObject"), 4));
+            // Another hero's profile popup: its stats panel's four rows, and in its slots' container a
+            // gear slot per equip slot a hero wears (head, chest, hands, legs, ring, amulet, main hand,
+            // off hand, talisman).
+            Popup<QLHeroProfilePopupBehaviour>(PopupType.HeroProfile, popup =>
+            {
+                StatRows((QLHeroProfileStatsPanel)Get(popup, "_statsObject"), 4);
+                var worn = new[] { GearItem.EquipSlot.Head, GearItem.EquipSlot.Chest, GearItem.EquipSlot.Hands, GearItem.EquipSlot.Legs, GearItem.EquipSlot.Ring,
+                    GearItem.EquipSlot.Amulet, GearItem.EquipSlot.MainHand, GearItem.EquipSlot.OffHand, GearItem.EquipSlot.Talisman };
+                var slots = ChildrenOf<QLHeroProfileItemBehaviour>((Component)Get(popup, "_gearSlotsContainer"), worn.Length).ToArray();
+                for (var i = 0; i < slots.Length; i++)
+                    slots[i].EquipSlot = worn[i];
+                Set(popup, "_gearSlots", slots);
+            });
         }
 
         /// <summary>

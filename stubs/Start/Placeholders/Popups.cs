@@ -100,7 +100,9 @@ namespace GameStart
 
         /// <summary>
         /// A comparison of two items: its stat scales, and each item's health, attack, defence and
-        /// magic bars and its bonus, with its containers (its bonus sets' and its passive's) and previews.
+        /// magic bars, in its orbs' container a place and a label per docked orb's stat (health,
+        /// attack, defence), and its bonus, with its containers (its bonus sets' and its passive's)
+        /// and previews.
         /// </summary>
         private static void Comparison(QLCompareItemDetailsPopupBehaviour compare)
         {
@@ -108,6 +110,9 @@ namespace GameStart
             foreach (var side in compare.GetComponentsInChildren<QLSingleItemCompareDetailsBehaviour>(true))
             {
                 Set(side, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(side, 4));
+                var orbs = (Component)Get(side, "_orbsContainer");
+                Set(side, "_orbParents", ChildrenOf<RectTransform>(orbs, 3));
+                Set(side, "_orbValues", ChildrenOf<TMPro.TextMeshProUGUI>(orbs, 3));
                 var bonus = (Component)Get(side, "_itemBonusBehaviour");
                 foreach (var container in new[] { "_combinedEffectsContainer", "_combinedEffectSkillContainer" })
                     Set(bonus, container, ChildOf<CanvasGroup>(bonus));
