@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Network.Tests;
 using Questland;
@@ -40,6 +41,42 @@ namespace Guild.Tests
                 // Lost, a draw, won.
                 Assert.Equal(new[] { false, false, true }, rows.Select(r => GuildWorld.Field<GameObject>(r, "_won").activeSelf));
                 Assert.Equal(new[] { true, false, false }, rows.Select(r => GuildWorld.Field<GameObject>(r, "_lost").activeSelf));
+            }
+        }
+
+        [Fact]
+        public void TheLeaguePreviewsRewardsButtonShowsARowPerRewardOfTheLeagueWithItsRanksAndItems()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Member))
+            {
+                var thrown = new List<string>();
+                Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) thrown.Add(message); };
+                Application.logMessageReceived += log;
+                // The hero's league's tile on the all leagues' page opens its preview, whose rewards button opens the popup.
+                var league = GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League);
+                GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+                PopupManager.Instance.CloseAllPopups();
+                league.OnClickAllLeagues();
+                league.GetComponentsInChildren<QLLeagueSlotBehaviour>()
+                    .Single(s => GuildWorld.Field<int>(s, "_leagueNumber") == GameMaster.Hero.Stats.LeagueNumber).OnClickShowLeaguePanel();
+                Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.LeaguePreview
+                    && !GameMaster.Switcher.DuringTransition() && !GameMaster.Network.IsRequestInProgress()));
+                Object.FindObjectsOfType<QLLeaguePreviewPanelBehaviour>().Single(p => p.gameObject.activeInHierarchy).OnClickRewardsButton();
+                Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.PvpLeagueRewards)));
+                var popup = Object.FindObjectsOfType<QLLeagueRewardPopupBehaviour>().Single(p => p.gameObject.activeInHierarchy);
+                EngineLoop.RunFrame();
+                Application.logMessageReceived -= log;
+
+                Assert.Empty(thrown);
+                // A row per reward of league 3: its ranks and its gold, gems and items, none framed
+                // (the popup marks no rank of the hero's).
+                var rows = popup.GetComponentsInChildren<QLLeagueRankingRewardSlot>();
+                Assert.Equal(GameMaster.World.PvpRewards.GetLeagueRewards(3).Count, rows.Length);
+                Assert.Equal(new[] { "#1", "#2-10" }, rows.Select(r => GuildWorld.Field<TMPro.TextMeshProUGUI>(r, "_rankLabel").text));
+                Assert.Equal(new[] { "Gold 5000, Gems 50, Iron ingot 10", "Gold 2000, Iron ingot 4" },
+                    rows.Select(r => string.Join(", ", r.GetComponentsInChildren<QLItemIcon>().Select(i => i.Item.Name + " " + i.Item.Amount))));
+                Assert.All(rows, r => Assert.False(GuildWorld.Field<GameObject>(r, "_playerRankFrame").activeSelf));
+                Assert.All(rows, r => Assert.Equal(GuildWorld.Field<Color[]>(r, "_rankColors")[0], GuildWorld.Field<TMPro.TextMeshProUGUI>(r, "_rankLabel").color));
             }
         }
 

@@ -139,18 +139,25 @@ namespace GameStart
                     Set(guilds, "_guildRankingLeaguesSettings", leagues);
                     Avatar((Component)Get(ranking, "_playerPositionPrefab"));
                 });
-            // The league rewards: a cup per league and the reward row.
+            // The league rewards: a cup per league and the reward row, with its rank's colours (the
+            // normal one, the player's) and a place for each of its rewards' icons (gold, gems, an item).
             Popup<QLLeagueRewardPopupBehaviour>(PopupType.PvpLeagueRewards, rewards =>
             {
                 Set(rewards, "_cupIcons", ObjectsOf(rewards, LeagueCups));
-                Set(rewards, "_slotPrefab", Template<QLLeagueRankingRewardSlot>().gameObject);
+                Set(rewards, "_slotPrefab", Template<QLLeagueRankingRewardSlot>(row =>
+                {
+                    Set(row, "_rankColors", new[] { Color.white, Color.cyan });
+                    Set(row, "_itemIconParents", ChildrenOf<RectTransform>(row, 3));
+                }).gameObject);
             });
-            // The leagues' preview: a cup per league and the unranked one, the bottom button and the
-            // league's ranking tab with its rows (without the details part, as the league screen's) and their avatars.
+            // The leagues' preview: a cup per league and the unranked one, the bottom button (with an icon
+            // for each of the first three leagues) and the league's ranking tab with its rows (without the
+            // details part, as the league screen's) and their avatars.
             Panel<QLLeaguePreviewPanelBehaviour>(Screen.LeaguePreview, preview =>
             {
                 Set(preview, "_cupIcons", ObjectsOf(preview, LeagueCups + 1));
-                Set(preview, "_bottomButtonPrefab", Template<QLLeaguePreviewBottomMenuButton>().gameObject);
+                Set(preview, "_bottomButtonPrefab", Template<QLLeaguePreviewBottomMenuButton>(
+                    button => Set(button, "_iconsToSet", ChildrenOf<UnityEngine.UI.Image>(button, 3))).gameObject);
                 Set(preview, "_leagueTabPrefab", Template<QLLeagueRankingBehaviour>(tab => Set(tab, "_leagueSlotPrefab",
                     LeagueRow().gameObject)).gameObject);
             });
