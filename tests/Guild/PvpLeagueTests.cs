@@ -29,6 +29,11 @@ namespace Guild.Tests
                 // A streak of 6: past the tier of 5, short of the tier of 10.
                 Assert.Equal(3, GameMaster.World.Winstreak.CurrentTier);
                 Assert.Equal(2, GameMaster.World.PvpRewards.GetLeagueRewards(3).Count);
+                // The rewards tab: a row per reward of his league, his place (2nd) framed in the second.
+                league.OnClickRewardsButton();
+                var rewards = league.GetComponentsInChildren<QLLeagueRankingRewardSlot>();
+                Assert.Equal(new[] { "#1", "#2-10" }, rewards.Select(r => GuildWorld.Field<TMPro.TextMeshProUGUI>(r, "_rankLabel").text));
+                Assert.Equal(new[] { false, true }, rewards.Select(r => GuildWorld.Field<GameObject>(r, "_playerRankFrame").activeSelf));
 
                 // The history button fetches the battles and opens the history: a row per battle, newest first.
                 PopupManager.Instance.CloseAllPopups();

@@ -139,16 +139,11 @@ namespace GameStart
                     Set(guilds, "_guildRankingLeaguesSettings", leagues);
                     Avatar((Component)Get(ranking, "_playerPositionPrefab"));
                 });
-            // The league rewards: a cup per league and the reward row, with its rank's colours (the
-            // normal one, the player's) and a place for each of its rewards' icons (gold, gems, an item).
+            // The league rewards: a cup per league and the reward row.
             Popup<QLLeagueRewardPopupBehaviour>(PopupType.PvpLeagueRewards, rewards =>
             {
                 Set(rewards, "_cupIcons", ObjectsOf(rewards, LeagueCups));
-                Set(rewards, "_slotPrefab", Template<QLLeagueRankingRewardSlot>(row =>
-                {
-                    Set(row, "_rankColors", new[] { Color.white, Color.cyan });
-                    Set(row, "_itemIconParents", ChildrenOf<RectTransform>(row, 3));
-                }).gameObject);
+                Set(rewards, "_slotPrefab", RewardRow());
             });
             // The leagues' preview: a cup per league and the unranked one, the bottom button (with an icon
             // for each of the first three leagues) and the league's ranking tab with its rows (without the
@@ -234,6 +229,19 @@ namespace GameStart
                 Set(row, "_leagueSlotDetails", null);
                 Avatar(row);
             });
+        }
+
+        /// <summary>
+        /// A league reward's row, with its rank's colours (the normal one, the player's) and a place for
+        /// each of its rewards' icons (gold, gems, an item).
+        /// </summary>
+        private static GameObject RewardRow()
+        {
+            return Template<QLLeagueRankingRewardSlot>(row =>
+            {
+                Set(row, "_rankColors", new[] { Color.white, Color.cyan });
+                Set(row, "_itemIconParents", ChildrenOf<RectTransform>(row, 3));
+            }).gameObject;
         }
 
         /// <summary>A country flag of a layout: the raw image it draws on, on its own object.</summary>

@@ -58,7 +58,7 @@ namespace GameStart
 
         /// <summary>
         /// The league screen's layout: a button per tab, a cup per league and the unranked one, the
-        /// league's and the unranked ranking's rows, and the all leagues' page: a tile per league (a
+        /// league's and the unranked ranking's rows, the league's reward rows, and the all leagues' page: a tile per league (a
         /// background each, the hero's avatar on his league's) and the unranked one.
         /// </summary>
         private static void LeagueLayout(QLLeaguePanelBehaviour layout)
@@ -68,6 +68,7 @@ namespace GameStart
             var row = LeagueRow().gameObject;
             Set(layout.GetComponentInChildren<QLLeagueRankingBehaviour>(true), "_leagueSlotPrefab", row);
             Set(layout.GetComponentInChildren<QLLeagueUnrankedRanking>(true), "_leagueSlotPrefab", row);
+            Set(layout.GetComponentInChildren<QLLeagueRewardsTabBehaviour>(true), "_slotPrefab", RewardRow());
             var leagues = ChildOf<QLLeagueAllLeaguesTabBehaviour>(layout);
             var tile = Template<QLLeagueSlotBehaviour>(slot =>
             {
