@@ -143,14 +143,16 @@ namespace GameStart
             Popup<QLLeagueRewardPopupBehaviour>(PopupType.PvpLeagueRewards, rewards =>
             {
                 Set(rewards, "_cupIcons", ObjectsOf(rewards, LeagueCups));
-                Set(rewards, "_slotPrefab", Template<QLLeagueRankingRewardSlot>().gameObject);
+                Set(rewards, "_slotPrefab", RewardRow());
             });
-            // The leagues' preview: a cup per league and the unranked one, the bottom button and the
-            // league's ranking tab with its rows (without the details part, as the league screen's) and their avatars.
+            // The leagues' preview: a cup per league and the unranked one, the bottom button (with an icon
+            // for each of the first three leagues) and the league's ranking tab with its rows (without the
+            // details part, as the league screen's) and their avatars.
             Panel<QLLeaguePreviewPanelBehaviour>(Screen.LeaguePreview, preview =>
             {
                 Set(preview, "_cupIcons", ObjectsOf(preview, LeagueCups + 1));
-                Set(preview, "_bottomButtonPrefab", Template<QLLeaguePreviewBottomMenuButton>().gameObject);
+                Set(preview, "_bottomButtonPrefab", Template<QLLeaguePreviewBottomMenuButton>(
+                    button => Set(button, "_iconsToSet", ChildrenOf<UnityEngine.UI.Image>(button, 3))).gameObject);
                 Set(preview, "_leagueTabPrefab", Template<QLLeagueRankingBehaviour>(tab => Set(tab, "_leagueSlotPrefab",
                     LeagueRow().gameObject)).gameObject);
             });
@@ -227,6 +229,19 @@ namespace GameStart
                 Set(row, "_leagueSlotDetails", null);
                 Avatar(row);
             });
+        }
+
+        /// <summary>
+        /// A league reward's row, with its rank's colours (the normal one, the player's) and a place for
+        /// each of its rewards' icons (gold, gems, an item).
+        /// </summary>
+        private static GameObject RewardRow()
+        {
+            return Template<QLLeagueRankingRewardSlot>(row =>
+            {
+                Set(row, "_rankColors", new[] { Color.white, Color.cyan });
+                Set(row, "_itemIconParents", ChildrenOf<RectTransform>(row, 3));
+            }).gameObject;
         }
 
         /// <summary>A country flag of a layout: the raw image it draws on, on its own object.</summary>
