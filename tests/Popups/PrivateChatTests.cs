@@ -8,8 +8,8 @@ namespace Popups.Tests
 {
     public class PrivateChatTests
     {
-        // A private chat started with Kara (901): her message is loaded, and the message the hero
-        // types is sent to her when he ends editing the input.
+        // A private chat started with Kara (901): her avatar heads the chat, her message is loaded,
+        // and the message the hero types is sent to her when he ends editing the input.
         [Fact]
         public void APrivateMessageIsSentWhenTheInputIsDone()
         {
@@ -20,6 +20,8 @@ namespace Popups.Tests
                 var chat = PopupsWorld.Shown<GenericPopupBehaviour>(PopupType.ChatPrivate);
                 Assert.NotNull(chat);
                 Assert.True(GameSession.RunUntil(() => Di.Resolve<Chat>().GetPrivateMessages(901, true).Count == 1, 3));
+                Assert.True(GameSession.RunUntil(() => chat.GetComponentInChildren<QLHeroInfoAvatarBehaviour>(true) != null, 3));
+                Assert.Equal(901, PopupsWorld.Get<int>(chat.GetComponentInChildren<QLHeroInfoAvatarBehaviour>(true), "_heroID"));
                 var input = chat.GetComponentInChildren<TMPInputFieldHelper>();
                 input.TmpInputField.text = "See you at the gate";
                 input.TmpInputField.onEndEdit.Invoke(input.TmpInputField.text);

@@ -254,6 +254,10 @@ namespace GameStart
                 case QLOrbDetailsPopupBehaviour orb:
                     Set(orb, "_itemPrefab", Template<QLItemIcon>().gameObject);
                     break;
+                // The private chat's header holds the contact's avatar.
+                case Component chat when script == PopupScripts[PopupType.ChatPrivate]:
+                    Set(chat, "_avatar", new QLHeroInfoAvatarBehaviour.AvatarConfig { Parent = chat.transform });
+                    break;
             }
         }
     }
