@@ -52,7 +52,7 @@ namespace Guild.Tests
         [Fact]
         public void TheLeaguePreviewsRewardsButtonShowsARowPerRewardOfTheLeagueWithItsRanksAndItems()
         {
-            using (var session = GuildWorld.Start(GuildWorld.Member))
+            using (GuildWorld.Start(GuildWorld.Member))
             {
                 var thrown = new List<string>();
                 Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) thrown.Add(message); };
