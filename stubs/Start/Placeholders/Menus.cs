@@ -14,7 +14,7 @@ namespace GameStart
         static partial void Menus()
         {
             // Both menus are canvases of their own, saved hidden: the screens that show them
-            // (the world) enable their copies once a hero is there. The bottom menu's quest, hero
+            // enable their copies once a hero is there. The bottom menu's quest, hero
             // and campaign buttons are the tutorial's elements, each opening its screen.
             Piece<QLBottomMenuBehaviour>("UUI/UUIBottomMenu", menu =>
             {
@@ -23,10 +23,17 @@ namespace GameStart
                     TutorialElement(ChildOf<Button>(menu), type, click);
             }, false).AddComponent<Canvas>();
             Piece<QLHeroTopBarBehaviour>("UUI/UUIHeroTopBar", null, false).AddComponent<Canvas>();
-            // The world screen's layout shows both menus.
-            var world = Resources.Load<GameObject>("UUI/Panels/UUIWorldPanel").GetComponent<QLWorldPanelBehaviour>();
-            world.TopMenuVisibility = GUIVisibility.Show;
-            world.BottomMenuVisibility = GUIVisibility.Show;
+            // The layouts of the world, the city, the battle map, the quests, the premium shops and the
+            // hero screen show both menus.
+            foreach (var screen in new[] { SceneSwitcher.GameplayScreen.World, SceneSwitcher.GameplayScreen.City, SceneSwitcher.GameplayScreen.BattleMap,
+                SceneSwitcher.GameplayScreen.Quests, SceneSwitcher.GameplayScreen.PremiumShops, SceneSwitcher.GameplayScreen.MainHero })
+            {
+                string panelName, assetName;
+                ResourceLoader.GetGamePanelPrefabName(screen, out panelName, out assetName);
+                var panel = Resources.Load<GameObject>(PanelsFolder + panelName).GetComponent<GenericPanel>();
+                panel.TopMenuVisibility = GUIVisibility.Show;
+                panel.BottomMenuVisibility = GUIVisibility.Show;
+            }
         }
 
         /// <summary>
