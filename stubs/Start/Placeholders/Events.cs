@@ -245,13 +245,14 @@ namespace GameStart
 
         /// <summary>
         /// A stage's details, a page a stage: its stars and skulls, the fight button, which is the
-        /// tutorial's element and starts the stage's battle; the pets' variant of the page is the
-        /// same blank page.
+        /// tutorial's element and starts the stage's battle, and the rewards' area, the boss stage
+        /// tutorial's element; the pets' variant of the page is the same blank page.
         /// </summary>
         private static void StageInfoLayout(QLStageListInfoPopup popup)
         {
             var slot = Template<QLStageSlotBigBehaviour>();
             Set(slot, "_fightButtonTutorialElement", TutorialElement((QLButtonLoader)Get(slot, "_buttonBattle"), TutorialElementType.StageDetailsFightButton, slot.StartBattle));
+            Set(slot, "_rewardsAreaTutorialElement", TutorialElement((Component)Get(slot, "_rewardsLayoutGroup"), TutorialElementType.StageDetailsRewardsArea));
             Set(slot, "_stars", ChildrenOf<Image>(slot, 3));
             Set(slot, "_skulls", ObjectsOf(slot, 3));
             Set(popup, "_slotPrefab", slot.gameObject);

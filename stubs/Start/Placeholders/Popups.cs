@@ -1,4 +1,4 @@
-// Part of the start program: the placeholders of the chat, PvP, item details, bonus sets, orb swap and quest popups with
+// Part of the start program: the placeholders of the chat, feature unlock, PvP, item details, bonus sets, orb swap and quest popups with
 // what their layouts hold, the quests group's details screen, and the keyboard overlay of the chats' input.
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +19,8 @@ namespace GameStart
                 Set(clock, "_chatClockFormattingInfo", "[UTC ]{dd/MM HH:mm}");
                 Set(clock, "_currentTimeLabel", clock.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
             });
+            // The feature unlock popup's visit (learn more) button goes to the feature.
+            Popup<QLFeatureUnlockPopup>(PopupType.FeatureUnlock, popup => Click((Component)Get(popup, "_buttonVisit"), popup.OnClickVisit));
             // The input's keyboard overlay.
             Piece<KeyboardHelper>("Prefabs/GUI/General/KeyboardHelper");
             // The promotion popup's cups and their overlay's colours: one a league and the unranked

@@ -1,7 +1,7 @@
 // Part of the start program: the placeholders of the shops (the barter shops, the chest opening, the
 // premium shops with their special offers and the gem shop, the special offer rotator, the spin
-// wheel, the item shop, the daily bonus) with what their layouts hold; the other shops' screens and
-// popups are bare (Remaining.cs).
+// wheel, the marketplace, the item shop, the tavern, the daily bonus) with what their layouts hold;
+// the other shops' screens and popups are bare (Remaining.cs).
 using System.Collections.Generic;
 using System.Linq;
 using Questland;
@@ -79,15 +79,36 @@ namespace GameStart
                 Set(spin, "_slotsGraphics", ChildrenOf<UnityEngine.UI.Image>(wheel, 8));
                 Set(spin, "_newSpinSlots", ChildrenOf<QLNewSpinSlot>(wheel, 8));
             });
-            // The item shop: its six slots, each with its sold mark, and their price labels.
+            // The marketplace: its gear shop button (a city button, the tutorial's element) opens the item shop.
+            Panel<QLMarketplacePanelBehaviour>(SceneSwitcher.GameplayScreen.Marketplace, market =>
+                TutorialElement((Component)Get(Get(market, "_itemButton"), "_button"), TutorialElementType.GearShopButton, market.GoToItemShop));
+            // The item shop: its six slots in the products' area, each with its sold mark, and their price
+            // labels; the tutorial's elements: the products' area, the reload timer, the reload and sell buttons.
             Panel<QLItemShopPanelBehaviour>(SceneSwitcher.GameplayScreen.ItemShop, shop =>
             {
-                shop._shopItems = ChildrenOf<RectTransform>(shop, 6).Select(slot =>
+                var products = TutorialElement(ChildOf<RectTransform>(shop), TutorialElementType.GearShopProductsArea);
+                shop._shopItems = ChildrenOf<RectTransform>(products, 6).Select(slot =>
                 {
                     ChildOf<RectTransform>(slot).name = "sold";
                     return (Transform)slot;
                 }).ToArray();
                 Set(shop, "_textPrices", ChildrenOf<TMPro.TextMeshProUGUI>(shop, 6).ToArray());
+                TutorialElement((Component)Get(shop, "_reloadTimerLabel"), TutorialElementType.GearShopTimer);
+                TutorialElement(shop.ReloadButton, TutorialElementType.GearShopReloadButton);
+                TutorialElement(shop.SellButton, TutorialElementType.GearShopSellButton);
+            });
+            // The tavern: the free stew's area (its button and labels), the watch ads' area (its labels) and
+            // the lucky spin's button, which enters the spin; each the tutorial's element.
+            Panel<QLTavernPanelBehaviour>(SceneSwitcher.GameplayScreen.Tavern, tavern =>
+            {
+                foreach (var (type, parts) in new[] { (TutorialElementType.TavernFreeStewArea, new[] { "_energyButton", "_labelFreeStew", "_energyTimeLabel" }),
+                    (TutorialElementType.TavernWatchAdsArea, new[] { "_labelWatchVideo", "_labelGetGems" }) })
+                {
+                    var area = TutorialElement(ChildOf<RectTransform>(tavern), type);
+                    foreach (var part in parts)
+                        ((Component)Get(tavern, part)).transform.SetParent(area.transform, false);
+                }
+                TutorialElement(ChildOf<UnityEngine.UI.Button>(tavern), TutorialElementType.TavernSpinButton, tavern.EnterSpin);
             });
             // The slots the popups' lists spawn: the earn gems popup's quest slot, the not enough
             // gems popup's top-up reward, the featured items' slot.
