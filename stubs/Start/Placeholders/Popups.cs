@@ -1,5 +1,6 @@
-// Part of the start program: the placeholders of the chat, feature unlock, PvP, item details, bonus sets, orb swap and quest popups with
-// what their layouts hold, the quests group's details screen, and the keyboard overlay of the chats' input.
+// Part of the start program: the placeholders of the chat, feature unlock, PvP, item details, bonus sets, orb swap
+// and quest popups with what their layouts hold, the quests group's details screen, and the keyboard overlay of
+// the chats' input.
 using System.Collections.Generic;
 using System.Linq;
 using Questland;
