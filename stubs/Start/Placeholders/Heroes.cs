@@ -77,9 +77,20 @@ namespace GameStart
                     arrow.transform.SetParent(row.transform, false);
                 }
             });
-            // The barber shop: its hair tab and its skin colour tab, and its slots' prefabs.
+            // The barber shop: its hair tab and its skin colour tab, and its slots' prefabs; its
+            // buttons: the new hero's look confirmed and a random look; the name panel, hidden
+            // until the hero is named, holds the name's input, hint and label, its confirm button
+            // and the name proposal's.
             Panel<QLBarberShopPanelBehaviour>(SceneSwitcher.GameplayScreen.BarberShop, shop =>
             {
+                Click((Component)Get(shop, "_createHeroButton"), shop.AcceptHeroLook);
+                Click((Component)Get(shop, "_randomLookButton"), shop.RandomizeLook);
+                Click((Component)Get(shop, "_confirmButton"), shop.CheckName);
+                Click((Component)Get(shop, "_generateNameButton"), shop.GenerateNick);
+                var namePanel = (RectTransform)Get(shop, "_namePanel");
+                foreach (var piece in new[] { "_nameInput", "_nameHint", "_name", "_confirmButton", "_generateNameButton" })
+                    ((Component)Get(shop, piece)).transform.SetParent(namePanel, false);
+                namePanel.gameObject.SetActive(false);
                 shop.gameObject.AddComponent<CanvasGroup>();
                 StatRows(shop, 2);
                 var tabs = (List<QLBarberShopTab>)Get(shop, "_tabs");

@@ -1,6 +1,6 @@
-// Part of the start program: the placeholders of the screens (the daily demon, the league, the
-// secret code), of their popups (the level-up, the news info), slots and rows, of the features'
-// unlock pictures and of the heroes' bodies, standing for the game's missing art.
+// Part of the start program: the placeholders of the screens (the city, the daily demon, the
+// league, the secret code), of their popups (the level-up, the news info), slots and rows, of the
+// features' unlock pictures and of the heroes' bodies, standing for the game's missing art.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +21,15 @@ namespace GameStart
                         if (heroClass != HeroCharacteristics.FightingClass.Unknown)
                             Piece<SpineBodyBehaviour>("Heroes/Bodies/" + race + "_" + gender + "_" + heroClass);
 
+            // The city: its map, which the first tutorial pans, and the barber shop's location
+            // button, whose wrapper the tutorial copies and whose city button opens the barber shop.
+            Panel<QLCityPanelBehaviour>(SceneSwitcher.GameplayScreen.City, city =>
+            {
+                TutorialElement(ChildOf<RectTransform>(city), TutorialElementType.GameScreenCity);
+                var barberShop = (QLLocationPanelButton)Get(city, "_buttonBarberShop");
+                Click((Component)Get(barberShop, "_button"), city.GoToBarberShop);
+                TutorialElement(barberShop, TutorialElementType.BarberShopButtonWrapper, true);
+            });
             Panel<QLDailyDemonPanelBehaviour>(SceneSwitcher.GameplayScreen.DailyDemon);
             // The picture on the feature unlock popup of each feature the server may unlock.
             var features = (Dictionary<string, FeatureType>)typeof(ServerDictionary).GetField("Features", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
