@@ -15,15 +15,105 @@ namespace Events.Tests
             return false;
         }
 
-        // The player's tap on the button of the highlighted copy, once the tutorial shows it: the
-        // press and the release.
+        // The player's tap on a button: the press and the release on a button loader's button, a
+        // click on another.
+        private static void Tap(GameObject on)
+        {
+            var data = new PointerEventData(EventSystem.current);
+            var button = on.GetComponentInChildren<QLButton>();
+            if (button == null)
+            {
+                ExecuteEvents.Execute<IPointerClickHandler>(on.GetComponentInChildren<UnityEngine.UI.Button>().gameObject, data, (h, d) => h.OnPointerClick((PointerEventData)d));
+                return;
+            }
+            ExecuteEvents.Execute(button.gameObject, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(button.gameObject, data, ExecuteEvents.pointerUpHandler);
+        }
+
+        // The player's tap on the button of the highlighted copy, once the tutorial shows it.
         private static void TapHighlightedCopy(object highlighter)
         {
             GameObject copy = null;
             GameSession.RunUntil(() => (copy = (GameObject)EventsWorld.Get(highlighter, "_pulledObject")) != null, 3);
-            var button = copy.GetComponentInChildren<QLButton>().gameObject;
-            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
-            ExecuteEvents.Execute(button, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+            Tap(copy);
+        }
+
+        // A brand-new player's first launch: no hero on the device, the region picked on the
+        // loading screen, which opens the first tutorial on the city. Tapping only the highlighted
+        // copies and what the dialogues ask, he goes to the barber shop, confirms his look, names
+        // his hero (the name checked, the hero made and loaded), is back on the city, whose bottom
+        // menu's quest button leads to the quests, where the tutorial holds up the first quest.
+        [Fact]
+        public void ABrandNewPlayersTutorialGoesFromTheCityThroughTheBarberShopToTheQuests()
+        {
+            var platform = Application.platform;
+            Application.platform = RuntimePlatform.Android;
+            try
+            {
+                using (var session = new GameSession("Events/data/brandnew"))
+                {
+                    GameplaySettings.ResetServerInfo();
+                    NetworkManager.Reload();
+                    System.Func<QLRegionSlotBehaviour> region = () => Object.FindObjectsOfType<QLRegionSlotBehaviour>().FirstOrDefault(s => s.isActiveAndEnabled
+                        && s.transform.Find("_regionName").GetComponent<TMPro.TMP_Text>().text == Lexicon.GetRegion(Tornelia.Stone.Network.RegionType.Europe));
+                    Assert.True(GameSession.RunUntil(() => region() != null));
+                    region().Selected();
+                    Object.FindObjectOfType<QLLoadingPanelBehaviour>().ConfirmRegionSelection();
+                    var tutorials = QLTutorialManager.Instance;
+                    try
+                    {
+                        // The fade ends the first step on the city; Tara speaks.
+                        Tutorial tutorial = null;
+                        Assert.True(GameSession.RunUntil(() => (tutorial = (Tutorial)EventsWorld.Get(tutorials, "_tutorial")) != null && tutorial.StepIndex == 1, 20));
+                        Assert.Equal(SceneSwitcher.GameplayScreen.City, GameMaster.Switcher.CurrentScreen);
+                        var dialogue = (QLNPCDialogue)EventsWorld.Get(tutorials, "_npcDialog");
+                        var highlighter = EventsWorld.Get(tutorials, "_widgetHighlighter");
+                        System.Func<int, bool> talk = step => GameSession.RunUntil(() => tutorial.StepIndex > step || PlayerTaps(dialogue.TestDialog), 8);
+                        Assert.True(talk(1));
+
+                        // The barber shop button's copy opens the barber shop, where Holger speaks; the
+                        // player confirms the look he is given, Holger speaks again and the name panel opens.
+                        TapHighlightedCopy(highlighter);
+                        Assert.True(GameSession.RunUntil(() => tutorial.StepIndex == 4, 5));
+                        var shop = EventsWorld.Find<QLBarberShopPanelBehaviour>();
+                        Assert.True(talk(4));
+                        Tap(((Component)EventsWorld.Get(shop, "_createHeroButton")).gameObject);
+                        Assert.True(talk(6));
+                        var name = (TMPro.TMP_InputField)EventsWorld.Get(shop, "_nameInput");
+                        Assert.True(GameSession.RunUntil(() => name.isFocused, 3));
+
+                        // He types his name and confirms it: checked, his hero made and loaded, back on the city.
+                        name.text = "Bram";
+                        Tap(((Component)EventsWorld.Get(shop, "_confirmButton")).gameObject);
+                        Assert.True(GameSession.RunUntil(() => tutorial.StepIndex == 9 && GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.City, 5));
+                        Assert.Equal("BRAM", session.Server.Requests.Single(r => r.Path == "user/checkname/").Fields["name"]);
+                        var created = session.Server.Requests.Single(r => r.Path == "user/createuser/").Fields;
+                        Assert.Equal("BRAM", created["name"]);
+                        Assert.Contains(created["body_hair"], new[] { "1", "2" });
+                        Assert.Equal(("BRAM", 504u), (GameMaster.Hero.Stats.Name, GameMaster.Hero.ID));
+
+                        // Holger speaks, the menus show, and the bottom menu's quest button's copy opens the quests.
+                        Assert.True(talk(9));
+                        Assert.True(QLInterfaceLoader.BottomMenuEnabled);
+                        TapHighlightedCopy(highlighter);
+                        Assert.True(GameSession.RunUntil(() => tutorial.StepIndex == 11 && GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Quests, 5));
+                        Assert.True(talk(11));
+                        var slot = QuestTests.QuestSlots(EventsWorld.Find<QLQuestPanelBehaviour>()).Single(s => s.GetQuestID() == 1);
+                        Assert.True(GameSession.RunUntil(() => EventsWorld.Get(highlighter, "_cachedWidget") == (object)slot.transform, 3));
+                        Assert.Equal(TutorialElementType.QuestSlot, tutorial.GetCurrentStep().ElementType);
+                        Assert.False(NetworkManager.IsReloading);
+                    }
+                    finally
+                    {
+                        QLTutorialManager.BreakTutorial();
+                        PopupManager.Instance.CloseAllPopups();
+                    }
+                }
+            }
+            finally
+            {
+                Application.platform = platform;
+            }
         }
 
         // A new player (his hero made and saved) resumes on the quests screen, where the tutorial
