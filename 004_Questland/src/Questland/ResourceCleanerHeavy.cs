@@ -114,14 +114,12 @@ namespace Questland
         private IEnumerator CleanAsync(bool forceResourcesUnload)
         {
             LogClean("clean coroutine started");
-            bool wasFinishedCalled = false;
             
             // When suppressed, callers are released at once instead of waiting out the
             // suppression; the clean itself still runs afterwards.
             if (Cleaning.IsCleaningSuppressed())
             {
                 InvokeOnCleanFinished();
-                wasFinishedCalled = true;
                 LogClean("Cleaning suppressed, calling 'finished' and waiting...");
             }
             while (Cleaning.IsCleaningSuppressed())
@@ -205,11 +203,8 @@ namespace Questland
                 _resourceUnloadCounter = 0;
             }
 
-            // Avoids notifying twice when the callbacks already ran during suppression.
-            if (!wasFinishedCalled)
-            {
-                InvokeOnCleanFinished();
-            }
+            // The callbacks that ran during suppression were cleared; those queued since are called now.
+            InvokeOnCleanFinished();
 
             _cleanInProgress = false;
             ResourceLoader.PngHelper.OnMemoryCleaned();
