@@ -21,7 +21,7 @@ namespace GameStart
             Piece<QlItemIconBig>("UUI/Icons/ItemIconBig");
             // The hero screen: its pages (the hero and the first collection) in its snapping view, a
             // tab for each page and the seven tab badges. The tutorial's elements: the gear tab's
-            // button, and on the hero page the stats' area and the off hand's slot.
+            // button (a button loader, whose tap ends the step), and on the hero page the stats' area and the off hand's slot.
             Panel<QLMainHeroPanelBehaviour>(SceneSwitcher.GameplayScreen.MainHero, panel =>
             {
                 panel.gameObject.AddComponent<CanvasGroup>();
@@ -34,7 +34,7 @@ namespace GameStart
                     badges.Add(new GameObject("badge" + i).AddComponent<RectTransform>());
                     badges[i].SetParent(panel.transform, false);
                 }
-                TutorialElement(ChildOf<Button>((Component)Get(panel, "_tabMenu")), TutorialElementType.HeroScreenGearTabButton, panel.SwitchToGear);
+                TutorialElement(ChildOf<QLButtonLoader>((Component)Get(panel, "_tabMenu")), TutorialElementType.HeroScreenGearTabButton, panel.SwitchToGear);
                 var hero = ChildOf<QLHeroPanelBehaviour>(panel);
                 TutorialElement(ChildOf<RectTransform>(hero), TutorialElementType.MainHeroStatsArea);
                 var offhand = ChildOf<QLEquippedItemBehaviour>(hero);

@@ -29,12 +29,13 @@ namespace GameStart
                 Set(shop, "_barterBottomButtons", Enumerable.Range(0, 4).Select(i => ChildOf<QLBarterShopBottomButttonBehaviour>(shop)).ToList());
             });
             // The chest opening: the belt's slot prefab holds the slot script; the belt's curves
-            // ease it to the drawn item.
+            // ease it to the drawn item; the claim button shown during a tutorial goes back.
             Panel<QLChestOpeningPanel>(SceneSwitcher.GameplayScreen.ChestOpening, panel =>
             {
                 Set(panel, "_slotPrefab", Template<QLChestOpeningSlot>().gameObject);
                 var belt = (QLDrawTween)Get(panel, "_drawTween");
                 belt.ACFast = belt.ACSlow = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+                Click(((GameObject)Get(panel, "_buttonClaimOld")).AddComponent<UnityEngine.UI.Button>(), panel.GoBack);
             });
             Panel<GemShopPanel>(SceneSwitcher.GameplayScreen.PremiumItemsShop, GemShopLayout);
             // The premium shops: the scroll, snapping to its pages, holds in its view the four pages
