@@ -15,12 +15,13 @@ namespace GameStart
         {
             // Both menus are canvases of their own, saved hidden: the screens that show them
             // enable their copies once a hero is there. The bottom menu's quest, hero
-            // and campaign buttons are the tutorial's elements, each opening its screen.
+            // and campaign buttons (button loaders, whose tap ends the step) are the tutorial's
+            // elements, each opening its screen.
             Piece<QLBottomMenuBehaviour>("UUI/UUIBottomMenu", menu =>
             {
                 foreach (var (type, click) in new (TutorialElementType, UnityAction)[] { (TutorialElementType.BottomMenuQuestButton, menu.GoToQuests),
                     (TutorialElementType.BottomMenuHeroButton, menu.GoToHero), (TutorialElementType.BottomMenuCampaginButton, menu.GoToCampaign) })
-                    TutorialElement(ChildOf<Button>(menu), type, click);
+                    TutorialElement(ChildOf<QLButtonLoader>(menu), type, click);
             }, false).AddComponent<Canvas>();
             Piece<QLHeroTopBarBehaviour>("UUI/UUIHeroTopBar", null, false).AddComponent<Canvas>();
             // The layouts of the world, the city, the battle map, the quests, the premium shops and the

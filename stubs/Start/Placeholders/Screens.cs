@@ -26,9 +26,13 @@ namespace GameStart
             var features = (Dictionary<string, FeatureType>)typeof(ServerDictionary).GetField("Features", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             foreach (var feature in features.Values)
                 Piece<RectTransform>("UUI/FeatureUnlock/" + feature);
-            // The level-up popup's layout holds the reward slot's prefab, for the gear it rewards.
+            // The level-up popup's layout holds the reward slot's prefab, for the gear it rewards,
+            // and its claim button.
             Popup<QLLevelUpPopupBehaviour>(PopupType.LevelUp, popup =>
-                Set(popup, "_rewardSlotPrefab", Template<QLRewardPopupSlot>().GetComponent<RectTransform>()));
+            {
+                Set(popup, "_rewardSlotPrefab", Template<QLRewardPopupSlot>().GetComponent<RectTransform>());
+                Click((QLButtonLoader)Get(popup, "_buttonClaim"), popup.OnClickClaim);
+            });
             // The recipes popup's layout holds the recipe slot's prefab.
             Popup<QLExtractRecipesPopupBehaviour>(PopupType.ExtractRecipes, popup =>
                 Set(popup, "_prefabToSpawn", Template<QLExtractRecipeSlot>().transform));
