@@ -21,7 +21,11 @@ namespace GameStart
             {
                 foreach (var (type, click) in new (TutorialElementType, UnityAction)[] { (TutorialElementType.BottomMenuQuestButton, menu.GoToQuests),
                     (TutorialElementType.BottomMenuHeroButton, menu.GoToHero), (TutorialElementType.BottomMenuCampaginButton, menu.GoToCampaign) })
-                    TutorialElement(ChildOf<QLButtonLoader>(menu), type, click);
+                {
+                    var button = ChildOf<QLButtonLoader>(menu);
+                    Set(button, "_color", QLButtonColor.Blue);
+                    TutorialElement(button, type, click);
+                }
             }, false).AddComponent<Canvas>();
             Piece<QLHeroTopBarBehaviour>("UUI/UUIHeroTopBar", null, false).AddComponent<Canvas>();
             // The layouts of the world, the city, the battle map, the quests, the premium shops and the
