@@ -151,6 +151,12 @@ namespace GameStart
             foreach (var field in new[] { "_widgetHighlighter", "_npcDialog" })
                 ((Component)tutorials.GetComponent<QLTutorialManager>().GetType().GetField(field, System.Reflection.BindingFlags.Instance
                     | System.Reflection.BindingFlags.NonPublic).GetValue(tutorials.GetComponent<QLTutorialManager>())).gameObject.AddComponent<CanvasGroup>();
+            // The highlighter's background button: a tap beside a highlighted area closes the highlight.
+            var highlighter = tutorials.GetComponentInChildren<QLTutorialHighlighter>(true);
+            var background = new GameObject("background").AddComponent<UnityEngine.UI.Button>();
+            background.transform.SetParent(highlighter.transform, false);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(background.onClick, highlighter.Close);
+            ((List<UnityEngine.UI.Button>)Placeholders.Get(highlighter, "_bgButtons")).Add(background);
             tutorials.SetActive(true);
             new GameObject("Helpshift").AddComponent<QLHelpshiftBehaviour>();
             // The root canvas and, under it, the interface loader, which spawns the bottom and top

@@ -18,7 +18,7 @@ namespace GameStart
             // The tutorial's dialogue character and the pictures of the NPCs that its steps and the
             // locked location's popup name.
             Piece<NpcCharacter>("UUI/NPC");
-            foreach (var type in new[] { NPCType.Holger, NPCType.Tara, NPCType.Barnaby, NPCType.Simon, NPCType.Weasel })
+            foreach (var type in new[] { NPCType.Holger, NPCType.Tara, NPCType.Barnaby, NPCType.Simon, NPCType.Weasel, NPCType.Blacksmith })
                 Npc(type);
 
             // The events screen: its bottom buttons, the markers, the milestone template that the

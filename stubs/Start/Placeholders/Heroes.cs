@@ -1,6 +1,7 @@
 // Part of the start program: the placeholders of the hero's screens and popups (the hero screen
-// with its hero and collections pages, the forge's reforge and smelt screens, the items index, the
-// barber shop, the inventory, upgrade, boost and another hero's profile popups, the item icons).
+// with its hero and collections pages, the forge's hub, reforge, smelt and crafting screens, the
+// items index, the barber shop, the inventory, upgrade, orb upgrade, boost and another hero's
+// profile popups, the item icons).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -37,10 +38,22 @@ namespace GameStart
                 TutorialElement(ChildOf<Button>((Component)Get(panel, "_tabMenu")), TutorialElementType.HeroScreenGearTabButton, panel.SwitchToGear);
                 var hero = ChildOf<QLHeroPanelBehaviour>(panel);
                 TutorialElement(ChildOf<RectTransform>(hero), TutorialElementType.MainHeroStatsArea);
-                var offhand = ChildOf<QLEquippedItemBehaviour>(hero);
-                offhand.EquipSlot = GearItem.EquipSlot.OffHand;
-                TutorialElement(offhand, TutorialElementType.HeroScreenEquippedOffhandButton, true);
-                Set(hero, "_gearSlots", new[] { offhand });
+                // The equipped slots, one per worn slot, each the tutorial's button of its slot, holding a
+                // button whose tap ends the step.
+                var worn = new List<QLEquippedItemBehaviour>();
+                foreach (var (slot, type) in new[] { (GearItem.EquipSlot.Head, TutorialElementType.HeroScreenEquippedHeadButton),
+                    (GearItem.EquipSlot.Chest, TutorialElementType.HeroScreenEquippedChestButton), (GearItem.EquipSlot.Hands, TutorialElementType.HeroScreenEquippedHandsButton),
+                    (GearItem.EquipSlot.Legs, TutorialElementType.HeroScreenEquippedLegsButton), (GearItem.EquipSlot.Ring, TutorialElementType.HeroScreenEquippedRingButton),
+                    (GearItem.EquipSlot.Amulet, TutorialElementType.HeroScreenEquippedAmuletButton), (GearItem.EquipSlot.MainHand, TutorialElementType.HeroScreenEquippedMainhandButton),
+                    (GearItem.EquipSlot.OffHand, TutorialElementType.HeroScreenEquippedOffhandButton), (GearItem.EquipSlot.Talisman, TutorialElementType.HeroScreenEquippedTalismanButton) })
+                {
+                    var equipped = ChildOf<QLEquippedItemBehaviour>(hero);
+                    equipped.EquipSlot = slot;
+                    TutorialElement(equipped, type, true);
+                    ChildOf<QLButtonLoader>(equipped);
+                    worn.Add(equipped);
+                }
+                Set(hero, "_gearSlots", worn.ToArray());
                 var pages = new Dictionary<QLMainHeroPanelBehaviour.HeroPanelTabs, GameObject>
                 {
                     { QLMainHeroPanelBehaviour.HeroPanelTabs.Hero, hero.gameObject },
@@ -132,6 +145,65 @@ namespace GameStart
                             Set(row, label, ChildOf<TMPro.TextMeshProUGUI>(popup));
                         ((IList)Get(popup, rows)).Add(row);
                     }
+            });
+            // The orb upgrade popup (the glyph upgrade's and the transmutation's); the tutorial's elements:
+            // the next level's price and the upgrade button.
+            Popup<QLGlyphUpgradePopupBehaviour>(PopupType.GlyphUpgrade, popup =>
+            {
+                TutorialElement((Component)Get(popup, "_nextLevelUpgradePrice"), TutorialElementType.OrbUpgradeCostArea);
+                TutorialElement((Component)Get(popup, "_buttonNormal"), TutorialElementType.OrbUpgradePopupUpgradeButton, popup.UpgradeNormal);
+            });
+            // The forge's hub: its craft button, the tutorial's element, opens the crafting screen.
+            Panel<QLForgeMainPanelBehaviour>(SceneSwitcher.GameplayScreen.Forge, forge =>
+                TutorialElement((Component)Get(Get(forge, "_craftButton"), "_button"), TutorialElementType.CraftButton, forge.GoToCraft));
+            // The crafting screen: its tab, list (a scroll, its content in its viewport) and craft slot prefabs
+            // and the four tokens' labels; a craft slot's continue button is the tutorial's element, keyed by
+            // its craft.
+            Panel<CraftChallengesMainPanelBehaviour>(SceneSwitcher.GameplayScreen.ForgeCraft, panel =>
+            {
+                Set(panel, "_tabPrefab", Template<ChallengeCraftTabBehaviour>().gameObject);
+                Set(panel, "_listPrefab", Template<ScrollRectEx>(list =>
+                {
+                    list.viewport = ChildOf<RectTransform>(list);
+                    list.content = ChildOf<RectTransform>(list.viewport);
+                }).gameObject);
+                Set(panel, "_slotPrefab", Template<ChallengeCraftSlotBehaviour>(slot => Set(slot, "_tutorialElement",
+                    TutorialElement((Component)Get(slot, "_continueButton"), TutorialElementType.ChallengeCraftButton, slot.OnClickContinueButton))).gameObject);
+                Set(panel, "_txtTokens", ChildrenOf<TMPro.TextMeshProUGUI>(panel, 4));
+            });
+            // A craft's details: its six item slots (an icon per equip slot and per orb stat each) and its
+            // requirement row prefab; the tutorial's elements: the result's place, the requirements' and the
+            // slots' areas, the first slot's button (a plain button: choosing its item ends the step) and the
+            // craft button.
+            Panel<SubChallengeCraftPanelBehaviour>(SceneSwitcher.GameplayScreen.SubCraftChallengeDetails, panel =>
+            {
+                var slots = ChildrenOf<ChallengeCraftRequirementSlot>((Component)Get(panel, "_slotsRect"), 6);
+                foreach (var slot in slots)
+                {
+                    Set(slot, "_listOfSlotIcons", ObjectsOf(slot, 9));
+                    Set(slot, "_statTypes", ObjectsOf(slot, 4));
+                }
+                Set(panel, "_craftSlots", slots);
+                Set(panel, "_requirementPrefab", Template<SubChallengeCraftRequirementBehaviour>().gameObject);
+                TutorialElement((Component)Get(panel, "_singleIconContainer"), TutorialElementType.SubChallengeCraftResultContainer);
+                TutorialElement((Component)Get(panel, "_requirementParent"), TutorialElementType.SubChallengeCraftRequirements);
+                TutorialElement((Component)Get(panel, "_slotsRect"), TutorialElementType.SubChallengeCraftSlots);
+                TutorialElement(ChildOf<Button>(slots[0]), TutorialElementType.SubChallengeCraftFirstSlot, slots[0].OnClickButton);
+                TutorialElement((Component)Get(panel, "_craftButton"), TutorialElementType.SubChallengeCraftButton, panel.OnClickCraftButton);
+            });
+            // The filtered inventory (a craft slot's choice of item): its filtered list, whose scroll view and
+            // top bar (the filter switches and the sorter) are the tutorial's elements.
+            Popup<QLFilteredInventoryPopupBehaviour>(PopupType.HeroInventoryWithFilter, popup =>
+            {
+                var list = ChildOf<QLFilteredSelectionListBehaviour>(popup);
+                Set(popup, "_selectionListBehaviour", list);
+                var view = (ScrollRect)Get(list, "_scrollView");
+                Set(list, "_scrollViewRectTransform", view.GetComponent<RectTransform>());
+                TutorialElement(view, TutorialElementType.FilteredHeroInventoryScrollView);
+                var bar = ChildOf<RectTransform>(list);
+                foreach (var part in new[] { "_onOffFilterSwitch", "_filterSwitch", "_sorter" })
+                    ((Component)Get(list, part)).transform.SetParent(bar, false);
+                TutorialElement(bar, TutorialElementType.FilteredHeroInventoryTopBar);
             });
             // The boost popup's four stat rows (health, attack, defence, magic).
             Popup<QLItemBoostPopupBehaviour>(PopupType.ItemBoost, popup => StatRows(popup, 4));

@@ -51,6 +51,14 @@ namespace GameStart
                     Set(page, "_equipButtonTutorialElement", TutorialElement((Component)Get(page, "_equipButton"), TutorialElementType.ItemDetailsPopupEquipButton, page.OnClickEquip));
                     Set(page, "_upgradeButtonTutorialElement", TutorialElement((Component)Get(page, "_upgradeButton"), TutorialElementType.ItemDetailsPopupUpgradeButton, page.OnClickUpgrade));
                     Set(page, "_orbSlots", ChildrenOf<QLOrbSlotBehaviour>(page, 3));
+                    // The health orb's slot: its add button (the orb menu's element, keyed by the item's slot) lists
+                    // the health orbs to dock; with an orb docked, its icon's buttons open the orb's menu and its upgrade.
+                    var health = ((List<QLOrbSlotBehaviour>)Get(page, "_orbSlots"))[0];
+                    Set(page, "_orbMenuTutorialElement", TutorialElement(ChildOf<QLButtonLoader>(((GameObject)Get(health, "_addRuneSprite")).transform),
+                        TutorialElementType.ItemDetailsPopupAddHealthOrb, page.OnClickEmptyHealthOrb));
+                    var orb = ((GameObject)Get(health, "_iconButton")).transform;
+                    TutorialElement(ChildOf<QLButtonLoader>(orb), TutorialElementType.ItemDetailsPopupOpenHealthOrbMenu, health.OnClick);
+                    TutorialElement(ChildOf<QLButtonLoader>(orb), TutorialElementType.ItemDetailsPopupOpenUpgradeHealthOrbButton, health.OnClickUpgradeButton);
                     var stats = (Component)Get(page, "_itemStatisticsBehaviour");
                     Set(stats, "_possibleScales", StatScales());
                     Set(stats, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(stats, 4));

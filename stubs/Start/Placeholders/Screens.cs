@@ -51,9 +51,10 @@ namespace GameStart
                 Set(manager, "_icons", ObjectsOf(((GameObject)Get(manager, "_iconsContainer")).transform, 2));
             });
 
-            // The orb dock's list: its slot prefab holds the wide inventory slot.
-            Popup<QLOrbDockPopupBehaviour>(PopupType.OrbDock, popup =>
-                Set(popup, "_glyphSlotPrefab", Template<QLInventorySlotWide>().gameObject));
+            // The orb dock's list: its slot prefab holds the wide inventory slot, whose open button (docking
+            // the orb) is the tutorial's.
+            Popup<QLOrbDockPopupBehaviour>(PopupType.OrbDock, popup => Set(popup, "_glyphSlotPrefab", Template<QLInventorySlotWide>(slot =>
+                TutorialElement((Component)Get(slot, "_buttonOpen"), TutorialElementType.ItemSlotWideOrbButtonOpen, slot.ItemAction)).gameObject));
         }
 
         /// <summary>
