@@ -22,7 +22,8 @@ namespace GameStart
             Piece<QlItemIconBig>("UUI/Icons/ItemIconBig");
             // The hero screen: its pages (the hero and the first collection) in its snapping view, a
             // tab for each page and the seven tab badges. The tutorial's elements: the gear tab's
-            // button (a button loader, whose tap ends the step), and on the hero page the stats' area and the off hand's slot.
+            // button (a button loader, whose tap ends the step), and on the hero page the stats' area and the
+            // equipped slots.
             Panel<QLMainHeroPanelBehaviour>(SceneSwitcher.GameplayScreen.MainHero, panel =>
             {
                 panel.gameObject.AddComponent<CanvasGroup>();
