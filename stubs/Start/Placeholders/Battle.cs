@@ -82,11 +82,12 @@ namespace GameStart
             Hud<QLBattleGuiFightInfoBehaviour>("FightInfo");
             Hud<QLBattleGuiPassivesActivationsBehaviour>("Passives");
             // The hero's and an enemy's pieces hold the row of their passives' icons; the hero's
-            // piece without test dots holds her panel's row of spell buttons (a click picks the
-            // button's attack) and the intensity area.
+            // piece without test dots holds her panel's row of spell buttons (a click on the
+            // button's child picks the button's attack) and the intensity area.
             // The tutorial's elements: the enemy's piece (whose warrior the code names) and its
             // health bar; the hero's piece as the battle's interface, the area of her spell
-            // buttons, the first button and her action points.
+            // buttons, the first button's child, whose copy's tap selects the first button's attack,
+            // and her action points.
             PassiveRow(Hud<RectTransform>("EnemyDots"));
             PassiveRow(Hud<QLBattleGuiEnemyBehaviour>("Enemy", enemy =>
             {
@@ -101,14 +102,15 @@ namespace GameStart
                 var area = TutorialElement(ChildOf<RectTransform>(hero), TutorialElementType.BattleSpellButtonsArea);
                 TutorialElement((Component)Get(hero, "_actionPoints"), TutorialElementType.BattleActionPoints);
                 var buttons = new QLSpellButtonBehaviour[9];
+                var taps = new UnityEngine.UI.Button[9];
                 for (int i = 0; i < buttons.Length; i++)
                 {
                     buttons[i] = Template<QLSpellButtonBehaviour>();
-                    Click(buttons[i].gameObject.AddComponent<UnityEngine.UI.Button>(), buttons[i].Select);
+                    Click(taps[i] = ChildOf<UnityEngine.UI.Button>(buttons[i]), buttons[i].Select);
                     buttons[i].transform.SetParent(area.transform, false);
                     buttons[i].gameObject.SetActive(true);
                 }
-                TutorialElement(buttons[0], TutorialElementType.BattleSpellButton, true);
+                TutorialElement(taps[0], TutorialElementType.BattleSpellButton, true);
                 Set(hero, "_spellButtons", buttons);
                 // The intensity area, whose press shows the intensity's tooltip.
                 ChildOf<QLIntensityInfoBehaviour>(hero);
@@ -264,16 +266,16 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The quest battle's template: two waves' monster places, one camera path a wave and the
+        /// The quest battle's template: three waves' monster places, one camera path a wave and the
         /// hero seen through the battle camera, whose animator plays the hero's moves.
         /// </summary>
         private static void BattleTemplate(ForestBattleBehaviour forest)
         {
             var camera = forest.GetComponentInChildren<BattleCameraBehaviour>(true);
-            forest._monsterPositions = new[] { new GameObject("wave0").transform, new GameObject("wave1").transform };
+            forest._monsterPositions = Enumerable.Range(0, 3).Select(i => new GameObject("wave" + i).transform).ToArray();
             foreach (var anchor in forest._monsterPositions) anchor.SetParent(forest.transform, false);
             var paths = new List<CameraPathAnimator>();
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < 3; i++)
             {
                 var path = new GameObject("path" + i);
                 path.SetActive(false);
