@@ -48,9 +48,9 @@ namespace GameTests.Battle
 					.Select(n => ((TMPro.TextMeshProUGUI)Number.GetValue(n)).text).ToList();
 				Assert.Contains("100", numbers);
 				Assert.Contains("50", numbers);
-				// The top bar: a slot a wave, the third hidden; past four turns the third star faded.
+				// The top bar: a slot a wave, three; past four turns the third star faded.
 				var bar = screen.GetComponentInChildren<QLBattleGuiCampaignTopBarBehaviour>(true);
-				Assert.Equal(new[] { true, true, false }, ((QLProgressBarSlotBehaviour[])Slots.GetValue(bar)).Select(s => s.gameObject.activeSelf));
+				Assert.Equal(new[] { true, true, true }, ((QLProgressBarSlotBehaviour[])Slots.GetValue(bar)).Select(s => s.gameObject.activeSelf));
 				var stars = (System.Collections.Generic.List<UnityEngine.UI.Image>)Stars.GetValue(bar);
 				Assert.Equal(Color.white, stars[0].color);
 				Assert.Equal(Color.gray, stars[2].color);

@@ -55,7 +55,7 @@ namespace GameTests.Battle
 				}
 				Assert.Equal(BattleResultType.Win, info.Result);
 				Assert.Equal("win", end["battleResult"]);
-				// Both waves fell to the hero's moves, computed by part 001's simulator.
+				// Every wave fell to the hero's moves, computed by part 001's simulator.
 				Assert.All(info.GetAllDefenders().Select(d => d.InitialStats.ID), id => Assert.False(info.GetWarrior(id).IsAlive));
 				Assert.True(info.GetWarrior(1).HPCurrent < 1000);
 				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory)));
@@ -181,7 +181,7 @@ namespace GameTests.Battle
 
 		/// <summary>
 		/// A stage chosen on the battle map: the location's stage list, the stage's slot opens its
-		/// info, whose fight button starts the stage's battle, which plays to its victory.
+		/// info, whose fight button starts the stage's battle, which plays its three waves to its victory.
 		/// </summary>
 		[Fact]
 		public void AStageChosenFromTheBattleMapPlaysToItsVictory()
@@ -211,7 +211,10 @@ namespace GameTests.Battle
 					&& (info = UnityEngine.Object.FindObjectOfType<QLStageSlotBigBehaviour>()) != null));
 				info.StartBattle();
 
-				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory), 30));
+				// Its own battle, of three waves, ends: its end request goes out as its victory popup opens.
+				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/")
+					&& PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory), 60));
+				Assert.Equal(3, GameMaster.World.CurrentBattleInfo.DefenderWavesCount);
 				var begin = session.Server.Requests.Single(r => r.Path == "battle/battlebegin/").Fields;
 				Assert.Equal(new[] { "7", "1", "normal" }, new[] { begin["locationID"], begin["stageNO"], begin["difficulty"] });
 				Assert.Equal("win", session.Server.Requests.Single(r => r.Path == "battle/battleend/").Fields["battleResult"]);
