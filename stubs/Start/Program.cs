@@ -151,6 +151,11 @@ namespace GameStart
             foreach (var field in new[] { "_widgetHighlighter", "_npcDialog" })
                 ((Component)tutorials.GetComponent<QLTutorialManager>().GetType().GetField(field, System.Reflection.BindingFlags.Instance
                     | System.Reflection.BindingFlags.NonPublic).GetValue(tutorials.GetComponent<QLTutorialManager>())).gameObject.AddComponent<CanvasGroup>();
+            // The highlighter's background button: a tap beside a highlighted element closes it.
+            var highlighter = tutorials.GetComponentInChildren<QLTutorialHighlighter>(true);
+            var background = Placeholders.ChildOf<UnityEngine.UI.Button>(highlighter);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(background.onClick, highlighter.Close);
+            SetSceneReference(highlighter, "_bgButtons", new List<UnityEngine.UI.Button> { background });
             tutorials.SetActive(true);
             new GameObject("Helpshift").AddComponent<QLHelpshiftBehaviour>();
             // The root canvas and, under it, the interface loader, which spawns the bottom and top

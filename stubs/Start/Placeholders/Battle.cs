@@ -116,8 +116,14 @@ namespace GameStart
                 ChildOf<QLIntensityInfoBehaviour>(hero);
             }));
             PassiveRow(Hud<QLBattleGuiHeroDotsBehaviour>("HeroDots"));
-            // The enemy's marker: hidden until the player's decision shows it.
-            Hud<QLBattleGuiEnemyTapMarkerBehaviour>("EnemyMarker", m => ((RectTransform)Get(m, "_marker")).gameObject.SetActive(false));
+            // The enemy's marker: hidden until the player's decision shows it; the shown marker is
+            // the tutorial's enemy to tap.
+            Hud<QLBattleGuiEnemyTapMarkerBehaviour>("EnemyMarker", m =>
+            {
+                var marker = (RectTransform)Get(m, "_marker");
+                marker.gameObject.SetActive(false);
+                TutorialElement(marker, TutorialElementType.BattleEnemy);
+            });
             // The enemy's selection: the arrow over the chosen enemy is a picture.
             Hud<QLBattleGuiEnemySelectionBehaviour>("EnemySelection",
                 s => ((GameObject)Get(s, "_petArrowObj")).AddComponent<UnityEngine.UI.Image>());
@@ -163,8 +169,12 @@ namespace GameStart
                 Set(log, "_turnTemplate", turn);
             });
 
-            // The result popups: the victory's three stars; the auto battles' reward slot, one a battle.
-            Popup<QLVictoryPopup>(PopupType.BattleVictory, v => Set(v, "_starSprites", ChildrenOf<UnityEngine.UI.Image>(v, 3)));
+            // The result popups: the victory's three stars and its continue button; the auto battles' reward slot, one a battle.
+            Popup<QLVictoryPopup>(PopupType.BattleVictory, v =>
+            {
+                Set(v, "_starSprites", ChildrenOf<UnityEngine.UI.Image>(v, 3));
+                Click(ChildOf<QLButtonLoader>(v), v.NextBattle);
+            });
             Popup<QLAutoBattleVictoryPopup>(PopupType.BattleVictoryAuto, v => Set(v, "_slotPrefab", Template<QLAutoBattleRewardSlot>().gameObject));
             // The pause popup's progress: a mark a wave, three.
             Popup<QLBattlePausePopup>(PopupType.PauseBattle, p => Set(p, "_stageList", ChildrenOf<QLBattleStageProgress>(p, 3)));

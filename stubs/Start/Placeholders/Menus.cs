@@ -20,7 +20,7 @@ namespace GameStart
             {
                 foreach (var (type, click) in new (TutorialElementType, UnityAction)[] { (TutorialElementType.BottomMenuQuestButton, menu.GoToQuests),
                     (TutorialElementType.BottomMenuHeroButton, menu.GoToHero), (TutorialElementType.BottomMenuCampaginButton, menu.GoToCampaign) })
-                    TutorialElement(ChildOf<Button>(menu), type, click);
+                    TutorialElement(ChildOf<QLButtonLoader>(menu), type, click);
             }, false).AddComponent<Canvas>();
             Piece<QLHeroTopBarBehaviour>("UUI/UUIHeroTopBar", null, false).AddComponent<Canvas>();
             // The layouts of the world, the city, the battle map, the quests, the premium shops and the
