@@ -39,7 +39,7 @@ namespace GameStart
                 Set(history, "_slotTemplate", Template<QLBattleLogSlotBehaviour>().gameObject);
                 var turn = Template<QLBattleLogTurnSlot>().gameObject;
                 Set(history, "_progressTemplate", Template<QLBattleLogProgressBars>().gameObject);
-                Set(history, "_heroCompareTemplate", Template<QLBattleLogHeroComparer>().gameObject);
+                Set(history, "_heroCompareTemplate", HeroComparer());
                 Set(history, "_waveTemplate", Template<QLBattleLogWave>(wave => Set(wave, "_turnTemplate", turn)).gameObject);
                 Set(history, "_attackTemplate", Template<QLBattleLogAttackSlot>().gameObject);
                 Set(history, "_turnTemplateNew", turn);
@@ -162,7 +162,7 @@ namespace GameStart
             {
                 var turn = Template<QLBattleLogTurnSlot>().gameObject;
                 Set(log, "_progressTemplate", Template<QLBattleLogProgressBars>().gameObject);
-                Set(log, "_heroCompareTemplate", Template<QLBattleLogHeroComparer>().gameObject);
+                Set(log, "_heroCompareTemplate", HeroComparer());
                 Set(log, "_winLoseTemplate", Template<QLBattleLogWinSlot>().gameObject);
                 Set(log, "_waveTemplate", Template<QLBattleLogWave>(wave => Set(wave, "_turnTemplate", turn)).gameObject);
                 Set(log, "_slotTemplate", Template<QLBattleLogAttackSlot>().gameObject);
@@ -212,6 +212,16 @@ namespace GameStart
         private static GameObject Hud<T>(string name, System.Action<T> layout = null) where T : Component
         {
             return Piece("MixedGraphics/uuibattlegui_" + name.ToLower() + "/UUIBattleGUI_" + name, layout);
+        }
+
+        // The logs' hero comparison: each hero's four stat bars (health, attack, defence, magic).
+        private static GameObject HeroComparer()
+        {
+            return Template<QLBattleLogHeroComparer>(c =>
+            {
+                foreach (var hero in new[] { (Component)Get(c, "_comparerSingle") }.Concat((Component[])Get(c, "_comparerMultiple") ?? new Component[0]))
+                    Set(hero, "_statBars", ChildrenOf<QLHeroSingleStatBarBehaviour>(hero, 4));
+            }).gameObject;
         }
 
         private static void PassiveRow(GameObject hud)
