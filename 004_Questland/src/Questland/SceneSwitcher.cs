@@ -842,7 +842,9 @@ namespace Questland {
 
 			if (hasDeactivated) {
 				ForceTransition(true);
-				ResourceLoader.Clean(onFinished);
+				// A switch canceled during the clean (a reload) is not shown when the clean ends.
+				var switchData = _nextScreenData;
+				ResourceLoader.Clean(() => { if (switchData == null || !switchData.IsCanceled()) onFinished?.Invoke(); });
 			}
 			else {
 				onFinished?.Invoke();
