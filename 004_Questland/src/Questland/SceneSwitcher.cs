@@ -983,7 +983,9 @@ namespace Questland {
 
 			ResourceLoader.CleanIconBuffers();
 
-			GameMaster.Jobs.AddJob(Job.CreateDelayedFrames(2, () => FadeOut(screenShowed), this));
+			// A switch canceled meanwhile (a reload) does not fade out: its fade-out would stop the next switch's fade.
+			var switchData = _nextScreenData;
+			GameMaster.Jobs.AddJob(Job.CreateDelayedFrames(2, () => { if (switchData == null || !switchData.IsCanceled()) FadeOut(screenShowed); }, this));
 			_waitingForNextSceneFinished = true;
 		} 
 
