@@ -114,6 +114,40 @@ namespace Network.Tests
             }
         }
 
+        /// <summary>
+        /// A reload that cancels a screen switch while the switch ends (its screen shown, its
+        /// fade-out still to come) goes on to the loading screen.
+        /// </summary>
+        [Fact]
+        public void AReload_WhileASwitchEnds_ReachesTheLoadingScreen()
+        {
+            using (FirstLaunch("start", RegionType.Europe))
+            {
+                Assert.True(ReachWorld());
+                var shown = false;
+                GameEventsManager.GameEventDelegate onShown = e => shown |= GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.MainHero;
+                GameMaster.Events.AddDelegate(GameEventType.ScreenChanged, onShown);
+                QLInterfaceLoader.BottomMenu.GoToHero();
+                Assert.True(GameSession.RunUntil(() => shown));
+                GameMaster.Events.RemoveDelegate(GameEventType.ScreenChanged, onShown);
+                Assert.True(GameMaster.Switcher.DuringTransition());
+
+                // frames of a steady length from here: the reload's fade-in takes ten of them
+                var frameTime = EngineLoop.FrameTime;
+                EngineLoop.FrameTime = 0.01f;
+                try
+                {
+                    Questland.NetworkManager.Reload();
+                    Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Loading
+                        && !Questland.NetworkManager.IsReloading));
+                }
+                finally
+                {
+                    EngineLoop.FrameTime = frameTime;
+                }
+            }
+        }
+
         [Fact]
         public void WithThePoolingFlagOn_TheStartUpReachesTheWorld_AndASlotsIconComesFromThePool()
         {

@@ -933,6 +933,7 @@ namespace Questland {
 		/// queued forced screen.
 		/// </summary>
 		private void ShowingScreen(Action showAction, Action screenShowed) {
+			var switchData = _nextScreenData;
 			GameMaster.Events.Rise(GameEventType.ModifyMenuTransparency, 0.7f);
 			GameplaySettings.SaveSessionTime();
 
@@ -984,7 +985,6 @@ namespace Questland {
 			ResourceLoader.CleanIconBuffers();
 
 			// A switch canceled meanwhile (a reload) does not fade out: its fade-out would stop the next switch's fade.
-			var switchData = _nextScreenData;
 			GameMaster.Jobs.AddJob(Job.CreateDelayedFrames(2, () => { if (switchData == null || !switchData.IsCanceled()) FadeOut(screenShowed); }, this));
 			_waitingForNextSceneFinished = true;
 		} 
