@@ -214,12 +214,16 @@ namespace GameStart
             return Piece("MixedGraphics/uuibattlegui_" + name.ToLower() + "/UUIBattleGUI_" + name, layout);
         }
 
-        // The logs' hero comparison: each hero's four stat bars (health, attack, defence, magic).
+        // The logs' hero comparison: the hero alone, or the two arena heroes under one parent, hidden
+        // until a league or unranked battle shows it; each hero's four stat bars (health, attack, defence, magic).
         private static GameObject HeroComparer()
         {
             return Template<QLBattleLogHeroComparer>(c =>
             {
-                foreach (var hero in new[] { (Component)Get(c, "_comparerSingle") }.Concat((Component[])Get(c, "_comparerMultiple") ?? new Component[0]))
+                var both = ChildOf<RectTransform>(c);
+                both.gameObject.SetActive(false);
+                Set(c, "_comparerMultiple", ChildrenOf<QLHeroComparisonSingleCharacterBehaviour>(both, 2).ToArray());
+                foreach (var hero in new[] { (Component)Get(c, "_comparerSingle") }.Concat((Component[])Get(c, "_comparerMultiple")))
                     Set(hero, "_statBars", ChildrenOf<QLHeroSingleStatBarBehaviour>(hero, 4));
             }).gameObject;
         }
