@@ -147,16 +147,23 @@ namespace GameTests.Framework
 					return;
 				}
 
-				var body = new MemoryStream();
-				context.Request.InputStream.CopyTo(body);
-				var path = context.Request.Url.AbsolutePath;
-				lock (Requests)
-					Requests.Add(path);
-				var answer = _handler(path, body.ToArray());
-				context.Response.StatusCode = answer.Key;
-				context.Response.ContentLength64 = answer.Value.Length;
-				context.Response.OutputStream.Write(answer.Value, 0, answer.Value.Length);
-				context.Response.Close();
+				try
+				{
+					var body = new MemoryStream();
+					context.Request.InputStream.CopyTo(body);
+					var path = context.Request.Url.AbsolutePath;
+					lock (Requests)
+						Requests.Add(path);
+					var answer = _handler(path, body.ToArray());
+					context.Response.StatusCode = answer.Key;
+					context.Response.ContentLength64 = answer.Value.Length;
+					context.Response.OutputStream.Write(answer.Value, 0, answer.Value.Length);
+					context.Response.Close();
+				}
+				catch (Exception e) when (e is InvalidOperationException || e is HttpListenerException || e is IOException)
+				{
+					// The test closed the server, or the client went away, while the request was answered.
+				}
 			}
 		}
 
