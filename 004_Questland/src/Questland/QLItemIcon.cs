@@ -297,6 +297,9 @@ namespace Questland
 				return;
 			_config.OnItemSelected?.Invoke(item.ID);
 			_config.OnItemSelectedTemplate?.Invoke(item.TemplateID);
+			// The screen's event (the inventories' ItemSelected), with the item's id and this icon.
+			if (_config.EventType != GameEventType.Unknown)
+				GameMaster.Events.Rise(_config.EventType, item.ID, this);
 		}
 
 		public void DisableBoostAnimation()
