@@ -1,5 +1,5 @@
 // Part of the start program: the placeholders of the hero's screens and popups (the hero screen
-// with its hero and collections pages, the forge's hub, reforge, smelt and crafting screens, the
+// with its hero, gear and collections pages, the forge's hub, reforge, smelt and crafting screens, the
 // items index, the barber shop, the inventory, upgrade, orb upgrade, boost and another hero's
 // profile popups, the item icons).
 using System;
@@ -20,7 +20,7 @@ namespace GameStart
             // stars are blank children.
             Piece<QLItemIcon>("UUI/Icons/ItemIcon");
             Piece<QlItemIconBig>("UUI/Icons/ItemIconBig");
-            // The hero screen: its pages (the hero and the first collection) in its snapping view, a
+            // The hero screen: its pages (the hero, the gear and the first collection) in its snapping view, a
             // tab for each page and the seven tab badges. The tutorial's elements: the gear tab's
             // button (a button loader, whose tap ends the step), and on the hero page the stats' area and the
             // equipped slots.
@@ -55,9 +55,20 @@ namespace GameStart
                     worn.Add(equipped);
                 }
                 Set(hero, "_gearSlots", worn.ToArray());
+                // The gear page: the inventory of gear, on the screen's snap, its grid five icons wide,
+                // with no slot template (its icons are the item icons).
+                var gear = ChildOf<QLInventoryPanelBehaviour>(panel);
+                Set(gear, "_type", InventoryType.Gear);
+                UnityEngine.Object.DestroyImmediate(((Component)Get(gear, "_mainBehaviour")).gameObject);
+                Set(gear, "_mainBehaviour", panel);
+                UnityEngine.Object.DestroyImmediate(((Component)Get(gear, "_horizontalSnap")).gameObject);
+                Set(gear, "_horizontalSnap", Get(panel, "_contentSnap"));
+                Set(gear, "_slotTemplate", null);
+                Set(Get(gear, "_grid"), "_columns", 5);
                 var pages = new Dictionary<QLMainHeroPanelBehaviour.HeroPanelTabs, GameObject>
                 {
                     { QLMainHeroPanelBehaviour.HeroPanelTabs.Hero, hero.gameObject },
+                    { QLMainHeroPanelBehaviour.HeroPanelTabs.Gear, gear.gameObject },
                     { QLMainHeroPanelBehaviour.HeroPanelTabs.Collections1, ChildOf<QLCollectionsPanelBehaviour>(panel).gameObject }
                 };
                 var setup = typeof(QLMainHeroPanelBehaviour).GetNestedType("TabSetup", BindingFlags.NonPublic);
