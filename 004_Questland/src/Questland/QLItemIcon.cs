@@ -98,6 +98,7 @@ namespace Questland
 		[SerializeField] protected QLItemIconElementMultiplier _orbMultiplier;
 		[SerializeField] protected QLItemIconElementTalentAvailability _talentAvailability;
 		[SerializeField] protected Sprite _loadingSprite;
+		[SerializeField] private TutorialElementBehaviour _tutorialElement;
 
 		protected Config _config;
 		protected Vector3 LevelTextPosition;
@@ -148,6 +149,8 @@ namespace Questland
 			_config = config ?? new Config();
 			var item = _config.Item;
 			RemoveElements(_config.ElementsToRemove);
+			if (_tutorialElement != null)
+				_tutorialElement.UserData = item != null ? (int)item.TemplateID : 0;
 
 			if (_collider != null)
 				_collider.enabled = _config.ColliderEnabled;
@@ -373,6 +376,7 @@ namespace Questland
 			_holding = false;
 		}
 
+		/// <summary>A release that ends no hold is the tap: it selects the item.</summary>
 		public void OnPointerUp(PointerEventData eventData)
 		{
 			if (_holding)
@@ -380,14 +384,14 @@ namespace Questland
 				_holding = false;
 				_config?.OnEndHolding?.Invoke();
 			}
+			else if (_pointerDownTime >= 0f && _config != null && _config.ColliderEnabled)
+				ItemSelected();
 			_pointerDownTime = -1f;
 		}
 
+		/// <summary>The click that follows a tap's release: the release has selected the item.</summary>
 		public void OnPointerClick(PointerEventData eventData)
 		{
-			if (_config == null || !_config.ColliderEnabled)
-				return;
-			ItemSelected();
 		}
 
 		protected virtual void Update()

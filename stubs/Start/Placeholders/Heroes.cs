@@ -17,8 +17,17 @@ namespace GameStart
         static partial void Heroes()
         {
             // The item icons, small and big: their image, frames, labels (level, boost, amount) and
-            // stars are blank children.
-            Piece<QLItemIcon>("UUI/Icons/ItemIcon");
+            // stars are blank children. The small icon is the tutorial's element of its item: its own
+            // rect, whose tap reaches the icon through its pointer handler, its last child.
+            Piece<QLItemIcon>("UUI/Icons/ItemIcon", icon =>
+            {
+                var element = TutorialElement(icon, TutorialElementType.ItemIconButton);
+                element.TutorialElementRects = new List<RectTransform> { icon.GetComponent<RectTransform>() };
+                Set(icon, "_tutorialElement", element);
+                var handler = new GameObject("pointerHandler").AddComponent<RectTransform>();
+                handler.SetParent(icon.transform, false);
+                Set(handler.gameObject.AddComponent<QLItemIconPointerHandler>(), "_icon", icon);
+            });
             Piece<QlItemIconBig>("UUI/Icons/ItemIconBig");
             // The hero screen: its pages (the hero and the first collection) in its snapping view, a
             // tab for each page and the seven tab badges. The tutorial's elements: the gear tab's
