@@ -48,8 +48,8 @@ namespace GameStart
                 TutorialElement(ChildOf<QLButtonLoader>((Component)Get(panel, "_tabMenu")), TutorialElementType.HeroScreenGearTabButton, panel.SwitchToGear);
                 var hero = ChildOf<QLHeroPanelBehaviour>(panel);
                 TutorialElement(ChildOf<RectTransform>(hero), TutorialElementType.MainHeroStatsArea);
-                // The equipped slots, one per worn slot, each the tutorial's button of its slot, holding a
-                // button whose tap ends the step.
+                // The equipped slots, one per worn slot, each the tutorial's element of its slot: its own rect,
+                // with no button, whose tap reaches the icon it spawns, its last child.
                 var worn = new List<QLEquippedItemBehaviour>();
                 foreach (var (slot, type) in new[] { (GearItem.EquipSlot.Head, TutorialElementType.HeroScreenEquippedHeadButton),
                     (GearItem.EquipSlot.Chest, TutorialElementType.HeroScreenEquippedChestButton), (GearItem.EquipSlot.Hands, TutorialElementType.HeroScreenEquippedHandsButton),
@@ -59,8 +59,7 @@ namespace GameStart
                 {
                     var equipped = ChildOf<QLEquippedItemBehaviour>(hero);
                     equipped.EquipSlot = slot;
-                    TutorialElement(equipped, type, true);
-                    ChildOf<QLButtonLoader>(equipped);
+                    TutorialElement(equipped, type).TutorialElementRects = new List<RectTransform> { equipped.GetComponent<RectTransform>() };
                     worn.Add(equipped);
                 }
                 Set(hero, "_gearSlots", worn.ToArray());
