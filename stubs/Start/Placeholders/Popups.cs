@@ -36,9 +36,10 @@ namespace GameStart
             // page with the three orb slots (health, attack, defence) of the worn item's docked orbs,
             // its stats' four bars (health, attack, defence, magic) on their scale's steps, its bonus
             // with its previews, and the compare view; its equip and upgrade buttons are the
-            // tutorial's elements. A page mark per item of the pages: a slot icon per equip slot
-            // (head, chest, hands, legs, ring, amulet, main hand, off hand, talisman, orbs, pet) and
-            // a stat icon per collection stat (attack, health, defence, magic), lit for the item shown.
+            // tutorial's elements, its buy button saved hidden. A page mark per item of the pages: a
+            // slot icon per equip slot (head, chest, hands, legs, ring, amulet, main hand, off hand,
+            // talisman, orbs, pet) and a stat icon per collection stat (attack, health, defence,
+            // magic), lit for the item shown.
             Popup<QLItemDetailsPopupBehaviour>(PopupType.ItemComaprison, popup =>
             {
                 Set(Get(popup, "_grid"), "_maxVisibleItems", 3);
@@ -53,6 +54,7 @@ namespace GameStart
                 {
                     Set(page, "_equipButtonTutorialElement", TutorialElement((Component)Get(page, "_equipButton"), TutorialElementType.ItemDetailsPopupEquipButton, page.OnClickEquip));
                     Set(page, "_upgradeButtonTutorialElement", TutorialElement((Component)Get(page, "_upgradeButton"), TutorialElementType.ItemDetailsPopupUpgradeButton, page.OnClickUpgrade));
+                    ((Component)Get(page, "_buyButton")).gameObject.SetActive(false);
                     Set(page, "_orbSlots", ChildrenOf<QLOrbSlotBehaviour>(page, 3));
                     // The health orb's slot: its add button (the orb menu's element, keyed by the item's slot) lists
                     // the health orbs to dock; with an orb docked, its icon's buttons open the orb's menu and its upgrade.
