@@ -17,8 +17,17 @@ namespace GameStart
         static partial void Heroes()
         {
             // The item icons, small and big: their image, frames, labels (level, boost, amount) and
-            // stars are blank children.
-            Piece<QLItemIcon>("UUI/Icons/ItemIcon");
+            // stars are blank children. The small icon is the tutorial's element of its item: its own
+            // rect, whose tap reaches the icon through its pointer handler, its last child.
+            Piece<QLItemIcon>("UUI/Icons/ItemIcon", icon =>
+            {
+                var element = TutorialElement(icon, TutorialElementType.ItemIconButton);
+                element.TutorialElementRects = new List<RectTransform> { icon.GetComponent<RectTransform>() };
+                Set(icon, "_tutorialElement", element);
+                var handler = new GameObject("pointerHandler").AddComponent<RectTransform>();
+                handler.SetParent(icon.transform, false);
+                Set(handler.gameObject.AddComponent<QLItemIconPointerHandler>(), "_icon", icon);
+            });
             Piece<QlItemIconBig>("UUI/Icons/ItemIconBig");
             // The hero screen: its pages (the hero, the gear and the first collection) in its snapping view, a
             // tab for each page and the seven tab badges. The tutorial's elements: the gear tab's
@@ -39,8 +48,8 @@ namespace GameStart
                 TutorialElement(ChildOf<QLButtonLoader>((Component)Get(panel, "_tabMenu")), TutorialElementType.HeroScreenGearTabButton, panel.SwitchToGear);
                 var hero = ChildOf<QLHeroPanelBehaviour>(panel);
                 TutorialElement(ChildOf<RectTransform>(hero), TutorialElementType.MainHeroStatsArea);
-                // The equipped slots, one per worn slot, each the tutorial's button of its slot, holding a
-                // button whose tap ends the step.
+                // The equipped slots, one per worn slot, each the tutorial's element of its slot: its own rect,
+                // with no button, whose tap reaches the icon it spawns, its last child.
                 var worn = new List<QLEquippedItemBehaviour>();
                 foreach (var (slot, type) in new[] { (GearItem.EquipSlot.Head, TutorialElementType.HeroScreenEquippedHeadButton),
                     (GearItem.EquipSlot.Chest, TutorialElementType.HeroScreenEquippedChestButton), (GearItem.EquipSlot.Hands, TutorialElementType.HeroScreenEquippedHandsButton),
@@ -50,8 +59,7 @@ namespace GameStart
                 {
                     var equipped = ChildOf<QLEquippedItemBehaviour>(hero);
                     equipped.EquipSlot = slot;
-                    TutorialElement(equipped, type, true);
-                    ChildOf<QLButtonLoader>(equipped);
+                    TutorialElement(equipped, type).TutorialElementRects = new List<RectTransform> { equipped.GetComponent<RectTransform>() };
                     worn.Add(equipped);
                 }
                 Set(hero, "_gearSlots", worn.ToArray());
