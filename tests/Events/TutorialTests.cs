@@ -38,6 +38,15 @@ namespace Events.Tests
             Tap(copy);
         }
 
+        // The player's tap on the area the tutorial holds up over an element shown where it stands:
+        // the highlighter's tap area laid over it.
+        private static void TapHighlightedArea(object highlighter, TutorialElementType type)
+        {
+            Component element = null;
+            Assert.True(GameSession.RunUntil(() => (element = EventsWorld.Get(highlighter, "_cachedWidget") as Component)?.GetComponent<TutorialElementBehaviour>()?.Type == type, 5));
+            Tap(element.GetComponentsInChildren<EmptyGraphic>().Last().gameObject);
+        }
+
         // A brand-new player's first launch: no hero on the device, the region picked on the
         // loading screen, which opens the first tutorial on the city. Tapping only the highlighted
         // copies and what the dialogues ask, he goes to the barber shop, confirms his look, names
@@ -235,6 +244,98 @@ namespace Events.Tests
                         Assert.Equal(new[] { "35", "35" }, session.Server.Requests.Where(r => r.Path == "user/settutorialstep/").Select(r => r.Fields["step"]));
                         Assert.Equal(TutorialElementType.QuestSlot, tutorial.GetCurrentStep().ElementType);
                         Assert.Equal(dialogueStep, tutorial.GetStep(tutorial.StepIndex - 1));
+                        Assert.False(NetworkManager.IsReloading);
+                    }
+                    finally
+                    {
+                        QLTutorialManager.BreakTutorial();
+                        PopupManager.Instance.CloseAllPopups();
+                    }
+                }
+            }
+            finally
+            {
+                Application.platform = platform;
+            }
+        }
+
+        // The first tutorial resumed after its last free chest (tests/Events/data/tutorialend), on an
+        // Android device, the player tapping only what it holds up and what its dialogues ask: the
+        // hero screen's gear tab, the icon of item 804 on its gear page, the equip button, the stats,
+        // the off-hand slot, the upgrade, the second quest's claim with its level-up, the campaign
+        // button; its end is saved completed.
+        [Fact]
+        public void TheFirstTutorialResumedAtTheLastChest_EquipsAndUpgradesOnTheHeroScreen_AndEndsSaved()
+        {
+            var platform = Application.platform;
+            Application.platform = RuntimePlatform.Android;
+            try
+            {
+                GameplaySettings.HeroCreated.Set(true);
+                GameplaySettings.TutorialVersion.Set(4);
+                using (var session = EventsWorld.Start("Events/data/tutorialend"))
+                {
+                    var tutorials = QLTutorialManager.Instance;
+                    var highlighter = EventsWorld.Get(tutorials, "_widgetHighlighter");
+                    var dialogue = (QLNPCDialogue)EventsWorld.Get(tutorials, "_npcDialog");
+                    try
+                    {
+                        Assert.True(tutorials.StartTutorial(TutorialType.Initial));
+                        var tutorial = (Tutorial)EventsWorld.Get(tutorials, "_tutorial");
+                        void Copy(TutorialElementType type)
+                        {
+                            Assert.True(GameSession.RunUntil(() => tutorial.GetCurrentStep()?.ElementType == type
+                                && (EventsWorld.Get(highlighter, "_cachedWidget") as Component)?.GetComponent<TutorialElementBehaviour>()?.Type == type, 8));
+                            TapHighlightedCopy(highlighter);
+                        }
+                        void Talk()
+                        {
+                            Assert.True(GameSession.RunUntil(() => tutorial.GetCurrentStep()?.Dialogs != null && tutorials.IsNPCVisible(), 8));
+                            var step = tutorial.GetCurrentStep();
+                            Assert.True(GameSession.RunUntil(() => tutorial.GetCurrentStep() != step || PlayerTaps(dialogue.TestDialog), 8));
+                        }
+                        void Beside(TutorialElementType type)
+                        {
+                            Assert.True(GameSession.RunUntil(() => (EventsWorld.Get(highlighter, "_cachedWidget") as Component)?.GetComponent<TutorialElementBehaviour>()?.Type == type, 8));
+                            Tap(((System.Collections.Generic.List<UnityEngine.UI.Button>)EventsWorld.Get(highlighter, "_bgButtons"))[0].gameObject);
+                        }
+
+                        Copy(TutorialElementType.BottomMenuHeroButton);
+                        Talk();
+                        Assert.Equal(SceneSwitcher.GameplayScreen.MainHero, GameMaster.Switcher.CurrentScreen);
+                        Copy(TutorialElementType.HeroScreenGearTabButton);
+                        TapHighlightedArea(highlighter, TutorialElementType.ItemIconButton);
+                        Copy(TutorialElementType.ItemDetailsPopupEquipButton);
+                        Beside(TutorialElementType.MainHeroStatsArea);
+                        Assert.Equal("9804", session.Server.Requests.Single(r => r.Path == "item/puton/").Fields["itemID"]);
+                        TapHighlightedArea(highlighter, TutorialElementType.HeroScreenEquippedOffhandButton);
+                        Copy(TutorialElementType.ItemDetailsPopupUpgradeButton);
+                        Beside(TutorialElementType.ItemUpgradeCostArea);
+                        Copy(TutorialElementType.ItemUpgradePopupUpgradeButton);
+                        // The upgrade animation's end, an event of its art, once the server has answered.
+                        Assert.True(GameSession.RunUntil(() => tutorial.GetCurrentStep()?.ElementType == TutorialElementType.ItemUpgradePopupCloseButton, 5));
+                        EventsWorld.Find<QLItemUpgradePopupBehaviour>().gameObject.SendMessage("AnimationEnd", null, SendMessageOptions.DontRequireReceiver);
+                        Copy(TutorialElementType.ItemUpgradePopupCloseButton);
+                        Assert.Equal(2, GameMaster.Hero.Gear.GetItem(9804).Level);
+                        Copy(TutorialElementType.BottomMenuQuestButton);
+                        Copy(TutorialElementType.QuestSlotClaimButton);
+
+                        // The level-up popup's claim, then the player taps through the rewards.
+                        QLLevelUpPopupBehaviour levelUp = null;
+                        Assert.True(GameSession.RunUntil(() => (levelUp = EventsWorld.Find<QLLevelUpPopupBehaviour>()) != null && levelUp.gameObject.activeInHierarchy, 5));
+                        Tap(((Component)EventsWorld.Get(levelUp, "_buttonClaim")).gameObject);
+                        Assert.True(GameSession.RunUntil(() => tutorial.GetCurrentStep()?.WaitForPopup == PopupType.ClaimRewards, 5));
+                        var rewards = EventsWorld.Find<QLClaimRewardsPopup>();
+                        GameSession.RunUntil(() => !rewards.gameObject.activeInHierarchy || (bool)EventsWorld.Get(rewards, "_isClosing") || PlayerTaps(rewards.NextReward), 2);
+                        if (rewards.gameObject.activeInHierarchy)
+                            rewards.FinishAndClose();
+                        Copy(TutorialElementType.BottomMenuCampaginButton);
+                        Talk();
+
+                        Assert.Equal(SceneSwitcher.GameplayScreen.BattleMap, GameMaster.Switcher.CurrentScreen);
+                        Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/settutorialstep/" && r.Fields["step"] == "1024"), 5));
+                        Assert.True(QLTutorialManager.IsTutorialCompleted(TutorialType.Initial));
+                        Assert.Equal("575", session.Server.Requests.Single(r => r.Path == "quests/collect/").Fields["questID"]);
                         Assert.False(NetworkManager.IsReloading);
                     }
                     finally

@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using Network.Tests;
 using Questland;
+using UnityEngine;
 using Xunit;
 
 namespace Screens.Tests
@@ -52,6 +54,10 @@ namespace Screens.Tests
 				// Aldra, second, may fight Aska, first, alone.
 				Assert.True(GameSession.RunUntil(() => FightSlots(league).Length == 1));
 				ArenaHud.Register();
+				// The fight's log compares both heroes without a throw.
+				var thrown = new List<string>();
+				Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) thrown.Add(message); };
+				Application.logMessageReceived += log;
 				FightSlots(league)[0].LeagueBeginFight();
 				Assert.Equal("0", ScreensWorld.Sent(session, "pvp/leaguefightstart/").Fields["league_place"]);
 				Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ArenaBattle));
@@ -63,6 +69,8 @@ namespace Screens.Tests
 				Assert.Equal("Aska", ScreensWorld.Text(victory, "_enemyNameLabel"));
 				// The opponent fell to the hero's moves, computed by part 001's simulator.
 				Assert.False(GameMaster.World.CurrentBattleInfo.GetWarrior(-901).IsAlive);
+				Application.logMessageReceived -= log;
+				Assert.Empty(thrown);
 
 				ScreensWorld.Screen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, victory.OnClickContinue);
 			}
