@@ -325,6 +325,20 @@ namespace GameTests.Framework
 			Assert.Equal("boom", error.InnerException.Message);
 		}
 
+		// A listener of work on a worker thread (a screen's sorted list) is called on the main thread.
+		[Fact]
+		public void AProcessedFuturesListenerRunsOnTheThreadThatTicksTheDispatcher()
+		{
+			var gate = new ManualResetEventSlim();
+			var future = new Future<int>().Process(() => { gate.Wait(); return 3; });
+			int ranOn = 0;
+			future.OnSuccess(f => ranOn = Thread.CurrentThread.ManagedThreadId);
+			gate.Set();
+			while (ranOn == 0)
+				Dispatcher.TickOnMainThread();
+			Assert.Equal(Thread.CurrentThread.ManagedThreadId, ranOn);
+		}
+
 		[Fact]
 		public void FutureOfFailedWorkEndsInErrorAndLateListenersAreCalledAtOnce()
 		{

@@ -47,7 +47,8 @@ namespace Tornelia.Stone.Threading
 	/// <summary>
 	/// A value that arrives later: from <see cref="Process"/> on a worker thread, or set by its
 	/// producer with <see cref="SetValue"/> / <see cref="SetError"/>. Callbacks registered after
-	/// the end run at once on the registering thread; otherwise on the finishing thread.
+	/// the end run at once on the registering thread; otherwise on the finishing thread, or for
+	/// work from <see cref="Process"/> on the main thread (at its next dispatcher tick).
 	/// </summary>
 	public class Future<T> : IFuture<T>
 	{
@@ -57,6 +58,7 @@ namespace Tornelia.Stone.Threading
 		private readonly List<FutureCallback<T>> _onComplete = new List<FutureCallback<T>>();
 		private volatile FutureState _state = FutureState.Pending;
 		private string _sourceStack;
+		private bool _processed;
 
 		public FutureState State
 		{
@@ -72,6 +74,7 @@ namespace Tornelia.Stone.Threading
 			if (Future.ProduceSourceStack)
 				_sourceStack = Environment.StackTrace;
 			_state = FutureState.Processing;
+			_processed = true;
 			ThreadPool.QueueUserWorkItem(_ =>
 			{
 				T result;
@@ -118,7 +121,12 @@ namespace Tornelia.Stone.Threading
 				_onComplete.Clear();
 			}
 			foreach (var callback in toCall)
-				CallGuard.Invoke(() => callback(this));
+			{
+				if (_processed)
+					Dispatcher.InvokeAsync(() => CallGuard.Invoke(() => callback(this)));
+				else
+					CallGuard.Invoke(() => callback(this));
+			}
 		}
 
 		public IFuture<T> OnSuccess(FutureCallback<T> callback)
