@@ -109,7 +109,7 @@ namespace GameStart
         /// <summary>
         /// The quest's details: the five rewards (experience, gold, gems, item, upgrade currency) with
         /// their texts, the quest's requirement with its three difficulty stars, and the go button,
-        /// which is the tutorial's element and goes to the requirement's place.
+        /// which is the tutorial's element, goes to the requirement's place and closes the popup.
         /// </summary>
         private static void QuestDetailsLayout(QLQuestDetailsPopup popup)
         {
@@ -117,6 +117,7 @@ namespace GameStart
             popup._rewardInfo = ChildrenOf<TMPro.TextMeshProUGUI>(popup, 5).ToArray();
             var requirement = ChildOf<QLQuestCriterium>(popup);
             TutorialElement((QLButtonLoader)Get(popup, "_buttonGo"), TutorialElementType.QuestDetailsGoButton, requirement.GoToQuest);
+            Click((QLButtonLoader)Get(popup, "_buttonGo"), popup.HidePopup);
             requirement._stars = ObjectsOf(requirement, 3);
             popup._requirements = new[] { requirement };
         }
