@@ -28,8 +28,10 @@ namespace Network.Tests
                 session.Send(new ItemSendGiftBoxRequest(new Dictionary<int, int> { { 11, 2 }, { 12, 5 } }, 9100));
                 session.Send(new ClientOpenScreenRequest(SceneSwitcher.GameplayScreen.EventsPanelNew));
 
-                var sent = session.Server.Requests;
-                Assert.Equal(new[] { "shops/sell/", "barbershop/buymulti/", "item/sendgiftbox/", "client/openscreen/" }, sent.Select(r => r.Path));
+                // The game's own requests (a static data check) may come between.
+                var paths = new[] { "shops/sell/", "barbershop/buymulti/", "item/sendgiftbox/", "client/openscreen/" };
+                var sent = session.Server.Requests.Where(r => paths.Contains(r.Path)).ToList();
+                Assert.Equal(paths, sent.Select(r => r.Path));
                 Assert.Equal(new[] { "5", "7" }, Values(sent[0], "itemIDs[]"));
                 Assert.Equal(new[] { "4", "9" }, Values(sent[1], "productIDs[]"));
                 Assert.Equal(("3", "2"), (sent[1].Fields["skinColor"], sent[1].Fields["hairColor"]));
