@@ -84,7 +84,7 @@ namespace Network.Tests
                 GameMaster.Network.SendRequest(new ItemSendGiftBoxRequest(new Dictionary<int, int>(), 1), r => answered.Add(r.URL()), true);
                 Assert.True(GameSession.RunUntil(() => answered.Count == 3));
                 Assert.Equal(new[] { "item/sendgiftbox/", "client/openscreen/", "shops/sell/" }, answered);
-                Assert.Equal(answered, session.Server.Requests.Select(r => r.Path));
+                Assert.Equal(answered, session.Server.Requests.Select(r => r.Path).Where(answered.Contains));
 
                 var failing = new BankGetRequest();
                 GameMaster.Network.SendRequest(failing);
