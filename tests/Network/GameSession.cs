@@ -34,7 +34,12 @@ namespace Network.Tests
             Server = new LocalGameServer(Path.Combine(AppContext.BaseDirectory, dataFolder)) { Log = _ => { } };
             Server.Start();
             if (UnityEngine.Object.FindObjectOfType<GameMasterBehaviour>() == null)
+            {
                 GameStart.Program.CreateBootScene(Server.Address);
+                // The boot's loading screen is shown before the test's own requests: its flow starts
+                // on the device's settings as they are at launch, not on a token the test's init saves.
+                RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Loading && !GameMaster.Switcher.DuringTransition());
+            }
             else
                 GameStart.Program.PointGameAtServer(Server.Address);
             // What the loading screen does for the world before the hero is loaded: the hero's body.
