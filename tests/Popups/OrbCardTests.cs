@@ -1,0 +1,90 @@
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Popups.Tests
+{
+    public class OrbCardTests
+    {
+        // The player's tap on a card's button: the press and release of the button its loader spawned.
+        private static void Tap(QLOrbPopupBehaviour card, string button)
+        {
+            var spawned = PopupsWorld.Get<QLButtonLoader>(card, button).GetComponentInChildren<QLButton>();
+            var data = new PointerEventData(EventSystem.current);
+            ExecuteEvents.Execute(spawned.gameObject, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(spawned.gameObject, data, ExecuteEvents.pointerUpHandler);
+        }
+
+        private static QLOrbPopupBehaviour Card()
+        {
+            var popup = PopupsWorld.Shown<QLOrbDetailsBehaviour>(PopupType.Glyph);
+            return popup.GetComponentsInChildren<QLOrbPopupBehaviour>().First();
+        }
+
+        private static void Close(PopupType type)
+        {
+            PopupManager.Instance.HidePopup(type);
+            GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(type), 3);
+        }
+
+        // The Ember Orb docked in the worn helm, tapped on the helm's details, shows its card: its
+        // name and its attack at level 3 (30 + 2 * 3), and the helm it favours as its active bonus.
+        // Its upgrade opens the orb upgrade, its change the orb swap (whose closing closes the card),
+        // and its unequip sends the undocking. The Vital Orb tapped in the item shop shows its card
+        // with only its buy button, which buys it from the shop's first slot.
+        [Fact]
+        public void AnOrbsCardUpgradesChangesAndUnequipsTheDockedOrb_AndBuysTheShopsOrb()
+        {
+            using (var session = PopupsWorld.Start())
+            {
+                GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.MainHero);
+                QLHeroPanelBehaviour hero = null;
+                GameSession.RunUntil(() => (hero = Object.FindObjectOfType<QLHeroPanelBehaviour>()) != null && !GameMaster.Switcher.DuringTransition(), 3);
+                hero.EquippedSlotSelected(GearItem.EquipSlot.Head);
+                var details = PopupsWorld.Shown<QLItemDetailsPopupBehaviour>(PopupType.ItemComaprison);
+                var slot = details.GetComponentsInChildren<QLOrbSlotBehaviour>().First(s => s.Orb != null && s.Orb.ID == 9020);
+                var errors = new System.Collections.Generic.List<string>();
+                Application.LogCallback log = (message, trace, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+                Application.logMessageReceived += log;
+
+                slot.OnClick();
+                var card = Card();
+                Assert.Equal("EMBER ORB", PopupsWorld.Text(card, "_name"));
+                Assert.Contains(" 36 ", PopupsWorld.Text(card, "_stat"));
+                Assert.True(PopupsWorld.Get<Transform>(card, "_equippedBonusContainer").gameObject.activeSelf);
+                Tap(card, "_upgradeButton");
+                Assert.Equal(9020L, PopupsWorld.Get<long>(PopupsWorld.Shown<QLGlyphUpgradePopupBehaviour>(PopupType.GlyphUpgrade), "_orbId"));
+                Close(PopupType.GlyphUpgrade);
+                Tap(card, "_changeButton");
+                Assert.NotNull(PopupsWorld.Shown<QLOrbSwapPopupBehaviour>(PopupType.GlyphSwap));
+                Close(PopupType.GlyphSwap);
+                Assert.False(PopupManager.Instance.IsPopupVisible(PopupType.Glyph));
+                slot.OnClick();
+                Tap(Card(), "_unequipButton");
+                Assert.True(GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(PopupType.Glyph), 3));
+                Assert.Equal("9020", session.Server.Requests.Single(r => r.Path == "item/undockglyph/").Fields["glyphID"]);
+                Assert.False(GameMaster.World.Items.GetItem(9020).IsDocked);
+                Close(PopupType.ItemComaprison);
+
+                GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.ItemShop);
+                QLItemShopPanelBehaviour shop = null;
+                GameSession.RunUntil(() => (shop = Object.FindObjectOfType<QLItemShopPanelBehaviour>()) != null && !GameMaster.Switcher.DuringTransition(), 3);
+                shop.SelectShopItem(1);
+                card = Card();
+                Assert.Equal("VITAL ORB", PopupsWorld.Text(card, "_name"));
+                Assert.False(PopupsWorld.Get<QLButtonLoader>(card, "_upgradeButton").gameObject.activeSelf);
+                Tap(card, "_buyButton");
+                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "shops/buy/"), 3));
+                Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "shops/buy/").Fields["slot"]);
+                Assert.False(PopupManager.Instance.IsPopupVisible(PopupType.Glyph));
+                Application.logMessageReceived -= log;
+                // Apart from the missing localization file and the colours other popups' buttons are
+                // saved without, the game logged no error.
+                Assert.Empty(errors.Where(e => !e.Contains("localization file") && !e.Contains("Initial color")));
+            }
+        }
+    }
+}
