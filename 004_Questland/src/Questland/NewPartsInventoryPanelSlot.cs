@@ -108,7 +108,7 @@ namespace Questland
 		{
 			if (_itemIcon == null)
 			{
-				_itemIcon = PoolsManagerBehaviour.GetIcon(ItemIconPoolType, _itemIconParent);
+				_itemIcon = GameMaster.Flags.IsUsingPoolingSystem ? PoolsManagerBehaviour.GetIcon(ItemIconPoolType, _itemIconParent) : ResourceLoader.CreateIcon(_itemIconParent);
 			}
 
 			if (_currentPart == null || _itemIcon == null)
