@@ -29,10 +29,10 @@ namespace GameStart
                 Set(handler.gameObject.AddComponent<QLItemIconPointerHandler>(), "_icon", icon);
             });
             Piece<QlItemIconBig>("UUI/Icons/ItemIconBig");
-            // The hero screen: its pages (the hero, the gear and the first collection) in its snapping view, a
-            // tab for each page and the seven tab badges. The tutorial's elements: the gear tab's
-            // button (a button loader, whose tap ends the step), and on the hero page the stats' area and the
-            // equipped slots.
+            // The hero screen: its pages (the hero, the gear, the orbs, the items, the parts, the pets and the
+            // first collection) in its snapping view, a tab for each page and the seven tab badges. The
+            // tutorial's elements: the gear tab's button (a button loader, whose tap ends the step), and on
+            // the hero page the stats' area and the equipped slots.
             Panel<QLMainHeroPanelBehaviour>(SceneSwitcher.GameplayScreen.MainHero, panel =>
             {
                 panel.gameObject.AddComponent<CanvasGroup>();
@@ -45,7 +45,9 @@ namespace GameStart
                     badges.Add(new GameObject("badge" + i).AddComponent<RectTransform>());
                     badges[i].SetParent(panel.transform, false);
                 }
-                TutorialElement(ChildOf<QLButtonLoader>((Component)Get(panel, "_tabMenu")), TutorialElementType.HeroScreenGearTabButton, panel.SwitchToGear);
+                var gearTab = ChildOf<QLButtonLoader>((Component)Get(panel, "_tabMenu"));
+                Set(gearTab, "_color", QLButtonColor.Blue);
+                TutorialElement(gearTab, TutorialElementType.HeroScreenGearTabButton, panel.SwitchToGear);
                 var hero = ChildOf<QLHeroPanelBehaviour>(panel);
                 TutorialElement(ChildOf<RectTransform>(hero), TutorialElementType.MainHeroStatsArea);
                 // The equipped slots, one per worn slot, each the tutorial's element of its slot: its own rect,
@@ -79,6 +81,9 @@ namespace GameStart
                     { QLMainHeroPanelBehaviour.HeroPanelTabs.Gear, gear.gameObject },
                     { QLMainHeroPanelBehaviour.HeroPanelTabs.Collections1, ChildOf<QLCollectionsPanelBehaviour>(panel).gameObject }
                 };
+
+                // The pages of orbs, items, parts and pets, with their tabs' buttons.
+                HeroPages(panel, pages);
                 var setup = typeof(QLMainHeroPanelBehaviour).GetNestedType("TabSetup", BindingFlags.NonPublic);
                 var tabs = Enum.GetValues(typeof(QLMainHeroPanelBehaviour.HeroPanelTabs));
                 var setups = Array.CreateInstance(setup, tabs.Length - 1);
@@ -95,6 +100,7 @@ namespace GameStart
                 }
                 Set(panel, "_tabSetups", setups);
             });
+            UsableItemPopup();
             // The forge's reforge screen: three rows of each list; the chosen item's stat rows, each
             // arrow in a row of its own.
             Panel<QLReforgePanelBehaviour>(SceneSwitcher.GameplayScreen.Reforge, panel =>
