@@ -81,9 +81,8 @@ namespace Popups.Tests
                 Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "shops/buy/").Fields["slot"]);
                 Assert.False(PopupManager.Instance.IsPopupVisible(PopupType.Glyph));
                 Application.logMessageReceived -= log;
-                // Apart from the missing localization file and the colours other popups' buttons are
-                // saved without, the game logged no error.
-                Assert.Empty(errors.Where(e => !e.Contains("localization file") && !e.Contains("Initial color")));
+                // Apart from the missing localization file, the game logged no error.
+                Assert.Empty(errors.Where(e => !e.Contains("localization file")));
             }
         }
     }
