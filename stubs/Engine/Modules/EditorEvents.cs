@@ -16,5 +16,14 @@ namespace UnityEditor.Events
                 throw new ArgumentException("Could not register listener " + call.Method.Name + ": its target is no UnityEngine.Object.");
             unityEvent.AddPersistentCall(target, call.Method.Name);
         }
+
+        /// <summary>A one-argument event's listener, a method of the target taking the event's argument.</summary>
+        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call)
+        {
+            UnityEngine.Object target = call.Target as UnityEngine.Object;
+            if (target == null || call.Method.IsStatic)
+                throw new ArgumentException("Could not register listener " + call.Method.Name + ": its target is no UnityEngine.Object.");
+            unityEvent.AddPersistentCall(target, call.Method.Name);
+        }
     }
 }

@@ -2,7 +2,7 @@
 // run-time listeners (AddListener/RemoveListener/RemoveAllListeners/Invoke) and the persistent
 // listeners a layout sets (a target object and a method name, serialized, so that a copy made by
 // Instantiate keeps them, their target pointed at its clone; called by reflection before the
-// run-time ones).
+// run-time ones, a one-argument event's with its argument).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -84,6 +84,20 @@ namespace UnityEngine.Events
                     ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.m_Target, method))();
             }
         }
+
+        /// <summary>Calls the layout's listeners of a one-argument event, each a method taking the event's argument.</summary>
+        protected void InvokePersistentCalls<T0>(T0 arg0)
+        {
+            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+            {
+                if (call.m_Target == null)
+                    continue;
+                MethodInfo method = call.m_Target.GetType().GetMethod(call.m_MethodName,
+                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(T0) }, null);
+                if (method != null)
+                    ((UnityAction<T0>)Delegate.CreateDelegate(typeof(UnityAction<T0>), call.m_Target, method))(arg0);
+            }
+        }
     }
 
     [Serializable]
@@ -108,6 +122,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls(arg0);
             foreach (Delegate call in Listeners())
                 ((UnityAction<T0>)call)(arg0);
         }
