@@ -20,6 +20,7 @@ namespace DataEntity
 		private readonly List<Entity> _children = new List<Entity>();
 		private object _value;
 		private bool _hasChildren;
+		private bool _isList;
 
 		public Entity(Policies policies)
 			: this(policies, null, null)
@@ -76,6 +77,7 @@ namespace DataEntity
 			{
 				_value = null;
 				_hasChildren = true;
+				_isList = false;
 				var keys = new List<object>();
 				foreach (var pair in dict)
 				{
@@ -94,6 +96,7 @@ namespace DataEntity
 			{
 				_value = null;
 				_hasChildren = true;
+				_isList = true;
 				var keyRule = policy != null ? policy.Find<Policy.ChildKeyInsteadOfIndex>() : null;
 				var keys = new List<object>();
 				for (var i = 0; i < list.Count; i++)
@@ -301,7 +304,28 @@ namespace DataEntity
 		/// </summary>
 		public T Value<T>()
 		{
+			// A node of children read whole gives the reply's list or object it was made from.
+			if (_hasChildren && (typeof(T) == typeof(List<object>) || typeof(T) == typeof(Dictionary<string, object>)))
+			{
+				var whole = Whole();
+				return whole is T ? (T)whole : default(T);
+			}
 			return Convert<T>(_value);
+		}
+
+		private object Whole()
+		{
+			if (_isList)
+			{
+				var list = new List<object>();
+				foreach (var child in _children)
+					list.Add(child._hasChildren ? child.Whole() : child._value);
+				return list;
+			}
+			var dict = new Dictionary<string, object>();
+			foreach (var child in _children)
+				dict[KeyToString(child.Key)] = child._hasChildren ? child.Whole() : child._value;
+			return dict;
 		}
 
 		public static T Convert<T>(object value)
