@@ -1,6 +1,7 @@
 // Part of the start program: the placeholders of the quests, events, journeys, battle map, tutorial
 // and reports: the screens' panels with the pages, slots and buttons their layouts hold, their
-// popups, the tutorial's NPC pictures, the event pages by sub-event type and the bug reporter.
+// popups, the tutorial's NPC pictures, the event pages by sub-event type, the craft challenge's
+// details and the bug reporter.
 using System.Collections.Generic;
 using System.Linq;
 using Questland;
@@ -30,12 +31,12 @@ namespace GameStart
             SubEvents<NewSpendPremiumEvent>(SubeventType.SpendPremium, SubeventType.TopupPremium);
             SubEvents<SpendAndTopupBehaviour>(SubeventType.SpendPremiumDaily);
             SubEvents<ShopEvent>(SubeventType.ShopSale, SubeventType.NewShopProducts);
-            SubEvents<NewBattleCampaignEvent>(SubeventType.BattleLoot, SubeventType.BattleExperience,
+            SubEvents<NewBattleCampaignEvent>(BattleCampaignEventLayout, SubeventType.BattleLoot, SubeventType.BattleExperience,
                 SubeventType.BattleItemUpgradeCurrency, SubeventType.BattleGold);
             SubEvents<NewCraftTab>(SubeventType.ChallengeCraft);
             SubEvents<NewChestEvent>(SubeventType.Chest1, SubeventType.Chest2, SubeventType.Chest3, SubeventType.Chest4, SubeventType.Chest5,
                 SubeventType.Chest6, SubeventType.Chest7, SubeventType.Chest8, SubeventType.Chest9, SubeventType.Chest10);
-            SubEvents<NewSpinEvent>(SubeventType.Spin1, SubeventType.Spin2, SubeventType.Spin3, SubeventType.Spin4, SubeventType.Spin5);
+            SubEvents<NewSpinEvent>(SpinEventLayout, SubeventType.Spin1, SubeventType.Spin2, SubeventType.Spin3, SubeventType.Spin4, SubeventType.Spin5);
             // The ranking's background is coloured by the sub-event's kind; its rows and the hero's own show their avatars.
             Popup<QLNewEventRankingPopupBehaviour>(PopupType.EventRankingNew, p =>
             {
@@ -66,8 +67,89 @@ namespace GameStart
             Panel<QLBattleMapBehaviour>(SceneSwitcher.GameplayScreen.BattleMap, BattleMapLayout);
             Popup<QLStageListPopup>(PopupType.BattleStages, StagesLayout);
             Popup<QLStageListInfoPopup>(PopupType.BattleStageInfo, StageInfoLayout);
+            Panel<ChallengeCraftDetailsPanelBehaviour>(SceneSwitcher.GameplayScreen.CraftChallengeDetails, CraftChallengeDetailsLayout);
 
             Piece<BugReporterBehaviour>("BugReporterUUI");
+        }
+
+        // A battle sub-event's page has a place for each of the loot's icons shown, the gold's the first.
+        private const int BattleLootPlaces = 4;
+        // A spin sub-event's page shows up to five milestones.
+        private const int SpinMilestones = 5;
+        // The battle event's multipliers: a tier a row (the rows 1 to 4), five slots a tier.
+        private const int MultiplierTiers = 4;
+        private const int MultiplierSlotsPerTier = 5;
+        // A craft challenge's details show up to four sub-crafts, each a section of the progress bar.
+        private const int SubCrafts = 4;
+
+        /// <summary>A battle sub-event's page: the places of its loot's icons (the BattleGold page's gold in the first).</summary>
+        private static void BattleCampaignEventLayout(NewBattleCampaignEvent page)
+        {
+            Set(page, "_iconParents", ChildrenOf<RectTransform>(page, BattleLootPlaces));
+        }
+
+        /// <summary>
+        /// A spin sub-event's page: its milestones, each with its claim button, and its spin
+        /// panel's wheel of eight wedges (the server's slots 1 to 8), each a reward's picture and
+        /// a slot showing the reward.
+        /// </summary>
+        private static void SpinEventLayout(NewSpinEvent page)
+        {
+            var milestones = ChildrenOf<SpinMilestoneSlotBehaviour>((Component)Get(page, "_milestonesWrapper"), SpinMilestones);
+            foreach (var milestone in milestones)
+                Click((Component)Get(milestone, "_claimButton"), milestone.OnClick);
+            Set(page, "_spinMilestones", milestones);
+            var spin = (QLSpinPanelBehaviour)Get(page, "_spinPanel");
+            var wheel = (Transform)Get(spin, "_wholeCircle");
+            Set(spin, "_slotsGraphics", ChildrenOf<Image>(wheel, 8));
+            Set(spin, "_newSpinSlots", ChildrenOf<QLNewSpinSlot>(wheel, 8));
+        }
+
+        /// <summary>
+        /// The battle event's multipliers page: a tier a row, whose slots the page's spawner makes
+        /// from the slot's hidden template as it starts and hands to the page; the featured
+        /// items' four places (the emblem's the third) and the featured orbs' three.
+        /// </summary>
+        private static EventModifiersPanelBehaviour MultipliersLayout(Component parent)
+        {
+            var page = ChildOf<EventModifiersPanelBehaviour>(parent);
+            var tiers = (List<EventMultiplierTier>)Get(page, "_tiersSetup");
+            var rows = ChildrenOf<RectTransform>(page, MultiplierTiers);
+            for (var i = 0; i < rows.Count; i++)
+                tiers.Add(new EventMultiplierTier { RowId = i + 1, Slots = new List<EventBattleModifierSlotBehaviour>(), GameObject = rows[i].gameObject });
+            // The slot: an icon for each equip slot its requirement names and for each orb stat, and
+            // one for each equip slot of the item put in.
+            var slot = ChildOf<EventBattleModifierSlotBehaviour>(page);
+            slot.gameObject.SetActive(false);
+            Set(slot, "_listOfSlotIcons", ObjectsOf(slot, 9));
+            Set(slot, "_statTypes", ObjectsOf(slot, 4));
+            Set(slot, "_gearSlotEquipSlotsIcons", ObjectsOf(slot, 9).ToArray());
+            var spawner = ChildOf<TemplateSpawnerBehaviour>(page);
+            Set(spawner, "_autospawnMoment", TemplateSpawnerMoment.Start);
+            Set(spawner, "_config", new TemplateSpawnerConfig
+            {
+                Template = slot.gameObject, ElementsPerRow = MultiplierSlotsPerTier,
+                RowsTransforms = rows.Select(r => (Transform)r).ToArray(), SendMessageToSpawnedObjects = true
+            });
+            UnityEditor.Events.UnityEventTools.AddPersistentListener((TemplateSpawnerBehaviour.AllSpawned)Get(spawner, "OnAllSpawnedEvent"), page.OnSlotsSpawned);
+            Set(page, "_itemsParents", ChildrenOf<RectTransform>(page, 4).Select(r => (Transform)r).ToArray());
+            Set(page, "_orbsParents", ChildrenOf<RectTransform>(page, 3).Select(r => (Transform)r).ToArray());
+            return page;
+        }
+
+        /// <summary>
+        /// A craft challenge's details: its sub-crafts' slots, a tap on one opening it, a section
+        /// of the progress bar and its mark for each, and the place of the main reward.
+        /// </summary>
+        private static void CraftChallengeDetailsLayout(ChallengeCraftDetailsPanelBehaviour details)
+        {
+            var slots = ChildrenOf<SubChallengeCraftSlotBehaviour>(details, SubCrafts);
+            foreach (var slot in slots)
+                Click(ChildOf<Button>(slot), slot.OnClick);
+            Set(details, "_slots", slots);
+            Set(details, "_progressSections", ObjectsOf(details, SubCrafts));
+            Set(details, "_progressSectionsIndicators", ObjectsOf(details, SubCrafts));
+            Set(details, "_iconParents", ChildrenOf<RectTransform>(details, 1));
         }
 
         // The most tiers of daily points a day can have: the points' page holds a point widget for
@@ -189,11 +271,13 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The battle event screen's menu: a tab for the modes and one for the multipliers, each
+        /// The battle event screen's menu: a tab for the modes and one for the multipliers' page, each
         /// with its button, its active mark and its page's switch; the multipliers' tab holds its badge.
         /// </summary>
         private static void BattleEventLayout(BattleEventPanelBehaviour panel)
         {
+            Object.DestroyImmediate((GameObject)Get(panel, "_multipliersPanel"));
+            Set(panel, "_multipliersPanel", MultipliersLayout(panel).gameObject);
             var menu = (TabMenuBehaviour)Get(panel, "_menu");
             var tabs = (System.Collections.IList)Get(menu, "_setups");
             var pages = new[] { ((Component)Get(panel, "_parentForModes")).gameObject, (GameObject)Get(panel, "_multipliersPanel") };
@@ -245,9 +329,10 @@ namespace GameStart
         }
 
         /// <summary>
-        /// A stage's details, a page a stage: its stars and skulls, the fight button, which is the
-        /// tutorial's element and starts the stage's battle, and the rewards' area, the boss stage
-        /// tutorial's element; the pets' variant of the page is the same blank page.
+        /// A stage's details, a page a stage: its stars and skulls, the stars' widget telling the
+        /// stage's star rules, the fight button, which is the tutorial's element and starts the
+        /// stage's battle, and the rewards' area, the boss stage tutorial's element; the pets'
+        /// variant of the page is the same blank page.
         /// </summary>
         private static void StageInfoLayout(QLStageListInfoPopup popup)
         {
@@ -256,6 +341,7 @@ namespace GameStart
             Set(slot, "_rewardsAreaTutorialElement", TutorialElement((Component)Get(slot, "_rewardsLayoutGroup"), TutorialElementType.StageDetailsRewardsArea));
             Set(slot, "_stars", ChildrenOf<Image>(slot, 3));
             Set(slot, "_skulls", ObjectsOf(slot, 3));
+            Set(slot, "_starWidgetPrefab", Template<StarRequirementWidget>().gameObject);
             Set(popup, "_slotPrefab", slot.gameObject);
             Set(popup, "_slotPrefabWithPets", slot.gameObject);
             Set(popup, "_paginationPrefab", Template<QLStageInfoPaginationBehaviour>().gameObject);
@@ -281,8 +367,13 @@ namespace GameStart
 
         private static void SubEvents<T>(params SubeventType[] types) where T : QLNewSubEventBehaviour
         {
+            SubEvents((System.Action<T>)null, types);
+        }
+
+        private static void SubEvents<T>(System.Action<T> layout, params SubeventType[] types) where T : QLNewSubEventBehaviour
+        {
             foreach (var type in types)
-                Piece<T>("UUI/SubEvents/" + type);
+                Piece("UUI/SubEvents/" + type, layout);
         }
 
         private static List<T> ChildrenOf<T>(Component parent, int count) where T : Component

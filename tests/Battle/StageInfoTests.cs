@@ -1,0 +1,50 @@
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace GameTests.Battle
+{
+	[Collection("Battle flow")]
+	public class StageInfoTests
+	{
+		// A stage's info: the press on its stars shows the widget of the stage's star rules, the
+		// second and third stars for winning within the stage's turns on its difficulty (the Wolf
+		// Den's normal: 6 and 4, the last turn not counted).
+		[Fact]
+		public void TheStageInfosStarWidgetShowsTheStagesStarRules()
+		{
+			using (var session = new GameSession("Battle/data/stageinfo"))
+			{
+				var thrown = new System.Collections.Generic.List<string>();
+				Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) thrown.Add(message); };
+				Application.logMessageReceived += log;
+				try
+				{
+					session.Send(new ClientCheckStaticDataRequest());
+					session.Send(new ClientInitRequest());
+					PopupManager.Instance.ShowPopup(PopupType.BattleStageInfo, new QLStageListInfoPopup.Config
+					{
+						LocationID = 7, StageNumber = 1, Difficulty = BattleDifficulty.Normal,
+					});
+					QLStageSlotBigBehaviour info = null;
+					Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleStageInfo)
+						&& (info = Object.FindObjectsOfType<QLStageSlotBigBehaviour>().FirstOrDefault(s => s.gameObject.activeInHierarchy)) != null));
+
+					info.ShowStarWidget();
+					var widget = info.GetComponentInChildren<StarRequirementWidget>();
+					Assert.Equal(new[] { "Win the fight", "Win within 5 turns", "Win within 3 turns" },
+						new[] { "_starReqText1", "_starReqText2", "_starReqText3" }.Select(t => ((TMPro.TextMeshProUGUI)GameStart.Placeholders.Get(widget, t)).text));
+					Assert.True(GameSession.RunUntil(() => ((CanvasGroup)GameStart.Placeholders.Get(widget, "_canvasGroupr")).alpha == 1f, 2));
+					Assert.Empty(thrown);
+				}
+				finally
+				{
+					Application.logMessageReceived -= log;
+					PopupManager.Instance.CloseAllPopups();
+				}
+			}
+		}
+	}
+}
