@@ -292,7 +292,7 @@ namespace Questland
 													{
 														StatType = StatType,
 														IconType =
-															CollectionType == CollectionsType.Secondary
+															CollectionType == CollectionsType.Collection1
 																? QLTextIconType.Scroll1
 																: QLTextIconType.Scroll2,
 														SlotNumber = SlotNumber,

@@ -246,7 +246,7 @@ namespace Questland
 			// Resets the displayed values to the state before this upgrade.
 			Setup();
 
-			GearItem.EquipedPlace equipedPlace = _config.CollectionType == CollectionsType.Magic ? GearItem.EquipedPlace.Collection2 : GearItem.EquipedPlace.Collection1;
+			GearItem.EquipedPlace equipedPlace = _config.CollectionType == CollectionsType.Collection2 ? GearItem.EquipedPlace.Collection2 : GearItem.EquipedPlace.Collection1;
 
 			_requestCompleted				= false;
             _animationCompleted             = false;

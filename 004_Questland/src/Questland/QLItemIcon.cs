@@ -296,9 +296,10 @@ namespace Questland
 		public void ItemSelected()
 		{
 			var item = Item;
+			// An empty icon's tap (an empty, locked or upgrade slot of a collection) selects id 0.
+			_config?.OnItemSelected?.Invoke(item == null ? 0 : item.ID);
 			if (item == null)
 				return;
-			_config.OnItemSelected?.Invoke(item.ID);
 			_config.OnItemSelectedTemplate?.Invoke(item.TemplateID);
 			// The screen's event (the inventories' ItemSelected), with the item's id and this icon.
 			if (_config.EventType != GameEventType.Unknown)
