@@ -57,9 +57,10 @@ namespace Heroes.Tests
 			GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
 		}
 
-		public static Session Start()
+		/// <summary>The game joined to the stand-in server answering from Heroes/data, or a data folder of its own.</summary>
+		public static Session Start(string data = "Heroes/data")
 		{
-			var session = new GameSession("Heroes/data");
+			var session = new GameSession(data);
 			PopupManager.Instance.Clear(true, true);
 			// The entities read the game's own data root (a test of the data entities may have left
 			// them pointed at one of its own).

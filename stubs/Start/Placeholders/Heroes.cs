@@ -29,7 +29,7 @@ namespace GameStart
                 Set(handler.gameObject.AddComponent<QLItemIconPointerHandler>(), "_icon", icon);
             });
             Piece<QlItemIconBig>("UUI/Icons/ItemIconBig");
-            // The hero screen: its pages (the hero, the gear and the first collection) in its snapping view, a
+            // The hero screen: its pages (the hero, the gear and the two collections) in its snapping view, a
             // tab for each page and the seven tab badges. The tutorial's elements: the gear tab's
             // button (a button loader, whose tap ends the step), and on the hero page the stats' area and the
             // equipped slots.
@@ -77,7 +77,8 @@ namespace GameStart
                 {
                     { QLMainHeroPanelBehaviour.HeroPanelTabs.Hero, hero.gameObject },
                     { QLMainHeroPanelBehaviour.HeroPanelTabs.Gear, gear.gameObject },
-                    { QLMainHeroPanelBehaviour.HeroPanelTabs.Collections1, ChildOf<QLCollectionsPanelBehaviour>(panel).gameObject }
+                    { QLMainHeroPanelBehaviour.HeroPanelTabs.Collections1, HeroCollectionPage(panel, CollectionsType.Collection1, panel.SwitchToCollections) },
+                    { QLMainHeroPanelBehaviour.HeroPanelTabs.Collections2, HeroCollectionPage(panel, CollectionsType.Collection2, panel.SwitchToCollections2) }
                 };
                 var setup = typeof(QLMainHeroPanelBehaviour).GetNestedType("TabSetup", BindingFlags.NonPublic);
                 var tabs = Enum.GetValues(typeof(QLMainHeroPanelBehaviour.HeroPanelTabs));
@@ -240,7 +241,7 @@ namespace GameStart
             Popup<QLItemBoostPopupBehaviour>(PopupType.ItemBoost, popup => StatRows(popup, 4));
             // Another hero's profile popup: its stats panel's four rows, and in its slots' container a
             // gear slot per equip slot a hero wears (head, chest, hands, legs, ring, amulet, main hand,
-            // off hand, talisman).
+            // off hand, talisman); its pages, his collections' among them, and the heroes' comparison.
             Popup<QLHeroProfilePopupBehaviour>(PopupType.HeroProfile, popup =>
             {
                 StatRows((QLHeroProfileStatsPanel)Get(popup, "_statsObject"), 4);
@@ -250,7 +251,9 @@ namespace GameStart
                 for (var i = 0; i < slots.Length; i++)
                     slots[i].EquipSlot = worn[i];
                 Set(popup, "_gearSlots", slots);
+                ProfileCollections(popup);
             });
+            Collections();
         }
 
         /// <summary>

@@ -1,0 +1,180 @@
+using System.Collections.Generic;
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Heroes.Tests
+{
+	/// <summary>
+	/// The hero's two collection pages on the hero screen (her slots, bonus sets, unlock, choice of
+	/// gear and upgrade), and another hero's profile (the heroes' comparison and his collections), on a
+	/// hero of level 35 with both collections open (Heroes/data/collections).
+	/// </summary>
+	public class CollectionPagesTests
+	{
+		private const string Data = "Heroes/data/collections";
+
+		// The item a collection slot shows; its parts sit in layers of their own, the icon among them.
+		private static long? ItemOf(QLCollectionSlot slot)
+		{
+			return HeroWorld.Get<QLItemIcon>(slot, "_icon").Item?.ID;
+		}
+
+		// A tap on a slot: on its icon.
+		private static void Tap(QLCollectionSlot slot)
+		{
+			HeroWorld.Get<QLItemIcon>(slot, "_icon").ItemSelected();
+		}
+
+		// The bonus sets shown: each set's item's name and its bonuses' names.
+		private static string[] BonusSets(QLCollectionsPanelBehaviour page)
+		{
+			return HeroWorld.Get<List<QLCollectionBonusSetBehaviour>>(page, "_spawnedBonusSets").Where(s => s.gameObject.activeSelf)
+				.Select(s => HeroWorld.Get<TMPro.TextMeshProUGUI>(s, "_iconTitle").text + ": " + string.Join(", ",
+					HeroWorld.Get<List<QLEffectRequiredItemSlotBehaviour>>(s, "_effects").Where(e => e.gameObject.activeSelf).Select(e => HeroWorld.Text(e.gameObject, "_name"))))
+				.ToArray();
+		}
+
+		private static T Popup<T>() where T : Component
+		{
+			T popup = null;
+			Assert.True(GameSession.RunUntil(() => (popup = Object.FindObjectsOfType<T>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null));
+			return popup;
+		}
+
+		[Fact]
+		public void TheCollectionsShowTheHerosItemsAndTheirSlotsUnlockTakeGearAndUpgrade()
+		{
+			using (var session = HeroWorld.Start(Data))
+			{
+				var thrown = new List<string>();
+				Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) thrown.Add(message); };
+				Application.logMessageReceived += log;
+				var screen = HeroWorld.ShowScreen<QLMainHeroPanelBehaviour>(SceneSwitcher.GameplayScreen.MainHero);
+				screen.SwitchToCollections();
+				var pages = screen.GetComponentsInChildren<QLCollectionsPanelBehaviour>();
+				var one = pages.Single(p => HeroWorld.Get<CollectionsType>(p, "_collectionType") == CollectionsType.Collection1);
+				var two = pages.Single(p => HeroWorld.Get<CollectionsType>(p, "_collectionType") == CollectionsType.Collection2);
+				var slotsOne = HeroWorld.Get<List<QLCollectionSlot>>(one, "_slots");
+				var slotsTwo = HeroWorld.Get<List<QLCollectionSlot>>(two, "_slots");
+
+				// The first collection: the Emberblade in slot 1 (a damage slot at 20 %: 20 % of its base attack 40), slot 2 empty;
+				// the second: the gloves in slot 1.
+				Assert.Equal(new long?[] { 9003, null, null }, slotsOne.Take(3).Select(ItemOf));
+				Assert.Equal("+8", HeroWorld.Text(one.gameObject, "_damageValue"));
+				Assert.Equal(new long?[] { 9104, null }, slotsTwo.Take(2).Select(ItemOf));
+
+				// The bonus sets, opened on the gear worn, then each collection's.
+				one.ToggleBonusSets();
+				Assert.Equal(new[] { "RUSTY HELM: ", "LEATHER VEST: ROAD KIT" }, BonusSets(one));
+				one.ToggleBonusCollectionOneSet();
+				Assert.Equal(new[] { "EMBERBLADE: EMBER MIGHT" }, BonusSets(one));
+				one.ToggleBonusCollectionTwoSet();
+				Assert.Equal(new[] { "WARDEN GLOVES: WARDEN'S GRIP" }, BonusSets(one));
+				one.ToggleBonusSets();
+				Assert.False(HeroWorld.Get<GameObject>(one, "_bonusSets").activeSelf);
+
+				// Slot 3 unlocks for 100 of her 150 scrolls.
+				Tap(slotsOne[2]);
+				Assert.True(GameSession.RunUntil(() => GameMaster.Hero.Stats.GetCollectionUnlockedSlots(CollectionsType.Collection1) == 3));
+				Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "item/unlockcollectionslot/").Fields["collectionNO"]);
+
+				// The boots chosen into the empty slot 2.
+				Tap(slotsOne[1]);
+				var choose = Popup<QLCollectionChooseItemPopupBehaviour>();
+				var list = HeroWorld.Get<QLCollectionSelectionListBehaviour>(choose, "_selectionListBehaviour");
+				Assert.True(GameSession.RunUntil(() => list.GetComponentsInChildren<QLItemIcon>().Any(i => i.Item?.ID == 9105)));
+				list.GetComponentsInChildren<QLItemIcon>().First(i => i.Item?.ID == 9105).ItemSelected();
+				Assert.True(GameSession.RunUntil(() => ItemOf(slotsOne[1]) == 9105 && !choose.gameObject.activeInHierarchy));
+				var putOn = session.Server.Requests.Single(r => r.Path == "item/puton/").Fields;
+				Assert.Equal(("9105", "2", "2"), (putOn["itemID"], putOn["collectionNO"], putOn["slotNO"]));
+
+				// The second collection's slot 1 upgraded by 5 %, for 20 of her 50 seals.
+				screen.SwitchToCollections2();
+				two.SelectUpgradeMode();
+				Tap(slotsTwo[0]);
+				var upgrade = Popup<QLCollectionSlotUpgradePopupBehaviour>();
+				upgrade.OnClickUpgrade();
+				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "item/collectionupgradeslot/") && !GameMaster.Network.IsRequestInProgress()));
+				// The bar's animation ends.
+				upgrade.AnimationFinished();
+				Assert.Equal(("3", "1"), (Sent(session, "item/collectionupgradeslot/", "collectionNO"), Sent(session, "item/collectionupgradeslot/", "slotNO")));
+				Assert.Equal("15%", HeroWorld.Text(upgrade.gameObject, "_statCurrent"));
+				upgrade.CloseSelf();
+				two.SelectNormalMode();
+
+				// Slot 2 of the second collection costs 200 seals, and she has 30 left: refused, no request.
+				var before = GameMaster.World.Items.ItemAmount(3004);
+				Tap(slotsTwo[1]);
+				GameSession.RunUntil(() => false, 0.2);
+				Application.logMessageReceived -= log;
+
+				Assert.Equal(30, before);
+				Assert.Single(session.Server.Requests, r => r.Path == "item/unlockcollectionslot/");
+				Assert.Equal(1, GameMaster.Hero.Stats.GetCollectionUnlockedSlots(CollectionsType.Collection2));
+				Assert.Equal("I_NOT_ENOUGH_ITEMS", LastAlert());
+				Assert.Empty(thrown);
+				PopupManager.Instance.Clear(true, true);
+				HeroWorld.LeaveScreen();
+			}
+		}
+
+		// His profile, as a tap on his avatar opens it: the compare switch sets the hero's stats beside
+		// his, and his collection buttons page to his collections.
+		[Fact]
+		public void AnotherHerosProfileComparesBothHeroesAndShowsHisCollections()
+		{
+			using (HeroWorld.Start(Data))
+			{
+				var thrown = new List<string>();
+				Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) thrown.Add(message); };
+				Application.logMessageReceived += log;
+				GameMaster.World.HeroProfiles.Show(778);
+				QLHeroProfilePopupBehaviour profile = null;
+				Assert.True(GameSession.RunUntil(() => (profile = Object.FindObjectOfType<QLHeroProfilePopupBehaviour>()) != null
+					&& profile.gameObject.activeInHierarchy && !HeroWorld.Get<GameObject>(profile, "_loading").activeSelf));
+
+				profile.OnClickCompareSwitch();
+				// The bars count up to their values.
+				GameSession.RunUntil(() => false, 0.6);
+				var compare = profile.GetComponentInChildren<QLHeroComparePopupBehaviour>();
+				// Health, attack, defence, magic: hers on the left, his on the right.
+				var sides = new[] { "_leftProfileBehaviour", "_rightProfileBehaviour" }.Select(f => HeroWorld.Get<QLHeroComparisonSingleCharacterBehaviour>(compare, f));
+				Assert.Equal(new[] { new[] { "60", "40", "15", "0" }, new[] { "900", "120", "80", "40" } },
+					sides.Select(s => HeroWorld.Get<List<QLHeroSingleStatBarBehaviour>>(s, "_statBars").Select(b => HeroWorld.Text(b.gameObject, "_statValueText")).ToArray()));
+				Assert.Equal(1f, HeroWorld.Get<CanvasGroup>(compare, "_canvasGroup").alpha);
+
+				// His first collection's page: the boots in slot 1, the ring in slot 2; his second's: the gloves.
+				profile.OnClickCollectionOne();
+				GameSession.RunUntil(() => false, 0.5);
+				var snap = HeroWorld.Get<ScrollRectSnap>(profile, "_horizontalSnap");
+				var collections = HeroWorld.Get<QLHeroProfileCollectionPanelBehaviour[]>(profile, "_collections");
+				Assert.Equal(collections[0].transform, snap.GetCenteredObject());
+				Assert.Equal(0f, HeroWorld.Get<CanvasGroup>(compare, "_canvasGroup").alpha);
+				Assert.Equal(new long?[] { 9314, 9315, null }, HeroWorld.Get<List<QLCollectionSlot>>(collections[0], "_slots").Take(3).Select(ItemOf));
+				profile.OnClickCollectionTwo();
+				GameSession.RunUntil(() => false, 0.5);
+				Application.logMessageReceived -= log;
+
+				Assert.Equal(collections[1].transform, snap.GetCenteredObject());
+				Assert.Equal(new long?[] { 9316, null }, HeroWorld.Get<List<QLCollectionSlot>>(collections[1], "_slots").Take(2).Select(ItemOf));
+				Assert.Empty(thrown);
+				PopupManager.Instance.Clear(true, true);
+			}
+		}
+
+		private static string Sent(HeroWorld.Session session, string path, string field)
+		{
+			return session.Server.Requests.Last(r => r.Path == path).Fields[field];
+		}
+
+		// The text of the alert shown last, spawned under the alert manager.
+		private static string LastAlert()
+		{
+			var alerts = HeroWorld.Get<Transform>(AlertManager.Instance, "_spawnPoint").GetComponentsInChildren<QLAlertBehaviour>(true);
+			return alerts.Length == 0 ? null : HeroWorld.Get<TMPro.TextMeshProUGUI>(alerts.Last(), "_alertLabel").text;
+		}
+	}
+}
