@@ -78,13 +78,12 @@ namespace GameStart
                 var pages = new Dictionary<QLMainHeroPanelBehaviour.HeroPanelTabs, GameObject>
                 {
                     { QLMainHeroPanelBehaviour.HeroPanelTabs.Hero, hero.gameObject },
-                    { QLMainHeroPanelBehaviour.HeroPanelTabs.Gear, gear.gameObject },
-                    { QLMainHeroPanelBehaviour.HeroPanelTabs.Collections1, HeroCollectionPage(panel, CollectionsType.Collection1, panel.SwitchToCollections) },
-                    { QLMainHeroPanelBehaviour.HeroPanelTabs.Collections2, HeroCollectionPage(panel, CollectionsType.Collection2, panel.SwitchToCollections2) }
+                    { QLMainHeroPanelBehaviour.HeroPanelTabs.Gear, gear.gameObject }
                 };
-
-                // The pages of orbs, items, parts and pets, with their tabs' buttons.
+                // The pages of orbs, items, parts and pets, then the two collections, with their tabs' buttons.
                 HeroPages(panel, pages);
+                pages[QLMainHeroPanelBehaviour.HeroPanelTabs.Collections1] = HeroCollectionPage(panel, CollectionsType.Collection1, panel.SwitchToCollections);
+                pages[QLMainHeroPanelBehaviour.HeroPanelTabs.Collections2] = HeroCollectionPage(panel, CollectionsType.Collection2, panel.SwitchToCollections2);
                 var setup = typeof(QLMainHeroPanelBehaviour).GetNestedType("TabSetup", BindingFlags.NonPublic);
                 var tabs = Enum.GetValues(typeof(QLMainHeroPanelBehaviour.HeroPanelTabs));
                 var setups = Array.CreateInstance(setup, tabs.Length - 1);
