@@ -20,11 +20,11 @@ namespace GameTests.Shops
 	{
 		internal const string Data = "Shops/data";
 
-		internal static GameSession Start()
+		internal static GameSession Start(string data = Data)
 		{
 			// the device the game runs on: an Android one, as the game's Device maps this machine
 			Application.platform = RuntimePlatform.Android;
-			var session = new GameSession(Data);
+			var session = new GameSession(data);
 			// the game's data tree, as its DataRoot sets it (a test elsewhere may have pointed it at its own)
 			DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
 			// as the loading screen does: the static data check, then the asset list it names (the chest's art)

@@ -205,14 +205,16 @@ namespace GameStart
             Set(strip, "_cachedRectTransform", strip.GetComponent<RectTransform>());
             Set(strip, "_cachedCanvasGroup", strip.gameObject.AddComponent<CanvasGroup>());
             Set(social, "_showOnScreens", new[] { Screen.World });
-            // The palette of the items' rarities, whose colours name a looter's item.
-            if (ColorPaletteData.Singleton.fromName("Item_Quality#2") == null)
-            {
-                var quality = new ColorPalette { name = "Item_Quality#2" };
-                for (int i = 0; i < 8; i++)
-                    quality.colorInfoList.Add(new ColorInfo { name = "q" + i, color = Color.white });
-                ColorPaletteData.Singleton.colorPaletteList.Add(quality);
-            }
+            // The palettes of the items' rarities, one colour per quality: the one whose colours name
+            // a looter's item or an offer's reward, and the one that colours the drop rates' lines.
+            foreach (var name in new[] { "Item_Quality#2", "Item_Quality" })
+                if (ColorPaletteData.Singleton.fromName(name) == null)
+                {
+                    var quality = new ColorPalette { name = name };
+                    for (int i = 0; i < 10; i++)
+                        quality.colorInfoList.Add(new ColorInfo { name = "q" + i, color = Color.white });
+                    ColorPaletteData.Singleton.colorPaletteList.Add(quality);
+                }
         }
 
         /// <summary>A row's avatar config: the hero's avatar is made on the row itself.</summary>

@@ -1,7 +1,8 @@
 // Part of the start program: the placeholders of the shops (the barter shops, the chest opening, the
-// premium shops with their special offers and the gem shop, the special offer rotator, the spin
-// wheel, the marketplace, the item shop, the tavern, the daily bonus) with what their layouts hold;
-// the other shops' screens and popups are bare (Remaining.cs).
+// premium shops with their special offers and the gem shop, the chest shop, the special offer
+// rotator, the special offer screen and the starter pack, the spin wheel, the marketplace, the item
+// shop, the tavern, the daily bonus) with what their layouts hold; the other shops' screens and
+// popups are bare (Remaining.cs).
 using System.Collections.Generic;
 using System.Linq;
 using Questland;
@@ -41,7 +42,7 @@ namespace GameStart
             // The premium shops: the scroll, snapping to its pages, holds in its view the four pages
             // of the tabs (premium items, chests, the special offers' panel, the gem shop). The
             // chests' page holds a chest of each kind the tutorial opens for free (silver, golden,
-            // eternal), whose free button is the tutorial's element.
+            // eternal), whose free button is the tutorial's element, each with its drop rates' lines.
             Panel<QLPremiumShopsBehaviour>(SceneSwitcher.GameplayScreen.PremiumShops, shops =>
             {
                 var scroll = (ScrollRectEx)Get(shops, "_scroll");
@@ -55,6 +56,7 @@ namespace GameStart
                 {
                     var chest = ChildOf<QLChestBehaviour>(chests);
                     chest.ChestKind = kind;
+                    DropRateLines(chest);
                     TutorialElement((Component)Get(chest, "_openForFreeButton"), type, chest.OnClickBuy);
                 }
                 var offers = (QLSpecialOffersPanel)Get(shops, "_offersPanel");
@@ -64,6 +66,28 @@ namespace GameStart
                 // list button), each holding an offer's view.
                 Set(offers, "_prefabOfferSlot", Template<QLSpecialOfferSlot>(slot => OfferLayout((QLSpecialOfferBehaviour)Get(slot, "_specialOfferBehaviour"))).gameObject);
                 Set(offers, "_prefabOfferSlot2", Template<QLSpecialOfferSlotNew>(slot => OfferLayout((QLSpecialOfferBehaviour)Get(slot, "_specialOfferBehaviour"))).gameObject);
+            });
+            // The chest shop: its chest template, with its drop rates' lines, saved hidden: each copy
+            // is shown once the chest's kind is set.
+            Panel<QLChestShopPanelBehaviour>(SceneSwitcher.GameplayScreen.ChestShop, shop =>
+            {
+                Object.DestroyImmediate(((Component)Get(shop, "_chestTemplate")).gameObject);
+                var chest = ChildOf<QLChestBehaviour>(shop);
+                DropRateLines(chest);
+                chest.gameObject.SetActive(false);
+                Set(shop, "_chestTemplate", chest);
+            });
+            // The special offer screen: its offer's view.
+            Panel<QLSpecialOfferPanelBehaviour>(SceneSwitcher.GameplayScreen.SpecialOffer,
+                panel => OfferLayout((QLSpecialOfferBehaviour)Get(panel, "_specialOfferBehaviour")));
+            // The starter pack: its two offers' views and the reward slots that it hands them, the
+            // wide one (the long list) and the box one.
+            Popup<QLStarterPackPopup>(PopupType.StarterPack, pack =>
+            {
+                OfferLayout((QLSpecialOfferBehaviour)Get(pack, "_leftSpecialOffer"));
+                OfferLayout((QLSpecialOfferBehaviour)Get(pack, "_rightSpecialOffer"));
+                Set(pack, "_wideRewardSlot", OfferRewardSlot());
+                Set(pack, "_boxRewardSlot", OfferRewardSlot());
             });
             // The special offer rotator: the offer prefab its loop grid spawns holds an offer's
             // view, the dot prefab a page dot's image.
@@ -121,20 +145,26 @@ namespace GameStart
             // The daily bonus: the slot of a day's reward.
             Popup<QLDailyBonusPopupBehaviour>(PopupType.DailyBonus,
                 popup => Set(popup, "_rewardSlotPrefab", Template<QLRewardSlotBehaviour>().GetComponent<RectTransform>()));
+            Rewards();
         }
 
         /// <summary>
-        /// An offer's view: the reward slot prefab it spawns a slot per reward from (holding the
-        /// reward slot, whose rarity colour comes from the items' rarities palette) and its set of
+        /// An offer's view: the reward slot prefab it spawns a slot per reward from and its set of
         /// swapped backgrounds (no sprites).
         /// </summary>
         private static void OfferLayout(QLSpecialOfferBehaviour offer)
         {
             Object.DestroyImmediate((GameObject)Get(offer, "_rewardSlot"));
-            Set(offer, "_rewardSlot", Template<SpecialOfferRewardSlot>(reward =>
-                ((QLImageColorPalette)Get(reward, "_colorPalette")).customPaletteIndex =
-                    PygmyMonkey.ColorPalette.ColorPaletteData.Singleton.getPaletteIndexFromName("Item_Quality#2")).gameObject);
+            Set(offer, "_rewardSlot", OfferRewardSlot());
             Set(offer, "_themeImagesToSwap", new QLSpecialOfferBehaviour.BackgroundImageSet { SpriteSets = new List<Sprite>() });
+        }
+
+        /// <summary>An offer's reward slot, whose rarity colour comes from the items' rarities palette.</summary>
+        private static GameObject OfferRewardSlot()
+        {
+            return Template<SpecialOfferRewardSlot>(reward =>
+                ((QLImageColorPalette)Get(reward, "_colorPalette")).customPaletteIndex =
+                    PygmyMonkey.ColorPalette.ColorPaletteData.Singleton.getPaletteIndexFromName("Item_Quality#2")).gameObject;
         }
 
         /// <summary>
