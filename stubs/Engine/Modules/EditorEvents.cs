@@ -1,6 +1,6 @@
 // Stands in for the engine editor's UnityEditor.Events.UnityEventTools, with which a layout is made:
 // AddPersistentListener sets a listener on an event as the layout keeps it (the call's target
-// object and method name), so copies of the layout keep it too.
+// object and method name, and the int argument it may pass), so copies of the layout keep it too.
 using System;
 using UnityEngine.Events;
 
@@ -15,6 +15,15 @@ namespace UnityEditor.Events
             if (target == null || call.Method.IsStatic)
                 throw new ArgumentException("Could not register listener " + call.Method.Name + ": its target is no UnityEngine.Object.");
             unityEvent.AddPersistentCall(target, call.Method.Name);
+        }
+
+        /// <summary>A listener whose method takes the int argument the layout gives it.</summary>
+        public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
+        {
+            UnityEngine.Object target = call.Target as UnityEngine.Object;
+            if (target == null || call.Method.IsStatic)
+                throw new ArgumentException("Could not register listener " + call.Method.Name + ": its target is no UnityEngine.Object.");
+            unityEvent.AddPersistentCall(target, call.Method.Name, argument);
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stands in for the engine's UnityEngine.Events module: UnityAction delegates and UnityEvent with
 // run-time listeners (AddListener/RemoveListener/RemoveAllListeners/Invoke) and the persistent
-// listeners a layout sets (a target object and a method name, serialized, so that a copy made by
+// listeners a layout sets (a target object, a method name and the int it may pass, serialized, so that a copy made by
 // Instantiate keeps them, their target pointed at its clone; called by reflection before the
 // run-time ones).
 using System;
@@ -19,6 +19,8 @@ namespace UnityEngine.Events
     {
         public Object m_Target;
         public string m_MethodName;
+        public bool m_HasIntArgument;
+        public int m_IntArgument;
     }
 
     /// <summary>
@@ -71,7 +73,12 @@ namespace UnityEngine.Events
             m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName });
         }
 
-        /// <summary>Calls the layout's listeners whose target is alive, each a method without arguments.</summary>
+        internal void AddPersistentCall(Object target, string methodName, int argument)
+        {
+            m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName, m_HasIntArgument = true, m_IntArgument = argument });
+        }
+
+        /// <summary>Calls the layout's listeners whose target is alive, each a method without arguments or with its int.</summary>
         protected void InvokePersistentCalls()
         {
             foreach (PersistentCall call in m_PersistentCalls.ToArray())
@@ -79,8 +86,13 @@ namespace UnityEngine.Events
                 if (call.m_Target == null)
                     continue;
                 MethodInfo method = call.m_Target.GetType().GetMethod(call.m_MethodName,
-                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-                if (method != null)
+                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+                    call.m_HasIntArgument ? new[] { typeof(int) } : Type.EmptyTypes, null);
+                if (method == null)
+                    continue;
+                if (call.m_HasIntArgument)
+                    ((UnityAction<int>)Delegate.CreateDelegate(typeof(UnityAction<int>), call.m_Target, method))(call.m_IntArgument);
+                else
                     ((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.m_Target, method))();
             }
         }
