@@ -245,12 +245,6 @@ namespace GameStart
                 case QLItemComparePopupBehaviour compare:
                     Comparison((QLCompareItemDetailsPopupBehaviour)Get(compare, "_compareItemsBehaviour"));
                     break;
-                // The list of the resources' predefined looks is an asset of its own.
-                case QLNotEnoughResourcesPopupBehaviour resources:
-                    var looks = ScriptableObject.CreateInstance<NotEnoughResourcesPopupPredefinedSettings>();
-                    looks.Popups = new NotEnoughResourcesPopupSettings[0];
-                    Set(resources, "_popupPredefinedSettings", looks);
-                    break;
                 case QLOrbDetailsPopupBehaviour orb:
                     Set(orb, "_itemPrefab", Template<QLItemIcon>().gameObject);
                     break;

@@ -22,13 +22,15 @@ namespace GameStart
                             Piece<SpineBodyBehaviour>("Heroes/Bodies/" + race + "_" + gender + "_" + heroClass);
 
             // The city: its map, which the first tutorial pans, and the barber shop's location
-            // button, whose wrapper the tutorial copies and whose city button opens the barber shop.
+            // button, whose wrapper the tutorial copies and whose city button opens the barber shop;
+            // the bank's location button, whose city button opens the bank.
             Panel<QLCityPanelBehaviour>(SceneSwitcher.GameplayScreen.City, city =>
             {
                 TutorialElement(ChildOf<RectTransform>(city), TutorialElementType.GameScreenCity);
                 var barberShop = (QLLocationPanelButton)Get(city, "_buttonBarberShop");
                 Click((Component)Get(barberShop, "_button"), city.GoToBarberShop);
                 TutorialElement(barberShop, TutorialElementType.BarberShopButtonWrapper, true);
+                Click((Component)Get(Get(city, "_buttonBank"), "_button"), city.GoToBank);
             });
             Panel<QLDailyDemonPanelBehaviour>(SceneSwitcher.GameplayScreen.DailyDemon);
             // The picture on the feature unlock popup of each feature the server may unlock.
