@@ -124,11 +124,16 @@ namespace Heroes.Tests
 			}
 		}
 
+		// Too little essence: nothing is sent, and the not-enough-resources popup shows the essence
+		// (eternium) with its one button, which leads to the forge's smelting.
 		[Fact]
-		public void WithTooLittleEssenceTheUpgradePopupSendsNothing()
+		public void WithTooLittleEssenceTheUpgradePopupSendsNothing_AndShowsWhereToGetIt()
 		{
 			using (var session = HeroWorld.Start())
 			{
+				var thrown = new System.Collections.Generic.List<string>();
+				Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) thrown.Add(message); };
+				Application.logMessageReceived += log;
 				// The vest at level 14 needs 2130 essence; the hero has 2000.
 				var popup = OpenUpgrade(9002);
 				Assert.Equal(2130, Equations.GetNextLevelCost(14));
@@ -138,6 +143,23 @@ namespace Heroes.Tests
 				Assert.DoesNotContain(session.Server.Requests, r => r.Path == "crafting/upgrade/");
 				Assert.Equal(14, GameMaster.World.Items.GetItem(9002).Level);
 				Assert.Equal(2000, GameMaster.World.Items.GetItem(9006).Amount);
+
+				QLNotEnoughResourcesPopupBehaviour resources = null;
+				Assert.True(GameSession.RunUntil(() => (resources = Object.FindObjectsOfType<QLNotEnoughResourcesPopupBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null
+					&& PopupManager.Instance.IsPopupVisible(PopupType.NotEnoughResourcesPopup)));
+				Assert.True(HeroWorld.Get<GameObject>(resources, "_goEternium").activeSelf);
+				var buttons = HeroWorld.Get<QLNotEnoughResourcesButtonGroupBehaviour[]>(resources, "_buttons");
+				Assert.Equal(new[] { true, false, false }, buttons.Select(b => b.gameObject.activeSelf));
+				QLButton smelt = null;
+				Assert.True(GameSession.RunUntil(() => (smelt = buttons[0].Button.GetComponentInChildren<QLButton>()) != null));
+				var tap = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+				UnityEngine.EventSystems.ExecuteEvents.Execute(smelt.gameObject, tap, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+				UnityEngine.EventSystems.ExecuteEvents.Execute(smelt.gameObject, tap, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
+				Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ForgeSmelt && !GameMaster.Switcher.DuringTransition()));
+				Assert.True(GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(PopupType.NotEnoughResourcesPopup)));
+				Application.logMessageReceived -= log;
+				Assert.Empty(thrown);
+				HeroWorld.LeaveScreen();
 				PopupManager.Instance.Clear(true, true);
 			}
 		}
