@@ -1,6 +1,7 @@
 using System.Linq;
 using Network.Tests;
 using Questland;
+using UnityEngine;
 using Xunit;
 
 namespace Screens.Tests
@@ -19,7 +20,13 @@ namespace Screens.Tests
 				// no recipe chosen yet: extracting opens the recipes to choose from
 				panel.OnClickExtract();
 				Assert.True(GameSession.RunUntil(() => ScreensWorld.Active<QLExtractRecipeSlot>() != null));
-				ScreensWorld.Active<QLExtractRecipeSlot>().OnClickSelect();
+				// each recipe shows its component's and its result's icons; a tap on the result's picks the recipe
+				var slots = Object.FindObjectsOfType<QLExtractRecipeSlot>().Where(s => s.gameObject.activeInHierarchy).ToList();
+				Assert.NotEmpty(slots);
+				foreach (var slot in slots)
+					foreach (var place in new[] { "_componentParent", "_resultParent" })
+						Assert.NotNull(slot.transform.Find(place).GetComponentInChildren<QLItemIcon>()?.Item);
+				ScreensWorld.Active<QLExtractRecipeSlot>().transform.Find("_resultParent").GetComponentInChildren<QLItemIcon>().ItemSelected();
 				ScreensWorld.Active<QLExtractRecipesPopupBehaviour>().OnClickSelectRecipe();
 				Assert.Equal("71", ScreensWorld.Sent(session, "crafting/storelastrecipe/").Fields["recipeID"]);
 				GameSession.RunUntil(() => ScreensWorld.Active<QLExtractRecipesPopupBehaviour>() == null);

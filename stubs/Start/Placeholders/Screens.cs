@@ -44,9 +44,11 @@ namespace GameStart
                 Set(popup, "_rewardSlotPrefab", Template<QLRewardPopupSlot>().GetComponent<RectTransform>());
                 Click((QLButtonLoader)Get(popup, "_buttonClaim"), popup.OnClickClaim);
             });
-            // The recipes popup's layout holds the recipe slot's prefab.
+            // The recipes popup's layout holds the recipe slot's prefab, which holds the item icon it
+            // spawns for the recipe's component, result and set emblem.
+            var itemIcon = Resources.Load<GameObject>("UUI/Icons/ItemIcon").transform;
             Popup<QLExtractRecipesPopupBehaviour>(PopupType.ExtractRecipes, popup =>
-                Set(popup, "_prefabToSpawn", Template<QLExtractRecipeSlot>().transform));
+                Set(popup, "_prefabToSpawn", Template<QLExtractRecipeSlot>(slot => Set(slot, "_prefabToSpawn", itemIcon)).transform));
 
             Panel<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, LeagueLayout);
 
