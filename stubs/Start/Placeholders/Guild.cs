@@ -37,6 +37,26 @@ namespace GameStart
                 Set(requirements, "_canvasGroup", requirements.gameObject.AddComponent<CanvasGroup>());
                 Flag((QLFlagComponent)Get(slot, "_flagComponent"));
                 Set(choice, "_guildPreviewPrefab", guildPreview);
+                // The manage-guild part, which its button slides in and out: its buttons (join requests, edit
+                // the guild, manage members, statistics, send a notification, leave, change the master and
+                // that one's info) and the change-master info, fading in through its canvas group.
+                Click(ChildOf<UnityEngine.UI.Button>(choice), choice.ToggleGuildManagement);
+                var manage = (QLManageGuild)Get(choice, "_manageGuild");
+                Click(ChildOf<UnityEngine.UI.Button>(manage), manage.ManageJoinRequests);
+                Click(ChildOf<UnityEngine.UI.Button>(manage), manage.EditGuild);
+                Click(ChildOf<UnityEngine.UI.Button>(manage), manage.PromoteMembers);
+                Click(ChildOf<UnityEngine.UI.Button>(manage), manage.OnClickStatistics);
+                Click(((GameObject)Get(manage, "_buttonSendNotificationButton")).AddComponent<UnityEngine.UI.Button>(), manage.OnClickSendNotification);
+                Click(((GameObject)Get(manage, "_buttonLeave")).AddComponent<UnityEngine.UI.Button>(), manage.RemoveFromGuild);
+                var changeMaster = ((GameObject)Get(manage, "_buttonChangeGuildMaster")).AddComponent<UnityEngine.UI.Button>();
+                Click(changeMaster, manage.OnClickChangeGuildMaster);
+                Click(ChildOf<UnityEngine.UI.Button>(changeMaster), manage.OnClickChangeGuildMasterInfo);
+                Set(manage, "_guildDismissWidgetPrefab", Template<GuildChangeMasterWidget>(widget =>
+                {
+                    var fade = widget.gameObject.AddComponent<CanvasGroup>();
+                    fade.alpha = 0f;
+                    Set(widget, "_canvasGroup", fade);
+                }).gameObject);
             });
             // The flag picker: a page per region, its flags' slot and its scroll list (its content the slots' parent, its viewport).
             Popup<QLGuildFlagPopup>(PopupType.GuildFlagSelect, picker =>

@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.Linq;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using Xunit;
+
+namespace Guild.Tests
+{
+    public class GuildMasterTests
+    {
+        /// <summary>
+        /// Borin's guild's master, Aska, has not been active (inactivemaster/guild/getguild.json): on
+        /// the guild screen's manage part, the change-master info tells how she may be replaced and a
+        /// second tap hides it; the change-master button asks the server to dismiss her.
+        /// </summary>
+        [Fact]
+        public void AMemberReadsTheChangeMasterInfo_AndAsksToDismissAnInactiveMaster()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Member + "/inactivemaster"))
+            {
+                var thrown = new List<string>();
+                Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) thrown.Add(message); };
+                Application.logMessageReceived += log;
+                session.Send(new GuildGetGuildRequest(12));
+                var choice = GuildWorld.ShowScreen<QLGuildChoicePanelBehaviour>(SceneSwitcher.GameplayScreen.GuildChoice);
+                // the screen's guild list and the members' avatars come first
+                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/getheroavatars/")
+                    && !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0));
+                EngineLoop.RunFrame();
+                var manage = GuildWorld.Field<QLManageGuild>(choice, "_manageGuild");
+                var changeMaster = GuildWorld.Field<GameObject>(manage, "_buttonChangeGuildMaster");
+                Assert.True(changeMaster.activeInHierarchy);
+
+                var info = changeMaster.transform.Find("Button").GetComponent<UnityEngine.UI.Button>();
+                info.onClick.Invoke();
+                var widget = manage.GetComponentInChildren<GuildChangeMasterWidget>();
+                var fade = GuildWorld.Field<CanvasGroup>(widget, "_canvasGroup");
+                Assert.True(GameSession.RunUntil(() => fade.alpha == 1f, 3));
+                Assert.Equal("I_GUILD_DISMISS_POPUP", GuildWorld.Field<TMPro.TextMeshProUGUI>(widget, "_information").text);
+                info.onClick.Invoke();
+                Assert.True(GameSession.RunUntil(() => fade.alpha == 0f, 3));
+
+                changeMaster.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "guild/dissmissowner/")));
+                GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress(), 3);
+                Application.logMessageReceived -= log;
+                Assert.Empty(thrown);
+            }
+        }
+    }
+}
