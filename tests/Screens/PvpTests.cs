@@ -61,6 +61,10 @@ namespace Screens.Tests
 				FightSlots(league)[0].LeagueBeginFight();
 				Assert.Equal("0", ScreensWorld.Sent(session, "pvp/leaguefightstart/").Fields["league_place"]);
 				Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ArenaBattle));
+				// The log's hero comparison shows the two heroes' comparers, and no other.
+				QLBattleLogHeroComparer comparison = null;
+				Assert.True(GameSession.RunUntil(() => (comparison = Resources.FindObjectsOfTypeAll<QLBattleLogHeroComparer>().FirstOrDefault(c => c.transform.parent != null)) != null));
+				Assert.True(GameSession.RunUntil(() => Shown(comparison).Length == 2, 3));
 
 				var victory = ScreensWorld.Screen<QLPvpBattleResultPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpVictoryScreen,
 					() => GameSession.RunUntil(() => ArenaHud.Frame() && GameMaster.Switcher.CurrentScreen != SceneSwitcher.GameplayScreen.ArenaBattle, 30));
@@ -74,6 +78,21 @@ namespace Screens.Tests
 
 				ScreensWorld.Screen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League, victory.OnClickContinue);
 			}
+		}
+
+		/// <summary>The hero comparers that the comparison shows (each active up to the comparison).</summary>
+		private static QLHeroComparisonSingleCharacterBehaviour[] Shown(QLBattleLogHeroComparer comparison)
+		{
+			return comparison.GetComponentsInChildren<QLHeroComparisonSingleCharacterBehaviour>(true)
+				.Where(c => Shows(c.transform, comparison.transform)).ToArray();
+		}
+
+		private static bool Shows(Transform part, Transform whole)
+		{
+			for (; part != whole; part = part.parent)
+				if (!part.gameObject.activeSelf)
+					return false;
+			return true;
 		}
 
 		/// <summary>The league's ranking rows showing their fight button.</summary>

@@ -214,12 +214,14 @@ namespace GameStart
             return Piece("MixedGraphics/uuibattlegui_" + name.ToLower() + "/UUIBattleGUI_" + name, layout);
         }
 
-        // The logs' hero comparison: the hero alone, or the two arena heroes under one parent, hidden
-        // until a league or unranked battle shows it; each hero's four stat bars (health, attack, defence, magic).
+        // The logs' hero comparison: the hero alone, hidden until another battle shows it, or the two
+        // arena heroes under one parent, hidden until a league or unranked battle shows it; each hero's
+        // four stat bars (health, attack, defence, magic).
         private static GameObject HeroComparer()
         {
             return Template<QLBattleLogHeroComparer>(c =>
             {
+                ((Component)Get(c, "_comparerSingle")).gameObject.SetActive(false);
                 var both = ChildOf<RectTransform>(c);
                 both.gameObject.SetActive(false);
                 Set(c, "_comparerMultiple", ChildrenOf<QLHeroComparisonSingleCharacterBehaviour>(both, 2).ToArray());
