@@ -24,8 +24,8 @@ namespace Guild.Tests
                 Application.logMessageReceived += log;
                 session.Send(new GuildGetGuildRequest(12));
                 var choice = GuildWorld.ShowScreen<QLGuildChoicePanelBehaviour>(SceneSwitcher.GameplayScreen.GuildChoice);
-                // the screen's guild list and the members' avatars come first
-                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/getheroavatars/")
+                // the screen's guild list (and the members' avatars, when not fetched before) come first
+                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "guild/searchguild/")
                     && !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0));
                 EngineLoop.RunFrame();
                 var manage = GuildWorld.Field<QLManageGuild>(choice, "_manageGuild");
