@@ -18,6 +18,11 @@ namespace Screens.Tests
 			// The player's setting: the battle plays itself.
 			GameplaySettings.AutoBattle.Set(BattleAttackMode.FullAuto);
 			GameplaySettings.TestDots.Set(false);
+			// The loading screen's part: the asset list that the static data names (the arena's decoration) is fetched.
+			GameMaster.Resources.Setup(NetworkSettings.GetCdnURL(), Device.PlaformGraphicName);
+			var listed = false;
+			GameMaster.Resources.DownloadAssetsList(ok => listed = true, Tornelia.Stone.Utils.Settings.Instance.NewAssetsCRC.Get());
+			Network.Tests.GameSession.RunUntil(() => listed, 5);
 		}
 
 		/// <summary>

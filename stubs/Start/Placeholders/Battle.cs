@@ -130,6 +130,8 @@ namespace GameStart
             // The enemies' bodies: the monsters their bundles name.
             foreach (var name in new[] { "Wolf", "Fox", "Bear" })
                 Piece<SpineEnemyBehaviour>("Battle/Monsters/" + name, Monster);
+            // The arena's decoration, which its location's bundle names.
+            Piece<BattleDecorationBehaviour>("Battle/Locations/Arena");
             foreach (var name in new[] { "Spell_Fireball", "Spell_Blizzard", "Spell_Heal", "EnemySpell_Fireball", "EnemySpell_Blizzard", "EnemySpell_Heal" })
                 Hud<SpellBehaviour>(name, BlankSpell);
             // A dot of the hero's board: its art holds one crystal a colour.
