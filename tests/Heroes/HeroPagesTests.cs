@@ -116,13 +116,15 @@ namespace Heroes.Tests
 					Assert.Equal(new long[] { 9008, 9009, 9016, 9017 }, Shown(pets, "_gridWithPets").OrderBy(id => id));
 					Assert.Equal("Ash Fox", HeroWorld.Get<TMPro.TextMeshProUGUI>(HeroWorld.Get<QLEquippedPetSlotBehaviour[]>(pets, "_equipedEquippedPets")[0], "_petNameLabel").text);
 
-					// The orbs' tab's button; the items', parts' and pets' places and feature.
+					// The orbs' tab's button; the items', parts', pets' and second collection's places and features.
 					Tap(buttons[1]);
 					Assert.Equal(QLMainHeroPanelBehaviour.HeroPanelTabs.Orbs, panel.CurrentTab);
 					Visit(() => GameMaster.Switcher.GoToPlace(Place.HeroItemsStew), QLMainHeroPanelBehaviour.HeroPanelTabs.Items);
 					Visit(() => GameMaster.Switcher.GoToPlace(Place.HeroParts), QLMainHeroPanelBehaviour.HeroPanelTabs.Schemes);
 					panel = Visit(() => GameMaster.Switcher.GoToFeature(FeatureType.Pets), QLMainHeroPanelBehaviour.HeroPanelTabs.Pets);
 					Assert.True(panel.GetComponentInChildren<QLPetsInventoryBehaviour>().gameObject.activeInHierarchy);
+					panel = Visit(() => GameMaster.Switcher.GoToFeature(FeatureType.Collection2), QLMainHeroPanelBehaviour.HeroPanelTabs.Collections2);
+					Assert.Contains(panel.GetComponentsInChildren<QLCollectionsPanelBehaviour>(), p => HeroWorld.Get<CollectionsType>(p, "_collectionType") == CollectionsType.Collection2);
 					HeroWorld.LeaveScreen();
 					Assert.Empty(thrown);
 				}
