@@ -99,6 +99,10 @@ namespace GameTests.Shops
 			Application.logMessageReceived += log;
 			try
 			{
+				// as at launch, no other screen is shown: one an earlier test left (the premium shops, which
+				// show the offers the hero gets) is left for an empty one
+				if (GameMaster.Switcher != null)
+					Screen<QLEmptyPanelBehaviour>(SceneSwitcher.GameplayScreen.Empty);
 				// one welcome offer: the loading screen shows its screen
 				using (Start(Data + "/welcomeoffer"))
 				{
