@@ -23,19 +23,7 @@ namespace GameStart
                 Set(bank, "_tabMenu", menu);
                 Click((QLButtonLoader)Get(bank, "_collectButton"), bank.Collect);
                 Click((QLButtonLoader)Get(bank, "_adWatchButton"), bank.WatchAdThenCollect);
-                var tabs = (System.Collections.IList)Get(menu, "_setups");
-                var pages = new[] { bank.gameObject, ChildOf<RectTransform>(panel).gameObject };
-                for (var id = 0; id < pages.Length; id++)
-                {
-                    var tab = System.Activator.CreateInstance(tabs.GetType().GetGenericArguments()[0]);
-                    Set(tab, "Id", id);
-                    Set(tab, "Button", ChildOf<Button>(menu));
-                    Set(tab, "IsActive", ChildOf<SwitchBehaviour>(menu));
-                    var page = ChildOf<SwitchBehaviour>(menu);
-                    Set(page, "_trueObject", pages[id]);
-                    Set(tab, "IsActiveTarget", page);
-                    tabs.Add(tab);
-                }
+                TabPages(menu, bank.gameObject, ChildOf<RectTransform>(panel).gameObject);
             });
 
             // The not-enough-resources popup: its three button groups, each a button leading to a

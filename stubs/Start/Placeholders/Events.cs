@@ -279,8 +279,14 @@ namespace GameStart
             Object.DestroyImmediate((GameObject)Get(panel, "_multipliersPanel"));
             Set(panel, "_multipliersPanel", MultipliersLayout(panel).gameObject);
             var menu = (TabMenuBehaviour)Get(panel, "_menu");
+            var tabs = TabPages(menu, ((Component)Get(panel, "_parentForModes")).gameObject, (GameObject)Get(panel, "_multipliersPanel"));
+            Set(tabs[1], "BadgeParent", ChildOf<RectTransform>(menu).transform);
+        }
+
+        /// <summary>A tab menu's tabs, one per page: each its button, its active mark and the switch showing its page.</summary>
+        private static System.Collections.IList TabPages(TabMenuBehaviour menu, params GameObject[] pages)
+        {
             var tabs = (System.Collections.IList)Get(menu, "_setups");
-            var pages = new[] { ((Component)Get(panel, "_parentForModes")).gameObject, (GameObject)Get(panel, "_multipliersPanel") };
             for (var id = 0; id < pages.Length; id++)
             {
                 var tab = System.Activator.CreateInstance(tabs.GetType().GetGenericArguments()[0]);
@@ -292,7 +298,7 @@ namespace GameStart
                 Set(tab, "IsActiveTarget", page);
                 tabs.Add(tab);
             }
-            Set(tabs[1], "BadgeParent", ChildOf<RectTransform>(menu).transform);
+            return tabs;
         }
 
         /// <summary>

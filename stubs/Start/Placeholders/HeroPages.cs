@@ -21,15 +21,15 @@ namespace GameStart
         {
             var menu = (Component)Get(panel, "_tabMenu");
             pages[QLMainHeroPanelBehaviour.HeroPanelTabs.Orbs] = OrbsPage(panel).gameObject;
-            ColouredButton(ChildOf<QLButtonLoader>(menu), panel.SwitchToOrbs);
+            Click(ChildOf<QLButtonLoader>(menu), panel.SwitchToOrbs);
             pages[QLMainHeroPanelBehaviour.HeroPanelTabs.Items] = ItemsPage(panel).gameObject;
-            ColouredButton(ChildOf<QLButtonLoader>(menu), panel.SwitchToItems);
+            Click(ChildOf<QLButtonLoader>(menu), panel.SwitchToItems);
             pages[QLMainHeroPanelBehaviour.HeroPanelTabs.Schemes] = PartsPage(panel);
-            ColouredButton(ChildOf<QLButtonLoader>(menu), panel.SwitchToSchemes);
+            Click(ChildOf<QLButtonLoader>(menu), panel.SwitchToSchemes);
             var pets = PetsPage(panel);
             pages[QLMainHeroPanelBehaviour.HeroPanelTabs.Pets] = pets.gameObject;
             var petsButton = ChildOf<QLButtonLoader>(menu);
-            ColouredButton(petsButton, panel.SwitchToPets);
+            Click(petsButton, panel.SwitchToPets);
             Set(panel, "_petsTabObjects", new[] { pets.gameObject, petsButton.gameObject });
         }
 
@@ -43,15 +43,8 @@ namespace GameStart
             {
                 foreach (var (button, click) in new (string, UnityEngine.Events.UnityAction)[] { ("_buyButon", popup.OnClickBuy), ("_openButton", popup.OnClickOpen),
                     ("_closeButton", popup.OnClickClose), ("_plusButton", popup.OnClickPlus), ("_minusButton", popup.OnClickMinus) })
-                    ColouredButton((Component)Get(popup, button), click);
+                    Click((Component)Get(popup, button), click);
             });
-        }
-
-        /// <summary>A button loader of the pages, in its colour (blue), its click wired to its handler.</summary>
-        private static void ColouredButton(Component loader, UnityEngine.Events.UnityAction click)
-        {
-            Set(loader, "_color", QLButtonColor.Blue);
-            Click(loader, click);
         }
 
         /// <summary>
@@ -82,7 +75,7 @@ namespace GameStart
             return Template<QLInventorySlotWide>(slot =>
             {
                 Set(slot, "_slotType", Enum.Parse(typeof(QLInventorySlotWide).GetNestedType("SlotType", BindingFlags.NonPublic), kind));
-                ColouredButton((Component)Get(slot, "_buttonOpen"), slot.ItemAction);
+                Click((Component)Get(slot, "_buttonOpen"), slot.ItemAction);
             });
         }
 
@@ -95,8 +88,8 @@ namespace GameStart
         {
             var slot = WideSlot("Glyph");
             Set(slot, "_allSlotIcons", new List<Sprite>(new Sprite[9]));
-            ColouredButton((Component)Get(slot, "_buttonBoost"), slot.EnhanceGlyph);
-            ColouredButton((Component)Get(slot, "_buttonUpgrade"), slot.UpgradeGlyph);
+            Click((Component)Get(slot, "_buttonBoost"), slot.EnhanceGlyph);
+            Click((Component)Get(slot, "_buttonUpgrade"), slot.UpgradeGlyph);
             return InventoryPage(panel, panel.transform, InventoryType.Glyphs, QLInventoryPanelBehaviour.SlotType.Orb, slot, 1);
         }
 

@@ -45,9 +45,7 @@ namespace GameStart
                     badges.Add(new GameObject("badge" + i).AddComponent<RectTransform>());
                     badges[i].SetParent(panel.transform, false);
                 }
-                var gearTab = ChildOf<QLButtonLoader>((Component)Get(panel, "_tabMenu"));
-                Set(gearTab, "_color", QLButtonColor.Blue);
-                TutorialElement(gearTab, TutorialElementType.HeroScreenGearTabButton, panel.SwitchToGear);
+                TutorialElement(ChildOf<QLButtonLoader>((Component)Get(panel, "_tabMenu")), TutorialElementType.HeroScreenGearTabButton, panel.SwitchToGear);
                 var hero = ChildOf<QLHeroPanelBehaviour>(panel);
                 TutorialElement(ChildOf<RectTransform>(hero), TutorialElementType.MainHeroStatsArea);
                 // The equipped slots, one per worn slot, each the tutorial's element of its slot: its own rect,
