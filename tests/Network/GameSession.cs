@@ -81,6 +81,15 @@ namespace Network.Tests
             return true;
         }
 
+        /// <summary>
+        /// Runs the engine's frames until the condition holds, giving a slow or busy machine room
+        /// (thirty seconds); a wait that runs out fails the test, naming what it waited for.
+        /// </summary>
+        public static void WaitFor(string what, Func<bool> condition, double seconds = 30)
+        {
+            Assert.True(RunUntil(condition, seconds), "waited " + seconds + " s for " + what);
+        }
+
         public void Dispose()
         {
             Server.Dispose();
