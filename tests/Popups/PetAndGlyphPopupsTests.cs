@@ -9,8 +9,8 @@ namespace Popups.Tests
 {
     public class PetAndGlyphPopupsTests
     {
-        // The pet's popup, opened by tapping the pet, opens the skill upgrade popup with the pet:
-        // its skill cap is the first evolve level's (5).
+        // The pet's popup, opened by tapping the pet, lists its three skills and opens the skill
+        // upgrade popup with the pet: its skill cap is the first evolve level's (5).
         [Fact]
         public void ThePetPopupsUpgradeButtonShowsThePetsSkillCap()
         {
@@ -19,6 +19,8 @@ namespace Popups.Tests
                 var pet = GameMaster.World.Items.GetItem(9008);
                 pet.ShowPopup();
                 var petPopup = PopupsWorld.Shown<QLPetPopupBehaviour>(PopupType.Pet);
+                Assert.Equal(new[] { "Ember Bite", "Fox Dash", "Ash Cloud" },
+                    petPopup.GetComponentsInChildren<QLPetSkillSlotBehaviour>().Select(s => PopupsWorld.Text(s, "_txtSkillName")));
 
                 petPopup.OnClickUpgradeButton();
 

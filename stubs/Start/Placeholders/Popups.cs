@@ -1,6 +1,8 @@
-// Part of the start program: the placeholders of the chat, feature unlock, PvP, item details, bonus sets, orb swap
-// and quest popups with what their layouts hold, the quests group's details screen, and the keyboard overlay of
-// the chats' input.
+// Part of the start program: the placeholders of the chat, feature unlock, PvP, item details, bonus sets, orb swap,
+// quest, perks and pet popups with what their layouts hold, the quests group's details screen, and the keyboard
+// overlay of the chats' input.
+using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Questland;
@@ -34,12 +36,12 @@ namespace GameStart
             });
             // The item details: the looping grid's three pages (the item shown and its neighbours), a
             // page with the three orb slots (health, attack, defence) of the worn item's docked orbs,
-            // its stats' four bars (health, attack, defence, magic) on their scale's steps, its bonus
-            // with its previews, and the compare view; its equip and upgrade buttons are the
-            // tutorial's elements, its buy button saved hidden. A page mark per item of the pages: a
-            // slot icon per equip slot (head, chest, hands, legs, ring, amulet, main hand, off hand,
-            // talisman, orbs, pet) and a stat icon per collection stat (attack, health, defence,
-            // magic), lit for the item shown.
+            // its stats' four names and values and their four bars (health, attack, defence, magic)
+            // on their scale's steps, its bonus with its previews, and the compare view; its equip
+            // and upgrade buttons are the tutorial's elements, its buy button saved hidden. A page
+            // mark per item of the pages: a slot icon per equip slot (head, chest, hands, legs, ring,
+            // amulet, main hand, off hand, talisman, orbs, pet) and a stat icon per collection stat
+            // (attack, health, defence, magic), lit for the item shown.
             Popup<QLItemDetailsPopupBehaviour>(PopupType.ItemComaprison, popup =>
             {
                 Set(Get(popup, "_grid"), "_maxVisibleItems", 3);
@@ -64,6 +66,8 @@ namespace GameStart
                     var orb = ((GameObject)Get(health, "_iconButton")).transform;
                     TutorialElement(ChildOf<QLButtonLoader>(orb), TutorialElementType.ItemDetailsPopupOpenHealthOrbMenu, health.OnClick);
                     TutorialElement(ChildOf<QLButtonLoader>(orb), TutorialElementType.ItemDetailsPopupOpenUpgradeHealthOrbButton, health.OnClickUpgradeButton);
+                    Set(page, "_statNames", ChildrenOf<TMPro.TextMeshProUGUI>(page, 4));
+                    Set(page, "_statValues", ChildrenOf<TMPContentWidthFitter>(page, 4));
                     var stats = (Component)Get(page, "_itemStatisticsBehaviour");
                     Set(stats, "_possibleScales", StatScales());
                     Set(stats, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(stats, 4));
@@ -79,6 +83,27 @@ namespace GameStart
             {
                 Set(swap, "_allSlotIcons", new List<Sprite>(new Sprite[9]));
                 Set(swap, "_glyphSlotPrefab", Template<QLInventorySlotWide>(slot => Set(slot, "_allSlotIcons", new List<Sprite>(new Sprite[9]))).gameObject);
+            });
+            // The perks popup (VIP, guild, fame benefits): its level page's perk rows (ten, one per
+            // perk a level grants), its pagination button's level labels (its normal and its active
+            // look), and its question mark's text per type (guild, VIP, fame).
+            Popup<PerksPopupBehaviour>(PopupType.Perks, popup =>
+            {
+                var page = (Component)Get(popup, "_prefab");
+                Set(page, "_perkSlots", ChildrenOf<SinglePerkSlotBehaviour>(page, 10));
+                var button = (Component)Get(popup, "_paginationPrefab");
+                Set(button, "_lvlLabels", ChildrenOf<TMPro.TextMeshProUGUI>(button, 2).ToArray());
+                Set(popup, "_qmarks", new List<string> { Perks.GUILD_PERKS, Perks.VIP_STATUS, Perks.FAME_LEVEL });
+            });
+            // The pet's card: its skills' prefab holds a row per skill, by the merged dots that use
+            // it (one, two, four).
+            Popup<QLPetPopupBehaviour>(PopupType.Pet, popup =>
+            {
+                var skills = (Component)Get(popup, "_skillsPrefab");
+                var rows = ChildrenOf<QLPetSkillSlotBehaviour>(skills, 3);
+                for (var i = 0; i < rows.Count; i++)
+                    Set(rows[i], "_mergedDotsCount", 1 << i);
+                Set(skills, "_skills", rows.ToArray());
             });
             // The quests group's details screen, whose quest slots and ranking page open the quest and ranking popups.
             Panel<QLQuestsGroupDetailsPanelRoot>(SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel, root =>
@@ -115,7 +140,10 @@ namespace GameStart
         /// A comparison of two items: its stat scales, and each item's health, attack, defence and
         /// magic bars, in its orbs' container a place and a label per docked orb's stat (health,
         /// attack, defence), and its bonus, with its containers (its bonus sets' and its passive's)
-        /// and previews.
+        /// and previews. Its info (specification) view: a row per stat (health, attack, defence,
+        /// magic), each item's side of it a label per origin of the stat (its base with upgrades,
+        /// orbs, bonus, reforge, collection), the right side's reading its share first; and its orbs
+        /// bar, a row per docked orb's stat (health, attack, defence).
         /// </summary>
         private static void Comparison(QLCompareItemDetailsPopupBehaviour compare)
         {
@@ -131,6 +159,24 @@ namespace GameStart
                     Set(bonus, container, ChildOf<CanvasGroup>(bonus));
                 BonusPreviews(bonus);
             }
+            var specification = (Component)Get(compare, "_specificationPopup");
+            Set(specification, "_stats", ChildrenOf<QLCompareSpecificationSingleStatBehaviour>(specification, 4));
+            foreach (var row in (List<QLCompareSpecificationSingleStatBehaviour>)Get(specification, "_stats"))
+                foreach (var side in new[] { "_leftItemBehaviour", "_rightItemBehaviour" })
+                {
+                    var item = (Component)Get(row, side);
+                    Set(item, "_isRightSlot", side == "_rightItemBehaviour");
+                    var labels = (IList)Get(item, "_statBars");
+                    foreach (var origin in new[] { StatOriginType.Upgrade, StatOriginType.Orbs, StatOriginType.Bonus, StatOriginType.Reforge, StatOriginType.Collection })
+                    {
+                        var label = Activator.CreateInstance(labels.GetType().GetGenericArguments()[0]);
+                        Set(label, "Origin", origin);
+                        Set(label, "StatValue", ChildOf<TMPro.TextMeshProUGUI>(item));
+                        labels.Add(label);
+                    }
+                }
+            var orbsBar = (Component)Get(specification, "_orbs");
+            Set(orbsBar, "_stats", ChildrenOf<QLCompareSpecificationSingleOrbStatBehaviour>(orbsBar, 3));
         }
     }
 }
