@@ -1,6 +1,6 @@
 // Part of the start program: the placeholders of the screens (the city, the daily demon, the
-// league, the secret code), of their popups (the level-up, the news info), slots and rows, of the
-// features' unlock pictures and of the heroes' bodies, standing for the game's missing art.
+// league, the secret code), of their popups (the level-up, the news, the news info), slots and
+// rows, of the features' unlock pictures and of the heroes' bodies, standing for the game's missing art.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -66,6 +66,21 @@ namespace GameStart
             {
                 var manager = (QLInfoNewsManager)Get(popup, "_manager");
                 Set(manager, "_icons", ObjectsOf(((GameObject)Get(manager, "_iconsContainer")).transform, 2));
+            });
+            // The news popup: its carousel's snap on the carousel's scroll, whose content is the
+            // carousel's strip, a row of five dots (an image each, with its helper), both hidden
+            // without tops, and the dots' colours (a new top's and the others').
+            Popup<QLNewsPopup>(PopupType.News, popup =>
+            {
+                var scroll = ((Component)Get(popup, "_carouselSnap")).GetComponent<UnityEngine.UI.ScrollRect>();
+                scroll.content = (RectTransform)Get(popup, "_carouselParent");
+                scroll.content.SetParent(scroll.transform, false);
+                Set(popup, "_carouselScroll", scroll);
+                var dots = ChildOf<RectTransform>(popup);
+                Set(popup, "_dotButtons", ChildrenOf<QLDotHelper>(dots, 5).Select(dot => dot.gameObject.AddComponent<UnityEngine.UI.Image>().transform).ToArray());
+                Set(popup, "disableWhenNoTops", new[] { scroll.gameObject, dots.gameObject });
+                Set(popup, "_colorDotOthers", Color.gray);
+                Set(popup, "_newTopArrowColor", Color.red);
             });
 
             // The orb dock's list: its slot prefab holds the wide inventory slot, whose open button (docking
