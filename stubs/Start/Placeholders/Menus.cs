@@ -27,7 +27,8 @@ namespace GameStart
                     TutorialElement(button, type, click);
                 }
             }, false).AddComponent<Canvas>();
-            Piece<QLHeroTopBarBehaviour>("UUI/UUIHeroTopBar", null, false).AddComponent<Canvas>();
+            // The top bar's VIP button shows the VIP benefits.
+            Piece<QLHeroTopBarBehaviour>("UUI/UUIHeroTopBar", bar => Click(ChildOf<Button>(bar), bar.ShowVipStatusInfo), false).AddComponent<Canvas>();
             // The layouts of the world, the city, the battle map, the quests, the premium shops and the
             // hero screen show both menus.
             foreach (var screen in new[] { SceneSwitcher.GameplayScreen.World, SceneSwitcher.GameplayScreen.City, SceneSwitcher.GameplayScreen.BattleMap,
