@@ -38,8 +38,13 @@ namespace Guild.Tests
                 var house = GuildWorld.ShowScreen<QLGuildHousePanel>(SceneSwitcher.GameplayScreen.GuildHouse);
                 house.OnClickAcademy();
                 // The academy shows the damage's tributes: gold first, then the ingots (5 asked of 8 held).
-                var slot = GuildWorld.Field<QLGuildTributeSlot[]>(house.GetComponentInChildren<QLGuildAcademy>(), "_tributeSlots")[1];
+                var academy = house.GetComponentInChildren<QLGuildAcademy>();
+                var slot = GuildWorld.Field<QLGuildTributeSlot[]>(academy, "_tributeSlots")[1];
                 Assert.True(GameSession.RunUntil(() => GuildWorld.Field<Tribute.TributeInfo>(slot, "_tribute") != null));
+                // Its costs' slots: the gold and the ingots, each with what the hero holds.
+                Assert.Equal(new[] { "Gold 5000", "Iron ingot 8" }, academy.GetComponentsInChildren<QLGuildTributeAmountSlot>()
+                    .Where(s => s.GetComponentInChildren<QLItemIcon>() != null)
+                    .Select(s => s.GetComponentInChildren<QLItemIcon>().Item.Name + " " + GuildWorld.Field<TMPro.TextMeshProUGUI>(s, "_textAmount").text));
 
                 slot.OnClickTribute();
                 Assert.Equal(3, GameMaster.World.Items.ItemAmount(4101));

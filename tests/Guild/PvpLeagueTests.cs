@@ -24,6 +24,9 @@ namespace Guild.Tests
                 Assert.Equal(2, heroLeague.GetCurrentHeroLeaguePosition());
                 // A row per hero, each with his avatar.
                 Assert.Equal(new[] { 901, 777, 903 }, league.GetComponentsInChildren<QLLeagueRankingSlotBehaviour>().Select(GuildWorld.AvatarOf));
+                // His place's daily reward.
+                Assert.Equal(new[] { "Iron ingot 4", "Gold 2000" }, GuildWorld.Field<RectTransform[]>(league, "_rewardParents")
+                    .Where(p => p.gameObject.activeSelf).Select(p => p.GetComponentInChildren<QLItemIcon>().Item).Select(i => i.Name + " " + i.Amount));
                 // From league 4 up to 3.
                 Assert.True(GameMaster.World.PvpLeaguePromotionInfo.IsPromoted);
                 // A streak of 6: past the tier of 5, short of the tier of 10.
@@ -34,6 +37,9 @@ namespace Guild.Tests
                 var rewards = league.GetComponentsInChildren<QLLeagueRankingRewardSlot>();
                 Assert.Equal(new[] { "#1", "#2-10" }, rewards.Select(r => GuildWorld.Field<TMPro.TextMeshProUGUI>(r, "_rankLabel").text));
                 Assert.Equal(new[] { false, true }, rewards.Select(r => GuildWorld.Field<GameObject>(r, "_playerRankFrame").activeSelf));
+                // Above them, the reward of a promotion to league 2: its gold and gems.
+                Assert.Equal(new[] { "Gold 8000", "Gems 80" }, league.GetComponentInChildren<QLLeaguePromotionRewardBehaviour>()
+                    .GetComponentsInChildren<QLItemIcon>().Select(i => i.Item.Name + " " + i.Item.Amount));
 
                 // The history button fetches the battles and opens the history: a row per battle, newest first.
                 PopupManager.Instance.CloseAllPopups();
@@ -113,6 +119,11 @@ namespace Guild.Tests
                 Assert.Equal("1", GuildWorld.Sent(session, "pvp/getunrankedranking/", "init"));
                 // The enemies came with the ranking: they are not asked for again.
                 Assert.DoesNotContain(session.Server.Requests, r => r.Path == "pvp/getunrankedenemies/");
+                // The rewards of a promotion out of the unranked league: their icons and names.
+                var unrankedRewards = GuildWorld.Field<QLUnrankedRewardTabBeaviour>(league, "_unrankedRewardsTabBehaviour");
+                Assert.Equal(new[] { "Iron ingot 2", "Gold 300" }, unrankedRewards.GetComponentsInChildren<QLItemIcon>().Select(i => i.Item.Name + " " + i.Item.Amount));
+                Assert.Equal(new[] { "IRON INGOT", "GOLD" }, GuildWorld.Field<List<TMPro.TextMeshProUGUI>>(unrankedRewards, "_itemNameLabels")
+                    .Where(l => l.gameObject.activeInHierarchy).Select(l => l.text));
 
                 // The challenge button opens the unranked challenge: a slot per enemy, with his avatar and his
                 // health, attack, defence and magic.
@@ -122,6 +133,9 @@ namespace Guild.Tests
                 Assert.Equal(907, GuildWorld.AvatarOf(slot));
                 var stats = GuildWorld.Field<TMPro.TextMeshProUGUI[]>(slot.GetComponentInChildren<LeagueSlotDetailsBehaviour>(true), "_stats");
                 Assert.Equal(new[] { "4 800", "1 250", "980", "1 100" }, stats.Select(s => s.text.Split("</size> ")[1]));
+                // and his gear.
+                Assert.Equal(new uint[] { 2001, 2003 }, GuildWorld.Field<List<RectTransform>>(slot, "_itemIconParents")
+                    .Where(p => p.gameObject.activeSelf).Select(p => p.GetComponentInChildren<QLItemIcon>().Item.TemplateID));
             }
         }
     }

@@ -274,6 +274,7 @@ namespace Questland
 				tab.SetDelegate(index =>
 				{
 					SetPage(type, index, true);
+					SetCurrencyIcon();
 				});
 
 			}

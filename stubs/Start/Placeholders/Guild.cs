@@ -93,12 +93,14 @@ namespace GameStart
                 }
                 Set(send, "_sortButtons", sorts.ToArray());
             });
-            // The guild house's pages: the donations, then the academy with its tribute slots.
+            // The guild house's pages: the donations, then the academy with its tribute slots and the
+            // slots of the next level's tribute amounts.
             Panel<QLGuildHousePanel>(Screen.GuildHouse, house =>
             {
                 ChildOf<QLGuildDonate>(house);
                 var academy = ChildOf<QLGuildAcademy>(house);
                 Set(academy, "_tributeSlots", ChildrenOf<QLGuildTributeSlot>(academy, 3).ToArray());
+                Set(academy, "_amountSlots", ChildrenOf<QLGuildTributeAmountSlot>(academy, 3).ToArray());
             });
             // The guild shop: a page and a tab button per shop (limited, unlimited), the offer slot, the guild coin.
             Panel<QLGuildShopPanel>(Screen.GuildShop, shop =>
@@ -130,8 +132,9 @@ namespace GameStart
                 Set(hall, "_panels", pages);
                 Set(hall, "_guildsRankingPanel", guilds);
             });
-            // The guilds' ranking (both its screens): the guild battle event's leagues, each with its tiers
-            // (named as is), a tier slot per tier and the guilds' ranking of the league; the hero's tier
+            // The guilds' ranking (both its screens): the guild battle event's leagues (named as is), each
+            // with its tiers (named as is), a tier slot per tier and the guilds' ranking of the league; a
+            // button per league, whose click selects its league, which the ranking shows; the hero's tier
             // slot and the members' rows show their avatars.
             var tiers = ScriptableObject.CreateInstance<TiersSettings>();
             tiers.TiersSetup = new List<TiersSettings.TierSetup>();
@@ -139,7 +142,8 @@ namespace GameStart
                 tiers.TiersSetup.Add(new TiersSettings.TierSetup { Index = tiers.TiersSetup.Count, TierNameTag = tier, TranslateName = false });
             tiers.TiersRankingsSetup = new List<TiersSettings.TierRankingsSetup> { new TiersSettings.TierRankingsSetup { RankingType = "battle_event" } };
             var leagues = ScriptableObject.CreateInstance<GuildLeaguesSettings>();
-            leagues.Leagues = new[] { 0, 1, 2 }.Select(id => new GuildLeaguesSettings.LeagueSetup { ID = id, Tiers = tiers }).ToArray();
+            leagues.Leagues = new[] { "Bronze League", "Silver League", "Gold League" }
+                .Select((name, id) => new GuildLeaguesSettings.LeagueSetup { ID = id, Name = name, Tiers = tiers }).ToArray();
             var scores = ScriptableObject.CreateInstance<GuildsRankingsSetting>();
             Set(scores, "_rankingsSetups", new List<GuildsRankingsSetting.RankingSetup> { new GuildsRankingsSetting.RankingSetup { RankingType = "battle_event_guild" } });
             foreach (var screen in new[] { Screen.GuildsRanking, Screen.GuildsRankingV2 })
@@ -158,6 +162,12 @@ namespace GameStart
                     Set(guilds, "_rankingsTemplate", Template<GuildRankingRanking>(guild => Set(guild, "_setting", scores)));
                     Set(guilds, "_guildRankingLeaguesSettings", leagues);
                     Avatar((Component)Get(ranking, "_playerPositionPrefab"));
+                    var selection = (GuildRankingLeagueSelectionButtons)Get(ranking, "_buttons");
+                    var buttons = ChildrenOf<GuildRankingLeagueSelectionButton>(selection, leagues.Leagues.Length);
+                    for (var i = 0; i < buttons.Count; i++)
+                        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(buttons[i].Button.onClick, selection.SelectLeague, i);
+                    Set(selection, "_buttons", buttons.ToArray());
+                    UnityEditor.Events.UnityEventTools.AddPersistentListener((GuildRankingLeagueSelectionButtons.LeagueSelected)Get(selection, "_onLeagueSelected"), ranking.ShowLeague);
                 });
             // The league rewards: a cup per league and the reward row.
             Popup<QLLeagueRewardPopupBehaviour>(PopupType.PvpLeagueRewards, rewards =>
@@ -177,7 +187,8 @@ namespace GameStart
                     LeagueRow().gameObject)).gameObject);
             });
             // The unranked challenge: a cup per league and the unranked one, and its three enemies' slots,
-            // each with its avatar and its details part's health, attack, defence and magic labels and bars.
+            // each with its avatar, an icon place for each of the nine gear slots and its details part's
+            // health, attack, defence and magic labels and bars.
             Panel<QLUnrankedChallengePanelBehaviour>(Screen.UnrankedChallenge, unranked =>
             {
                 Set(unranked, "_cupIcons", ObjectsOf(unranked, LeagueCups + 1));
@@ -185,6 +196,7 @@ namespace GameStart
                 foreach (var slot in slots)
                 {
                     Avatar(slot);
+                    Set(slot, "_itemIconParents", ChildrenOf<RectTransform>(slot, 9));
                     var details = slot.GetComponentInChildren<LeagueSlotDetailsBehaviour>(true);
                     Set(details, "_stats", ChildrenOf<TMPro.TextMeshProUGUI>(details, 4).ToArray());
                     Set(details, "_statBars", ChildrenOf<UnityEngine.UI.Image>(details, 4).ToArray());

@@ -75,18 +75,32 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The league screen's layout: a button per tab, a cup per league and the unranked one, the
+        /// The league screen's layout: a button per tab, a cup per league and the unranked one, a place
+        /// for each of the hero's daily rewards' icons (gold, gems, an item), the
         /// league's and the unranked ranking's rows, the league's reward rows, and the all leagues' page: a tile per league (a
-        /// background each, the hero's avatar on his league's) and the unranked one.
+        /// background each, the hero's avatar on his league's) and the unranked one. The promotion
+        /// reward holds the cups of the leagues it leads from and to (by league number) and a place
+        /// for each of its rewards' icons (gold, gems, an item); the unranked rewards' tab holds three
+        /// cells, each with its reward's icon place and name label.
         /// </summary>
         private static void LeagueLayout(QLLeaguePanelBehaviour layout)
         {
             Set(layout, "_buttons", Enumerable.Range(0, 3).Select(i => Template<QLLeagueBottomMenuButton>()).ToList());
             Set(layout, "_cupIcons", ObjectsOf(layout, LeagueCups + 1));
+            Set(layout, "_rewardParents", ChildrenOf<RectTransform>(layout, 3).ToArray());
             var row = LeagueRow().gameObject;
             Set(layout.GetComponentInChildren<QLLeagueRankingBehaviour>(true), "_leagueSlotPrefab", row);
             Set(layout.GetComponentInChildren<QLLeagueUnrankedRanking>(true), "_leagueSlotPrefab", row);
-            Set(layout.GetComponentInChildren<QLLeagueRewardsTabBehaviour>(true), "_slotPrefab", RewardRow());
+            var rewards = layout.GetComponentInChildren<QLLeagueRewardsTabBehaviour>(true);
+            Set(rewards, "_slotPrefab", RewardRow());
+            var promotion = (Component)Get(rewards, "_leaguePromotionReward");
+            Set(promotion, "_fromCups", ObjectsOf(promotion, LeagueCups + 1).ToArray());
+            Set(promotion, "_toCups", ObjectsOf(promotion, LeagueCups + 1).ToArray());
+            Set(promotion, "_rewards", ChildrenOf<RectTransform>(promotion, 3).ToArray());
+            var unranked = (Component)Get(layout, "_unrankedRewardsTabBehaviour");
+            var cells = ChildrenOf<RectTransform>(unranked, 3);
+            Set(unranked, "_itemIconParents", cells.Select(ChildOf<RectTransform>).ToList());
+            Set(unranked, "_itemNameLabels", cells.Select(ChildOf<TMPro.TextMeshProUGUI>).ToList());
             var leagues = ChildOf<QLLeagueAllLeaguesTabBehaviour>(layout);
             var tile = Template<QLLeagueSlotBehaviour>(slot =>
             {

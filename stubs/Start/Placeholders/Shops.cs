@@ -15,17 +15,25 @@ namespace GameStart
         static partial void Shops()
         {
             // The barter shops: a page and a tab button for each of the four shops; a page's offer
-            // prefab holds the offer slot, its level requirement line in a box of its own.
+            // prefab holds the offer slot, its level requirement line in a box of its own; a page
+            // holds three tabs in its tab grid, each button selecting its tab, and three currency slots.
             Panel<QLBarterShopMainPanelBehaviour>(SceneSwitcher.GameplayScreen.BarterShop, shop =>
             {
                 var pages = Enumerable.Range(0, 4).Select(i => ChildOf<QLBarterShopPanelBehaviour>(shop)).ToList();
                 foreach (var page in pages)
+                {
                     Set(Get(page, "_page"), "_offerPrefab", Template<QLBarterShopOfferSlot>(offer =>
                     {
                         var box = new GameObject("_requirementBox").AddComponent<RectTransform>();
                         box.SetParent(offer.transform, false);
                         offer.transform.Find("_buttonLimit").SetParent(box, false);
                     }).gameObject);
+                    var tabs = ChildrenOf<QLBarterShopTabBehaviour>((Component)Get(page, "_tabGrid"), 3);
+                    foreach (var tab in tabs)
+                        Click((Component)Get(tab, "_button"), tab.OnClick);
+                    Set(page, "_tabs", tabs);
+                    Set(page, "_currencySlots", ChildrenOf<QLGuildTributeAmountSlot>(page, 3).ToArray());
+                }
                 Set(shop, "_barterShops", pages);
                 Set(shop, "_barterBottomButtons", Enumerable.Range(0, 4).Select(i => ChildOf<QLBarterShopBottomButttonBehaviour>(shop)).ToList());
             });
