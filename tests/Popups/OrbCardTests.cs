@@ -10,7 +10,7 @@ namespace Popups.Tests
     public class OrbCardTests
     {
         // The player's tap on a card's button: the press and release of the button its loader spawned.
-        private static void Tap(QLOrbPopupBehaviour card, string button)
+        internal static void Tap(Component card, string button)
         {
             var spawned = PopupsWorld.Get<QLButtonLoader>(card, button).GetComponentInChildren<QLButton>();
             var data = new PointerEventData(EventSystem.current);

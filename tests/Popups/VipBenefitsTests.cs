@@ -19,7 +19,7 @@ namespace Popups.Tests
                 GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.PremiumItemsShop);
                 GemShopPanel shop = null;
                 GameSession.WaitFor("the gem shop", () => (shop = UnityEngine.Object.FindObjectOfType<GemShopPanel>()) != null && !GameMaster.Switcher.DuringTransition());
-                shop.ShowVipStatuses();
+                OrbCardTests.Tap(shop, "_buttonVipBenefits");
                 PerksPopupBehaviour popup = null;
                 GameSession.WaitFor("the VIP benefits", () => (popup = UnityEngine.Object.FindObjectsOfType<PerksPopupBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null);
 

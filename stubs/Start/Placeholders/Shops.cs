@@ -177,7 +177,7 @@ namespace GameStart
 
         /// <summary>
         /// The gem shop: an offer for each gem pack, its gems, bonus gems, price and top-up points
-        /// texts and its downloading mark.
+        /// texts and its downloading mark, and its VIP benefits button.
         /// </summary>
         private static void GemShopLayout(GemShopPanel shop)
         {
@@ -189,6 +189,7 @@ namespace GameStart
                 Set(offer, "_productType", pack);
                 return offer;
             }).ToArray());
+            Click((Component)Get(shop, "_buttonVipBenefits"), shop.ShowVipStatuses);
         }
     }
 }
