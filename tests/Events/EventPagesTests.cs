@@ -82,7 +82,8 @@ namespace Events.Tests
 
         // Lost an event battle: the defeat popup's "increase the multiplier" goes to the battle
         // event's multipliers tab, whose page lists its tiers, each slot showing the item (or the
-        // kind of item) it takes, and the featured items and orbs over it.
+        // kind of item) it takes, and the featured items and orbs over it; a tier's links show its
+        // bonuses.
         [Fact]
         public void EventDefeatLeadsToTheMultipliersTabListingItsTiersWithTheirItems()
         {
@@ -113,6 +114,26 @@ namespace Events.Tests
                 Assert.All(places, p => Assert.NotNull(p.GetComponentInChildren<QLItemIcon>()));
                 Assert.Equal(new uint[] { 2101, 2102, 2103 }, ((Transform[])EventsWorld.Get(page, "_orbsParents"))
                     .Select(p => p.GetComponentInChildren<QLItemIcon>().Item.TemplateID));
+
+                // The first tier's links: its button opens the tier's bonuses, a line each with the
+                // icons of the equip slots it takes, over the tier's slots.
+                var links = ((EventMultiplierLinks[])EventsWorld.Get(panel, "_linksCollection"))[0];
+                ((UnityEngine.UI.Button)EventsWorld.Get(links, "_linksButton")).onClick.Invoke();
+                MultiplierLinksPopupBehaviour popup = null;
+                GameSession.WaitFor("the first tier's links", () => (popup = PopupManager.Instance.GetCurrentPopup() as MultiplierLinksPopupBehaviour) != null);
+                try
+                {
+                    var lines = popup.GetComponentsInChildren<MultiplierLinksSlotBehaviour>();
+                    Assert.Equal(new[] { "+10%", "+5%" }, lines.Select(l => ((TMPro.TextMeshProUGUI)EventsWorld.Get(l, "_bonusValueText")).text));
+                    Assert.Equal(new[] { new[] { 2, 0 }, new[] { 5, 8, 3 } }, lines.Select(l => l.GetComponentsInChildren<MultiplierItemSlotBehaviour>()
+                        .Select(s => System.Array.FindIndex((UnityEngine.UI.Image[])EventsWorld.Get(s, "_equipSlotsIcons"), i => i.gameObject.activeSelf))
+                        .Where(i => i >= 0).ToArray()));
+                    Assert.Equal(tiers[0].Slots.Count, popup.GetComponentsInChildren<EventBattleModifierSlotBehaviour>(true).Length);
+                }
+                finally
+                {
+                    PopupManager.Instance.CloseAllPopups();
+                }
                 Assert.Empty(thrown.Messages);
             }
         }

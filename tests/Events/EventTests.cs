@@ -45,6 +45,10 @@ namespace Events.Tests
                     var ranking = GameMaster.World.EventNew.Ranking.GetRanking(SubeventType.SpendPremium);
                     Assert.Equal(new[] { "Borin", "Aldra" }, ranking.Data.RankingPositions.Select(p => p.HeroName));
                     Assert.Equal(2, ((IDictionary)EventsWorld.Get(popup, "_spawnedSlots")).Count);
+                    // Each row shows its place's rewards: the first gold (1) and gems (2), the second gems.
+                    var rows = ((IDictionary<int, QLNewEventRankingSlotBehaviour>)EventsWorld.Get(popup, "_spawnedSlots")).OrderBy(r => r.Key).Select(r => r.Value);
+                    Assert.Equal(new[] { new uint[] { 1, 2 }, new uint[] { 2 } },
+                        rows.Select(r => r.GetComponentsInChildren<QLItemIcon>().Select(i => i.Item.TemplateID).ToArray()));
                     // The rows' avatars: the look of a hero of the ranking that the device doesn't know is asked for.
                     Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/getheroavatars/")
                         && !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0));
@@ -56,10 +60,11 @@ namespace Events.Tests
             }
         }
 
-        // A quest event's ranking, opened from its details (its slot on the quests screen's events
-        // page), starts on the tiers' tab; the players' tab's tap marks it and centres its page.
+        // A quest event's details (its slot on the quests screen's events page) show its quests'
+        // requirements; its ranking, opened from them, starts on the tiers' tab; the players' tab's
+        // tap marks it and centres its page.
         [Fact]
-        public void QuestEventRankingSwitchesToThePlayersTab()
+        public void QuestEventDetailsShowRequirementsAndRankingSwitchesToThePlayersTab()
         {
             using (EventsWorld.Start("Events/data/questevent"))
             {
@@ -68,6 +73,19 @@ namespace Events.Tests
                 quests.GetComponentsInChildren<QLQuestEventSlot>().Single().ShowQuestDetails();
                 QLQuestEventDetailsPanel details = null;
                 GameSession.RunUntil(() => (details = EventsWorld.Find<QLQuestEventDetailsPanel>()) != null && !GameMaster.Switcher.DuringTransition(), 5);
+
+                // Each quest's row shows what it asks for (the server's requirement icons on): its
+                // quality's frame among those of any item, gear, parts and orbs, and the equip slot's
+                // icon (the part's, the helm's); -1 where none is lit.
+                QLQuestEventDetailsSlot[] rows = null;
+                GameSession.WaitFor("the event's four quest rows", () => (rows = details.GetComponentsInChildren<QLQuestEventDetailsSlot>()).Length == 4);
+                Assert.Equal(new[] { "-1 3 -1 -1 -1", "-1 -1 2 -1 10", "4 -1 -1 -1 2", "-1 -1 -1 2 -1" }, rows
+                    .OrderBy(r => ((EventQuest)EventsWorld.Get(r, "_eventQuest")).Quest.ID).Select(row =>
+                    {
+                        var slot = EventsWorld.Get(row, "_requirementSlot");
+                        return string.Join(" ", new[] { "_frames", "_gearFrames", "_partFrames", "_orbFrames", "_listOfSlotIcons" }
+                            .Select(f => ((List<UnityEngine.GameObject>)EventsWorld.Get(slot, f)).FindIndex(o => o.activeSelf)));
+                    }));
                 details.OpenRanking();
                 QLQuestEventRankingPanelBehaviour ranking = null;
                 GameSession.RunUntil(() => (ranking = EventsWorld.Find<QLQuestEventRankingPanelBehaviour>()) != null

@@ -37,21 +37,26 @@ namespace GameStart
             SubEvents<NewChestEvent>(SubeventType.Chest1, SubeventType.Chest2, SubeventType.Chest3, SubeventType.Chest4, SubeventType.Chest5,
                 SubeventType.Chest6, SubeventType.Chest7, SubeventType.Chest8, SubeventType.Chest9, SubeventType.Chest10);
             SubEvents<NewSpinEvent>(SpinEventLayout, SubeventType.Spin1, SubeventType.Spin2, SubeventType.Spin3, SubeventType.Spin4, SubeventType.Spin5);
-            // The ranking's background is coloured by the sub-event's kind; its rows and the hero's own show their avatars.
+            // The ranking's background is coloured by the sub-event's kind; its rows and the hero's own
+            // show their avatars and have a place for each of their rewards' icons.
             Popup<QLNewEventRankingPopupBehaviour>(PopupType.EventRankingNew, p =>
             {
                 Set(p, "_backgroundColors", new List<Color> { Color.red, Color.white, Color.grey });
-                Avatar((Component)Get(p, "_slotPrefab"));
-                Avatar((Component)Get(p, "_myRankPosition"));
+                foreach (var row in new[] { (Component)Get(p, "_slotPrefab"), (Component)Get(p, "_myRankPosition") })
+                {
+                    Avatar(row);
+                    Set(row, "_itemIconParents", ChildrenOf<LayoutElement>(row, RankingRewardPlaces));
+                }
             });
 
             Popup<QLEventLocationPopup>(PopupType.EventLocationPopup, EventLocationLayout);
-            // A quest event's details: its quest rows, each with its progress bar's layout group,
-            // and room for three rewards of the chosen milestone.
+            // A quest event's details: its quest rows, each with its progress bar's layout group and
+            // its requirement's slot, and room for three rewards of the chosen milestone.
             Panel<QLQuestEventDetailsPanel>(SceneSwitcher.GameplayScreen.QuestEventDetails, p =>
             {
                 var row = Template<QLQuestEventDetailsSlot>();
                 Set(row, "_progressBarLayoutGroup", ChildOf<VerticalLayoutGroup>(row));
+                RequirementSlotLayout((Component)Get(row, "_requirementSlot"));
                 Set(p, "_detailsSlotPrefab", row);
                 Set(p, "_rewardsParents", ChildrenOf<RectTransform>(p, 3).Select(r => (Transform)r).ToArray());
             });
@@ -61,6 +66,18 @@ namespace GameStart
             Panel<QLQuestsGroupDetailsPanelRoot>(SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel,
                 p => Avatar((Component)Get(Get(p, "_rankingPanel"), "_rankPositionPrefab")));
             Panel<BattleEventPanelBehaviour>(SceneSwitcher.GameplayScreen.BattleEvent, BattleEventLayout);
+            // A tier's multiplier links: the first bonus line in the links' holder (the others are
+            // its copies), holding its first item slot and the places of its four item slots; an
+            // item slot has an icon per equip slot.
+            Popup<MultiplierLinksPopupBehaviour>(PopupType.MultiplierLinks, popup =>
+            {
+                var links = ChildOf<MultiplierLinksSlotBehaviour>(((GameObject)Get(popup, "_linksHolder")).transform);
+                Set(popup, "_linksTemplate", links);
+                var slot = ChildOf<MultiplierItemSlotBehaviour>(links);
+                Set(slot, "_equipSlotsIcons", ChildrenOf<Image>(slot, 9).ToArray());
+                Set(links, "_itemSlotTemplate", slot);
+                Set(links, "_itemSlotsSlots", ObjectsOf(links, 4).ToArray());
+            });
 
             Panel<QLJourneyPanelBehaviour>(SceneSwitcher.GameplayScreen.Journey,
                 p => Set(p, "_missionSlotPrefab", Template<QLJourneyMissionBehaviour>().transform));
@@ -81,6 +98,23 @@ namespace GameStart
         private const int MultiplierSlotsPerTier = 5;
         // A craft challenge's details show up to four sub-crafts, each a section of the progress bar.
         private const int SubCrafts = 4;
+        // A sub-event ranking's row shows up to three rewards.
+        private const int RankingRewardPlaces = 3;
+        // The qualities from common to relic plus.
+        private const int Qualities = 10;
+
+        /// <summary>
+        /// A quest's requirement slot: a frame per quality for any item, for gear and for parts (the
+        /// common's the first), one per quality from uncommon for orbs, and an icon per equip slot
+        /// (the nine slots', the part's the eleventh).
+        /// </summary>
+        private static void RequirementSlotLayout(Component slot)
+        {
+            foreach (var frames in new[] { "_frames", "_gearFrames", "_partFrames" })
+                Set(slot, frames, ObjectsOf(slot, Qualities));
+            Set(slot, "_orbFrames", ObjectsOf(slot, Qualities - 1));
+            Set(slot, "_listOfSlotIcons", ObjectsOf(slot, 11));
+        }
 
         /// <summary>A battle sub-event's page: the places of its loot's icons (the BattleGold page's gold in the first).</summary>
         private static void BattleCampaignEventLayout(NewBattleCampaignEvent page)
@@ -273,11 +307,21 @@ namespace GameStart
         /// <summary>
         /// The battle event screen's menu: a tab for the modes and one for the multipliers' page, each
         /// with its button, its active mark and its page's switch; the multipliers' tab holds its badge.
+        /// The page has a tier's links beside each tier, its button opening them.
         /// </summary>
         private static void BattleEventLayout(BattleEventPanelBehaviour panel)
         {
             Object.DestroyImmediate((GameObject)Get(panel, "_multipliersPanel"));
-            Set(panel, "_multipliersPanel", MultipliersLayout(panel).gameObject);
+            var page = MultipliersLayout(panel);
+            Set(panel, "_multipliersPanel", page.gameObject);
+            Set(panel, "_linksCollection", Enumerable.Range(0, MultiplierTiers).Select(tier =>
+            {
+                var links = ChildOf<EventMultiplierLinks>(page);
+                Set(links, "_index", tier);
+                Set(links, "_panel", page);
+                Click((Component)Get(links, "_linksButton"), links.LinksButtonClicked);
+                return links;
+            }).ToArray());
             var menu = (TabMenuBehaviour)Get(panel, "_menu");
             var tabs = TabPages(menu, ((Component)Get(panel, "_parentForModes")).gameObject, (GameObject)Get(panel, "_multipliersPanel"));
             Set(tabs[1], "BadgeParent", ChildOf<RectTransform>(menu).transform);
