@@ -29,10 +29,10 @@ namespace GameTests.Battle
 				GameplaySettings.IsNewBattleLogEnabled.Set(true);
 				BattleHud.Open(BattleAttackMode.Manual, false);
 				QLBattleBehaviour screen = null;
-				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && (screen = Object.FindObjectOfType<QLBattleBehaviour>()) != null && (bool)Waiting.GetValue(screen), 30));
+				GameSession.WaitFor("the battle waiting for the player's move", () => BattleHud.Frame() && (screen = Object.FindObjectOfType<QLBattleBehaviour>()) != null && (bool)Waiting.GetValue(screen), 60);
 				screen.GetComponentInChildren<QLBattleGuiAttackModeBehaviour>().AutoAttackChange();
 
-				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/"), 30));
+				GameSession.WaitFor("the battle/battleend/ request", () => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/"), 60);
 				var info = GameMaster.World.CurrentBattleInfo;
 				var end = session.Server.Requests.Single(r => r.Path == "battle/battleend/").Fields;
 				Assert.Equal("win", end["battleResult"]);

@@ -66,12 +66,12 @@ namespace GameTests.Battle
 			GameMaster.Resources.Setup(NetworkSettings.GetCdnURL(), Device.PlaformGraphicName);
 			var listed = false;
 			GameMaster.Resources.DownloadAssetsList(ok => listed = true, Tornelia.Stone.Utils.Settings.Instance.NewAssetsCRC.Get());
-			GameSession.RunUntil(() => listed, 5);
-			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+			GameSession.WaitFor("the asset list", () => listed);
+			GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
 			if (GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Battle || GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap)
 			{
 				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
-				GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+				GameSession.WaitFor("the empty screen", () => !GameMaster.Switcher.DuringTransition());
 			}
 			Arrived.Clear();
 		}

@@ -34,10 +34,10 @@ namespace GameTests.Battle
 				session.Send(new ClientInitRequest());
 				BattleHud.Open(BattleAttackMode.FullAuto, testDots);
 				// As the level loads, each enemy's object is the monster that its graphic's bundle names.
-				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && GameMaster.World.CurrentBattleInfo is { } loading && loading.GetAllDefenders()
-					.All(d => d.CustomData is WarriorCustomData c && c.GameObject != null && c.GameObject.name.StartsWith(d.InitialStats.Name)), 10));
+				GameSession.WaitFor("the enemies' monsters", () => BattleHud.Frame() && GameMaster.World.CurrentBattleInfo is { } loading && loading.GetAllDefenders()
+					.All(d => d.CustomData is WarriorCustomData c && c.GameObject != null && c.GameObject.name.StartsWith(d.InitialStats.Name)));
 
-				GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == api + "battleend/"), 30);
+				GameSession.WaitFor("the " + api + "battleend/ request", () => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == api + "battleend/"), 60);
 
 				var begin = session.Server.Requests.Single(r => r.Path == api + "battlebegin/").Fields;
 				Assert.Equal(new[] { "7", "1", "normal" }, new[] { begin["locationID"], begin["stageNO"], begin["difficulty"] });
@@ -50,7 +50,7 @@ namespace GameTests.Battle
 					Assert.Equal(BattleResultType.Lost, info.Result);
 					Assert.Equal("lost", end["battleResult"]);
 					Assert.False(info.GetWarrior(1).IsAlive);
-					Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleDefeat)));
+					GameSession.WaitFor("the defeat popup", () => PopupManager.Instance.IsPopupVisible(PopupType.BattleDefeat));
 					return;
 				}
 				Assert.Equal(BattleResultType.Win, info.Result);
@@ -58,10 +58,10 @@ namespace GameTests.Battle
 				// Every wave fell to the hero's moves, computed by part 001's simulator.
 				Assert.All(info.GetAllDefenders().Select(d => d.InitialStats.ID), id => Assert.False(info.GetWarrior(id).IsAlive));
 				Assert.True(info.GetWarrior(1).HPCurrent < 1000);
-				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory)));
+				GameSession.WaitFor("the victory popup", () => PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory));
 				// The popup's button (bound by its layout) leaves the battle for the location's stages.
 				UnityEngine.Object.FindObjectOfType<QLVictoryPopup>().NextBattle();
-				Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition() && GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap));
+				GameSession.WaitFor("the battle map", () => !GameMaster.Switcher.DuringTransition() && GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap);
 			}
 		}
 	
@@ -79,7 +79,7 @@ namespace GameTests.Battle
 			{
 				session.Send(new ClientInitRequest());
 				BattleHud.Open(BattleAttackMode.FullAuto, testDots);
-				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == api + "battleend/"), 30));
+				GameSession.WaitFor("the " + api + "battleend/ request", () => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == api + "battleend/"), 60);
 
 				var info = GameMaster.World.CurrentBattleInfo;
 				// Each monster's Spine body was told of its attacks and of the hits it took, the last its death.
@@ -127,7 +127,7 @@ namespace GameTests.Battle
 					var tap = new UnityEngine.EventSystems.PointerEventData(null);
 					dot.OnPointerDown(tap);
 					dot.OnPointerUp(tap);
-					GameSession.RunUntil(() => !grid.MovesEnabled);
+					GameSession.WaitFor("the move to start", () => !grid.MovesEnabled);
 				}
 
 				var end = session.Server.Requests.Single(r => r.Path == "battlenew/battleend/").Fields;
@@ -156,8 +156,8 @@ namespace GameTests.Battle
 				GameplaySettings.IsNewBattleLogEnabled.Set(newLog);
 				BattleHud.Open(BattleAttackMode.FullAuto, false);
 				var won = data == "Battle/data";
-				Assert.True(GameSession.RunUntil(() => BattleHud.Frame()
-					&& PopupManager.Instance.IsPopupVisible(won ? PopupType.BattleVictory : PopupType.BattleDefeat), 30));
+				GameSession.WaitFor("the result popup", () => BattleHud.Frame()
+					&& PopupManager.Instance.IsPopupVisible(won ? PopupType.BattleVictory : PopupType.BattleDefeat), 60);
 				var info = GameMaster.World.CurrentBattleInfo;
 				var result = info.Result;
 				var hp = info.GetAllWarriors().Select(w => w.HPCurrent).ToList();
@@ -166,16 +166,16 @@ namespace GameTests.Battle
 				if (won) UnityEngine.Object.FindObjectOfType<QLVictoryPopup>().ShowBattleLog();
 				else UnityEngine.Object.FindObjectOfType<QLBattleDefeatPopupBehaviour>().OnClickBattleLog();
 				var log = newLog ? PopupType.BattleLogNew : PopupType.BattleLog;
-				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(log)));
+				GameSession.WaitFor("the battle log popup", () => PopupManager.Instance.IsPopupVisible(log));
 
 				Assert.Equal(won ? BattleResultType.Win : BattleResultType.Lost, result);
 				Assert.Equal(result, info.Result);
 				Assert.Equal(hp, info.GetAllWarriors().Select(w => w.HPCurrent).ToList());
 				Assert.Equal(hits, Attacks().Select(a => a.ID).ToList());
 				// The log's rows, one a replayed attack.
-				Assert.True(GameSession.RunUntil(() => newLog
+				GameSession.WaitFor("the log's rows", () => newLog
 					? UnityEngine.Object.FindObjectOfType<QLBattleLogNewPopupBehaviour>().GetComponentsInChildren<QLBattleLogAttackSlot>().Any()
-					: UnityEngine.Object.FindObjectOfType<QLBattleLogPopupBehaviour>().GetComponentsInChildren<QLBattleLogSlotBehaviour>().Any()));
+					: UnityEngine.Object.FindObjectOfType<QLBattleLogPopupBehaviour>().GetComponentsInChildren<QLBattleLogSlotBehaviour>().Any());
 			}
 		}
 
@@ -196,24 +196,24 @@ namespace GameTests.Battle
 				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.BattleMap);
 				var location = GameMaster.World.BattleLocations.GetLocationById(7).Type;
 				QLBattleButtonBehaviour button = null;
-				Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition() && (button = UnityEngine.Object.FindObjectsOfType<QLBattleButtonBehaviour>()
+				GameSession.WaitFor("the location's button", () => !GameMaster.Switcher.DuringTransition() && (button = UnityEngine.Object.FindObjectsOfType<QLBattleButtonBehaviour>()
 					.FirstOrDefault(b => b.gameObject.activeInHierarchy && Equals(typeof(QLBattleButtonBehaviour).GetField("_locationType", System.Reflection.BindingFlags.NonPublic
-					| System.Reflection.BindingFlags.Instance).GetValue(b), location))) != null));
+					| System.Reflection.BindingFlags.Instance).GetValue(b), location))) != null);
 				button.ButtonSelected();
 				QLStageSlotBehaviour stage = null;
-				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleStages)
-					&& (stage = UnityEngine.Object.FindObjectOfType<QLStageSlotBehaviour>()) != null));
+				GameSession.WaitFor("the stage list", () => PopupManager.Instance.IsPopupVisible(PopupType.BattleStages)
+					&& (stage = UnityEngine.Object.FindObjectOfType<QLStageSlotBehaviour>()) != null);
 				// The player reads the list a moment (its rewards' particles join the popup after five frames).
 				for (int i = 0; i < 10; i++) EngineLoop.RunFrame();
 				stage.ShowStageInfo();
 				QLStageSlotBigBehaviour info = null;
-				Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleStageInfo)
-					&& (info = UnityEngine.Object.FindObjectOfType<QLStageSlotBigBehaviour>()) != null));
+				GameSession.WaitFor("the stage info", () => PopupManager.Instance.IsPopupVisible(PopupType.BattleStageInfo)
+					&& (info = UnityEngine.Object.FindObjectOfType<QLStageSlotBigBehaviour>()) != null);
 				info.StartBattle();
 
 				// Its own battle, of three waves, ends: its end request goes out as its victory popup opens.
-				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/")
-					&& PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory), 60));
+				GameSession.WaitFor("the battle/battleend/ request and the victory popup", () => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/")
+					&& PopupManager.Instance.IsPopupVisible(PopupType.BattleVictory), 60);
 				Assert.Equal(3, GameMaster.World.CurrentBattleInfo.DefenderWavesCount);
 				var begin = session.Server.Requests.Single(r => r.Path == "battle/battlebegin/").Fields;
 				Assert.Equal(new[] { "7", "1", "normal" }, new[] { begin["locationID"], begin["stageNO"], begin["difficulty"] });
@@ -229,7 +229,7 @@ namespace GameTests.Battle
 			{
 				session.Send(new ClientInitRequest());
 				BattleHud.Open(BattleAttackMode.FullAuto, false);
-				GameSession.RunUntil(() => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/"), 30);
+				GameSession.WaitFor("the battle/battleend/ request", () => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/"), 60);
 				var played = GameMaster.World.CurrentBattleInfo;
 				var hp = played.GetAllWarriors().Select(w => w.HPCurrent).ToList();
 				var turns = played.Turn;
@@ -238,16 +238,16 @@ namespace GameTests.Battle
 				var data = BattlePlayerLog.GetBattleInfoDebug(played);
 				var info = new BattleReplay().Generate(data);
 				GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
-				GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+				GameSession.WaitFor("the empty screen", () => !GameMaster.Switcher.DuringTransition());
 				GameMaster.World.CurrentBattleInfo = info;
 				QLBattleBehaviour.IsRecreatingBattle = true;
 				BattleHud.Open(BattleAttackMode.FullAuto, false);
-				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && info.Result != BattleResultType.UnknownYet, 30));
+				GameSession.WaitFor("the replayed battle's result", () => BattleHud.Frame() && info.Result != BattleResultType.UnknownYet, 60);
 
 				Assert.Equal(BattleResultType.Win, info.Result);
 				Assert.Equal(turns, info.Turn);
 				// The last blow's health lands as its hit plays.
-				Assert.True(GameSession.RunUntil(() => BattleHud.Frame() && info.GetAllWarriors().Select(w => w.HPCurrent).SequenceEqual(hp), 10));
+				GameSession.WaitFor("the last blow's health", () => BattleHud.Frame() && info.GetAllWarriors().Select(w => w.HPCurrent).SequenceEqual(hp));
 				Assert.Single(session.Server.Requests, r => r.Path == "battle/battlebegin/");
 			}
 		}
@@ -262,7 +262,7 @@ namespace GameTests.Battle
 				session.Send(new ClientInitRequest());
 				BattleHud.Open(BattleAttackMode.Manual, false);
 				QLIntensityInfoBehaviour area = null;
-				Assert.True(GameSession.RunUntil(() => (area = Object.FindObjectOfType<QLIntensityInfoBehaviour>()) != null));
+				GameSession.WaitFor("the intensity area", () => (area = Object.FindObjectOfType<QLIntensityInfoBehaviour>()) != null);
 				var opened = false;
 				GameEventsManager.GameEventDelegate onOpened = e => opened |= (PopupType)e.Parameter == PopupType.IntensityInfo;
 				GameMaster.Events.AddDelegate(GameEventType.PopupOpened, onOpened);
@@ -270,8 +270,8 @@ namespace GameTests.Battle
 				{
 					area.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
 
-					Assert.True(GameSession.RunUntil(() => opened, 3));
-					Assert.True(GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(PopupType.IntensityInfo), 3));
+					GameSession.WaitFor("the intensity tooltip", () => opened);
+					GameSession.WaitFor("the tooltip to close itself", () => !PopupManager.Instance.IsPopupVisible(PopupType.IntensityInfo));
 				}
 				finally
 				{

@@ -29,14 +29,14 @@ namespace GameTests.Battle
 						LocationID = 7, StageNumber = 1, Difficulty = BattleDifficulty.Normal,
 					});
 					QLStageSlotBigBehaviour info = null;
-					Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BattleStageInfo)
-						&& (info = Object.FindObjectsOfType<QLStageSlotBigBehaviour>().FirstOrDefault(s => s.gameObject.activeInHierarchy)) != null));
+					GameSession.WaitFor("the stage info popup", () => PopupManager.Instance.IsPopupVisible(PopupType.BattleStageInfo)
+						&& (info = Object.FindObjectsOfType<QLStageSlotBigBehaviour>().FirstOrDefault(s => s.gameObject.activeInHierarchy)) != null);
 
 					info.ShowStarWidget();
 					var widget = info.GetComponentInChildren<StarRequirementWidget>();
 					Assert.Equal(new[] { "Win the fight", "Win within 5 turns", "Win within 3 turns" },
 						new[] { "_starReqText1", "_starReqText2", "_starReqText3" }.Select(t => ((TMPro.TextMeshProUGUI)GameStart.Placeholders.Get(widget, t)).text));
-					Assert.True(GameSession.RunUntil(() => ((CanvasGroup)GameStart.Placeholders.Get(widget, "_canvasGroupr")).alpha == 1f, 2));
+					GameSession.WaitFor("the star widget shown", () => ((CanvasGroup)GameStart.Placeholders.Get(widget, "_canvasGroupr")).alpha == 1f);
 					Assert.Empty(thrown);
 				}
 				finally

@@ -39,7 +39,7 @@ namespace Events.Tests
             {
                 var panel = EventsWorld.Show<QLNewEventsPanelBehaviour>(SceneSwitcher.GameplayScreen.EventsPanelNew);
                 var pages = (IDictionary)EventsWorld.Get(panel, "_spawnedSubEvents");
-                Assert.True(GameSession.RunUntil(() => pages.Count == 3, 3));
+                GameSession.WaitFor("the three sub-event pages", () => pages.Count == 3);
 
                 var gold = (NewBattleCampaignEvent)pages[SubeventType.BattleGold];
                 var goldPlaces = (List<RectTransform>)EventsWorld.Get(gold, "_iconParents");
@@ -65,8 +65,8 @@ namespace Events.Tests
                 try
                 {
                     ((UnityEngine.Events.UnityEvent)EventsWorld.Get(claim, "_onClick")).Invoke();
-                    Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "events/getreward/")
-                        && !GameMaster.Network.IsRequestInProgress(), 3));
+                    GameSession.WaitFor("the events/getreward/ request answered", () => session.Server.Requests.Any(r => r.Path == "events/getreward/")
+                        && !GameMaster.Network.IsRequestInProgress());
                     var request = session.Server.Requests.Single(r => r.Path == "events/getreward/");
                     Assert.Equal(new[] { "spin_buy1", "1" }, new[] { request.Fields["kind"], request.Fields["milestone"] });
                     Assert.True(GameMaster.World.EventNew.GetSubEventByType(SubeventType.Spin1).GetMilestone(0).Reward.IsTaken);
@@ -92,9 +92,9 @@ namespace Events.Tests
                 var defeat = EventsWorld.ShowPopup<QLEventBattleDefeatPopupBehaviour>(PopupType.EventBattleDefeat);
                 defeat.OnClickIncreaseMutliplier();
                 EventModifiersPanelBehaviour page = null;
-                Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition()
+                GameSession.WaitFor("the multipliers' tiers", () => !GameMaster.Switcher.DuringTransition()
                     && (page = EventsWorld.Find<EventModifiersPanelBehaviour>()) != null
-                    && ((List<EventMultiplierTier>)EventsWorld.Get(page, "_tiersSetup"))[0].Slots.Count > 0, 5));
+                    && ((List<EventMultiplierTier>)EventsWorld.Get(page, "_tiersSetup"))[0].Slots.Count > 0);
                 var panel = EventsWorld.Find<BattleEventPanelBehaviour>();
                 Assert.Equal(1, ((TabMenuBehaviour)EventsWorld.Get(panel, "_menu")).CurrentTabId);
 

@@ -37,7 +37,7 @@ namespace Events.Tests
 
                 ((QLSubeventRankingTabBehaviour)EventsWorld.Get(page, "RankingTab")).OnClickRankingButtons();
                 QLNewEventRankingPopupBehaviour popup = null;
-                GameSession.RunUntil(() => (popup = EventsWorld.Find<QLNewEventRankingPopupBehaviour>()) != null, 3);
+                GameSession.WaitFor("the ranking popup", () => (popup = EventsWorld.Find<QLNewEventRankingPopupBehaviour>()) != null);
                 try
                 {
                     Assert.Contains(session.Server.Requests, r => r.Path == "events/getrankings/");
@@ -46,8 +46,8 @@ namespace Events.Tests
                     Assert.Equal(new[] { "Borin", "Aldra" }, ranking.Data.RankingPositions.Select(p => p.HeroName));
                     Assert.Equal(2, ((IDictionary)EventsWorld.Get(popup, "_spawnedSlots")).Count);
                     // The rows' avatars: the look of a hero of the ranking that the device doesn't know is asked for.
-                    Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/getheroavatars/")
-                        && !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0));
+                    GameSession.WaitFor("the avatars' request answered", () => session.Server.Requests.Any(r => r.Path == "user/getheroavatars/")
+                        && !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0);
                 }
                 finally
                 {
@@ -67,11 +67,11 @@ namespace Events.Tests
                 var quests = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
                 quests.GetComponentsInChildren<QLQuestEventSlot>().Single().ShowQuestDetails();
                 QLQuestEventDetailsPanel details = null;
-                GameSession.RunUntil(() => (details = EventsWorld.Find<QLQuestEventDetailsPanel>()) != null && !GameMaster.Switcher.DuringTransition(), 5);
+                GameSession.WaitFor("the quest event's details", () => (details = EventsWorld.Find<QLQuestEventDetailsPanel>()) != null && !GameMaster.Switcher.DuringTransition());
                 details.OpenRanking();
                 QLQuestEventRankingPanelBehaviour ranking = null;
-                GameSession.RunUntil(() => (ranking = EventsWorld.Find<QLQuestEventRankingPanelBehaviour>()) != null
-                    && !(bool)EventsWorld.Get(ranking, "_isLoading"), 5);
+                GameSession.WaitFor("the quest event's ranking", () => (ranking = EventsWorld.Find<QLQuestEventRankingPanelBehaviour>()) != null
+                    && !(bool)EventsWorld.Get(ranking, "_isLoading"));
 
                 var tabs = ((IList)EventsWorld.Get(ranking, "_tabSetups")).Cast<object>().ToList();
                 System.Func<IEnumerable<bool>> marks = () => tabs.Select(t => ((SwitchBehaviour)EventsWorld.Get(t, "IsActive")).Value);
@@ -103,8 +103,8 @@ namespace Events.Tests
                 ((UnityEngine.UI.Button)EventsWorld.Get(tabs[1], "Button")).onClick.Invoke();
                 Assert.Equal(1, menu.CurrentTabId);
                 Assert.Equal(new[] { false, true }, tabs.Cast<object>().Select(t => ((SwitchBehaviour)EventsWorld.Get(t, "IsActive")).Value));
-                Assert.True(GameSession.RunUntil(() => ((UnityEngine.GameObject)EventsWorld.Get(panel, "_multipliersPanel")).activeInHierarchy
-                    && !tile.gameObject.activeInHierarchy, 2));
+                GameSession.WaitFor("the multipliers' page", () => ((UnityEngine.GameObject)EventsWorld.Get(panel, "_multipliersPanel")).activeInHierarchy
+                    && !tile.gameObject.activeInHierarchy);
                 Assert.Contains(GameMaster.World.EventNew.Id, GameplaySettings.BattleEventMultiplierSeen.Get());
             }
         }

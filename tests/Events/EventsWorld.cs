@@ -37,7 +37,7 @@ namespace Events.Tests
             GameMaster.Resources.DownloadAssetsList(ok => listed = true, Tornelia.Stone.Utils.Settings.Instance.NewAssetsCRC.Get());
             GameSession.RunUntil(() => listed, 5);
             InitialAssetsPreloader.PreloadAssets();
-            GameSession.RunUntil(() => InitialAssetsPreloader.AreAllAssetsPreloaded, 3);
+            GameSession.WaitFor("the preloaded assets", () => InitialAssetsPreloader.AreAllAssetsPreloaded);
             return session;
         }
 
@@ -50,12 +50,12 @@ namespace Events.Tests
             if (GameMaster.Switcher.CurrentScreen == screen)
             {
                 GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
-                GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition(), 3);
+                GameSession.WaitFor("the empty screen", () => !GameMaster.Switcher.DuringTransition());
             }
             GameMaster.Switcher.ShowScreen(screen);
             T live = null;
             GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition()
-                && (live = Find<T>()) != null && live.gameObject.activeInHierarchy, 5);
+                && (live = Find<T>()) != null && live.gameObject.activeInHierarchy, 30);
             if (live == null)
                 throw new InvalidOperationException("screen " + screen + " not shown; current " + GameMaster.Switcher.CurrentScreen
                     + ", in transition " + GameMaster.Switcher.DuringTransition() + ", switching enabled "
@@ -68,7 +68,7 @@ namespace Events.Tests
         {
             PopupManager.Instance.ShowPopup(type, parameter);
             T live = null;
-            GameSession.RunUntil(() => (live = Find<T>()) != null, 3);
+            GameSession.WaitFor("the popup " + type, () => (live = Find<T>()) != null);
             return live;
         }
 

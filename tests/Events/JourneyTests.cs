@@ -23,12 +23,12 @@ namespace Events.Tests
                 Assert.Equal("3/5", ((TMPro.TextMeshProUGUI)EventsWorld.Get(panel, "_completedJourneysCounter")).text);
 
                 Slot(panel, 0).OnClickStartButton();
-                Assert.True(Network.Tests.GameSession.RunUntil(() => GameMaster.World.JourneyMissions.IsJourneyDone(), 5));
+                Network.Tests.GameSession.WaitFor("the ship's return", () => GameMaster.World.JourneyMissions.IsJourneyDone());
                 var gold = GameMaster.Hero.Stats.Money.Basic;
                 var returned = Slot(panel, 0);
                 Assert.True(((QLButtonLoader)EventsWorld.Get(returned, "_collectButton")).IsEnabled);
                 returned.OnClickClaimButton();
-                Network.Tests.GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "journey/collect/"), 3);
+                Network.Tests.GameSession.WaitFor("the journey/collect/ request", () => session.Server.Requests.Any(r => r.Path == "journey/collect/"));
 
                 var sent = session.Server.Requests.Where(r => r.Path.StartsWith("journey/")).ToList();
                 Assert.Equal(new[] { "journey/start/", "journey/collect/" }, sent.Select(r => r.Path));

@@ -22,14 +22,14 @@ namespace Events.Tests
             {
                 GameplaySettings.LastQuestType.Set(QuestType.Quest);
                 var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
-                GameSession.RunUntil(() => QuestSlots(panel).Count == 4, 2);
+                GameSession.WaitFor("the quests' slots", () => QuestSlots(panel).Count == 4);
                 var slots = QuestSlots(panel);
 
                 // The done quest first, then by progress.
                 Assert.Equal(new uint[] { 1, 703, 702, 704 }, slots.Select(s => s.GetQuestID()));
                 var gold = GameMaster.Hero.Stats.Money.Basic;
                 slots[0].CollectReward();
-                GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "quests/collect/"), 3);
+                GameSession.WaitFor("the quests/collect/ request", () => session.Server.Requests.Any(r => r.Path == "quests/collect/"));
 
                 Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "quests/collect/").Fields["questID"]);
                 Assert.Equal(gold + 300, GameMaster.Hero.Stats.Money.Basic);
@@ -51,10 +51,10 @@ namespace Events.Tests
                 {
                     slots.Single(s => s.GetQuestID() == id).Selected();
                     QLQuestDetailsPopup details = null;
-                    GameSession.RunUntil(() => (details = EventsWorld.Find<QLQuestDetailsPopup>()) != null, 3);
+                    GameSession.WaitFor("the quest's details", () => (details = EventsWorld.Find<QLQuestDetailsPopup>()) != null);
                     lit.Add(details.GetComponentInChildren<QLQuestCriterium>()._stars.Count(star => star.activeSelf));
                     details.HidePopup();
-                    GameSession.RunUntil(() => EventsWorld.Find<QLQuestDetailsPopup>() == null, 3);
+                    GameSession.WaitFor("the quest's details to close", () => EventsWorld.Find<QLQuestDetailsPopup>() == null);
                 }
 
                 Assert.Equal(new[] { 1, 2, 3 }, lit);
@@ -75,7 +75,7 @@ namespace Events.Tests
                     ((TMPro.TextMeshProUGUI)EventsWorld.Get(s, s.transform.Find("_goldContainer").gameObject.activeSelf ? "_goldAmount" : "_premiumAmount")).text));
 
                 ((UnityEngine.UI.Button)EventsWorld.Get(slots[0], "_goldButton")).onClick.Invoke();
-                GameSession.RunUntil(() => PopupManager.Instance.GetCurrentPopup() is QLClaimRewardsPopup, 3);
+                GameSession.WaitFor("the claim rewards popup", () => PopupManager.Instance.GetCurrentPopup() is QLClaimRewardsPopup);
 
                 Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "quests/collectdailytasksreward/").Fields["rewardNO"]);
                 Assert.IsType<QLClaimRewardsPopup>(PopupManager.Instance.GetCurrentPopup());
@@ -98,7 +98,7 @@ namespace Events.Tests
 
                 var claimed = false;
                 reachable[0].ClaimReward(() => claimed = true, null);
-                GameSession.RunUntil(() => claimed, 3);
+                GameSession.WaitFor("the milestone's claim", () => claimed);
 
                 var sent = session.Server.Requests.Single(r => r.Path == "questgroups/milestonecollect/");
                 Assert.Equal("41", sent.Fields["quest_group_id"]);

@@ -36,7 +36,7 @@ namespace Events.Tests
                 reporter.OnClickSend();
                 Type(reporter, "_title", "Empty map");
                 reporter.OnClickSend();
-                GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "client/reportbug/"), 3);
+                GameSession.WaitFor("the client/reportbug/ request", () => session.Server.Requests.Any(r => r.Path == "client/reportbug/"));
 
                 var sent = session.Server.Requests.Where(r => r.Path == "client/reportbug/").ToList();
                 Assert.Single(sent);
@@ -65,7 +65,7 @@ namespace Events.Tests
                 Type(popup, "_inputMessage", "More pets please");
                 Type(popup, "_inputEmail", "aldra@example.org");
                 popup.OnClickSend();
-                GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/feedback/"), 3);
+                GameSession.WaitFor("the user/feedback/ request", () => session.Server.Requests.Any(r => r.Path == "user/feedback/"));
 
                 var sent = session.Server.Requests.Single(r => r.Path == "user/feedback/");
                 Assert.Equal("More pets please", sent.Fields.Values.First(v => v.StartsWith("More")));

@@ -26,7 +26,7 @@ namespace Events.Tests
         {
             using (EventsWorld.Start("Events/data/locked"))
             {
-                GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition(), 3);
+                GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
                 var screen = GameMaster.Switcher.CurrentScreen;
                 var alerts = Alerts();
 
@@ -62,7 +62,7 @@ namespace Events.Tests
                 var claims = 0;
                 group.Milestones[0].ClaimReward(() => claims++, null);
                 group.Milestones[0].ClaimReward(() => claims++, null);
-                GameSession.RunUntil(() => claims > 0, 3);
+                GameSession.WaitFor("the milestone's claim", () => claims > 0);
                 EngineLoop.RunFrame();
 
                 Assert.Equal(1, session.Server.Requests.Count(r => r.Path == "questgroups/milestonecollect/"));

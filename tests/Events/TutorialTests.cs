@@ -34,7 +34,7 @@ namespace Events.Tests
         private static void TapHighlightedCopy(object highlighter)
         {
             GameObject copy = null;
-            GameSession.RunUntil(() => (copy = (GameObject)EventsWorld.Get(highlighter, "_pulledObject")) != null, 3);
+            GameSession.WaitFor("the highlighted copy", () => (copy = (GameObject)EventsWorld.Get(highlighter, "_pulledObject")) != null);
             Tap(copy);
         }
 
@@ -43,7 +43,7 @@ namespace Events.Tests
         private static void TapHighlightedArea(object highlighter, TutorialElementType type)
         {
             Component element = null;
-            Assert.True(GameSession.RunUntil(() => (element = EventsWorld.Get(highlighter, "_cachedWidget") as Component)?.GetComponent<TutorialElementBehaviour>()?.Type == type, 5));
+            GameSession.WaitFor("the highlighted " + type, () => (element = EventsWorld.Get(highlighter, "_cachedWidget") as Component)?.GetComponent<TutorialElementBehaviour>()?.Type == type);
             Tap(element.GetComponentsInChildren<EmptyGraphic>().Last().gameObject);
         }
 
@@ -65,7 +65,7 @@ namespace Events.Tests
                     NetworkManager.Reload();
                     System.Func<QLRegionSlotBehaviour> region = () => Object.FindObjectsOfType<QLRegionSlotBehaviour>().FirstOrDefault(s => s.isActiveAndEnabled
                         && s.transform.Find("_regionName").GetComponent<TMPro.TMP_Text>().text == Lexicon.GetRegion(Tornelia.Stone.Network.RegionType.Europe));
-                    Assert.True(GameSession.RunUntil(() => region() != null));
+                    GameSession.WaitFor("the region's slot", () => region() != null);
                     region().Selected();
                     Object.FindObjectOfType<QLLoadingPanelBehaviour>().ConfirmRegionSelection();
                     var tutorials = QLTutorialManager.Instance;
@@ -73,28 +73,28 @@ namespace Events.Tests
                     {
                         // The fade ends the first step on the city; Tara speaks.
                         Tutorial tutorial = null;
-                        Assert.True(GameSession.RunUntil(() => (tutorial = (Tutorial)EventsWorld.Get(tutorials, "_tutorial")) != null && tutorial.StepIndex == 1, 20));
+                        GameSession.WaitFor("the tutorial's first step", () => (tutorial = (Tutorial)EventsWorld.Get(tutorials, "_tutorial")) != null && tutorial.StepIndex == 1, 60);
                         Assert.Equal(SceneSwitcher.GameplayScreen.City, GameMaster.Switcher.CurrentScreen);
                         var dialogue = (QLNPCDialogue)EventsWorld.Get(tutorials, "_npcDialog");
                         var highlighter = EventsWorld.Get(tutorials, "_widgetHighlighter");
-                        System.Func<int, bool> talk = step => GameSession.RunUntil(() => tutorial.StepIndex > step || PlayerTaps(dialogue.TestDialog), 8);
-                        Assert.True(talk(1));
+                        System.Action<int> talk = step => GameSession.WaitFor("the dialogue of step " + step + " to end", () => tutorial.StepIndex > step || PlayerTaps(dialogue.TestDialog));
+                        talk(1);
 
                         // The barber shop button's copy opens the barber shop, where Holger speaks; the
                         // player confirms the look he is given, Holger speaks again and the name panel opens.
                         TapHighlightedCopy(highlighter);
-                        Assert.True(GameSession.RunUntil(() => tutorial.StepIndex == 4, 5));
+                        GameSession.WaitFor("the barber shop's step", () => tutorial.StepIndex == 4);
                         var shop = EventsWorld.Find<QLBarberShopPanelBehaviour>();
-                        Assert.True(talk(4));
+                        talk(4);
                         Tap(((Component)EventsWorld.Get(shop, "_createHeroButton")).gameObject);
-                        Assert.True(talk(6));
+                        talk(6);
                         var name = (TMPro.TMP_InputField)EventsWorld.Get(shop, "_nameInput");
-                        Assert.True(GameSession.RunUntil(() => name.isFocused, 3));
+                        GameSession.WaitFor("the name input focused", () => name.isFocused);
 
                         // He types his name and confirms it: checked, his hero made and loaded, back on the city.
                         name.text = "Bram";
                         Tap(((Component)EventsWorld.Get(shop, "_confirmButton")).gameObject);
-                        Assert.True(GameSession.RunUntil(() => tutorial.StepIndex == 9 && GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.City, 5));
+                        GameSession.WaitFor("the hero made, back on the city", () => tutorial.StepIndex == 9 && GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.City);
                         Assert.Equal("BRAM", session.Server.Requests.Single(r => r.Path == "user/checkname/").Fields["name"]);
                         var created = session.Server.Requests.Single(r => r.Path == "user/createuser/").Fields;
                         Assert.Equal("BRAM", created["name"]);
@@ -102,13 +102,13 @@ namespace Events.Tests
                         Assert.Equal(("BRAM", 504u), (GameMaster.Hero.Stats.Name, GameMaster.Hero.ID));
 
                         // Holger speaks, the menus show, and the bottom menu's quest button's copy opens the quests.
-                        Assert.True(talk(9));
+                        talk(9);
                         Assert.True(QLInterfaceLoader.BottomMenuEnabled);
                         TapHighlightedCopy(highlighter);
-                        Assert.True(GameSession.RunUntil(() => tutorial.StepIndex == 11 && GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Quests, 5));
-                        Assert.True(talk(11));
+                        GameSession.WaitFor("the quests' step", () => tutorial.StepIndex == 11 && GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Quests);
+                        talk(11);
                         var slot = QuestTests.QuestSlots(EventsWorld.Find<QLQuestPanelBehaviour>()).Single(s => s.GetQuestID() == 1);
-                        Assert.True(GameSession.RunUntil(() => EventsWorld.Get(highlighter, "_cachedWidget") == (object)slot.transform, 3));
+                        GameSession.WaitFor("the first quest held up", () => EventsWorld.Get(highlighter, "_cachedWidget") == (object)slot.transform);
                         Assert.Equal(TutorialElementType.QuestSlot, tutorial.GetCurrentStep().ElementType);
                         Assert.False(NetworkManager.IsReloading);
                     }
@@ -152,19 +152,19 @@ namespace Events.Tests
                         Assert.Equal(TutorialElementType.QuestSlot, tutorial.GetCurrentStep().ElementType);
                         var slot = QuestTests.QuestSlots(panel).Single(s => s.GetQuestID() == 1);
                         var highlighter = EventsWorld.Get(tutorials, "_widgetHighlighter");
-                        GameSession.RunUntil(() => EventsWorld.Get(highlighter, "_cachedWidget") == (object)slot.transform, 3);
+                        GameSession.WaitFor("the first quest held up", () => EventsWorld.Get(highlighter, "_cachedWidget") == (object)slot.transform);
                         Assert.Same(slot.transform, EventsWorld.Get(highlighter, "_cachedWidget"));
 
                         slot.Selected();
-                        GameSession.RunUntil(() => tutorial.GetCurrentStep().ElementType == TutorialElementType.QuestDetailsGoButton, 3);
+                        GameSession.WaitFor("the details' go button step", () => tutorial.GetCurrentStep().ElementType == TutorialElementType.QuestDetailsGoButton);
 
                         Assert.NotNull(EventsWorld.Find<QLQuestDetailsPopup>());
                         Assert.Equal(TutorialElementType.QuestDetailsGoButton, tutorial.GetCurrentStep().ElementType);
 
                         // The go button's copy goes to the quest's place: the battle map, and the stage's details.
                         TapHighlightedCopy(highlighter);
-                        Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap
-                            && tutorial.GetCurrentStep().ElementType == TutorialElementType.StageDetailsFightButton, 5));
+                        GameSession.WaitFor("the stage details' fight button step", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.BattleMap
+                            && tutorial.GetCurrentStep().ElementType == TutorialElementType.StageDetailsFightButton);
                         var details = EventsWorld.Find<QLStageSlotBigBehaviour>();
                         Assert.Equal(1, details.GetStageNumber());
 
@@ -172,8 +172,8 @@ namespace Events.Tests
                         TapHighlightedCopy(highlighter);
                         var scheduled = GameMaster.Hero.Activity.ScheduledBattle;
                         Assert.Equal((1, 1, BattleDifficulty.Normal), (scheduled.LocationID, scheduled.StageNumber, scheduled.Difficulty));
-                        Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Battle
-                            && session.Server.Requests.Any(r => r.Path == "battle/battlebegin/"), 8));
+                        GameSession.WaitFor("the battle screen's battle/battlebegin/ request", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Battle
+                            && session.Server.Requests.Any(r => r.Path == "battle/battlebegin/"));
                         Assert.False(NetworkManager.IsReloading);
                     }
                     finally
@@ -221,8 +221,8 @@ namespace Events.Tests
                         TapHighlightedCopy(EventsWorld.Get(tutorials, "_widgetHighlighter"));
                         Assert.NotSame(claimStep, tutorial.GetCurrentStep());
                         QLClaimRewardsPopup rewards = null;
-                        GameSession.RunUntil(() => (rewards = EventsWorld.Find<QLClaimRewardsPopup>()) != null
-                            && tutorial.GetCurrentStep().WaitForPopup == PopupType.ClaimRewards, 3);
+                        GameSession.WaitFor("the claim rewards popup", () => (rewards = EventsWorld.Find<QLClaimRewardsPopup>()) != null
+                            && tutorial.GetCurrentStep().WaitForPopup == PopupType.ClaimRewards);
                         Assert.NotNull(rewards);
                         Assert.Equal("35", session.Server.Requests.Single(r => r.Path == "quests/collect/").Fields["tutorial_step"]);
 
@@ -231,15 +231,15 @@ namespace Events.Tests
                             || PlayerTaps(rewards.NextReward), 2);
                         if (rewards.gameObject.activeInHierarchy)
                             rewards.FinishAndClose();
-                        GameSession.RunUntil(() => tutorial.GetCurrentStep().Dialogs != null
-                            && Object.FindObjectsOfType<QLNPCBehaviour>().Any(n => n.gameObject.activeInHierarchy), 3);
+                        GameSession.WaitFor("Tara's dialogue", () => tutorial.GetCurrentStep().Dialogs != null
+                            && Object.FindObjectsOfType<QLNPCBehaviour>().Any(n => n.gameObject.activeInHierarchy));
                         var dialogueStep = tutorial.GetCurrentStep();
                         Assert.Equal(NPCType.Tara, dialogueStep.Dialogs.Single().Type);
 
                         // The player taps the dialogue on to its end.
                         var dialogue = (QLNPCDialogue)EventsWorld.Get(tutorials, "_npcDialog");
-                        GameSession.RunUntil(() => tutorial.GetCurrentStep() != dialogueStep || PlayerTaps(dialogue.TestDialog), 5);
-                        GameSession.RunUntil(() => session.Server.Requests.Count(r => r.Path == "user/settutorialstep/") == 2, 3);
+                        GameSession.WaitFor("the dialogue to end", () => tutorial.GetCurrentStep() != dialogueStep || PlayerTaps(dialogue.TestDialog));
+                        GameSession.WaitFor("the two user/settutorialstep/ requests", () => session.Server.Requests.Count(r => r.Path == "user/settutorialstep/") == 2);
 
                         Assert.Equal(new[] { "35", "35" }, session.Server.Requests.Where(r => r.Path == "user/settutorialstep/").Select(r => r.Fields["step"]));
                         Assert.Equal(TutorialElementType.QuestSlot, tutorial.GetCurrentStep().ElementType);
@@ -284,19 +284,19 @@ namespace Events.Tests
                         var tutorial = (Tutorial)EventsWorld.Get(tutorials, "_tutorial");
                         void Copy(TutorialElementType type)
                         {
-                            Assert.True(GameSession.RunUntil(() => tutorial.GetCurrentStep()?.ElementType == type
-                                && (EventsWorld.Get(highlighter, "_cachedWidget") as Component)?.GetComponent<TutorialElementBehaviour>()?.Type == type, 8));
+                            GameSession.WaitFor("the highlighted " + type, () => tutorial.GetCurrentStep()?.ElementType == type
+                                && (EventsWorld.Get(highlighter, "_cachedWidget") as Component)?.GetComponent<TutorialElementBehaviour>()?.Type == type);
                             TapHighlightedCopy(highlighter);
                         }
                         void Talk()
                         {
-                            Assert.True(GameSession.RunUntil(() => tutorial.GetCurrentStep()?.Dialogs != null && tutorials.IsNPCVisible(), 8));
+                            GameSession.WaitFor("the dialogue", () => tutorial.GetCurrentStep()?.Dialogs != null && tutorials.IsNPCVisible());
                             var step = tutorial.GetCurrentStep();
-                            Assert.True(GameSession.RunUntil(() => tutorial.GetCurrentStep() != step || PlayerTaps(dialogue.TestDialog), 8));
+                            GameSession.WaitFor("the dialogue to end", () => tutorial.GetCurrentStep() != step || PlayerTaps(dialogue.TestDialog));
                         }
                         void Beside(TutorialElementType type)
                         {
-                            Assert.True(GameSession.RunUntil(() => (EventsWorld.Get(highlighter, "_cachedWidget") as Component)?.GetComponent<TutorialElementBehaviour>()?.Type == type, 8));
+                            GameSession.WaitFor("the highlighted " + type, () => (EventsWorld.Get(highlighter, "_cachedWidget") as Component)?.GetComponent<TutorialElementBehaviour>()?.Type == type);
                             Tap(((System.Collections.Generic.List<UnityEngine.UI.Button>)EventsWorld.Get(highlighter, "_bgButtons"))[0].gameObject);
                         }
 
@@ -313,7 +313,7 @@ namespace Events.Tests
                         Beside(TutorialElementType.ItemUpgradeCostArea);
                         Copy(TutorialElementType.ItemUpgradePopupUpgradeButton);
                         // The upgrade animation's end, an event of its art, once the server has answered.
-                        Assert.True(GameSession.RunUntil(() => tutorial.GetCurrentStep()?.ElementType == TutorialElementType.ItemUpgradePopupCloseButton, 5));
+                        GameSession.WaitFor("the upgrade popup's close step", () => tutorial.GetCurrentStep()?.ElementType == TutorialElementType.ItemUpgradePopupCloseButton);
                         EventsWorld.Find<QLItemUpgradePopupBehaviour>().gameObject.SendMessage("AnimationEnd", null, SendMessageOptions.DontRequireReceiver);
                         Copy(TutorialElementType.ItemUpgradePopupCloseButton);
                         Assert.Equal(2, GameMaster.Hero.Gear.GetItem(9804).Level);
@@ -322,9 +322,9 @@ namespace Events.Tests
 
                         // The level-up popup's claim, then the player taps through the rewards.
                         QLLevelUpPopupBehaviour levelUp = null;
-                        Assert.True(GameSession.RunUntil(() => (levelUp = EventsWorld.Find<QLLevelUpPopupBehaviour>()) != null && levelUp.gameObject.activeInHierarchy, 5));
+                        GameSession.WaitFor("the level-up popup", () => (levelUp = EventsWorld.Find<QLLevelUpPopupBehaviour>()) != null && levelUp.gameObject.activeInHierarchy);
                         Tap(((Component)EventsWorld.Get(levelUp, "_buttonClaim")).gameObject);
-                        Assert.True(GameSession.RunUntil(() => tutorial.GetCurrentStep()?.WaitForPopup == PopupType.ClaimRewards, 5));
+                        GameSession.WaitFor("the claim rewards step", () => tutorial.GetCurrentStep()?.WaitForPopup == PopupType.ClaimRewards);
                         var rewards = EventsWorld.Find<QLClaimRewardsPopup>();
                         GameSession.RunUntil(() => !rewards.gameObject.activeInHierarchy || (bool)EventsWorld.Get(rewards, "_isClosing") || PlayerTaps(rewards.NextReward), 2);
                         if (rewards.gameObject.activeInHierarchy)
@@ -333,7 +333,7 @@ namespace Events.Tests
                         Talk();
 
                         Assert.Equal(SceneSwitcher.GameplayScreen.BattleMap, GameMaster.Switcher.CurrentScreen);
-                        Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/settutorialstep/" && r.Fields["step"] == "1024"), 5));
+                        GameSession.WaitFor("the tutorial's end saved", () => session.Server.Requests.Any(r => r.Path == "user/settutorialstep/" && r.Fields["step"] == "1024"));
                         Assert.True(QLTutorialManager.IsTutorialCompleted(TutorialType.Initial));
                         Assert.Equal("575", session.Server.Requests.Single(r => r.Path == "quests/collect/").Fields["questID"]);
                         Assert.False(NetworkManager.IsReloading);

@@ -31,18 +31,18 @@ namespace Events.Tests
                     buttons[0].ButtonSelected();
                     // The stage lists settle on their popup (they hand it their reward particles).
                     QLStageListPopup stages = null;
-                    GameSession.RunUntil(() => (stages = EventsWorld.Find<QLStageListPopup>()) != null
-                        && stages.ObjectsToMoveFromCameraOnHide.Count > 0, 3);
+                    GameSession.WaitFor("the stage list", () => (stages = EventsWorld.Find<QLStageListPopup>()) != null
+                        && stages.ObjectsToMoveFromCameraOnHide.Count > 0);
                     stages.GetComponentsInChildren<QLStageSlotBehaviour>().First().ShowStageInfo();
                     QLStageSlotBigBehaviour details = null;
-                    GameSession.RunUntil(() => (details = EventsWorld.Find<QLStageSlotBigBehaviour>()) != null, 3);
+                    GameSession.WaitFor("the stage's details", () => (details = EventsWorld.Find<QLStageSlotBigBehaviour>()) != null);
                     Assert.Equal(1, details.GetStageNumber());
                     details.StartBattle();
 
                     var scheduled = GameMaster.Hero.Activity.ScheduledBattle;
                     Assert.Equal((1, 1, BattleDifficulty.Normal), (scheduled.LocationID, scheduled.StageNumber, scheduled.Difficulty));
                     Assert.False(PopupManager.Instance.IsPopupVisible(PopupType.BattleStages));
-                    Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Battle, 3));
+                    GameSession.WaitFor("the battle screen", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Battle);
                 }
                 finally
                 {

@@ -61,10 +61,10 @@ namespace GameFramework.Tests
                 var optimization = GameMaster.Optimization;
                 // A screen on its way in is never slowed down; the test waits for it to settle on
                 // the empty screen, whose panel asks for low saving, with no popup (an earlier test's) open.
-                Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition()));
+                GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
                 GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
                 PopupManager.Instance.CloseAllPopups();
-                Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition() && PopupManager.Instance.GetCurrentPopup() == null));
+                GameSession.WaitFor("the empty screen, no popup open", () => !GameMaster.Switcher.DuringTransition() && PopupManager.Instance.GetCurrentPopup() == null);
                 try
                 {
                     // The panel's low saving: half of the production 60 frames, and the low quality preset.

@@ -17,7 +17,7 @@ namespace Guild.Tests
                 var label = GuildWorld.Field<TMP_Text>(clock, "_currentTimeLabel");
 
                 // The layout's format: the text in brackets, then the time in braces.
-                Assert.True(GameSession.RunUntil(() => label.text == "UTC " + DateTime.UtcNow.ToString("dd/MM HH:mm"), 3));
+                GameSession.WaitFor("the chat's clock", () => label.text == "UTC " + DateTime.UtcNow.ToString("dd/MM HH:mm"));
             }
         }
     }

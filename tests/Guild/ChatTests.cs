@@ -26,7 +26,7 @@ namespace Guild.Tests
             {
                 int received = -1;
                 Di.Resolve<Chat>().LazyLoad(0, Chat.KIND_GLOBAL, "0", true, (success, error, count) => received = count);
-                Assert.True(GameSession.RunUntil(() => received >= 0));
+                GameSession.WaitFor("the global chat's messages", () => received >= 0);
                 var chat = ShowChat();
                 chat.SelectTab(QLChatPopupBehaviour.Tab.Global);
                 Assert.Equal(new[] { "Hello all", "Any guild for a level 20?" },
@@ -38,7 +38,7 @@ namespace Guild.Tests
                 GuildWorld.Field<TMP_InputField>(chat, "_messageInput").text = "Raid at eight?";
                 chat.SendChatMessage();
 
-                Assert.True(GameSession.RunUntil(() => Di.Resolve<Chat>().GetMessages(Chat.KIND_GUILD, true).Count == 1));
+                GameSession.WaitFor("the guild message", () => Di.Resolve<Chat>().GetMessages(Chat.KIND_GUILD, true).Count == 1);
                 chat.SelectTab(QLChatPopupBehaviour.Tab.Guild);
                 Assert.Equal(1, ShownSlots(chat));
                 Assert.Equal("guild", GuildWorld.Sent(session, "chat/sendmessage/", "kind"));

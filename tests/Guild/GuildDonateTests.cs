@@ -30,7 +30,7 @@ namespace Guild.Tests
                 slots[0].OnClickDonate();
                 // The game takes the gold at once; the server's answer marks the tier done.
                 Assert.Equal(4000, GameMaster.Hero.Stats.Money.Basic);
-                Assert.True(GameSession.RunUntil(() => Di.Resolve<GuildTreasures>().Get(1).IsDonateDone()));
+                GameSession.WaitFor("the donation's answer", () => Di.Resolve<GuildTreasures>().Get(1).IsDonateDone());
                 Assert.Equal("1", GuildWorld.Sent(session, "guild/treasuredonate/", "treasure_id"));
                 // One tier a day: the guild asks for no more.
                 Assert.False(Di.Resolve<GuildTreasures>().CanDonateGuild());

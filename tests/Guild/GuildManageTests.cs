@@ -18,7 +18,7 @@ namespace Guild.Tests
                 var requests = GuildWorld.ShowPopup<QLGuildJoinRequestsPopupBehaviour>(PopupType.GuildJoinRequests);
                 Assert.Equal(1, GuildWorld.Field<QLLoopGrid>(requests, "_grid").ItemsCount());
                 requests.AcceptAllRequests();
-                GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "guild/handlejoinrequest/"));
+                GameSession.WaitFor("the guild/handlejoinrequest/ request", () => session.Server.Requests.Any(r => r.Path == "guild/handlejoinrequest/"));
                 Assert.Equal("950", GuildWorld.Sent(session, "guild/handlejoinrequest/", "hero_id"));
                 Assert.Equal("1", GuildWorld.Sent(session, "guild/handlejoinrequest/", "accept"));
 
@@ -26,7 +26,7 @@ namespace Guild.Tests
                 var notification = GuildWorld.ShowPopup<QLGuildSendNotificationPopup>(PopupType.GuildSendNotification);
                 GuildWorld.Field<TMP_InputField>(notification, "_txtInput").text = "Raid at eight";
                 notification.OnClickSend();
-                Assert.True(GameSession.RunUntil(() => GuildWorld.LastAlert() == "L_GUILD_NOT_SEND"));
+                GameSession.WaitFor("the notification's alert", () => GuildWorld.LastAlert() == "L_GUILD_NOT_SEND");
                 Assert.Equal("Raid at eight", GuildWorld.Sent(session, "guild/sendnotification/", "text"));
             }
         }
@@ -53,7 +53,7 @@ namespace Guild.Tests
                 Assert.True(GuildWorld.Field<UnityEngine.GameObject>(rank, "_buttonOfficerHover").activeSelf);
                 Assert.True(GuildWorld.Field<UnityEngine.GameObject>(rank, "_buttonMemberHover").activeSelf);
                 rank.OnClickOfficer();
-                Assert.True(GameSession.RunUntil(() => GuildWorld.LastAlert() == "err_no_permission"));
+                GameSession.WaitFor("the refusal's alert", () => GuildWorld.LastAlert() == "err_no_permission");
                 Assert.Equal("officer", GuildWorld.Sent(session, "guild/editmember/", "rank"));
             }
         }
@@ -75,7 +75,7 @@ namespace Guild.Tests
                 // The field takes no more than the limit of the guild config in client/init (20).
                 input.text = "Raid at eight tonight, bring potions";
                 notification.OnClickSend();
-                Assert.True(GameSession.RunUntil(() => GuildWorld.LastAlert() == "L_GUILD_NOT_SEND"));
+                GameSession.WaitFor("the notification's alert", () => GuildWorld.LastAlert() == "L_GUILD_NOT_SEND");
                 Assert.Equal("Raid at eight tonigh", GuildWorld.Sent(session, "guild/sendnotification/", "text"));
             }
         }

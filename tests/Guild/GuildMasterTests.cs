@@ -25,8 +25,8 @@ namespace Guild.Tests
                 session.Send(new GuildGetGuildRequest(12));
                 var choice = GuildWorld.ShowScreen<QLGuildChoicePanelBehaviour>(SceneSwitcher.GameplayScreen.GuildChoice);
                 // the screen's guild list (and the members' avatars, when not fetched before) come first
-                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "guild/searchguild/")
-                    && !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0));
+                GameSession.WaitFor("the guild list's answers", () => session.Server.Requests.Any(r => r.Path == "guild/searchguild/")
+                    && !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0);
                 EngineLoop.RunFrame();
                 var manage = GuildWorld.Field<QLManageGuild>(choice, "_manageGuild");
                 var changeMaster = GuildWorld.Field<GameObject>(manage, "_buttonChangeGuildMaster");
@@ -36,14 +36,14 @@ namespace Guild.Tests
                 info.onClick.Invoke();
                 var widget = manage.GetComponentInChildren<GuildChangeMasterWidget>();
                 var fade = GuildWorld.Field<CanvasGroup>(widget, "_canvasGroup");
-                Assert.True(GameSession.RunUntil(() => fade.alpha == 1f, 3));
+                GameSession.WaitFor("the change-master info shown", () => fade.alpha == 1f);
                 Assert.Equal("I_GUILD_DISMISS_POPUP", GuildWorld.Field<TMPro.TextMeshProUGUI>(widget, "_information").text);
                 info.onClick.Invoke();
-                Assert.True(GameSession.RunUntil(() => fade.alpha == 0f, 3));
+                GameSession.WaitFor("the change-master info hidden", () => fade.alpha == 0f);
 
                 changeMaster.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "guild/dissmissowner/")));
-                GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress(), 3);
+                GameSession.WaitFor("the guild/dissmissowner/ request", () => session.Server.Requests.Any(r => r.Path == "guild/dissmissowner/"));
+                GameSession.WaitFor("the dismissal's answer", () => !GameMaster.Network.IsRequestInProgress());
                 Application.logMessageReceived -= log;
                 Assert.Empty(thrown);
             }

@@ -15,14 +15,14 @@ namespace Guild.Tests
             {
                 // The screen asks for the shops and lists the offers of the unlimited one.
                 var panel = GuildWorld.ShowScreen<QLGuildShopPanel>(SceneSwitcher.GameplayScreen.GuildShop);
-                Assert.True(GameSession.RunUntil(() => panel.GetComponentInChildren<QLGuildShopOfferSlot>() != null));
+                GameSession.WaitFor("the guild shop's offers", () => panel.GetComponentInChildren<QLGuildShopOfferSlot>() != null);
                 var offer = GameMaster.World.GuildShops.GetShop(GuildShopType.Unlimited).GetOffers()[0];
                 var slot = panel.GetComponentInChildren<QLGuildShopOfferSlot>();
 
                 slot.OnClickBuy();
                 // The coins go at once; the answer counts the guild's use of the offer.
                 Assert.Equal(180, GameMaster.World.Items.ItemAmount(4001));
-                Assert.True(GameSession.RunUntil(() => offer.GuildUses == 1));
+                GameSession.WaitFor("the purchase's answer", () => offer.GuildUses == 1);
                 Assert.Equal("5", GuildWorld.Sent(session, "shops/guildshopbuy/", "shop_id"));
                 Assert.Equal("41", GuildWorld.Sent(session, "shops/guildshopbuy/", "component_id"));
             }
@@ -39,12 +39,12 @@ namespace Guild.Tests
                 house.OnClickAcademy();
                 // The academy shows the damage's tributes: gold first, then the ingots (5 asked of 8 held).
                 var slot = GuildWorld.Field<QLGuildTributeSlot[]>(house.GetComponentInChildren<QLGuildAcademy>(), "_tributeSlots")[1];
-                Assert.True(GameSession.RunUntil(() => GuildWorld.Field<Tribute.TributeInfo>(slot, "_tribute") != null));
+                GameSession.WaitFor("the academy's tribute", () => GuildWorld.Field<Tribute.TributeInfo>(slot, "_tribute") != null);
 
                 slot.OnClickTribute();
                 Assert.Equal(3, GameMaster.World.Items.ItemAmount(4101));
                 // The answer starts the ingot slot's cooldown.
-                Assert.True(GameSession.RunUntil(() => bonuses.GetAttributeTimeStamp("damage", 1) > 0));
+                GameSession.WaitFor("the tribute's answer", () => bonuses.GetAttributeTimeStamp("damage", 1) > 0);
                 Assert.Equal("damage", GuildWorld.Sent(session, "guild/academytribute/", "attribute"));
                 Assert.Equal("2", GuildWorld.Sent(session, "guild/academytribute/", "number"));
             }
@@ -64,7 +64,7 @@ namespace Guild.Tests
 
                 // The editor lists the symbols the guild may use: Oak (free) and Anvil (collected), not the locked Wolf.
                 profile.OnClickEditBanner();
-                GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BannerEditor));
+                GameSession.WaitFor("the banner editor", () => PopupManager.Instance.IsPopupVisible(PopupType.BannerEditor));
                 var editor = Object.FindObjectsOfType<QLBannerEditorPopup>().First(p => p.gameObject.activeInHierarchy);
                 var slots = GuildWorld.Field<QLLoopGrid>(editor, "_loopGrid").GetCreatedBehaviours().Cast<QLGuildBannerSlot>().ToList();
                 Assert.Equal(new uint[] { 720, 733 }, slots.Select(s => s.TemplateID).OrderBy(id => id));
@@ -73,7 +73,7 @@ namespace Guild.Tests
                 editor.OnClickClose();
 
                 // Closing the editor saves the guild with the new name and the banner, the picked symbol in place of the old.
-                Assert.True(GameSession.RunUntil(() => GuildWorld.MyGuild().BannerTemplateIDs.Contains(733)));
+                GameSession.WaitFor("the banner saved", () => GuildWorld.MyGuild().BannerTemplateIDs.Contains(733));
                 Assert.Equal("501,612,733", GuildWorld.Sent(session, "guild/editguild/", "banner"));
                 Assert.Equal("Iron Vows", GuildWorld.Sent(session, "guild/editguild/", "name"));
                 Assert.Equal("Iron Vows", GuildWorld.MyGuild().Name);

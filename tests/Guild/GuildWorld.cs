@@ -32,12 +32,12 @@ namespace Guild.Tests
             // The boot scene lives on from the test before: its popups are closed first.
             PopupManager.Instance.CleanQueuedPopups();
             PopupManager.Instance.CloseAllPopups();
-            GameSession.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpened()
-                && !Object.FindObjectsOfType<GenericPopupBehaviour>().Any(p => p.gameObject.activeInHierarchy), 3);
+            GameSession.WaitFor("the popups to close", () => !PopupManager.Instance.IsAnyPopupOpened()
+                && !Object.FindObjectsOfType<GenericPopupBehaviour>().Any(p => p.gameObject.activeInHierarchy));
             // and the screen of the test before is left for an empty one
-            GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+            GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
             if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
-                GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
+                GameSession.WaitFor("the empty screen", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
             session.Send(new ClientInitRequest());
             return session;
         }
@@ -45,9 +45,9 @@ namespace Guild.Tests
         /// <summary>Shows the screen through the switcher and returns its script once it is shown.</summary>
         public static T ShowScreen<T>(SceneSwitcher.GameplayScreen screen) where T : MonoBehaviour
         {
-            GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+            GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
             GameMaster.Switcher.ShowScreen(screen);
-            GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == screen && !GameMaster.Switcher.DuringTransition());
+            GameSession.WaitFor("the screen " + screen, () => GameMaster.Switcher.CurrentScreen == screen && !GameMaster.Switcher.DuringTransition());
             return Object.FindObjectsOfType<T>().First(s => s.gameObject.activeInHierarchy);
         }
 
@@ -55,7 +55,7 @@ namespace Guild.Tests
         public static T ShowPopup<T>(PopupType type, object parameter = null) where T : GenericPopupBehaviour
         {
             PopupManager.Instance.ShowPopup(type, parameter);
-            GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(type) && Object.FindObjectsOfType<T>().Any(p => p.gameObject.activeInHierarchy));
+            GameSession.WaitFor("the popup " + type, () => PopupManager.Instance.IsPopupVisible(type) && Object.FindObjectsOfType<T>().Any(p => p.gameObject.activeInHierarchy));
             return Object.FindObjectsOfType<T>().First(p => p.gameObject.activeInHierarchy);
         }
 

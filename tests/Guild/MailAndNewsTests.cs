@@ -11,7 +11,7 @@ namespace Guild.Tests
         private static QLMailboxPanelBehaviour ShowMailbox()
         {
             var panel = GuildWorld.ShowScreen<QLMailboxPanelBehaviour>(SceneSwitcher.GameplayScreen.Mailbox);
-            GameSession.RunUntil(() => GameMaster.World.MailBox.GetMessage(102) != null);
+            GameSession.WaitFor("the hero's mail", () => GameMaster.World.MailBox.GetMessage(102) != null);
             return panel;
         }
 
@@ -30,7 +30,7 @@ namespace Guild.Tests
                 mailbox.OnClickClearAllButton();
                 Assert.Empty(GameMaster.World.MailBox.GetAllMessages());
                 Assert.True(GuildWorld.Field<TMPro.TextMeshProUGUI>(mailbox, "_mailboxIsEmpty").gameObject.activeSelf);
-                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "messages/deleteall/")));
+                GameSession.WaitFor("the messages/deleteall/ request", () => session.Server.Requests.Any(r => r.Path == "messages/deleteall/"));
                 Assert.Contains(session.Server.Requests, r => r.Path == "messages/collectall/");
             }
         }

@@ -27,10 +27,10 @@ namespace Guild.Tests
                 using (var session = GuildWorld.Start(GuildWorld.Member + "/mail"))
                 {
                     var mailbox = GuildWorld.ShowScreen<QLMailboxPanelBehaviour>(SceneSwitcher.GameplayScreen.Mailbox);
-                    GameSession.RunUntil(() => mailbox.GetComponentsInChildren<QLMailMessageBehaviour>().Any(row => GuildWorld.Field<MailMessage>(row, "_message")?.ID == 103));
+                    GameSession.WaitFor("the mail's row", () => mailbox.GetComponentsInChildren<QLMailMessageBehaviour>().Any(row => GuildWorld.Field<MailMessage>(row, "_message")?.ID == 103));
                     // a tap on the message's row opens it
                     mailbox.GetComponentsInChildren<QLMailMessageBehaviour>().Single(row => GuildWorld.Field<MailMessage>(row, "_message")?.ID == 103).ShowMailPopup();
-                    GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.MailMessage));
+                    GameSession.WaitFor("the mail popup", () => PopupManager.Instance.IsPopupVisible(PopupType.MailMessage));
                     var mail = GuildWorld.Field<QLMailDetailsBehaviour>(Object.FindObjectsOfType<QLMailPopupBehaviour>().Single(p => p.gameObject.activeInHierarchy), "_mailSlot");
 
                     // the items first, then the gems and the gold
@@ -41,7 +41,7 @@ namespace Guild.Tests
                     Assert.Equal(115, GameMaster.Hero.Stats.Money.Premium);
                     Assert.Equal(12, GameMaster.World.Items.GetItem(9102).Amount);
                     Assert.True(GameMaster.World.MailBox.GetMessage(103).AttachmentTaken);
-                    Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "messages/collect/")));
+                    GameSession.WaitFor("the messages/collect/ request", () => session.Server.Requests.Any(r => r.Path == "messages/collect/"));
                     Assert.Equal("103", GuildWorld.Sent(session, "messages/collect/", "messageID"));
                 }
             }

@@ -16,7 +16,7 @@ namespace Guild.Tests
             {
                 GameplaySettings.LastPvpRecalculationDay.Delete();
                 var league = GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League);
-                Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.PvpLeaguePromotionInfoPopup)));
+                GameSession.WaitFor("the promotion popup", () => PopupManager.Instance.IsPopupVisible(PopupType.PvpLeaguePromotionInfoPopup));
 
                 Assert.Equal("3", GuildWorld.Sent(session, "pvp/getleaguerankingdata/", "league"));
                 var heroLeague = GameMaster.World.Leagues.GetHeroLeague();
@@ -38,7 +38,7 @@ namespace Guild.Tests
                 // The history button fetches the battles and opens the history: a row per battle, newest first.
                 PopupManager.Instance.CloseAllPopups();
                 league.OnClickPvpHistoryButton();
-                Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.PvpBattleHistory)));
+                GameSession.WaitFor("the battle history popup", () => PopupManager.Instance.IsPopupVisible(PopupType.PvpBattleHistory));
                 var history = Object.FindObjectsOfType<QLPvpBattleHistoryPopup>().Single(p => p.gameObject.activeInHierarchy);
                 var rows = GuildWorld.Field<QLLoopGrid>(history, "_grid").GetCreatedBehaviours().Cast<QLPvpBattleHistorySlot>().ToList();
                 Assert.Equal(new[] { "Aska\nLevel: 41", "Tomm\nLevel: 18", "Vel\nLevel: 22" },
@@ -59,15 +59,15 @@ namespace Guild.Tests
                 Application.logMessageReceived += log;
                 // The hero's league's tile on the all leagues' page opens its preview, whose rewards button opens the popup.
                 var league = GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League);
-                GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+                GameSession.WaitFor("the league's answers", () => !GameMaster.Network.IsRequestInProgress());
                 PopupManager.Instance.CloseAllPopups();
                 league.OnClickAllLeagues();
                 league.GetComponentsInChildren<QLLeagueSlotBehaviour>()
                     .Single(s => GuildWorld.Field<int>(s, "_leagueNumber") == GameMaster.Hero.Stats.LeagueNumber).OnClickShowLeaguePanel();
-                Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.LeaguePreview
-                    && !GameMaster.Switcher.DuringTransition() && !GameMaster.Network.IsRequestInProgress()));
+                GameSession.WaitFor("the league preview", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.LeaguePreview
+                    && !GameMaster.Switcher.DuringTransition() && !GameMaster.Network.IsRequestInProgress());
                 Object.FindObjectsOfType<QLLeaguePreviewPanelBehaviour>().Single(p => p.gameObject.activeInHierarchy).OnClickRewardsButton();
-                Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.PvpLeagueRewards)));
+                GameSession.WaitFor("the league rewards popup", () => PopupManager.Instance.IsPopupVisible(PopupType.PvpLeagueRewards));
                 var popup = Object.FindObjectsOfType<QLLeagueRewardPopupBehaviour>().Single(p => p.gameObject.activeInHierarchy);
                 EngineLoop.RunFrame();
                 Application.logMessageReceived -= log;
@@ -93,7 +93,7 @@ namespace Guild.Tests
                 var request = session.Send(new PvpGetWinstreakRewardRequest(2));
 
                 Assert.Equal(Tornelia.Stone.Network.HTTPRequest.ErrorType.ArenaMaintenance, request.Error());
-                Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ArenaMaintenance));
+                GameSession.WaitFor("the arena maintenance screen", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ArenaMaintenance);
                 Assert.Equal("2", GuildWorld.Sent(session, "pvp/getwinstreakreward/", "reward_no"));
             }
         }
@@ -104,7 +104,7 @@ namespace Guild.Tests
             using (var session = GuildWorld.Start(GuildWorld.Newcomer))
             {
                 var league = GuildWorld.ShowScreen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League);
-                Assert.True(GameSession.RunUntil(() => GameMaster.World.Leagues.GetHeroLeague()?.UnrankedHeroPosition == 12));
+                GameSession.WaitFor("the unranked ranking", () => GameMaster.World.Leagues.GetHeroLeague()?.UnrankedHeroPosition == 12);
 
                 var unranked = GameMaster.World.Leagues.GetHeroLeague();
                 Assert.True(unranked.IsUnranked);
@@ -117,7 +117,7 @@ namespace Guild.Tests
                 // The challenge button opens the unranked challenge: a slot per enemy, with his avatar and his
                 // health, attack, defence and magic.
                 GuildWorld.Field<QLLeagueUnrankedRanking>(league, "_unrankedTabBehaviour").OnClickChallenge();
-                Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.UnrankedChallenge));
+                GameSession.WaitFor("the unranked challenge", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.UnrankedChallenge);
                 var slot = Object.FindObjectsOfType<QLLeagueUnrankedSlotBehaviour>().Single(s => s.gameObject.activeInHierarchy);
                 Assert.Equal(907, GuildWorld.AvatarOf(slot));
                 var stats = GuildWorld.Field<TMPro.TextMeshProUGUI[]>(slot.GetComponentInChildren<LeagueSlotDetailsBehaviour>(true), "_stats");

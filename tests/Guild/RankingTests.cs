@@ -17,7 +17,7 @@ namespace Guild.Tests
                 var hall = GuildWorld.ShowScreen<QLHallOfFamePanelBehaviour>(SceneSwitcher.GameplayScreen.HallOfFame);
                 var heroPage = hall.GetComponentsInChildren<QLHeroRankingPage>().Single(p => p.GetRankingType() == RankingType.HeroPower);
                 var heroGrid = GuildWorld.Field<QLLoopGrid>(heroPage, "_grid");
-                Assert.True(GameSession.RunUntil(() => heroGrid.CreatedBehavioursCount == 3));
+                GameSession.WaitFor("the hero ranking's rows", () => heroGrid.CreatedBehavioursCount == 3);
 
                 // A row per hero in ladder order; the hero's own row, third, is marked.
                 var rows = heroGrid.GetCreatedBehaviours().Cast<QLPvpRankingSlot>().ToList();
@@ -45,7 +45,7 @@ namespace Guild.Tests
                 var rankings = Di.Resolve<TierRankings>();
                 bool tiersIn = false;
                 rankings.Refresh(TierRankings.BATTLE_EVENT, () => tiersIn = true);
-                Assert.True(GameSession.RunUntil(() => tiersIn));
+                GameSession.WaitFor("the tier ranking", () => tiersIn);
                 // 1500 points: the middle tier (from 1000, under 5000), two of three tiers from the bottom.
                 var tiers = rankings.GetByRankingType(TierRankings.BATTLE_EVENT);
                 Assert.Equal(302, tiers.GetMyTier().GetRewardId());

@@ -20,16 +20,16 @@ namespace Guild.Tests
                 var social = world.GetComponentInChildren<QLSocialBarBehaviour>(true);
                 int received = -1;
                 Di.Resolve<Chat>().LazyLoad(0, Chat.KIND_GLOBAL, "0", true, (success, error, count) => received = count);
-                Assert.True(GameSession.RunUntil(() => received >= 0));
+                GameSession.WaitFor("the global chat's messages", () => received >= 0);
 
                 // The world screen shows the bar; it starts hidden.
                 social.gameObject.SetActive(true);
                 var strips = social.GetComponentsInChildren<QLSocialBarStripBehaviour>(true);
-                Assert.True(GameSession.RunUntil(() => strips.Any(s => s.Assigned)));
+                GameSession.WaitFor("a social strip's hero", () => strips.Any(s => s.Assigned));
 
                 // The newest message's sender, Newt, and the looter, Vel, get their (blank) avatars.
                 var avatar = chat.GetComponentInChildren<QLHeroInfoAvatarBehaviour>(true);
-                Assert.True(GameSession.RunUntil(() => GuildWorld.Field<RawImage>(avatar, "_rawImage").texture != null));
+                GameSession.WaitFor("the sender's avatar", () => GuildWorld.Field<RawImage>(avatar, "_rawImage").texture != null);
                 Assert.Equal(950, GuildWorld.Field<int>(avatar, "_heroID"));
                 var looter = strips.First(s => s.Assigned);
                 Assert.Equal(903u, GuildWorld.Field<SocialBar>(looter, "_socialBarData").HeroId);

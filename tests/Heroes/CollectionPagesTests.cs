@@ -40,7 +40,7 @@ namespace Heroes.Tests
 		private static T Popup<T>() where T : Component
 		{
 			T popup = null;
-			Assert.True(GameSession.RunUntil(() => (popup = Object.FindObjectsOfType<T>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null));
+			GameSession.WaitFor("the popup " + typeof(T).Name, () => (popup = Object.FindObjectsOfType<T>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null);
 			return popup;
 		}
 
@@ -78,16 +78,16 @@ namespace Heroes.Tests
 
 				// Slot 3 unlocks for 100 of her 150 scrolls.
 				Tap(slotsOne[2]);
-				Assert.True(GameSession.RunUntil(() => GameMaster.Hero.Stats.GetCollectionUnlockedSlots(CollectionsType.Collection1) == 3));
+				GameSession.WaitFor("slot 3 unlocked", () => GameMaster.Hero.Stats.GetCollectionUnlockedSlots(CollectionsType.Collection1) == 3);
 				Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "item/unlockcollectionslot/").Fields["collectionNO"]);
 
 				// The boots chosen into the empty slot 2.
 				Tap(slotsOne[1]);
 				var choose = Popup<QLCollectionChooseItemPopupBehaviour>();
 				var list = HeroWorld.Get<QLCollectionSelectionListBehaviour>(choose, "_selectionListBehaviour");
-				Assert.True(GameSession.RunUntil(() => list.GetComponentsInChildren<QLItemIcon>().Any(i => i.Item?.ID == 9105)));
+				GameSession.WaitFor("the boots in the list", () => list.GetComponentsInChildren<QLItemIcon>().Any(i => i.Item?.ID == 9105));
 				list.GetComponentsInChildren<QLItemIcon>().First(i => i.Item?.ID == 9105).ItemSelected();
-				Assert.True(GameSession.RunUntil(() => ItemOf(slotsOne[1]) == 9105 && !choose.gameObject.activeInHierarchy));
+				GameSession.WaitFor("the boots in slot 2", () => ItemOf(slotsOne[1]) == 9105 && !choose.gameObject.activeInHierarchy);
 				var putOn = session.Server.Requests.Single(r => r.Path == "item/puton/").Fields;
 				Assert.Equal(("9105", "2", "2"), (putOn["itemID"], putOn["collectionNO"], putOn["slotNO"]));
 
@@ -97,7 +97,7 @@ namespace Heroes.Tests
 				Tap(slotsTwo[0]);
 				var upgrade = Popup<QLCollectionSlotUpgradePopupBehaviour>();
 				upgrade.OnClickUpgrade();
-				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "item/collectionupgradeslot/") && !GameMaster.Network.IsRequestInProgress()));
+				GameSession.WaitFor("the item/collectionupgradeslot/ answer", () => session.Server.Requests.Any(r => r.Path == "item/collectionupgradeslot/") && !GameMaster.Network.IsRequestInProgress());
 				// The bar's animation ends.
 				upgrade.AnimationFinished();
 				Assert.Equal(("3", "1"), (Sent(session, "item/collectionupgradeslot/", "collectionNO"), Sent(session, "item/collectionupgradeslot/", "slotNO")));
@@ -133,8 +133,8 @@ namespace Heroes.Tests
 				Application.logMessageReceived += log;
 				GameMaster.World.HeroProfiles.Show(778);
 				QLHeroProfilePopupBehaviour profile = null;
-				Assert.True(GameSession.RunUntil(() => (profile = Object.FindObjectOfType<QLHeroProfilePopupBehaviour>()) != null
-					&& profile.gameObject.activeInHierarchy && !HeroWorld.Get<GameObject>(profile, "_loading").activeSelf));
+				GameSession.WaitFor("his profile", () => (profile = Object.FindObjectOfType<QLHeroProfilePopupBehaviour>()) != null
+					&& profile.gameObject.activeInHierarchy && !HeroWorld.Get<GameObject>(profile, "_loading").activeSelf);
 
 				profile.OnClickCompareSwitch();
 				// The bars count up to their values.

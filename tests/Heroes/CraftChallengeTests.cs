@@ -25,11 +25,11 @@ namespace Heroes.Tests
 				{
 					var crafts = HeroWorld.ShowScreen<CraftChallengesMainPanelBehaviour>(SceneSwitcher.GameplayScreen.ForgeCraft);
 					ChallengeCraftSlotBehaviour challenge = null;
-					Assert.True(GameSession.RunUntil(() => (challenge = crafts.GetComponentsInChildren<ChallengeCraftSlotBehaviour>().FirstOrDefault()) != null));
+					GameSession.WaitFor("the craft challenge", () => (challenge = crafts.GetComponentsInChildren<ChallengeCraftSlotBehaviour>().FirstOrDefault()) != null);
 					challenge.OnClickContinueButton();
 					ChallengeCraftDetailsPanelBehaviour details = null;
-					Assert.True(GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition()
-						&& (details = Object.FindObjectsOfType<ChallengeCraftDetailsPanelBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null));
+					GameSession.WaitFor("the challenge's details", () => !GameMaster.Switcher.DuringTransition()
+						&& (details = Object.FindObjectsOfType<ChallengeCraftDetailsPanelBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null);
 
 					var slots = HeroWorld.Get<List<SubChallengeCraftSlotBehaviour>>(details, "_slots");
 					Assert.Equal(new[] { true, true, false, false }, slots.Select(s => s.gameObject.activeSelf));
@@ -39,8 +39,8 @@ namespace Heroes.Tests
 					Assert.Equal(2005u, reward.GetComponentInChildren<QLItemIcon>().Item.TemplateID);
 
 					slots[1].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
-					Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.SubCraftChallengeDetails
-						&& !GameMaster.Switcher.DuringTransition()));
+					GameSession.WaitFor("the sub-challenge's details", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.SubCraftChallengeDetails
+						&& !GameMaster.Switcher.DuringTransition());
 					var opened = HeroWorld.Get<SubChallengeCraft>(GameMaster.Switcher.GetCurrentPanel().GetComponent<SubChallengeCraftPanelBehaviour>(), "_subChallengeCraft");
 					Assert.Equal((81, 2, "Blade Trial"), (opened.ParentChallengeID, opened.ID, opened.Name));
 					Assert.Empty(thrown);

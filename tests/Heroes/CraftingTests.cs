@@ -17,8 +17,8 @@ namespace Heroes.Tests
 				var panel = HeroWorld.ShowScreen<QLReforgePanelBehaviour>(SceneSwitcher.GameplayScreen.Reforge);
 
 				panel.OnClickReforge();
-				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/reforge/")));
-				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+				GameSession.WaitFor("the crafting/reforge/ request", () => session.Server.Requests.Any(r => r.Path == "crafting/reforge/"));
+				GameSession.WaitFor("its answer", () => !GameMaster.Network.IsRequestInProgress());
 				var reforge = session.Server.Requests.Single(r => r.Path == "crafting/reforge/");
 				// The first worn item (the helm, 5 reforge points), one attempt for gold.
 				Assert.Equal("9001", reforge.Fields["itemID"]);
@@ -31,8 +31,8 @@ namespace Heroes.Tests
 				Assert.True(HeroWorld.Get<Animator>(panel, "_acceptTabAnimator").GetBool("IsVisible"));
 
 				panel.OnClickYesButton();
-				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/reforgeaccept/")));
-				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+				GameSession.WaitFor("the crafting/reforgeaccept/ request", () => session.Server.Requests.Any(r => r.Path == "crafting/reforgeaccept/"));
+				GameSession.WaitFor("its answer", () => !GameMaster.Network.IsRequestInProgress());
 				Assert.Equal("9001", session.Server.Requests.Single(r => r.Path == "crafting/reforgeaccept/").Fields["itemID"]);
 				Assert.False(HeroWorld.Get<Animator>(panel, "_acceptTabAnimator").GetBool("IsVisible"));
 				// Defence 14.7 from level and boost, plus the 3 the reforge gave.

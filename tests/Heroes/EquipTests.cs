@@ -19,7 +19,7 @@ namespace Heroes.Tests
 				Assert.Equal(new long[] { 9003, 9004 }, InventoryTests.Listed(popup).OrderBy(id => id));
 
 				InventoryTests.Tap(popup, 9003);
-				Network.Tests.GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "item/puton/") && GameMaster.Hero.Data.HeroPower == 1100);
+				Network.Tests.GameSession.WaitFor("the item/puton/ answer", () => session.Server.Requests.Any(r => r.Path == "item/puton/") && GameMaster.Hero.Data.HeroPower == 1100);
 
 				var put = session.Server.Requests.Last(r => r.Path == "item/puton/");
 				Assert.Equal("9003", put.Fields["itemID"]);
@@ -37,7 +37,7 @@ namespace Heroes.Tests
 			using (var session = HeroWorld.Start())
 			{
 				Assert.True(GameMaster.Hero.Gear.UnEquipItem(GearItem.EquipSlot.Head));
-				Network.Tests.GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "item/takeoff/"));
+				Network.Tests.GameSession.WaitFor("the item/takeoff/ request", () => session.Server.Requests.Any(r => r.Path == "item/takeoff/"));
 
 				Assert.Equal("9001", session.Server.Requests.Last(r => r.Path == "item/takeoff/").Fields["itemID"]);
 				Assert.Null(GameMaster.Hero.Gear.GetEquippedItemAtSlot(GearItem.EquipSlot.Head));
@@ -55,7 +55,7 @@ namespace Heroes.Tests
 				Assert.Equal(9008, GameMaster.Hero.Gear.GetPetFromSlot(GearItem.EquipSlot.PetOne).ID);
 
 				GameMaster.Hero.PetConfigs.SwapPet(GameMaster.World.Items.GetItem(9009), 1);
-				Network.Tests.GameSession.RunUntil(() => GameMaster.Hero.Gear.GetPetFromSlot(GearItem.EquipSlot.PetOne).ID == 9009);
+				Network.Tests.GameSession.WaitFor("the pet swap", () => GameMaster.Hero.Gear.GetPetFromSlot(GearItem.EquipSlot.PetOne).ID == 9009);
 
 				var swap = session.Server.Requests.Single(r => r.Path == "item/swappet/");
 				Assert.Equal("9009", swap.Fields["item_id"]);

@@ -53,8 +53,8 @@ namespace Heroes.Tests
 			HeroWorld.LeaveScreen();
 			visit();
 			QLMainHeroPanelBehaviour panel = null;
-			Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.MainHero && !GameMaster.Switcher.DuringTransition()
-				&& (panel = Object.FindObjectsOfType<QLMainHeroPanelBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null && panel.CurrentTab == tab, 3));
+			GameSession.WaitFor("the hero screen on its tab " + tab, () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.MainHero && !GameMaster.Switcher.DuringTransition()
+				&& (panel = Object.FindObjectsOfType<QLMainHeroPanelBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null && panel.CurrentTab == tab);
 			return panel;
 		}
 
@@ -76,10 +76,10 @@ namespace Heroes.Tests
 					// The tab menu's buttons: gear, orbs, items, parts, pets.
 					var buttons = HeroWorld.Get<TabMenuBehaviour>(panel, "_tabMenu").GetComponentsInChildren<QLButtonLoader>();
 					var orbs = Page(panel, InventoryType.Glyphs);
-					Assert.True(GameSession.RunUntil(() => Shown(orbs, "_grid").Count == 2, 3));
+					GameSession.WaitFor("the orbs", () => Shown(orbs, "_grid").Count == 2);
 					Assert.Equal(new long[] { 9011, 9012 }, Shown(orbs, "_grid").OrderBy(id => id));
 					Tap(IconOf(orbs, 9011));
-					Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.Glyph), 3));
+					GameSession.WaitFor("the orb's details", () => PopupManager.Instance.IsPopupVisible(PopupType.Glyph));
 					PopupManager.Instance.Clear(true, true);
 					EngineLoop.RunFrame();
 
@@ -87,10 +87,10 @@ namespace Heroes.Tests
 					Tap(buttons[2]);
 					Assert.Equal(QLMainHeroPanelBehaviour.HeroPanelTabs.Items, panel.CurrentTab);
 					var items = Page(panel, InventoryType.Items);
-					Assert.True(GameSession.RunUntil(() => Shown(items, "_grid").Count == 3, 3));
+					GameSession.WaitFor("the items", () => Shown(items, "_grid").Count == 3);
 					Assert.Equal(new long[] { 9006, 9010, 9013 }, Shown(items, "_grid").OrderBy(id => id));
 					Tap(IconOf(items, 9013));
-					Assert.True(GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(PopupType.BuyUsableItem), 3));
+					GameSession.WaitFor("the use popup", () => PopupManager.Instance.IsPopupVisible(PopupType.BuyUsableItem));
 					PopupManager.Instance.Clear(true, true);
 					EngineLoop.RunFrame();
 
@@ -99,12 +99,12 @@ namespace Heroes.Tests
 					Tap(buttons[3]);
 					Assert.Equal(QLMainHeroPanelBehaviour.HeroPanelTabs.Schemes, panel.CurrentTab);
 					var parts = panel.GetComponentInChildren<QLNewPartsInventoryPanelBehaviour>();
-					Assert.True(GameSession.RunUntil(() => Shown(parts, "_grid").SequenceEqual(new long[] { 9014, 9015 }), 3));
+					GameSession.WaitFor("the parts", () => Shown(parts, "_grid").SequenceEqual(new long[] { 9014, 9015 }));
 					var slotTabs = HeroWorld.Get<System.Collections.IList>(HeroWorld.Get<TabMenuBehaviour>(parts, "_tabMenu"), "_setups");
 					foreach (var (tab, listed) in new[] { (1, new long[] { 9014 }), (3, new long[] { 9015 }), (0, new long[] { 9014, 9015 }) })
 					{
 						HeroWorld.Get<UnityEngine.UI.Button>(slotTabs[tab], "Button").onClick.Invoke();
-						Assert.True(GameSession.RunUntil(() => Shown(parts, "_grid").SequenceEqual(listed), 3));
+						GameSession.WaitFor("the parts of tab " + tab, () => Shown(parts, "_grid").SequenceEqual(listed));
 					}
 
 					// The pets, from their tab's button, shown with the test dots: the hero's four pets, the fox
@@ -112,7 +112,7 @@ namespace Heroes.Tests
 					Tap(buttons[4]);
 					Assert.Equal(QLMainHeroPanelBehaviour.HeroPanelTabs.Pets, panel.CurrentTab);
 					var pets = panel.GetComponentInChildren<QLPetsInventoryBehaviour>();
-					Assert.True(GameSession.RunUntil(() => Shown(pets, "_gridWithPets").Count == 4, 3));
+					GameSession.WaitFor("the pets", () => Shown(pets, "_gridWithPets").Count == 4);
 					Assert.Equal(new long[] { 9008, 9009, 9016, 9017 }, Shown(pets, "_gridWithPets").OrderBy(id => id));
 					Assert.Equal("Ash Fox", HeroWorld.Get<TMPro.TextMeshProUGUI>(HeroWorld.Get<QLEquippedPetSlotBehaviour[]>(pets, "_equipedEquippedPets")[0], "_petNameLabel").text);
 

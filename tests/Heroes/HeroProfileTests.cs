@@ -45,15 +45,15 @@ namespace Heroes.Tests
 				var world = HeroWorld.ShowScreen<QLWorldPanelBehaviour>(SceneSwitcher.GameplayScreen.World);
 				int received = -1;
 				Di.Resolve<Chat>().LazyLoad(0, Chat.KIND_GLOBAL, "0", true, (success, error, count) => received = count);
-				Assert.True(GameSession.RunUntil(() => received >= 0));
+				GameSession.WaitFor("the global chat's messages", () => received >= 0);
 				// His message on the strip, and a tap on his avatar under it.
 				var slot = world.GetComponentInChildren<QLChatMinimizedBehaviour>(true).GetComponentInChildren<QLChatSlotBehaviour>(true);
-				Assert.True(GameSession.RunUntil(() => HeroWorld.Text(slot.gameObject, "_message") == "Anyone for the arena?"));
+				GameSession.WaitFor("his message on the strip", () => HeroWorld.Text(slot.gameObject, "_message") == "Anyone for the arena?");
 				slot.GetComponentInChildren<QLHeroInfoAvatarBehaviour>(true).ShowHero();
 				QLHeroProfilePopupBehaviour popup = null;
-				Assert.True(GameSession.RunUntil(() => (popup = Object.FindObjectOfType<QLHeroProfilePopupBehaviour>()) != null
-					&& popup.gameObject.activeInHierarchy && !HeroWorld.Get<GameObject>(popup, "_loading").activeSelf));
-				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+				GameSession.WaitFor("his profile", () => (popup = Object.FindObjectOfType<QLHeroProfilePopupBehaviour>()) != null
+					&& popup.gameObject.activeInHierarchy && !HeroWorld.Get<GameObject>(popup, "_loading").activeSelf);
+				GameSession.WaitFor("the profile's answers", () => !GameMaster.Network.IsRequestInProgress());
 				EngineLoop.RunFrame();
 				Application.logMessageReceived -= log;
 
@@ -74,7 +74,7 @@ namespace Heroes.Tests
 				Assert.Equal(53f, blade.GetStat(GearItem.StatType.Attack));
 
 				popup.Close();
-				Assert.True(GameSession.RunUntil(() => !popup.gameObject.activeInHierarchy));
+				GameSession.WaitFor("the profile to close", () => !popup.gameObject.activeInHierarchy);
 				PopupManager.Instance.Clear(true, true);
 				HeroWorld.LeaveScreen();
 			}
@@ -92,8 +92,8 @@ namespace Heroes.Tests
 				Application.logMessageReceived += log;
 				GameMaster.World.HeroProfiles.Show(777);
 				QLHeroProfilePopupBehaviour profile = null;
-				Assert.True(GameSession.RunUntil(() => (profile = Object.FindObjectOfType<QLHeroProfilePopupBehaviour>()) != null
-					&& profile.gameObject.activeInHierarchy && GameMaster.World.HeroProfileItems.GetEquippedItemsForHero(777, GearItem.EquipSlot.Chest) != null));
+				GameSession.WaitFor("his profile", () => (profile = Object.FindObjectOfType<QLHeroProfilePopupBehaviour>()) != null
+					&& profile.gameObject.activeInHierarchy && GameMaster.World.HeroProfileItems.GetEquippedItemsForHero(777, GearItem.EquipSlot.Chest) != null);
 				// His slots show what he wears: the vest in the chest's, the blade in the main hand's, nothing on his head.
 				var slots = HeroWorld.Get<QLHeroProfileItemBehaviour[]>(profile, "_gearSlots");
 				var chest = slots.Single(s => s.EquipSlot == GearItem.EquipSlot.Chest);
@@ -102,7 +102,7 @@ namespace Heroes.Tests
 				Assert.Null(slots.Single(s => s.EquipSlot == GearItem.EquipSlot.Head).Item);
 				chest.GetComponentInChildren<QLItemIcon>(true).ItemSelected();
 				QLItemDetailsBehaviour page = null;
-				Assert.True(GameSession.RunUntil(() => (page = Object.FindObjectsOfType<QLItemDetailsBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy && p.GetItem()?.ID == 9302)) != null));
+				GameSession.WaitFor("his vest's details", () => (page = Object.FindObjectsOfType<QLItemDetailsBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy && p.GetItem()?.ID == 9302)) != null);
 				page.OnClickCompareSwitch();
 				// The bars count up to their values.
 				GameSession.RunUntil(() => false, 0.5);

@@ -27,7 +27,7 @@ namespace Heroes.Tests
 			/// <summary>Lets the requests still on their way get their answers before the server goes.</summary>
 			public void Dispose()
 			{
-				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0, 3);
+				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0);
 				Game.Dispose();
 			}
 		}
@@ -45,8 +45,8 @@ namespace Heroes.Tests
 			GameMaster.Switcher.CancelScreenChange();
 			GameMaster.Switcher.ShowScreen(screen);
 			T panel = null;
-			Assert.True(GameSession.RunUntil(() => (panel = System.Linq.Enumerable.FirstOrDefault(UnityEngine.Object.FindObjectsOfType<T>(), p => p.gameObject.activeInHierarchy)) != null
-				&& !GameMaster.Switcher.DuringTransition()));
+			GameSession.WaitFor("the screen " + screen, () => (panel = System.Linq.Enumerable.FirstOrDefault(UnityEngine.Object.FindObjectsOfType<T>(), p => p.gameObject.activeInHierarchy)) != null
+				&& !GameMaster.Switcher.DuringTransition());
 			return panel;
 		}
 
@@ -54,7 +54,7 @@ namespace Heroes.Tests
 		public static void LeaveScreen()
 		{
 			GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty);
-			GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
+			GameSession.WaitFor("the empty screen", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
 		}
 
 		/// <summary>The game joined to the stand-in server answering from Heroes/data, or a data folder of its own.</summary>

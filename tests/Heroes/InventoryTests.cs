@@ -34,7 +34,7 @@ namespace Heroes.Tests
 			if (config != null)
 				PopupManager.Instance.ShowPopup(PopupType.HeroInventory, config);
 			QLHeroInventoryPopupBehaviour popup = null;
-			Network.Tests.GameSession.RunUntil(() => (popup = Object.FindObjectOfType<QLHeroInventoryPopupBehaviour>()) != null && popup.gameObject.activeInHierarchy);
+			Network.Tests.GameSession.WaitFor("the inventory popup", () => (popup = Object.FindObjectOfType<QLHeroInventoryPopupBehaviour>()) != null && popup.gameObject.activeInHierarchy);
 			return popup;
 		}
 

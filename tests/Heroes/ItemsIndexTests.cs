@@ -44,7 +44,7 @@ namespace Heroes.Tests
 					{
 						panel.GoToCollection(i);
 						QLItemsIndexGrid grid = null;
-						Assert.True(GameSession.RunUntil(() => (grid = HeroWorld.Get<QLItemsIndexGrid>(panel, "_currentGrid")).CurrentData == datas[i], 3));
+						GameSession.WaitFor("the collection's grid", () => (grid = HeroWorld.Get<QLItemsIndexGrid>(panel, "_currentGrid")).CurrentData == datas[i]);
 						Assert.True(grid.gameObject.activeInHierarchy);
 						shown.Add(datas[i].GetWearableType() + " " + HeroWorld.Get<TMPro.TextMeshProUGUI>(grid, "_countLabel").text);
 					}

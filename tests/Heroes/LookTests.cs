@@ -30,8 +30,8 @@ namespace Heroes.Tests
 				shop.GetComponentsInChildren<QLBodyColorSlot>().Single(s => s.ColorIndex == 0).ItemSelected();
 
 				HeroWorld.LeaveScreen();
-				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "barbershop/buymulti/")));
-				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+				GameSession.WaitFor("the barbershop/buymulti/ request", () => session.Server.Requests.Any(r => r.Path == "barbershop/buymulti/"));
+				GameSession.WaitFor("its answer", () => !GameMaster.Network.IsRequestInProgress());
 
 				Assert.Contains("7", Sent(session.Server, "barbershop/buymulti/", "productIDs[]"));
 				Assert.DoesNotContain("3", Sent(session.Server, "barbershop/buymulti/", "productIDs[]"));
@@ -53,8 +53,8 @@ namespace Heroes.Tests
 				var shop = HeroWorld.ShowScreen<QLBarberShopPanelBehaviour>(SceneSwitcher.GameplayScreen.BarberShop);
 				shop.OnClickFemaleSwitch();
 				HeroWorld.LeaveScreen();
-				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/changesex/")));
-				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+				GameSession.WaitFor("the user/changesex/ request", () => session.Server.Requests.Any(r => r.Path == "user/changesex/"));
+				GameSession.WaitFor("its answer", () => !GameMaster.Network.IsRequestInProgress());
 
 				// His parts: the only male hair and beard there are.
 				Assert.Equal(new[] { "12", "4" }, Sent(session.Server, "user/changesex/", "productIDs[]").OrderByDescending(int.Parse));

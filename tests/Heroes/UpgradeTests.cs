@@ -13,7 +13,7 @@ namespace Heroes.Tests
 		{
 			PopupManager.Instance.ShowPopup(PopupType.ItemBoost, itemId);
 			QLItemBoostPopupBehaviour popup = null;
-			GameSession.RunUntil(() => (popup = Object.FindObjectOfType<QLItemBoostPopupBehaviour>()) != null);
+			GameSession.WaitFor("the boost popup", () => (popup = Object.FindObjectOfType<QLItemBoostPopupBehaviour>()) != null);
 			return popup;
 		}
 
@@ -24,8 +24,8 @@ namespace Heroes.Tests
 			{
 				var popup = OpenBoost(9003);
 				popup.OnClickBoost();
-				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/boost/"));
-				GameSession.RunUntil(() => false, 0.3);
+				GameSession.WaitFor("the crafting/boost/ request", () => session.Server.Requests.Any(r => r.Path == "crafting/boost/"));
+				GameSession.WaitFor("its answer", () => !GameMaster.Network.IsRequestInProgress());
 
 				var boost = session.Server.Requests.Single(r => r.Path == "crafting/boost/");
 				Assert.Equal("9003", boost.Fields["itemID"]);
@@ -60,7 +60,7 @@ namespace Heroes.Tests
 			if (itemId != 0)
 				PopupManager.Instance.ShowPopup(PopupType.ItemUpgrade, itemId);
 			QLItemUpgradePopupBehaviour popup = null;
-			Assert.True(GameSession.RunUntil(() => (popup = Object.FindObjectOfType<QLItemUpgradePopupBehaviour>()) != null && popup.gameObject.activeInHierarchy));
+			GameSession.WaitFor("the upgrade popup", () => (popup = Object.FindObjectOfType<QLItemUpgradePopupBehaviour>()) != null && popup.gameObject.activeInHierarchy);
 			return popup;
 		}
 
@@ -75,8 +75,8 @@ namespace Heroes.Tests
 				Assert.Equal("2000", HeroWorld.Text(popup.gameObject, "_etherniumAmount"));
 
 				popup.OnClickUpgrade();
-				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/upgrade/")));
-				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+				GameSession.WaitFor("the crafting/upgrade/ request", () => session.Server.Requests.Any(r => r.Path == "crafting/upgrade/"));
+				GameSession.WaitFor("its answer", () => !GameMaster.Network.IsRequestInProgress());
 				// The upgrade animation's end (an event of its art) shows the item as it is now.
 				popup.gameObject.SendMessage("AnimationEnd", null, SendMessageOptions.DontRequireReceiver);
 
@@ -103,12 +103,12 @@ namespace Heroes.Tests
 				Application.logMessageReceived += log;
 				GameMaster.World.Items.GetItem(9003).ShowPopup();
 				QLItemDetailsBehaviour page = null;
-				Assert.True(GameSession.RunUntil(() => (page = Object.FindObjectsOfType<QLItemDetailsBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null));
+				GameSession.WaitFor("the item's details", () => (page = Object.FindObjectsOfType<QLItemDetailsBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null);
 				page.OnClickUpgrade();
 				var popup = OpenUpgrade(0);
 				popup.OnClickUpgrade();
-				Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "crafting/upgrade/")));
-				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress());
+				GameSession.WaitFor("the crafting/upgrade/ request", () => session.Server.Requests.Any(r => r.Path == "crafting/upgrade/"));
+				GameSession.WaitFor("its answer", () => !GameMaster.Network.IsRequestInProgress());
 				popup.gameObject.SendMessage("AnimationEnd", null, SendMessageOptions.DontRequireReceiver);
 				EngineLoop.RunFrame();
 				Application.logMessageReceived -= log;
@@ -145,18 +145,18 @@ namespace Heroes.Tests
 				Assert.Equal(2000, GameMaster.World.Items.GetItem(9006).Amount);
 
 				QLNotEnoughResourcesPopupBehaviour resources = null;
-				Assert.True(GameSession.RunUntil(() => (resources = Object.FindObjectsOfType<QLNotEnoughResourcesPopupBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null
-					&& PopupManager.Instance.IsPopupVisible(PopupType.NotEnoughResourcesPopup)));
+				GameSession.WaitFor("the not enough resources popup", () => (resources = Object.FindObjectsOfType<QLNotEnoughResourcesPopupBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null
+					&& PopupManager.Instance.IsPopupVisible(PopupType.NotEnoughResourcesPopup));
 				Assert.True(HeroWorld.Get<GameObject>(resources, "_goEternium").activeSelf);
 				var buttons = HeroWorld.Get<QLNotEnoughResourcesButtonGroupBehaviour[]>(resources, "_buttons");
 				Assert.Equal(new[] { true, false, false }, buttons.Select(b => b.gameObject.activeSelf));
 				QLButton smelt = null;
-				Assert.True(GameSession.RunUntil(() => (smelt = buttons[0].Button.GetComponentInChildren<QLButton>()) != null));
+				GameSession.WaitFor("the smelt button", () => (smelt = buttons[0].Button.GetComponentInChildren<QLButton>()) != null);
 				var tap = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
 				UnityEngine.EventSystems.ExecuteEvents.Execute(smelt.gameObject, tap, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
 				UnityEngine.EventSystems.ExecuteEvents.Execute(smelt.gameObject, tap, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
-				Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ForgeSmelt && !GameMaster.Switcher.DuringTransition()));
-				Assert.True(GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(PopupType.NotEnoughResourcesPopup)));
+				GameSession.WaitFor("the smelt screen", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ForgeSmelt && !GameMaster.Switcher.DuringTransition());
+				GameSession.WaitFor("the popup to close", () => !PopupManager.Instance.IsPopupVisible(PopupType.NotEnoughResourcesPopup));
 				Application.logMessageReceived -= log;
 				Assert.Empty(thrown);
 				HeroWorld.LeaveScreen();

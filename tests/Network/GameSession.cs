@@ -38,7 +38,7 @@ namespace Network.Tests
                 GameStart.Program.CreateBootScene(Server.Address);
                 // The boot's loading screen is shown before the test's own requests: its flow starts
                 // on the device's settings as they are at launch, not on a token the test's init saves.
-                RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Loading && !GameMaster.Switcher.DuringTransition());
+                WaitFor("the boot's loading screen", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Loading && !GameMaster.Switcher.DuringTransition());
             }
             else
                 GameStart.Program.PointGameAtServer(Server.Address);
@@ -54,7 +54,7 @@ namespace Network.Tests
                 // button would take it: to the loading screen, the alert closed.
                 typeof(Questland.NetworkManager).GetMethod("ReloadInternal", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
                 PopupManager.Instance.CloseAllPopups();
-                RunUntil(() => !Questland.NetworkManager.IsReloading);
+                WaitFor("the reload to end", () => !Questland.NetworkManager.IsReloading);
             }
         }
 
@@ -63,7 +63,7 @@ namespace Network.Tests
         {
             var answered = false;
             GameMaster.Network.SendRequest(request, r => answered = true);
-            RunUntil(() => answered || request.Parsed || !request.IsSucces());
+            WaitFor("the answer to " + request.URL(), () => answered || request.Parsed || !request.IsSucces());
             return request;
         }
 

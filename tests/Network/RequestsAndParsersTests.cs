@@ -82,14 +82,14 @@ namespace Network.Tests
                 GameMaster.Network.SendRequest(new ClientOpenScreenRequest(SceneSwitcher.GameplayScreen.EventsPanelNew), r => answered.Add(r.URL()));
                 GameMaster.Network.SendRequest(new ShopSellRequest(null), r => answered.Add(r.URL()));
                 GameMaster.Network.SendRequest(new ItemSendGiftBoxRequest(new Dictionary<int, int>(), 1), r => answered.Add(r.URL()), true);
-                Assert.True(GameSession.RunUntil(() => answered.Count == 3));
+                GameSession.WaitFor("the three answers", () => answered.Count == 3);
                 Assert.Equal(new[] { "item/sendgiftbox/", "client/openscreen/", "shops/sell/" }, answered);
                 Assert.Equal(answered, session.Server.Requests.Select(r => r.Path).Where(answered.Contains));
 
                 var failing = new BankGetRequest();
                 GameMaster.Network.SendRequest(failing);
                 GameMaster.Network.SendRequest(new JourneyReloadRequest(), r => answered.Add(r.URL()));
-                Assert.True(ServerErrorTests.WaitForReloadAlert());
+                ServerErrorTests.WaitForReloadAlert();
                 Assert.Equal((HTTPRequest.ErrorType.ServerError, "mising request status"), (failing.Error(), failing.ErrorMessage()));
                 Assert.Equal(3, answered.Count);
                 Assert.Equal(0, GameMaster.Network.RequestsToSendCount());
@@ -104,12 +104,12 @@ namespace Network.Tests
             using (var session = new GameSession("Network/data"))
             {
                 var listData = session.Send(new JourneyReloadRequest());
-                Assert.True(GameSession.RunUntil(() => listData.Parsed));
+                GameSession.WaitFor("the journey list's answer parsed", () => listData.Parsed);
                 Assert.True(listData.IsSucces());
 
                 var ignored = session.Send(new JourneyShipsRequest());
                 Assert.Equal((HTTPRequest.ErrorType.InternalServerError, "internal server error"), (ignored.Error(), ignored.ErrorMessage()));
-                Assert.True(ServerErrorTests.WaitForReloadAlert());
+                ServerErrorTests.WaitForReloadAlert();
 
                 var unknown = session.Send(new JourneyListRequest());
                 Assert.Equal((HTTPRequest.ErrorType.UnknownStatus, "status: banana"), (unknown.Error(), unknown.ErrorMessage()));

@@ -31,7 +31,7 @@ namespace Network.Tests
 
                 GameMaster.Network.SendRequest(request, r => answered = r);
                 Assert.Equal(1, GameMaster.Network.RequestsToSendCount());
-                Assert.True(GameSession.RunUntil(() => answered != null));
+                GameSession.WaitFor("the answer to item/puton/", () => answered != null);
 
                 var sent = session.Server.Requests.Last(r => r.Path == "item/puton/");
                 Assert.Equal("9003", sent.Fields["itemID"]);

@@ -18,13 +18,13 @@ namespace Network.Tests
         internal static void PressAlertButton()
         {
             ((QLPopupBehaviour)PopupManager.Instance.GetCurrentPopup()).Button1Pressed();
-            Assert.True(GameSession.RunUntil(() => !Questland.NetworkManager.IsReloading && PopupManager.Instance.GetCurrentPopup() == null));
+            GameSession.WaitFor("the reload to end, its alert closed", () => !Questland.NetworkManager.IsReloading && PopupManager.Instance.GetCurrentPopup() == null);
         }
 
         // The alert that a failed request's reload shows once the game is cleaned up.
-        internal static bool WaitForReloadAlert(double seconds = 10)
+        internal static void WaitForReloadAlert()
         {
-            return GameSession.RunUntil(() => Questland.NetworkManager.IsReloading, seconds) && GameSession.RunUntil(() => AlertText().Length > 0);
+            GameSession.WaitFor("the reload's alert", () => Questland.NetworkManager.IsReloading && AlertText().Length > 0);
         }
 
         [Fact]
@@ -39,7 +39,7 @@ namespace Network.Tests
                 Assert.Equal("journey already collected", request.ErrorMessage());
                 var title = Lexicon.Get(LexiconTags.T_SERVER_ERROR);
                 var message = Lexicon.Get(LexiconTags.I_SERVER_ERROR_MESSAGE, request.ErrorMessage());
-                Assert.True(GameSession.RunUntil(() => AlertText().Contains(title) && AlertText().Contains(message)));
+                GameSession.WaitFor("the server error alert", () => AlertText().Contains(title) && AlertText().Contains(message));
                 Assert.True(Questland.NetworkManager.IsReloading);
                 var sent = Assert.Single(session.Server.Requests, r => r.Path == "journey/collect/");
                 Assert.Equal("77", sent.Fields["journeyID"]);
@@ -62,9 +62,9 @@ namespace Network.Tests
 
                     GameMaster.Network.SendRequest(request);
 
-                    Assert.True(GameSession.RunUntil(() => GameMaster.Network.NetworkProblem(), 5));
+                    GameSession.WaitFor("the network problem", () => GameMaster.Network.NetworkProblem());
                     var title = Lexicon.GetByTextTag("T_CONNECTION_PROBLEM");
-                    Assert.True(GameSession.RunUntil(() => AlertText().Contains(title), 45));
+                    GameSession.WaitFor("the connection problem alert", () => AlertText().Contains(title), 45);
                     Assert.Contains(Lexicon.GetByTextTag("I_CHECK_NETWORK_SETTINGS"), AlertText());
                     Assert.Equal(HTTPRequest.ErrorType.TooManyRetries, request.Error());
                     var sent = session.Server.Requests.Where(r => r.Path == "client/wakeup/").ToList();

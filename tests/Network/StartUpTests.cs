@@ -43,17 +43,17 @@ namespace Network.Tests
             Questland.NetworkManager.Reload();
             Func<QLRegionSlotBehaviour> slot = () => Object.FindObjectsOfType<QLRegionSlotBehaviour>().FirstOrDefault(s => s.isActiveAndEnabled
                 && s.transform.Find("_regionName").GetComponent<TMP_Text>().text == Lexicon.GetRegion(region));
-            Assert.True(GameSession.RunUntil(() => slot() != null));
+            GameSession.WaitFor("the region's slot", () => slot() != null);
             slot().Selected();
             Object.FindObjectOfType<QLLoadingPanelBehaviour>().ConfirmRegionSelection();
             return session;
         }
 
-        static bool ReachWorld()
+        static void ReachWorld()
         {
-            return GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.World
+            GameSession.WaitFor("the world", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.World
                 && GameMaster.Switcher.GetCurrentPanel() != null && GameMaster.Switcher.GetCurrentPanel().isActiveAndEnabled
-                && !GameMaster.Switcher.DuringTransition(), 20);
+                && !GameMaster.Switcher.DuringTransition(), 60);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace Network.Tests
             {
                 using (var session = FirstLaunch("start", region))
                 {
-                    Assert.True(ReachWorld());
+                    ReachWorld();
                     Assert.True(QLInterfaceLoader.BottomMenuEnabled && QLInterfaceLoader.TopMenuEnabled);
                     Assert.Equal("Aldra", QLInterfaceLoader.BottomMenu.transform.parent.GetComponentInChildren<QLHeroTopBarBehaviour>().HeroName.text);
 
@@ -84,10 +84,10 @@ namespace Network.Tests
 
                     // The bottom menu's shop button opens the premium shops with the hero's VIP level; the next screen opens with no reload.
                     QLInterfaceLoader.BottomMenu.GoToShop();
-                    Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PremiumShops && !GameMaster.Switcher.DuringTransition()));
+                    GameSession.WaitFor("the premium shops", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PremiumShops && !GameMaster.Switcher.DuringTransition());
                     Assert.Equal(1, GameMaster.Hero.Activity.VipStatus().CurrentLevel());
                     QLInterfaceLoader.BottomMenu.GoToHero();
-                    Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.MainHero && !GameMaster.Switcher.DuringTransition()));
+                    GameSession.WaitFor("the hero screen", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.MainHero && !GameMaster.Switcher.DuringTransition());
                     Assert.False(Questland.NetworkManager.IsReloading);
                     Assert.DoesNotContain(log, line => line.Contains("NullReferenceException"));
                 }
@@ -103,7 +103,7 @@ namespace Network.Tests
         {
             using (var session = FirstLaunch("wrongchecksum", RegionType.Europe))
             {
-                Assert.True(GameSession.RunUntil(() => ServerErrorTests.AlertText().Length > 0, 30));
+                GameSession.WaitFor("the reload alert", () => ServerErrorTests.AlertText().Length > 0, 60);
 
                 Assert.Equal(Lexicon.Get(LexiconTags.T_SERVER_ERROR), ((QLPopupBehaviour)PopupManager.Instance.GetCurrentPopup()).transform.Find("_title").GetComponent<TMP_Text>().text);
                 // the first check and five retries, each downloading the part again
@@ -123,12 +123,12 @@ namespace Network.Tests
         {
             using (FirstLaunch("start", RegionType.Europe))
             {
-                Assert.True(ReachWorld());
+                ReachWorld();
                 var shown = false;
                 GameEventsManager.GameEventDelegate onShown = e => shown |= GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.MainHero;
                 GameMaster.Events.AddDelegate(GameEventType.ScreenChanged, onShown);
                 QLInterfaceLoader.BottomMenu.GoToHero();
-                Assert.True(GameSession.RunUntil(() => shown));
+                GameSession.WaitFor("the hero screen shown", () => shown);
                 GameMaster.Events.RemoveDelegate(GameEventType.ScreenChanged, onShown);
                 Assert.True(GameMaster.Switcher.DuringTransition());
 
@@ -138,8 +138,8 @@ namespace Network.Tests
                 try
                 {
                     Questland.NetworkManager.Reload();
-                    Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Loading
-                        && !Questland.NetworkManager.IsReloading));
+                    GameSession.WaitFor("the loading screen", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Loading
+                        && !Questland.NetworkManager.IsReloading);
                 }
                 finally
                 {
@@ -153,14 +153,14 @@ namespace Network.Tests
         {
             using (FirstLaunch("start", RegionType.Europe))
             {
-                Assert.True(ReachWorld());
+                ReachWorld();
                 Assert.True(GameMaster.Flags.IsUsingPoolingSystem);
 
                 // The orb dock lists the items it is given, each on a wide inventory slot.
                 PopupManager.Instance.ShowPopup(PopupType.OrbDock, new QLOrbEnhancePopupBehaviour.Setup
                     { Slot = GearItem.EquipSlot.MainHand, GlyphsToShow = new List<GearItem> { GameMaster.World.Items.GetItem(9003) } });
                 QLInventorySlotWide slot = null;
-                Assert.True(GameSession.RunUntil(() => (slot = Object.FindObjectsOfType<QLInventorySlotWide>().FirstOrDefault(s => s.isActiveAndEnabled)) != null));
+                GameSession.WaitFor("the orb dock's slot", () => (slot = Object.FindObjectsOfType<QLInventorySlotWide>().FirstOrDefault(s => s.isActiveAndEnabled)) != null);
 
                 // a copy of the pool's icon, where a slot without pools makes a new one ("ItemIcon")
                 Assert.Equal("ItemIcon(Clone)", slot.GetComponentInChildren<QLItemIcon>(true).name);
@@ -173,19 +173,19 @@ namespace Network.Tests
         {
             using (var session = FirstLaunch("start", RegionType.Europe))
             {
-                Assert.True(ReachWorld());
+                ReachWorld();
 
                 // A later arrival at the world may first remind the player to connect an account: he closes it.
-                Assert.True(GameSession.RunUntil(() =>
+                GameSession.WaitFor("the daily bonus popup", () =>
                 {
                     if (PopupManager.Instance.IsPopupVisible(PopupType.GameCenterConnectRemindPopup))
                         PopupManager.Instance.HidePopup(PopupType.GameCenterConnectRemindPopup);
                     return PopupManager.Instance.GetCurrentPopup() is QLDailyBonusPopupBehaviour;
-                }));
+                });
                 ((QLDailyBonusPopupBehaviour)PopupManager.Instance.GetCurrentPopup()).GetReward();
-                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/dailybonus/")));
+                GameSession.WaitFor("the user/dailybonus/ request", () => session.Server.Requests.Any(r => r.Path == "user/dailybonus/"));
                 Assert.Equal("getbonus", session.Server.Requests.Last(r => r.Path == "user/dailybonus/").Fields["task"]);
-                Assert.True(GameSession.RunUntil(() => GameMaster.Hero.Stats.DailyBonusRewardsTaken == 1));
+                GameSession.WaitFor("the daily bonus taken", () => GameMaster.Hero.Stats.DailyBonusRewardsTaken == 1);
                 PopupManager.Instance.CloseAllPopups();
             }
         }
@@ -217,7 +217,7 @@ namespace Network.Tests
 
                 Assert.Equal(errors + 2, ErrorLogger.LoggedErrorsCount);
                 var log = Path.Combine(Application.persistentDataPath, "last_session.log");
-                Assert.True(GameSession.RunUntil(() => File.Exists(log) && File.ReadAllText(log).Contains("[Exception] InvalidOperationException: a script failed"), 15));
+                GameSession.WaitFor("the exception in the session's log", () => File.Exists(log) && File.ReadAllText(log).Contains("[Exception] InvalidOperationException: a script failed"));
                 Assert.Contains("[Warning] a slow frame", File.ReadAllText(log));
                 // the next session on this device: the start program's device with this session's log
                 Directory.CreateDirectory(Path.Combine(device, "persistent"));

@@ -24,7 +24,7 @@ namespace Popups.Tests
 
                 var upgrade = OrbUpgrade();
                 Exit(upgrade).onClick.Invoke();
-                Assert.True(GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(PopupType.GlyphTransmutation), 3));
+                GameSession.WaitFor("the orb upgrade to close", () => !PopupManager.Instance.IsPopupVisible(PopupType.GlyphTransmutation));
 
                 upgrade = OrbUpgrade();
                 upgrade.UpgradeNormal();

@@ -27,7 +27,7 @@ namespace Popups.Tests
         private static void Close(PopupType type)
         {
             PopupManager.Instance.HidePopup(type);
-            GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(type), 3);
+            GameSession.WaitFor("the popup " + type + " to close", () => !PopupManager.Instance.IsPopupVisible(type));
         }
 
         // The Ember Orb docked in the worn helm, tapped on the helm's details, shows its card: its
@@ -42,7 +42,7 @@ namespace Popups.Tests
             {
                 GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.MainHero);
                 QLHeroPanelBehaviour hero = null;
-                GameSession.RunUntil(() => (hero = Object.FindObjectOfType<QLHeroPanelBehaviour>()) != null && !GameMaster.Switcher.DuringTransition(), 3);
+                GameSession.WaitFor("the hero screen", () => (hero = Object.FindObjectOfType<QLHeroPanelBehaviour>()) != null && !GameMaster.Switcher.DuringTransition());
                 hero.EquippedSlotSelected(GearItem.EquipSlot.Head);
                 var details = PopupsWorld.Shown<QLItemDetailsPopupBehaviour>(PopupType.ItemComaprison);
                 var slot = details.GetComponentsInChildren<QLOrbSlotBehaviour>().First(s => s.Orb != null && s.Orb.ID == 9020);
@@ -64,20 +64,20 @@ namespace Popups.Tests
                 Assert.False(PopupManager.Instance.IsPopupVisible(PopupType.Glyph));
                 slot.OnClick();
                 Tap(Card(), "_unequipButton");
-                Assert.True(GameSession.RunUntil(() => !PopupManager.Instance.IsPopupVisible(PopupType.Glyph), 3));
+                GameSession.WaitFor("the orb's card to close", () => !PopupManager.Instance.IsPopupVisible(PopupType.Glyph));
                 Assert.Equal("9020", session.Server.Requests.Single(r => r.Path == "item/undockglyph/").Fields["glyphID"]);
                 Assert.False(GameMaster.World.Items.GetItem(9020).IsDocked);
                 Close(PopupType.ItemComaprison);
 
                 GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.ItemShop);
                 QLItemShopPanelBehaviour shop = null;
-                GameSession.RunUntil(() => (shop = Object.FindObjectOfType<QLItemShopPanelBehaviour>()) != null && !GameMaster.Switcher.DuringTransition(), 3);
+                GameSession.WaitFor("the item shop", () => (shop = Object.FindObjectOfType<QLItemShopPanelBehaviour>()) != null && !GameMaster.Switcher.DuringTransition());
                 shop.SelectShopItem(1);
                 card = Card();
                 Assert.Equal("VITAL ORB", PopupsWorld.Text(card, "_name"));
                 Assert.False(PopupsWorld.Get<QLButtonLoader>(card, "_upgradeButton").gameObject.activeSelf);
                 Tap(card, "_buyButton");
-                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "shops/buy/"), 3));
+                GameSession.WaitFor("the shops/buy/ request", () => session.Server.Requests.Any(r => r.Path == "shops/buy/"));
                 Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "shops/buy/").Fields["slot"]);
                 Assert.False(PopupManager.Instance.IsPopupVisible(PopupType.Glyph));
                 Application.logMessageReceived -= log;

@@ -61,7 +61,7 @@ namespace Popups.Tests
             {
                 GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.MainHero);
                 QLHeroPanelBehaviour hero = null;
-                GameSession.RunUntil(() => (hero = UnityEngine.Object.FindObjectOfType<QLHeroPanelBehaviour>()) != null && !GameMaster.Switcher.DuringTransition(), 3);
+                GameSession.WaitFor("the hero screen", () => (hero = UnityEngine.Object.FindObjectOfType<QLHeroPanelBehaviour>()) != null && !GameMaster.Switcher.DuringTransition());
                 hero.EquippedSlotSelected(GearItem.EquipSlot.Head);
                 var details = PopupsWorld.Shown<QLItemDetailsPopupBehaviour>(PopupType.ItemComaprison);
                 var slot = details.GetComponentsInChildren<QLOrbSlotBehaviour>().First(s => s.Orb != null && s.Orb.ID == 9020);

@@ -24,11 +24,11 @@ namespace Popups.Tests
             // The boot scene lives on from the test before: its popups are closed first.
             PopupManager.Instance.CleanQueuedPopups();
             PopupManager.Instance.CloseAllPopups();
-            GameSession.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpened(), 3);
+            GameSession.WaitFor("the popups to close", () => !PopupManager.Instance.IsAnyPopupOpened());
             // and the screen of the test before is left for an empty one.
-            GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+            GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
             if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
-                GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
+                GameSession.WaitFor("the empty screen", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
             session.Send(new ClientInitRequest());
             return session;
         }
@@ -36,7 +36,7 @@ namespace Popups.Tests
         /// <summary>Runs frames until the popup of that type is shown, and returns its script.</summary>
         public static T Shown<T>(PopupType type) where T : GenericPopupBehaviour
         {
-            GameSession.RunUntil(() => PopupManager.Instance.IsPopupVisible(type), 3);
+            GameSession.WaitFor("the popup " + type, () => PopupManager.Instance.IsPopupVisible(type));
             return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(p => p.PopupType == type && p.gameObject.activeInHierarchy);
         }
 

@@ -19,19 +19,19 @@ namespace Popups.Tests
 
                 var chat = PopupsWorld.Shown<GenericPopupBehaviour>(PopupType.ChatPrivate);
                 Assert.NotNull(chat);
-                Assert.True(GameSession.RunUntil(() => Di.Resolve<Chat>().GetPrivateMessages(901, true).Count == 1, 3));
-                Assert.True(GameSession.RunUntil(() => chat.GetComponentInChildren<QLHeroInfoAvatarBehaviour>(true) != null, 3));
+                GameSession.WaitFor("his message", () => Di.Resolve<Chat>().GetPrivateMessages(901, true).Count == 1);
+                GameSession.WaitFor("his avatar", () => chat.GetComponentInChildren<QLHeroInfoAvatarBehaviour>(true) != null);
                 Assert.Equal(901, PopupsWorld.Get<int>(chat.GetComponentInChildren<QLHeroInfoAvatarBehaviour>(true), "_heroID"));
                 var input = chat.GetComponentInChildren<TMPInputFieldHelper>();
                 input.TmpInputField.text = "See you at the gate";
                 input.TmpInputField.onEndEdit.Invoke(input.TmpInputField.text);
 
-                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "chat/sendmessage/"), 3));
+                GameSession.WaitFor("the chat/sendmessage/ request", () => session.Server.Requests.Any(r => r.Path == "chat/sendmessage/"));
                 var sent = session.Server.Requests.Single(r => r.Path == "chat/sendmessage/");
                 Assert.Equal("private", sent.Fields["kind"]);
                 Assert.Equal("901", sent.Fields["target_id"]);
                 Assert.Equal("See you at the gate", sent.Fields["msg"]);
-                Assert.True(GameSession.RunUntil(() => Di.Resolve<Chat>().GetPrivateMessages(901, true).Count == 2, 3));
+                GameSession.WaitFor("the sent message", () => Di.Resolve<Chat>().GetPrivateMessages(901, true).Count == 2);
             }
         }
     }

@@ -15,9 +15,9 @@ namespace Popups.Tests
         /// <summary>The group's details screen, shown as the game opens it.</summary>
         private static QLQuestsGroupDetailsPanelRoot ShowDetails(QuestsGroup group)
         {
-            GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+            GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
             GameMaster.Switcher.ShowQuestsGroupDetailsPanel(group);
-            GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel
+            GameSession.WaitFor("the group's details", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel
                 && !GameMaster.Switcher.DuringTransition());
             return Object.FindObjectsOfType<QLQuestsGroupDetailsPanelRoot>().First(p => p.gameObject.activeInHierarchy);
         }
@@ -30,7 +30,7 @@ namespace Popups.Tests
             using (PopupsWorld.Start())
             {
                 var details = ShowDetails(GameMaster.World.QuestsGroups.Get(42));
-                Assert.True(GameSession.RunUntil(() => details.GetComponentInChildren<QLQuestsGroupDetailsSlot>() != null, 3));
+                GameSession.WaitFor("the group's quest slot", () => details.GetComponentInChildren<QLQuestsGroupDetailsSlot>() != null);
                 var slot = details.GetComponentInChildren<QLQuestsGroupDetailsSlot>();
 
                 slot.GoToQuestPlace();
@@ -57,8 +57,8 @@ namespace Popups.Tests
             {
                 var group = GameMaster.World.QuestsGroups.Get(42);
                 var panel = ShowDetails(group).GetComponentInChildren<QLQuestsGroupRankingPanel>();
-                Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "rankings/getleagueranking/")
-                    && group.GetRanking() != null));
+                GameSession.WaitFor("the group's ranking", () => session.Server.Requests.Any(r => r.Path == "rankings/getleagueranking/")
+                    && group.GetRanking() != null);
 
                 panel.ShowRewards();
 

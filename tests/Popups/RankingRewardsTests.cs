@@ -18,10 +18,10 @@ namespace Popups.Tests
             {
                 // The guild battle event's ranking, as the game opens it: the guilds' ranking is fetched, then shown.
                 GameMaster.Switcher.ShowGuildsRanking("battle_event_guild");
-                Assert.True(GameSession.RunUntil(() => Object.FindObjectsOfType<GuildRankingLeague>().Any(l => l.gameObject.activeInHierarchy)));
+                GameSession.WaitFor("the guilds' ranking", () => Object.FindObjectsOfType<GuildRankingLeague>().Any(l => l.gameObject.activeInHierarchy));
                 var league = Object.FindObjectsOfType<GuildRankingLeague>().First(l => l.gameObject.activeInHierarchy);
                 var slots = PopupsWorld.Get<Dictionary<int, QLTierRankingSlotBehaviour>>(league, "_tierSlots");
-                GameSession.RunUntil(() => slots.Count > 0, 3);
+                GameSession.WaitFor("the tiers' slots", () => slots.Count > 0);
                 Assert.Equal("battle_event_guild", session.Server.Requests.Last(r => r.Path == "rankings/getguildranking/").Fields["type"]);
 
                 slots[0].OnClickOpenRewardsPopup();

@@ -57,19 +57,19 @@ namespace Screens.Tests
 					foreach (var panel in Placeholders.ScreenPanels.Where(p => p.Key != GameplayScreen.GuildHouse))
 					{
 						thrown.Clear();
-						GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+						GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
 						GameMaster.Switcher.ShowScreen(panel.Key);
 						var shown = GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == panel.Key && GameMaster.Switcher.GetCurrentPanel() != null
-							&& GameMaster.Switcher.GetCurrentPanel().gameObject.activeInHierarchy, 3) && GameMaster.Switcher.GetCurrentPanel().GetComponent(panel.Value) != null;
-						GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+							&& GameMaster.Switcher.GetCurrentPanel().gameObject.activeInHierarchy, 30) && GameMaster.Switcher.GetCurrentPanel().GetComponent(panel.Value) != null;
+						GameSession.WaitFor("the screen " + panel.Key + "'s switch to end", () => !GameMaster.Switcher.DuringTransition());
 						GameMaster.Switcher.ShowScreen(GameplayScreen.Empty);
-						GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
+						GameSession.WaitFor("the empty screen", () => GameMaster.Switcher.CurrentScreen == GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
 						if (!shown || thrown.Count > 0 && !KnownToThrow.Contains(panel.Key))
 							failed.Add(panel.Key + (shown ? " threw: " : " not shown: ") + string.Join(" | ", thrown));
 					}
 					// Popups open over the world (a level-up waits out battles and the empty screen).
 					GameMaster.Switcher.ShowScreen(GameplayScreen.World);
-					GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == GameplayScreen.World && !GameMaster.Switcher.DuringTransition());
+					GameSession.WaitFor("the world", () => GameMaster.Switcher.CurrentScreen == GameplayScreen.World && !GameMaster.Switcher.DuringTransition());
 					var popups = Placeholders.PopupMap("LocalPopupAssets").Keys.Concat(Placeholders.PopupMap("PopupAssets").Keys);
 					foreach (var type in popups.Where(t => t != PopupType.EventRanking))
 					{
@@ -78,7 +78,7 @@ namespace Screens.Tests
 						thrown.Clear();
 						opened.Clear();
 						PopupManager.Instance.ShowPopup(type);
-						var shown = GameSession.RunUntil(() => opened.Contains(type) || PopupManager.Instance.IsPopupVisible(type), 3);
+						var shown = GameSession.RunUntil(() => opened.Contains(type) || PopupManager.Instance.IsPopupVisible(type), 30);
 						if (!shown || thrown.Count > 0 && !KnownToThrow.Contains(type))
 							failed.Add(type + (shown ? " threw: " : " not opened: ") + string.Join(" | ", thrown));
 					}

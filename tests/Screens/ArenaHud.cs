@@ -22,7 +22,7 @@ namespace Screens.Tests
 			GameMaster.Resources.Setup(NetworkSettings.GetCdnURL(), Device.PlaformGraphicName);
 			var listed = false;
 			GameMaster.Resources.DownloadAssetsList(ok => listed = true, Tornelia.Stone.Utils.Settings.Instance.NewAssetsCRC.Get());
-			Network.Tests.GameSession.RunUntil(() => listed, 5);
+			Network.Tests.GameSession.WaitFor("the asset list", () => listed);
 		}
 
 		/// <summary>

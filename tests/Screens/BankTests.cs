@@ -27,16 +27,16 @@ namespace Screens.Tests
 					() => city.transform.Find("_buttonBank/_button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
 				var bank = panel.GetComponentInChildren<BankTabBehaviour>();
 				Assert.True(bank.gameObject.activeInHierarchy);
-				Assert.True(GameSession.RunUntil(() => ScreensWorld.Text(bank, "_storedValue") == "900", 3));
+				GameSession.WaitFor("the bank's gold", () => ScreensWorld.Text(bank, "_storedValue") == "900");
 
 				QLButton collect = null;
-				Assert.True(GameSession.RunUntil(() => (collect = bank.transform.Find("_collectButton").GetComponentInChildren<QLButton>()) != null && collect.IsEnabled, 3));
+				GameSession.WaitFor("the collect button", () => (collect = bank.transform.Find("_collectButton").GetComponentInChildren<QLButton>()) != null && collect.IsEnabled);
 				var tap = new PointerEventData(EventSystem.current);
 				ExecuteEvents.Execute(collect.gameObject, tap, ExecuteEvents.pointerDownHandler);
 				ExecuteEvents.Execute(collect.gameObject, tap, ExecuteEvents.pointerUpHandler);
 				Assert.NotNull(ScreensWorld.Sent(session, "bank/getgold/"));
 				// the server's answer: the bank emptied
-				Assert.True(GameSession.RunUntil(() => ScreensWorld.Text(bank, "_storedValue") == "0", 3));
+				GameSession.WaitFor("the bank emptied", () => ScreensWorld.Text(bank, "_storedValue") == "0");
 				Assert.Equal(1250 + 900, GameMaster.Hero.Stats.Money.Basic);
 				Application.logMessageReceived -= log;
 				Assert.Empty(thrown);

@@ -21,7 +21,7 @@ namespace Screens.Tests
 
 				chests[1].OnClickBuy10();
 				Assert.Equal("32", ScreensWorld.Sent(session, "chestshop/buy10/").Fields["chestID"]);
-				Assert.True(GameSession.RunUntil(() => GameMaster.World.Items.GetItem(9111) != null));
+				GameSession.WaitFor("the drawn item", () => GameMaster.World.Items.GetItem(9111) != null);
 				Assert.Equal(0, GameMaster.Hero.Stats.Money.Premium);
 			}
 		}

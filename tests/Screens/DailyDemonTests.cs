@@ -12,12 +12,12 @@ namespace Screens.Tests
 			using (var session = ScreensWorld.Start())
 			{
 				PopupManager.Instance.ShowPopup(PopupType.FeatureUnlock, FeatureType.DailyDemon);
-				Assert.True(GameSession.RunUntil(() => ScreensWorld.Active<QLFeatureUnlockPopup>() != null));
+				GameSession.WaitFor("the feature unlock popup", () => ScreensWorld.Active<QLFeatureUnlockPopup>() != null);
 				var panel = ScreensWorld.Screen<QLDailyDemonPanelBehaviour>(SceneSwitcher.GameplayScreen.DailyDemon,
 					ScreensWorld.Active<QLFeatureUnlockPopup>().OnClickVisit);
 
 				Assert.NotNull(ScreensWorld.Sent(session, "bosses/getdailydemonboss/"));
-				Assert.True(GameSession.RunUntil(() => ScreensWorld.Text(panel, "_timerLabel") != ""));
+				GameSession.WaitFor("the boss's timer", () => ScreensWorld.Text(panel, "_timerLabel") != "");
 				Assert.StartsWith("1h", ScreensWorld.Text(panel, "_timerLabel"));
 			}
 		}

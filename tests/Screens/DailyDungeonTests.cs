@@ -15,7 +15,7 @@ namespace Screens.Tests
 					() => GameMaster.Switcher.GoToFeature(FeatureType.DailyDungeon));
 
 				Assert.NotNull(ScreensWorld.Sent(session, "bosses/getdailydungeonboss/"));
-				Assert.True(GameSession.RunUntil(() => ScreensWorld.Text(panel, "_timerLabel") != ""));
+				GameSession.WaitFor("the boss's timer", () => ScreensWorld.Text(panel, "_timerLabel") != "");
 				Assert.StartsWith("1h", ScreensWorld.Text(panel, "_timerLabel"));
 			}
 		}

@@ -19,7 +19,7 @@ namespace Screens.Tests
 
 				// no recipe chosen yet: extracting opens the recipes to choose from
 				panel.OnClickExtract();
-				Assert.True(GameSession.RunUntil(() => ScreensWorld.Active<QLExtractRecipeSlot>() != null));
+				GameSession.WaitFor("the recipes", () => ScreensWorld.Active<QLExtractRecipeSlot>() != null);
 				// each recipe shows its component's and its result's icons; a tap on the result's picks the recipe
 				var slots = Object.FindObjectsOfType<QLExtractRecipeSlot>().Where(s => s.gameObject.activeInHierarchy).ToList();
 				Assert.NotEmpty(slots);
@@ -29,16 +29,16 @@ namespace Screens.Tests
 				ScreensWorld.Active<QLExtractRecipeSlot>().transform.Find("_resultParent").GetComponentInChildren<QLItemIcon>().ItemSelected();
 				ScreensWorld.Active<QLExtractRecipesPopupBehaviour>().OnClickSelectRecipe();
 				Assert.Equal("71", ScreensWorld.Sent(session, "crafting/storelastrecipe/").Fields["recipeID"]);
-				GameSession.RunUntil(() => ScreensWorld.Active<QLExtractRecipesPopupBehaviour>() == null);
+				GameSession.WaitFor("the recipes to close", () => ScreensWorld.Active<QLExtractRecipesPopupBehaviour>() == null);
 				Assert.Equal("EMBER GUARD", ScreensWorld.Text(panel, "_recipeName"));
 				Assert.Equal("1/3", ScreensWorld.Text(panel, "_paidLabel"));
 
 				panel.OnClickPay();
 				Assert.Equal("1", ScreensWorld.Sent(session, "crafting/payextract/").Fields["count"]);
-				GameSession.RunUntil(() => ScreensWorld.Text(panel, "_paidLabel") == "3/3");
+				GameSession.WaitFor("the paid count", () => ScreensWorld.Text(panel, "_paidLabel") == "3/3");
 				panel.OnClickExtract();
 				Assert.Equal("71", ScreensWorld.Sent(session, "crafting/extract/").Fields["recipeID"]);
-				Assert.True(GameSession.RunUntil(() => GameMaster.World.Items.GetItem(9101) != null));
+				GameSession.WaitFor("the extracted item", () => GameMaster.World.Items.GetItem(9101) != null);
 
 				// the event's merge recipe: chosen, merged from the unworn helm and blade
 				var recipe = panel.GetComponentsInChildren<QLMergeRecipeButton>().Single();

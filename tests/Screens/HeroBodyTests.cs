@@ -20,7 +20,7 @@ namespace Screens.Tests
 					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.GuildTent));
 
 				var picture = tent.transform.Find("_heroTexture").GetComponent<RawImage>();
-				Assert.True(GameSession.RunUntil(() => picture.texture != null));
+				GameSession.WaitFor("the hero's picture", () => picture.texture != null);
 				Assert.Contains(Object.FindObjectsOfType<BodyBehaviour>(), body => body.Race == HeroCharacteristics.Race.Dwarf);
 			}
 		}

@@ -34,12 +34,12 @@ namespace Screens.Tests
 				try
 				{
 					typeof(QLBottomMenuBehaviour).GetMethod(handler).Invoke(menu, null);
-					Assert.True(GameSession.RunUntil(() =>
+					GameSession.WaitFor(opened + " from the menu's " + handler, () =>
 						Enum.TryParse(opened, out SceneSwitcher.GameplayScreen screen) ? GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null
 							&& !GameMaster.Switcher.DuringTransition()
 						: Enum.TryParse(opened, out PopupType popup) ? PopupManager.Instance.IsPopupVisible(popup)
 						: opened == "more" ? menu.transform.Find("_moreMenu/_background").gameObject.activeSelf
-						: signIn));
+						: signIn);
 				}
 				finally
 				{

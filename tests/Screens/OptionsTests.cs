@@ -19,7 +19,7 @@ namespace Screens.Tests
 				Assert.True(GameMaster.Hero.Stats.Options.Get(HeroOptions.OptionType.GuildNotification));
 
 				menu.ShowOptions();
-				Assert.True(GameSession.RunUntil(() => ScreensWorld.Active<QLSettingsPopupBehaviour>() != null));
+				GameSession.WaitFor("the settings popup", () => ScreensWorld.Active<QLSettingsPopupBehaviour>() != null);
 				ScreensWorld.Active<QLSettingsPopupBehaviour>().TogglePrivateChatNotifications();
 
 				Assert.Equal("3", ScreensWorld.Sent(session, "user/setoptions/").Fields["bits"]);

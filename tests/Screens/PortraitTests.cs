@@ -19,19 +19,19 @@ namespace Screens.Tests
 				GameMaster.Resources.Setup(NetworkSettings.GetCdnURL(), Device.PlaformGraphicName);
 				var listed = false;
 				GameMaster.Resources.DownloadAssetsList(ok => listed = true, Settings.Instance.NewAssetsCRC.Get());
-				Assert.True(GameSession.RunUntil(() => listed));
+				GameSession.WaitFor("the asset list", () => listed);
 
 				// The world's chat strip shows the global chat's newest message, from Brann, whose look
 				// comes with the chat's answer.
 				var world = ScreensWorld.Screen<QLWorldPanelBehaviour>(SceneSwitcher.GameplayScreen.World, GameMaster.Switcher.ShowExploreScreen);
 				var loaded = false;
 				Di.Resolve<Chat>().LazyLoad(0, Chat.KIND_GLOBAL, "0", true, (success, error, count) => loaded = success);
-				Assert.True(GameSession.RunUntil(() => loaded));
+				GameSession.WaitFor("the global chat's messages", () => loaded);
 
 				// His avatar starts as the default portrait, then gets the one composed from the pack.
 				var image = (RawImage)GameStart.Placeholders.Get(world.GetComponentInChildren<QLChatMinimizedBehaviour>(true)
 					.GetComponentInChildren<QLHeroInfoAvatarBehaviour>(true), "_rawImage");
-				Assert.True(GameSession.RunUntil(() => image.texture != null && image.texture.width == 128));
+				GameSession.WaitFor("the sender's portrait", () => image.texture != null && image.texture.width == 128);
 				Assert.NotNull(ScreensWorld.Sent(session, "assets/bundles/471/"));
 				Assert.True(GameMaster.Resources.HasCachedAssetBundle(4701));
 			}

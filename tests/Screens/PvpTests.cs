@@ -17,18 +17,18 @@ namespace Screens.Tests
 				var panel = ScreensWorld.Screen<QLPvpWinstreakPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpWinstreakScreen,
 					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.PvpWinstreakScreen));
 				Assert.NotNull(ScreensWorld.Sent(session, "pvp/getwinstreakenemies/"));
-				Assert.True(GameSession.RunUntil(() => Enemies(panel).Length == 2));
+				GameSession.WaitFor("the two enemies", () => Enemies(panel).Length == 2);
 				Assert.Equal("Aska\nLevel: 14", Enemies(panel)[0]);
 
 				panel.OnClickFight(1);
 				Assert.Equal("902", ScreensWorld.Sent(session, "pvp/winstreakfight/").Fields["hero2_id"]);
-				Assert.True(GameSession.RunUntil(() => ScreensWorld.Text(panel, "_winstreakLabel") == "3"));
+				GameSession.WaitFor("the win streak of 3", () => ScreensWorld.Text(panel, "_winstreakLabel") == "3");
 				Assert.Equal("Orm\nLevel: 12", Enemies(panel)[0]);
 
 				// the streak of 3 reached the first tier
 				panel.OnClickClaimReward();
 				Assert.Equal("1", ScreensWorld.Sent(session, "pvp/getwinstreakreward/").Fields["reward_no"]);
-				Assert.True(GameSession.RunUntil(() => GameMaster.Hero.Stats.Money.Basic == 1550));
+				GameSession.WaitFor("the reward's gold", () => GameMaster.Hero.Stats.Money.Basic == 1550);
 			}
 		}
 
@@ -52,7 +52,7 @@ namespace Screens.Tests
 				var league = ScreensWorld.Screen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League,
 					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.League));
 				// Aldra, second, may fight Aska, first, alone.
-				Assert.True(GameSession.RunUntil(() => FightSlots(league).Length == 1));
+				GameSession.WaitFor("the fight slot", () => FightSlots(league).Length == 1);
 				ArenaHud.Register();
 				// The fight's log compares both heroes without a throw.
 				var thrown = new List<string>();
@@ -60,14 +60,14 @@ namespace Screens.Tests
 				Application.logMessageReceived += log;
 				FightSlots(league)[0].LeagueBeginFight();
 				Assert.Equal("0", ScreensWorld.Sent(session, "pvp/leaguefightstart/").Fields["league_place"]);
-				Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ArenaBattle));
+				GameSession.WaitFor("the arena battle", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.ArenaBattle);
 				// The log's hero comparison shows the two heroes' comparers, and no other.
 				QLBattleLogHeroComparer comparison = null;
-				Assert.True(GameSession.RunUntil(() => (comparison = Resources.FindObjectsOfTypeAll<QLBattleLogHeroComparer>().FirstOrDefault(c => c.transform.parent != null)) != null));
-				Assert.True(GameSession.RunUntil(() => Shown(comparison).Length == 2, 3));
+				GameSession.WaitFor("the log's hero comparison", () => (comparison = Resources.FindObjectsOfTypeAll<QLBattleLogHeroComparer>().FirstOrDefault(c => c.transform.parent != null)) != null);
+				GameSession.WaitFor("the two heroes' comparers", () => Shown(comparison).Length == 2);
 
 				var victory = ScreensWorld.Screen<QLPvpBattleResultPanelBehaviour>(SceneSwitcher.GameplayScreen.PvpVictoryScreen,
-					() => GameSession.RunUntil(() => ArenaHud.Frame() && GameMaster.Switcher.CurrentScreen != SceneSwitcher.GameplayScreen.ArenaBattle, 30));
+					() => GameSession.WaitFor("the arena battle's end", () => ArenaHud.Frame() && GameMaster.Switcher.CurrentScreen != SceneSwitcher.GameplayScreen.ArenaBattle, 60));
 				Assert.Equal("Win", ScreensWorld.Sent(session, "pvp/leaguefightend/").Fields["verify_result"]);
 				Assert.Equal("Victory", ScreensWorld.Text(victory, "_resultLabel"));
 				Assert.Equal("Aska", ScreensWorld.Text(victory, "_enemyNameLabel"));

@@ -27,10 +27,10 @@ namespace Screens.Tests
 			DataEntity.InterEntity.DataRoot = Di.Resolve<IDataRoot>().Instance;
 			// What the loading screen does: the start-up assets, the menus among them.
 			InitialAssetsPreloader.PreloadAssets();
-			GameSession.RunUntil(() => InitialAssetsPreloader.AreAllAssetsPreloaded);
-			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+			GameSession.WaitFor("the preloaded assets", () => InitialAssetsPreloader.AreAllAssetsPreloaded);
+			GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
 			if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
-				GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
+				GameSession.WaitFor("the empty screen", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
 			Assert.True(session.Send(new ClientCheckStaticDataRequest()).IsSucces());
 			// Items an earlier test's answers added are dropped; the init's come back.
 			foreach (var item in GameMaster.World.Items.GetAllItems().ToList())
@@ -45,10 +45,10 @@ namespace Screens.Tests
 		/// <summary>Runs the caller and returns the screen's panel once shown.</summary>
 		public static T Screen<T>(SceneSwitcher.GameplayScreen screen, System.Action caller) where T : Component
 		{
-			GameSession.RunUntil(() => !GameMaster.Switcher.DuringTransition());
+			GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
 			caller();
-			Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null
-				&& !GameMaster.Switcher.DuringTransition()));
+			GameSession.WaitFor("the screen " + screen, () => GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null
+				&& !GameMaster.Switcher.DuringTransition());
 			return GameMaster.Switcher.GetCurrentPanel().GetComponent<T>();
 		}
 
@@ -68,7 +68,7 @@ namespace Screens.Tests
 		/// <summary>Runs frames until the server got a request of that path; returns the last one.</summary>
 		public static GameServerStandIn.ServerRequest Sent(GameSession session, string path)
 		{
-			GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == path));
+			GameSession.WaitFor("the " + path + " request", () => session.Server.Requests.Any(r => r.Path == path));
 			return session.Server.Requests.LastOrDefault(r => r.Path == path);
 		}
 

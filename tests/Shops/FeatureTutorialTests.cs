@@ -46,17 +46,20 @@ namespace GameTests.Shops
 				{
 					var popup = ShopJobsTests.Popup<QLFeatureUnlockPopup>(PopupType.FeatureUnlock, FeatureType.Tavern);
 					Tap(((Component)Get(popup, "_buttonVisit")).gameObject);
-					Assert.True(GameSession.RunUntil(() => tutorials.IsTutorialActive(TutorialType.Tavern)));
+					GameSession.WaitFor("the tavern's tutorial", () => tutorials.IsTutorialActive(TutorialType.Tavern));
 					var tutorial = (Tutorial)Get(tutorials, "_tutorial");
 					void Talk(SceneSwitcher.GameplayScreen screen)
 					{
 						var step = tutorial.GetCurrentStep();
-						Assert.True(GameSession.RunUntil(() => tutorials.IsNPCVisible()));
+						GameSession.WaitFor("the dialogue", () => tutorials.IsNPCVisible());
 						Assert.Equal(screen, GameMaster.Switcher.CurrentScreen);
-						Assert.True(GameSession.RunUntil(() => tutorial.GetCurrentStep() != step || PlayerTaps(dialogue.TestDialog)));
+						GameSession.WaitFor("the dialogue to end", () => tutorial.GetCurrentStep() != step || PlayerTaps(dialogue.TestDialog));
 					}
-					object Highlighted(TutorialElementType type) => GameSession.RunUntil(() =>
-						(Get(highlighter, "_cachedWidget") as Component)?.GetComponent<TutorialElementBehaviour>()?.Type == type) ? Get(highlighter, "_pulledObject") : null;
+					object Highlighted(TutorialElementType type)
+					{
+						GameSession.WaitFor("the highlighted " + type, () => (Get(highlighter, "_cachedWidget") as Component)?.GetComponent<TutorialElementBehaviour>()?.Type == type);
+						return Get(highlighter, "_pulledObject");
+					}
 
 					Talk(SceneSwitcher.GameplayScreen.Tavern);
 					foreach (var area in new[] { TutorialElementType.TavernFreeStewArea, TutorialElementType.TavernWatchAdsArea })
@@ -65,10 +68,10 @@ namespace GameTests.Shops
 						Tap(((List<Button>)Get(highlighter, "_bgButtons"))[0].gameObject);
 					}
 					Tap(Assert.IsType<GameObject>(Highlighted(TutorialElementType.TavernSpinButton)));
-					Assert.True(GameSession.RunUntil(() => tutorial.GetCurrentStep()?.Dialogs != null));
+					GameSession.WaitFor("the spin's dialogue step", () => tutorial.GetCurrentStep()?.Dialogs != null);
 					Talk(SceneSwitcher.GameplayScreen.Spin);
 
-					Assert.True(GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/settutorialstep/")));
+					GameSession.WaitFor("the user/settutorialstep/ request", () => session.Server.Requests.Any(r => r.Path == "user/settutorialstep/"));
 					Assert.Equal("4096", session.Server.Requests.Single(r => r.Path == "user/settutorialstep/").Fields["step"]);
 					Assert.False(tutorials.IsAnyTutorialActive());
 					Assert.True(QLTutorialManager.IsTutorialCompleted(TutorialType.Tavern));

@@ -37,7 +37,7 @@ namespace GameTests.Shops
 			var chests = Screen<QLChestShopPanelBehaviour>(SceneSwitcher.GameplayScreen.ChestShop).GetComponentsInChildren<QLChestBehaviour>().ToDictionary(chest => chest.ChestKind);
 			PopupManager.Instance.CloseAllPopups();
 			GearItem.OnRewardTap(GearItem.CreateItem(3101, 1), 1);
-			GameSession.RunUntil(() => PopupManager.Instance.GetCurrentPopup() is QLPackageItemBuyPopup);
+			GameSession.WaitFor("the package's buy popup", () => PopupManager.Instance.GetCurrentPopup() is QLPackageItemBuyPopup);
 			var package = (QLPackageItemBuyPopup)PopupManager.Instance.GetCurrentPopup();
 			var rewards = Popup<QLPossibleRewardsPopupBehaviour>(PopupType.RewardsListPopup, new QLPossibleRewardsPopupBehaviour.Config
 			{
@@ -109,21 +109,21 @@ namespace GameTests.Shops
 					// as at launch, no welcome offer was shown before
 					GameplaySettings.LastSpecialOfferID = 0;
 					Assert.True(GameMaster.World.HeroWelcomeOffer.TryDisplaySpecialOfferPanel());
-					GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.SpecialOffer && !GameMaster.Switcher.DuringTransition());
+					GameSession.WaitFor("the welcome offer's screen", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.SpecialOffer && !GameMaster.Switcher.DuringTransition());
 					var panel = GameMaster.Switcher.GetCurrentPanel().GetComponent<QLSpecialOfferPanelBehaviour>();
 					// the main reward (the blade) is the ribbon's
 					Assert.Equal(new[] { "ENERGY STEW <color=#FAE3A5FF>x5</color>", "OAK SHIELD <color=#FAE3A5FF>x1</color>" },
 						Rewards(panel.GetComponentInChildren<QLSpecialOfferBehaviour>()));
 					// its close button leads to the world
 					panel.Close();
-					Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.World && !GameMaster.Switcher.DuringTransition()));
+					GameSession.WaitFor("the world", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.World && !GameMaster.Switcher.DuringTransition());
 				}
 				// two: the world shows the starter pack, an offer on each side
 				using (Start(Data + "/starterpack"))
 				{
 					PopupManager.Instance.CloseAllPopups();
 					GameMaster.World.HeroWelcomeOffer.TryDisplayStarterPack(() => { });
-					GameSession.RunUntil(() => PopupManager.Instance.GetCurrentPopup() is QLStarterPackPopup);
+					GameSession.WaitFor("the starter pack popup", () => PopupManager.Instance.GetCurrentPopup() is QLStarterPackPopup);
 					var pack = (QLStarterPackPopup)PopupManager.Instance.GetCurrentPopup();
 					Assert.Equal(new[] { "OAK SHIELD <color=#FAE3A5FF>x1</color>", "ENERGY STEW <color=#FAE3A5FF>x10</color>" },
 						Rewards((QLSpecialOfferBehaviour)GameStart.Placeholders.Get(pack, "_leftSpecialOffer")));
@@ -131,7 +131,7 @@ namespace GameTests.Shops
 						Rewards((QLSpecialOfferBehaviour)GameStart.Placeholders.Get(pack, "_rightSpecialOffer")));
 					// and its close button closes it
 					pack.Close();
-					Assert.True(GameSession.RunUntil(() => !pack.gameObject.activeInHierarchy));
+					GameSession.WaitFor("the starter pack to close", () => !pack.gameObject.activeInHierarchy);
 				}
 			}
 			finally

@@ -30,10 +30,10 @@ namespace GameTests.Shops
 			// as the loading screen does: the static data check, then the asset list it names (the chest's art)
 			var checkedData = false;
 			GameMaster.World.StaticData.CheckForNewData(() => checkedData = GameMaster.World.StaticData.LoadStoredData());
-			GameSession.RunUntil(() => checkedData);
+			GameSession.WaitFor("the static data check", () => checkedData);
 			bool? listed = null;
 			GameMaster.Resources.DownloadAssetsList(ok => listed = ok, Settings.Instance.NewAssetsCRC.Get());
-			GameSession.RunUntil(() => listed != null);
+			GameSession.WaitFor("the asset list", () => listed != null);
 			session.Send(new ClientInitRequest());
 			// the hero is loaded: the loading screen's last step puts the game in play
 			GameMaster.IsPlaying = true;
@@ -43,7 +43,7 @@ namespace GameTests.Shops
 		internal static T Screen<T>(SceneSwitcher.GameplayScreen screen) where T : Component
 		{
 			GameMaster.Switcher.ShowScreen(screen, null, null, true);
-			GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null);
+			GameSession.WaitFor("the screen " + screen, () => GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null);
 			return GameMaster.Switcher.GetCurrentPanel().GetComponent<T>();
 		}
 
@@ -51,7 +51,7 @@ namespace GameTests.Shops
 		{
 			PopupManager.Instance.CloseAllPopups();
 			PopupManager.Instance.ShowPopup(type, parameter);
-			GameSession.RunUntil(() => PopupManager.Instance.GetCurrentPopup() is T);
+			GameSession.WaitFor("the popup " + type, () => PopupManager.Instance.GetCurrentPopup() is T);
 			return PopupManager.Instance.GetCurrentPopup() as T;
 		}
 
@@ -75,7 +75,7 @@ namespace GameTests.Shops
 				// the vest's 2000 gold are more than the hero's 1250: refused before any request
 				slots["LEATHER VEST"].OnClickBuy();
 				slots["OAK SHIELD"].OnClickBuy();
-				GameSession.RunUntil(() => GameMaster.World.Items.GetItem(9004) != null);
+				GameSession.WaitFor("the bought shield", () => GameMaster.World.Items.GetItem(9004) != null);
 
 				var sent = session.Server.Requests.Single(r => r.Path == "shops/bartershopbuy/");
 				Assert.Equal("7", sent.Fields["shopID"]);
@@ -104,7 +104,7 @@ namespace GameTests.Shops
 				var signed = JsonConvert.SerializeObject(new { orderId = "GPA.0001", productId = "com.tornelia.questland.gems_1", purchaseTime = 1700000000000, purchaseToken = "token-1" });
 				var receipt = JsonConvert.SerializeObject(new { Store = "GooglePlay", TransactionID = "GPA.0001", Payload = JsonConvert.SerializeObject(new { json = signed, signature = "sig-1" }) });
 				Assert.Equal(PurchaseProcessingResult.Pending, UnityPurchasing.PurchaseForTest("com.tornelia.questland.gems_1", "GPA.0001", receipt));
-				GameSession.RunUntil(() => bought != Store.ProductType.Unknown);
+				GameSession.WaitFor("the verified purchase", () => bought != Store.ProductType.Unknown);
 
 				var sent = session.Server.Requests.Single(r => r.Path.StartsWith("payments/"));
 				Assert.Equal("payments/androidconfirm/", sent.Path);
@@ -125,7 +125,7 @@ namespace GameTests.Shops
 				GameMaster.Events.AddDelegate(GameEventType.ChestRewardReady, e => draws = e.Parameter as Draws);
 
 				GameMaster.Switcher.ShowChestOpening(GameMaster.World.ChestShop.GetChestById(31));
-				GameSession.RunUntil(() => draws != null);
+				GameSession.WaitFor("the chest's draw", () => draws != null);
 
 				Assert.Equal(SceneSwitcher.GameplayScreen.ChestOpening, GameMaster.Switcher.CurrentScreen);
 				Assert.False(NetworkManager.IsReloading);
@@ -142,13 +142,13 @@ namespace GameTests.Shops
 				// reward, whose buttons wake first (the flags' delay); back goes to the chests' shop
 				var panel = GameMaster.Switcher.ChestOpeningPanel();
 				var chest = (Animator)GameStart.Placeholders.Get(panel, "_chestAnimator");
-				Assert.True(GameSession.RunUntil(() => chest.GetBool("isReady")));
+				GameSession.WaitFor("the chest ready", () => chest.GetBool("isReady"));
 				panel.ShowReward();
 				var reward = (QLRewardPanel)GameStart.Placeholders.Get(panel, "_rewardPanel");
-				Assert.True(GameSession.RunUntil(() => reward.gameObject.activeSelf));
+				GameSession.WaitFor("the reward panel", () => reward.gameObject.activeSelf);
 				// (the server's answers list no premium item shop)
 				panel.GoBack();
-				Assert.True(GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PremiumShops && !GameMaster.Switcher.DuringTransition()));
+				GameSession.WaitFor("the premium shops", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PremiumShops && !GameMaster.Switcher.DuringTransition());
 				Assert.False(NetworkManager.IsReloading);
 				var snap = (ScrollRectSnap)GameStart.Placeholders.Get(GameMaster.Switcher.PremiumShopsPanel(), "_snap");
 				Assert.Equal((int)QLPremiumShopsBehaviour.PremiumShopTabs.Chests, snap.GetCurrentIndex());
@@ -167,14 +167,14 @@ namespace GameTests.Shops
 				{
 					// as the top bar's gems button does
 					GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.Gems, true);
-					GameSession.RunUntil(() => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PremiumShops && !GameMaster.Switcher.DuringTransition());
+					GameSession.WaitFor("the premium shops", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PremiumShops && !GameMaster.Switcher.DuringTransition());
 					var snap = (ScrollRectSnap)GameStart.Placeholders.Get(GameMaster.Switcher.PremiumShopsPanel(), "_snap");
 					var offers = snap.GetCenteredObject().GetComponent<GemShopPanel>().GetComponentsInChildren<QLGemShopProduct>();
 					Assert.Equal(new[] { "100", "300", "550", "1200", "2500", "6500", "14000", "30000" }, offers.Select(offer => Text(offer, "_gems").Split(' ')[0]));
 					Assert.All(offers, offer => Assert.False(offer.transform.Find("_downloading").gameObject.activeSelf));
 
 					offers[2].Purchase();
-					GameSession.RunUntil(() => false, 0.3);
+					GameSession.WaitFor("the declined payment", () => log.Any(line => line.Contains("PaymentDeclined")));
 				}
 				finally
 				{
@@ -203,7 +203,7 @@ namespace GameTests.Shops
 				Assert.All(wedges.Take(3), w => Assert.NotNull(w.GetComponentInChildren<QLItemIcon>()));
 
 				panel.OnClickForGemsButton();
-				GameSession.RunUntil(() => result != null);
+				GameSession.WaitFor("the spin's result", () => result != null);
 				// the wheel's animation calls these when it slows down and ends
 				panel.gameObject.SendMessage("IsReadyToStopSpinning", null, SendMessageOptions.DontRequireReceiver);
 				panel.gameObject.SendMessage("OnAnimationEnd", null, SendMessageOptions.DontRequireReceiver);
@@ -229,8 +229,8 @@ namespace GameTests.Shops
 				// the second reward wants 80 points, the hero has 60
 				slots[1].transform.Find("_premiumButton").GetComponent<Button>().onClick.Invoke();
 				slots[0].transform.Find("_goldButton").GetComponent<Button>().onClick.Invoke();
-				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "quests/collectdailytasksreward/"));
-				GameSession.RunUntil(() => false, 0.3);
+				GameSession.WaitFor("the quests/collectdailytasksreward/ request", () => session.Server.Requests.Any(r => r.Path == "quests/collectdailytasksreward/"));
+				GameSession.WaitFor("its answer and the claim rewards popup", () => !GameMaster.Network.IsRequestInProgress() && PopupManager.Instance.GetCurrentPopup() is QLClaimRewardsPopup);
 
 				Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "quests/collectdailytasksreward/").Fields["rewardNO"]);
 				Assert.Equal(1400, GameMaster.Hero.Stats.Money.Basic);
@@ -253,8 +253,8 @@ namespace GameTests.Shops
 				Assert.Equal(new[] { true, false, false }, days.Select(day => day.IsTodaySlot));
 
 				popup.GetReward();
-				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/dailybonus/"));
-				GameSession.RunUntil(() => GameMaster.Hero.Stats.DailyBonusRewardsTaken == 1);
+				GameSession.WaitFor("the user/dailybonus/ request", () => session.Server.Requests.Any(r => r.Path == "user/dailybonus/"));
+				GameSession.WaitFor("the daily bonus taken", () => GameMaster.Hero.Stats.DailyBonusRewardsTaken == 1);
 
 				Assert.Equal("getbonus", session.Server.Requests.Last(r => r.Path == "user/dailybonus/").Fields["task"]);
 				Assert.Equal(1350, GameMaster.Hero.Stats.Money.Basic);
@@ -272,8 +272,8 @@ namespace GameTests.Shops
 				Assert.Equal("2 left", Text(popup, "_txtEnergyLeft"));
 
 				popup.BuyEnergy();
-				GameSession.RunUntil(() => session.Server.Requests.Any(r => r.Path == "user/buyenergy/"));
-				GameSession.RunUntil(() => false, 0.3);
+				GameSession.WaitFor("the user/buyenergy/ request", () => session.Server.Requests.Any(r => r.Path == "user/buyenergy/"));
+				GameSession.WaitFor("its answer", () => !GameMaster.Network.IsRequestInProgress());
 
 				Assert.Equal(80, GameMaster.Hero.Stats.Energy);
 				Assert.Equal(20, GameMaster.Hero.Stats.Money.Premium);

@@ -98,7 +98,7 @@ namespace GameTests.Shops
 				var drawn = false;
 				GameMaster.Events.AddDelegate(GameEventType.ChestRewardReady, e => drawn = true);
 				var request = session.Send(new ChestShopBuy10Request(31));
-				GameSession.RunUntil(() => NetworkManager.IsReloading);
+				GameSession.WaitFor("the reload", () => NetworkManager.IsReloading);
 
 				Assert.False(request.IsSucces());
 				Assert.Equal("31", session.Server.Requests.Last(r => r.Path == "chestshop/buy10/").Fields["chestID"]);
