@@ -128,7 +128,8 @@ namespace Guild.Tests
                 // The challenge button opens the unranked challenge: a slot per enemy, with his avatar and his
                 // health, attack, defence and magic.
                 GuildWorld.Field<QLLeagueUnrankedRanking>(league, "_unrankedTabBehaviour").OnClickChallenge();
-                GameSession.WaitFor("the unranked challenge", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.UnrankedChallenge);
+                GameSession.WaitFor("the unranked challenge", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.UnrankedChallenge
+                    && !GameMaster.Switcher.DuringTransition());
                 var slot = Object.FindObjectsOfType<QLLeagueUnrankedSlotBehaviour>().Single(s => s.gameObject.activeInHierarchy);
                 Assert.Equal(907, GuildWorld.AvatarOf(slot));
                 var stats = GuildWorld.Field<TMPro.TextMeshProUGUI[]>(slot.GetComponentInChildren<LeagueSlotDetailsBehaviour>(true), "_stats");

@@ -43,7 +43,8 @@ namespace GameTests.Shops
 		internal static T Screen<T>(SceneSwitcher.GameplayScreen screen) where T : Component
 		{
 			GameMaster.Switcher.ShowScreen(screen, null, null, true);
-			GameSession.WaitFor("the screen " + screen, () => GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null);
+			GameSession.WaitFor("the screen " + screen, () => GameMaster.Switcher.CurrentScreen == screen && GameMaster.Switcher.GetCurrentPanel() != null
+				&& !GameMaster.Switcher.DuringTransition());
 			return GameMaster.Switcher.GetCurrentPanel().GetComponent<T>();
 		}
 
