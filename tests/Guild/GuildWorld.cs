@@ -32,8 +32,8 @@ namespace Guild.Tests
             // The boot scene lives on from the test before: its popups are closed first.
             PopupManager.Instance.CleanQueuedPopups();
             PopupManager.Instance.CloseAllPopups();
-            GameSession.WaitFor("the popups to close", () => !PopupManager.Instance.IsAnyPopupOpened()
-                && !Object.FindObjectsOfType<GenericPopupBehaviour>().Any(p => p.gameObject.activeInHierarchy));
+            GameSession.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpened()
+                && !Object.FindObjectsOfType<GenericPopupBehaviour>().Any(p => p.gameObject.activeInHierarchy), 3);
             // and the screen of the test before is left for an empty one
             GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
             if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))

@@ -27,7 +27,7 @@ namespace Heroes.Tests
 			/// <summary>Lets the requests still on their way get their answers before the server goes.</summary>
 			public void Dispose()
 			{
-				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0);
+				GameSession.RunUntil(() => !GameMaster.Network.IsRequestInProgress() && GameMaster.Network.RequestsToSendCount() == 0, 3);
 				Game.Dispose();
 			}
 		}

@@ -47,6 +47,9 @@ namespace Network.Tests
             // Requests an earlier test left queued or retrying went to its server: they are dropped,
             // as a reload drops them.
             GameMaster.Network.ClearRequestQueue();
+            // So are the heroes' avatars its screens asked for, whose next batch would go out a
+            // frame or two on, to this test's server.
+            typeof(HeroAvatars).GetMethod("Clear", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Di.Resolve<HeroAvatars>(), null);
             EngineLoop.RunFrame();
             if (Questland.NetworkManager.IsReloading)
             {

@@ -24,7 +24,7 @@ namespace Popups.Tests
             // The boot scene lives on from the test before: its popups are closed first.
             PopupManager.Instance.CleanQueuedPopups();
             PopupManager.Instance.CloseAllPopups();
-            GameSession.WaitFor("the popups to close", () => !PopupManager.Instance.IsAnyPopupOpened());
+            GameSession.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpened(), 3);
             // and the screen of the test before is left for an empty one.
             GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
             if (GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.Empty))
