@@ -1,7 +1,6 @@
 using System.Linq;
 using Network.Tests;
 using Questland;
-using Tornelia.Stone.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -21,11 +20,8 @@ namespace Screens.Tests
 		{
 			using (var session = ScreensWorld.Start())
 			{
-				// The loading screen's part: the asset list, which names the news' picture.
-				GameMaster.Resources.Setup(NetworkSettings.GetCdnURL(), Device.PlaformGraphicName);
-				var listed = false;
-				GameMaster.Resources.DownloadAssetsList(ok => listed = true, Settings.Instance.NewAssetsCRC.Get());
-				GameSession.WaitFor("the asset list", () => listed);
+				// The asset list, which names the news' picture.
+				ScreensWorld.ListAssets();
 				GameplaySettings.NewsTopSeen.Delete();
 				GameplaySettings.NewsTopForcedOpen.Delete();
 				// The news come with the client's init from a server of their own; the game goes back to

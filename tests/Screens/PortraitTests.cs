@@ -1,6 +1,5 @@
 using Network.Tests;
 using Questland;
-using Tornelia.Stone.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -14,12 +13,8 @@ namespace Screens.Tests
 		{
 			using (var session = ScreensWorld.Start())
 			{
-				// The loading screen's part: the asset list that the static data names. The hair's pack
-				// (a picture) is on the server only.
-				GameMaster.Resources.Setup(NetworkSettings.GetCdnURL(), Device.PlaformGraphicName);
-				var listed = false;
-				GameMaster.Resources.DownloadAssetsList(ok => listed = true, Settings.Instance.NewAssetsCRC.Get());
-				GameSession.WaitFor("the asset list", () => listed);
+				// The asset list; the hair's pack (a picture) is on the server only.
+				ScreensWorld.ListAssets();
 
 				// The world's chat strip shows the global chat's newest message, from Brann, whose look
 				// comes with the chat's answer.

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using Tornelia.Stone.Utils;
 using Network.Tests;
 using Questland;
 using UnityEngine;
@@ -40,6 +41,15 @@ namespace Screens.Tests
 			for (int i = 0; i < 3; i++)
 				EngineLoop.RunFrame();
 			return session;
+		}
+
+		/// <summary>The loading screen's part: the asset list that the static data names.</summary>
+		public static void ListAssets()
+		{
+			GameMaster.Resources.Setup(NetworkSettings.GetCdnURL(), Device.PlaformGraphicName);
+			var listed = false;
+			GameMaster.Resources.DownloadAssetsList(ok => listed = true, Settings.Instance.NewAssetsCRC.Get());
+			GameSession.WaitFor("the asset list", () => listed);
 		}
 
 		/// <summary>Runs the caller and returns the screen's panel once shown.</summary>
