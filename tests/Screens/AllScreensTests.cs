@@ -64,6 +64,9 @@ namespace Screens.Tests
 						GameSession.WaitFor("the screen " + panel.Key + "'s switch to end", () => !GameMaster.Switcher.DuringTransition());
 						GameMaster.Switcher.ShowScreen(GameplayScreen.Empty);
 						GameSession.WaitFor("the empty screen", () => GameMaster.Switcher.CurrentScreen == GameplayScreen.Empty && !GameMaster.Switcher.DuringTransition());
+						// What the screen left still asks for (data this server lacks, retried) is dropped, as
+						// a reload drops it: its retries would hold the queue and end on a reload alert.
+						GameMaster.Network.ClearRequestQueue();
 						if (!shown || thrown.Count > 0 && !KnownToThrow.Contains(panel.Key))
 							failed.Add(panel.Key + (shown ? " threw: " : " not shown: ") + string.Join(" | ", thrown));
 					}
@@ -75,6 +78,7 @@ namespace Screens.Tests
 					{
 						PopupManager.Instance.CleanQueuedPopups();
 						PopupManager.Instance.CloseAllPopups();
+						GameMaster.Network.ClearRequestQueue();
 						thrown.Clear();
 						opened.Clear();
 						PopupManager.Instance.ShowPopup(type);
