@@ -133,9 +133,11 @@ namespace GameStart
                 Set(hall, "_guildsRankingPanel", guilds);
             });
             // The guilds' ranking (both its screens): the guild battle event's leagues (named as is), each
-            // with its tiers (named as is), a tier slot per tier and the guilds' ranking of the league; a
-            // button per league, whose click selects its league, which the ranking shows; the hero's tier
-            // slot and the members' rows show their avatars.
+            // with its tiers (named as is), a tier slot per tier and the guilds' ranking of the league (its
+            // template among the rankings, saved hidden: each league's copy is shown once its league is
+            // set; its rows and the own guild's bar hold their texts under their normal part); a button
+            // per league, whose click selects its league, which the ranking shows; the hero's tier slot
+            // and the members' rows show their avatars.
             var tiers = ScriptableObject.CreateInstance<TiersSettings>();
             tiers.TiersSetup = new List<TiersSettings.TierSetup>();
             foreach (var tier in new[] { "Bronze Guilds", "Silver Guilds", "Gold Guilds" })
@@ -159,7 +161,12 @@ namespace GameStart
                     }));
                     Set(rewards, "_guildRankingLeaguesSettings", leagues);
                     var guilds = Get(ranking, "_guildsRanking");
-                    Set(guilds, "_rankingsTemplate", Template<GuildRankingRanking>(guild => Set(guild, "_setting", scores)));
+                    var template = ChildOf<GuildRankingRanking>((Component)Get(guilds, "_rankingsParent"));
+                    Set(template, "_setting", scores);
+                    PositionRow((GuildRankingPositionSlot)Get(template, "_prefab"));
+                    PositionRow((GuildRankingPositionSlot)Get(template, "_myGuildPositionSlot"));
+                    template.gameObject.SetActive(false);
+                    Set(guilds, "_rankingsTemplate", template);
                     Set(guilds, "_guildRankingLeaguesSettings", leagues);
                     Avatar((Component)Get(ranking, "_playerPositionPrefab"));
                     var selection = (GuildRankingLeagueSelectionButtons)Get(ranking, "_buttons");
@@ -253,6 +260,20 @@ namespace GameStart
         private static void Avatar(Component row)
         {
             Set(row, "_avatarConfig", new QLHeroInfoAvatarBehaviour.AvatarConfig { Parent = row.transform });
+        }
+
+        /// <summary>
+        /// A guild's row of a league's ranking: its name, level, score, rank, score icon, arrows and
+        /// banner under its normal part, beside its promotion and demotion marks.
+        /// </summary>
+        private static void PositionRow(GuildRankingPositionSlot row)
+        {
+            var normal = ((GameObject)Get(row, "_normalSlot")).transform;
+            foreach (var part in new[] { "_name", "_level", "_score", "_rank", "_iconOfScores", "_upArrow", "_downArrow", "_bannerParent" })
+            {
+                var held = Get(row, part);
+                (held as GameObject ?? ((Component)held).gameObject).transform.SetParent(normal, false);
+            }
         }
 
         /// <summary>A league ranking's row with its avatar, without the details part.</summary>
