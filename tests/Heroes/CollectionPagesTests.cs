@@ -121,8 +121,9 @@ namespace Heroes.Tests
 			}
 		}
 
-		// His profile, as a tap on his avatar opens it: the compare switch sets the hero's stats beside
-		// his, and his collection buttons page to his collections.
+		// His profile, as a tap on his avatar opens it: the compare switch sets the hero's stats and worn
+		// items beside his, a tap on one of his comparing it with hers of that slot, and his collection
+		// buttons page to his collections.
 		[Fact]
 		public void AnotherHerosProfileComparesBothHeroesAndShowsHisCollections()
 		{
@@ -145,6 +146,27 @@ namespace Heroes.Tests
 				Assert.Equal(new[] { new[] { "60", "40", "15", "0" }, new[] { "900", "120", "80", "40" } },
 					sides.Select(s => HeroWorld.Get<List<QLHeroSingleStatBarBehaviour>>(s, "_statBars").Select(b => HeroWorld.Text(b.gameObject, "_statValueText")).ToArray()));
 				Assert.Equal(1f, HeroWorld.Get<CanvasGroup>(compare, "_canvasGroup").alpha);
+				// Both sides' bars on one scale, past his best stat (900): its half and full marks.
+				Assert.Equal(new[] { ("500", "1000"), ("500", "1000") }, HeroWorld.Get<TMPro.TextMeshProUGUI[]>(compare, "_halfScales").Zip(HeroWorld.Get<TMPro.TextMeshProUGUI[]>(compare, "_maxScales"), (h, m) => (h.text, m.text)));
+				// What each wears, a slot per equip slot: her helm and vest; his vest and blade.
+				var worn = sides.Select(s => HeroWorld.Get<List<QLEquippedItemBehaviour>>(s, "_itemSlots").ToDictionary(i => i.EquipSlot, i => i.GetComponentInChildren<QLItemIcon>(true).Item?.ID)).ToList();
+				Assert.Equal(9, worn[0].Count);
+				var shown = new[] { GearItem.EquipSlot.Head, GearItem.EquipSlot.Chest, GearItem.EquipSlot.MainHand };
+				Assert.Equal(new[] { new long?[] { 9001, 9002, null }, new long?[] { null, 9312, 9311 } }, worn.Select(w => shown.Select(e => w[e]).ToArray()));
+				// A tap on his vest sets hers beside it: hers at level 14, health (50 + 5 * 13) * 1.1 with the
+				// helm worn; his at level 6, 50 + 5 * 5.
+				HeroWorld.Get<List<QLEquippedItemBehaviour>>(sides.Last(), "_itemSlots").Single(i => i.EquipSlot == GearItem.EquipSlot.Chest).GetComponentInChildren<QLItemIcon>(true).ItemSelected();
+				QLItemComparePopupBehaviour items = null;
+				GameSession.WaitFor("the items' comparison", () => (items = Object.FindObjectOfType<QLItemComparePopupBehaviour>()) != null && PopupManager.Instance.IsPopupVisible(PopupType.CompareItems));
+				// The bars count up to their values.
+				GameSession.RunUntil(() => false, 0.5);
+				var details = HeroWorld.Get<QLCompareItemDetailsPopupBehaviour>(items, "_spawnedBehaviour");
+				Assert.Equal((9002L, 9312L), (HeroWorld.Get<GearItem>(details, "_leftItem").ID, HeroWorld.Get<GearItem>(details, "_rightItem").ID));
+				var vests = new[] { "_leftItemBehaviour", "_rightItemBehaviour" }.Select(f => HeroWorld.Get<QLSingleItemCompareDetailsBehaviour>(details, f)).ToList();
+				Assert.Equal(new[] { ("LEATHER VEST", "127"), ("LEATHER VEST", "75") }, vests.Select(v =>
+					(HeroWorld.Text(v.gameObject, "_name"), HeroWorld.Text(HeroWorld.Get<List<QLItemStatisticBarBehaviour>>(v, "_statBars")[0].gameObject, "_statValueText"))));
+				items.OnClickExitButton();
+				GameSession.WaitFor("the items' comparison to close", () => !PopupManager.Instance.IsPopupVisible(PopupType.CompareItems));
 
 				// His first collection's page: the boots in slot 1, the ring in slot 2; his second's: the gloves.
 				profile.OnClickCollectionOne();

@@ -2,6 +2,7 @@
 // hero screen, the collections screen and another hero's profile, the slot upgrade and choose-gear
 // popups).
 using System.Collections.Generic;
+using System.Linq;
 using Questland;
 using UnityEngine;
 using UnityEngine.Events;
@@ -81,7 +82,10 @@ namespace GameStart
         /// wide as its pages) holds the hero's page (his stats and gear slots) and his two collections'
         /// pages; a menu button per page, with its blink (its icon masking the shine). The heroes'
         /// comparison, made on its first use, holds its bars' scales and each hero's side (the hero's
-        /// on the left) with its health, attack, defence and magic bars.
+        /// on the left) with its scale's half and full marks' labels, its health, attack, defence and
+        /// magic bars, and his equipped slots, one per equip slot a hero wears (head, chest, hands,
+        /// legs, ring, amulet, main hand, off hand, talisman), as on the hero screen: each its own
+        /// rect, with no button, whose tap reaches the icon it spawns.
         /// </summary>
         private static void ProfileCollections(QLHeroProfilePopupBehaviour popup)
         {
@@ -110,8 +114,19 @@ namespace GameStart
             Set(compare, "_possibleScales", StatScales());
             var left = (QLHeroComparisonSingleCharacterBehaviour)Get(compare, "_leftProfileBehaviour");
             Set(left, "_isLeftSlot", true);
-            foreach (var side in new[] { left, (QLHeroComparisonSingleCharacterBehaviour)Get(compare, "_rightProfileBehaviour") })
+            var worn = new[] { GearItem.EquipSlot.Head, GearItem.EquipSlot.Chest, GearItem.EquipSlot.Hands, GearItem.EquipSlot.Legs, GearItem.EquipSlot.Ring,
+                GearItem.EquipSlot.Amulet, GearItem.EquipSlot.MainHand, GearItem.EquipSlot.OffHand, GearItem.EquipSlot.Talisman };
+            var sides = new[] { left, (QLHeroComparisonSingleCharacterBehaviour)Get(compare, "_rightProfileBehaviour") };
+            Set(compare, "_halfScales", sides.Select(side => ChildOf<TMPro.TextMeshProUGUI>(side)).ToArray());
+            Set(compare, "_maxScales", sides.Select(side => ChildOf<TMPro.TextMeshProUGUI>(side)).ToArray());
+            foreach (var side in sides)
+            {
                 Set(side, "_statBars", ChildrenOf<QLHeroSingleStatBarBehaviour>(side, 4));
+                var slots = ChildrenOf<QLEquippedItemBehaviour>(side, worn.Length);
+                for (var i = 0; i < slots.Count; i++)
+                    slots[i].EquipSlot = worn[i];
+                Set(side, "_itemSlots", slots);
+            }
         }
 
         /// <summary>The stats frame on an item icon: its stat icons (magic, health, attack, defence; art).</summary>
