@@ -18,6 +18,8 @@ namespace Guild.Tests
                 GameSession.WaitFor("the guild shop's offers", () => panel.GetComponentInChildren<QLGuildShopOfferSlot>() != null);
                 var offer = GameMaster.World.GuildShops.GetShop(GuildShopType.Unlimited).GetOffers()[0];
                 var slot = panel.GetComponentInChildren<QLGuildShopOfferSlot>();
+                // Its buy button shows its title, the guild coins' icon and the price.
+                Assert.Equal("B_BUY <sprite=\"text_icons\" index=\"39\"> 120", ButtonText(GuildWorld.Field<QLButtonLoader>(slot, "_button")));
 
                 slot.OnClickBuy();
                 // The coins go at once; the answer counts the guild's use of the offer.
@@ -45,6 +47,9 @@ namespace Guild.Tests
                 Assert.Equal(new[] { "Gold 5000", "Iron ingot 8" }, academy.GetComponentsInChildren<QLGuildTributeAmountSlot>()
                     .Where(s => s.GetComponentInChildren<QLItemIcon>() != null)
                     .Select(s => s.GetComponentInChildren<QLItemIcon>().Item.Name + " " + GuildWorld.Field<TMPro.TextMeshProUGUI>(s, "_textAmount").text));
+                // The tributes' buttons show what each costs: 200 gold, 5 ingots.
+                Assert.Equal(new[] { "B_TRIBUTE  200", "B_TRIBUTE  5" }, GuildWorld.Field<QLGuildTributeSlot[]>(academy, "_tributeSlots")
+                    .Take(2).Select(s => ButtonText(GuildWorld.Field<QLButtonLoader>(s, "_button"))));
 
                 slot.OnClickTribute();
                 Assert.Equal(3, GameMaster.World.Items.ItemAmount(4101));
@@ -53,6 +58,12 @@ namespace Guild.Tests
                 Assert.Equal("damage", GuildWorld.Sent(session, "guild/academytribute/", "attribute"));
                 Assert.Equal("2", GuildWorld.Sent(session, "guild/academytribute/", "number"));
             }
+        }
+
+        /// <summary>The text the button's content shows.</summary>
+        private static string ButtonText(QLButtonLoader button)
+        {
+            return GuildWorld.Field<TMPro.TextMeshProUGUI>(button.GetComponentInChildren<QLButtonContent>(true), "_buttonText").text;
         }
 
         [Fact]
