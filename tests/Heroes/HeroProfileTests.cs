@@ -101,8 +101,12 @@ namespace Heroes.Tests
 				Assert.Equal(9301, slots.Single(s => s.EquipSlot == GearItem.EquipSlot.MainHand).Item.ID);
 				Assert.Null(slots.Single(s => s.EquipSlot == GearItem.EquipSlot.Head).Item);
 				chest.GetComponentInChildren<QLItemIcon>(true).ItemSelected();
+				QLItemDetailsPopupBehaviour details = null;
 				QLItemDetailsBehaviour page = null;
-				GameSession.WaitFor("his vest's details", () => (page = Object.FindObjectsOfType<QLItemDetailsBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy && p.GetItem()?.ID == 9302)) != null);
+				// His vest's details on the page shown, the page left of it his blade's (the pages loop).
+				GameSession.WaitFor("his vest's details on the page shown", () => (details = Object.FindObjectOfType<QLItemDetailsPopupBehaviour>()) != null
+					&& (page = ItemDetailsTests.PageAt(details, 0) as QLItemDetailsBehaviour)?.GetItem()?.ID == 9302
+					&& (ItemDetailsTests.PageAt(details, -1) as QLItemDetailsBehaviour)?.GetItem()?.ID == 9301);
 				page.OnClickCompareSwitch();
 				// The bars count up to their values.
 				GameSession.RunUntil(() => false, 0.5);
@@ -110,7 +114,6 @@ namespace Heroes.Tests
 
 				Assert.Empty(thrown);
 				// His vest and his blade, in the order of their slots; the vest's mark lit.
-				var details = Object.FindObjectOfType<QLItemDetailsPopupBehaviour>();
 				var marks = HeroWorld.Get<GameObject>(details, "_paginationParent").GetComponentsInChildren<QLItemPaginationIconBehaviour>();
 				Assert.Equal(new[] { (1, true), (6, false) }, marks.Select(m => (
 					HeroWorld.Get<List<Image>>(m, "_iconsSet").FindIndex(i => i.gameObject.activeSelf),

@@ -10,11 +10,11 @@ namespace GameStart
     {
         static partial void Orbs()
         {
-            // The orb details popup: its looping grid's three cards (the orb shown and its neighbours),
-            // each an orb card.
+            // The orb details popup: its looping grid's three cards (the orb shown and its neighbours)
+            // in its snap's view, each an orb card.
             Popup<QLOrbDetailsBehaviour>(PopupType.Glyph, popup =>
             {
-                Set(Get(popup, "_grid"), "_maxVisibleItems", 3);
+                LoopPages(popup);
                 Set(popup, "_orbPrefab", Template<QLOrbPopupBehaviour>(OrbCard).gameObject);
             });
             // The orb enhance popup, which a card's enhance opens: its confirm button enhances the orb

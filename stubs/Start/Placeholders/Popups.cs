@@ -34,8 +34,8 @@ namespace GameStart
                 Set(p, "_cupOverlayColors", Enumerable.Range(0, LeagueCups + 1).Select(i => Color.Lerp(Color.white, Color.blue, i / (float)LeagueCups)).ToList());
                 ((Component)Get(p, "_overlay")).transform.SetParent(ChildOf<RectTransform>(p), false);
             });
-            // The item details: the looping grid's three pages (the item shown and its neighbours), a
-            // page with the three orb slots (health, attack, defence) of the worn item's docked orbs,
+            // The item details: the looping grid's three pages (the item shown and its neighbours) in
+            // its snap's view, a page with the three orb slots (health, attack, defence) of the worn item's docked orbs,
             // its stats' four names and values and their four bars (health, attack, defence, magic)
             // on their scale's steps, its bonus with its previews, and the compare view; its equip
             // and upgrade buttons are the tutorial's elements, its buy button saved hidden. A page
@@ -44,7 +44,7 @@ namespace GameStart
             // (attack, health, defence, magic), lit for the item shown.
             Popup<QLItemDetailsPopupBehaviour>(PopupType.ItemComaprison, popup =>
             {
-                Set(Get(popup, "_grid"), "_maxVisibleItems", 3);
+                LoopPages(popup);
                 Set(popup, "_paginationPrefab", Template<QLItemPaginationIconBehaviour>(mark =>
                 {
                     Set(mark, "_iconsSet", ChildrenOf<UnityEngine.UI.Image>(((GameObject)Get(mark, "_slotIconsParent")).transform, 11));
@@ -121,6 +121,33 @@ namespace GameStart
                     }
                 }
             });
+        }
+
+        /// <summary>
+        /// A details popup's looping pages: its snap's view scrolls the grid, which is the pages'
+        /// positioner. The grid lies its three pages side by side in one row from the view's left end,
+        /// each as large as the view, sizes itself to the loop's pages, and keeps a page on each side
+        /// of the one shown, turning them as the view passes halfway between two.
+        /// </summary>
+        private static void LoopPages(Component popup)
+        {
+            var scroll = ((Component)Get(popup, "_snap")).GetComponent<UnityEngine.UI.ScrollRect>();
+            var view = (RectTransform)scroll.transform;
+            var grid = (QLLoopGrid)Get(popup, "_grid");
+            var pages = grid.GetComponent<RectTransform>();
+            pages.SetParent(view, false);
+            pages.anchorMin = pages.anchorMax = pages.pivot = new Vector2(0f, 0.5f);
+            pages.sizeDelta = view.rect.size;
+            scroll.content = pages;
+            UnityEngine.Object.DestroyImmediate(((Transform)Get(grid, "_positioner")).gameObject);
+            Set(grid, "_positioner", pages);
+            Set(grid, "_horizontal", true);
+            Set(grid, "_slotSize", view.rect.size);
+            Set(grid, "_columns", int.MaxValue);
+            Set(grid, "_autoContentSize", true);
+            Set(grid, "_dontChangeHeight", true);
+            Set(grid, "_repositionOffset", -(int)view.rect.width / 2);
+            Set(grid, "_maxVisibleItems", 3);
         }
 
         /// <summary>The scales of the items' stat bars, smallest first.</summary>
