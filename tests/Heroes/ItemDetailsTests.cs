@@ -56,7 +56,8 @@ namespace Heroes.Tests
 
 		// The gear page's fifth item (of the hero's six unworn gear items, by rarity), the Oak Buckler,
 		// opens its details on the page shown, the fourth item's page left of it and the sixth's right of
-		// it; a swipe shows the sixth. The orbs page's fourth orb (of five), the Stone Orb, opens its card.
+		// it; a swipe shows the sixth. The orbs page's fourth orb (of five, by rarity), the Stone Orb, opens
+		// its card.
 		[Fact]
 		public void TheFifthGearItemAndTheFourthOrbOpenTheirOwnDetails()
 		{
@@ -72,7 +73,10 @@ namespace Heroes.Tests
 					var pages = panel.GetComponentsInChildren<QLInventoryPanelBehaviour>(true);
 					var gear = pages.Single(p => HeroWorld.Get<InventoryType>(p, "_type") == InventoryType.Gear);
 					GameSession.WaitFor("the gear", () => Icons(gear).Count == 6);
-					Assert.Equal(new long[] { 9003, 9004, 9121, 9122, 9123, 9005 }, Icons(gear).Select(i => i.Item.ID));
+					// The two equal legendary blades first, then one item a rarity: the epic ring, the rare amulet,
+					// the uncommon buckler, the common helm.
+					Assert.Equal(new long[] { 9003, 9004 }, Icons(gear).Take(2).Select(i => i.Item.ID).OrderBy(id => id));
+					Assert.Equal(new long[] { 9121, 9122, 9123, 9005 }, Icons(gear).Skip(2).Select(i => i.Item.ID));
 					Tap(Icons(gear)[4]);
 					QLItemDetailsPopupBehaviour details = null;
 					GameSession.WaitFor("the fifth item's details", () => PopupManager.Instance.IsPopupVisible(PopupType.ItemComaprison)
@@ -89,7 +93,7 @@ namespace Heroes.Tests
 					panel.SwitchToOrbs();
 					var orbs = pages.Single(p => HeroWorld.Get<InventoryType>(p, "_type") == InventoryType.Glyphs);
 					GameSession.WaitFor("the orbs", () => Icons(orbs).Count == 5);
-					Assert.Equal(new long[] { 9132, 9011, 9131, 9133, 9134 }, Icons(orbs).Select(i => i.Item.ID));
+					Assert.Equal(new long[] { 9131, 9132, 9011, 9133, 9134 }, Icons(orbs).Select(i => i.Item.ID));
 					Tap(Icons(orbs)[3]);
 					QLOrbDetailsBehaviour card = null;
 					GameSession.WaitFor("the fourth orb's card", () => PopupManager.Instance.IsPopupVisible(PopupType.Glyph)
