@@ -34,8 +34,8 @@ namespace GameStart
                 Set(p, "_cupOverlayColors", Enumerable.Range(0, LeagueCups + 1).Select(i => Color.Lerp(Color.white, Color.blue, i / (float)LeagueCups)).ToList());
                 ((Component)Get(p, "_overlay")).transform.SetParent(ChildOf<RectTransform>(p), false);
             });
-            // The item details: the looping grid's three pages (the item shown and its neighbours) in
-            // its snap's view, a page with the three orb slots (health, attack, defence) of the worn item's docked orbs,
+            // The item details: the looping pages in its snap's view (the item shown and its neighbours), a
+            // page with the three orb slots (health, attack, defence) of the worn item's docked orbs,
             // its stats' four names and values and their four bars (health, attack, defence, magic)
             // on their scale's steps, its bonus with its previews, and the compare view; its equip
             // and upgrade buttons are the tutorial's elements, its buy button saved hidden. A page
