@@ -15,7 +15,7 @@ namespace Heroes.Tests
 	public class HeroPagesTests
 	{
 		// The player's tap: an item icon's press and release, or a button loader's button's.
-		private static void Tap(Component on)
+		internal static void Tap(Component on)
 		{
 			var data = new PointerEventData(EventSystem.current);
 			var target = on is QLItemIcon ? on.GetComponentInChildren<QLItemIconPointerHandler>().gameObject : on.GetComponentInChildren<QLButton>().gameObject;

@@ -11,15 +11,6 @@ namespace Heroes.Tests
 	/// <summary>The item and orb details opened from the hero screen's pages, on Heroes/data/details.</summary>
 	public class ItemDetailsTests
 	{
-		// The player's tap on an item icon: its press and release.
-		private static void Tap(QLItemIcon icon)
-		{
-			var data = new PointerEventData(EventSystem.current);
-			var target = icon.GetComponentInChildren<QLItemIconPointerHandler>().gameObject;
-			ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
-			ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
-		}
-
 		// The player's swipe on a popup's pages: a drag that far along the view (a negative way shows the next page).
 		private static void Swipe(ScrollRectSnap snap, float way)
 		{
@@ -77,7 +68,7 @@ namespace Heroes.Tests
 					// the uncommon buckler, the common helm.
 					Assert.Equal(new long[] { 9003, 9004 }, Icons(gear).Take(2).Select(i => i.Item.ID).OrderBy(id => id));
 					Assert.Equal(new long[] { 9121, 9122, 9123, 9005 }, Icons(gear).Skip(2).Select(i => i.Item.ID));
-					Tap(Icons(gear)[4]);
+					HeroPagesTests.Tap(Icons(gear)[4]);
 					QLItemDetailsPopupBehaviour details = null;
 					GameSession.WaitFor("the fifth item's details", () => PopupManager.Instance.IsPopupVisible(PopupType.ItemComaprison)
 						&& (details = Object.FindObjectOfType<QLItemDetailsPopupBehaviour>()) != null && ItemAt(details, 0).Item1 == 9123);
@@ -94,7 +85,7 @@ namespace Heroes.Tests
 					var orbs = pages.Single(p => HeroWorld.Get<InventoryType>(p, "_type") == InventoryType.Glyphs);
 					GameSession.WaitFor("the orbs", () => Icons(orbs).Count == 5);
 					Assert.Equal(new long[] { 9131, 9132, 9011, 9133, 9134 }, Icons(orbs).Select(i => i.Item.ID));
-					Tap(Icons(orbs)[3]);
+					HeroPagesTests.Tap(Icons(orbs)[3]);
 					QLOrbDetailsBehaviour card = null;
 					GameSession.WaitFor("the fourth orb's card", () => PopupManager.Instance.IsPopupVisible(PopupType.Glyph)
 						&& (card = Object.FindObjectOfType<QLOrbDetailsBehaviour>()) != null && ItemAt(card, 0).Item1 == 9133);
