@@ -35,6 +35,9 @@ namespace Popups.Tests
                 // Health, attack, defence, magic.
                 Assert.Equal(new[] { "T_HEALTH", null, "T_DEFENSE", null }, Shown(PopupsWorld.Get<List<TextMeshProUGUI>>(page, "_statNames")));
                 Assert.Equal(new[] { "35", null, "15", null }, Shown(PopupsWorld.Get<List<TMPContentWidthFitter>>(page, "_statValues").Select(v => v.TextComponent)));
+                // Its bars' scale past its best stat (35): its half and full marks.
+                var scale = PopupsWorld.Get<QLStatScaleBehaviour>(PopupsWorld.Get<QLItemStatisticsBehaviour>(page, "_itemStatisticsBehaviour"), "_scaleBehaviour");
+                GameSession.WaitFor("the scale's marks", () => ScaleMarks(scale) == "50 / 100");
                 PopupManager.Instance.Clear(true, true);
             }
         }
@@ -50,6 +53,8 @@ namespace Popups.Tests
                 page.OnClickCompareSwitch();
                 var compare = page.GetComponentInChildren<QLCompareItemDetailsPopupBehaviour>();
 
+                // Both helms' bars on one scale, past the best stat of either (35).
+                GameSession.WaitFor("the compare's scale marks", () => ScaleMarks(PopupsWorld.Get<QLStatScaleBehaviour>(compare, "_scaleBehaviour")) == "50 / 100");
                 compare.OnClickInfoButton();
 
                 var specification = PopupsWorld.Get<QLCompareSpecificationPopupBehaviour>(compare, "_specificationPopup");
@@ -63,6 +68,11 @@ namespace Popups.Tests
                 Assert.Equal(new[] { "0 / 0", "0 / Ember Orb 36", "0 / 0" }, orbs.Select(o => Orb(o, "_rightOrbBehaviour") + " / " + Orb(o, "_leftOrbBehaviour")));
                 PopupManager.Instance.Clear(true, true);
             }
+        }
+
+        private static string ScaleMarks(QLStatScaleBehaviour scale)
+        {
+            return PopupsWorld.Get<TextMeshProUGUI[]>(scale, "_halfScales")[0].text + " / " + PopupsWorld.Get<TextMeshProUGUI[]>(scale, "_maxScales")[0].text;
         }
 
         private static string StatWithUpgrades(QLCompareSpecificationSingleStatBehaviour row, string side)

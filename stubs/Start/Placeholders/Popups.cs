@@ -37,7 +37,7 @@ namespace GameStart
             // The item details: the looping pages in its snap's view (the item shown and its neighbours), a
             // page with the three orb slots (health, attack, defence) of the worn item's docked orbs,
             // its stats' four names and values and their four bars (health, attack, defence, magic)
-            // on their scale's steps, its bonus with its previews, and the compare view; its equip
+            // on their scale's steps with its marks' labels, its bonus with its previews, and the compare view; its equip
             // and upgrade buttons are the tutorial's elements, its buy button saved hidden. A page
             // mark per item of the pages: a slot icon per equip slot (head, chest, hands, legs, ring,
             // amulet, main hand, off hand, talisman, orbs, pet) and a stat icon per collection stat
@@ -71,6 +71,7 @@ namespace GameStart
                     var stats = (Component)Get(page, "_itemStatisticsBehaviour");
                     Set(stats, "_possibleScales", StatScales());
                     Set(stats, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(stats, 4));
+                    ScaleLabels((Component)Get(stats, "_scaleBehaviour"));
                     BonusPreviews((Component)Get(page, "_itemBonusBehaviour"));
                     Comparison((QLCompareItemDetailsPopupBehaviour)Get(page, "_comparePrefab"));
                 }).gameObject);
@@ -156,6 +157,19 @@ namespace GameStart
             return new List<int> { 100, 1000, 10000, 100000 };
         }
 
+        /// <summary>
+        /// The labels of a stat scale's half and full marks (one each), white, flashing cyan for a
+        /// moment when the scale changes.
+        /// </summary>
+        private static void ScaleLabels(Component scale)
+        {
+            Set(scale, "_halfScales", new[] { ChildOf<TMPro.TextMeshProUGUI>(scale) });
+            Set(scale, "_maxScales", new[] { ChildOf<TMPro.TextMeshProUGUI>(scale) });
+            Set(scale, "_normalColor", Color.white);
+            Set(scale, "_highlightColor", Color.cyan);
+            Set(scale, "_animationTime", 0.3f);
+        }
+
         /// <summary>An item's bonus: a preview per bonus set (three) and the passive skill's preview.</summary>
         private static void BonusPreviews(Component bonus)
         {
@@ -164,8 +178,8 @@ namespace GameStart
         }
 
         /// <summary>
-        /// A comparison of two items: its stat scales, and each item's health, attack, defence and
-        /// magic bars, in its orbs' container a place and a label per docked orb's stat (health,
+        /// A comparison of two items: its stat scales with their marks' labels, and each item's health,
+        /// attack, defence and magic bars, in its orbs' container a place and a label per docked orb's stat (health,
         /// attack, defence), and its bonus, with its containers (its bonus sets' and its passive's)
         /// and previews. Its info (specification) view: a row per stat (health, attack, defence,
         /// magic), each item's side of it a label per origin of the stat (its base with upgrades,
@@ -175,6 +189,7 @@ namespace GameStart
         private static void Comparison(QLCompareItemDetailsPopupBehaviour compare)
         {
             Set(compare, "_possibleScales", StatScales());
+            ScaleLabels((Component)Get(compare, "_scaleBehaviour"));
             foreach (var side in compare.GetComponentsInChildren<QLSingleItemCompareDetailsBehaviour>(true))
             {
                 Set(side, "_statBars", ChildrenOf<QLItemStatisticBarBehaviour>(side, 4));
