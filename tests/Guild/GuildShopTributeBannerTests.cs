@@ -9,15 +9,20 @@ namespace Guild.Tests
     public class GuildShopTributeBannerTests
     {
         [Fact]
-        public void TheHeroBuysAnOfferOfTheGuildShopWithGuildCoins()
+        public void TheHeroBuysAnOfferOnTheGuildShopsUnlimitedTabWithGuildCoins()
         {
             using (var session = GuildWorld.Start(GuildWorld.Member))
             {
-                // The screen asks for the shops and lists the offers of the unlimited one.
+                // The screen asks for the shops and shows the limited one's offers; the unlimited tab, its own.
                 var panel = GuildWorld.ShowScreen<QLGuildShopPanel>(SceneSwitcher.GameplayScreen.GuildShop);
                 GameSession.WaitFor("the guild shop's offers", () => panel.GetComponentInChildren<QLGuildShopOfferSlot>() != null);
+                var snap = GuildWorld.Field<ScrollRectSnap>(panel, "_scrollRectSnap");
+                var tabs = GuildWorld.Field<System.Collections.Generic.List<QLGuildShopBottomButtonBehaviour>>(panel, "_guildBottomButtons");
+                Assert.Equal(new[] { "IRON INGOT" }, Offers(snap));
+                GuildWorld.Field<UnityEngine.UI.Button>(tabs[1], "_button").onClick.Invoke();
+                Assert.Equal(new[] { "ENERGY STEW" }, Offers(snap));
                 var offer = GameMaster.World.GuildShops.GetShop(GuildShopType.Unlimited).GetOffers()[0];
-                var slot = panel.GetComponentInChildren<QLGuildShopOfferSlot>();
+                var slot = snap.GetCenteredObject().GetComponentInChildren<QLGuildShopOfferSlot>();
                 // Its buy button shows its title, the guild coins' icon and the price.
                 Assert.Equal("B_BUY <sprite=\"text_icons\" index=\"39\"> 120", ButtonText(GuildWorld.Field<QLButtonLoader>(slot, "_button")));
 
@@ -27,7 +32,17 @@ namespace Guild.Tests
                 GameSession.WaitFor("the purchase's answer", () => offer.GuildUses == 1);
                 Assert.Equal("5", GuildWorld.Sent(session, "shops/guildshopbuy/", "shop_id"));
                 Assert.Equal("41", GuildWorld.Sent(session, "shops/guildshopbuy/", "component_id"));
+                // The limited tab shows its own again.
+                GuildWorld.Field<UnityEngine.UI.Button>(tabs[0], "_button").onClick.Invoke();
+                Assert.Equal(new[] { "IRON INGOT" }, Offers(snap));
             }
+        }
+
+        /// <summary>The names of the offers on the page the shop's view rests on.</summary>
+        private static string[] Offers(ScrollRectSnap snap)
+        {
+            return snap.GetCenteredObject().GetComponentsInChildren<QLGuildShopOfferSlot>()
+                .Select(s => GuildWorld.Field<TMPro.TextMeshProUGUI>(s, "_name").text).ToArray();
         }
 
         [Fact]
@@ -47,9 +62,11 @@ namespace Guild.Tests
                 Assert.Equal(new[] { "Gold 5000", "Iron ingot 8" }, academy.GetComponentsInChildren<QLGuildTributeAmountSlot>()
                     .Where(s => s.GetComponentInChildren<QLItemIcon>() != null)
                     .Select(s => s.GetComponentInChildren<QLItemIcon>().Item.Name + " " + GuildWorld.Field<TMPro.TextMeshProUGUI>(s, "_textAmount").text));
-                // The tributes' buttons show what each costs: 200 gold, 5 ingots.
-                Assert.Equal(new[] { "B_TRIBUTE  200", "B_TRIBUTE  5" }, GuildWorld.Field<QLGuildTributeSlot[]>(academy, "_tributeSlots")
-                    .Take(2).Select(s => ButtonText(GuildWorld.Field<QLButtonLoader>(s, "_button"))));
+                // The tributes' buttons show what each costs, their currency's icon beside the price: 200 gold, 5 ingots.
+                Assert.Equal(new[] { "B_TRIBUTE [Gold] 200", "B_TRIBUTE [Iron ingot] 5" }, GuildWorld.Field<QLGuildTributeSlot[]>(academy, "_tributeSlots")
+                    .Take(2).Select(s => GuildWorld.Field<QLButtonLoader>(s, "_button").GetComponentInChildren<QLButtonContent>()).Select(content =>
+                        ButtonText(content) + " [" + GuildWorld.Field<UnityEngine.UI.LayoutElement>(content, "_iconParent").GetComponentInChildren<QLItemIcon>().Item.Name
+                        + "] " + GuildWorld.Field<TMPro.TextMeshProUGUI>(content, "_secondaryText").text));
 
                 slot.OnClickTribute();
                 Assert.Equal(3, GameMaster.World.Items.ItemAmount(4101));
@@ -61,7 +78,7 @@ namespace Guild.Tests
         }
 
         /// <summary>The text the button's content shows.</summary>
-        private static string ButtonText(QLButtonLoader button)
+        private static string ButtonText(Component button)
         {
             return GuildWorld.Field<TMPro.TextMeshProUGUI>(button.GetComponentInChildren<QLButtonContent>(true), "_buttonText").text;
         }

@@ -26,13 +26,28 @@ namespace Guild.Tests
                 var selection = Object.FindObjectsOfType<GuildRankingLeagueSelectionButtons>().Single(b => b.gameObject.activeInHierarchy);
                 var buttons = GuildWorld.Field<GuildRankingLeagueSelectionButton[]>(selection, "_buttons");
                 Assert.Equal(new[] { false, true, true }, buttons.Select(b => b.Button.interactable));
+                // The own guild's bar shows it in its league, and in no other.
+                Assert.Equal("Iron Oaths", MyGuildBar());
 
                 // The second league's button shows that league's guilds, its first going up and its last
                 // down: the separator rows show only their marks.
                 buttons[1].Button.onClick.Invoke();
                 GameSession.WaitFor("the second league's guilds", () => Rows().SequenceEqual(new[] { "Salt Road", "<promotion>", "Fen Lanterns", "<demotion>", "Cinder Vale" }));
                 Assert.Equal(new[] { true, false, true }, buttons.Select(b => b.Button.interactable));
+                Assert.Null(MyGuildBar());
+                // The third league's ranking lists no guild.
+                buttons[2].Button.onClick.Invoke();
+                GameSession.WaitFor("the third league", () => Rows().Length == 0);
+                Assert.Null(MyGuildBar());
             }
+        }
+
+        /// <summary>What the own guild's bar of the league's ranking shown shows; null while it is hidden.</summary>
+        private static string MyGuildBar()
+        {
+            var league = Object.FindObjectsOfType<GuildRankingRanking>().Single(r => r.gameObject.activeInHierarchy);
+            var row = GuildWorld.Field<GuildRankingPositionSlot>(league, "_myGuildPositionSlot");
+            return row.gameObject.activeInHierarchy ? Shown(row) : null;
         }
 
         /// <summary>

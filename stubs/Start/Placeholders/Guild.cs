@@ -93,23 +93,39 @@ namespace GameStart
                 }
                 Set(send, "_sortButtons", sorts.ToArray());
             });
-            // The guild house's pages: the donations, then the academy with its tribute slots and the
-            // slots of the next level's tribute amounts.
+            // The guild house's pages: the donations, then the academy with its tribute slots (their
+            // buttons show the title, the currency's icon and the price) and the slots of the next
+            // level's tribute amounts.
             Panel<QLGuildHousePanel>(Screen.GuildHouse, house =>
             {
                 ChildOf<QLGuildDonate>(house);
                 var academy = ChildOf<QLGuildAcademy>(house);
-                Set(academy, "_tributeSlots", ChildrenOf<QLGuildTributeSlot>(academy, 3).ToArray());
+                var tributes = ChildrenOf<QLGuildTributeSlot>(academy, 3);
+                foreach (var tribute in tributes)
+                {
+                    var button = Get(tribute, "_button");
+                    Set(button, "_contentType", QLButtonContentType.TitleTemplateIconPrice);
+                    Set(button, "_defaultTemplateIconSize", 40);
+                }
+                Set(academy, "_tributeSlots", tributes.ToArray());
                 Set(academy, "_amountSlots", ChildrenOf<QLGuildTributeAmountSlot>(academy, 3).ToArray());
             });
-            // The guild shop: a page and a tab button per shop (limited, unlimited), the offer slot, the guild coin.
+            // The guild shop: the scroll, snapping to its pages, holds in its view a page per shop
+            // (limited, unlimited) with the offer slot; a tab button per shop, whose click selects its
+            // page; the guild coin.
             Panel<QLGuildShopPanel>(Screen.GuildShop, shop =>
             {
-                var pages = ChildrenOf<QLGuildShopPageBehaviour>(shop, 2);
+                var scroll = ((Component)Get(shop, "_scrollRectSnap")).GetComponent<UnityEngine.UI.ScrollRect>();
+                scroll.viewport = ChildOf<RectTransform>(scroll);
+                scroll.content = ChildOf<RectTransform>(scroll.viewport);
+                var pages = ChildrenOf<QLGuildShopPageBehaviour>(scroll.content, 2);
                 foreach (var page in pages)
                     Set(page, "_offerPrefab", Template<QLGuildShopOfferSlot>().gameObject);
                 Set(shop, "_guildShops", pages);
-                Set(shop, "_guildBottomButtons", ChildrenOf<QLGuildShopBottomButtonBehaviour>(shop, 2));
+                var tabs = ChildrenOf<QLGuildShopBottomButtonBehaviour>(shop, 2);
+                foreach (var tab in tabs)
+                    Click((Component)Get(tab, "_button"), tab.OnClickButton);
+                Set(shop, "_guildBottomButtons", tabs);
                 Set(shop, "_currencyTplId", GuildCoin);
             });
             // The mailbox's message row.
@@ -135,7 +151,8 @@ namespace GameStart
             // The guilds' ranking (both its screens): the guild battle event's leagues (named as is), each
             // with its tiers (named as is), a tier slot per tier and the guilds' ranking of the league (its
             // template among the rankings, saved hidden: each league's copy is shown once its league is
-            // set; its rows and the own guild's bar hold their texts under their normal part); a button
+            // set; its rows and the own guild's slot, held in the own guild's bar (saved hidden: shown in
+            // the own guild's league), hold their texts under their normal part); a button
             // per league, whose click selects its league, which the ranking shows; the hero's tier slot
             // and the members' rows show their avatars.
             var tiers = ScriptableObject.CreateInstance<TiersSettings>();
@@ -164,7 +181,11 @@ namespace GameStart
                     var template = ChildOf<GuildRankingRanking>((Component)Get(guilds, "_rankingsParent"));
                     Set(template, "_setting", scores);
                     PositionRow((GuildRankingPositionSlot)Get(template, "_prefab"));
-                    PositionRow((GuildRankingPositionSlot)Get(template, "_myGuildPositionSlot"));
+                    var bar = (GameObject)Get(template, "_currentGuildBar");
+                    var myGuild = (GuildRankingPositionSlot)Get(template, "_myGuildPositionSlot");
+                    PositionRow(myGuild);
+                    myGuild.transform.SetParent(bar.transform, false);
+                    bar.SetActive(false);
                     template.gameObject.SetActive(false);
                     Set(guilds, "_rankingsTemplate", template);
                     Set(guilds, "_guildRankingLeaguesSettings", leagues);
