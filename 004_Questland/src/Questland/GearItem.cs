@@ -490,7 +490,7 @@ namespace Questland
             }
 
             // Orbs sort as Defence, then Attack, then Health, with any other type last.
-            return SortOrbIndex(other.GetOrbType()) - SortOrbIndex(GetOrbType());
+            return SortOrbIndex(GetOrbType()) - SortOrbIndex(other.GetOrbType());
         }
 
         private static int SortOrbIndex(StatType stat)

@@ -15,8 +15,9 @@ namespace GameStart
         static partial void Shops()
         {
             // The barter shops: a page and a tab button for each of the four shops; a page's offer
-            // prefab holds the offer slot, its level requirement line in a box of its own; a page
-            // holds three tabs in its tab grid, each button selecting its tab, and three currency slots.
+            // prefab holds the offer slot, its level requirement line in a box of its own and its buy
+            // button showing the title, the currency's picture and the price; a page holds three tabs
+            // in its tab grid, each button selecting its tab, and three currency slots.
             Panel<QLBarterShopMainPanelBehaviour>(SceneSwitcher.GameplayScreen.BarterShop, shop =>
             {
                 var pages = Enumerable.Range(0, 4).Select(i => ChildOf<QLBarterShopPanelBehaviour>(shop)).ToList();
@@ -27,6 +28,8 @@ namespace GameStart
                         var box = new GameObject("_requirementBox").AddComponent<RectTransform>();
                         box.SetParent(offer.transform, false);
                         offer.transform.Find("_buttonLimit").SetParent(box, false);
+                        Set(Get(offer, "_button"), "_contentType", QLButtonContentType.TitleTemplateIconPrice);
+                        Set(Get(offer, "_button"), "_defaultTemplateIconSize", 30);
                     }).gameObject);
                     var tabs = ChildrenOf<QLBarterShopTabBehaviour>((Component)Get(page, "_tabGrid"), 3);
                     foreach (var tab in tabs)
