@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Network.Tests;
 using Questland;
 using UnityEngine;
@@ -34,6 +38,81 @@ namespace Guild.Tests
                 Assert.Equal(new[] { "Ash Crowns", "Iron Oaths", "Salt Road" },
                     guildRows.Select(r => GuildWorld.Field<TMPro.TextMeshProUGUI>(r, "_name").text));
                 Assert.Equal("Iron Oaths", GuildWorld.Field<TMPro.TextMeshProUGUI>(GuildWorld.Field<QLGuildRankingSlotBehaviour>(guildsPage, "_myGuildSlot"), "_name").text);
+            }
+        }
+
+        // A copy of the area's data folder whose answer to the path the test lengthens (a long list of its own).
+        private static string DataWith(string folder, string answer, Action<JsonNode> change)
+        {
+            var root = Path.Combine(AppContext.BaseDirectory, folder);
+            var copy = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
+            foreach (var file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+            {
+                var to = Path.Combine(copy, Path.GetRelativePath(root, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(file, to);
+            }
+            var json = JsonNode.Parse(File.ReadAllText(Path.Combine(root, answer + ".json")));
+            change(json["data"]);
+            File.WriteAllText(Path.Combine(copy, answer + ".json"), json.ToJsonString());
+            return copy;
+        }
+
+        // A hero power ranking of a hundred heroes (H1 to H100), Borin the 80th: the page's view, five
+        // rows high, shows the first five; scrolled down five rows at a time it shows each row to the
+        // hundredth. From the top again, "your rank" brings Borin's row into the view.
+        [Fact]
+        public void TheHallOfFameScrollsAHundredHeroesAndYourRankShowsTheHerosRow()
+        {
+            var data = DataWith(GuildWorld.Member, "rankings/getheroranking", answer =>
+            {
+                var ladder = answer["rankings_list"][0]["ladder"].AsArray();
+                ladder.Clear();
+                for (var place = 1; place <= 100; place++)
+                    ladder.Add(JsonNode.Parse(place == 80 ? "{\"hero_id\":777,\"name\":\"Borin\",\"level\":20,\"power\":31000}"
+                        : "{\"hero_id\":" + (1000 + place) + ",\"name\":\"H" + place + "\",\"level\":10,\"power\":" + (100000 - place * 100) + "}"));
+            });
+            var errors = new List<string>();
+            Application.LogCallback log = (message, trace, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+            using (var session = GuildWorld.Start(data))
+            {
+                Application.logMessageReceived += log;
+                try
+                {
+                    session.Send(new GuildGetGuildRequest(12));
+                    var hall = GuildWorld.ShowScreen<QLHallOfFamePanelBehaviour>(SceneSwitcher.GameplayScreen.HallOfFame);
+                    var page = hall.GetComponentsInChildren<QLHeroRankingPage>().Single(p => p.GetRankingType() == RankingType.HeroPower);
+                    var grid = GuildWorld.Field<QLLoopGrid>(page, "_grid");
+                    var scroll = GuildWorld.Field<UnityEngine.UI.ScrollRect>(page, "_scroll");
+                    var view = (RectTransform)scroll.transform;
+                    GameSession.WaitFor("the ranking's rows", () => grid.ItemsCount() == 100 && grid.CreatedBehavioursCount == 50);
+                    // The heroes of the rows in the view, top down.
+                    Func<List<string>> inView = () => grid.GetCreatedBehaviours().Where(r => r.gameObject.activeSelf
+                            && Mathf.Abs(view.InverseTransformPoint(r.transform.position).y) < view.rect.height / 2)
+                        .OrderByDescending(r => r.transform.position.y).Select(r => GuildWorld.Field<TMPro.TextMeshProUGUI>(r, "_name").text.Split('\n')[0]).ToList();
+                    Action frames = () => { EngineLoop.RunFrame(); EngineLoop.RunFrame(); };
+                    Assert.Equal(new[] { "H1", "H2", "H3", "H4", "H5" }, inView());
+                    var seen = new HashSet<string>();
+                    for (var step = 18; step >= 0; step--)
+                    {
+                        scroll.verticalNormalizedPosition = step / 19f;
+                        frames();
+                        seen.UnionWith(inView());
+                    }
+                    Assert.Equal(new[] { "H96", "H97", "H98", "H99", "H100" }, inView());
+                    Assert.Superset(new HashSet<string>(Enumerable.Range(51, 50).Select(place => place == 80 ? "Borin" : "H" + place)), seen);
+
+                    scroll.verticalNormalizedPosition = 1;
+                    frames();
+                    hall.OpenYourRankRanking();
+                    frames();
+                    Assert.Equal(new[] { "H77", "H78", "H79", "Borin", "H81" }, inView());
+                    Assert.Empty(errors);
+                }
+                finally
+                {
+                    Application.logMessageReceived -= log;
+                }
             }
         }
 

@@ -14,9 +14,9 @@ namespace Popups.Tests
     /// </summary>
     internal static class PopupsWorld
     {
-        public static GameSession Start()
+        public static GameSession Start(string data = "Popups/data")
         {
-            var session = new GameSession("Popups/data");
+            var session = new GameSession(data);
             var tweens = typeof(GameMaster).Assembly.GetType("Tornelia.Stone.TweensManager", true);
             if (tweens.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
                 new GameObject("TweensManager").AddComponent(tweens);

@@ -188,14 +188,23 @@ namespace GameStart
                 Set(enemy, "_resistanceIcon", ObjectsOf(enemy, 2).ToArray());
                 Set(enemy, "_skillSlots", ChildrenOf<Questland.Abilities.BattleEnemyHoldPopupAbilitySkillBehaviour>(enemy, 3).ToArray());
             });
-            // The event boss's popups: the guild boss's last attacks, three rows.
-            Popup<QLEventBossPopup>(PopupType.EventBossPopup, p => Set(p, "_logSlots", ChildrenOf<QLEventBossGuildAttackLogSlotBehaviour>(p, 3).ToArray()));
-            Popup<QLEventBossGuildFinishedBattlePopupBehaviour>(PopupType.EventGuildBossBattleResultPopup,
-                p => Set(p, "_logSlots", ChildrenOf<QLEventBossGuildAttackLogSlotBehaviour>(p, 3).ToArray()));
+            // The event boss's popups: the guild boss's last attacks, three rows, and the ranking's rows in
+            // a scroll view.
+            Popup<QLEventBossPopup>(PopupType.EventBossPopup, p =>
+            {
+                Set(p, "_logSlots", ChildrenOf<QLEventBossGuildAttackLogSlotBehaviour>(p, 3).ToArray());
+                LoopList(ChildOf<UnityEngine.UI.ScrollRect>(p), (QLLoopGrid)Get(p, "_loopGridForRanking"));
+            });
+            Popup<QLEventBossGuildFinishedBattlePopupBehaviour>(PopupType.EventGuildBossBattleResultPopup, p =>
+            {
+                Set(p, "_logSlots", ChildrenOf<QLEventBossGuildAttackLogSlotBehaviour>(p, 3).ToArray());
+                LoopList(ChildOf<UnityEngine.UI.ScrollRect>(p), (QLLoopGrid)Get(p, "_loopGridForRanking"));
+            });
             // The boss challenge screen: the menu's button of each page (the boss, the damage leaderboard);
-            // the leaderboard's rows and the hero's own show their avatars.
+            // the leaderboard's rows, in its scroll view, and the hero's own show their avatars.
             Panel<QLBossChallengePanelBehaviour>(SceneSwitcher.GameplayScreen.BossChallenge, p =>
             {
+                LoopList((Component)Get(p, "_rankingScroll"), (QLLoopGrid)Get(p, "_damageGrid"));
                 Set(p, "_menuButtons", ObjectsOf(p, 2));
                 Avatar((Component)Get(p, "_myLeaderboardStrip"));
                 Avatar((Component)Get(p, "_damageLeaderboardStripPrefab"));

@@ -50,10 +50,11 @@ namespace GameStart
             });
 
             Popup<QLEventLocationPopup>(PopupType.EventLocationPopup, EventLocationLayout);
-            // A quest event's details: its quest rows, each with its progress bar's layout group and
-            // its requirement's slot, and room for three rewards of the chosen milestone.
+            // A quest event's details: its quest rows in their scroll view, each with its progress bar's
+            // layout group and its requirement's slot, and room for three rewards of the chosen milestone.
             Panel<QLQuestEventDetailsPanel>(SceneSwitcher.GameplayScreen.QuestEventDetails, p =>
             {
+                LoopList((Component)Get(p, "_questsDetailsScroll"), (QLLoopGrid)Get(p, "_questsDetailsGrid"));
                 var row = Template<QLQuestEventDetailsSlot>();
                 Set(row, "_progressBarLayoutGroup", ChildOf<VerticalLayoutGroup>(row));
                 RequirementSlotLayout((Component)Get(row, "_requirementSlot"));
@@ -192,8 +193,9 @@ namespace GameStart
 
         /// <summary>
         /// The quests screen: the daily tasks' page (with its points and their rewards), the quests'
-        /// and the goals' pages, each a grid of quest slots, the slot and its claim button each the
-        /// tutorial's element, the quest events' page, and the question marks of the four tabs.
+        /// and the goals' pages, each a grid of quest slots in its scroll view, the slot and its claim
+        /// button each the tutorial's element, the quest events' page (its rows in its scroll view too),
+        /// and the question marks of the four tabs.
         /// </summary>
         private static void QuestsLayout(QLQuestPanelBehaviour panel)
         {
@@ -206,10 +208,12 @@ namespace GameStart
                 var page = ChildOf<QLQuestPage>(panel);
                 Set(page, "_type", type);
                 Set(page, "_slotPrefab", slot.gameObject);
+                LoopList((Component)Get(page, "_scrollV"), (QLLoopGrid)Get(page, "_grid"));
                 pages.Add(page);
             }
             var events = ChildOf<QLQuestPageEvent>(panel);
             Set(events, "_type", QuestType.Event);
+            LoopList((Component)Get(events, "_scroll"), (QLLoopGrid)Get(events, "_grid"));
             pages.Add(events);
             Set(panel, "_goalsPanel", pages[2]);
             Set(panel, "_questEventsPanel", events);
@@ -239,8 +243,9 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The event location: a page a difficulty (normal, hard, hell), each with its stage slot
-        /// (three stars) and its three star rewards, and the difficulties' menu, a button each.
+        /// The event location: a page a difficulty (normal, hard, hell), each with its stage slots' rows
+        /// in its scroll view (three stars a slot) and its three star rewards, and the difficulties'
+        /// menu, a button each.
         /// </summary>
         private static void EventLocationLayout(QLEventLocationPopup popup)
         {
@@ -253,6 +258,7 @@ namespace GameStart
             {
                 var page = ChildOf<QLEventLocationSinglePopup>(popup);
                 Set(page, "_stageSlotPrefab", slot.gameObject);
+                LoopList((Component)Get(page, "_scroll"), (QLLoopGrid)Get(page, "_grid"));
                 Set(page, "_stars", Enumerable.Range(0, 3).Select(i => new QLEventLocationSinglePopup.LocationStars
                 {
                     ProgressBar = ChildOf<QLProgressBar>(page), RequairedValue = ChildOf<TMPro.TextMeshProUGUI>(page),
@@ -274,8 +280,8 @@ namespace GameStart
 
         /// <summary>
         /// A quest event's ranking: the tabs' snap over its two pages (the tiers' and the players'
-        /// scrolls), and a tab a page, each with its button and its active mark, centred on its page;
-        /// the hero's tier slot and the players' rows show their avatars.
+        /// scrolls, the players' rows in the latter), and a tab a page, each with its button and its
+        /// active mark, centred on its page; the hero's tier slot and the players' rows show their avatars.
         /// </summary>
         private static void QuestEventRankingLayout(QLQuestEventRankingPanelBehaviour ranking)
         {
@@ -285,6 +291,7 @@ namespace GameStart
             var scroll = snap.GetComponent<ScrollRect>();
             scroll.content = ChildOf<RectTransform>(snap);
             var pages = new[] { "_tiersScroll", "_rankingScroll" };
+            LoopList((Component)Get(ranking, "_rankingScroll"), (QLLoopGrid)Get(ranking, "_grid"));
             foreach (QLQuestEventRankingPanelBehaviour.Tab page in System.Enum.GetValues(typeof(QLQuestEventRankingPanelBehaviour.Tab)))
             {
                 ((Component)Get(ranking, pages[(int)page])).transform.SetParent(scroll.content, false);
@@ -360,13 +367,16 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The battle stages: a page of a location's stages (a slot a stage, with its three stars
+        /// The battle stages: the looping pages (a page a location) in the snap's view, a page of a
+        /// location's stages (its stages' rows in its scroll view, a slot a stage, with its three stars
         /// won and not won; the location's three star rewards, their particles and done marks), and
         /// the dots of the pages.
         /// </summary>
         private static void StagesLayout(QLStageListPopup popup)
         {
+            LoopList((Component)Get(popup, "_snap"), (QLLoopGrid)Get(popup, "_grid"), true);
             var list = Template<QLStageListBehaviour>();
+            LoopList((Component)Get(list, "_vertivalView"), (QLLoopGrid)Get(list, "_grid"));
             Set(list, "_rectStarRewardsContainer", ChildrenOf<RectTransform>(list, 3));
             Set(list, "_rewardParticles", ObjectsOf(list, 3));
             Set(list, "_rewardDoneIcons", ObjectsOf(list, 3));
@@ -379,13 +389,14 @@ namespace GameStart
         }
 
         /// <summary>
-        /// A stage's details, a page a stage: its stars and skulls, the stars' widget telling the
-        /// stage's star rules, the fight button, which is the tutorial's element and starts the
-        /// stage's battle, and the rewards' area, the boss stage tutorial's element; the pets'
-        /// variant of the page is the same blank page.
+        /// A stage's details, a page a stage (looping pages in the snap's view): its stars and skulls,
+        /// the stars' widget telling the stage's star rules, the fight button, which is the tutorial's
+        /// element and starts the stage's battle, and the rewards' area, the boss stage tutorial's
+        /// element; the pets' variant of the page is the same blank page.
         /// </summary>
         private static void StageInfoLayout(QLStageListInfoPopup popup)
         {
+            LoopList((Component)Get(popup, "_snap"), (QLLoopGrid)Get(popup, "_grid"), true);
             var slot = Template<QLStageSlotBigBehaviour>();
             Set(slot, "_fightButtonTutorialElement", TutorialElement((QLButtonLoader)Get(slot, "_buttonBattle"), TutorialElementType.StageDetailsFightButton, slot.StartBattle));
             Set(slot, "_rewardsAreaTutorialElement", TutorialElement((Component)Get(slot, "_rewardsLayoutGroup"), TutorialElementType.StageDetailsRewardsArea));

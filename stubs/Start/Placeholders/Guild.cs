@@ -116,7 +116,7 @@ namespace GameStart
             Panel<QLMailboxPanelBehaviour>(Screen.Mailbox,
                 mailbox => Set(mailbox, "_prefabToSpawn", Template<QLMailMessageBehaviour>().GetComponent<RectTransform>()));
             // The hall of fame: the power, hero power and boss pages (their rows with the heroes'
-            // avatars), then the guilds' page.
+            // avatars), then the guilds' page, each page's rows in its scroll view.
             Panel<QLHallOfFamePanelBehaviour>(Screen.HallOfFame, hall =>
             {
                 var pages = new List<QLRankingPageBase>();
@@ -125,9 +125,11 @@ namespace GameStart
                     var page = ChildOf<QLHeroRankingPage>(hall);
                     Set(page, "_rankingType", type);
                     Avatar((Component)Get(page, "_slotPrefab"));
+                    LoopList((Component)Get(page, "_scroll"), (QLLoopGrid)Get(page, "_grid"));
                     pages.Add(page);
                 }
                 var guilds = ChildOf<QLGuildsRankingPage>(hall);
+                LoopList(ChildOf<UnityEngine.UI.ScrollRect>(guilds), (QLLoopGrid)Get(guilds, "_grid"));
                 pages.Add(guilds);
                 Set(hall, "_panels", pages);
                 Set(hall, "_guildsRankingPanel", guilds);

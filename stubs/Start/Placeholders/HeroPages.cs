@@ -49,7 +49,7 @@ namespace GameStart
 
         /// <summary>
         /// An inventory page of the hero screen, as the gear page: on the screen's snap, its grid that
-        /// many slots wide, its slot template a wide slot of that kind.
+        /// many slots wide in its scroll view, its slot template a wide slot of that kind.
         /// </summary>
         private static QLInventoryPanelBehaviour InventoryPage(QLMainHeroPanelBehaviour panel, Transform parent, InventoryType type,
             QLInventoryPanelBehaviour.SlotType slotType, QLInventorySlotWide slot, int columns)
@@ -63,6 +63,7 @@ namespace GameStart
             Set(page, "_slotType", slotType);
             Set(page, "_slotTemplate", slot.gameObject);
             Set(Get(page, "_grid"), "_columns", columns);
+            LoopList((Component)Get(page, "_verticalView"), (QLLoopGrid)Get(page, "_grid"));
             return page;
         }
 
@@ -112,8 +113,9 @@ namespace GameStart
 
         /// <summary>
         /// The parts page: it holds the screen's old parts view (an inventory page, a row per part) and
-        /// its new one, of which the screen shows one. The new view: its grid four parts wide, a tab per
-        /// equip slot after the tab of all parts (a button and its active mark each), its slot prefab.
+        /// its new one, of which the screen shows one. The new view: its grid four parts wide in a scroll
+        /// view, a tab per equip slot after the tab of all parts (a button and its active mark each), its
+        /// slot prefab.
         /// </summary>
         private static GameObject PartsPage(QLMainHeroPanelBehaviour panel)
         {
@@ -121,6 +123,7 @@ namespace GameStart
             var old = InventoryPage(panel, page, InventoryType.Schemes, QLInventoryPanelBehaviour.SlotType.WideIcon, RowWithoutOrbButtons(WideSlot("Scheme")), 1);
             var parts = ChildOf<QLNewPartsInventoryPanelBehaviour>(page);
             Set(Get(parts, "_grid"), "_columns", 4);
+            LoopList(ChildOf<ScrollRect>(parts), (QLLoopGrid)Get(parts, "_grid"));
             Set(parts, "_slotPrefab", Template<NewPartsInventoryPanelSlot>());
             var menu = (Component)Get(parts, "_tabMenu");
             var tabs = (IList)Get(menu, "_setups");
@@ -141,13 +144,14 @@ namespace GameStart
         }
 
         /// <summary>
-        /// The pets page: its grid four pets wide and its slot prefab, the three pets of the chosen
-        /// setup (first, second, third pet) and a button per setup (four).
+        /// The pets page: its grid four pets wide in a scroll view and its slot prefab, the three pets of
+        /// the chosen setup (first, second, third pet) and a button per setup (four).
         /// </summary>
         private static QLPetsInventoryBehaviour PetsPage(QLMainHeroPanelBehaviour panel)
         {
             var pets = ChildOf<QLPetsInventoryBehaviour>(panel);
             Set(Get(pets, "_gridWithPets"), "_columns", 4);
+            LoopList(ChildOf<ScrollRect>(pets), (QLLoopGrid)Get(pets, "_gridWithPets"));
             Set(pets, "_inventoryPetSlotPrefab", Template<QLInventoryPetSlotBehaviour>());
             var worn = ChildrenOf<QLEquippedPetSlotBehaviour>(pets, 3);
             for (var i = 0; i < worn.Count; i++)

@@ -63,8 +63,8 @@ namespace GameStart
                     worn.Add(equipped);
                 }
                 Set(hero, "_gearSlots", worn.ToArray());
-                // The gear page: the inventory of gear, on the screen's snap, its grid five icons wide,
-                // with no slot template (its icons are the item icons).
+                // The gear page: the inventory of gear, on the screen's snap, its grid five icons wide in
+                // its scroll view, with no slot template (its icons are the item icons).
                 var gear = ChildOf<QLInventoryPanelBehaviour>(panel);
                 Set(gear, "_type", InventoryType.Gear);
                 UnityEngine.Object.DestroyImmediate(((Component)Get(gear, "_mainBehaviour")).gameObject);
@@ -73,6 +73,7 @@ namespace GameStart
                 Set(gear, "_horizontalSnap", Get(panel, "_contentSnap"));
                 Set(gear, "_slotTemplate", null);
                 Set(Get(gear, "_grid"), "_columns", 5);
+                LoopList((Component)Get(gear, "_verticalView"), (QLLoopGrid)Get(gear, "_grid"));
                 var pages = new Dictionary<QLMainHeroPanelBehaviour.HeroPanelTabs, GameObject>
                 {
                     { QLMainHeroPanelBehaviour.HeroPanelTabs.Hero, hero.gameObject },

@@ -19,9 +19,10 @@ namespace GameStart
             });
             // The orb enhance popup, which a card's enhance opens: its confirm button enhances the orb
             // with the chosen orbs, and a button on each of its selection switches chooses the
-            // uncommon or the rare orbs.
+            // uncommon or the rare orbs; the orbs to choose lie in rows in its scroll view.
             Popup<QLOrbEnhancePopupBehaviour>(PopupType.GlyphsViewer, popup =>
             {
+                LoopList((Component)Get(popup, "_scrollView"), (QLLoopGrid)Get(popup, "_grid"));
                 var confirm = (Component)Get(popup, "_confirmButton");
                 Set(confirm, "_color", QLButtonColor.Green);
                 Click(confirm, popup.OnClickUpgradeButton);

@@ -79,17 +79,21 @@ namespace GameStart
             // The bonus sets popup, which the item details' bonus opens: a row per bonus set (three).
             Popup<QLItemCombinedEffectsPopupBehaviour>(PopupType.ItemCombinedEffects, popup => Set(popup, "_effects", ChildrenOf<QLEffectRequiredItemSlotBehaviour>(popup, 3)));
             // The orb swap popup: a slot icon per equip slot an orb docks into (head, chest, hands,
-            // legs, main hand, off hand, amulet, ring, talisman; art), on it and on its orb slots' prefab.
+            // legs, main hand, off hand, amulet, ring, talisman; art), on it and on its orb slots' prefab;
+            // its orbs' rows in its scroll view.
             Popup<QLOrbSwapPopupBehaviour>(PopupType.GlyphSwap, swap =>
             {
+                LoopList((Component)Get(swap, "_view"), (QLLoopGrid)Get(swap, "_grid"));
                 Set(swap, "_allSlotIcons", new List<Sprite>(new Sprite[9]));
                 Set(swap, "_glyphSlotPrefab", Template<QLInventorySlotWide>(slot => Set(slot, "_allSlotIcons", new List<Sprite>(new Sprite[9]))).gameObject);
             });
-            // The perks popup (VIP, guild, fame benefits): its level page's perk rows (ten, one per
-            // perk a level grants), its pagination button's level labels (its normal and its active
-            // look), and its question mark's text per type (guild, VIP, fame).
+            // The perks popup (VIP, guild, fame benefits): its looping pages (a page a level) in its
+            // grid's snap's view, its level page's perk rows (ten, one per perk a level grants), its
+            // pagination button's level labels (its normal and its active look), and its question
+            // mark's text per type (guild, VIP, fame).
             Popup<PerksPopupBehaviour>(PopupType.Perks, popup =>
             {
+                LoopList((Component)Get(popup, "_gridSnap"), (QLLoopGrid)Get(popup, "_grid"), true);
                 var page = (Component)Get(popup, "_prefab");
                 Set(page, "_perkSlots", ChildrenOf<SinglePerkSlotBehaviour>(page, 10));
                 var button = (Component)Get(popup, "_paginationPrefab");
@@ -124,31 +128,53 @@ namespace GameStart
             });
         }
 
-        /// <summary>
-        /// A details popup's looping pages: its snap's view scrolls the grid, which is the pages'
-        /// positioner. The grid lies its three pages side by side in one row from the view's left end,
-        /// each as large as the view, sizes itself to the loop's pages, and keeps a page on each side
-        /// of the one shown, turning them as the view passes halfway between two.
-        /// </summary>
+        /// <summary>A details popup's looping pages (the item shown and its neighbours) in its snap's view.</summary>
         private static void LoopPages(Component popup)
         {
-            var scroll = ((Component)Get(popup, "_snap")).GetComponent<UnityEngine.UI.ScrollRect>();
-            var view = (RectTransform)scroll.transform;
-            var grid = (QLLoopGrid)Get(popup, "_grid");
-            var pages = grid.GetComponent<RectTransform>();
-            pages.SetParent(view, false);
-            pages.anchorMin = pages.anchorMax = pages.pivot = new Vector2(0f, 0.5f);
-            pages.sizeDelta = view.rect.size;
-            scroll.content = pages;
+            LoopList((Component)Get(popup, "_snap"), (QLLoopGrid)Get(popup, "_grid"), true);
+        }
+
+        /// <summary>
+        /// A looping list in its scroll view: the view (its own viewport) scrolls the grid, which is the
+        /// rows' positioner and sizes itself to the list's entries (nothing after the last), so that the
+        /// view reaches the last of them while the grid turns its rows through them. A paged list lies
+        /// its pages side by side in one row from the view's left end, each as large as the view, and
+        /// keeps a page on each side of the one shown, turning them as the view passes halfway between
+        /// two. Another lies its rows one below another from the view's top, in its columns (one when it
+        /// names none), five rows to the view's height.
+        /// </summary>
+        private static void LoopList(Component view, QLLoopGrid grid, bool paged = false)
+        {
+            var scroll = view.GetComponent<UnityEngine.UI.ScrollRect>();
+            var rect = (RectTransform)scroll.transform;
+            var rows = grid.GetComponent<RectTransform>();
+            rows.SetParent(rect, false);
+            rows.sizeDelta = rect.rect.size;
+            scroll.viewport = rect;
+            scroll.content = rows;
+            scroll.horizontal = paged;
+            scroll.vertical = !paged;
             UnityEngine.Object.DestroyImmediate(((Transform)Get(grid, "_positioner")).gameObject);
-            Set(grid, "_positioner", pages);
-            Set(grid, "_horizontal", true);
-            Set(grid, "_slotSize", view.rect.size);
-            Set(grid, "_columns", int.MaxValue);
+            Set(grid, "_positioner", rows);
+            UnityEngine.Object.DestroyImmediate(((Component)Get(grid, "_lastObject")).gameObject);
+            Set(grid, "_lastObject", null);
             Set(grid, "_autoContentSize", true);
-            Set(grid, "_dontChangeHeight", true);
-            Set(grid, "_repositionOffset", -(int)view.rect.width / 2);
-            Set(grid, "_maxVisibleItems", 3);
+            if (paged)
+            {
+                rows.anchorMin = rows.anchorMax = rows.pivot = new Vector2(0f, 0.5f);
+                Set(grid, "_horizontal", true);
+                Set(grid, "_slotSize", rect.rect.size);
+                Set(grid, "_columns", int.MaxValue);
+                Set(grid, "_dontChangeHeight", true);
+                Set(grid, "_repositionOffset", -(int)rect.rect.width / 2);
+                Set(grid, "_maxVisibleItems", 3);
+                return;
+            }
+            var columns = Math.Max(grid.GetColumnsCount(), 1);
+            rows.anchorMin = rows.anchorMax = rows.pivot = new Vector2(0.5f, 1f);
+            Set(grid, "_columns", columns);
+            Set(grid, "_slotSize", new Vector2(rect.rect.width / columns, rect.rect.height / 5));
+            Set(grid, "_dontChangeWidth", true);
         }
 
         /// <summary>The scales of the items' stat bars, smallest first.</summary>

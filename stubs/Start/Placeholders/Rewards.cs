@@ -11,10 +11,14 @@ namespace GameStart
         private static void Rewards()
         {
             // A package's buy popup and the possible rewards' lists (the big one and the small one):
-            // their drop rates' lines.
+            // their drop rates' lines; the lists' rewards lie in rows in a scroll view.
             Popup<QLPackageItemBuyPopup>(PopupType.BuyPackage, DropRateLines);
-            Popup<QLPossibleRewardsPopupBehaviour>(PopupType.RewardsListPopup, DropRateLines);
-            Popup<QLPossibleRewardsPopupBehaviour>(PopupType.RewardsListPopupSmall, DropRateLines);
+            foreach (var type in new[] { PopupType.RewardsListPopup, PopupType.RewardsListPopupSmall })
+                Popup<QLPossibleRewardsPopupBehaviour>(type, popup =>
+                {
+                    DropRateLines(popup);
+                    LoopList(ChildOf<UnityEngine.UI.ScrollRect>(popup), (QLLoopGrid)Get(popup, "_grid"));
+                });
             // The mail popup: its message's view spawns a reward slot per gear item, gems and gold.
             Popup<QLMailPopupBehaviour>(PopupType.MailMessage,
                 mail => Set(Get(mail, "_mailSlot"), "_rewardPrefab", Template<QLRewardPopupSlot>().transform));

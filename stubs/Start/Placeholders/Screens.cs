@@ -83,16 +83,20 @@ namespace GameStart
                 Set(popup, "_newTopArrowColor", Color.red);
             });
 
-            // The orb dock's list: its slot prefab holds the wide inventory slot, whose open button (docking
-            // the orb) is the tutorial's.
-            Popup<QLOrbDockPopupBehaviour>(PopupType.OrbDock, popup => Set(popup, "_glyphSlotPrefab", Template<QLInventorySlotWide>(slot =>
-                TutorialElement((Component)Get(slot, "_buttonOpen"), TutorialElementType.ItemSlotWideOrbButtonOpen, slot.ItemAction)).gameObject));
+            // The orb dock's list, its rows in a scroll view: its slot prefab holds the wide inventory slot,
+            // whose open button (docking the orb) is the tutorial's.
+            Popup<QLOrbDockPopupBehaviour>(PopupType.OrbDock, popup =>
+            {
+                LoopList(ChildOf<UnityEngine.UI.ScrollRect>(popup), (QLLoopGrid)Get(popup, "_grid"));
+                Set(popup, "_glyphSlotPrefab", Template<QLInventorySlotWide>(slot =>
+                    TutorialElement((Component)Get(slot, "_buttonOpen"), TutorialElementType.ItemSlotWideOrbButtonOpen, slot.ItemAction)).gameObject);
+            });
         }
 
         /// <summary>
         /// The league screen's layout: a button per tab, a cup per league and the unranked one, a place
         /// for each of the hero's daily rewards' icons (gold, gems, an item), the
-        /// league's and the unranked ranking's rows, the league's reward rows, and the all leagues' page: a tile per league (a
+        /// league's and the unranked ranking's rows (in their scroll views), the league's reward rows, and the all leagues' page: a tile per league (a
         /// background each, the hero's avatar on his league's) and the unranked one. The promotion
         /// reward holds the cups of the leagues it leads from and to (by league number) and a place
         /// for each of its rewards' icons (gold, gems, an item); the unranked rewards' tab holds three
@@ -104,8 +108,12 @@ namespace GameStart
             Set(layout, "_cupIcons", ObjectsOf(layout, LeagueCups + 1));
             Set(layout, "_rewardParents", ChildrenOf<RectTransform>(layout, 3).ToArray());
             var row = LeagueRow().gameObject;
-            Set(layout.GetComponentInChildren<QLLeagueRankingBehaviour>(true), "_leagueSlotPrefab", row);
-            Set(layout.GetComponentInChildren<QLLeagueUnrankedRanking>(true), "_leagueSlotPrefab", row);
+            foreach (var ranking in new Component[] { layout.GetComponentInChildren<QLLeagueRankingBehaviour>(true),
+                layout.GetComponentInChildren<QLLeagueUnrankedRanking>(true) })
+            {
+                Set(ranking, "_leagueSlotPrefab", row);
+                LoopList((Component)Get(ranking, "_leagueView"), (QLLoopGrid)Get(ranking, "_leagueGrid"));
+            }
             var rewards = layout.GetComponentInChildren<QLLeagueRewardsTabBehaviour>(true);
             Set(rewards, "_slotPrefab", RewardRow());
             var promotion = (Component)Get(rewards, "_leaguePromotionReward");

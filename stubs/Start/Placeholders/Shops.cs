@@ -97,10 +97,11 @@ namespace GameStart
                 Set(pack, "_wideRewardSlot", OfferRewardSlot());
                 Set(pack, "_boxRewardSlot", OfferRewardSlot());
             });
-            // The special offer rotator: the offer prefab its loop grid spawns holds an offer's
-            // view, the dot prefab a page dot's image.
+            // The special offer rotator: its looping pages (an offer a page) in its snap's view; the offer
+            // prefab its loop grid spawns holds an offer's view, the dot prefab a page dot's image.
             Panel<QLSpecialOfferRotatorPanelBehaviour>(SceneSwitcher.GameplayScreen.SpecialOfferRotator, rotator =>
             {
+                LoopList((Component)Get(rotator, "_snap"), (QLLoopGrid)Get(rotator, "_grid"), true);
                 Set(rotator, "_offerPrefab", Template<QLSpecialOfferBehaviour>(OfferLayout).gameObject);
                 Set(rotator, "_offerDotPrefab", Template<UnityEngine.UI.Image>().gameObject);
             });
@@ -144,12 +145,20 @@ namespace GameStart
                 TutorialElement(ChildOf<UnityEngine.UI.Button>(tavern), TutorialElementType.TavernSpinButton, tavern.EnterSpin);
             });
             // The slots the popups' lists spawn: the earn gems popup's quest slot, the not enough
-            // gems popup's top-up reward, the featured items' slot.
-            Popup<QLEarnGemsPopup>(PopupType.EarnGems, popup => Set(popup, "_slotPrefab", Template<QLQuestSlotBehaviour>().gameObject));
+            // gems popup's top-up reward, the featured items' slot; the earn gems' and the featured
+            // items' rows lie in their scroll views.
+            Popup<QLEarnGemsPopup>(PopupType.EarnGems, popup =>
+            {
+                LoopList((Component)Get(popup, "_scrollView"), (QLLoopGrid)Get(popup, "_grid"));
+                Set(popup, "_slotPrefab", Template<QLQuestSlotBehaviour>().gameObject);
+            });
             Popup<QLNotEnoughPopupBehaviour>(PopupType.NotEnoughGems,
                 popup => Set(popup, "_TopUpRewardSlotPrefab", Template<QLNotEnoughTopupRewardBehaviour>().gameObject));
-            Popup<QLFeaturedItemsPopupBehaviour>(PopupType.FeaturedItemsPopup,
-                popup => Set(popup, "_featuredItemSlotPrefab", Template<QLFeaturedItemSlot>().gameObject));
+            Popup<QLFeaturedItemsPopupBehaviour>(PopupType.FeaturedItemsPopup, popup =>
+            {
+                LoopList((Component)Get(popup, "_scroll"), (QLLoopGrid)Get(popup, "_grid"));
+                Set(popup, "_featuredItemSlotPrefab", Template<QLFeaturedItemSlot>().gameObject);
+            });
             // The daily bonus: the slot of a day's reward.
             Popup<QLDailyBonusPopupBehaviour>(PopupType.DailyBonus,
                 popup => Set(popup, "_rewardSlotPrefab", Template<QLRewardSlotBehaviour>().GetComponent<RectTransform>()));

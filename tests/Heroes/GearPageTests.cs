@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Network.Tests;
+using Questland;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Heroes.Tests
+{
+	/// <summary>The gear page of a bag of more than fifty items.</summary>
+	public class GearPageTests
+	{
+		// A copy of the area's data folder whose answer to the path the test lengthens (a long list of its own).
+		private static string DataWith(string folder, string answer, Action<JsonNode> change)
+		{
+			var root = Path.Combine(AppContext.BaseDirectory, folder);
+			var copy = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
+			foreach (var file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+			{
+				var to = Path.Combine(copy, Path.GetRelativePath(root, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(file, to);
+			}
+			var json = JsonNode.Parse(File.ReadAllText(Path.Combine(root, answer + ".json")));
+			change(json["data"]);
+			File.WriteAllText(Path.Combine(copy, answer + ".json"), json.ToJsonString());
+			return copy;
+		}
+
+		// The player's drag on a scroll view: that far up (the list moves up, showing what lies below).
+		private static void Drag(Component view, float up)
+		{
+			var data = new PointerEventData(EventSystem.current) { delta = new Vector2(0, up) };
+			ExecuteEvents.Execute<IBeginDragHandler>(view.gameObject, data, (h, d) => h.OnBeginDrag((PointerEventData)d));
+			ExecuteEvents.Execute<IDragHandler>(view.gameObject, data, (h, d) => h.OnDrag((PointerEventData)d));
+			ExecuteEvents.Execute<IEndDragHandler>(view.gameObject, data, (h, d) => h.OnEndDrag((PointerEventData)d));
+			for (var i = 0; i < 2; i++)
+				EngineLoop.RunFrame();
+		}
+
+		// Heroes/data's hero with 59 more helms in her bag (room for 70): 62 unworn gear items. The page
+		// lists all 62 on 50 icons; dragging down the page turns the icons through the rest, a row of
+		// five a slot below another.
+		[Fact]
+		public void DraggingDownTheGearPageShowsEveryItemPastTheFiftieth()
+		{
+			var data = DataWith("Heroes/data", "client/init", init =>
+			{
+				init["hero"]["maxInventorySize"] = 70;
+				for (var id = 9200; id < 9259; id++)
+					init["items_list"].AsArray().Add(JsonNode.Parse("{\"a\":[" + id + ",2001,501,\"hero\",501,1],\"wear\":[\"0\",1,0]}"));
+			});
+			var errors = new List<string>();
+			Application.LogCallback log = (message, trace, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+			using (HeroWorld.Start(data))
+			{
+				Application.logMessageReceived += log;
+				try
+				{
+					var panel = HeroWorld.ShowScreen<QLMainHeroPanelBehaviour>(SceneSwitcher.GameplayScreen.MainHero);
+					panel.SwitchToGear();
+					var gear = panel.GetComponentsInChildren<QLInventoryPanelBehaviour>(true).Single(p => HeroWorld.Get<InventoryType>(p, "_type") == InventoryType.Gear);
+					var grid = HeroWorld.Get<QLLoopGrid>(gear, "_grid");
+					var view = HeroWorld.Get<ScrollRectEx>(gear, "_verticalView");
+					Func<List<QLItemIcon>> icons = () => grid.GetCreatedBehaviours().Where(s => s.gameObject.activeSelf).Cast<QLItemIcon>().Where(i => i.Item != null).ToList();
+					GameSession.WaitFor("the gear", () => grid.ItemsCount() == 62 && icons().Count == 50);
+					Assert.Equal(50, grid.CreatedBehavioursCount);
+					var seen = new HashSet<long>(icons().Select(i => i.Item.ID));
+					// A row a drag down to the page's end: its last rows show the 51st to 62nd items (and
+					// the bag's eight free places).
+					while (view.verticalNormalizedPosition > 0.001f)
+					{
+						Drag(view, 20);
+						seen.UnionWith(icons().Select(i => i.Item.ID));
+						// The rows shown lie a slot (20) apart, five icons each but the last.
+						var rows = icons().GroupBy(i => i.transform.position.y).OrderByDescending(r => r.Key).ToList();
+						Assert.All(rows.SkipLast(1), r => Assert.Equal(5, r.Count()));
+						Assert.All(rows.Skip(1).Zip(rows), r => Assert.Equal(20f, r.Second.Key - r.First.Key, 3));
+					}
+					Assert.Equal(50, grid.SkipItemsCount);
+					Assert.Equal(Enumerable.Range(9247, 12).Select(id => (long)id), icons().Select(i => i.Item.ID));
+					Assert.Equal(GameMaster.Hero.Gear.GetInventoryItemIdsByType(InventoryType.Gear, InventorySort.None).OrderBy(id => id), seen.OrderBy(id => id));
+					HeroWorld.LeaveScreen();
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					Application.logMessageReceived -= log;
+				}
+			}
+		}
+	}
+}
