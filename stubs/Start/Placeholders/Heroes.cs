@@ -227,14 +227,16 @@ namespace GameStart
                 TutorialElement(ChildOf<Button>(slots[0]), TutorialElementType.SubChallengeCraftFirstSlot, slots[0].OnClickButton);
                 TutorialElement((Component)Get(panel, "_craftButton"), TutorialElementType.SubChallengeCraftButton, panel.OnClickCraftButton);
             });
-            // The filtered inventory (a craft slot's choice of item): its filtered list, whose scroll view and
-            // top bar (the filter switches and the sorter) are the tutorial's elements.
+            // The filtered inventory (a craft slot's choice of item): its filtered list, its icons in rows in
+            // its scroll view, whose scroll view and top bar (the filter switches and the sorter) are the
+            // tutorial's elements.
             Popup<QLFilteredInventoryPopupBehaviour>(PopupType.HeroInventoryWithFilter, popup =>
             {
                 var list = ChildOf<QLFilteredSelectionListBehaviour>(popup);
                 Set(popup, "_selectionListBehaviour", list);
                 var view = (ScrollRect)Get(list, "_scrollView");
                 Set(list, "_scrollViewRectTransform", view.GetComponent<RectTransform>());
+                LoopList(view, (QLLoopGrid)Get(list, "_grid"));
                 TutorialElement(view, TutorialElementType.FilteredHeroInventoryScrollView);
                 var bar = ChildOf<RectTransform>(list);
                 foreach (var part in new[] { "_onOffFilterSwitch", "_filterSwitch", "_sorter" })
