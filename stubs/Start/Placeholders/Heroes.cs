@@ -63,8 +63,8 @@ namespace GameStart
                     worn.Add(equipped);
                 }
                 Set(hero, "_gearSlots", worn.ToArray());
-                // The gear page: the inventory of gear, on the screen's snap, its grid five icons wide,
-                // with no slot template (its icons are the item icons).
+                // The gear page: the inventory of gear, on the screen's snap, its grid five icons wide in
+                // its scroll view, with no slot template (its icons are the item icons).
                 var gear = ChildOf<QLInventoryPanelBehaviour>(panel);
                 Set(gear, "_type", InventoryType.Gear);
                 UnityEngine.Object.DestroyImmediate(((Component)Get(gear, "_mainBehaviour")).gameObject);
@@ -73,6 +73,7 @@ namespace GameStart
                 Set(gear, "_horizontalSnap", Get(panel, "_contentSnap"));
                 Set(gear, "_slotTemplate", null);
                 Set(Get(gear, "_grid"), "_columns", 5);
+                LoopList((Component)Get(gear, "_verticalView"), (QLLoopGrid)Get(gear, "_grid"));
                 var pages = new Dictionary<QLMainHeroPanelBehaviour.HeroPanelTabs, GameObject>
                 {
                     { QLMainHeroPanelBehaviour.HeroPanelTabs.Hero, hero.gameObject },
@@ -226,14 +227,16 @@ namespace GameStart
                 TutorialElement(ChildOf<Button>(slots[0]), TutorialElementType.SubChallengeCraftFirstSlot, slots[0].OnClickButton);
                 TutorialElement((Component)Get(panel, "_craftButton"), TutorialElementType.SubChallengeCraftButton, panel.OnClickCraftButton);
             });
-            // The filtered inventory (a craft slot's choice of item): its filtered list, whose scroll view and
-            // top bar (the filter switches and the sorter) are the tutorial's elements.
+            // The filtered inventory (a craft slot's choice of item): its filtered list, its icons in rows in
+            // its scroll view, whose scroll view and top bar (the filter switches and the sorter) are the
+            // tutorial's elements.
             Popup<QLFilteredInventoryPopupBehaviour>(PopupType.HeroInventoryWithFilter, popup =>
             {
                 var list = ChildOf<QLFilteredSelectionListBehaviour>(popup);
                 Set(popup, "_selectionListBehaviour", list);
                 var view = (ScrollRect)Get(list, "_scrollView");
                 Set(list, "_scrollViewRectTransform", view.GetComponent<RectTransform>());
+                LoopList(view, (QLLoopGrid)Get(list, "_grid"));
                 TutorialElement(view, TutorialElementType.FilteredHeroInventoryScrollView);
                 var bar = ChildOf<RectTransform>(list);
                 foreach (var part in new[] { "_onOffFilterSwitch", "_filterSwitch", "_sorter" })
