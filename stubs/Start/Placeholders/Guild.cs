@@ -76,13 +76,21 @@ namespace GameStart
             });
             Popup<QLGuildPreviewPopupBehaviour>(PopupType.GuildPreview, preview => Set(preview, "_guildPreviewPrefab", guildPreview));
             Popup<QLGuildPromoteMembersPopupBehaviour>(PopupType.GuildPromoteMembers, promote => Set(promote, "_guildPreviewTemplate", guildPreview));
-            // The guild shop's log: a row per purchase.
-            Popup<QLGuildShopLogPopup>(PopupType.GuildShopLogPopup,
-                log => Set(log, "_logSlotPrefab", Template<QLGuildShopLogSlot>().gameObject));
-            // The gift popups: the gift choice's item slot; the send popup's sort label and a sort button per order.
-            Popup<ChooseGiftPopupBehaviour>(PopupType.ChooseGiftPopup, choose => Set(choose, "_prefab", Template<ChooseGiftPopupSlotBehaviour>()));
+            // The guild shop's log: a row per purchase, in its scroll view.
+            Popup<QLGuildShopLogPopup>(PopupType.GuildShopLogPopup, log =>
+            {
+                LoopList((Component)Get(log, "_scrollView"), (QLLoopGrid)Get(log, "_logLoopGrid"));
+                Set(log, "_logSlotPrefab", Template<QLGuildShopLogSlot>().gameObject);
+            });
+            // The gift popups, their rows in a scroll view: the gift choice's item slot; the send popup's sort label and a sort button per order.
+            Popup<ChooseGiftPopupBehaviour>(PopupType.ChooseGiftPopup, choose =>
+            {
+                LoopList(ChildOf<UnityEngine.UI.ScrollRect>(choose), (QLLoopGrid)Get(choose, "_grid"));
+                Set(choose, "_prefab", Template<ChooseGiftPopupSlotBehaviour>());
+            });
             Popup<SendGiftPopupBehaviour>(PopupType.SendGiftPopup, send =>
             {
+                LoopList(ChildOf<UnityEngine.UI.ScrollRect>(send), (QLLoopGrid)Get(send, "_grid"));
                 Set(send, "_sortByTexts", ChildrenOf<TMPro.TextMeshProUGUI>(send, 1).ToArray());
                 var sorts = new List<SortingMembersButton>();
                 foreach (HeroInfo.SortingType order in System.Enum.GetValues(typeof(HeroInfo.SortingType)))
@@ -111,7 +119,7 @@ namespace GameStart
                 Set(academy, "_amountSlots", ChildrenOf<QLGuildTributeAmountSlot>(academy, 3).ToArray());
             });
             // The guild shop: the scroll, snapping to its pages, holds in its view a page per shop
-            // (limited, unlimited) with the offer slot; a tab button per shop, whose click selects its
+            // (limited, unlimited) with the offer slot, its offers' rows in its scroll view; a tab button per shop, whose click selects its
             // page; the guild coin.
             Panel<QLGuildShopPanel>(Screen.GuildShop, shop =>
             {
@@ -120,7 +128,10 @@ namespace GameStart
                 scroll.content = ChildOf<RectTransform>(scroll.viewport);
                 var pages = ChildrenOf<QLGuildShopPageBehaviour>(scroll.content, 2);
                 foreach (var page in pages)
+                {
+                    LoopList((Component)Get(page, "_view"), (QLLoopGrid)Get(page, "_grid"));
                     Set(page, "_offerPrefab", Template<QLGuildShopOfferSlot>().gameObject);
+                }
                 Set(shop, "_guildShops", pages);
                 var tabs = ChildrenOf<QLGuildShopBottomButtonBehaviour>(shop, 2);
                 foreach (var tab in tabs)
@@ -150,7 +161,7 @@ namespace GameStart
                 Set(hall, "_panels", pages);
                 Set(hall, "_guildsRankingPanel", guilds);
             });
-            // The guilds' ranking (both its screens): the guild battle event's leagues (named as is), each
+            // The guilds' ranking (both its screens; its guilds' and members' rows in their scroll views): the guild battle event's leagues (named as is), each
             // with its tiers (named as is), a tier slot per tier and the guilds' ranking of the league (its
             // template among the rankings, saved hidden: each league's copy is shown once its league is
             // set; its rows and the own guild's slot, held in the own guild's bar (saved hidden: shown in
@@ -170,6 +181,8 @@ namespace GameStart
             foreach (var screen in new[] { Screen.GuildsRanking, Screen.GuildsRankingV2 })
                 Panel<GuildRankingPanelBehaviour>(screen, ranking =>
                 {
+                    LoopList((Component)Get(ranking, "_guildsScroll"), (QLLoopGrid)Get(ranking, "_gridForGuildsRanking"));
+                    LoopList((Component)Get(ranking, "_membersScroll"), (QLLoopGrid)Get(ranking, "_gridForMembers"));
                     Set(ranking, "_setting", scores);
                     Set(ranking, "_guildRankingLeaguesSettings", leagues);
                     var rewards = Get(ranking, "_leagueRewards");
@@ -182,6 +195,7 @@ namespace GameStart
                     var guilds = Get(ranking, "_guildsRanking");
                     var template = ChildOf<GuildRankingRanking>((Component)Get(guilds, "_rankingsParent"));
                     Set(template, "_setting", scores);
+                    LoopList((Component)Get(template, "_guildsScroll"), (QLLoopGrid)Get(template, "_grid"));
                     PositionRow((GuildRankingPositionSlot)Get(template, "_prefab"));
                     var bar = (GameObject)Get(template, "_currentGuildBar");
                     var myGuild = (GuildRankingPositionSlot)Get(template, "_myGuildPositionSlot");
@@ -206,15 +220,18 @@ namespace GameStart
                 Set(rewards, "_slotPrefab", RewardRow());
             });
             // The leagues' preview: a cup per league and the unranked one, the bottom button (with an icon
-            // for each of the first three leagues) and the league's ranking tab with its rows (without the
+            // for each of the first three leagues) and the league's ranking tab with its rows in its scroll view (without the
             // details part, as the league screen's) and their avatars.
             Panel<QLLeaguePreviewPanelBehaviour>(Screen.LeaguePreview, preview =>
             {
                 Set(preview, "_cupIcons", ObjectsOf(preview, LeagueCups + 1));
                 Set(preview, "_bottomButtonPrefab", Template<QLLeaguePreviewBottomMenuButton>(
                     button => Set(button, "_iconsToSet", ChildrenOf<UnityEngine.UI.Image>(button, 3))).gameObject);
-                Set(preview, "_leagueTabPrefab", Template<QLLeagueRankingBehaviour>(tab => Set(tab, "_leagueSlotPrefab",
-                    LeagueRow().gameObject)).gameObject);
+                Set(preview, "_leagueTabPrefab", Template<QLLeagueRankingBehaviour>(tab =>
+                {
+                    LoopList((Component)Get(tab, "_leagueView"), (QLLoopGrid)Get(tab, "_leagueGrid"));
+                    Set(tab, "_leagueSlotPrefab", LeagueRow().gameObject);
+                }).gameObject);
             });
             // The unranked challenge: a cup per league and the unranked one, and its three enemies' slots,
             // each with its avatar, an icon place for each of the nine gear slots and its details part's
@@ -235,11 +252,12 @@ namespace GameStart
             });
             // The win streak: its enemy's slot with his avatar.
             Panel<QLPvpWinstreakPanelBehaviour>(Screen.PvpWinstreakScreen, streak => Avatar((Component)Get(streak, "_enemyTemplate")));
-            // The tier ranking: the guilds' tiers (as the guilds' ranking) and a tab per page (tiers, top
+            // The tier ranking, its rows in their scroll view: the guilds' tiers (as the guilds' ranking) and a tab per page (tiers, top
             // players), each with its button and its active mark; the hero's tier slot and the players' rows show their avatars.
             Panel<QLTierRankingPanelBehaviour>(Screen.TiersRanking, ranking =>
             {
                 Set(ranking, "_settings", tiers);
+                LoopList((Component)Get(ranking, "_rankingScroll"), (QLLoopGrid)Get(ranking, "_grid"));
                 Avatar((Component)Get(ranking, "_tierRankingSlot"));
                 Avatar((Component)Get(ranking, "_rankPositionPrefab"));
                 foreach (QLTierRankingPanelBehaviour.Tab page in System.Enum.GetValues(typeof(QLTierRankingPanelBehaviour.Tab)))
