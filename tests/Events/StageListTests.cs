@@ -13,23 +13,6 @@ namespace Events.Tests
 {
     public class StageListTests
     {
-        // A copy of the area's data folder whose answer to the path the test lengthens (a long list of its own).
-        private static string DataWith(string folder, string answer, Action<JsonNode> change)
-        {
-            var root = Path.Combine(AppContext.BaseDirectory, folder);
-            var copy = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
-            foreach (var file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
-            {
-                var to = Path.Combine(copy, Path.GetRelativePath(root, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(file, to);
-            }
-            var json = JsonNode.Parse(File.ReadAllText(Path.Combine(root, answer + ".json")));
-            change(json["data"]);
-            File.WriteAllText(Path.Combine(copy, answer + ".json"), json.ToJsonString());
-            return copy;
-        }
-
         // The Whispering Forest of sixty stages, opened from its button on the battle map: its stage
         // list's view, five rows high, shows its first five stages; scrolled to its end, the last five,
         // the sixtieth at the bottom.
@@ -37,7 +20,7 @@ namespace Events.Tests
         public void AChapterOfSixtyStagesScrollsToItsLastStage()
         {
             GameplaySettings.TestDots.Set(false);
-            var data = DataWith("Events/data", "client/init", init =>
+            var data = GameSession.DataWith("Events/data", "client/init", init =>
             {
                 var stages = init["static_battle_locations"][0]["stages"].AsObject();
                 for (var no = 2; no <= 60; no++)

@@ -41,30 +41,13 @@ namespace Guild.Tests
             }
         }
 
-        // A copy of the area's data folder whose answer to the path the test lengthens (a long list of its own).
-        private static string DataWith(string folder, string answer, Action<JsonNode> change)
-        {
-            var root = Path.Combine(AppContext.BaseDirectory, folder);
-            var copy = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
-            foreach (var file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
-            {
-                var to = Path.Combine(copy, Path.GetRelativePath(root, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(file, to);
-            }
-            var json = JsonNode.Parse(File.ReadAllText(Path.Combine(root, answer + ".json")));
-            change(json["data"]);
-            File.WriteAllText(Path.Combine(copy, answer + ".json"), json.ToJsonString());
-            return copy;
-        }
-
         // A hero power ranking of a hundred heroes (H1 to H100), Borin the 80th: the page's view, five
         // rows high, shows the first five; scrolled down five rows at a time it shows each row to the
         // hundredth. From the top again, "your rank" brings Borin's row into the view.
         [Fact]
         public void TheHallOfFameScrollsAHundredHeroesAndYourRankShowsTheHerosRow()
         {
-            var data = DataWith(GuildWorld.Member, "rankings/getheroranking", answer =>
+            var data = GameSession.DataWith(GuildWorld.Member, "rankings/getheroranking", answer =>
             {
                 var ladder = answer["rankings_list"][0]["ladder"].AsArray();
                 ladder.Clear();

@@ -14,23 +14,6 @@ namespace Heroes.Tests
 	/// <summary>The gear page of a bag of more than fifty items.</summary>
 	public class GearPageTests
 	{
-		// A copy of the area's data folder whose answer to the path the test lengthens (a long list of its own).
-		private static string DataWith(string folder, string answer, Action<JsonNode> change)
-		{
-			var root = Path.Combine(AppContext.BaseDirectory, folder);
-			var copy = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
-			foreach (var file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
-			{
-				var to = Path.Combine(copy, Path.GetRelativePath(root, file));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				File.Copy(file, to);
-			}
-			var json = JsonNode.Parse(File.ReadAllText(Path.Combine(root, answer + ".json")));
-			change(json["data"]);
-			File.WriteAllText(Path.Combine(copy, answer + ".json"), json.ToJsonString());
-			return copy;
-		}
-
 		// The player's drag on a scroll view: that far up (the list moves up, showing what lies below).
 		private static void Drag(Component view, float up)
 		{
@@ -48,7 +31,7 @@ namespace Heroes.Tests
 		[Fact]
 		public void DraggingDownTheGearPageShowsEveryItemPastTheFiftieth()
 		{
-			var data = DataWith("Heroes/data", "client/init", init =>
+			var data = GameSession.DataWith("Heroes/data", "client/init", init =>
 			{
 				init["hero"]["maxInventorySize"] = 70;
 				for (var id = 9200; id < 9259; id++)

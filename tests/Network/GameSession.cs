@@ -27,6 +27,23 @@ namespace Network.Tests
                 Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
         }
 
+        /// <summary>A copy of an area's data folder whose answer to the path a test changes (a long list of its own).</summary>
+        internal static string DataWith(string folder, string answer, Action<System.Text.Json.Nodes.JsonNode> change)
+        {
+            var root = Path.Combine(AppContext.BaseDirectory, folder);
+            var copy = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
+            foreach (var file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+            {
+                var to = Path.Combine(copy, Path.GetRelativePath(root, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(file, to);
+            }
+            var json = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(root, answer + ".json")));
+            change(json["data"]);
+            File.WriteAllText(Path.Combine(copy, answer + ".json"), json.ToJsonString());
+            return copy;
+        }
+
         public readonly LocalGameServer Server;
 
         public GameSession(string dataFolder)

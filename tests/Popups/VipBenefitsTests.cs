@@ -38,29 +38,12 @@ namespace Popups.Tests
             }
         }
 
-        // A copy of the area's data folder whose answer to the path the test lengthens (a long list of its own).
-        private static string DataWith(string folder, string answer, Action<JsonNode> change)
-        {
-            var root = Path.Combine(AppContext.BaseDirectory, folder);
-            var copy = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
-            foreach (var file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
-            {
-                var to = Path.Combine(copy, Path.GetRelativePath(root, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(file, to);
-            }
-            var json = JsonNode.Parse(File.ReadAllText(Path.Combine(root, answer + ".json")));
-            change(json["data"]);
-            File.WriteAllText(Path.Combine(copy, answer + ".json"), json.ToJsonString());
-            return copy;
-        }
-
         // VIP benefits of fifty-five levels (energy bought as many times a day as the level): a
         // pagination button per level, and the last one's tap brings the 55th level's page into the view.
         [Fact]
         public void TheLastOfFiftyFiveVipLevelsShowsItsPage()
         {
-            var data = DataWith("Popups/data", "client/init", init =>
+            var data = GameSession.DataWith("Popups/data", "client/init", init =>
             {
                 var vip = init["static_perks"]["vip_status"];
                 vip["req_points"] = new JsonArray(Enumerable.Range(0, 55).Select(level => (JsonNode)(level * 100)).ToArray());
