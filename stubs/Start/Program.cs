@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using GameServerStandIn;
 using Questland;
 using UnityEngine;
@@ -118,10 +119,15 @@ namespace GameStart
             SetSceneReference(alerts.GetComponent<AlertManager>(), "_alertPrefab",
                 Prefabs.Create(typeof(QLAlertBehaviour)).GetComponent<RectTransform>());
             alerts.SetActive(true);
-            // The alert popup (a reload's alert): its script on a canvas with a canvas group, which it fades in and out.
-            var alertPopup = Prefabs.Register("Prefabs/UUI/Popups/UUIAlertPopup", typeof(QLPopupBehaviour));
-            alertPopup.AddComponent<Canvas>();
-            alertPopup.AddComponent<CanvasGroup>();
+            // The alert popup (the game's alerts, a reload's too): its script on a canvas with a canvas group, which it fades in and out,
+            // and its three buttons under its grid, each reporting its press.
+            Placeholders.Popup<QLPopupBehaviour>(PopupType.Alert, popup => Placeholders.Set(popup, "_buttons",
+                new UnityEngine.Events.UnityAction[] { popup.Button1Pressed, popup.Button2Pressed, popup.Button3Pressed }.Select(press =>
+                {
+                    var button = Placeholders.ChildOf<QLButtonLoader>((Component)Placeholders.Get(popup, "_grid"));
+                    UnityEditor.Events.UnityEventTools.AddPersistentListener((UnityEngine.Events.UnityEvent)Placeholders.Get(button, "_onClick"), press);
+                    return button;
+                }).ToArray()));
             Prefabs.Create(typeof(PopupManager)).SetActive(true);
             // The item icons' pools, the heroes' avatars (a blank default picture) and the
             // session's profiler, which reads how the previous session ended.

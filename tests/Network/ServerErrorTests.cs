@@ -17,7 +17,8 @@ namespace Network.Tests
 
         internal static void PressAlertButton()
         {
-            ((QLPopupBehaviour)PopupManager.Instance.GetCurrentPopup()).Button1Pressed();
+            // The player's tap on the alert's first button.
+            Heroes.Tests.HeroPagesTests.Tap(PopupManager.Instance.GetCurrentPopup().GetComponentInChildren<QLButtonLoader>());
             GameSession.WaitFor("the reload to end, its alert closed", () => !Questland.NetworkManager.IsReloading && PopupManager.Instance.GetCurrentPopup() == null);
         }
 
@@ -44,6 +45,7 @@ namespace Network.Tests
                 var sent = Assert.Single(session.Server.Requests, r => r.Path == "journey/collect/");
                 Assert.Equal("77", sent.Fields["journeyID"]);
 
+                Assert.Equal(Lexicon.Get(LexiconTags.B_RELOAD), PopupManager.Instance.GetCurrentPopup().GetComponentInChildren<QLButtonContent>().transform.Find("_buttonText").GetComponent<TextMeshProUGUI>().text);
                 PressAlertButton();
                 Assert.Equal(SceneSwitcher.GameplayScreen.Loading, GameMaster.Switcher.CurrentScreen);
             }
