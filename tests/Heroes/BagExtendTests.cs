@@ -14,9 +14,10 @@ namespace Heroes.Tests
 		{
 			var panel = HeroWorld.ShowScreen<QLMainHeroPanelBehaviour>(SceneSwitcher.GameplayScreen.MainHero);
 			HeroPagesTests.Tap(HeroWorld.Get<TabMenuBehaviour>(panel, "_tabMenu").GetComponentInChildren<QLButtonLoader>());
-			panel.GetComponentsInChildren<QLInventoryPanelBehaviour>().Single(p => HeroWorld.Get<InventoryType>(p, "_type") == InventoryType.Gear).ExtendInventory();
+			var gear = panel.GetComponentsInChildren<QLInventoryPanelBehaviour>().Single(p => HeroWorld.Get<InventoryType>(p, "_type") == InventoryType.Gear);
+			HeroWorld.Get<TMPro.TextMeshProUGUI>(gear, "_labelAddSlots").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 			GameSession.WaitFor("the expand popup", () => PopupManager.Instance.IsPopupVisible(PopupType.ExpandStorage));
-			Object.FindObjectOfType<QLExpandStoragePopup>().Confirm();
+			HeroPagesTests.Tap(HeroWorld.Get<QLButtonLoader>(Object.FindObjectOfType<QLExpandStoragePopup>(), "_buttonYes"));
 			GameSession.WaitFor("the alert", () => PopupManager.Instance.IsPopupVisible(PopupType.Alert));
 			return PopupManager.Instance.GetCurrentPopup().GetComponentsInChildren<QLButtonLoader>();
 		}

@@ -29,10 +29,13 @@ namespace Network.Tests
         }
 
         [Fact]
-        public void AnErrorAnswer_IsNotRetried_ShowsTheServerErrorAlert_AndItsButtonReloads()
+        public void AnErrorAnswer_IsNotRetried_ShowsTheServerErrorAlert_AndItsButtonReloadsBackToTheWorld()
         {
             using (var session = new GameSession("Network/data"))
             {
+                // The hero's world, where the request fails.
+                session.Send(new ClientInitRequest());
+                Heroes.Tests.HeroWorld.ShowScreen<QLWorldPanelBehaviour>(SceneSwitcher.GameplayScreen.World);
                 var request = session.Send(new JourneyCollectRequest(77));
 
                 Assert.Equal(HTTPRequest.ErrorType.ServerError, request.Error());
@@ -46,8 +49,11 @@ namespace Network.Tests
                 Assert.Equal("77", sent.Fields["journeyID"]);
 
                 Assert.Equal(Lexicon.Get(LexiconTags.B_RELOAD), PopupManager.Instance.GetCurrentPopup().GetComponentInChildren<QLButtonContent>().transform.Find("_buttonText").GetComponent<TextMeshProUGUI>().text);
+                var inits = session.Server.Requests.Count(r => r.Path == "client/init/");
                 PressAlertButton();
-                Assert.Equal(SceneSwitcher.GameplayScreen.Loading, GameMaster.Switcher.CurrentScreen);
+                GameSession.WaitFor("the world", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.World && !GameMaster.Switcher.DuringTransition(), 60);
+                // the world the reload's loading screen reached, the hero loaded again
+                Assert.Equal(inits + 1, session.Server.Requests.Count(r => r.Path == "client/init/"));
             }
         }
 

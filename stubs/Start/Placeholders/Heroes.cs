@@ -97,6 +97,8 @@ namespace GameStart
                     setups.SetValue(entry, i);
                 }
                 Set(panel, "_tabSetups", setups);
+                // The gear page's add slots button: its label, whose tap offers more slots.
+                Click(((Component)Get(gear, "_labelAddSlots")).gameObject.AddComponent<Button>(), gear.ExtendInventory);
             });
             UsableItemPopup();
             // The forge's reforge screen: three rows of each list; the chosen item's stat rows, each

@@ -1,4 +1,4 @@
-// Part of the start program: the placeholders of the chat, feature unlock, PvP, item details, bonus sets, orb swap,
+// Part of the start program: the placeholders of the chat, feature unlock, expand storage, PvP, item details, bonus sets, orb swap,
 // quest, perks and pet popups with what their layouts hold, the quests group's details screen, and the keyboard
 // overlay of the chats' input.
 using System;
@@ -24,6 +24,8 @@ namespace GameStart
             });
             // The feature unlock popup's visit (learn more) button goes to the feature.
             Popup<QLFeatureUnlockPopup>(PopupType.FeatureUnlock, popup => Click((Component)Get(popup, "_buttonVisit"), popup.OnClickVisit));
+            // The expand storage popup's expand button buys the slots.
+            Popup<QLExpandStoragePopup>(PopupType.ExpandStorage, popup => Click((Component)Get(popup, "_buttonYes"), popup.Confirm));
             // The input's keyboard overlay.
             Piece<KeyboardHelper>("Prefabs/GUI/General/KeyboardHelper");
             // The promotion popup's cups and their overlay's colours: one a league and the unranked
