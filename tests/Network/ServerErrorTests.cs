@@ -17,7 +17,8 @@ namespace Network.Tests
 
         internal static void PressAlertButton()
         {
-            ((QLPopupBehaviour)PopupManager.Instance.GetCurrentPopup()).Button1Pressed();
+            // The player's tap on the alert's first button.
+            Heroes.Tests.HeroPagesTests.Tap(PopupManager.Instance.GetCurrentPopup().GetComponentInChildren<QLButtonLoader>());
             GameSession.WaitFor("the reload to end, its alert closed", () => !Questland.NetworkManager.IsReloading && PopupManager.Instance.GetCurrentPopup() == null);
         }
 
@@ -28,10 +29,13 @@ namespace Network.Tests
         }
 
         [Fact]
-        public void AnErrorAnswer_IsNotRetried_ShowsTheServerErrorAlert_AndItsButtonReloads()
+        public void AnErrorAnswer_IsNotRetried_ShowsTheServerErrorAlert_AndItsButtonReloadsBackToTheWorld()
         {
             using (var session = new GameSession("Network/data"))
             {
+                // The hero's world, where the request fails.
+                session.Send(new ClientInitRequest());
+                Heroes.Tests.HeroWorld.ShowScreen<QLWorldPanelBehaviour>(SceneSwitcher.GameplayScreen.World);
                 var request = session.Send(new JourneyCollectRequest(77));
 
                 Assert.Equal(HTTPRequest.ErrorType.ServerError, request.Error());
@@ -44,8 +48,12 @@ namespace Network.Tests
                 var sent = Assert.Single(session.Server.Requests, r => r.Path == "journey/collect/");
                 Assert.Equal("77", sent.Fields["journeyID"]);
 
+                Assert.Equal(Lexicon.Get(LexiconTags.B_RELOAD), PopupManager.Instance.GetCurrentPopup().GetComponentInChildren<QLButtonContent>().transform.Find("_buttonText").GetComponent<TextMeshProUGUI>().text);
+                var inits = session.Server.Requests.Count(r => r.Path == "client/init/");
                 PressAlertButton();
-                Assert.Equal(SceneSwitcher.GameplayScreen.Loading, GameMaster.Switcher.CurrentScreen);
+                GameSession.WaitFor("the world", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.World && !GameMaster.Switcher.DuringTransition(), 60);
+                // the world the reload's loading screen reached, the hero loaded again
+                Assert.Equal(inits + 1, session.Server.Requests.Count(r => r.Path == "client/init/"));
             }
         }
 
