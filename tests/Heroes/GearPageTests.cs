@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Network.Tests;
 using Questland;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Heroes.Tests
@@ -14,17 +12,6 @@ namespace Heroes.Tests
 	/// <summary>The gear page of a bag of more than fifty items.</summary>
 	public class GearPageTests
 	{
-		// The player's drag on a scroll view: that far up (the list moves up, showing what lies below).
-		private static void Drag(Component view, float up)
-		{
-			var data = new PointerEventData(EventSystem.current) { delta = new Vector2(0, up) };
-			ExecuteEvents.Execute<IBeginDragHandler>(view.gameObject, data, (h, d) => h.OnBeginDrag((PointerEventData)d));
-			ExecuteEvents.Execute<IDragHandler>(view.gameObject, data, (h, d) => h.OnDrag((PointerEventData)d));
-			ExecuteEvents.Execute<IEndDragHandler>(view.gameObject, data, (h, d) => h.OnEndDrag((PointerEventData)d));
-			for (var i = 0; i < 2; i++)
-				EngineLoop.RunFrame();
-		}
-
 		// Heroes/data's hero with 59 more helms in her bag (room for 70): 62 unworn gear items. The page
 		// lists all 62 on 50 icons; dragging down the page turns the icons through the rest, a row of
 		// five a slot below another.
@@ -57,7 +44,9 @@ namespace Heroes.Tests
 					// the bag's eight free places).
 					while (view.verticalNormalizedPosition > 0.001f)
 					{
-						Drag(view, 20);
+						ItemDetailsTests.Drag(view, new Vector2(0, 20));
+						for (var i = 0; i < 2; i++)
+							EngineLoop.RunFrame();
 						seen.UnionWith(icons().Select(i => i.Item.ID));
 						// The rows shown lie a slot (20) apart, five icons each but the last.
 						var rows = icons().GroupBy(i => i.transform.position.y).OrderByDescending(r => r.Key).ToList();

@@ -11,13 +11,14 @@ namespace Heroes.Tests
 	/// <summary>The item and orb details opened from the hero screen's pages, on Heroes/data/details.</summary>
 	public class ItemDetailsTests
 	{
-		// The player's swipe on a popup's pages: a drag that far along the view (a negative way shows the next page).
-		private static void Swipe(ScrollRectSnap snap, float way)
+		// The player's drag on a scroll view, that far (on a popup's pages a negative x shows the next page;
+		// on a list a positive y moves it up, showing what lies below).
+		internal static void Drag(Component view, Vector2 way)
 		{
-			var data = new PointerEventData(EventSystem.current) { delta = new Vector2(way, 0) };
-			ExecuteEvents.Execute<IBeginDragHandler>(snap.gameObject, data, (h, d) => h.OnBeginDrag((PointerEventData)d));
-			ExecuteEvents.Execute<IDragHandler>(snap.gameObject, data, (h, d) => h.OnDrag((PointerEventData)d));
-			ExecuteEvents.Execute<IEndDragHandler>(snap.gameObject, data, (h, d) => h.OnEndDrag((PointerEventData)d));
+			var data = new PointerEventData(EventSystem.current) { delta = way };
+			ExecuteEvents.Execute<IBeginDragHandler>(view.gameObject, data, (h, d) => h.OnBeginDrag((PointerEventData)d));
+			ExecuteEvents.Execute<IDragHandler>(view.gameObject, data, (h, d) => h.OnDrag((PointerEventData)d));
+			ExecuteEvents.Execute<IEndDragHandler>(view.gameObject, data, (h, d) => h.OnEndDrag((PointerEventData)d));
 		}
 
 		// The page of a popup's pages at that place of its view (one page, not pages lying one on
@@ -75,7 +76,7 @@ namespace Heroes.Tests
 					Assert.Equal((9123L, "OAK BUCKLER"), ItemAt(details, 0));
 					Assert.Equal((9122L, "JADE AMULET"), ItemAt(details, -1));
 					Assert.Equal((9005L, "RUSTY HELM"), ItemAt(details, 1));
-					Swipe(HeroWorld.Get<ScrollRectSnap>(details, "_snap"), -60);
+					Drag(HeroWorld.Get<ScrollRectSnap>(details, "_snap"), new Vector2(-60, 0));
 					GameSession.WaitFor("the sixth item's details", () => ItemAt(details, 0).Item1 == 9005);
 					Assert.Equal((9123L, "OAK BUCKLER"), ItemAt(details, -1));
 					PopupManager.Instance.Clear(true, true);

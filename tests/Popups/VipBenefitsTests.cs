@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Network.Tests;
@@ -13,6 +12,18 @@ namespace Popups.Tests
 {
     public class VipBenefitsTests
     {
+        // The gem shop's VIP benefits button, tapped: the perks popup it opens.
+        private static PerksPopupBehaviour OpenVipBenefits()
+        {
+            GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.PremiumItemsShop);
+            GemShopPanel shop = null;
+            GameSession.WaitFor("the gem shop", () => (shop = UnityEngine.Object.FindObjectOfType<GemShopPanel>()) != null && !GameMaster.Switcher.DuringTransition());
+            OrbCardTests.Tap(shop, "_buttonVipBenefits");
+            PerksPopupBehaviour popup = null;
+            GameSession.WaitFor("the VIP benefits", () => (popup = UnityEngine.Object.FindObjectsOfType<PerksPopupBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null);
+            return popup;
+        }
+
         // The gem shop's VIP benefits button opens them: a page per VIP level (three), each with the
         // perks its level grants, and a pagination button per level.
         [Fact]
@@ -20,12 +31,7 @@ namespace Popups.Tests
         {
             using (PopupsWorld.Start())
             {
-                GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.PremiumItemsShop);
-                GemShopPanel shop = null;
-                GameSession.WaitFor("the gem shop", () => (shop = UnityEngine.Object.FindObjectOfType<GemShopPanel>()) != null && !GameMaster.Switcher.DuringTransition());
-                OrbCardTests.Tap(shop, "_buttonVipBenefits");
-                PerksPopupBehaviour popup = null;
-                GameSession.WaitFor("the VIP benefits", () => (popup = UnityEngine.Object.FindObjectsOfType<PerksPopupBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null);
+                var popup = OpenVipBenefits();
 
                 var pages = popup.GetComponentsInChildren<PerksPerLevelSlotBehaviour>().ToDictionary(p => PopupsWorld.Text(p, "_perkLevel"),
                     p => PopupsWorld.Get<List<SinglePerkSlotBehaviour>>(p, "_perkSlots").Where(s => s.gameObject.activeSelf).Select(s => PopupsWorld.Text(s, "_text")).ToArray());
@@ -57,12 +63,7 @@ namespace Popups.Tests
                 Application.logMessageReceived += log;
                 try
                 {
-                    GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.PremiumItemsShop);
-                    GemShopPanel shop = null;
-                    GameSession.WaitFor("the gem shop", () => (shop = UnityEngine.Object.FindObjectOfType<GemShopPanel>()) != null && !GameMaster.Switcher.DuringTransition());
-                    OrbCardTests.Tap(shop, "_buttonVipBenefits");
-                    PerksPopupBehaviour popup = null;
-                    GameSession.WaitFor("the VIP benefits", () => (popup = UnityEngine.Object.FindObjectsOfType<PerksPopupBehaviour>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null);
+                    var popup = OpenVipBenefits();
                     var view = (RectTransform)PopupsWorld.Get<ScrollRectSnap>(popup, "_gridSnap").transform;
                     // The level of the page in the view and its perks.
                     Func<(string, string)> shown = () => popup.GetComponentsInChildren<PerksPerLevelSlotBehaviour>().Where(p => Mathf.Abs(view.InverseTransformPoint(p.transform.position).x) < 1)
