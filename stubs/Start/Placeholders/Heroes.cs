@@ -143,10 +143,12 @@ namespace GameStart
             // The items index: its paging scroll (the snap on it, its content in its viewport, as wide as its pages) with a page per
             // tab (gear, orbs, set rewards) and a tab button each; the gear and orbs pages each hold a points bar and an
             // index panel, and the set rewards page's index panel is the gear's (the sets are the gear's). Its grid template
-            // and the grid's slot template (an item frame) are blank.
+            // lies its items' rows in its scroll view; the grid's slot template (an item frame) is blank.
             Panel<QLItemsIndexPanelBehaviour>(SceneSwitcher.GameplayScreen.ItemsIndex, panel =>
             {
                 panel.gameObject.AddComponent<CanvasGroup>();
+                var template = (Component)Get(panel, "_itemsCollectionTemplate");
+                LoopList((Component)Get(template, "_scroll"), (QLLoopGrid)Get(template, "_grid"));
                 var scroll = (ScrollRect)Get(panel, "_scroll");
                 scroll.viewport = ChildOf<RectTransform>(scroll);
                 scroll.content = ChildOf<RectTransform>(scroll.viewport);

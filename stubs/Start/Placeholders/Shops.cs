@@ -16,13 +16,15 @@ namespace GameStart
         {
             // The barter shops: a page and a tab button for each of the four shops; a page's offer
             // prefab holds the offer slot, its level requirement line in a box of its own and its buy
-            // button showing the title, the currency's picture and the price; a page holds three tabs
-            // in its tab grid, each button selecting its tab, and three currency slots.
+            // button showing the title, the currency's picture and the price; its offers lie in rows in
+            // its scroll view; a page holds three tabs in its tab grid, each button selecting its tab,
+            // and three currency slots.
             Panel<QLBarterShopMainPanelBehaviour>(SceneSwitcher.GameplayScreen.BarterShop, shop =>
             {
                 var pages = Enumerable.Range(0, 4).Select(i => ChildOf<QLBarterShopPanelBehaviour>(shop)).ToList();
                 foreach (var page in pages)
                 {
+                    LoopList((Component)Get(Get(page, "_page"), "_view"), (QLLoopGrid)Get(Get(page, "_page"), "_grid"));
                     Set(Get(page, "_page"), "_offerPrefab", Template<QLBarterShopOfferSlot>(offer =>
                     {
                         var box = new GameObject("_requirementBox").AddComponent<RectTransform>();
