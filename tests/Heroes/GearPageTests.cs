@@ -13,8 +13,8 @@ namespace Heroes.Tests
 	public class GearPageTests
 	{
 		// Heroes/data's hero with 59 more helms in her bag (room for 70): 62 unworn gear items. The page
-		// lists all 62 on 50 icons; dragging down the page turns the icons through the rest, a row of
-		// five a slot below another.
+		// lists all 62 on 50 icons; dragging down the page a row at a time turns the icons through the
+		// rest, a row of five a slot below another, each row in view with its items.
 		[Fact]
 		public void DraggingDownTheGearPageShowsEveryItemPastTheFiftieth()
 		{
@@ -40,21 +40,27 @@ namespace Heroes.Tests
 					GameSession.WaitFor("the gear", () => grid.ItemsCount() == 62 && icons().Count == 50);
 					Assert.Equal(50, grid.CreatedBehavioursCount);
 					var seen = new HashSet<long>(icons().Select(i => i.Item.ID));
-					// A row a drag down to the page's end: its last rows show the 51st to 62nd items (and
-					// the bag's eight free places).
+					var items = HeroWorld.Get<List<object>>(grid, "_items");
+					var place = (RectTransform)view.transform;
+					// The first row's height in the grid; the rows lie a slot (20) below another.
+					var first = grid.transform.InverseTransformPoint(icons().Single(i => i.Item == items[0]).transform.position).y;
+					// A row a drag down to the page's end: each row lying (even partly) within the view shows
+					// its five items (the last row its two) at its place.
 					while (view.verticalNormalizedPosition > 0.001f)
 					{
 						ItemDetailsTests.Drag(view, new Vector2(0, 20));
 						for (var i = 0; i < 2; i++)
 							EngineLoop.RunFrame();
 						seen.UnionWith(icons().Select(i => i.Item.ID));
-						// The rows shown lie a slot (20) apart, five icons each but the last.
-						var rows = icons().GroupBy(i => i.transform.position.y).OrderByDescending(r => r.Key).ToList();
-						Assert.All(rows.SkipLast(1), r => Assert.Equal(5, r.Count()));
-						Assert.All(rows.Skip(1).Zip(rows), r => Assert.Equal(20f, r.Second.Key - r.First.Key, 3));
+						for (var row = 0; row * 5 < items.Count; row++)
+						{
+							var y = grid.transform.TransformPoint(new Vector3(0, first - 20 * row)).y;
+							var inView = place.InverseTransformPoint(new Vector3(0, y)).y;
+							if (inView - 10 < place.rect.yMax && inView + 10 > place.rect.y)
+								Assert.All(items.Skip(row * 5).Take(5), item => Assert.Contains(icons(), i => i.Item == item && Mathf.Abs(i.transform.position.y - y) < 0.01f));
+						}
 					}
-					Assert.Equal(50, grid.SkipItemsCount);
-					Assert.Equal(Enumerable.Range(9247, 12).Select(id => (long)id), icons().Select(i => i.Item.ID));
+					Assert.Equal(9258, icons().Last().Item.ID);
 					Assert.Equal(GameMaster.Hero.Gear.GetInventoryItemIdsByType(InventoryType.Gear, InventorySort.None).OrderBy(id => id), seen.OrderBy(id => id));
 					HeroWorld.LeaveScreen();
 					Assert.Empty(errors);

@@ -143,7 +143,10 @@ namespace GameStart
         /// its pages side by side in one row from the view's left end, each as large as the view, and
         /// keeps a page on each side of the one shown, turning them as the view passes halfway between
         /// two. Another lies its rows one below another from the view's top, in its columns (one when it
-        /// names none), five rows to the view's height.
+        /// names none), five rows to the view's height, below the grid's top margin (up to a row's
+        /// height, as the gear's, which the game sets when it lists the items), and turns a row away
+        /// only once the view has passed a row beyond it, so that the row is out of view with or
+        /// without the margin.
         /// </summary>
         private static void LoopList(Component view, QLLoopGrid grid, bool paged = false)
         {
@@ -177,6 +180,7 @@ namespace GameStart
             Set(grid, "_columns", columns);
             Set(grid, "_slotSize", new Vector2(rect.rect.width / columns, rect.rect.height / 5));
             Set(grid, "_dontChangeWidth", true);
+            Set(grid, "_repositionOffset", Mathf.CeilToInt(rect.rect.height / 5));
         }
 
         /// <summary>The scales of the items' stat bars, smallest first.</summary>
