@@ -13,14 +13,14 @@ namespace Guild.Tests
         {
             using (var session = GuildWorld.Start(GuildWorld.Member))
             {
-                // The screen asks for the shops and shows the limited one's offers; the unlimited tab, its own.
+                // The screen asks for the shops and brings the limited one's offers alone into its view; the unlimited tab, its own.
                 var panel = GuildWorld.ShowScreen<QLGuildShopPanel>(SceneSwitcher.GameplayScreen.GuildShop);
                 GameSession.WaitFor("the guild shop's offers", () => panel.GetComponentInChildren<QLGuildShopOfferSlot>() != null);
                 var snap = GuildWorld.Field<ScrollRectSnap>(panel, "_scrollRectSnap");
                 var tabs = GuildWorld.Field<System.Collections.Generic.List<QLGuildShopBottomButtonBehaviour>>(panel, "_guildBottomButtons");
-                Assert.Equal(new[] { "IRON INGOT" }, Offers(snap));
+                GameSession.WaitFor("the limited offers alone in view", () => Offers(snap).SequenceEqual(new[] { "IRON INGOT" }), 5);
                 GuildWorld.Field<UnityEngine.UI.Button>(tabs[1], "_button").onClick.Invoke();
-                Assert.Equal(new[] { "ENERGY STEW" }, Offers(snap));
+                GameSession.WaitFor("the unlimited offers alone in view", () => Offers(snap).SequenceEqual(new[] { "ENERGY STEW" }), 5);
                 var offer = GameMaster.World.GuildShops.GetShop(GuildShopType.Unlimited).GetOffers()[0];
                 var slot = snap.GetCenteredObject().GetComponentInChildren<QLGuildShopOfferSlot>();
                 // Its buy button shows its title, the guild coins' icon and the price.
@@ -34,14 +34,15 @@ namespace Guild.Tests
                 Assert.Equal("41", GuildWorld.Sent(session, "shops/guildshopbuy/", "component_id"));
                 // The limited tab shows its own again.
                 GuildWorld.Field<UnityEngine.UI.Button>(tabs[0], "_button").onClick.Invoke();
-                Assert.Equal(new[] { "IRON INGOT" }, Offers(snap));
+                GameSession.WaitFor("the limited offers alone in view again", () => Offers(snap).SequenceEqual(new[] { "IRON INGOT" }), 5);
             }
         }
 
-        /// <summary>The names of the offers on the page the shop's view rests on.</summary>
+        /// <summary>The names of the offers that lie within the shop's view.</summary>
         private static string[] Offers(ScrollRectSnap snap)
         {
-            return snap.GetCenteredObject().GetComponentsInChildren<QLGuildShopOfferSlot>()
+            var view = snap.GetComponent<UnityEngine.UI.ScrollRect>().viewport;
+            return snap.GetComponentsInChildren<QLGuildShopOfferSlot>().Where(s => view.rect.Contains((Vector2)view.InverseTransformPoint(s.transform.position)))
                 .Select(s => GuildWorld.Field<TMPro.TextMeshProUGUI>(s, "_name").text).ToArray();
         }
 

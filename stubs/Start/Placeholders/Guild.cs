@@ -31,8 +31,10 @@ namespace GameStart
             Panel<QLGuildChoicePanelBehaviour>(Screen.GuildChoice, choice =>
             {
                 // The guild slot's requirements fade through their canvas group, its flag draws on its raw image;
-                // the member's page holds the guild preview.
-                var slot = Get(Get(choice, "_guildSearchBehaviour"), "_slotTemplate");
+                // the member's page holds the guild preview. The found guilds' slots lie in the search's scroll view.
+                var search = Get(choice, "_guildSearchBehaviour");
+                LoopList((Component)Get(search, "_slots"), (QLLoopGrid)Get(search, "_grid"));
+                var slot = Get(search, "_slotTemplate");
                 var requirements = (GuildRequirementWidget)Get(slot, "_guildReqWidget");
                 Set(requirements, "_canvasGroup", requirements.gameObject.AddComponent<CanvasGroup>());
                 Flag((QLFlagComponent)Get(slot, "_flagComponent"));
@@ -119,16 +121,25 @@ namespace GameStart
                 Set(academy, "_amountSlots", ChildrenOf<QLGuildTributeAmountSlot>(academy, 3).ToArray());
             });
             // The guild shop: the scroll, snapping to its pages, holds in its view a page per shop
-            // (limited, unlimited) with the offer slot, its offers' rows in its scroll view; a tab button per shop, whose click selects its
+            // (limited, unlimited), side by side in one row from the view's left end, each as large as
+            // the view, with the offer slot, its offers' rows in its scroll view; a tab button per shop, whose click selects its
             // page; the guild coin.
             Panel<QLGuildShopPanel>(Screen.GuildShop, shop =>
             {
                 var scroll = ((Component)Get(shop, "_scrollRectSnap")).GetComponent<UnityEngine.UI.ScrollRect>();
                 scroll.viewport = ChildOf<RectTransform>(scroll);
                 scroll.content = ChildOf<RectTransform>(scroll.viewport);
+                scroll.vertical = false;
+                var size = scroll.viewport.rect.size;
                 var pages = ChildrenOf<QLGuildShopPageBehaviour>(scroll.content, 2);
+                scroll.content.anchorMin = scroll.content.anchorMax = scroll.content.pivot = new Vector2(0f, 0.5f);
+                scroll.content.sizeDelta = new Vector2(size.x * pages.Count, size.y);
                 foreach (var page in pages)
                 {
+                    var place = (RectTransform)page.transform;
+                    place.anchorMin = place.anchorMax = place.pivot = new Vector2(0f, 0.5f);
+                    place.sizeDelta = size;
+                    place.anchoredPosition = new Vector2(size.x * pages.IndexOf(page), 0f);
                     LoopList((Component)Get(page, "_view"), (QLLoopGrid)Get(page, "_grid"));
                     Set(page, "_offerPrefab", Template<QLGuildShopOfferSlot>().gameObject);
                 }
