@@ -226,7 +226,7 @@ namespace GameStart
                     Bare(nameof(Popup), popup.Value, popup.Key, null);
         }
 
-        /// <summary>A bare placeholder, with only what its script reads at once from its layout.</summary>
+        /// <summary>A bare placeholder, with only what its script reads at once from its layout (and its looping list's layout).</summary>
         private static void Bare(string helper, Type script, params object[] args)
         {
             var prefab = (GameObject)typeof(Placeholders).GetMethod(helper).MakeGenericMethod(script).Invoke(null, args);
@@ -247,6 +247,24 @@ namespace GameStart
                     break;
                 case QLOrbDetailsPopupBehaviour orb:
                     Set(orb, "_itemPrefab", Template<QLItemIcon>().gameObject);
+                    break;
+                // The looping lists, their rows in a scroll view: one of their own for the banner
+                // editor's parts, the guild's statistics and its join requests; the one their script
+                // names for the arena's battle history and a mini event's milestones.
+                case QLBannerEditorPopup banner:
+                    LoopList(ChildOf<UnityEngine.UI.ScrollRect>(banner), (QLLoopGrid)Get(banner, "_loopGrid"));
+                    break;
+                case QLGuildStatPopup statistics:
+                    LoopList(ChildOf<UnityEngine.UI.ScrollRect>(statistics), (QLLoopGrid)Get(statistics, "_grid"));
+                    break;
+                case QLGuildJoinRequestsPopupBehaviour requests:
+                    LoopList(ChildOf<UnityEngine.UI.ScrollRect>(requests), (QLLoopGrid)Get(requests, "_grid"));
+                    break;
+                case QLPvpBattleHistoryPopup history:
+                    LoopList((Component)Get(history, "_scrollView"), (QLLoopGrid)Get(history, "_grid"));
+                    break;
+                case QLMiniEventMilestonesPopup milestones:
+                    LoopList((Component)Get(milestones, "_tiersScroll"), (QLLoopGrid)Get(milestones, "_tiersLoopGrid"));
                     break;
                 // The private chat's header holds the contact's avatar.
                 case Component chat when script == PopupScripts[PopupType.ChatPrivate]:
