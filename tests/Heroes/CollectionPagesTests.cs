@@ -138,14 +138,14 @@ namespace Heroes.Tests
 					&& profile.gameObject.activeInHierarchy && !HeroWorld.Get<GameObject>(profile, "_loading").activeSelf);
 
 				profile.OnClickCompareSwitch();
-				// The bars count up to their values.
-				GameSession.RunUntil(() => false, 0.6);
+				// The comparison fades in, its bars count up to their values: health, attack, defence, magic, hers on
+				// the left, his on the right.
+				GameSession.WaitFor("the heroes' comparison shown, its bars counted up", () => profile.GetComponentInChildren<QLHeroComparePopupBehaviour>() is var shownCompare && shownCompare != null
+					&& HeroWorld.Get<CanvasGroup>(shownCompare, "_canvasGroup").alpha == 1f
+					&& string.Join(" ", new[] { "_leftProfileBehaviour", "_rightProfileBehaviour" }.SelectMany(f => HeroWorld.Get<List<QLHeroSingleStatBarBehaviour>>(HeroWorld.Get<QLHeroComparisonSingleCharacterBehaviour>(shownCompare, f), "_statBars"))
+						.Select(b => HeroWorld.Text(b.gameObject, "_statValueText"))) == "60 40 15 0 900 120 80 40");
 				var compare = profile.GetComponentInChildren<QLHeroComparePopupBehaviour>();
-				// Health, attack, defence, magic: hers on the left, his on the right.
 				var sides = new[] { "_leftProfileBehaviour", "_rightProfileBehaviour" }.Select(f => HeroWorld.Get<QLHeroComparisonSingleCharacterBehaviour>(compare, f));
-				Assert.Equal(new[] { new[] { "60", "40", "15", "0" }, new[] { "900", "120", "80", "40" } },
-					sides.Select(s => HeroWorld.Get<List<QLHeroSingleStatBarBehaviour>>(s, "_statBars").Select(b => HeroWorld.Text(b.gameObject, "_statValueText")).ToArray()));
-				Assert.Equal(1f, HeroWorld.Get<CanvasGroup>(compare, "_canvasGroup").alpha);
 				// Both sides' bars on one scale, past his best stat (900): its half and full marks.
 				Assert.Equal(new[] { ("500", "1000"), ("500", "1000") }, HeroWorld.Get<TMPro.TextMeshProUGUI[]>(compare, "_halfScales").Zip(HeroWorld.Get<TMPro.TextMeshProUGUI[]>(compare, "_maxScales"), (h, m) => (h.text, m.text)));
 				// What each wears, a slot per equip slot: her helm and vest; his vest and blade.
@@ -159,7 +159,8 @@ namespace Heroes.Tests
 				QLItemComparePopupBehaviour items = null;
 				GameSession.WaitFor("the items' comparison", () => (items = Object.FindObjectOfType<QLItemComparePopupBehaviour>()) != null && PopupManager.Instance.IsPopupVisible(PopupType.CompareItems));
 				// The bars count up to their values.
-				GameSession.RunUntil(() => false, 0.5);
+				GameSession.WaitFor("the vests' health counted up", () => HeroWorld.Get<QLCompareItemDetailsPopupBehaviour>(items, "_spawnedBehaviour") is var shownDetails && shownDetails != null
+					&& string.Join(" ", new[] { "_leftItemBehaviour", "_rightItemBehaviour" }.Select(f => HeroWorld.Text(HeroWorld.Get<List<QLItemStatisticBarBehaviour>>(HeroWorld.Get<QLSingleItemCompareDetailsBehaviour>(shownDetails, f), "_statBars")[0].gameObject, "_statValueText"))) == "127 75");
 				var details = HeroWorld.Get<QLCompareItemDetailsPopupBehaviour>(items, "_spawnedBehaviour");
 				Assert.Equal((9002L, 9312L), (HeroWorld.Get<GearItem>(details, "_leftItem").ID, HeroWorld.Get<GearItem>(details, "_rightItem").ID));
 				var vests = new[] { "_leftItemBehaviour", "_rightItemBehaviour" }.Select(f => HeroWorld.Get<QLSingleItemCompareDetailsBehaviour>(details, f)).ToList();
@@ -170,17 +171,17 @@ namespace Heroes.Tests
 
 				// His first collection's page: the boots in slot 1, the ring in slot 2; his second's: the gloves.
 				profile.OnClickCollectionOne();
-				GameSession.RunUntil(() => false, 0.5);
 				var snap = HeroWorld.Get<ScrollRectSnap>(profile, "_horizontalSnap");
 				var collections = HeroWorld.Get<QLHeroProfileCollectionPanelBehaviour[]>(profile, "_collections");
-				Assert.Equal(collections[0].transform, snap.GetCenteredObject());
-				Assert.Equal(0f, HeroWorld.Get<CanvasGroup>(compare, "_canvasGroup").alpha);
+				GameSession.WaitFor("his first collection's page, the heroes' comparison faded out", () => snap.GetCenteredObject() == collections[0].transform
+					&& HeroWorld.Get<CanvasGroup>(compare, "_canvasGroup").alpha == 0f);
 				Assert.Equal(new long?[] { 9314, 9315, null }, HeroWorld.Get<List<QLCollectionSlot>>(collections[0], "_slots").Take(3).Select(ItemOf));
+				var rested = false;
+				snap.OnSnapEndEvent += () => rested = true;
 				profile.OnClickCollectionTwo();
-				GameSession.RunUntil(() => false, 0.5);
+				GameSession.WaitFor("the view to rest on his second collection's page", () => rested && snap.GetCenteredObject() == collections[1].transform);
 				Application.logMessageReceived -= log;
 
-				Assert.Equal(collections[1].transform, snap.GetCenteredObject());
 				Assert.Equal(new long?[] { 9316, null }, HeroWorld.Get<List<QLCollectionSlot>>(collections[1], "_slots").Take(2).Select(ItemOf));
 				Assert.Empty(thrown);
 				PopupManager.Instance.Clear(true, true);

@@ -108,8 +108,12 @@ namespace Heroes.Tests
 					&& (page = ItemDetailsTests.PageAt(details, 0) as QLItemDetailsBehaviour)?.GetItem()?.ID == 9302
 					&& (ItemDetailsTests.PageAt(details, -1) as QLItemDetailsBehaviour)?.GetItem()?.ID == 9301);
 				page.OnClickCompareSwitch();
-				// The bars count up to their values.
-				GameSession.RunUntil(() => false, 0.5);
+				// The bars count up to their values: health, attack, defence, magic. The hero's vest at level 14: health
+				// (50 + 5 * 13) * 1.1 with its set bonus active (the helm worn), and the magic her collections add; his at
+				// level 6: 50 + 5 * 5.
+				GameSession.WaitFor("the vests' bars counted up", () => page.GetComponentInChildren<QLCompareItemDetailsPopupBehaviour>() is var shownCompare && shownCompare != null
+					&& string.Join(" ", new[] { "_leftItemBehaviour", "_rightItemBehaviour" }.SelectMany(f => HeroWorld.Get<List<QLItemStatisticBarBehaviour>>(HeroWorld.Get<QLSingleItemCompareDetailsBehaviour>(shownCompare, f), "_statBars"))
+						.Select(b => HeroWorld.Text(b.gameObject, "_statValueText"))) == "127 0 0 6 75 0 0 0");
 				Application.logMessageReceived -= log;
 
 				Assert.Empty(thrown);
@@ -118,13 +122,9 @@ namespace Heroes.Tests
 				Assert.Equal(new[] { (1, true), (6, false) }, marks.Select(m => (
 					HeroWorld.Get<List<Image>>(m, "_iconsSet").FindIndex(i => i.gameObject.activeSelf),
 					HeroWorld.Get<Image>(m, "_frameSprite").color == Color.white)));
-				// Health, attack, defence, magic. The hero's vest at level 14: health (50 + 5 * 13) * 1.1 with
-				// its set bonus active (the helm worn), and the magic her collections add; his at level 6: 50 + 5 * 5.
 				var compare = page.GetComponentInChildren<QLCompareItemDetailsPopupBehaviour>();
 				var sides = new[] { "_leftItemBehaviour", "_rightItemBehaviour" }.Select(f => HeroWorld.Get<QLSingleItemCompareDetailsBehaviour>(compare, f)).ToList();
 				Assert.Equal(new[] { "LEATHER VEST", "LEATHER VEST" }, sides.Select(s => HeroWorld.Text(s.gameObject, "_name")));
-				Assert.Equal(new[] { new[] { "127", "0", "0", "6" }, new[] { "75", "0", "0", "0" } },
-					sides.Select(s => HeroWorld.Get<List<QLItemStatisticBarBehaviour>>(s, "_statBars").Select(b => HeroWorld.Text(b.gameObject, "_statValueText")).ToArray()));
 				// The orb docked in his vest, on his side only, in the health orbs' place and label (the
 				// first of health, attack, defence): the Vital Orb at level 4, health 20 + 2 * 3.
 				Assert.Equal(new[] { true, false, false }, HeroWorld.Get<List<RectTransform>>(sides[1], "_orbParents").Select(o => o.gameObject.activeSelf));
