@@ -18,9 +18,9 @@ namespace Guild.Tests
                 GameSession.WaitFor("the guild shop's offers", () => panel.GetComponentInChildren<QLGuildShopOfferSlot>() != null);
                 var snap = GuildWorld.Field<ScrollRectSnap>(panel, "_scrollRectSnap");
                 var tabs = GuildWorld.Field<System.Collections.Generic.List<QLGuildShopBottomButtonBehaviour>>(panel, "_guildBottomButtons");
-                GameSession.WaitFor("the limited offers alone in view", () => Offers(snap).SequenceEqual(new[] { "IRON INGOT" }), 5);
+                GameSession.WaitFor("the limited offers alone in view", () => Offers(snap).SequenceEqual(new[] { "IRON INGOT" }));
                 GuildWorld.Field<UnityEngine.UI.Button>(tabs[1], "_button").onClick.Invoke();
-                GameSession.WaitFor("the unlimited offers alone in view", () => Offers(snap).SequenceEqual(new[] { "ENERGY STEW" }), 5);
+                GameSession.WaitFor("the unlimited offers alone in view", () => Offers(snap).SequenceEqual(new[] { "ENERGY STEW" }));
                 var offer = GameMaster.World.GuildShops.GetShop(GuildShopType.Unlimited).GetOffers()[0];
                 var slot = snap.GetCenteredObject().GetComponentInChildren<QLGuildShopOfferSlot>();
                 // Its buy button shows its title, the guild coins' icon and the price.
@@ -34,7 +34,7 @@ namespace Guild.Tests
                 Assert.Equal("41", GuildWorld.Sent(session, "shops/guildshopbuy/", "component_id"));
                 // The limited tab shows its own again.
                 GuildWorld.Field<UnityEngine.UI.Button>(tabs[0], "_button").onClick.Invoke();
-                GameSession.WaitFor("the limited offers alone in view again", () => Offers(snap).SequenceEqual(new[] { "IRON INGOT" }), 5);
+                GameSession.WaitFor("the limited offers alone in view again", () => Offers(snap).SequenceEqual(new[] { "IRON INGOT" }));
             }
         }
 
