@@ -183,11 +183,11 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 // We need to exclude possible 'self' storks, that kinda mess the kind of strokes calculations
                 if (effect.TargetTeam == ActiveTargetTeam.Enemy)
                 {
-                    _hasHitAllEffect = effect.TargetRange == ActiveTargetRange.All;
+                    _hasHitAllEffect |= effect.TargetRange == ActiveTargetRange.All;
                     // Single or random ranges count as single targets. One strike sets the single
                     // flag and several strikes set the many flag.
-                    _hasHitSingleEffect = effect.Times == 1 && effect.TargetRange != ActiveTargetRange.All;
-                    _hasHitManySingleEffects = effect.Times > 1 && effect.TargetRange != ActiveTargetRange.All;
+                    _hasHitSingleEffect |= effect.Times == 1 && effect.TargetRange != ActiveTargetRange.All;
+                    _hasHitManySingleEffects |= effect.Times > 1 && effect.TargetRange != ActiveTargetRange.All;
                 }
 
                 return effect;
