@@ -310,6 +310,10 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     {
                         // Allow to pass skill color + cost number directly: sim:colorId-ballsSpent-targetPos
                         var parts = _battleMoves[0].Replace("sim:", "").Split('-');
+                        // The last queued sim move stays, so a lone one is cast every turn; one
+                        // followed by other moves is used once.
+                        if (_battleMoves.Count > 1)
+                            _battleMoves.RemoveAt(0);
                         if (parts.Length == 3)
                         {
                             int.TryParse(parts[0], out var color);
