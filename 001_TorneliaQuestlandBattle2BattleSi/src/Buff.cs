@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Tornelia.Questland.Battle2.BattleSimulator
 {
@@ -132,7 +133,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             // sign.
             int code1 = _buffId * 100 + effectCode;
 
-            return "[" + code1 + ",\"" + _assetCode + "\"," + _value + "," + _duration + "]";
+            return "[" + code1 + ",\"" + _assetCode + "\"," + _value.ToString(CultureInfo.InvariantCulture) + "," + _duration + "]";
         }
     }
 }
