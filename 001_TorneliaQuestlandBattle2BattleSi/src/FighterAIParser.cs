@@ -32,6 +32,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 case "player_attacker": return FighterAI.player_attacker;
                 case "player_defender": return FighterAI.player_defender;
                 case "player_campaign": return FighterAI.player_campaign;
+                case "player_event_boss": return FighterAI.player_event_boss;
                 // Any unrecognised label becomes the ordinary campaign monster, so a misspelt
                 // player label is treated as a monster.
                 default: return FighterAI.mob_campaign;
