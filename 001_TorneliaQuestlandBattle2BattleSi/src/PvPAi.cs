@@ -121,8 +121,8 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     while (effects.MoveNext())
                     {
                         EffectBase effect = effects.Current;
-                        hasStun = (effect is EffectStun);
-                        hasChain = (effect is EffectChain);
+                        hasStun |= (effect is EffectStun);
+                        hasChain |= (effect is EffectChain);
                         EffectHit effectHit = effect as EffectHit;
                         if (effectHit != null)
                         {

@@ -185,10 +185,8 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 						long healed = 0L;
                         foreach (EffectBase effect in skill.ListEffects)
 						{
-							// Only the last effect's type decides stuns and chains, because each
-							// loop pass overwrites them.
-							stuns = (effect is EffectStun);
-							chains = (effect is EffectChain);
+							stuns |= (effect is EffectStun);
+							chains |= (effect is EffectChain);
 							EffectHit effectHit = effect as EffectHit;
 							if (effectHit != null)
 							{
