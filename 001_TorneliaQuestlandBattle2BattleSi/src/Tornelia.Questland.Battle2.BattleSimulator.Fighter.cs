@@ -779,16 +779,16 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             this._turnsCnt++;
 
             // The shield bonus is applied only when the boss increment changes. Both max and
-            // current shield grow by the new total, and the increase is added on top of earlier
-            // increases.
+            // current shield grow by the change since the last applied total.
             if (this._bossShieldArray != null)
             {
                 long bossShdVal = GetAttributeIncreaseFromArray(this._bossShieldArray);
                 if (bossShdVal != this._lastShieldArrayBonus)
                 {
+                    long bossShdDelta = bossShdVal - this._lastShieldArrayBonus;
                     this._lastShieldArrayBonus = bossShdVal;
-                    this._shield0 += bossShdVal;
-                    this.AlterShield(bossShdVal);
+                    this._shield0 += bossShdDelta;
+                    this.AlterShield(bossShdDelta);
                 }
             }
 
@@ -996,8 +996,9 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             else if (spirits.Count == 4)
             {
                 // Four spirits must fill a 2x2 square, which the bounding box check below
-                // enforces. A colour mismatch only stops the loop early and leaves the bounds
-                // unfinished, so the box check then fails and the move falls back.
+                // enforces. A colour mismatch stops the loop early and marks the move invalid,
+                // so the box check then fails and the move falls back.
+                bool sameColor = true;
                 int minX = 10;
                 int maxX = -1;
                 int minY = 10;
@@ -1014,10 +1015,11 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     }
                     if (outSpiritsColor != this._spirits[spirit.x, spirit.y])
                     {
+                        sameColor = false;
                         break;
                     }
                 }
-                if (maxX - minX == 1 && maxY - minY == 1)
+                if (sameColor && maxX - minX == 1 && maxY - minY == 1)
                 {
                     outSpiritsCount = 4;
                 }
