@@ -193,7 +193,11 @@ namespace Tornelia.Stone.FlowProfiler
 				}
 				num += milestone.ConnectionTime;
 			}
-			// Throws on an empty list, which happens after Cancel or before any milestone.
+			// An empty list, which happens after Cancel or before any milestone, yields only the header.
+			if (list.Count == 0)
+			{
+				return stringBuilder.ToString();
+			}
 			FlowProfiler.Milestone milestone3 = list[list.Count - 1];
 			stringBuilder.AppendFormat("{0}\n", milestone3.Name);
 			stringBuilder.AppendFormat("TOTAL      : {0} ms ({1:F4} s)\n", milestone3.Time, milestone3.Time / 1000.0);
