@@ -83,6 +83,7 @@ namespace Tornelia.Stone.PerformanceMonitoring
                 // below.
                 _logger?.Dispose();
                 _logger = null;
+                _sender = null;
                 DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                 double secondsSinceEpoch = (DateTime.UtcNow - unixEpoch).TotalSeconds;
                 // Whole seconds since the Unix epoch, e.g. 1.5e9 seconds gives id 1500000000; two
@@ -112,7 +113,7 @@ namespace Tornelia.Stone.PerformanceMonitoring
                 }
             }
 
-            // A sender is built only once; later Initialize calls keep it even if the config
+            // A sender is built once per session; later Initialize calls keep it even if the config
             // changes, and only the session id below is refreshed.
             if (_sender == null)
             {
