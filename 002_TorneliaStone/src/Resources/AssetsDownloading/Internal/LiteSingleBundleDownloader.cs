@@ -56,12 +56,9 @@ namespace Tornelia.Stone.Resources.AssetsDownloading.Internal
                 return;
             }
 
-            // The flag is read right after the single try returns, so only a retry signalled
-            // before that call returns is seen here.
-            bool retry = false;
-
-            DownloadSingleBundleSingleTry(assetBundle, callback, () => { retry = true; });
-            if (retry)
+            // A retry may be signalled before the single try returns or later when the request
+            // completes, so the next attempt is scheduled from the signal itself.
+            Action retry = () =>
             {
                 // The sleep runs inside Future.Process, away from the main thread, and the next
                 // attempt is dispatched back.
@@ -72,7 +69,9 @@ namespace Tornelia.Stone.Resources.AssetsDownloading.Internal
                     Thread.Sleep(1000);
                     Dispatcher.InvokeAsync(() => { DownloadSingleBundle(assetBundle, callback, nextRetry); });
                 });
-            }
+            };
+
+            DownloadSingleBundleSingleTry(assetBundle, callback, retry);
         }
 
         private void DownloadSingleBundleSingleTry(AssetBundleInfo assetBundle, Action<AssetData, byte[]> callback,
