@@ -875,9 +875,13 @@ namespace Tornelia.Stone.Resources.Internal
 				ResourcesManager.Log("=== ASSET BUNDLE DOWNLOADER | COULD NOT GET ASSET BUNDLE: ", info.GraphicsId);
 				AssetProfiler.Mark(info?.GraphicsId ?? 0, "retrying download");
 
-				// On failure the queued onLoad delegates are not invoked, so the retry inside them
-				// does not run from here.
+				// On failure the queued onLoad delegates get the failed resource, so the retry inside
+				// them runs from here.
 				_downloadingBundleRef.Remove(bundleRef);
+				for (int i = 0; i < onLoad.Count; i++)
+				{
+					onLoad[i]?.Invoke(resource, () => { });
+				}
 				DownloadNextAsset();
 			}
 		}
