@@ -49,6 +49,7 @@ namespace Tornelia.Stone.Resources.Internal
             if (_isDownloading)
             {
                 GLog.Info("Already downloading assets list!");
+                return;
             }
 
             var uri = _settings.AssetsListURI.Get();
@@ -180,6 +181,7 @@ namespace Tornelia.Stone.Resources.Internal
                     if (!DownloadAssetPackAssetsList(uri, newAssetsCRC, calculateAssetsSize, ++retyCount))
                     {
                         _isDownloading = false;
+                        TriggerGotAssetsListOnce(false);
                     }
                     return;
                 }
