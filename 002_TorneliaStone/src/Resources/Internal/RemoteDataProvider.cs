@@ -166,6 +166,8 @@ namespace Tornelia.Stone.Resources.Internal
             var webException = lastException as WebException;
             var webResponse = webException?.Response as System.Net.HttpWebResponse;
             GLog.ServerResponse(info.Uri, string.Empty, webResponse != null ? (int)webResponse.StatusCode : 0);
+            if (webResponse != null)
+                webResponse.Close();
             // With retries off, the first counted failure reports null data with length 0 to the
             // callback. Buffer regrowth and silent retries keep retryCount unchanged, so they
             // still proceed.
@@ -425,6 +427,13 @@ namespace Tornelia.Stone.Resources.Internal
                 Thread.MemoryBarrier();
                 if (info.Progress != null)
                     info.Progress(dataProgress, normalizedProgress);
+
+                if (info.Canceled)
+                {
+                    if (OnHTTPResponse != null)
+                        OnHTTPResponse.Invoke(null);
+                    yield break;
+                }
 
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
