@@ -40,6 +40,7 @@ public class GuildRequirementWidget : MonoBehaviour
     
     public void Hide()
     {
+        _enabled = false;
         AnimateOut();
     }
 
