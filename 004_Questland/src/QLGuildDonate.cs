@@ -29,7 +29,8 @@ public class QLGuildDonate : Questland.ExtendedMonoBehaviour
   protected override void Awake()
   {
     ListenToEvents(
-      Questland.GameEventType.HeroStatsChanged
+      Questland.GameEventType.HeroStatsChanged,
+      Questland.GameEventType.GuildsUpdated
     );
     Questland.Di.TryResolve(ref _treasures);
     base.Awake();
