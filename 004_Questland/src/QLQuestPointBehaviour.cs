@@ -159,14 +159,14 @@ public class QLQuestPointBehaviour : ExtendedMonoBehaviour
         }
 
         // Slots are only created when there are fewer than rewards; in that case one slot is
-        // created for every reward, added on top of the existing ones. _rewards needs at least
+        // created for each reward that has no slot yet. _rewards needs at least
         // rewards.Count parents.
         if (_slots.Count >= rewards.Count)
         {
             return;
         }
 
-        for (var i = 0; i < rewards.Count; i++)
+        for (var i = _slots.Count; i < rewards.Count; i++)
         {
             var instantiated = Instantiate(_slotPrefab, _rewards[i], false);
             if (instantiated != null)
