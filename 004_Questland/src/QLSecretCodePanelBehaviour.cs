@@ -553,7 +553,7 @@ public class QLSecretCodePanelBehaviour : GenericPanel
         bool isUnlocked = GameMaster.World.FeaturesUnlock.IsFeatureUnlocked(FeatureType.SecretCode);
         string code = GameMaster.Hero.Stats.SecretCode;
         SecretCodeReward currentRewardIndex = GameMaster.World.SecretCodes.OtherReward();
-        int requiredPoints = GetRequiredPointsForMyCodes() - GameMaster.Hero.Data.SecretCodesByMe;
+        int requiredPoints = GetRequiredPointsForOtherCodes() - GameMaster.Hero.Data.SecretCodesByMe;
 
         _friendCodeLockObj.SetActive(!isUnlocked);
         _btnFriendCodeConfirm.gameObject.SetActive(isUnlocked == true);
