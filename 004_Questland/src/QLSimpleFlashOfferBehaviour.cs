@@ -135,7 +135,7 @@ public class QLSimpleFlashOfferBehaviour : ExtendedMonoBehaviour, ISpecialOfferS
 	private void SetTitles()
 	{
 		_bigTitleText.gameObject.Activate();
-		_smallText.gameObject.Activate();
+		_smallTitleText.gameObject.Activate();
 		_bigTitleText.text = _premiumStoreProduct.Name1;
 		_smallTitleText.text = _premiumStoreProduct.Name2;
 	}
@@ -207,14 +207,14 @@ public class QLSimpleFlashOfferBehaviour : ExtendedMonoBehaviour, ISpecialOfferS
 		{
 			if (_bundleRewardsController == null || _bundleRewardsController.NormalPrice == null)
 			{
-				_priceAboveButtonText.text = _storeProduct.FormattedPrice;
+				_priceAboveButtonText.text = _storeProduct == null ? string.Empty : _storeProduct.FormattedPrice;
 				_buyButton.UpdateContent(
 					string.IsNullOrEmpty(_premiumStoreProduct.CustomButtonText) ? Lexicon.GetByTextTag("B_BUY") : _premiumStoreProduct.CustomButtonText
 				);
 				_priceAboveButtonText.gameObject.Activate();
 				return;
 			}
-			_bundleRewardsController.SetupNormalPrice(_storeProduct.FormattedPrice);
+			_bundleRewardsController.SetupNormalPrice(_storeProduct == null ? string.Empty : _storeProduct.FormattedPrice);
 			// With a custom button graphic slot, the graphic is left to show the action, so no
 			// label is written.
 			if (_bundleRewardsController.ButtonGraphicParent == null)
