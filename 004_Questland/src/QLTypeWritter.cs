@@ -26,6 +26,7 @@ public class QLTypeWritter : MonoBehaviour
 		// 2. NPC dialogue it's playing another dialogue
 		if (!gameObject.activeSelf || !gameObject.activeInHierarchy)
 		{
+			_onFinish = onFinish;
 			OnFinish();
 			return;
 		}
