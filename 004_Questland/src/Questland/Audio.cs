@@ -370,7 +370,9 @@ namespace Questland
         public void SetTimeOutGuard(AudioSource source, float timeOut)
         {
             // Reuses an existing guard on the source so repeated loops do not stack components.
-            var audioTimeOutGuard = source.GetComponent<AudioTimeOutGuard>() ?? source.gameObject.AddComponent<AudioTimeOutGuard>();
+            var audioTimeOutGuard = source.GetComponent<AudioTimeOutGuard>();
+            if (audioTimeOutGuard == null)
+                audioTimeOutGuard = source.gameObject.AddComponent<AudioTimeOutGuard>();
             audioTimeOutGuard.Set(timeOut);
         }
 
