@@ -53,6 +53,12 @@ namespace Questland
         
         private readonly Dictionary<long, int> _leftToLoadForProfileId = new Dictionary<long, int>();
 
+        private readonly HashSet<RuntimeAvatarGeneratorBehaviour> _reservedGenerators =
+            new HashSet<RuntimeAvatarGeneratorBehaviour>();
+
+        private readonly Dictionary<long, Texture2D[]> _queuedAdditionalGraphics =
+            new Dictionary<long, Texture2D[]>();
+
         private void Awake()
         {
             // A second copy destroys itself, so only the first manager holds the static Instance.
@@ -176,9 +182,12 @@ namespace Questland
             if (generator == null)
             {
                 GLog.Info("Adding hero profile to avatar render queue", "Hero profile Id: " + config.ID);
+                Instance._queuedAdditionalGraphics[config.ID] = additionalGraphics;
                 AddToQueue(config);
                 return;
             }
+
+            Instance._reservedGenerators.Add(generator);
 
             GetTextureGraphicsForLookElements(config, graphics =>
             {
@@ -191,11 +200,13 @@ namespace Questland
                 {
                     GLog.Info(
                         "profile Id is not exisiting any more in reqested profiles probably was removed from queue");
+                    Instance.ReleaseGenerator(generator);
                     return;
                 }
 
                 if (graphics == null || graphics.Count == 0)
                 {
+                    Instance.ReleaseGenerator(generator);
                     onRendered(null);
                     return;
                 }
@@ -210,8 +221,40 @@ namespace Questland
                 generator.RenderAvatar(graphics,
                     HeroBody.GetHairColor(config.HairColorIndex),
                     HeroBody.GetBodyColor(config.BodyColorIndex),
-                    onRendered);
+                    avatar =>
+                    {
+                        Instance.ReleaseGenerator(generator);
+                        onRendered(avatar);
+                    });
             });
+        }
+
+        private void ReleaseGenerator(RuntimeAvatarGeneratorBehaviour generator)
+        {
+            _reservedGenerators.Remove(generator);
+            Invoke(nameof(ProcessNextInQueue), 0f);
+        }
+
+        private void ProcessNextInQueue()
+        {
+            while (_queue.Count > 0 && GetFreeGeneratorIfAvailable() != null)
+            {
+                var config = _queue.First.Value.Config;
+                _queue.RemoveFirst();
+
+                Texture2D[] additionalGraphics;
+                _queuedAdditionalGraphics.TryGetValue(config.ID, out additionalGraphics);
+                _queuedAdditionalGraphics.Remove(config.ID);
+
+                Action<Texture2D> callback;
+                if (!_heroIdToRequest.TryGetValue(config.ID, out callback))
+                {
+                    continue;
+                }
+
+                _heroIdToRequest.Remove(config.ID);
+                GetAvatarForProfile(config, callback, additionalGraphics);
+            }
         }
 
         /// <summary>
@@ -399,9 +442,9 @@ namespace Questland
             {
                 var generator = GetGenerator(i);
 
-                // The first generator not currently rendering is used; null means the request has
-                // to be queued.
-                if (generator.IsRendering)
+                // The first generator neither rendering nor reserved by a pending request is used;
+                // null means the request has to be queued.
+                if (generator.IsRendering || _reservedGenerators.Contains(generator))
                 {
                     continue;
                 }

@@ -110,6 +110,11 @@ namespace UnityEngine
             invokes.Add(new InvokeEntry { methodName = methodName, due = Time.time + Math.Max(0f, time), rate = repeatRate });
         }
 
+        public void Invoke(string methodName, float time)
+        {
+            InvokeRepeating(methodName, time, 0f);
+        }
+
         public void CancelInvoke()
         {
             foreach (InvokeEntry e in invokes) e.cancelled = true;
