@@ -24,12 +24,16 @@ namespace Questland
         
         private void Start()
         {
+            _camera = GetComponent<Camera>();
+        }
+
+        private void OnEnable()
+        {
             GameMaster.Events.AddDelegate(GameEventType.FreezeBackUI, FreezeUI);
             GameMaster.Events.AddDelegate(GameEventType.UnFreezeBackUI, UnFreezeUI);
             // Any screen change also unfreezes, so the captured image never stays over a new
             // screen.
             GameMaster.Events.AddDelegate(GameEventType.ScreenChanged, UnFreezeUI);
-            _camera = GetComponent<Camera>();
         }
 
         private void OnDisable()
@@ -73,6 +77,7 @@ namespace Questland
             }
 
             _isShowingRenderTexture = false;
+            _grab = false;
             if (_postProcessEffect != null)
             {
                 _postProcessEffect.enabled = false;
