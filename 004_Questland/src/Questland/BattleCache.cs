@@ -173,7 +173,7 @@ namespace Questland
 						cachedObject.GameObject.Deactivate();
 						// Monsters are detached so they survive if their battle parent is
 						// destroyed, and can be parented again by GetMonster.
-						cachedObject.GameObject.transform.SetParent(null);
+						cachedObject.GameObject.transform.SetParent(null, false);
 					}
 				}
 			}
@@ -265,7 +265,7 @@ namespace Questland
 				{
 					monsterEntry.InUse = true;
 					var monsterGO = monsterEntry.GameObject;
-					monsterGO.transform.SetParent(parent);
+					monsterGO.transform.SetParent(parent, false);
 					ResetComponents(monsterGO);
 					// Reused monsters keep their old local position; only rotation is reset.
 					monsterGO.transform.localRotation = Quaternion.identity;
