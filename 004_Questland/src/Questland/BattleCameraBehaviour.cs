@@ -229,12 +229,15 @@ namespace Questland
 
         private void Shake(bool critHit)
         {
-            _wasShaking = true;
+            // A new hit records the current pose only when no shake is running, so a hit during a
+            // shake keeps the earlier rest position.
+            if (!_wasShaking)
+            {
+                _originalPosition = transform.position;
+                _originalRotation = transform.rotation;
+            }
 
-            // A new hit records the current pose, so a hit during a shake saves the already offset
-            // pose as its rest position.
-            _originalPosition = transform.position;
-            _originalRotation = transform.rotation;
+            _wasShaking = true;
 
             _shakeIntensity = critHit ? CritAttackShakeIntensity : NormalAttackShakeIntensity;
             _shakeDecay = critHit ? CritAttackShakeDecoy : NormalAttackShakeDecoy;
