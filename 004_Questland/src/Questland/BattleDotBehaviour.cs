@@ -206,7 +206,7 @@ namespace Questland
             
             new TweenAnchoredPosition(_mainRect, _mainRect.anchoredPosition, anchoredPosition)
             {
-                Time = 0.5f,
+                Time = time,
                 Easing = TweenEasing.CreateSimple(easing, easingParam),
                 Creator = this
             }.Play();
