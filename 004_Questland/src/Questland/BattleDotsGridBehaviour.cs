@@ -470,7 +470,8 @@ namespace Questland
                         {
                             // A selected front-line enemy is never returned for a back-row skill;
                             // the first living enemy of the requested row is used instead.
-                            if (selectedEnemy.InitialStats.BattleLine == 1 && row == ActiveTargetRow.Back)
+                            if ((selectedEnemy.InitialStats.BattleLine == 1 && row == ActiveTargetRow.Back) ||
+                                (selectedEnemy.InitialStats.BattleLine == 0 && row == ActiveTargetRow.Front))
                             {
                                 return new HashSet<int> { _selectedEnemyID };
                             }
@@ -649,6 +650,8 @@ namespace Questland
                 {
                     Destroy(dotBehaviour.gameObject);
                 }
+
+                _dotBehaviours.Remove(dotIDs[i]);
             }
 
             GameMaster.Jobs.RemoveDelayedJob(ref _jobID);
