@@ -161,13 +161,13 @@ namespace Questland
 
             if (_downloadProgress != null)
             {
-                _downloadProgress.gameObject.Deactivate();
+                _downloadProgress.gameObject.Activate();
                 _downloadProgress.Value = progress;
             }
 
             if (_downloadPct != null)
             {
-                _downloadPct.gameObject.Deactivate();
+                _downloadPct.gameObject.Activate();
                 // Progress is a 0..1 fraction shown as a rounded percent, e.g. 0.4567 gives about
                 // 45.7%.
                 _downloadPct.text = StringFormatter.Round(progress * 100f, 1) + "%";
@@ -175,7 +175,7 @@ namespace Questland
 
             if (_activityLabel != null)
             {
-                _activityLabel.gameObject.Deactivate();
+                _activityLabel.gameObject.Activate();
                 _activityLabel.text = Lexicon.Get(GameMaster.Resources.IsDownloading() ?
                     LexiconTags.I_MENU_DOWNLOAD :
                     LexiconTags.I_LOADING_PANEL_LOADING);
