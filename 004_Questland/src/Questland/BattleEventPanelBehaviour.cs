@@ -191,8 +191,7 @@ namespace Questland
                 return;
             }
             _topBarGraphicLoading.Value = true;
-            // The old top bar is not destroyed before the new one loads, so a changed graphic id
-            // adds a second instance under the same parent.
+            // The old top bar stays until the new one loads and is then replaced.
             ResourceLoader.LoadGameObjectFromBundle(info, OnTopBarLoaded);
         }
         private void OnTopBarLoaded(GameObject prefab)
@@ -205,6 +204,10 @@ namespace Questland
             {
                 GLog.Warning($"Can't load prefab of top bar from given graphic id, in BattleEvent panel");
                 return;
+            }
+            if (_eventTopBar != null)
+            {
+                Destroy(_eventTopBar);
             }
             _eventTopBar = Instantiate(prefab, _topBarGraphic, false);
             if (_eventTopBar == null)
