@@ -244,7 +244,7 @@ namespace Questland
             {
                 BattleLocation location2 = pair.Value;
                 int num2 = location2.OrderBy;
-                if ((y == null) || ((num2 < orderBy) && (num2 > y.OrderBy)))
+                if ((y == null) || ((num2 < orderBy) && ((num2 > y.OrderBy) || (y.OrderBy >= orderBy))))
                 {
                     y = location2;
                 }
