@@ -73,9 +73,8 @@ namespace Questland
 
             base.Awake();
 
-            // This ORs layer indices, not bit masks built with a shift, so the value passed to the
-            // raycast is whatever those two numbers combine to.
-            _layerMask = LayerMask.NameToLayer("RewardGold") | LayerMask.NameToLayer("RewardExperience");
+            // Shifts each layer index into its bit, so the raycast tests only these two layers.
+            _layerMask = (1 << LayerMask.NameToLayer("RewardGold")) | (1 << LayerMask.NameToLayer("RewardExperience"));
         }
 
         protected override void OnGameEvent(GameEvent gameEvent)
