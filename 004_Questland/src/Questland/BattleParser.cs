@@ -412,8 +412,9 @@ namespace Questland {
 				TryParseType(TAG_PASSIVE_CHANCE, passiveData, ref stats.Chance);
 				TryParseType(TAG_PASSIVE_DURATION, passiveData, ref stats.Duration);
 				TryParseType(TAG_PASSIVE_VALUE, passiveData, ref stats.Value);
-				TryParseType(TAG_BONUS_PRICE, passiveData, ref stats.Cost);
-				TryParseType(TAG_BONUS_FORMAT, passiveData, ref stats.Cost);
+				if(!TryParseType(TAG_BONUS_PRICE, passiveData, ref stats.Cost)) {
+					TryParseType(TAG_BONUS_FORMAT, passiveData, ref stats.Cost);
+				}
 				TryParseType(TAG_PASSIVE_ASSET, passiveData, ref stats.AnimationAssetID);
 
 				// Passives are keyed by ID, so a duplicate ID keeps only the last one parsed.
