@@ -136,9 +136,9 @@ namespace Questland
             else if (attack.Type == AttackType.Bonus)
             {
                 // A bonus uses a fixed attack id and puts the selected bonus number in the
-                // position slot.
+                // position slot; in TestDots mode its merge count is 0.
                 int attackId = GameplaySettings.TestDots.Get() ? 255 : 100;
-                log.AppendFormat(format, attackId, attack.GetSelectedBonusNumber());
+                log.AppendFormat(format, attackId, attack.GetSelectedBonusNumber(), 0);
             }
         }
     }
