@@ -425,9 +425,9 @@ namespace Questland
         {
             bool isLimitReached = GetDailyWonBattles(difficulty) >= DailyLimit;
             StageSlotState currentState = GetState(difficulty);
-            // Blocked and Current both count, so only a Done stage or a reached daily limit makes
+            // Current and Done both count, so only a Blocked stage or a reached daily limit makes
             // this false.
-            bool isStageLocked = currentState == StageSlotState.Blocked || currentState == StageSlotState.Current;
+            bool isStageLocked = currentState == StageSlotState.Done || currentState == StageSlotState.Current;
             
             return isStageLocked && !isLimitReached;
         }
