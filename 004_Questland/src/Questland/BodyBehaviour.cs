@@ -862,10 +862,14 @@ namespace Questland
 
 				ResourceLoader.GetItemPrefab(gearItem, (GameObject itemObject, Action onFinished) =>
 				{
-					// Equip, then leave the waiting list, then check completion; reversing the
-					// last two would run the finished callback while this part still counts as
-					// waiting.
-					EquipNormalItem(loadingPart, itemObject);
+					// Equip (only while the slot still holds this item), then leave the waiting
+					// list, then check completion; reversing the last two would run the finished
+					// callback while this part still counts as waiting.
+					GearItem currentItem;
+					if (GetEquippedItems().TryGetValue(loadingPart.Slot, out currentItem) && currentItem != null && (int) currentItem.ID == loadingPart.ID)
+					{
+						EquipNormalItem(loadingPart, itemObject);
+					}
 					RemoveWaitingLookPart(loadingPart);
 					CheckAllUpdated();
 					if (onFinished != null)
@@ -1020,8 +1024,8 @@ namespace Questland
 				HeroProfile profile = GameMaster.World.HeroProfiles.GetProfile(ProfileID);
 				if (profile == null)
 				{
-					// Returns with _isUpdatingLook still set; it is cleared only by the next
-					// CheckAllUpdated.
+					// Returns with _isUpdatingLook cleared so later look updates can run.
+					_isUpdatingLook = false;
 					return;
 				}
 				Array elements = Enum.GetValues(typeof(HeroBody.Element));
@@ -1235,11 +1239,11 @@ namespace Questland
 			// stored callback is dropped.
 			if (_waitingForParts.Count == 0 && !IsWaitingForPartsBlocked)
 			{
+				_onAllEquipped = null;
 				if (onFinished != null)
 				{
 					onFinished();
 				}
-				_onAllEquipped = null;
 				return;
 			}
 			// Replaces, not chains, any callback already stored; use PushExecuteOnUpdateFinished
