@@ -27,6 +27,7 @@ namespace Questland
 				}),
 				new DataEntity.Policy.ExecuteOnUpdate(() =>
 				{
+					_cachedBosses = null;
 					GameMaster.Jobs.AddJob(Job.CreateDelayedFrames(2, RefreshBosses, this));
 
 				})
@@ -49,8 +50,7 @@ namespace Questland
 				return new List<Boss>();
 			}
 
-			// The cache is filled only once, so later server changes to the boss set are not
-			// picked up while the entity stays valid.
+			// The cache is filled once and dropped when the server updates the boss set.
 			if (_cachedBosses != null)
 			{
 				var bosses = new List<Boss>(_cachedBosses.Values);
@@ -75,6 +75,8 @@ namespace Questland
 
 			foreach (var bossEntry in childrenWithKeys)
 			{
+				if (bossEntry == null)
+					continue;
 				// If ids repeat, the last entry with that id wins.
 				_cachedBosses[bossEntry.Id] = bossEntry;
 			}
