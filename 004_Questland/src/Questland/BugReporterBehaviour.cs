@@ -365,7 +365,7 @@ namespace Questland
             {
                 // Live battle data is used only while the battle panel is shown. Otherwise the
                 // last saved replay file is attached if it exists.
-                if (GameMaster.World.CurrentBattleInfo != null && GameMaster.Switcher.GetCurrentPanel() is QLBattleBehaviour)
+                if (GameMaster.World != null && GameMaster.World.CurrentBattleInfo != null && GameMaster.Switcher.GetCurrentPanel() is QLBattleBehaviour)
                 {
                     BattlePlayerLog.GenerateBattleInfoMoves(GameMaster.World.CurrentBattleInfo);
                     logs.AppendLine("\nDURING BATTLE:\n" + BattlePlayerLog.GetBattleInfoDebug(GameMaster.World.CurrentBattleInfo));
