@@ -78,7 +78,7 @@ namespace Questland {
             if (myPosition == null) return null;
 
             return GetRewards()
-                .FirstOrDefault(x => x.PlaceMin <= myPosition.Position && myPosition.Position <= x.PlaceMax);
+                ?.FirstOrDefault(x => x.PlaceMin <= myPosition.Position && myPosition.Position <= x.PlaceMax);
         }
 
         public long GetCurrentScore() {
