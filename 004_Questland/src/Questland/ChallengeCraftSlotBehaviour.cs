@@ -62,6 +62,7 @@ namespace Questland
         private const int SIZE_SLOT_BIG = 309;
         
         private readonly Dictionary<int, QLItemIcon> _spawnedIcons = new Dictionary<int, QLItemIcon>();
+        private int _bundleRequestId;
         
         public void Setup(ChallengeCraft challengeCraft)
         {
@@ -247,9 +248,8 @@ namespace Questland
                 return;
             }
 
-            // MainReward is not null-checked here; a challenge without one throws before any other
-            // setup runs.
-            _rewards = _challengeCraft.MainReward.GetAllItemsIncludingCurrencies();
+            // A challenge without a MainReward leaves _rewards null, which hides the main reward.
+            _rewards = _challengeCraft.MainReward != null ? _challengeCraft.MainReward.GetAllItemsIncludingCurrencies() : null;
         }
 
         private void UpdateTimer()
@@ -449,6 +449,7 @@ namespace Questland
             // Earlier artwork is removed even when the new challenge has no graphic, so an entry
             // that is set up again never shows the wrong picture.
             RemoveCurrentBundle();
+            int requestId = ++_bundleRequestId;
 
             if (_challengeCraft == null ||
                 _challengeCraft.GraphicID == 0)
@@ -456,12 +457,17 @@ namespace Questland
                 return;
             }
             AssetBundleInfo containerAssetBundleInfo = GameMaster.Resources.GetAssetBundleInfo(_challengeCraft.GraphicID);
-            // Loading can finish after a later Setup call. Artwork that arrives then is not
-            // removed by that call.
+            // Loading can finish after a later Setup call. Artwork that arrives then is
+            // ignored.
             ResourceLoader.LoadGameObjectOrTexture(containerAssetBundleInfo, OnBundleLoaded);
 
             void OnBundleLoaded(GameObject obj, Texture2D texture)
             {
+                if (requestId != _bundleRequestId)
+                {
+                    return;
+                }
+
                 if (obj != null)
                 {
                     OnBundleGameObjectLoaded(obj);
@@ -479,8 +485,8 @@ namespace Questland
 
         private void OnBundleTextureLoaded(Texture2D texture, string goName)
         {
-            // Textures get a stretched RawImage filling the container. They are never stored in
-            // _cachedBundle, so RemoveCurrentBundle does not destroy them.
+            // Textures get a stretched RawImage filling the container. The object is stored in
+            // _cachedBundle, so RemoveCurrentBundle destroys it.
             var gb = new GameObject(string.Concat("DownloadedTexture_ID_", goName));
             gb.transform.SetParent(_bundleContainer, false);
             RawImage rawImage = gb.AddComponent<RawImage>();
@@ -490,6 +496,8 @@ namespace Questland
             rawImage.rectTransform.anchorMax = Vector2.one;
             rawImage.rectTransform.offsetMax = Vector2.zero;
             rawImage.rectTransform.offsetMin = Vector2.zero;
+
+            _cachedBundle = gb;
         }
 
         private void OnBundleGameObjectLoaded(GameObject obj)
