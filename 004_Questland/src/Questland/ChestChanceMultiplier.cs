@@ -128,7 +128,7 @@ namespace Questland
 			var all = chest.GetAllThresholds();
 			var opens = chest.GetTotalOpenedCount();
 			
-			if (all.Length < 1)
+			if (all.Length < 2)
 			{
 				GLog.Error("Found no thresholds");
 				_root.SetActive(false);
