@@ -119,7 +119,7 @@ namespace Questland
 
 		protected override bool AreSame(ChestData a, ChestData b)
 		{
-			return (a.Id == b.Id || a.Kind == b.Kind);
+			return a.Id == b.Id;
 		}
 
 		protected override Chest Create(ChestData data)
