@@ -44,8 +44,11 @@ namespace Questland
 
 		private void Refresh()
 		{
-			// _graphic is not null-checked here, despite the header.
-			_graphic.color = _value ? _trueColor : _falseColor;
+			// _graphic is optional, as the header says.
+			if (_graphic != null)
+			{
+				_graphic.color = _value ? _trueColor : _falseColor;
+			}
 		}
 	}
 }
