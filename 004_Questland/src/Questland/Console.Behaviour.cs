@@ -407,6 +407,11 @@ namespace Questland
             var originalCommandLine = string.Copy(CurrentCommandLineText);
             // An unbalanced quote gives null here.
             var arguments = SplitCommandLine(CurrentCommandLineText);
+            if (arguments == null)
+            {
+                return;
+            }
+
             arguments.RemoveAll(arg => !IsProperArgument(arg));
 
             if (arguments.Count > 1)
