@@ -393,6 +393,7 @@ namespace Questland
         private void SetScrolls()
         {
             int len = _tabsData.Count;
+            var activeIds = new HashSet<int>();
 
             for (int i = 0; i < len; i++)
             {
@@ -400,8 +401,10 @@ namespace Questland
                 var id = _tabsData[i] != null ? _tabsData[i].ID : 0;
                 SpawnScrolls(id);
                 var scroll = _scrolls[id];
-                // Never true inside this loop, so lists from tabs that no longer exist are not
-                // hidden here.
+                activeIds.Add(id);
+                scroll.transform.SetSiblingIndex(i);
+                // Never true inside this loop; lists from tabs that no longer exist are hidden
+                // after it.
                 if (i >= len)
                 {
                     scroll.gameObject.Deactivate();
@@ -430,6 +433,14 @@ namespace Questland
                             slot.Setup(crafts[j]);
                         }
                     }
+                }
+            }
+
+            foreach (var pair in _scrolls)
+            {
+                if (!activeIds.Contains(pair.Key))
+                {
+                    pair.Value.gameObject.Deactivate();
                 }
             }
         }
