@@ -79,6 +79,14 @@ namespace Questland
 					notifications[notif] = true;
 				}
 
+				foreach (NotificationManager.NotificationType notif in System.Enum.GetValues(typeof(NotificationManager.NotificationType)))
+				{
+					if (!notifications.ContainsKey(notif))
+					{
+						notifications[notif] = false;
+					}
+				}
+
 				LocalNotifications.Set(null);
 
 				notifications[NotificationManager.NotificationType.BattleEventNotification1] = true;
