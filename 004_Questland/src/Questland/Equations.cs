@@ -41,11 +41,11 @@ namespace Questland
             var itemLevelStat = item.GetBaseStat(type) + item.GetStatIncrement(type) * (itemLevel - 1);
             var boostLimit = GameMaster.World.Config.GetBoostLimit(item.Quality);
             // This check reads the item's own BoostLevel rather than the boostLevel argument. Once
-            // the item is at its quality's boost limit, no modifier is applied, even for "next
-            // boost" queries.
+            // the item is at its quality's boost limit, the limit's modifier is applied, even for
+            // "next boost" queries.
             if (item.BoostLevel >= boostLimit)
             {
-                return GMath.Round(itemLevelStat);
+                return GMath.Round(itemLevelStat * ItemBoostModifier(boostLimit));
             }
 
             return GMath.Round(itemLevelStat * ItemBoostModifier(boostLevel));
@@ -235,10 +235,10 @@ namespace Questland
             for (int i = 15; i >= 0; i--)
             {
                 pointsToCheck = GetMaxEnhancePointsForLevel(glyph.Quality,currentEnhanceLevel+1);
-                // Stops when the remaining points fit within the next step. An exact match still
-                // stops here, unlike GetEnhanceProgress, which uses a strict less-than. A zero
-                // cost (end of table) also stops because the sum is not below 0.
-                if (sumOfPoints <= pointsToCheck)
+                // Stops when the remaining points fall short of the next step. An exact match
+                // completes that level, as in GetEnhanceProgress. A zero cost (end of table) also
+                // stops.
+                if (pointsToCheck == 0 || sumOfPoints < pointsToCheck)
                 {
                     break;
                 }
@@ -249,7 +249,7 @@ namespace Questland
                 }
             }
 
-            if (currentEnhanceLevel>MAX_ORBS_ENHANCE_LEVEL)
+            if (currentEnhanceLevel>=MAX_ORBS_ENHANCE_LEVEL)
             {
                 return MAX_ORBS_ENHANCE_LEVEL;
             }
