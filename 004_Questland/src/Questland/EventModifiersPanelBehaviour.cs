@@ -54,6 +54,7 @@ namespace Questland
         private Texture2D _spriteTopBarBundle;
         private int _spawnedTopBarBundleId;
         private bool _hasSlotsSpawned;
+        private readonly List<GameObject> _generatedIcons = new List<GameObject>();
         
         private BattleEventMultipliers Multipliers => GameMaster.World.BattleEvent.EventMultipliers;
 
@@ -175,7 +176,16 @@ namespace Questland
 
         private bool SetItemsFromFeatureItems()
         {
-            // Each call creates new icons under the parents; nothing here clears earlier ones.
+            // Icons from an earlier call are destroyed before new ones are created under the parents.
+            foreach (var oldIcon in _generatedIcons)
+            {
+                if (oldIcon != null)
+                {
+                    Destroy(oldIcon);
+                }
+            }
+            _generatedIcons.Clear();
+
             var multipliersData = Di.Resolve<BattleEvent>().EventMultipliers;
             var items = multipliersData.FeaturedItems.Values.Select(x => x.GetGearItem()).Where( x => x != null).ToArray();
 
@@ -228,6 +238,7 @@ namespace Questland
             var parent = _itemsParents[slotIndex];
 
             var icon = ResourceLoader.CreateIcon(parent);
+            _generatedIcons.Add(icon.gameObject);
             
             icon.Set(new QLItemIcon.Config
             {
@@ -241,6 +252,7 @@ namespace Questland
             var parent = _orbsParents[slotIndex];
 
             var icon = ResourceLoader.CreateIcon(parent);
+            _generatedIcons.Add(icon.gameObject);
 
             icon.Set(new QLItemIcon.Config
             {
@@ -258,6 +270,7 @@ namespace Questland
             var parent = _itemsParents[2];
 
             var icon = ResourceLoader.CreateIcon(parent);
+            _generatedIcons.Add(icon.gameObject);
             
             icon.Set(new QLItemIcon.Config
             {
