@@ -54,7 +54,7 @@ namespace Questland
 			{
 				// The callback can arrive after this slot is destroyed; also ignore icons loaded
 				// for a different location than this stage's.
-				if (this == null || stage == null || stage.BattleLocationID != locationID)
+				if (this == null || _targetStage != stage || stage.BattleLocationID != locationID)
 					return;
 
 				_stageImage.sprite = sprite;
