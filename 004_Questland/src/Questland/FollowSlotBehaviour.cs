@@ -23,8 +23,8 @@ namespace Questland
 		private Vector3 _originalLocalPosition = Vector3.zero;
 		private Vector3 _originalLocalRotation = Vector3.zero;
 
-		private static readonly Dictionary<string, int> SlotDrawOrder = new Dictionary<string, int>();
-		private static bool _drawOrdersUpdated;
+		private readonly Dictionary<string, int> SlotDrawOrder = new Dictionary<string, int>();
+		private bool _drawOrdersUpdated;
 
 		public void Setup()
 		{
@@ -96,6 +96,11 @@ namespace Questland
 
 		protected void Update()
 		{
+			if (_skeleton == null || string.IsNullOrEmpty(SlotName))
+			{
+				return;
+			}
+
 			if (!_drawOrdersUpdated)
 			{
 				UpdateDrawOrders(this._skeleton);
@@ -130,7 +135,7 @@ namespace Questland
 			_drawOrdersUpdated = false;
 		}
 
-		private static void UpdateDrawOrders(Skeleton skeleton)
+		private void UpdateDrawOrders(Skeleton skeleton)
 		{
 			_drawOrdersUpdated = true;
 			var attachments = 0;
