@@ -147,8 +147,7 @@ namespace Questland
         }
 
         /// <summary>
-        /// A 3x5 grid numbered row by row from back (z 1) to front (z -1), but id 5 sits on the
-        /// middle row (z 0), the same spot as id 10.
+        /// A 3x5 grid numbered row by row from back (z 1) to front (z -1).
         /// </summary>
         public static Vector3 GetMonsterPosition(int positionID)
         {
@@ -163,7 +162,7 @@ namespace Questland
                 case 4:
                     return new Vector3(0.7f, 0f, 1f);
                 case 5:
-                    return new Vector3(1f, 0f, 0f);
+                    return new Vector3(1f, 0f, 1f);
                 case 6:
                     return new Vector3(-1f, 0f, 0f);
                 case 7:
