@@ -658,7 +658,7 @@ namespace Questland
 			// Three-tier price: minutes above D+E cost factorA each, up to the next E minutes cost
 			// factorB, and whatever remains costs factorC. With D=5, E=10 and minLeft=30, that
 			// gives 15 minutes at A, 10 at B and 5 at C.
-			return GMath.Round(factorA * Mathf.Max(0, minLeft - (factorD + factorE)) + factorB * Mathf.Max(0, minLeft - Mathf.Max(0, minLeft - (factorD + factorE)) - factorE) + factorC * (minLeft - Mathf.Max(0, minLeft - Mathf.Max(0, minLeft - (factorD + factorE)) - factorE) - Mathf.Max(0, minLeft - (factorD + factorE))));
+			return GMath.Round(factorA * Mathf.Max(0, minLeft - (factorD + factorE)) + factorB * Mathf.Max(0, minLeft - Mathf.Max(0, minLeft - (factorD + factorE)) - factorD) + factorC * (minLeft - Mathf.Max(0, minLeft - Mathf.Max(0, minLeft - (factorD + factorE)) - factorD) - Mathf.Max(0, minLeft - (factorD + factorE))));
 		}
 
 		public int GetJourneysReloadPremiumPrice()
