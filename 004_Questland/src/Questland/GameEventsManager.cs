@@ -164,18 +164,23 @@ namespace Questland
                 GLog.Info($"rising event: {gameEvent.Type} \nparam: {param ?? "<empty>"}");
             }
             
-            foreach (var handler in _delegates[(int)gameEvent.Type].Each())
+            try
             {
-                if (handler != null)
-                    handler(gameEvent);
+                foreach (var handler in _delegates[(int)gameEvent.Type].Each())
+                {
+                    if (handler != null)
+                        handler(gameEvent);
+                }
             }
-            
-            _isRisingEvent--;
+            finally
+            {
+                _isRisingEvent--;
 
-            // Queued adds are applied before queued removes. Each queue call cancels a pending
-            // opposite request for the same delegate, so the last call made during the raise wins.
-            AddWaitingDelegates();
-            RemoveWaitingDelegates();
+                // Queued adds are applied before queued removes. Each queue call cancels a pending
+                // opposite request for the same delegate, so the last call made during the raise wins.
+                AddWaitingDelegates();
+                RemoveWaitingDelegates();
+            }
         }
         public void Rise(GameEventType type, object parameter, object sender)
         {
