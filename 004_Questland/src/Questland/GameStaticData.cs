@@ -642,11 +642,17 @@ namespace Questland
 					{
 						LogInternal("updating static data part: " + key);
 
-						// Only a part whose checksum matches is cached, and only then is the
-						// per-file retry counter reset.
+						// Only a part whose checksum matches is cached, and only when it is
+						// stored is the per-file retry counter reset.
 						if (crc == contentCrc)
 						{
 							CacheDetailedData(key, crc, content);
+							string cachedCrc;
+							if (!this._crcKeys.TryGetValue(key, out cachedCrc) || cachedCrc != crc)
+							{
+								Retry("static data part could not be stored", null);
+								return;
+							}
 							this._singleDetailDownloadRetries = 0;
 						}
 						else
