@@ -231,8 +231,8 @@ namespace Questland
 				Creator = this,
 				OnFinish = () =>
 				{
-					// Checks MainCanvas but then uses MainCanvasGroup.
-					if ((this == null) || this.Destroyed() || (MainCanvas == null))
+					// Checks MainCanvasGroup before using it.
+					if ((this == null) || this.Destroyed() || (MainCanvasGroup == null))
 					{
 						return;
 					}
