@@ -149,8 +149,8 @@ namespace Questland
 
         private void HideBanner()
         {
-            // Pools every part but the stick, then clears the map; the stick is added again on the
-            // next Set.
+            // Pools every part but the stick, then clears the map; the stick entry is kept so the
+            // next Set reuses it.
             foreach (var parts in _current)
             {
                 if (parts.Key == GearItem.BannerPart.Unknown)
@@ -159,7 +159,11 @@ namespace Questland
                 ReturnElementsToPool(parts.Value.ShowedParts);
             }
             
+            Parts stick;
+            _current.TryGetValue(GearItem.BannerPart.Unknown, out stick);
             _current.Clear();
+            if (stick != null)
+                _current[GearItem.BannerPart.Unknown] = stick;
         }
  
         private void ReturnElementsToPool(List<GuildBannerPartBehaviour> elements)
