@@ -187,9 +187,9 @@ namespace Questland
                     if (lastGuild != null)
                     {
                         // Ratio of this tier's threshold to the previous one, e.g. 800 / 1000 =
-                        // 0.8. With no previous threshold the division gives infinity or NaN,
-                        // since it is done in double.
-                        tierValues.ProgressValue = (double)minRequiredScore / previousTierScore;
+                        // 0.8. With no previous threshold no ratio is set.
+                        if (previousTierScore > 0)
+                            tierValues.ProgressValue = (double)minRequiredScore / previousTierScore;
                         // Index 0 marks first place and 2 any other place in a tier with guilds
                         // below it.
                         tierValues.IndexValue = myGuildPosition.Position == 1 ? 0 : 2;
