@@ -87,8 +87,8 @@ namespace Questland
         private GuildRankings GuildRankings => _guildRankings ??= Di.Resolve<GuildRankings>();
 
         /// <summary>
-        /// Cached after the first non-null result, so changing SelectedGuildRankingType later does
-        /// not change which ranking this panel reads.
+        /// Cached after the first non-null result until the next OnEnable, which reads
+        /// SelectedGuildRankingType again.
         /// </summary>
         private UniversalGuildRanking Ranking => _guildRanking ??= GuildRankings.GetRankingByType(SelectedGuildRankingType);
 
@@ -219,6 +219,7 @@ namespace Questland
         
         protected override void OnEnable()
         {
+            _guildRanking = null;
             _setup = _setting.GetRankingSetup(SelectedGuildRankingType);
             SetupMyGuildRankingSlot();
             SetupGuildsRanking();
