@@ -142,10 +142,10 @@ namespace Questland
 			var currentGuildRankingsPositionExists = myGuild != null && currentRankings.Any(x => x.GuildId == myGuild.ID);
 			_currentGuildBar.SetActive(currentGuildRankingsPositionExists);
 
-			// -1 disables both zones, so without a league config every row stays Normal and no
-			// separator is added.
+			// -1 disables the promotion zone and int.MaxValue the demotion zone, so without a league
+			// config every row stays Normal and no separator is added.
 			var membersToPlaceWithoutDemotion = -1;
-			var membersToPlaceDemotion = -1;
+			var membersToPlaceDemotion = int.MaxValue;
 			
 			var leagues = GameMaster.World.Config.GuildsLeagues;
 			if (leagues.Count <= _leagueIndex)
