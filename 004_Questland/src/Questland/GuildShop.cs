@@ -29,8 +29,8 @@ namespace Questland
 		public GuildShopType Type => ServerDictionary.GetGuildShopType(InterEntity.Value<string>(Entity, false, TAG_SHOP_TYPE));
 		public long ID => InterEntity.Value<long>(Entity, false, TAG_SHOP_ID);
 
-		public float StartTimestamp => InterEntity.Value<float>(Entity, false, TAG_SHOP_START_TIMESTAMP);
-		public float EndTimestamp => InterEntity.Value<float>(Entity, false, TAG_SHOP_END_TIMESTAMP);
+		public double StartTimestamp => InterEntity.Value<double>(Entity, false, TAG_SHOP_START_TIMESTAMP);
+		public double EndTimestamp => InterEntity.Value<double>(Entity, false, TAG_SHOP_END_TIMESTAMP);
 
 		/// <summary>
 		/// Both bounds are exclusive, so the shop is closed at exactly the start or end second.
