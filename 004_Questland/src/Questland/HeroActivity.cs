@@ -147,7 +147,7 @@ namespace Questland
 
             // The same arguments are passed back as the onFinish callback of CheckBeforeBattle, so
             // a flow that finishes later can retry this start from the beginning.
-            if (!CheckBeforeBattle(locationID, stageNo, difficulty, false, () =>
+            if (!CheckBeforeBattle(locationID, stageNo, difficulty, mode == BattleMode.Auto, () =>
             {
                 StartNewBattle(locationID, stageNo, mode, difficulty, onSuccess, isEvent);
             }, isEvent))
