@@ -36,6 +36,7 @@ namespace Questland
 		private GameObject _mainHeroBodyObject;
 		
 		private readonly Dictionary<uint, HeroBodyBehaviour> _spawnedHeroBodies = new Dictionary<uint, HeroBodyBehaviour>();
+		private readonly Dictionary<HeroBodyBehaviour, Action<HeroBodyBehaviour>> _loadingHeroBodies = new Dictionary<HeroBodyBehaviour, Action<HeroBodyBehaviour>>();
 
 		private bool _isInitialized;
 
@@ -180,10 +181,16 @@ namespace Questland
 
 			var heroId = (uint)hero.ID;
 
-			// A cached body is handed back at once, even if its CreateHeroBody call has not
-			// finished yet.
+			// A cached body is handed back at once, or once its CreateHeroBody call has
+			// finished if it is still loading.
 			if(Instance._spawnedHeroBodies.TryGetValue(heroId, out var body))
 			{
+				if (body != null && Instance._loadingHeroBodies.ContainsKey(body))
+				{
+					Instance._loadingHeroBodies[body] += onLoaded;
+					return;
+				}
+
 				onLoaded(body);
 				return;
 			}
@@ -206,6 +213,7 @@ namespace Questland
 			// Cached before loading ends, so a second request for the same hero reuses this body.
 			Instance._spawnedHeroBodies[heroId] = body;
 			body.Profile = hero;
+			Instance._loadingHeroBodies[body] = onLoaded;
 
 			body.CreateHeroBody(() =>
 			{
@@ -226,7 +234,16 @@ namespace Questland
 					bodyBehaviour.ProfileID = hero.ID;
 				}
 
-				onLoaded(body);
+				if (Instance._loadingHeroBodies.TryGetValue(body, out var waiting))
+				{
+					Instance._loadingHeroBodies.Remove(body);
+				}
+				else
+				{
+					waiting = onLoaded;
+				}
+
+				waiting(body);
 			});
 		}
 
