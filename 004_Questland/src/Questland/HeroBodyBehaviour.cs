@@ -15,10 +15,10 @@ namespace Questland
 	public class HeroBodyBehaviour : ExtendedMonoBehaviour
 	{
 		/// <summary>
-		/// Shared by every instance, so starting a load anywhere makes a still-pending load on any
-		/// other instance give up.
+		/// Kept per instance, so starting a load here makes only this instance's still-pending load
+		/// give up.
 		/// </summary>
-		private static int _recreateRequestID = 0;
+		private int _recreateRequestID = 0;
 
 		[SerializeField]
 		private HeroTextureRenderer _heroTextureRenderer;
