@@ -278,9 +278,8 @@ namespace Questland
                 }
                 else if (_spellFollower.gameObject.activeInHierarchy)
                 {
-                    // The follower's local offset is added every frame, so the camera's position
-                    // accumulates the offset rather than copying it.
-                    transform.localPosition += _spellFollower.localPosition;
+                    // The camera's local position copies the follower's local position every frame.
+                    transform.localPosition = _spellFollower.localPosition;
                 }
             }
 
