@@ -631,13 +631,13 @@ namespace Questland
 			{
 				var effect = effects[i];
 				var requredItemsTemplateIDs = effect.GetRequiredItemsTemplateIDs();
-				// Effects with no required templates add no entry. After such a skip, result[i] no
-				// longer lines up with the effect index.
+				// Effects with no required templates add a false entry, so result[i] lines up
+				// with the effect index.
 				var found = requredItemsTemplateIDs.Count > 0;
 
-				if(!found) continue;
-
 				result.Add(false);
+
+				if(!found) continue;
 
 				// Only the first required template is checked.
 				var templateData = GameMaster.World.ItemTemplates.GetTemplateData(requredItemsTemplateIDs[0]);
