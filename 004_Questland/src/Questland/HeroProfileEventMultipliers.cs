@@ -47,7 +47,10 @@ namespace Questland
 			switch (gameEvent.Type)
 			{
 				case GameEventType.RefreshRows:
-					Setup();
+					if (_hasSlotsSpawned)
+					{
+						Setup();
+					}
 					break;
 			}
 			
