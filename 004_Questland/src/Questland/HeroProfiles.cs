@@ -95,7 +95,7 @@ namespace Questland
 
             for (int i = 0; i < requests.Count; i++)
             {
-                requests[i](profile);
+                requests[i]?.Invoke(profile);
             }
         }
         
@@ -164,18 +164,12 @@ namespace Questland
 
                     GameMaster.Network.SendRequest(request, delegate
                     {
-                        // With a null onFinish the pending entry is never removed, so later Get
-                        // calls for this hero only queue their callbacks and no callback ever
-                        // runs.
-                        if (onFinish != null)
-                        {
-                            // Reads the container after the response, giving null if the server
-                            // returned no profile.
-                            FinishRequest(heroID, GetProfile(heroID));
-                        }
+                        // Reads the container after the response, giving null if the server
+                        // returned no profile.
+                        FinishRequest(heroID, GetProfile(heroID));
                     });
                 }
-                else if (onFinish != null)
+                else
                 {
                     FinishRequest(heroID, profile);
                 }
