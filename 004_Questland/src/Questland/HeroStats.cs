@@ -914,8 +914,8 @@ namespace Questland {
 			int unlockedslots = GameMaster.Hero.Stats.GetCollectionUnlockedSlots(type);
 			int maxslots = GameMaster.Hero.Stats.GetMaximalCollectionSlotNumber(type);
 
-			// The comparison uses >=, so the last slot number is never reported as unlockable.
-			if (slotNumber >= maxslots) {
+			// Slot numbers past the maximum are never reported as unlockable.
+			if (slotNumber > maxslots) {
 				return false;
 			}
 
