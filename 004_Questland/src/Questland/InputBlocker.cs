@@ -200,9 +200,9 @@ namespace Questland
         {
             Unblock(UUIBlockerType.Input, group);
 
-            if (group == BlockGroup.Download)
+            if (group == BlockGroup.Download && !IsGroupBlocked(group))
             {
-                // Cancels the timed release even when the count is still above zero after this
+                // Cancels the timed release only once the count has reached zero after this
                 // call.
                 GameMaster.Jobs.RemoveDelayedJob(ref _downloadingJobID);
             }
