@@ -138,6 +138,7 @@ namespace Questland {
 					// template.
 					RemoveFromInventoryCache(itemData, GearItem.EquipSlot.Unknown);
 					RemoveFromOrbCache(itemData.Id);
+					RemoveFromEquippedCache(itemData.Id);
 					
 					RemoveData(itemData);
 					RecalculateCollectionStats();
@@ -146,12 +147,13 @@ namespace Questland {
 					// Every non-deleted update overwrites the template count with this item's
 					// amount.
 					_templateItemsCount[itemData.TemplateID] = itemData.Amount;
+					bool isNewItem = this.GetItem(itemData.Id) == null;
 					base.AddOrUpdate(itemData);
 					var item = this.GetItem(itemData.Id);
 
-					// Each add or update of a wearable raises its template count by one, so the
-					// same item arriving twice counts twice.
-					if (item.IsWearable()) {
+					// Only a newly added wearable raises its template count by one, so the same
+					// item arriving twice counts once.
+					if (isNewItem && item.IsWearable()) {
 						int itemCount;
 						_wearableTemplateItemsCount.TryGetValue(itemData.TemplateID, out itemCount);
 						_wearableTemplateItemsCount[itemData.TemplateID] = itemCount + 1;
@@ -403,6 +405,8 @@ namespace Questland {
 				if (item.IsOrb) {
 					RemoveFromOrbCache(item.ID);
 				}
+				RemoveFromEquippedCache(item.ID);
+				RecalculateCollectionStats();
 			}
 			return RemoveByKey(id);
 		}
