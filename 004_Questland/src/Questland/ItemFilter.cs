@@ -162,9 +162,9 @@ namespace Questland
 		{
 			get
 			{
-				if (_maximumUpgradeLevel > _maximumUpgradeLevelLock)
+				if (_maximumUpgradeLevelLock != 0 && _maximumUpgradeLevel > _maximumUpgradeLevelLock)
 				{
-					return _maximumUpgradeLevel;
+					return _maximumUpgradeLevelLock;
 				}
 
 				return _maximumUpgradeLevel;
@@ -179,7 +179,7 @@ namespace Questland
 		{
 			get
 			{
-				if (_maximumBoostLevel > _maximumBoostLock)
+				if (_maximumBoostLock != 0 && _maximumBoostLevel > _maximumBoostLock)
 				{
 					return _maximumBoostLock;
 				}
@@ -192,7 +192,7 @@ namespace Questland
 		{
 			get
 			{
-				if (_maximumEnhanceLevel > _maximumEnhanceLock)
+				if (_maximumEnhanceLock != 0 && _maximumEnhanceLevel > _maximumEnhanceLock)
 				{
 					return _maximumEnhanceLock;
 				}
@@ -205,7 +205,7 @@ namespace Questland
 		{
 			get
 			{
-				if (_maximumPotential > _maximumPotentialLock)
+				if (_maximumPotentialLock != 0 && _maximumPotential > _maximumPotentialLock)
 				{
 					return _maximumPotentialLock;
 				}
