@@ -82,13 +82,15 @@ namespace Questland
 		public void Setup(RankingPosition rankingPosition, PvpLeague league)
 		{
 			// Fake promotion/degradation rows and unranked leagues keep no details and are hidden
-			// at once. The old _rankPosition and _league stay stored.
+			// at once. The stored _rankPosition and _league are cleared.
 			var isUnrankedRankingPosition = rankingPosition != null && (rankingPosition.IsFakeDegradationRankingPosition 
 																	    || rankingPosition.IsFakePromotionRankingPosition);
 			var isUnrankedLeague = league != null && league.IsUnranked;
 			
 			if (isUnrankedRankingPosition || isUnrankedLeague)
 			{
+				_rankPosition = null;
+				_league = null;
 				RemoveOldAnimation();
 				EnableCanvasGroup(false);
 				
