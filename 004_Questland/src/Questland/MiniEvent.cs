@@ -38,19 +38,19 @@ namespace Questland
 			get { return InterEntity.Value<string>(Entity, false, TAG_NAME); }
 		}
 
-		public float StartTimestamp
+		public double StartTimestamp
 		{
-			get { return InterEntity.Value<float>(Entity, false, TAG_START_TIMESTAMP); }
+			get { return InterEntity.Value<double>(Entity, false, TAG_START_TIMESTAMP); }
 		}
 
-		public float EndTimestamp
+		public double EndTimestamp
 		{
-			get { return InterEntity.Value<float>(Entity, false, TAG_END_TIMESTAMP); }
+			get { return InterEntity.Value<double>(Entity, false, TAG_END_TIMESTAMP); }
 		}
 
-		public float DisplayToTimestamp
+		public double DisplayToTimestamp
 		{
-			get { return InterEntity.Value<float>(Entity, false, TAG_DISPLAY_TO_TIMESTAMP); }
+			get { return InterEntity.Value<double>(Entity, false, TAG_DISPLAY_TO_TIMESTAMP); }
 		}
 
 		/// <summary>
