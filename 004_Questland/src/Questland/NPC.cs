@@ -47,7 +47,8 @@ namespace Questland
 		public static string GetExpressionString(ExpressionType type)
 		{
 			string exp = string.Empty;
-			_expressions.TryGetValue(type, out exp);
+			if (!_expressions.TryGetValue(type, out exp))
+				exp = string.Empty;
 			return exp;
 		}
 	}
