@@ -46,8 +46,9 @@ namespace Questland
 
             if (_onNPCLoaded != null)
             {
-                _onNPCLoaded();
+                var onLoaded = _onNPCLoaded;
                 _onNPCLoaded = null;
+                onLoaded();
             }
         }
 
@@ -124,6 +125,9 @@ namespace Questland
             npcPrefabSpawned.transform.localScale = Vector3.one;
             npcPrefabSpawned.transform.localEulerAngles = Vector3.zero;
             npcPrefabSpawned.transform.localPosition = Vector3.zero;
+
+            if (_spawnedNPC != null)
+                Destroy(_spawnedNPC.gameObject);
 
             _spawnedNPC = npcPrefabSpawned.GetComponent<QLNPCBehaviour>();
             if (_spawnedNPC == null)
