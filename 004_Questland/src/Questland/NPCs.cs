@@ -163,9 +163,9 @@ namespace Questland
 
 		private static bool IsColorTag(string text)
 		{			
-			var colorPattern = "\\[([([0-9A-Fa-f]{8})\\]";
+			var colorPattern = "^([0-9A-Fa-f]{6}|[0-9A-Fa-f]{8})$";
 			
-			if (Regex.IsMatch(text, colorPattern) && text.Length == 6)
+			if (Regex.IsMatch(text, colorPattern))
 			{
 				return true;
 			}
