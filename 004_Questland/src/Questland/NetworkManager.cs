@@ -402,7 +402,7 @@ namespace Questland
                 PopupManager.Instance.CloseAllPopups();
             }
 
-            if (GameMaster.Flags.ForceClearScreensOnReload)
+            if (GameMaster.Flags.ForceClearScreensOnReload && GameMaster.Switcher != null)
             {
                 GameMaster.Switcher.DestroyAllScreens();
             }
