@@ -26,7 +26,7 @@ namespace Questland
 
         public bool HasBigImg => Data.BigImageId > 0;
 
-        public bool HasInsideImg => Data.BigImageId > 0;
+        public bool HasInsideImg => Data.InsideImageId > 0;
         
         public string OutsideUrl => Data.OutsideUrl;
         
