@@ -144,16 +144,16 @@ namespace Questland
         }
 
         /// <summary>
-        /// Sums the cumulative thresholds for levels 1..target; [0,100,300] with target 3 gives
-        /// 400, not 300.
+        /// Returns the cumulative threshold for the target level; [0,100,300] with target 3 gives
+        /// 300, and a target past the last level gives the last threshold.
         /// </summary>
         public int GetTotalExpToLevel(int targetLevel)
         {
             int expToLevelTotal = 0;
 
-            for (int i = 1; i <= targetLevel; i++)
+            for (int i = 1, count = PossibleLevels; i <= targetLevel && i <= count; i++)
             {
-                expToLevelTotal += ReqPointsForLevel(i);
+                expToLevelTotal = ReqPointsForLevel(i);
             }
 
             return expToLevelTotal;
