@@ -84,7 +84,7 @@ namespace Questland
 		{
 			var prevOne = GetItemInternal(pet.Slot);
 			// The request is skipped when this pet already fills its slot in this setup.
-			if (prevOne.ID == pet.ID)
+			if (prevOne != null && prevOne.ID == pet.ID)
 			{
 				return;
 			}
