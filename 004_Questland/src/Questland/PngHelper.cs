@@ -243,8 +243,11 @@ namespace Questland
         {
             if (_pendingSaves.Count == 0)
             {
-                OnSaveFinishedOnce();
-                OnSaveFinishedOnce = () => { };
+                if (_currentSaves.Count == 0)
+                {
+                    OnSaveFinishedOnce();
+                    OnSaveFinishedOnce = () => { };
+                }
                 return;
             }
 
@@ -285,16 +288,18 @@ namespace Questland
         /// </summary>
         private static byte[] CopyTextureToPng(Texture2D texture)
         {
+            RenderTexture tempRT = null;
+            Texture2D texCopy = null;
             try
             {
                 var originalFilter = texture.filterMode;
                 texture.filterMode = FilterMode.Point;
-                var tempRT = RenderTexture.GetTemporary(texture.width, texture.height);
+                tempRT = RenderTexture.GetTemporary(texture.width, texture.height);
                 tempRT.filterMode = FilterMode.Point;
                 RenderTexture.active = tempRT;
                 Graphics.Blit(texture, tempRT);
 
-                var texCopy = new Texture2D(texture.width, texture.height, TextureFormat.ARGB32, false);
+                texCopy = new Texture2D(texture.width, texture.height, TextureFormat.ARGB32, false);
                 texCopy.ReadPixels(new Rect(0, 0, texture.width, texture.height), 0, 0);
                 texCopy.Apply();
                 RenderTexture.active = null;
@@ -304,6 +309,13 @@ namespace Questland
             catch (Exception e)
             {
                 Log.Message(MessageType.Warning, "cannot copy icon texture", e.Message);
+            }
+            finally
+            {
+                if (tempRT != null)
+                    RenderTexture.ReleaseTemporary(tempRT);
+                if (texCopy != null)
+                    Object.Destroy(texCopy);
             }
 
             return null;
