@@ -660,6 +660,11 @@ namespace Questland
             {
                 EnablePopup(popup, false);
 
+                if (popup.PopupType == PopupType.Alert && _alertQueue.Count > 0)
+                {
+                    _alertQueue.Dequeue();
+                }
+
                 DestroyIfNecessary(popup.PopupType);
 
                 ShowNextPopup();
@@ -1232,6 +1237,7 @@ namespace Questland
                 {
                     var info = _openedPopups[i];
                     _openedPopups[i] = new PopupQueueInfo(type, parameter, info.OnOpened, info.OnClosed, info.PopupInstance, info.ShowPriority);
+                    _openedPopups[i].Concealed = info.Concealed;
                     break;
                 }
             }
