@@ -453,7 +453,7 @@ namespace Questland
         }
 
         /// <summary>
-        /// When the other product is Normal, cheaper products sort first. Otherwise products with
+        /// When either product is Normal, cheaper products sort first. Otherwise products with
         /// priority 0 come before prioritised ones, lower priorities come first, and ties put the
         /// higher price first. Price differences are truncated to int, so 4.99 against 4.49
         /// compares as equal. A non-product argument compares as equal.
@@ -466,7 +466,7 @@ namespace Questland
             }
 
             PremiumStoreProduct storeProduct = (PremiumStoreProduct)obj;
-            if ( storeProduct.SaleType == Store.SaleType.Normal )
+            if ( SaleType == Store.SaleType.Normal || storeProduct.SaleType == Store.SaleType.Normal )
             {
                 return (int)(this.GetPrice() - storeProduct.GetPrice());
             }
