@@ -204,8 +204,8 @@ namespace Questland
 
                 if (useMainBody)
                 {
-                    // With no current main body, onFinish is never called, so _bodiesLoaded stays
-                    // false and the intro does not start.
+                    // With no current main body, no body is added and onFinish is called directly,
+                    // so loading continues.
                     if (HeroBodiesManager.MainHeroBody.CurrentBody != null)
                     {
                         SpineBodyBehaviour bodyBehaviour = HeroBodiesManager.MainHeroBody.CurrentBody.GetComponent<SpineBodyBehaviour>();
@@ -241,6 +241,11 @@ namespace Questland
                                 });
                             }
                         });
+                    }
+                    else
+                    {
+                        Log.Message(MessageType.Warning, "Main hero body has no current body");
+                        onFinish();
                     }
                 }
                 else
