@@ -21,6 +21,8 @@ namespace Questland
 
         private QLHeroInfoAvatarBehaviour _heroAvatar;
         private Color _color;
+        private int _avatarRequest;
+        private int _spellRequest;
         
         public void Setup(QLBattleGuiAttackOrderBehaviour.AttackLog log)
         {
@@ -39,6 +41,7 @@ namespace Questland
             // it.
             _spellIcon.gameObject.ChangeActive(_spellIcon.texture != null);
             
+            _spellRequest++;
             // Spell icons appear only for living non-player warriors with a positive spell ID.
             if (log.Warrior.IsPlayer || !log.Warrior.IsAlive || log.SpellID <= 0)
             {
@@ -63,6 +66,7 @@ namespace Questland
         private void SetupAvatar(IWarriorModel warrior)
         {
             if (this == null || this.Destroyed() || warrior == null) return;
+            _avatarRequest++;
 
             // All three player AI kinds use a hero avatar built from the stats ID. Abs is applied
             // because the ID may be negative.
@@ -95,9 +99,10 @@ namespace Questland
                 
                 // Enemy portraits load asynchronously, and the callback checks that the image
                 // still exists first.
+                var request = _avatarRequest;
                 ResourceLoader.GetEnemyAvatar(warrior, textureAvatar =>
                 {
-                    if (transform == null || gameObject == null || _mobAvatar == null || _mobAvatar.gameObject == null || _mobAvatar.Destroyed()) return;
+                    if (this == null || this.Destroyed() || request != _avatarRequest || _mobAvatar == null || _mobAvatar.gameObject == null || _mobAvatar.Destroyed()) return;
                     _mobAvatar.texture = textureAvatar;
                     _mobAvatar.gameObject.Activate();
                 });
@@ -130,9 +135,10 @@ namespace Questland
                 return;
             }
             
+            var request = _spellRequest;
             ResourceLoader.LoadPetSkillIcon(bundle, texture =>
             {
-                if (this == null || this.Destroyed()) return;
+                if (this == null || this.Destroyed() || request != _spellRequest) return;
                 
                 if (texture != null)
                 {
