@@ -331,6 +331,7 @@ namespace Questland
 					}
 					
 					_progresTween.Stop();
+					_progresTween = null;
 					
 					if (levelUp)
 					{
