@@ -39,9 +39,9 @@ namespace Questland
             _offer = offer;
             _shopID = shopID;
             _shopType = shopType;
-            // The offer's own currency comes before the shop currency; this reads offer before the
-            // null check below.
-            _currencyItem = offer.CurrencyItem ?? currency;
+            // The offer's own currency comes before the shop currency; a null offer falls back to
+            // the shop currency.
+            _currencyItem = offer?.CurrencyItem ?? currency;
 			
             if (_offer == null)
             {
