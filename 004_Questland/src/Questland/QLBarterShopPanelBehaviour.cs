@@ -120,6 +120,8 @@ namespace Questland
 			_shopType = type;
 			_shop = GameMaster.World.BarterShops.GetShop(type);
 			_timerType = BarterShops.GetTimerType(type);
+			if (_shop != null && _shop.Tabs != null && _currentPage >= _shop.Tabs.Count)
+				_currentPage = 0;
 			
 			if (_shop == null)
 			{
