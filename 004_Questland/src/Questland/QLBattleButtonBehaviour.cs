@@ -84,8 +84,14 @@ namespace Questland
 			_locationName.alpha = 1;
 			_location = location;
 			// Clearing the custom action makes ButtonSelected take the location path for a pooled
-			// button that was earlier set up by SetButton.
+			// button that was earlier set up by SetButton; one set up there as inactive is made
+			// active again, with the active label colour.
 			_pushAction = null;
+			if (!_active)
+			{
+				_active = true;
+				SetLabelColor();
+			}
 
 			_buttonGroup.alpha = 1;
 			// forceLocked shows the location as locked even when its difficulty is unlocked, so it
