@@ -109,6 +109,7 @@ namespace Questland
             // the bar and in the percentage.
             var value = Mathf.Max(0f, (float)shieldValue / shieldMaxValue);
 
+            var startBarValue = _progressBar.Value;
             _progressBar.Value = value;
 
             if (_valueText != null)
@@ -144,7 +145,7 @@ namespace Questland
             if (shieldValue == _previous) { return; }
             TweensManager.RemoveAllAnimationsByCreator(this);
 
-            new TweenProgressBar(_progressBar, _progressBar.Value, progressBarValue)
+            new TweenProgressBar(_progressBar, startBarValue, progressBarValue)
             {
                 Time = _animationTime,
                 Easing = TweenEasing.CreateSimple(EasingType.EaseInOut, 4f),
