@@ -39,6 +39,7 @@ namespace Questland
 			{
 				_targetPlaces[1].gameObject.Deactivate();
 				_cooldownBehaviours[0].SetParent(_targetPlaces[0]);
+				_cooldownBehaviours[1].SetParent(_targetPlaces[1]);
 				return;
 			}
 
