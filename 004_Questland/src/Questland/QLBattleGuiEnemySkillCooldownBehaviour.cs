@@ -91,7 +91,10 @@ namespace Questland
 			{
 				// note: this is true, when the unity object is not destroyed yet but marked to be
 				GLog.Info ("Cancelling skill icon");
-				_skillIcon.gameObject.Deactivate ();
+				if (_skillIcon != null)
+				{
+					_skillIcon.gameObject.Deactivate ();
+				}
 				return;
 			}
 			if (texture == null)
