@@ -170,7 +170,7 @@ namespace Questland
                 return string.Format("{0} <color=" + COLOR_HEAL + ">+{1} " + Lexicon.GetStatAbbreviation(GearItem.StatType.Health) + "</color>" +
                                      "<color=#ADA899FF> [ <color=#F1CF5FFF>{2}</color> " +
                                      "({3} * {4} {5}{6})]</color>",
-                    attacker.InitialStats.Name, healAcquired, attackWithPassiveText,
+                    attacker.InitialStats.Name, healAcquired, totalAttack,
                     spell != null ? spell.Stats.Multiplier : 0, dmgTaken,
                     damageIcon, attackText);
             }
@@ -346,7 +346,7 @@ namespace Questland
         }
 
         /// <summary>
-        /// Melee attack after passives. Each passive adds its share of base Attack: Attack 300 with
+        /// Melee attack after passives. Each passive adds or subtracts its share of base Attack: Attack 300 with
         /// a 10% passive adds 30, giving 330.
         /// </summary>
         static long GetTotalAttackValue(BattleInfo battleInfo, IAttackModel attack, int warriorID, ISpellModel spell, Dictionary<int, List<IPassiveEffectModel>> allActivePassives)
@@ -373,8 +373,9 @@ namespace Questland
                 {
                     continue;
                 }
-                // The share is added whatever the passive's sign.
-                passivesApplied += GMath.Round(attacker.InitialStats.Attack * (passive.Stats.Value / 100.0f));
+                // Any sign other than "+" is taken as a reduction.
+                var appliedValue = GMath.Round(attacker.InitialStats.Attack * (passive.Stats.Value / 100.0f));
+                passivesApplied = passive.Stats.GetSign() == "+" ? passivesApplied + appliedValue : passivesApplied - appliedValue;
             }
 
             return attacker.InitialStats.Attack + passivesApplied;
