@@ -718,12 +718,17 @@ namespace Questland
                     spell.Stats.Name));
 
             // Each defender gets its own damage or defence row, followed by its death line if it
-            // died.
+            // died. Defenders whose warrior can't be found are skipped.
             var deffendersAttackInfo = attack.GetAllDefenders();
             for(int i = 0; i < deffendersAttackInfo.Count; i++)
             {
                 var defenderInfo = deffendersAttackInfo[i];
                 var defender = battleInfo.GetWarrior(defenderInfo.ID); 
+                if (defender == null)
+                {
+                    continue;
+                }
+
                 AddDefenderInfo(battleInfo, defender, defenderInfo, spell, attack, activePassives);
             }
         }

@@ -443,11 +443,15 @@ public class QLBattleLogSlotBehaviour : MonoBehaviour
 		Append(GetMultiTarget(), GetAttackIcon(spell), string.Format(spell.Stats.Effect == SpellEffectType.Heal ? GetHealFormat() : GetSpellFormat(), spell.Stats.Name));
 
 		List<DefenderInfo> defenders = attack.GetAllDefenders();
-        // Defenders whose warrior can't be found are passed on as null to AddDefenderInfo.
+        // Defenders whose warrior can't be found are skipped.
         for (int count = 0; count < defenders.Count; ++count)
         {
 			DefenderInfo defenderInfo = defenders[count];
 			IWarriorModel warriorDefender = battleInfo.GetWarrior(defenderInfo.ID);
+			if(warriorDefender == null)
+			{
+				continue;
+			}
 			AddDefenderInfo(battleInfo, warriorDefender, defenderInfo);
 		}
 	}
