@@ -64,8 +64,17 @@ namespace Questland
 				{
 					// Drops the result when the manager was destroyed or the level changed while
 					// loading.
-					if (this == null || this.Destroyed() || prefab == null || _loadingBoostLevel != _boostLevel)
+					if (this == null || this.Destroyed())
 					{
+						return;
+					}
+
+					if (prefab == null || resetLevel != _loadingBoostLevel || resetLevel != _boostLevel || _loadedBoost != null)
+					{
+						if (_loadingBoostLevel == resetLevel)
+						{
+							_loadingBoostLevel = 0;
+						}
 						return;
 					}
 
