@@ -137,8 +137,8 @@ namespace Questland
 
         private void SetupPosition()
         {
-            // Unlike the localization path, this does not check _rankPos, so it expects Setup to
-            // have run first.
+            // Like the localization path, this skips rows that have no ranking data yet.
+            if (_rankPos == null) return;
             _rankNumberLabel.text = string.Format(RANK_FORMAT_STRING, _rankPos.Position);
         }
 
