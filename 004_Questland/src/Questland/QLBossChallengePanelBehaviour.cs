@@ -89,6 +89,7 @@ namespace Questland
                     SetupHeroStats();
                     SetupRanking();
                     UpdateFightButton();
+                    LoadBoss();
                     break;
                 case GameEventType.HeroStatsChanged:
                     SetupHeroStats();
@@ -391,6 +392,8 @@ namespace Questland
                 {
                     ResourceLoader.GetMonsterFromBundle(resource?.Bundle, monster =>
                     {
+                        // A load started while another was pending replaces its model.
+                        Destroy(_monsterObj);
                         _monsterObj = Instantiate(monster, _enemyPos, false);
                         if (_monsterObj != null)
                         {
