@@ -273,9 +273,12 @@ namespace Questland {
         }
 
         public void OnPointerUp(PointerEventData eventData) {
-            // Pointer-up at the end of a drag is ignored and the press state is not reset here;
-            // Update or exit clears it.
+            // Pointer-up at the end of a drag does not count as a click; it only ends the press.
             if (eventData.dragging) {
+                if (IsClicked && IsEnabled && _isHolding) {
+                    OnRelease?.Invoke();
+                }
+                ResetButtonState();
                 return;
             }
 
