@@ -142,9 +142,8 @@ namespace Questland {
                     }
 
                     _title = title;
-                    // Unconditionally overwrites the guarded assignment above, so an ID of 0 hides
-                    // the item icon.
-                    _templateID = templateID;
+                    // An ID of 0 keeps the template ID set by the guarded assignment above.
+                    _templateID = templateID > 0 ? templateID : _templateID;
                     _currentPrice    = price.Value;
                     _buttonText.text = _title;
                     
