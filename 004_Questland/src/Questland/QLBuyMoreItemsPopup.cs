@@ -134,7 +134,7 @@ namespace Questland
                 _buttonBuy.UpdateContent(Lexicon.GetByTextTag("B_BUY"), price, QLTextIconType.Gems);
             }
 
-            if (_useItem)
+            if (_useItem && Item != null)
             {
                 var amount = GetAvailableUseAmount();
                 _buttonUse.UpdateContent(
@@ -151,7 +151,7 @@ namespace Questland
             _buttonBuy.gameObject.SetActive(!_useItem);
             _buttonUse.gameObject.SetActive(_useItem);
             // Gifts only have a single send action, so the multi-use button is hidden for them.
-            _buttonUseX10.gameObject.SetActive(_useItem && !Item.IsGift);
+            _buttonUseX10.gameObject.SetActive(_useItem && Item != null && !Item.IsGift);
             // With one or zero usable items, "use many" would do no more than "use", so it stays
             // disabled.
             _buttonUseX10.IsEnabled = GetAvailableUseAmount() > 1;
