@@ -37,7 +37,7 @@ namespace Questland
 
 			_currentScoreValue.text = StringFormatter.StatNumber(myPositionInRanking.Score);
 
-			if (tiers == null)
+			if (tiers == null || tiers.Length == 0)
 				return;
 
 			MiniEventRewards maxTier = null;
