@@ -38,6 +38,7 @@ namespace Questland
                 
                 _isEnabled = value;
                 SetCorrectColor();
+                _selected.ChangeActive(_isActive && _isEnabled);
             }
         }        
         
@@ -52,8 +53,8 @@ namespace Questland
                 }
                 
                 _isActive = value;
-                // Only the new active state updates the mark. Changing IsEnabled later does not
-                // show or hide it again.
+                // The new active state updates the mark. Changing IsEnabled later also
+                // shows or hides it again.
                 _selected.ChangeActive(_isActive && _isEnabled);
             }
         }
