@@ -398,11 +398,10 @@ namespace Questland {
                 }
                 return;
             }
-            if (_dropRateInfo == null) {
+            if (_dropRateInfo == null || _chest == null) {
                 return;
             }
-            // Drop rates are read from the chest without a null check, so this requires a chest
-            // when the flag is on and the panel exists.
+            // Drop rates are read from the chest, so they are set up only when a chest exists.
             _dropRateInfo.Setup(_chest.DropRates);
         }
 
