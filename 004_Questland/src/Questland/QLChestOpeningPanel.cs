@@ -191,6 +191,10 @@ namespace Questland
 				_tweens.Clear();
 				_rewardPanel.gameObject.SetActive(false);
 				_legendrayDrawContainer.SetActive(false);
+				if (_isGcPaused)
+				{
+					ResumeGC();
+				}
 			}
 			base.OnDisable();
 		}
@@ -612,8 +616,8 @@ namespace Questland
 
 		private void ResumeGC()
 		{
-			// Guards against restoring a latency mode that was never saved. _isGcPaused is never
-			// cleared here, so later calls still restore the saved mode.
+			// Guards against restoring a latency mode that was never saved. _isGcPaused is
+			// cleared here, so the saved mode is restored only once per pause.
 			if (!_isGcPaused)
 			{
 				GLog.Stat("GC is not paused!");
@@ -622,6 +626,7 @@ namespace Questland
 			GLog.Info("Resuming GC");
 			GCSettings.LatencyMode = _prevGcLatencyMode;
 			ResourceLoader.ResumeCleaning();
+			_isGcPaused = false;
 		}
 
 		private void SetSpeedLines(bool enable)
