@@ -65,7 +65,7 @@ namespace Questland
             {
                 _icon.OnFinalIconLoaded = (image) =>
                                           {
-                                              if (_config.OnIconLoaded == null)
+                                              if (_config == null || _config.OnIconLoaded == null)
                                               {
                                                   GLog.Info("_config.OnIconLoaded is null");
 
