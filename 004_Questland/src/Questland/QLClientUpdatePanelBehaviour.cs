@@ -48,7 +48,7 @@ namespace Questland
 	    [SerializeField] private QLButtonLoader _buttonOpenStore;
 
 		/// <summary>
-		/// Set to true in Awake and never changed here, so OnClickUpdate always opens the store.
+		/// Set in Awake from the running platform and never changed here.
 		/// </summary>
 		bool _isAndroid;
 
@@ -82,7 +82,7 @@ namespace Questland
 		{
 			// Must be set before any click handler runs, as both store and update buttons branch
 			// on it.
-			_isAndroid = true;
+			_isAndroid = Device.Platform == Platform.Android;
 			ListenToEvents(GameEventType.LocalizationChanged);
 			// The guide starts hidden each time the panel is created, whatever state it was saved
 			// in.
