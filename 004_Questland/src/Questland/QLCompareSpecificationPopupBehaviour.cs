@@ -46,6 +46,7 @@ namespace Questland
 			if (instant)
 			{
 				RemoveShowHideAnimation();
+				SetupStats();
 				_canvasGroup.Enable();
 				return;
 			}
