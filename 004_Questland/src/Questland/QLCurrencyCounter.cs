@@ -88,7 +88,9 @@ namespace Questland
             // resume.
             if (!_isPaused && _onUnpaused != null)
             {
-                _onUnpaused();
+                var onUnpaused = _onUnpaused;
+                _onUnpaused = null;
+                onUnpaused();
             }
 
             if (_bumpAnimation != null)
@@ -135,6 +137,10 @@ namespace Questland
             if (_lastValue < 0 || instant)
             {
                 RemoveBumpAnimation();
+                if (_colorAnimation != null)
+                {
+                    _currencyValue.color = _initColor;
+                }
                 RemoveColorAnimaton();
                 RemoveValueAnimation();
                 _lastValue = value;
