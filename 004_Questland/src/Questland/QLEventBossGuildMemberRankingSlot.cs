@@ -48,10 +48,10 @@ namespace Questland
 		public void SetupSlot(GuildMemberBossRankPosition position)
 		{
 			_position = position;
-			// The guild is resolved on every setup. _position is dereferenced here, so a null
-			// position fails before the null checks below.
+			// The guild is resolved on every setup. A null position leaves no member, and the
+			// null checks below handle it.
 			_guild = Di.Resolve<Guilds>().GetMyGuild();
-			_member = _guild?.GetMember(_position.PlayerId);
+			_member = (_guild != null && _position != null) ? _guild.GetMember(_position.PlayerId) : null;
 			
 			SetupOurSlot();
 			SetupAttacks();
@@ -103,7 +103,12 @@ namespace Questland
 			
 			// Profile fields are drawn twice: empty at once, then again when the avatar data
 			// arrives.
+			var requestedPosition = _position;
 			HeroAvatars.Get(_position.PlayerId, (avatar) => {
+				if (_position != requestedPosition)
+				{
+					return;
+				}
 				_heroProfile = avatar;
 				SetupName();
 				SetupLevel();
