@@ -227,6 +227,7 @@ namespace Questland
             }
             
             // Selecting before scrolling lets the grid mark the selected row while it is laid out.
+            _selectedBossLevel = -1;
             SelectBoss(bossToScroll.Level);
             var targetScrollBossLevel = Math.Max(1, bossToScroll.Level);
             var targetScrollBoss = bosses2.FirstOrDefault(x=> x.Level == targetScrollBossLevel);
@@ -527,6 +528,7 @@ namespace Questland
                 {
                     ResourceLoader.GetMonsterFromBundle(resource?.Bundle, delegate(GameObject monster)
                     {
+                        Destroy(_monsterObj);
                         _monsterObj = Instantiate(monster, _bossTransform, false);
                         if (_monsterObj != null)
                         {
