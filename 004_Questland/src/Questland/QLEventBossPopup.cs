@@ -243,12 +243,15 @@ namespace Questland
 
 		private void SetupButtons()
 		{
-			// Both fight buttons are updated before any null check, so this method needs a
-			// non-null _activeBoss even though later lines test for null.
-			var iconType = _activeBoss.GetIconType();
+			// The fight button contents are updated only when a boss is set. The lines below
+			// also handle a null _activeBoss.
+			if (_activeBoss != null)
+			{
+				var iconType = _activeBoss.GetIconType();
 
-			_btnFight.UpdateContent(Lexicon.GetByTextTag("B_FIGHT_EVENT_BOSS_X1"), (int)_activeBoss.GetFightCost(BossFightType.Normal), iconType, null, QLTextIconType.Unknown, 0u, 0);
-			_btnFightX5.UpdateContent(Lexicon.GetByTextTag("B_FIGHT_EVENT_BOSS_X5"), (int)_activeBoss.GetFightCost(BossFightType.Power), iconType, null, QLTextIconType.Unknown, 0u, 0);
+				_btnFight.UpdateContent(Lexicon.GetByTextTag("B_FIGHT_EVENT_BOSS_X1"), (int)_activeBoss.GetFightCost(BossFightType.Normal), iconType, null, QLTextIconType.Unknown, 0u, 0);
+				_btnFightX5.UpdateContent(Lexicon.GetByTextTag("B_FIGHT_EVENT_BOSS_X5"), (int)_activeBoss.GetFightCost(BossFightType.Power), iconType, null, QLTextIconType.Unknown, 0u, 0);
+			}
 
 			if (_activeBoss != null && _activeBoss.IsGuildBoss)
 			{
