@@ -96,6 +96,7 @@ namespace Questland
             {
                 _activeBoss = parameter as Boss;
                 _levelBeforeBattle = _activeBoss.Level;
+                _reward = null;
             }
 
 
@@ -159,17 +160,18 @@ namespace Questland
             var items = _reward?.Items;
             var itemsCount = items?.Count ?? 0;
 
-            // With no items it returns before touching the pool, so icons from an earlier Show
-            // stay as they were. The no-loot label is never hidden again here.
-            if (itemsCount == 0)
-            {
-                _labelNoLoot.gameObject.SetActive(true);
-                return;
-            }
+            // The no-loot label shows only when there are no items, and icons from an earlier
+            // Show are hidden before any are reused.
+            _labelNoLoot.gameObject.SetActive(itemsCount == 0);
 
             foreach (var icon in SpawnedIcons.Each())
             {
                 icon.gameObject.Deactivate();
+            }
+
+            if (itemsCount == 0)
+            {
+                return;
             }
 
             for (int i = 0; i < itemsCount; ++i)
@@ -262,7 +264,7 @@ namespace Questland
             // added together.
             for (int i = 0; i < itemsCount; i++)
             {
-                if (items[i].TemplateID == GameMaster.World.Config.ItemUpgradeCurrencyTplId)
+                if (items[i] != null && items[i].TemplateID == GameMaster.World.Config.ItemUpgradeCurrencyTplId)
                 {
                     itemexp = items[i].Amount;
                 }
