@@ -73,10 +73,10 @@ namespace Questland
 
 		private void SetupContent()
 		{
-			// In the Tavern screen the popup closes at once and no content or animation is built.
+			// In the Tavern screen the popup closes on the next frame and no content or animation is built.
 			if (GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.Tavern)
 			{
-				CloseSelf();
+				GameMaster.Jobs.AddJob(Job.CreateDelayedFrames(1, CloseSelf, this));
 				return;
 			}
 			// Every animated element is set to zero scale or alpha first, because the tweens grow
