@@ -47,7 +47,7 @@ namespace Questland
             _guild = guild;
 
             _level.text = Lexicon.GetByTextTag("I_PVP_BATTLE_LEVEL", hero == null ? 0 : hero.Level);
-            _name.text = hero == null || (hero.Name == null) ? string.Empty : Guild.FormatNameWithShortcut(_name, hero.Name, _guild.Shortcut, Guild.SHORTCUT_COLOR_DARK);
+            _name.text = hero == null || (hero.Name == null) ? string.Empty : _guild == null ? hero.Name : Guild.FormatNameWithShortcut(_name, hero.Name, _guild.Shortcut, Guild.SHORTCUT_COLOR_DARK);
             _power.text = Lexicon.GetByTextTag("T_LEADERBOARD_PANEL_POWER", hero == null ? "0" : StringFormatter.StatNumber(hero.Power));
 
             if (_avatarConfig != null)
