@@ -60,6 +60,7 @@ namespace Questland
 		Guild _guild;
 		List<TextMeshProUGUI> _cachedRankSlots = new List<TextMeshProUGUI>();
 		List<QLGuildMemberSlotBehaviour> _cachedMemberSlots = new List<QLGuildMemberSlotBehaviour>();
+		Coroutine _refreshRoutine;
 
 		protected override void Awake()
 		{
@@ -168,15 +169,16 @@ namespace Questland
 			ResetMemberSlots();
 			ResetRankSlots();
 
-			StartCoroutine(RefreshContent(guild));
+			if (_refreshRoutine != null)
+				StopCoroutine(_refreshRoutine);
+			_refreshRoutine = StartCoroutine(RefreshContent(guild));
 			SetBanner();
 			SetupOnlineMembers();
 
-			// An empty member list triggers a fetch. The request uses the hero's own guild ID, not
-			// the previewed guild's ID.
+			// An empty member list triggers a fetch. The request uses the previewed guild's ID.
 			var members = guild?.GetMembers(false);
 			if (members != null && members.Count == 0)
-				GameMaster.Network.SendRequest(new GuildGetGuildRequest(GameMaster.Hero.Stats.GuildID));
+				GameMaster.Network.SendRequest(new GuildGetGuildRequest(guild.ID));
 		}
 
 		void SetupOnlineMembers()
