@@ -178,6 +178,14 @@ namespace Questland
 				return;
 			}
 
+			// An expired cooldown re-runs Set once so the slot reflects the ended cooldown.
+			if (_timeStamp != 0d && GetSecondsLeft() <= 0)
+			{
+				_refreshed = true;
+				Set(_tribute, _bonuses, _bonus, _guild);
+				_timeStamp = 0d;
+			}
+
 			// A zero timestamp means no cooldown is stored. Set is re-run once per enable to pick
 			// up state that may have changed.
 			if (_timeStamp == 0d)
