@@ -98,12 +98,12 @@ namespace Questland
 		{
 			var configMap = new Dictionary<string, object>();
 			// Contact us is always shown from level 50 or VIP status 2 upward. Otherwise it
-			// appears only after an answer is marked unhelpful. Stats is not null-checked here,
-			// unlike Profile.
+			// appears only after an answer is marked unhelpful. Stats is null-checked here, like
+			// Profile.
 			var hasIAPStarted = GameMaster.World != null &&
 								GameMaster.World.Hero != null &&
 								GameMaster.World.Hero.Profile != null &&
-								(GameMaster.World.Hero.Profile.Level >= 50 || GameMaster.World.Hero.Stats.VipStatus >= 2);
+								(GameMaster.World.Hero.Profile.Level >= 50 || (GameMaster.World.Hero.Stats != null && GameMaster.World.Hero.Stats.VipStatus >= 2));
 
 			string contactUsValue = hasIAPStarted ?
 									"CONTACT_US_ALWAYS" :
