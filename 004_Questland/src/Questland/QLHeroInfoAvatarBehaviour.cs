@@ -37,6 +37,7 @@ namespace Questland
 		public void OnDisable()
 		{
 			HeroAvatarGetter.Instance.CancelRequest(_heroID, this);
+			_avatarHash = 0;
 		}
 
 		public void SetupAvatar(int heroID)
