@@ -247,7 +247,27 @@ namespace Questland
 			
 			HeroProfile profile = GameMaster.World.HeroProfiles.GetProfile(_heroID);
 			if (profile == null)
+			{
+				// The profile is fetched, and once it arrives the ID is cleared so the next Update
+				// reloads this hero; without a profile the loading ends.
+				long requestedHeroID = _heroID;
+				GameMaster.World.HeroProfiles.Get(requestedHeroID, (HeroProfile fetchedProfile) =>
+				{
+					if (this == null || this.Destroyed() || _currentHeroID != requestedHeroID)
+						return;
+
+					if (fetchedProfile == null)
+					{
+						_lookUpdated = true;
+						_itemsUpdated = true;
+						CheckLoading();
+						return;
+					}
+
+					_currentHeroID = 0;
+				}, false);
 				return;
+			}
 
 			var pvpLeague = GameMaster.World.Leagues.GetHeroLeague(_heroID);
 			// When the league is not cached, it is requested, outside maintenance only. The panel
