@@ -273,8 +273,8 @@ namespace Questland
             base.OnEnable();
             _bodyAvatarGameObject.SetActive(true);
             _loading.SetActive(true);
-            // Input stays blocked until CheckLoading sees both look and items updated, or finds
-            // the popup destroyed.
+            // Input stays blocked until CheckLoading sees both look and items updated, finds
+            // the popup destroyed, or the popup is disabled while loading.
             InputBlocker.StartBlocking(BlockGroup.Loading);
             // -1 never equals a real remaining time, so the timer label is rewritten on the first
             // Update.
@@ -322,6 +322,11 @@ namespace Questland
 
         protected override void OnDisable()
         {
+            // A popup closed while still loading ends the block its OnEnable started.
+            if (!_lookUpdated || !_itemsUpdated)
+            {
+                InputBlocker.EndBlocking(BlockGroup.Loading);
+            }
             Reset();
             _config = null;
             // Restores the shared main hero body, which this popup dressed in the other hero's
@@ -346,6 +351,9 @@ namespace Questland
 
             if (HeroID == 0)
             {
+                _lookUpdated = true;
+                _itemsUpdated = true;
+                CheckLoading();
                 return;
             }
 
@@ -355,7 +363,7 @@ namespace Questland
             var league = GameMaster.World.Leagues.GetHeroLeague(HeroID);
             // League data is fetched only when not cached and PvP is not under maintenance; on
             // success the league label is redrawn.
-            if (league == null && !GameMaster.World.PvpMaintenance.IsMaintenanceNow)
+            if (league == null && profile != null && !GameMaster.World.PvpMaintenance.IsMaintenanceNow)
             {
                 GameMaster.Network.SendRequest(new PvpGetLeagueRankingDataRequest(profile.LeagueNumber, profile.LeagueIndex), (request) =>
                 {
@@ -479,14 +487,17 @@ namespace Questland
         }
 
         /// <summary>
-        /// Dresses the shared main hero body in this profile; both loading flags are set only once
-        /// the body callback runs.
+        /// Dresses the shared main hero body in this profile; both loading flags are set once
+        /// the body callback runs, or at once when no cached profile exists.
         /// </summary>
         private void SetupHero()
         {
             var profile = GameMaster.World.HeroProfiles.GetProfile(HeroID);
             if (profile == null)
             {
+                _lookUpdated = true;
+                _itemsUpdated = true;
+                CheckLoading();
                 return;
             }
             HeroBodiesManager.MainHeroBody.SetBodyProfile(profile, () =>
