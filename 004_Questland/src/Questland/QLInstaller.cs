@@ -103,7 +103,15 @@ namespace Questland
             using (var logger = new AggregateLogger("Files installation progress"))
             {
                 logger.Info(LOG_CATEGORY);
-                Directory.CreateDirectory(GetBundlesStorageDirectory());
+                try
+                {
+                    Directory.CreateDirectory(GetBundlesStorageDirectory());
+                }
+                catch (Exception e)
+                {
+                    GLog.Error("Installation failed: cannot create storage directory. Exception: \n" + e);
+                    yield break;
+                }
                 for (int i = 0; i < files.Length; i++)
                 {
                     string fileName = files[i];
@@ -122,12 +130,14 @@ namespace Questland
                             continue;
                         }
 
+                        try
+                        {
                         using (var reader = new BinaryReader(fs))
                         {
                             // Each group file is a run of records read until the stream ends: a
                             // length-prefixed name, a 32-bit length, then that many bytes. A
-                            // truncated tail makes a read throw, which ends the coroutine before
-                            // the final count is logged.
+                            // truncated tail makes a read throw, and the rest of that group is
+                            // skipped with a warning.
                             while (reader.BaseStream.Position != reader.BaseStream.Length)
                             {
                                 string name = reader.ReadString();
@@ -145,6 +155,11 @@ namespace Questland
                                     successCount++;
                                 }
                             }
+                        }
+                        }
+                        catch (Exception e)
+                        {
+                            logger.Warning("Cannot install file: " + pathToFileInStreamingAssets + " exception: \n" + e);
                         }
                     }
                 }
