@@ -157,7 +157,8 @@ namespace Questland
             var combindedEffects = item?.GetCombinedEffects();
             if (combindedEffects == null || combindedEffects.Count == 0)
             {
-                SetEffectContainerActive(_combinedEffectsContainer, false);
+                if (_combinedEffectsContainer != null)
+                    SetEffectContainerActive(_combinedEffectsContainer, false);
                 return;
             }
 
@@ -185,7 +186,7 @@ namespace Questland
             // areItemsInAnySlot is indexed in step with combindedEffects, one flag per set.
             var areItemsInAnySlot = GameMaster.Hero.Gear.AreItemsInAnySlot(combindedEffects);
             // Reads the stored _item rather than the argument, so SetItem must have run first.
-            if (_item.HasPassive)
+            if (_item.HasPassive && combindedEffects[0].RequiredItems.Count > 0)
             {
                 var combineItem = combindedEffects[0].RequiredItems[0];
                 SetDot(_combinedEffectSkill, combineItem, areItemsInAnySlot[0]);
