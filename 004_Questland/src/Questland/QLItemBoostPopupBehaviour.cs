@@ -618,6 +618,7 @@ namespace Questland
 			{
 				StopBoostSounds();
 			});
+			GameMaster.World.Items.ChangeItemAmount(_partToScrifice, -_partToScrifice.PartsRequiredCount);
 			Animate();
 		}
 
