@@ -612,15 +612,15 @@ namespace Questland
             }
 
             // The order matters: SetupBuyButton has to run before upgrade, boost and the merge
-            // buttons check _buyButton's activeSelf. Those three run first here, so they see the
-            // buy button's state from the previous item.
-            SetupUpgradeButton();
-            SetupBoostButton();
+            // buttons check _buyButton's activeSelf. Those three run after it here, so they see the
+            // buy button's state for the current item.
             SetupUnequipButton();
             // Compare has to be set before Buy, because the buy button's X position depends on
             // whether compare is active.
             SetupCompareButton();
             SetupBuyButton();
+            SetupUpgradeButton();
+            SetupBoostButton();
             SetupSwapButton();
             SetupEquipButton();
             SetupCraftButton();
@@ -845,7 +845,7 @@ namespace Questland
                 _buyButton.UpdateContent(Lexicon.GetByTextTag("B_BUY"),currency.Premium, QLTextIconType.Gems);
             }
 
-            var buttonPos = _buyButton.transform.position;
+            var buttonPos = _buyButton.transform.localPosition;
 
             // When Compare button is active, the Buy button is moved aside
             buttonPos.x = _compareButton.activeSelf ? BUY_BUTTON_OFFSET_POS_X : BUY_BUTTON_NORMAL_POS_X;
@@ -1044,13 +1044,13 @@ namespace Questland
             // destruction because this popup may be gone by then.
             _boostButton.IsEnabled = false;
 
-            PopupManager.Instance.ShowPopup(PopupType.ItemBoost, Item.ID, delegate
+            PopupManager.Instance.ShowPopup(PopupType.ItemBoost, Item.ID, null, delegate
             {
                 if (this.Destroyed() || _boostButton.Destroyed())
                     return;
 
-                _boostButton.IsEnabled = false;
-            }, null);
+                _boostButton.IsEnabled = true;
+            });
         }
         
         public void OnClickBuy()
