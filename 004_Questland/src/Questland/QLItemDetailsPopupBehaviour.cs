@@ -127,7 +127,7 @@ namespace Questland
 
         private int GetInitialItemIndex()
         {
-            if (_itemsList == null)
+            if (_itemsList == null || _itemsList.Count == 0)
                 return 0;
 
             var index = 500;
@@ -304,6 +304,8 @@ namespace Questland
 
             var itemId = _itemsList[currentIndex];
             var item = GetItem(itemId);
+            if (item == null)
+                return;
 
             // Keeps the shared _param pointing at the centred item. SetPagination reads
             // _param.Item.ID to decide which icon to highlight.
@@ -315,7 +317,7 @@ namespace Questland
         {
             // Rebuilding is skipped when the highlighted item has not changed. DestroyPagination
             // resets _paginationItemId to 0 so the next Show always rebuilds the strip.
-            if (_param == null || _param.Item == null || _paginationItemId == _param.Item.ID || !_param.ShowPagination)
+            if (_param == null || _param.Item == null || _itemsList == null || _paginationItemId == _param.Item.ID || !_param.ShowPagination)
                 return;
 
             _paginationItemId = _param.Item.ID;
