@@ -420,7 +420,7 @@ namespace Questland
             }, type, shortNames, inCollection);
 
             if(_changeStatsViewLabel != null)
-                _changeStatsViewLabel.text = _showingBaseStats ? "[FEF7E0]TAP TO SEE CURRENT STATS[-]" : "[24F5FD]TAP TO SEE BASE STATS[-]";
+                _changeStatsViewLabel.text = _showingBaseStats ? "<color=#FEF7E0>TAP TO SEE CURRENT STATS</color>" : "<color=#24F5FD>TAP TO SEE BASE STATS</color>";
 
             if(_arrows != null)
             {
