@@ -80,7 +80,7 @@ namespace Questland
             // fixed when it was created.
             if (_spawnedIconElements != elements && _spawnedItemIcon != null)
             {
-                Destroy(_spawnedItemIcon);
+                Destroy(_spawnedItemIcon.gameObject);
                 _spawnedItemIcon = null;
             }
 
