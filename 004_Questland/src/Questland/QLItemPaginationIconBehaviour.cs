@@ -74,11 +74,12 @@ namespace Questland
 			_heroProfileID		= heroProfileID;
 			_itemID 			= itemId;
 			_item				= null;
-			// A missing item is only logged; the methods that follow read Item.EquippedOn and are
-			// not guarded against null.
+			// A missing item is logged and setup stops here; the methods that follow read
+			// Item.EquippedOn and are not guarded against null.
 			if( Item == null )
 			{
 				Log.Message( MessageType.Warning, "item is null, id : " + _itemID  );
+				return;
 			}
 			
 			EnableCorrectIcons();
