@@ -54,11 +54,11 @@ public class QLItemStatisticsBehaviour : MonoBehaviour
     /// <summary>
     /// Picks the first step strictly greater than the best stat, so steps must be listed in
     /// ascending order. With steps 100, 500, 1000 and a best stat of 500, the scale is 1000. If no
-    /// step exceeds the best stat, the first step is kept.
+    /// step exceeds the best stat, the last (largest) step is kept.
     /// </summary>
     private void SetScale()
     {
-        int scale = _possibleScales[0];
+        int scale = _possibleScales[_possibleScales.Count - 1];
         float bestStatValue = _item != null 
             ? _item.GetBestStat(false) 
             : 0f;
