@@ -88,7 +88,7 @@ namespace Questland
                 float itemY = _grid.GetSlotHeight() * (int)(i / cols);
                 // The first unseen discovered item sets the position, and 1 means the top; e.g.
                 // row 1 of 2 at slot height 100 gives 1 - 100/200 = 0.5.
-                var normalizedPosition = 1f - itemY / contentHeight;
+                var normalizedPosition = contentHeight > 0 ? 1f - itemY / contentHeight : 1f;
                 _scroll.verticalNormalizedPosition = normalizedPosition;
                 break;
             }
