@@ -429,7 +429,7 @@ namespace Questland
                 return;
             }
 
-            _dailyRewardsName.gameObject.Deactivate();
+            _dailyRewardsName.gameObject.Activate();
 
             // The first reward whose position range includes the hero's position is shown; ranges
             // are inclusive on both ends, so position 10 matches 1-10.
