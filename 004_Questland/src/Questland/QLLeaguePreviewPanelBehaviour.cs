@@ -280,8 +280,13 @@ namespace Questland
 
         private void SetupButtons()
         {
-            // Buttons are reused across openings, but ones left from a league with more
-            // sub-leagues are not hidden here.
+            // Buttons are reused across openings; ones left from a league with more sub-leagues
+            // stay hidden.
+            foreach (var item in _spawnedBottomButtons.Each())
+            {
+                item.Value.gameObject.SetActive(false);
+            }
+
             for (int i = 0, max = SubLeaguesCount; i < max; ++i)
             {
                 var button = GetButton(i);
@@ -307,6 +312,11 @@ namespace Questland
 
         private void SetupLeagueTabs()
         {
+            foreach (var item in _spawnedLeagueRankingTabs.Each())
+            {
+                item.Value.gameObject.SetActive(false);
+            }
+
             // Ranking tabs are 1-based here, matching CurrentSubLeagueNumber in OnTabSwitched.
             for (int i = 1, max = SubLeaguesCount; i <= max; ++i)   // i = 1, 2, 3
             {
