@@ -95,10 +95,9 @@ namespace Questland
             SetupLeagueSlot();
 
             // Divider rows stop here so none of the player-specific labels or buttons are filled;
-            // this line also dereferences the position, so a null position logged above still
-            // throws here.
-            if (this.RankingPosition.IsFakePromotionRankingPosition ||
-                this.RankingPosition.IsFakeDegradationRankingPosition)
+            // a null position logged above skips this check and continues with the null-safe steps.
+            if (this.RankingPosition != null && (this.RankingPosition.IsFakePromotionRankingPosition ||
+                this.RankingPosition.IsFakeDegradationRankingPosition))
             {
                 return;
             }
@@ -300,6 +299,10 @@ namespace Questland
 
         protected virtual void SetupTextColor()
         {
+            if (this.RankingPosition == null)
+            {
+                return;
+            }
             this._name.color = this.RankingPosition.HeroId == GameMaster.Hero.ID ? this._darkTextColor : this._lightTextColor;
             this._levelLabel.color =
                 this.RankingPosition.HeroId == GameMaster.Hero.ID ? this._darkTextColor : this._lightTextColor;
