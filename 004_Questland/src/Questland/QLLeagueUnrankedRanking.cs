@@ -182,7 +182,8 @@ namespace Questland
                 {
                     // The grid is sized from the league's unranked player count, so it spans the
                     // whole ranking before any page is loaded.
-                    _leagueGrid.MinCount = _league.UnrankedPlayersCount;
+                    _leagueGrid.MinCount = _league.UnrankedPlayersCount
+                        + (_league.UnrankedPlayersCount > LastPromotedPosition ? 1 : 0);
                 } 
                 
                 _leagueGrid.Reposition();                
