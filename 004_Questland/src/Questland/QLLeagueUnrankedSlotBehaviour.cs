@@ -54,7 +54,7 @@ namespace Questland
         /// </summary>
         private void SetupHeroItems()
         {
-            var itemsCount = RankingPosition.HeroItems.Count;
+            var itemsCount = RankingPosition == null ? 0 : RankingPosition.HeroItems.Count;
             
             // One icon per parent. Items beyond the parent count are not shown, and parents beyond
             // the item count are hidden.
