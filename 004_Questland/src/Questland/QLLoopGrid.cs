@@ -116,7 +116,7 @@ public class QLLoopGrid : QLGrid {
         // scroll moves it left, hence the negated width. A 100 high slot with 10 padding skips one
         // row per 110 units.
         var newSkipItemsCount = _horizontal
-            ? ( int ) ( delta.x / ( -_slotSize.x + _padding ) )
+            ? ( int ) ( delta.x / -( _slotSize.x + _padding ) )
             : ( int ) ( delta.y / ( _slotSize.y + _padding ) );
         if ( newSkipItemsCount < 0 ) {
             newSkipItemsCount = 0;
