@@ -214,7 +214,7 @@ namespace Questland
             }
             
             base.OnClickClaimButton();
-            if (!_message.IsDeletingAfterClaim)
+            if (_message != null && !_message.IsDeletingAfterClaim)
             {
                 // A message removed after claim was cleared to null in base, so it is not set up
                 // again.
