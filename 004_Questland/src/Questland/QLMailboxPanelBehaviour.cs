@@ -144,6 +144,7 @@ namespace Questland
             if (_messages == null || _messages.Count <= 0)
             {
                 _mailboxIsEmpty.gameObject.SetActive(true);
+                FadeMessages();
                 return;
             }
             
@@ -272,6 +273,10 @@ namespace Questland
             for (int i = 0, count = _spawnedMessageHeaders.Count; i < count; i++)
             {
                 var header = _spawnedMessageHeaders[i];
+                if (header == null)
+                {
+                    continue;
+                }
                 header.Reset();
                 header.gameObject.SetActive(false);
             }
