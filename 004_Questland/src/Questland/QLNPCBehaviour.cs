@@ -478,9 +478,9 @@ namespace Questland
             Vector3 startPos = _mainPanel.transform.localPosition;
             Vector3 endPos = Vector3.zero;
             QLNPCImage image = _npcSprite;
-            // Unlike the other slide-outs this does not check for a missing sprite, so a null
-            // _npcSprite throws here when a main camera exists.
-            var x = Camera.main != null ? Camera.main.WorldToScreenPoint(image.transform.position).x : 0f;
+            // Unlike the other slide-outs a missing sprite does not end early; x is then 0, as
+            // without a main camera.
+            var x = Camera.main != null && image != null ? Camera.main.WorldToScreenPoint(image.transform.position).x : 0f;
             endPos.x = Screen.width / 2f < x ? 500 : -500;
 
             _npcAnimationOut = new TweenPosition(_mainPanel.transform, startPos, endPos)
