@@ -92,7 +92,10 @@ namespace Questland
 			{
 				FinishCloudAnimationOut(() =>
 				{
-					InstantDeleteAllNPCs();
+					if (_npcs.Count > 0)
+					{
+						InstantDeleteAllNPCs();
+					}
 				});
 
 				if (_npcs.Count == 0)
@@ -342,7 +345,7 @@ namespace Questland
 
 			// Runs the callback even with no NPCs to delete, so an empty dictionary still ends the
 			// scene.
-			if (_npcs.Count == 0)
+			if (npcTypes.Count == 0)
 			{
 				OnEnd(executeOnEnd);
 			}
