@@ -106,7 +106,7 @@ namespace Questland
                 {
                     for (int i = 0, constI = positions.Count; i < constI; i++)
                     {
-                        if (positions[i].HeroId == GameMaster.Hero.ID)
+                        if (positions[i] != null && positions[i].HeroId == GameMaster.Hero.ID)
                         {
                             me = positions[i];
                             break;
