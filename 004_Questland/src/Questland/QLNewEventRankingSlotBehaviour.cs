@@ -120,14 +120,14 @@ namespace Questland
 
         private void SetupRewards()
         {
-            if (_rankingPosition == null)
+            if (_rankingPosition == null || _subEvent == null)
             {
                 DisableAllItemIconParents();
                 return;
             }
             
-            // Unlike the other steps, this one dereferences _subEvent without a null check, so
-            // Setup needs a non-null sub-event here.
+            // Like the other steps, this one hides its content when there is no sub-event, so
+            // _subEvent is non-null here.
             var reward = _subEvent.GetRankingReward(_rankingPosition.Position);
             if (reward == null)
             {
