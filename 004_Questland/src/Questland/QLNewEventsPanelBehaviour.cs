@@ -821,6 +821,9 @@ namespace Questland
                     return;
                 }
                 
+                if (_spawnedSubEvents.TryGetValue(subEvent.Type, out QLNewSubEventBehaviour previous) && previous != null && previous != behaviour)
+                    Destroy(previous.gameObject);
+
                 _spawnedSubEvents[subEvent.Type] = behaviour;
                 onLoaded.Invoke(behaviour);
             });
