@@ -33,6 +33,8 @@ namespace Questland
         }
 
         private GameObject _spawnedGameObject { get; set; }
+
+        private int _loadVersion;
         
         public void Load(AssetBundleInfo url, bool raycast = true)
         {
@@ -60,8 +62,13 @@ namespace Questland
             
             // The callback may come later, so each loaded handler checks again that this component
             // still exists.
+            int loadVersion = ++_loadVersion;
             ResourceLoader.LoadGameObjectOrTexture(url, delegate(GameObject obj, Texture2D texture)
             {
+                if (loadVersion != _loadVersion)
+                {
+                    return;
+                }
                 if (obj != null)
                 {
                     OnGameObjectLoaded(obj, raycast);
