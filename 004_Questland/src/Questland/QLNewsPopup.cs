@@ -70,6 +70,7 @@ namespace Questland
         //Cache
         private float _carouselOneElementWidth { get; set; }
         private int _carouselPosition { get; set; }
+        private Vector2 _renderedNewsContainerSize { get; set; }
         private List<TweenBase> anims { get; set; }
         private QLNewsLink _defaultNewsLinkPrefab
         {
@@ -83,6 +84,7 @@ namespace Questland
         {
             ListenToEvents(GameEventType.LocalizationChanged, GameEventType.ScreenChanged);
             anims = new List<TweenBase>();
+            _renderedNewsContainerSize = _renderedNewsContainer.sizeDelta;
             SetupComponents();
             base.Awake();
         }
@@ -353,6 +355,8 @@ namespace Questland
             }
             else
             {
+                _newsScroll.content = _renderedNewsContainer;
+                _renderedNewsContainer.sizeDelta = _renderedNewsContainerSize;
                 CreateTagDateElement(news).transform.SetParent(_renderedNewsContainer, false);
                 CreateTitleElement(news).transform.SetParent(_renderedNewsContainer, false);
 
