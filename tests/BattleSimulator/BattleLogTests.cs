@@ -98,6 +98,13 @@ namespace BattleSimulatorTests
             Assert.True(battle.ExecuteSingleMove("28672-1"));
             Assert.Equal("28672-1-301-3-1", battle.ExecuteGetFullMoveLog());
             Assert.Equal(150, battle.ExecuteGetHpLeftTeam2Fighter00());
+
+            // a 2x2 block whose top-left spirit has another colour is no four-spirit move either
+            log = TestLog.Load();
+            TestLog.Board(TestLog.Fighter(log, 1), "21223331122333");
+            battle = new BattleSimulator(log);
+            battle.ExecuteSingleMove("24672-1");
+            Assert.Equal("24672-1-201-2-1", battle.ExecuteGetFullMoveLog());
         }
 
         [Fact]
@@ -119,6 +126,20 @@ namespace BattleSimulatorTests
             foreach (var part in clientLog.Split("\"+skl="))
                 if (part.StartsWith("9")) casts.Add(part.Substring(0, 3));
             Assert.Equal(new[] { "900", "901", "900", "901" }, casts);
+        }
+
+        [Fact]
+        public void BossShieldGrowsByItsIncrementArray()
+        {
+            var log = TestLog.Load();
+            var wolf = TestLog.Fighter(log, 2);
+            wolf["hp"] = "100000";
+            // 10 more shield for every turn the wolf has moved
+            wolf["shd_array"] = new Dictionary<string, object> { { "0", "10" } };
+            var battle = new BattleSimulator(log);
+            for (int i = 0; i < 3; i++)
+                Assert.True(battle.ExecuteSingleMove());
+            Assert.Equal(30, battle._team2[0][0].GetShield0());
         }
 
         [Fact]
