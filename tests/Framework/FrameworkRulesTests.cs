@@ -108,6 +108,22 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
+		public void AssetsListThatKeepsFailingEndsInFalse()
+		{
+			using (var server = new TestHttpServer((path, body) => TestHttpServer.Answer(503, "busy")))
+			{
+				var resources = AssetServer.NewResources(server, "lite/_ids_/");
+				bool? listOk = null;
+				resources.DownloadAssetsList(ok => listOk = ok, "crc-f");
+
+				Assert.True(FrameworkHost.PumpUntil(() => listOk != null, 1500, resources));
+				Assert.False(listOk);
+				Assert.Equal(AssetsListProcessor.LIST_DOWNLOAD_RETRY_LIMIT + 1, server.Count("/assets/list.json"));
+				resources.Dispose();
+			}
+		}
+
+		[Fact]
 		public void UnknownGraphicsIdAsksTheGameToReload()
 		{
 			using (var server = AssetServer.Start())
@@ -123,11 +139,12 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
-		public void LiteDownloadRefusesABundleOfTheWrongSize()
+		public void LiteDownloadRefusesABundleOfTheWrongSizeAndTriesAgain()
 		{
+			var tries = 0;
 			using (var server = new TestHttpServer((path, body) => path == "/assets/list.json"
 				? TestHttpServer.Answer(200, AssetServer.ListJson())
-				: TestHttpServer.Answer(200, "short")))
+				: Interlocked.Increment(ref tries) == 1 ? TestHttpServer.Answer(200, "short") : TestHttpServer.Answer(200, AssetServer.FileBytes(3))))
 			{
 				var resources = AssetServer.NewResources(server, "lite/_ids_/");
 				resources.CleanCache();
@@ -135,11 +152,11 @@ namespace GameTests.Framework
 				ResourceInfo loaded = null;
 				resources.GetAssetBundle(12, (r, release) => loaded = r);
 
-				// A failure seen only after the request returns is not retried (see the note in
-				// LiteSingleBundleDownloader), so the bundle stays missing.
-				Assert.False(FrameworkHost.PumpUntil(() => loaded != null, 200, resources));
-				Assert.Equal(1, server.Count("/lite/3/"));
-				Assert.False(resources.HasCachedAssetBundle(12));
+				// The short answer is refused; the next try a second later gets the whole bundle.
+				Assert.True(FrameworkHost.PumpUntil(() => loaded != null, 1500, resources));
+				Assert.True(loaded.IsLoaded);
+				Assert.Equal(2, server.Count("/lite/3/"));
+				Assert.True(resources.HasCachedAssetBundle(12));
 				Assert.True(FrameworkHost.Logged(FrameworkHost.ErrorLogged, "Downloaded bundle size is invalid"));
 				resources.Dispose();
 			}
