@@ -252,6 +252,36 @@ namespace GameTests.Battle
 			}
 		}
 
+		private static readonly System.Reflection.FieldInfo Shaking =
+			typeof(BattleCameraBehaviour).GetField("_wasShaking", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+		// Two blows that hurt the hero, the second while the first still shakes the camera: once
+		// the shaking ends the camera stands where it stood before the first.
+		[Fact]
+		public void TheCameraShakenByTwoBlowsInARowComesBackToItsPlace()
+		{
+			using (var session = new GameSession("Battle/data"))
+			{
+				session.Send(new ClientInitRequest());
+				BattleHud.Open(BattleAttackMode.FullAuto, false);
+				GameSession.WaitFor("the battle/battleend/ request", () => BattleHud.Frame() && session.Server.Requests.Any(r => r.Path == "battle/battleend/"), 60);
+				var camera = UnityEngine.Object.FindObjectOfType<BattleCameraBehaviour>();
+				GameSession.WaitFor("the battle's last shake to end", () => !(bool)Shaking.GetValue(camera));
+				var place = camera.transform.position;
+				var hero = GameMaster.World.CurrentBattleInfo.GetWarrior(1);
+				var blows = Attacks().Where(a => (a.Type == AttackType.Melee || a.Type == AttackType.Spell) && a.GetDefender(1) is { DamageAcquired: > 0 }).Take(2).ToList();
+				Assert.Equal(2, blows.Count);
+				foreach (var blow in blows)
+				{
+					camera.HandleDefense(null, new WarriorEventArgs(null, hero, blow));
+					EngineLoop.RunFrame();
+				}
+				Assert.True((bool)Shaking.GetValue(camera));
+				GameSession.WaitFor("the shake to end", () => !(bool)Shaking.GetValue(camera));
+				Assert.Equal(place, camera.transform.position);
+			}
+		}
+
 		// In battle, pressing the hero's intensity area shows the intensity's tooltip; with no
 		// finger left on the screen the tooltip closes itself.
 		[Fact]
