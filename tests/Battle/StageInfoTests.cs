@@ -46,5 +46,39 @@ namespace GameTests.Battle
 				}
 			}
 		}
+
+		// A stage won before is fought again until its daily limit: its info's fight button is
+		// enabled (the Wolf Den won once, none of its ten today).
+		[Fact]
+		public void AWonStagesFightButtonIsEnabled()
+		{
+			var data = GameSession.DataWith("Battle/data/stageinfo", "client/init", init =>
+			{
+				init["hero_stages"][0]["a"][0] = 1;
+				init["hero_stages_new"][0]["a"][0] = 1;
+			});
+			using (var session = new GameSession(data))
+			{
+				try
+				{
+					session.Send(new ClientCheckStaticDataRequest());
+					session.Send(new ClientInitRequest());
+					PopupManager.Instance.ShowPopup(PopupType.BattleStageInfo, new QLStageListInfoPopup.Config
+					{
+						LocationID = 7, StageNumber = 1, Difficulty = BattleDifficulty.Normal,
+					});
+					QLStageSlotBigBehaviour info = null;
+					GameSession.WaitFor("the stage info popup", () => PopupManager.Instance.IsPopupVisible(PopupType.BattleStageInfo)
+						&& (info = Object.FindObjectsOfType<QLStageSlotBigBehaviour>().FirstOrDefault(s => s.gameObject.activeInHierarchy)) != null);
+					var fight = (QLButtonLoader)GameStart.Placeholders.Get(info, "_buttonBattle");
+					GameSession.WaitFor("the fight button", () => (bool)GameStart.Placeholders.Get(fight, "_isButtonLoaded"));
+					Assert.True(fight.IsEnabled, "the won stage's fight button is disabled");
+				}
+				finally
+				{
+					PopupManager.Instance.CloseAllPopups();
+				}
+			}
+		}
 	}
 }
