@@ -52,5 +52,21 @@ namespace Events.Tests
             Assert.Equal(new[] { new List<string> { "iron sword", "3" } }, ran);
             Assert.Equal(new[] { ".addgold 5" }, custom);
         }
+
+        // Tab on a line whose quote is not closed yet completes nothing and keeps the line as typed.
+        [Fact]
+        public void TabOnAnUnclosedQuoteKeepsTheLine()
+        {
+            var console = new Questland.Console();
+            console.AddCommand(new ConsoleCommand("give", "gives items", new List<ConsoleCommand.Argument>
+            {
+                new ConsoleCommand.Argument { type = typeof(string), name = "item" }
+            }, args => { }));
+
+            console.CurrentCommandLineText = "give \"iron";
+            console.Autocompletion();
+
+            Assert.Equal("give \"iron", console.CurrentCommandLineText);
+        }
     }
 }
