@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Network.Tests;
 using Questland;
 using Xunit;
@@ -79,6 +80,35 @@ namespace Events.Tests
 
                 Assert.Equal("1", session.Server.Requests.Single(r => r.Path == "quests/collectdailytasksreward/").Fields["rewardNO"]);
                 Assert.IsType<QLClaimRewardsPopup>(PopupManager.Instance.GetCurrentPopup());
+            }
+        }
+
+        // A new day's list of four tiers comes while the daily tasks show three: the page holds one
+        // reward slot a tier, the fourth under its own place.
+        [Fact]
+        public void DailyPointsOfANewDayWithAFourthTierGetOneSlotATier()
+        {
+            var data = GameSession.DataWith("Events/data", "client/openscreen", answer => answer["static_dailypoints_rewards"] = JsonNode.Parse(
+                "[{\"no\": 1, \"req_points\": 40, \"gold\": 150}, {\"no\": 2, \"req_points\": 80, \"gold\": 200}, {\"no\": 3, \"req_points\": 120, \"premium\": 10}, {\"no\": 4, \"req_points\": 160, \"gold\": 300}]"));
+            using (var session = EventsWorld.Start(data))
+            {
+                try
+                {
+                    GameplaySettings.LastQuestType.Set(QuestType.DailyTask);
+                    var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
+                    Assert.Equal(3, panel.GetComponentsInChildren<QLQuestPointRewardSlot>().Length);
+
+                    session.Send(new ClientOpenScreenRequest(SceneSwitcher.GameplayScreen.Quests));
+                    GameSession.WaitFor("the fourth tier's slot", () => panel.GetComponentsInChildren<QLQuestPointRewardSlot>().Length == 4);
+
+                    Assert.Equal(4, panel.GetComponentsInChildren<QLQuestPointRewardSlot>(true).Length);
+                    Assert.Equal("x300", ((TMPro.TextMeshProUGUI)EventsWorld.Get(panel.GetComponentsInChildren<QLQuestPointRewardSlot>()[3], "_goldAmount")).text);
+                }
+                finally
+                {
+                    // The fourth tier was that day's only: the next start's list has three.
+                    GameMaster.World.DailyPoints.Clean();
+                }
             }
         }
 
