@@ -54,6 +54,24 @@ namespace Heroes.Tests
 			}
 		}
 
+		// A spare Rusty Helm boosted up to its quality's limit (common: twice): the boost popup's
+		// current defence is the boosted one, as the helm's own.
+		[Fact]
+		public void AtItsBoostLimitTheBoostPopupShowsTheBoostedStat()
+		{
+			var data = GameSession.DataWith("Heroes/data", "client/init", init =>
+				init["items_list"].AsArray().Single(i => (long)i["a"][0] == 9005)["wear"][2] = 2);
+			using (HeroWorld.Start(data))
+			{
+				var popup = OpenBoost(9005);
+
+				// Defence 10, boosted twice at 5 %.
+				Assert.Equal(11f, GameMaster.World.Items.GetItem(9005).GetStat(GearItem.StatType.Defence));
+				Assert.Equal("+11", HeroWorld.Get<System.Collections.Generic.List<TMPro.TextMeshProUGUI>>(popup, "_currentStats")[2].text);
+				PopupManager.Instance.Clear(true, true);
+			}
+		}
+
 		/// <summary>Opens the upgrade popup on the item (0: the caller already asked for it) and returns it once shown.</summary>
 		static QLItemUpgradePopupBehaviour OpenUpgrade(long itemId)
 		{
