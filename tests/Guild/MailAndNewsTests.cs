@@ -54,6 +54,24 @@ namespace Guild.Tests
         }
 
         [Fact]
+        public void AnEmptyMailboxShowsItsNoteWithNothingCoveringIt()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Newcomer))
+            {
+                // A test before may have left its messages.
+                GameMaster.World.MailBox.Clean();
+                var mailbox = GuildWorld.ShowScreen<QLMailboxPanelBehaviour>(SceneSwitcher.GameplayScreen.Mailbox);
+                GameSession.WaitFor("the messages/get/ request", () => session.Server.Requests.Any(r => r.Path == "messages/get/"));
+
+                // The cover put over the list while loading fades out once the answer is in.
+                var cover = GuildWorld.Field<UnityEngine.CanvasGroup>(mailbox, "_fakeAlpha");
+                GameSession.WaitFor("the cover gone", () => !cover.gameObject.activeSelf);
+                Assert.Empty(GameMaster.World.MailBox.GetAllMessages());
+                Assert.True(GuildWorld.Field<TMPro.TextMeshProUGUI>(mailbox, "_mailboxIsEmpty").gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
         public void TheNewsFeedShowsStartedNewsUntilTheyAreSeen()
         {
             using (GuildWorld.Start(GuildWorld.Member))

@@ -51,5 +51,28 @@ namespace Guild.Tests
             }
             Assert.Empty(thrown);
         }
+
+        [Fact]
+        public void AMailThatGoesOnceClaimed_ItsClaimTakesTheGoldAndClosesItsPopup()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Member + "/mail"))
+            {
+                var mailbox = GuildWorld.ShowScreen<QLMailboxPanelBehaviour>(SceneSwitcher.GameplayScreen.Mailbox);
+                GameSession.WaitFor("the mail's row", () => mailbox.GetComponentsInChildren<QLMailMessageBehaviour>().Any(row => GuildWorld.Field<MailMessage>(row, "_message")?.ID == 104));
+                mailbox.GetComponentsInChildren<QLMailMessageBehaviour>().Single(row => GuildWorld.Field<MailMessage>(row, "_message")?.ID == 104).ShowMailPopup();
+                GameSession.WaitFor("the mail popup", () => PopupManager.Instance.IsPopupVisible(PopupType.MailMessage));
+                var mail = GuildWorld.Field<QLMailDetailsBehaviour>(Object.FindObjectsOfType<QLMailPopupBehaviour>().Single(p => p.gameObject.activeInHierarchy), "_mailSlot");
+
+                mail.OnClickClaimButton();
+
+                Assert.Equal(5100, GameMaster.Hero.Stats.Money.Basic);
+                Assert.Null(GameMaster.World.MailBox.GetMessage(104));
+                Assert.False(PopupManager.Instance.IsPopupVisible(PopupType.MailMessage));
+                GameSession.WaitFor("the messages/collect/ request", () => session.Server.Requests.Any(r => r.Path == "messages/collect/"));
+                Assert.Equal("104", GuildWorld.Sent(session, "messages/collect/", "messageID"));
+                // The other mail leaves the world with its server.
+                GameMaster.World.MailBox.Clean();
+            }
+        }
     }
 }

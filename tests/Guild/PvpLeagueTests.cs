@@ -24,7 +24,8 @@ namespace Guild.Tests
                 Assert.Equal(2, heroLeague.GetCurrentHeroLeaguePosition());
                 // A row per hero, each with his avatar.
                 Assert.Equal(new[] { 901, 777, 903 }, league.GetComponentsInChildren<QLLeagueRankingSlotBehaviour>().Select(GuildWorld.AvatarOf));
-                // His place's daily reward.
+                // His place's daily reward, under its header.
+                Assert.True(GuildWorld.Field<TMPro.TextMeshProUGUI>(league, "_dailyRewardsName").gameObject.activeSelf);
                 Assert.Equal(new[] { "Iron ingot 4", "Gold 2000" }, GuildWorld.Field<RectTransform[]>(league, "_rewardParents")
                     .Where(p => p.gameObject.activeSelf).Select(p => p.GetComponentInChildren<QLItemIcon>().Item).Select(i => i.Name + " " + i.Amount));
                 // From league 4 up to 3.
