@@ -58,17 +58,26 @@ namespace GameTests.Shops
 				DropRatesData festival;
 				using (Start(Data + "/droprates"))
 				{
+					// both of the server's event chests stay in the shop
+					Assert.Equal(new uint[] { 35, 36 }, GameMaster.World.ChestShop.GetEventChests().Select(chest => chest.ID));
 					festival = GameMaster.World.ChestShop.GetChestById(35).DropRates;
 					var (chests, package, rewards) = Open(festival);
 					// a line per group and quality, then each extra: an empty line and its chance
 					// (an item's, or a loot's header with its own lines)
 					Assert.Equal(new[] { ChestKind.ChestGolden, ChestKind.ChestSilver }, chests.Keys.OrderBy(kind => kind));
-					Assert.Equal(new[] { "common gear 70%", "rare gear 25%", "epic gear 5%", "rare orb 100%", "\n", "Emberblade 3%", "\n", "extra loot 1%", "legendary gear 100%" },
-						Lines(chests[ChestKind.ChestSilver]));
+					var silver = new[] { "common gear 70%", "rare gear 25%", "epic gear 5%", "rare orb 100%", "\n", "Emberblade 3%", "\n", "extra loot 1%", "legendary gear 100%" };
+					Assert.Equal(silver, Lines(chests[ChestKind.ChestSilver]));
 					Assert.Equal(new[] { "epic gear 90%", "legendary gear 10%" }, Lines(chests[ChestKind.ChestGolden]));
 					Assert.Equal(new[] { "common gear 80%", "rare gear 20%" }, Lines(package));
 					Assert.Equal(new[] { "rare gear 60%", "epic gear 40%", "\n", "Oak Shield 10%" }, Lines(rewards));
 					Assert.All(new Component[] { chests[ChestKind.ChestSilver], package, rewards }, holder => Assert.True(Shown(holder)));
+
+					// the premium shops' chests page: its bronze chest, which the server doesn't list, shows no lines
+					GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.Chests, true);
+					GameSession.WaitFor("the premium shops", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.PremiumShops && !GameMaster.Switcher.DuringTransition());
+					var page = GameMaster.Switcher.PremiumShopsPanel().GetComponentsInChildren<QLChestBehaviour>().ToDictionary(chest => chest.ChestKind);
+					Assert.Equal(silver, Lines(page[ChestKind.ChestSilver]));
+					Assert.Empty(Lines(page[ChestKind.ChestBronze]));
 				}
 				using (Start())
 				{
