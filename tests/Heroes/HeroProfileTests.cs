@@ -33,6 +33,21 @@ namespace Heroes.Tests
 			}
 		}
 
+		// A look-up that wants no answer (ahead of need) still ends, so the next ask for him is answered.
+		[Fact]
+		public void AProfileFetchedWithoutACallbackStillAnswersTheNextAsk()
+		{
+			using (HeroWorld.Start())
+			{
+				GameMaster.World.HeroProfiles.Get(777, null);
+				GameSession.WaitFor("his profile", () => GameMaster.World.HeroProfiles.GetProfile(777) != null);
+				HeroProfile asked = null;
+				GameMaster.World.HeroProfiles.Get(777, profile => asked = profile);
+				GameSession.WaitFor("the answer to the next ask", () => asked != null);
+				Assert.Equal("Bren", asked.Name);
+			}
+		}
+
 		// A tap on his avatar in the world screen's chat strip, under his message in the global chat.
 		[Fact]
 		public void AnotherHerosProfilePopupOpensFromTheChatStripAndShowsTheirStatsLeagueAndButtons()
