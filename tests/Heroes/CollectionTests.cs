@@ -54,6 +54,11 @@ namespace Heroes.Tests
 				Assert.Equal(new[] { false }, GameMaster.Hero.Gear.AreItemsInAnySlot(blade.GetCombinedEffects()));
 				Assert.Equal(1, vest.GetActiveCombinedEffectsCount());
 				Assert.Equal(0, blade.GetActiveCombinedEffectsCount());
+
+				// A bonus naming no item (an empty template) counts as not worn, and the bonuses after it keep their places.
+				var empty = Tornelia.Stone.Network.DataObject<ItemTemplateData.CombinedEffectData>.Create<CombinedEffect>(
+					new ItemTemplateData.CombinedEffectData { Name = "Spare", RequiredItemTemplates = { 0 } });
+				Assert.Equal(new[] { false, true }, GameMaster.Hero.Gear.AreItemsInAnySlot(new System.Collections.Generic.List<CombinedEffect> { empty, vest.GetCombinedEffects()[0] }));
 			}
 		}
 	}
