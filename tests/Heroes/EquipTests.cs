@@ -26,6 +26,8 @@ namespace Heroes.Tests
 				Assert.Equal("1", put.Fields["collectionNO"]);
 				Assert.Equal(9003, GameMaster.Hero.Gear.GetEquippedItemAtSlot(GearItem.EquipSlot.MainHand).ID);
 				Assert.Equal(1100, GameMaster.Hero.Data.HeroPower);
+				// The answer updates the blade she already owns: she still has two Emberblades.
+				Assert.Equal(2, GameMaster.World.Items.WearableAmount(2003));
 				PopupManager.Instance.Clear(true, true);
 				HeroWorld.LeaveScreen();
 			}

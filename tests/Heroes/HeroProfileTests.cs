@@ -37,14 +37,14 @@ namespace Heroes.Tests
 		[Fact]
 		public void AProfileFetchedWithoutACallbackStillAnswersTheNextAsk()
 		{
-			using (HeroWorld.Start())
+			using (HeroWorld.Start("Heroes/data/collections"))
 			{
-				GameMaster.World.HeroProfiles.Get(777, null);
-				GameSession.WaitFor("his profile", () => GameMaster.World.HeroProfiles.GetProfile(777) != null);
+				GameMaster.World.HeroProfiles.Get(778, null);
+				GameSession.WaitFor("his profile", () => GameMaster.World.HeroProfiles.GetProfile(778) != null);
 				HeroProfile asked = null;
-				GameMaster.World.HeroProfiles.Get(777, profile => asked = profile);
+				GameMaster.World.HeroProfiles.Get(778, profile => asked = profile);
 				GameSession.WaitFor("the answer to the next ask", () => asked != null);
-				Assert.Equal("Bren", asked.Name);
+				Assert.Equal("Kael", asked.Name);
 			}
 		}
 
