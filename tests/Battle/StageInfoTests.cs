@@ -22,15 +22,7 @@ namespace GameTests.Battle
 				Application.logMessageReceived += log;
 				try
 				{
-					session.Send(new ClientCheckStaticDataRequest());
-					session.Send(new ClientInitRequest());
-					PopupManager.Instance.ShowPopup(PopupType.BattleStageInfo, new QLStageListInfoPopup.Config
-					{
-						LocationID = 7, StageNumber = 1, Difficulty = BattleDifficulty.Normal,
-					});
-					QLStageSlotBigBehaviour info = null;
-					GameSession.WaitFor("the stage info popup", () => PopupManager.Instance.IsPopupVisible(PopupType.BattleStageInfo)
-						&& (info = Object.FindObjectsOfType<QLStageSlotBigBehaviour>().FirstOrDefault(s => s.gameObject.activeInHierarchy)) != null);
+					var info = OpenWolfDenInfo(session);
 
 					info.ShowStarWidget();
 					var widget = info.GetComponentInChildren<StarRequirementWidget>();
@@ -61,15 +53,7 @@ namespace GameTests.Battle
 			{
 				try
 				{
-					session.Send(new ClientCheckStaticDataRequest());
-					session.Send(new ClientInitRequest());
-					PopupManager.Instance.ShowPopup(PopupType.BattleStageInfo, new QLStageListInfoPopup.Config
-					{
-						LocationID = 7, StageNumber = 1, Difficulty = BattleDifficulty.Normal,
-					});
-					QLStageSlotBigBehaviour info = null;
-					GameSession.WaitFor("the stage info popup", () => PopupManager.Instance.IsPopupVisible(PopupType.BattleStageInfo)
-						&& (info = Object.FindObjectsOfType<QLStageSlotBigBehaviour>().FirstOrDefault(s => s.gameObject.activeInHierarchy)) != null);
+					var info = OpenWolfDenInfo(session);
 					var fight = (QLButtonLoader)GameStart.Placeholders.Get(info, "_buttonBattle");
 					GameSession.WaitFor("the fight button", () => (bool)GameStart.Placeholders.Get(fight, "_isButtonLoaded"));
 					Assert.True(fight.IsEnabled, "the won stage's fight button is disabled");
@@ -79,6 +63,21 @@ namespace GameTests.Battle
 					PopupManager.Instance.CloseAllPopups();
 				}
 			}
+		}
+
+		// The Wolf Den's first normal stage's info, opened once the hero's data is in.
+		private static QLStageSlotBigBehaviour OpenWolfDenInfo(GameSession session)
+		{
+			session.Send(new ClientCheckStaticDataRequest());
+			session.Send(new ClientInitRequest());
+			PopupManager.Instance.ShowPopup(PopupType.BattleStageInfo, new QLStageListInfoPopup.Config
+			{
+				LocationID = 7, StageNumber = 1, Difficulty = BattleDifficulty.Normal,
+			});
+			QLStageSlotBigBehaviour info = null;
+			GameSession.WaitFor("the stage info popup", () => PopupManager.Instance.IsPopupVisible(PopupType.BattleStageInfo)
+				&& (info = Object.FindObjectsOfType<QLStageSlotBigBehaviour>().FirstOrDefault(s => s.gameObject.activeInHierarchy)) != null);
+			return info;
 		}
 	}
 }
