@@ -43,6 +43,8 @@ namespace Questland
         private GameObject _lineHorizontal;
 
         private readonly List<QLNotEnoughTopupRewardBehaviour> _spawnedMilestones = new List<QLNotEnoughTopupRewardBehaviour>();
+
+        private float _baseMessagePanelHeight = -1f;
         
         protected Event Event => GameMaster.World.EventNew;
         
@@ -63,7 +65,11 @@ namespace Questland
                     return (subEvent != null && subEvent.Milestones != null) ? subEvent.Milestones : res;
                 }
 
-                // Unlike the legacy branch, this path does not check subEvent for null.
+                if (subEvent == null)
+                {
+                    return res;
+                }
+
                 var milestones = subEvent.GetMilestones();
                 for (int i = 0, count = milestones.Count; i < count; i++)
                 {
@@ -103,9 +109,13 @@ namespace Questland
         {
             SetupMilestones();
             var contentHeight = _slotGrid.GetContentHeight();
+            if (_baseMessagePanelHeight < 0f)
+            {
+                _baseMessagePanelHeight = _messagePanel.rect.height;
+            }
             // Grows the panel by the grid's content height, measured after the milestones are
             // placed.
-            _messagePanel.SetUIHeight(_messagePanel.rect.height + contentHeight);
+            _messagePanel.SetUIHeight(_baseMessagePanelHeight + contentHeight);
             _notEnoughSlotsLabel.gameObject.SetActive(contentHeight > NO_CONTENT_HEIGHT);
         }
 
@@ -132,6 +142,14 @@ namespace Questland
         private void SetupMilestones()
         {
             SubEvent subEvent = GetMilestoneSubEvent();
+
+            foreach (var spawned in _spawnedMilestones)
+            {
+                if (spawned != null)
+                {
+                    spawned.gameObject.SetActive(false);
+                }
+            }
             
             int behaviourCounter = 0;
             // Stops after SHOW_SLOT_NUMBER visible slots; taken or missing rewards are skipped and
@@ -168,6 +186,8 @@ namespace Questland
                 
                 behaviour.Setup(GetMilestoneSubEvent(), i);
             }
+
+            _slotGrid.Reposition();
 
             if (_lineHorizontal != null)
             {
@@ -220,7 +240,11 @@ namespace Questland
                 return null;
             }
             
-            _spawnedMilestones.Add(behaviour);
+            while (_spawnedMilestones.Count <= index)
+            {
+                _spawnedMilestones.Add(null);
+            }
+            _spawnedMilestones[index] = behaviour;
             return behaviour;
         }
     }
