@@ -304,6 +304,8 @@ namespace Questland
 
             long itemId = _itemsList[currentIndex];
             GearItem ItemData = GetItem(itemId);
+            if (ItemData == null)
+                return;
             // A centered orb is shown through its ShardCombineItem rather than itself.
             _param.Glyph = ItemData.IsOrb ? ItemData.ShardCombineItem : ItemData;
         }
