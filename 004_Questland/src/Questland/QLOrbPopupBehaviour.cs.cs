@@ -368,7 +368,9 @@ namespace Questland {
         /// </summary>
         private void ResetIcons() {
             foreach (var pair in _spawnedIcons.Each()) {
-                pair.Value.gameObject.SetActive(false);
+                if (pair.Value != null) {
+                    pair.Value.gameObject.SetActive(false);
+                }
             }
         }
 
