@@ -94,7 +94,7 @@ namespace Questland
         }
 
         /// <summary>
-        /// Gems go in slot 1 even when there is no gold, because the slot indexes are fixed.
+        /// Gems go in slot 1 after the gold icon, or in slot 0 when there is no gold.
         /// </summary>
         private bool IsItemWithPremium()
         {
@@ -103,7 +103,7 @@ namespace Questland
                 return false;
             }
 
-            var icon = GetIcon(1);
+            var icon = GetIcon(Item.ContainingGold > 0 ? 1 : 0);
             if (icon == null)
             {
                 return false;
