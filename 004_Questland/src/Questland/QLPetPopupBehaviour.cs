@@ -97,6 +97,12 @@ namespace Questland
         // Reads Pet at callback time, so a newer config set in between is what gets loaded.
         ResourceLoader.LoadPetGraphic(this.Pet, this._petTransform, (Action<UUIPetBahaviour>) (petBehaviour =>
         {
+          if ((UnityEngine.Object) this == (UnityEngine.Object) null || this.Destroyed())
+          {
+            if ((UnityEngine.Object) petBehaviour != (UnityEngine.Object) null)
+              UnityEngine.Object.Destroy((UnityEngine.Object) petBehaviour.gameObject);
+            return;
+          }
           if ((UnityEngine.Object) petBehaviour == (UnityEngine.Object) null)
           {
             this._petGraphic = (UUIPetBahaviour) null;
