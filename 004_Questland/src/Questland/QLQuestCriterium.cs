@@ -86,9 +86,9 @@ namespace Questland
             }
             else
             {
-                // Without a stage, a known BattleLocation is used directly, so a failed lookup
-                // here would throw on the name.
-                _placeLabel.text = _criterium.BattleLocation == BattleLocationType.Unknown ?
+                // Without a stage, a known BattleLocation is used directly; a failed lookup
+                // falls back to the place name.
+                _placeLabel.text = _criterium.BattleLocation == BattleLocationType.Unknown || battleLocation == null ?
                     Lexicon.GetPlace(_criterium.Place) :
                     battleLocation.Name.ToUpper();
             }
