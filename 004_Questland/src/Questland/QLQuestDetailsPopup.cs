@@ -308,7 +308,8 @@ namespace Questland
 			var anim = new TweenCanvasGroupAlpha(_cloudCanvasGroup, 0f, 1f)
 			{
 				Creator = this,
-				Time = 0.5f
+				Time = 0.5f,
+				UnscaledTime = true
 			};
 			anim.Play();
 		}
