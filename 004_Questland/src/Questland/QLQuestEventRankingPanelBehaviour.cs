@@ -421,6 +421,7 @@ namespace Questland
 			// into _indexesOfTierSlots.
 			int num = 0;
 			_grid.RemoveAllGridItems();
+			_indexesOfTierSlots.Clear();
 			float rankingProgress = 0f;
 			long num2 = 0L;
 			int i = 0;
