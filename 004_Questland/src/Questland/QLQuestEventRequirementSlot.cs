@@ -203,12 +203,12 @@ namespace Questland {
             }
 
             // With no slot set, a generic icon is shown: the usable icon for usables, the gear
-            // icon for other items, and none for orbs.
+            // icon for other items, and none for orbs or parts.
             if(_config.slot == GearItem.EquipSlot.Unknown) {
                 if(_config.UsableOnly) {
                     _universalUsableIcon.Activate();
                 }
-                else if(!_config.OrbOnly) {
+                else if(!_config.OrbOnly && !_config.PartOnly) {
                     _universalGearIcon.Activate();
                 }
 

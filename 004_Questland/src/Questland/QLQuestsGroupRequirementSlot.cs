@@ -161,11 +161,11 @@ namespace Questland {
 			
 			switch (_config.slot) {
 				// With no slot, usables get the usable icon and other non-orb items the gear icon;
-				// orbs get none.
+				// orbs and parts get none.
 				case GearItem.EquipSlot.Unknown:
 					if (_config.UsableOnly) {
 						_universalUsableIcon.Activate();
-					} else if (!_config.OrbOnly) {
+					} else if (!_config.OrbOnly && !_config.PartOnly) {
 						_universalGearIcon.Activate();
 					}
 					break;
