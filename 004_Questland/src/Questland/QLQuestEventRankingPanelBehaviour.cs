@@ -468,8 +468,8 @@ namespace Questland
 				if (ladder[i].PlayerId == (long)GameMaster.Hero.ID)
 				{
 					// The hero's grid index over the ladder length minus one, e.g. index 5 with 11
-					// entries gives 0.5; a ladder of one entry divides by zero.
-					rankingProgress = (float)num / (float)(num3 - 1);
+					// entries gives 0.5; a ladder of one entry gives 0.
+					rankingProgress = num3 > 1 ? (float)num / (float)(num3 - 1) : 0f;
 				}
 				num++;
 			}

@@ -333,9 +333,9 @@ namespace Questland {
 				_grid.AddGridItem(pos);
 
 				if (ladder[i].PlayerId == GameMaster.Hero.ID) {
-					// Scroll fraction of the player's row, e.g. row 5 of 11 items gives 0.5; with
-					// a one-entry ladder this divides by zero.
-					rankingProgress = (float) position / (arLength - 1);
+					// Scroll fraction of the player's row, e.g. row 5 of 11 items gives 0.5; a
+					// one-entry ladder gives 0.
+					rankingProgress = arLength > 1 ? (float) position / (arLength - 1) : 0f;
 					_currentRankingProgress = rankingProgress;
 				}
 
@@ -384,7 +384,7 @@ namespace Questland {
 		protected override void CustomOnDisable() {
 			_selectedType = null;
 			
-			base.CustomOnEnable();
+			base.CustomOnDisable();
 		}
 
 		public void ShowRewards() {

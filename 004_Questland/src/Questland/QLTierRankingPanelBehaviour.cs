@@ -253,8 +253,8 @@ namespace Questland
 				if (rankingPositions[i].PlayerId == GameMaster.Hero.ID)
 				{
 					// Fraction of the hero's row within the list. With 11 rankings and the hero at
-					// item 5, progress is 0.5. A single ranking divides by zero.
-					rankingProgress = (float)totalItemsCount/(to - 1f);
+					// item 5, progress is 0.5. A single ranking gives 0.
+					rankingProgress = to > 1 ? (float)totalItemsCount/(to - 1f) : 0f;
 				}
 				totalItemsCount++;
 			}
