@@ -180,6 +180,7 @@ namespace Questland {
                 return;
             }
 
+            _stars.gameObject.Activate();
             _stars.SetQuality(_config.quality, QLGrid.ChildAlign.Left);
         }
 

@@ -137,6 +137,7 @@ namespace Questland {
 				_stars.gameObject.Deactivate();
 				return;
 			}
+			_stars.gameObject.Activate();
 			_stars.SetQuality(_config.quality, QLGrid.ChildAlign.Left);
 		}
 		
