@@ -698,9 +698,8 @@ namespace Questland
 				return false;
 			}
 
-			// When force is true the slot is rebuilt as a list slot (isOnDetailsPanel false),
-			// whatever panel it was set up for.
-			Setup(this.QuestsGroup, force ? false : _isOnDetailsPanel);
+			// The slot is rebuilt for the panel it was set up for.
+			Setup(this.QuestsGroup, _isOnDetailsPanel);
 
 			return true;
 		}
@@ -1123,6 +1122,7 @@ namespace Questland
 			if (loadedGraphicsID == graphicsID)
 			{
 				// No need to reload!
+				targetImage.enabled = true;
 				return;
 			}
 	
@@ -1177,6 +1177,11 @@ namespace Questland
 			}
 
 			_loadedItemID = itemId;
+
+			if (_loadedItemIcon != null)
+			{
+				Destroy(_loadedItemIcon.gameObject);
+			}
 
 			_loadedItemIcon = ResourceLoader.CreateIconOptimized(_itemDisplayParent.transform);
 			_loadedItemIcon.gameObject.SetActive(true);
