@@ -42,6 +42,7 @@ namespace Questland
 
 			_frameBottom.sprite = questsGroup.IsActive ? _settings._slotBottomActive : _settings._slotBottomInactive;
 
+			_enterQuestButton.gameObject.Activate();
 			_showResultsButton.gameObject.Deactivate();
 
 			// Near-end is checked before active, so an ending event shows the ending header even
