@@ -90,6 +90,7 @@ namespace Questland
 
         private void OnEnable()
         {
+            ReadInitialData();
             UpdateForCurrentRatio();
         }
 
