@@ -34,8 +34,8 @@ public class QLReparentClip : MonoBehaviour {
             return;
         }
 
-        // The flag array is sized from the canvas groups when initializing, so members added
-        // afterwards have no flag entry.
+        // The flag array is sized from the canvas groups when initializing; members added
+        // afterwards grow it in AddMember.
         _enabledElements = new bool[_canvasGroups.Count];
 
         for ( int i = 0 , iMax = _enabledElements.Length; i < iMax; i++ ) {
@@ -83,6 +83,15 @@ public class QLReparentClip : MonoBehaviour {
         _movableTransforms.Add( movableTransform );
         _markers.Add( marker );
         _canvasGroups.Add( canvasGroup );
+
+        if ( _hasBeenInitialized && _enabledElements.Length < _canvasGroups.Count ) {
+            int oldLength = _enabledElements.Length;
+            System.Array.Resize( ref _enabledElements , _canvasGroups.Count );
+            for ( int i = oldLength; i < _enabledElements.Length; i++ ) {
+                _enabledElements[ i ] = true;
+            }
+            _firstUpdateDone = false;
+        }
     }
 }
 }
