@@ -51,8 +51,9 @@ namespace Questland
 
 		protected virtual void SetupName()
 		{
-			// Both secondary labels are cleared first so a slot reused for a usable item shows no
-			// leftover quality text.
+			// The labels are cleared first so a reused slot shows no leftover name or quality
+			// text.
+			_nameLabel.text = string.Empty;
 			_itemNameLabel.text = string.Empty;
 			_qualityLabel.text = string.Empty;
 			switch (_rewardType)
