@@ -300,7 +300,7 @@ namespace Questland {
         }
 
         /// <summary>
-        /// Rows for stats the item lacks are not cleared here, so they keep the text from the item
+        /// Rows for stats the item lacks are cleared, so they do not keep the text from the item
         /// shown before.
         /// </summary>
         private void SetupBaseStats() {
@@ -312,20 +312,28 @@ namespace Questland {
             }
             if(_currentItem.HasStat(GearItem.StatType.Health)) {
                 _statsBase[0].SetupStatRow(_currentItem, _currentItemEffects, GearItem.StatType.Health);
+            } else {
+                _statsBase[0].ClearRow();
             }
             if(_currentItem.HasStat(GearItem.StatType.Attack)) {
                 _statsBase[1].SetupStatRow(_currentItem, _currentItemEffects, GearItem.StatType.Attack);
+            } else {
+                _statsBase[1].ClearRow();
             }
             if(_currentItem.HasStat(GearItem.StatType.Defence)) {
                 _statsBase[2].SetupStatRow(_currentItem, _currentItemEffects, GearItem.StatType.Defence);
+            } else {
+                _statsBase[2].ClearRow();
             }
             if(_currentItem.HasStat(GearItem.StatType.Magic)) {
                 _statsBase[3].SetupStatRow(_currentItem, _currentItemEffects, GearItem.StatType.Magic);
+            } else {
+                _statsBase[3].ClearRow();
             }
         }
 
         /// <summary>
-        /// As with the base stats, texts for stats the item lacks keep their earlier value. The
+        /// As with the base stats, texts for stats the item lacks are cleared. The
         /// version for a single stat below writes "0" instead.
         /// </summary>
         private void SetupReforgeStats() {
@@ -337,15 +345,23 @@ namespace Questland {
             }
             if(_currentItem.HasStat(GearItem.StatType.Health)) {
                 _reforgeStats[0].text = QLTextIconGetter.GetStatString(QLTextStatType.Health, _reforgeStatsColor) + " " + StringFormatter.StatNumber(GMath.Round(_currentItem.GetAdditionalStatFromReforge(GearItem.StatType.Health)), false);
+            } else {
+                _reforgeStats[0].text = string.Empty;
             }
             if(_currentItem.HasStat(GearItem.StatType.Attack)) {
                 _reforgeStats[1].text = QLTextIconGetter.GetStatString(QLTextStatType.Attack, _reforgeStatsColor) + " " + StringFormatter.StatNumber(GMath.Round(_currentItem.GetAdditionalStatFromReforge(GearItem.StatType.Attack)), false);
+            } else {
+                _reforgeStats[1].text = string.Empty;
             }
             if(_currentItem.HasStat(GearItem.StatType.Defence)) {
                 _reforgeStats[2].text = QLTextIconGetter.GetStatString(QLTextStatType.Defence, _reforgeStatsColor) + " " + StringFormatter.StatNumber(GMath.Round(_currentItem.GetAdditionalStatFromReforge(GearItem.StatType.Defence)), false);
+            } else {
+                _reforgeStats[2].text = string.Empty;
             }
             if(_currentItem.HasStat(GearItem.StatType.Magic)) {
                 _reforgeStats[3].text = QLTextIconGetter.GetStatString(QLTextStatType.Magic, _reforgeStatsColor) + " " + StringFormatter.StatNumber(GMath.Round(_currentItem.GetAdditionalStatFromReforge(GearItem.StatType.Magic)), false);
+            } else {
+                _reforgeStats[3].text = string.Empty;
             }
         }
 
