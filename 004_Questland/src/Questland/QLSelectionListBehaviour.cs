@@ -457,6 +457,7 @@ namespace Questland
 			if (_config.OnItemSelectedAction != null)
 			{
 				_config.SelectedItems.Clear();
+				_selectedCount = 0;
 				_grid.RefreshAllItems();
 				_config.OnItemSelectedAction(0);
 			}
