@@ -74,7 +74,7 @@ namespace Questland {
         private InventorySort  _sort;
 
         /// <summary>
-        /// Does nothing when nothing is selected. The gold total is parsed from the price label
+        /// Does nothing when nothing is selected. The gold total is summed from the selected items
         /// when the alert opens, not recomputed when the player confirms.
         /// </summary>
         public void SellSelected() {
@@ -82,9 +82,13 @@ namespace Questland {
                 return;
             }
 
-            int totalGoldPrice;
-            // If the label text does not parse as an integer, TryParse leaves totalGoldPrice at 0.
-            int.TryParse(_selectedItemsSellPrice.text, out totalGoldPrice);
+            int totalGoldPrice = 0;
+            // Summed from the items, since the label may show the total in symbolic form.
+            foreach (GearItem item in AllItems.Each()) {
+                if (SelectedItems.Contains(item.ID)) {
+                    totalGoldPrice += item.SellPrice;
+                }
+            }
 
             AlertInfo alert = new AlertInfo {
                 Title = Lexicon.GetByTextTag(TAG_B_SELL),
@@ -233,7 +237,7 @@ namespace Questland {
                     }
                 }
 
-                // The total is shown in symbolicated form, which SellSelected later parses back.
+                // The total is shown in symbolicated form.
                 _selectedItemsSellPrice.text = sumSellPrice.BigNumberSymbolicated();
             }
         }
