@@ -50,7 +50,7 @@ namespace Questland
             get
             {
                 // E.g. with Step 5 a slider position of 4 gives a Value of 20.
-                return GMath.Round(_slider.value * (_config != null ? _config.Step : 1));
+                return GMath.Round(_slider.value * (_config != null && _config.Step != 0 ? _config.Step : 1));
             }
         }
 
