@@ -358,12 +358,14 @@ namespace Questland
                 if (item == null)
                 {
                     list.RemoveAt(0);
+                    i--;
                     continue;
                 }
 
                 if (item.Quality != GearItem.ItemQuality.Common && item.Quality != GearItem.ItemQuality.Uncommon)
                 {
                     list.RemoveAt(0);
+                    i--;
                     continue;
                 }
                 
