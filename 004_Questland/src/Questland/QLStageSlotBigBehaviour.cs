@@ -1334,7 +1334,7 @@ namespace Questland
                 return;
             }
 
-            _possibleRewardsButton.Deactivate();
+            _possibleRewardsButton.Activate();
         }
 
         public void OnClickShowRewardsPopup()
