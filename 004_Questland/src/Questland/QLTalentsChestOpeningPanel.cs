@@ -93,6 +93,7 @@ namespace Questland
 		protected override void CustomOnDisable()
 		{
 			GameMaster.Jobs.RemoveDelayedJobByCreator(this);
+			_minDurationFinished = true;
 			base.CustomOnDisable();
 		}
 
@@ -233,7 +234,7 @@ namespace Questland
 			SetupButtons();
 			SetCurrency();
 
-			if (_lootChances.IsPriceChanged())
+			if (_lootChances != null && _lootChances.IsPriceChanged())
 				_lootChances.ShowPriceChanged();
 		}
 
