@@ -228,6 +228,7 @@ namespace Questland
 			var tiers = tr.Top100Tiers;
 			var totalItemsCount = 0;
 			_grid.RemoveAllGridItems();
+			_indexesOfTierSlots.Clear();
 
 			float rankingProgress = 0f;
 			for (int i = 0, to = rankingPositions.Count; i < to; i++)
@@ -242,8 +243,8 @@ namespace Questland
 					{
 						_grid.AddGridItem(tiers[0]);
 						tiers.RemoveAt(0);
-						// The index set is never cleared, so indexes from earlier refreshes stay
-						// marked as tier headers.
+						// The index set is cleared above, so only this refresh's header indexes
+						// are marked as tier headers.
 						_indexesOfTierSlots.Add(totalItemsCount);
 						totalItemsCount++;
 					}
@@ -289,6 +290,7 @@ namespace Questland
 		{
 			TierRankings.OnTierRankingsRefreshed -= OnRankingRefreshed;
 			_tierRankings = null;
+			_tierRanking = null;
 			// Clearing the static type means the next opener must set SelectedType before
 			// enabling.
 			SelectedType = null;
