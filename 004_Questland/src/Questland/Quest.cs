@@ -221,7 +221,7 @@ namespace Questland
                         return;
                     }
 
-                    bool isStageUnlocked = IsStageUnlocked(difficulty);
+                    bool isStageUnlocked = StageNumber <= 0 || IsStageUnlocked(difficulty);
                     
                     int currentStageNumber = isStageUnlocked ? StageNumber : 0;
                     
