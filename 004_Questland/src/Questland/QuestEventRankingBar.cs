@@ -51,6 +51,7 @@ namespace Questland {
         /// </summary>
         private void Refresh(MiniEvent miniEvent) {
             _openRankingButton.gameObject.SetActive(false);
+            _requiredPointsValue.gameObject.SetActive(true);
             _requiredPointsValue.text = "0 / 0";
             _rankLabel.text = Lexicon.GetByTextTag(_unrankedTextTag, "N/A");
 
