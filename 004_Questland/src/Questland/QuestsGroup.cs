@@ -347,8 +347,8 @@ namespace Questland
         [CanBeNull]
         public QuestsGroupQuest GetQuestsGroupQuest(int questId)
         {
-            // Throws when Quests is null, which happens when the config has no quest list.
-            return Quests.FirstOrDefault(x => x.QuestID == questId);
+            // Returns null when Quests is null, which happens when the config has no quest list.
+            return Quests?.FirstOrDefault(x => x.QuestID == questId);
         }
 
         public bool CanAnyMilestoneBeClaimed()

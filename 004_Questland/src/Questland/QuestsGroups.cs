@@ -69,7 +69,7 @@ namespace Questland
 					continue;
 				}
 				
-				if (group.ShouldBeVisibleInQuestsPage)
+				if (group.ShouldBeVisibleInQuestsPage && group.Quests != null)
 				{
 					for (int g = 0; g < group.Quests.Count; g++)
 					{
