@@ -158,9 +158,9 @@ namespace Questland
             
             GameMaster.Network.SendRequest(request, fourthRequest =>
             {
-                // Runs unguarded when the reply arrives, so a null callback throws here despite
-                // the CanBeNull attribute.
-                callback();
+                // Runs when the reply arrives; a null callback is skipped, as the CanBeNull
+                // attribute allows.
+                callback?.Invoke();
                 
                 // Checking the next group is delayed by one frame so the current group state is refreshed first
                 GameMaster.Jobs.AddJob(Job.CreateDelayedFrames(1, () => TryToShowNextGroup(), this));
