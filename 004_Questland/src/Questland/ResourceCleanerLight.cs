@@ -120,17 +120,17 @@ namespace Questland
             //unload
             yield return Resources.UnloadUnusedAssets();
             // State is reset before callbacks run, so a callback that calls Clean starts a new
-            // run; callbacks it adds here are then cleared below.
+            // run; callbacks it adds here are kept for that run.
             _isCleanInProgress = false;
             _onScreenSwitchUnloadCounter = 0;
             Cleaning.LogClean("unload unused assets - finished, calling callbacks");
             ResourcesManager.IsBundleLoadingPaused = false;
-            if (_onCleanFinishedOnce != null)
-            {
-                _onCleanFinishedOnce();
-            }
-
+            var callbacks = _onCleanFinishedOnce;
             _onCleanFinishedOnce = null;
+            if (callbacks != null)
+            {
+                callbacks();
+            }
             Cleaning.LogClean("unload unused assets - callbacks called");
         }
 
