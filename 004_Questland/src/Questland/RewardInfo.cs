@@ -116,8 +116,8 @@ namespace Questland
                 if (_retList == null)
                 {
                     GLog.Warning("can't get items in reward info");
-                    // Callers get null here, not an empty list, so ItemsWithCurrencies throws when
-                    // the entity has no item children.
+                    // Callers get null here, not an empty list; ItemsWithCurrencies starts from an
+                    // empty list when the entity has no item children.
                     return null;
                 }
                 
@@ -138,7 +138,7 @@ namespace Questland
         {
             get
             {
-                var items = Items;
+                var items = Items ?? new List<GearItem>();
 
                 if (Gold > 0)
                 {
