@@ -2299,9 +2299,8 @@ namespace Questland {
 				return;
 			}
 
-			// For alternative routes the alternative screen is shown, but execution continues into
-			// the normal path below. That path pops the stack again and attempts the original
-			// screen too.
+			// For alternative routes the alternative screen is shown instead, and the normal path
+			// below is skipped.
 			if (_alternativeRoutes.Contains(previousScreen)) {
 				if (_confirmationPopupConfig == null) {
 					RemoveConfirmationPopup();
@@ -2314,6 +2313,8 @@ namespace Questland {
 						RemoveConfirmationPopup();
 					}
 				}
+
+				return;
 			}
 
 			// Pops the target before switching, and pops once more after it is shown, removing the
