@@ -49,6 +49,8 @@ namespace Questland {
 
 		public void OnClickExitButton() {
 			GameMaster.Hero.CurrentPetConfig = this._initialConfig;
+			GameMaster.Events.Rise(GameEventType.PetConfigChanged);
+			CloseSelf();
 		}
 	}
 }
