@@ -169,7 +169,7 @@ public class SpellBehaviour : ExtendedMonoBehaviour, ISpellView, IAttackView {
 			var job = Job.CreateDelayedSec(5d,
 				() => {
 					// no hit event in animation, force send animation callback
-					GLog.Warning("no hit event in skill animation: " + _spellArgs.Attack.ID);
+					GLog.Warning("no hit event in skill animation: " + _spellArgs?.Attack?.ID);
 					AnimationCallback_HitEvent();
 				}, this);
 			job.Type = Job.ExecuteType.TimeScaledUpdate;
