@@ -30,6 +30,7 @@ namespace Questland
         private bool _darken;
         private WarriorEventArgs _eventArgs;
         private bool _isSelected;
+        private bool _deathFinishScheduled;
         [HideInInspector] public Vector3 AttackPosition;
         [HideInInspector] public Vector3 InitialPosition;
 
@@ -311,7 +312,7 @@ namespace Questland
                             enabled = false;
                         }
 
-                        OnDefenseFinished(this, _eventArgs);
+                        if (!_deathFinishScheduled) OnDefenseFinished(this, _eventArgs);
                     }
                     else
                     {
@@ -395,6 +396,7 @@ namespace Questland
                 return;
             }
 
+            _deathFinishScheduled = !e.Warrior.IsAlive;
 			StartRandomAnimationOfType(e.Warrior.IsAlive ? EnemyAnimationType.GettingHit : EnemyAnimationType.Dying);
 
             if (e.Attack.Type == AttackType.Melee)
@@ -410,7 +412,7 @@ namespace Questland
             if (!e.Warrior.IsAlive)
             {
                 // Death reports the defense finished after 0.2 s instead of waiting for the clip;
-                // the same completion can be reported again from OnAnimationComplete.
+                // OnAnimationComplete then does not report it again.
                 GameMaster.Jobs.AddJob(Job.CreateDelayedSec(FINISH_ANIM_AFTER_DEATH_DELAY, () => {
                     OnDefenseFinished(this, _eventArgs);
                 }, this));
