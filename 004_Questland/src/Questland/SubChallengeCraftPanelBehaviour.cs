@@ -96,6 +96,8 @@ namespace Questland
 
 		private readonly Dictionary<int, QLItemIcon> _spawnedIcons = new Dictionary<int, QLItemIcon>();
 
+		private bool _lastCraftDone = false;
+
 		//	Controller
 
 		public override Rect BackButtonRect()
@@ -385,8 +387,8 @@ namespace Questland
 		private void SetupSingleItemReward()
 		{
 			// Counterpart of SetupReward: shown only when the reward has at most one entry.
-			// MainReward is not null-checked here, unlike in SetupReward.
-			if(_subChallengeCraft == null || _subChallengeCraft.MainReward.GetAllItemsIncludingCurrencies().Count > 1)
+			// A null MainReward hides the container, as in SetupReward.
+			if(_subChallengeCraft == null || _subChallengeCraft.MainReward == null || _subChallengeCraft.MainReward.GetAllItemsIncludingCurrencies().Count > 1)
 			{
 				_singleIconContainer.gameObject.Deactivate();
 				return;
@@ -491,7 +493,7 @@ namespace Questland
 
 		private void SetupSingleRewardDescription()
 		{
-			if(_subChallengeCraft == null)
+			if(_subChallengeCraft == null || _subChallengeCraft.MainReward == null)
 			{
 				_txtWearableName.text = string.Empty;
 				_txtWearableQuality.text = string.Empty;
@@ -693,7 +695,9 @@ namespace Questland
 							{
 								Craft(false, false);
 								// Adds the MainReward data after each craft. A craft that returned
-								// early inside Craft still adds its reward here.
+								// early inside Craft ends the loop without adding its reward.
+								if (!_lastCraftDone)
+									break;
 								rewardDatas.Add(_subChallengeCraft.MainReward.Data);
 							}
 							MergeAndShowRewards(rewardDatas);
@@ -711,6 +715,7 @@ namespace Questland
 		/// </summary>
 		private void Craft(bool markAsCompleted = true, bool showReward = true)
 		{
+			_lastCraftDone = false;
 			if (this == null || this.Destroyed())
 				return;
 
@@ -718,6 +723,7 @@ namespace Questland
 			{
 				return;
 			}
+			_lastCraftDone = true;
 
 			// When the parent challenge is completed, it is flagged to be shown one last time.
 			if (_challengeCraft.IsCompleted())
