@@ -40,6 +40,7 @@ namespace Questland
 			switch (RequirementType)
 			{
 				case ChallengeCraftRequirementType.MinimumDifferentSets:
+                case ChallengeCraftRequirementType.MinimumItemsAmountOfSet:
                 case ChallengeCraftRequirementType.MinimumItemsAmountOfQuality:
                 case ChallengeCraftRequirementType.MinimumOrbsAmountWithStat:
                 case ChallengeCraftRequirementType.MinimumAverageUpgradeLevel:
@@ -62,7 +63,7 @@ namespace Questland
 					return MaximumLimit;
             }
 
-            // MinimumItemsAmountOfSet has no case above and falls through to 0.
+            // Any type not listed above falls through to 0.
             return 0;
 		}
 
