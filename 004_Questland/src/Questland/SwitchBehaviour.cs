@@ -25,7 +25,7 @@ namespace Questland
 				_value = value;
 				// With animation on, the final activation is deferred until each fade's OnFinish
 				// calls Refresh.
-				if (_animateCanvasGroup)
+				if (_animateCanvasGroup && (_trueObjectCanvasGroup != null || _falseObjectCanvasGroup != null))
 				{
 					AnimateCanvasGroup(_trueObjectCanvasGroup, ref _fadeAnimationOfTrueObject, _value, true);
 					AnimateCanvasGroup(_falseObjectCanvasGroup, ref _fadeAnimationOfFalseObject, !_value, true);
