@@ -108,7 +108,7 @@ namespace Questland
             {
                 var guild = guildMembers[i];
                 if (guild.PlayerId == GameMaster.Hero.ID)
-                    return ((float)guild.Position - 1) / (total - 1);
+                    return total > 1 ? ((float)guild.Position - 1) / (total - 1) : 0f;
             }
             return 0f;
         }
@@ -122,7 +122,7 @@ namespace Questland
             {
                 var guild = rankingPositions[i];
                 if (guild.GuildId == GameMaster.Hero.Stats.GuildID)
-                    return ((float)guild.Position - 1) / (total - 1);
+                    return total > 1 ? ((float)guild.Position - 1) / (total - 1) : 0f;
             }
             return 0f;
         }
