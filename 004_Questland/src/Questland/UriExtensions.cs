@@ -17,7 +17,7 @@ namespace Questland
                 return null;
             }
             var json = new NameValueCollection();
-            var queryd = query.Split('&');
+            var queryd = (query[0] == '?' ? query.Substring(1) : query).Split('&');
 
             var i = 0;
             var len = queryd.Length;
