@@ -16,6 +16,8 @@ public static partial class ResourceCheckerBackend
         Snap snap = GenerateSnapshotForRemote();
         
         writter.Write("SNAP START");
-        writter.Write(snap.ID.ToByteArray());
+        writter.Flush();
+        byte[] idBytes = snap.ID.ToByteArray();
+        writter.BaseStream.Write(idBytes, 0, idBytes.Length);
     }
 }
