@@ -20,7 +20,7 @@ public class TextureInfo : IEquatable<TextureInfo>
 
     public override int GetHashCode()
     {
-        return (int)Texture.GetNativeTexturePtr();
+        return Texture != null ? Texture.GetNativeTexturePtr().GetHashCode() : 0;
     }
 
     public override bool Equals(object obj)
