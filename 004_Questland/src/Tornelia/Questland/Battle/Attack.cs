@@ -204,8 +204,8 @@ namespace Tornelia.Questland.Battle
 			}
 			Defenders.AddRange(attackDefenders);
 			// slightly different formula for calculating leech & heal when doing many hits
-			Attacker.Leach += Attacker.Leach;
-			Attacker.Heal += Attacker.Heal;
+			Attacker.Leach += newAttacker.Leach;
+			Attacker.Heal += newAttacker.Heal;
 			return true;
 		}
 
