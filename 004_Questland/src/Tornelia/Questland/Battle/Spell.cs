@@ -45,6 +45,7 @@ namespace Tornelia.Questland.Battle
             // The cooldown is tracked apart from Stats, so updates and Reset change it without
             // touching the initial values.
             _cooldownCurrent = Stats.CooldownCurrent;
+            Value = Stats.Value;
         }
 
         public InitialStats Stats { get; private set; }
