@@ -506,7 +506,7 @@ namespace Tornelia.Questland.Battle
             ISpellModel spell = GetSpell(spellID);
             // Needs enough action points, a finished cooldown (CooldownLeft at or below 0), and an
             // active spell, all at once.
-            return ActionPoints >= spell.Stats.ActionPointsRequired && spell.CooldownLeft <= 0 && spell.Stats.IsActive;
+            return spell != null && ActionPoints >= spell.Stats.ActionPointsRequired && spell.CooldownLeft <= 0 && spell.Stats.IsActive;
         }
 
         public bool CanUseBonus(IPassiveEffectModel bonus)
