@@ -68,7 +68,8 @@ namespace Tornelia.Stone
             DestroyActionGuard guard = null;
             
             // One guard is reused per GameObject and is only added when none exists.
-            if (gameObject != null) guard = gameObject.GetComponent<DestroyActionGuard>() ?? gameObject.AddComponent<DestroyActionGuard>();
+            if (gameObject != null) guard = gameObject.GetComponent<DestroyActionGuard>();
+            if (gameObject != null && guard == null) guard = gameObject.AddComponent<DestroyActionGuard>();
             
             if (guard == null) return null;
             
