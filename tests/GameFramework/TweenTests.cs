@@ -184,8 +184,8 @@ namespace GameFramework.Tests
         {
             using (new EngineScene())
             {
-                var go = new GameObject("sine");
-                var easing = TweenEasing.CreateSimple(EasingType.SineOut);
+                var go = new GameObject("curve");
+                var easing = TweenEasing.CreateFromCurve(AnimationCurve.Linear(0f, 0f, 1f, 0.5f));
                 new TweenPosition(go.transform, Vector3.zero, Vector3.one) { Easing = easing, Time = 0.5f }.Play();
                 EngineLoop.Run(8);
 

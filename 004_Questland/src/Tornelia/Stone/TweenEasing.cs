@@ -48,9 +48,9 @@ namespace Tornelia.Stone
     {
         private const float M_PI_X_2 = (float)Math.PI * 2.0f;
         /// <summary>
-        /// This is pi squared, not pi/2, and SineOut uses it as written.
+        /// This is pi/2, used by the sine easings.
         /// </summary>
-        private static readonly float M_PI_2 = Mathf.Pow(Mathf.PI, 2.0f);
+        private static readonly float M_PI_2 = Mathf.PI / 2.0f;
 
         public EasingType Method;
 
@@ -290,8 +290,8 @@ namespace Tornelia.Stone
 
         private static float EaseSineIn(float t)
         {
-            // Uses a 2π period, so t 1 returns 0 and t 0.5 returns 2.
-            return -1f * Mathf.Cos(t * M_PI_X_2) + 1f;
+            // Uses a quarter period, so t 0 returns 0 and t 1 returns 1.
+            return -1f * Mathf.Cos(t * M_PI_2) + 1f;
         }
 
         private static float EaseSineOut(float t)
