@@ -142,6 +142,15 @@ namespace Tornelia.Stone
                     RemoveAnimation(tween);
                 }
             }
+
+            // Tweens still waiting to be added are dropped as well.
+            for (var i = _tweensToAdd.Count - 1; i >= 0; i--)
+            {
+                var tween = _tweensToAdd[i];
+                if (tween != null && tween.Creator == creator) {
+                    RemoveAnimation(tween);
+                }
+            }
         }
 
 
