@@ -62,6 +62,41 @@ namespace Events.Tests
             }
         }
 
+        // A quest naming the forest but no stage of it: its criterion's "go" opens the forest's
+        // list of stages, not the alert of a locked stage.
+        [Fact]
+        public void AQuestOfALocationWithoutAStageGoesToItsStageList()
+        {
+            var data = GameSession.DataWith("Events/data", "client/init", init =>
+            {
+                init["static_quests_list"].AsArray().Add(JsonNode.Parse("[705, \"Patrol\", \"quest\", \"\", 5, \"Win a fight\", 0, 1, \"battle\", 1, 0, \"normal\", 10, null, 20, 0, 0, \"forest\"]"));
+                init["hero_quests"].AsArray().Add(JsonNode.Parse("[705, 0, 0, 0]"));
+            });
+            using (EventsWorld.Start(data))
+            {
+                try
+                {
+                    GameplaySettings.LastQuestType.Set(QuestType.Quest);
+                    var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
+                    GameSession.WaitFor("the quest's slot", () => QuestSlots(panel).Any(s => s.GetQuestID() == 705));
+                    QuestSlots(panel).Single(s => s.GetQuestID() == 705).Selected();
+                    QLQuestDetailsPopup details = null;
+                    GameSession.WaitFor("the quest's details", () => (details = EventsWorld.Find<QLQuestDetailsPopup>()) != null);
+                    details.GetComponentInChildren<QLQuestCriterium>().GoToQuest();
+
+                    QLStageListBehaviour list = null;
+                    GameSession.WaitFor("the forest's stages", () => (list = EventsWorld.Find<QLStageListBehaviour>()) != null);
+                    Assert.Equal(Tornelia.Questland.Battle.BattleLocationType.Forest, list.GetLocationType());
+                }
+                finally
+                {
+                    // The quest was that start's only: the next start's list has it no more.
+                    GameMaster.Quests.CollectQuest(705);
+                    PopupManager.Instance.CloseAllPopups();
+                }
+            }
+        }
+
         // A day of three tiers of daily points shows a reward slot a tier; the reached first one
         // is claimed from its slot: its request is sent and the claim-rewards popup opens.
         [Fact]
