@@ -62,6 +62,39 @@ namespace Events.Tests
             }
         }
 
+        // A quest naming a location the world doesn't hold, and no stage: its details show the
+        // place's name and the difficulty's star.
+        [Fact]
+        public void QuestDetailsOfALocationNotInTheWorldShowThePlace()
+        {
+            var data = GameSession.DataWith("Events/data", "client/init", init =>
+            {
+                init["static_quests_list"].AsArray().Add(JsonNode.Parse("[706, \"Crypt\", \"quest\", \"\", 6, \"Win a fight\", 0, 1, \"battle\", 0, 0, \"normal\", 10, null, 20, 0, 0, \"cemetery\"]"));
+                init["hero_quests"].AsArray().Add(JsonNode.Parse("[706, 0, 0, 0]"));
+            });
+            using (EventsWorld.Start(data))
+            {
+                try
+                {
+                    GameplaySettings.LastQuestType.Set(QuestType.Quest);
+                    var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
+                    GameSession.WaitFor("the quest's slot", () => QuestSlots(panel).Any(s => s.GetQuestID() == 706));
+                    QuestSlots(panel).Single(s => s.GetQuestID() == 706).Selected();
+                    QLQuestDetailsPopup details = null;
+                    GameSession.WaitFor("the quest's details", () => (details = EventsWorld.Find<QLQuestDetailsPopup>()) != null);
+
+                    var criterium = details.GetComponentInChildren<QLQuestCriterium>();
+                    Assert.Equal(Lexicon.GetPlace(Place.Battle), criterium._placeLabel.text);
+                    Assert.Equal(1, criterium._stars.Count(star => star.activeSelf));
+                }
+                finally
+                {
+                    GameMaster.Quests.CollectQuest(706);
+                    PopupManager.Instance.CloseAllPopups();
+                }
+            }
+        }
+
         // A quest naming the forest but no stage of it: its criterion's "go" opens the forest's
         // list of stages, not the alert of a locked stage.
         [Fact]
