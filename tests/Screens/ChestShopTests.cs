@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using Network.Tests;
 using Questland;
+using UnityEngine;
 using Xunit;
 
 namespace Screens.Tests
@@ -23,6 +25,32 @@ namespace Screens.Tests
 				Assert.Equal("32", ScreensWorld.Sent(session, "chestshop/buy10/").Fields["chestID"]);
 				GameSession.WaitFor("the drawn item", () => GameMaster.World.Items.GetItem(9111) != null);
 				Assert.Equal(0, GameMaster.Hero.Stats.Money.Premium);
+			}
+		}
+
+		/// <summary>
+		/// Ten silver chests spend the gems; ten epic ones then show the not enough gems popup, which
+		/// the event without a top-up part leaves without rewards.
+		/// </summary>
+		[Fact]
+		public void TenChestsPastTheGemsShowTheNotEnoughGemsPopup()
+		{
+			using (var session = ScreensWorld.Start())
+			{
+				var thrown = new List<string>();
+				Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) thrown.Add(message); };
+				Application.logMessageReceived += log;
+				var shop = ScreensWorld.Screen<QLChestShopPanelBehaviour>(SceneSwitcher.GameplayScreen.ChestShop, () => GameMaster.Switcher.ShowChestShopScreen());
+				var chests = shop.GetComponentsInChildren<QLChestBehaviour>().Where(c => c.gameObject.activeInHierarchy).ToList();
+				chests[0].OnClickBuy10();
+				GameSession.WaitFor("the drawn item", () => GameMaster.World.Items.GetItem(9111) != null);
+
+				chests[1].OnClickBuy10();
+				GameSession.WaitFor("the not enough gems popup", () => PopupManager.Instance.IsPopupVisible(PopupType.NotEnoughGems));
+				Application.logMessageReceived -= log;
+				Assert.Empty(thrown);
+				Assert.Single(session.Server.Requests, r => r.Path == "chestshop/buy10/");
+				PopupManager.Instance.CloseAllPopups();
 			}
 		}
 	}
