@@ -77,5 +77,25 @@ namespace Popups.Tests
                 Assert.Equal(9020L, PopupsWorld.Get<long>(upgrade, "_orbId"));
             }
         }
+
+        // The pet loadouts' popup: a loadout picked in it and left by the exit button goes back to
+        // the one in use, and the popup closes.
+        [Fact]
+        public void ThePetLoadoutsPopupsExitPutsBackTheLoadoutAndCloses()
+        {
+            using (PopupsWorld.Start())
+            {
+                GameMaster.Hero.CurrentPetConfig = 1;
+                PopupManager.Instance.ShowPopup(PopupType.PetConfigSelection, null);
+                var popup = PopupsWorld.Shown<SelectPetConfigPopupBehaviour>(PopupType.PetConfigSelection);
+                // the second loadout picked, as its slot in the popup does
+                GameMaster.Hero.CurrentPetConfig = 2;
+
+                popup.OnClickExitButton();
+
+                Assert.Equal(1, GameMaster.Hero.CurrentPetConfig);
+                GameSession.WaitFor("the popup to close", () => !PopupManager.Instance.IsPopupVisible(PopupType.PetConfigSelection));
+            }
+        }
     }
 }
