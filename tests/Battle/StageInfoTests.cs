@@ -65,14 +65,32 @@ namespace GameTests.Battle
 			}
 		}
 
+		// An event stage's info shows the button that lists the stage's possible rewards.
+		[Fact]
+		public void AnEventStagesInfoShowsItsPossibleRewardsButton()
+		{
+			using (var session = new GameSession("Battle/data/stageinfo"))
+			{
+				try
+				{
+					var info = OpenWolfDenInfo(session, true);
+					Assert.True(((GameObject)GameStart.Placeholders.Get(info, "_possibleRewardsButton")).activeSelf, "the possible rewards button is hidden");
+				}
+				finally
+				{
+					PopupManager.Instance.CloseAllPopups();
+				}
+			}
+		}
+
 		// The Wolf Den's first normal stage's info, opened once the hero's data is in.
-		private static QLStageSlotBigBehaviour OpenWolfDenInfo(GameSession session)
+		private static QLStageSlotBigBehaviour OpenWolfDenInfo(GameSession session, bool isEvent = false)
 		{
 			session.Send(new ClientCheckStaticDataRequest());
 			session.Send(new ClientInitRequest());
 			PopupManager.Instance.ShowPopup(PopupType.BattleStageInfo, new QLStageListInfoPopup.Config
 			{
-				LocationID = 7, StageNumber = 1, Difficulty = BattleDifficulty.Normal,
+				LocationID = 7, StageNumber = 1, Difficulty = BattleDifficulty.Normal, IsEvent = isEvent,
 			});
 			QLStageSlotBigBehaviour info = null;
 			GameSession.WaitFor("the stage info popup", () => PopupManager.Instance.IsPopupVisible(PopupType.BattleStageInfo)
