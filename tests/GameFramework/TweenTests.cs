@@ -167,6 +167,8 @@ namespace GameFramework.Tests
         [InlineData(EasingType.BackIn)]
         [InlineData(EasingType.BackOut)]
         [InlineData(EasingType.BackInOut)]
+        [InlineData(EasingType.SineIn)]
+        [InlineData(EasingType.SineOut)]
         [InlineData(EasingType.SineInOut)]
         [InlineData(EasingType.ExponentialIn)]
         [InlineData(EasingType.ExponentialOut)]
