@@ -119,6 +119,8 @@ namespace GameFramework.Tests
                 var doomed = new TweenPosition(destroyedTarget.transform, Vector3.zero, Vector3.one);
                 doomed.Play();
                 EngineLoop.Run(2);
+                var late = new GameObject("late");
+                new TweenPosition(late.transform, Vector3.zero, Vector3.one) { Creator = owner }.Play();
 
                 var manager = typeof(TweenBase).Assembly.GetType("Tornelia.Stone.TweensManager");
                 manager.GetMethod("RemoveAllAnimationsByCreator", BindingFlags.Public | BindingFlags.Static).Invoke(null, new[] { owner });
@@ -127,6 +129,7 @@ namespace GameFramework.Tests
                 EngineLoop.Run(10);
 
                 Assert.Equal(stoppedAt, go.transform.localPosition);
+                Assert.Equal(Vector3.zero, late.transform.localPosition);
                 Assert.Equal(Vector3.one, other.transform.localPosition);
                 Assert.False(doomed.IsPlaying());
             }
