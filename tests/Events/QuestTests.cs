@@ -62,15 +62,15 @@ namespace Events.Tests
             }
         }
 
-        // A quest naming a location the world doesn't hold, and no stage: its details show the
-        // place's name and the difficulty's star.
-        [Fact]
-        public void QuestDetailsOfALocationNotInTheWorldShowThePlace()
+        // Starts a world with one more quest (no progress yet), opens its details from the quests'
+        // page and hands them on; the quest is collected afterwards, so that the next start's list
+        // has it no more.
+        static void WithTheDetailsOfANewQuest(uint id, string quest, System.Action<QLQuestDetailsPopup> check)
         {
             var data = GameSession.DataWith("Events/data", "client/init", init =>
             {
-                init["static_quests_list"].AsArray().Add(JsonNode.Parse("[706, \"Crypt\", \"quest\", \"\", 6, \"Win a fight\", 0, 1, \"battle\", 0, 0, \"normal\", 10, null, 20, 0, 0, \"cemetery\"]"));
-                init["hero_quests"].AsArray().Add(JsonNode.Parse("[706, 0, 0, 0]"));
+                init["static_quests_list"].AsArray().Add(JsonNode.Parse(quest));
+                init["hero_quests"].AsArray().Add(JsonNode.Parse($"[{id}, 0, 0, 0]"));
             });
             using (EventsWorld.Start(data))
             {
@@ -78,21 +78,31 @@ namespace Events.Tests
                 {
                     GameplaySettings.LastQuestType.Set(QuestType.Quest);
                     var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
-                    GameSession.WaitFor("the quest's slot", () => QuestSlots(panel).Any(s => s.GetQuestID() == 706));
-                    QuestSlots(panel).Single(s => s.GetQuestID() == 706).Selected();
+                    GameSession.WaitFor("the quest's slot", () => QuestSlots(panel).Any(s => s.GetQuestID() == id));
+                    QuestSlots(panel).Single(s => s.GetQuestID() == id).Selected();
                     QLQuestDetailsPopup details = null;
                     GameSession.WaitFor("the quest's details", () => (details = EventsWorld.Find<QLQuestDetailsPopup>()) != null);
-
-                    var criterium = details.GetComponentInChildren<QLQuestCriterium>();
-                    Assert.Equal(Lexicon.GetPlace(Place.Battle), criterium._placeLabel.text);
-                    Assert.Equal(1, criterium._stars.Count(star => star.activeSelf));
+                    check(details);
                 }
                 finally
                 {
-                    GameMaster.Quests.CollectQuest(706);
+                    GameMaster.Quests.CollectQuest(id);
                     PopupManager.Instance.CloseAllPopups();
                 }
             }
+        }
+
+        // A quest naming a location the world doesn't hold, and no stage: its details show the
+        // place's name and the difficulty's star.
+        [Fact]
+        public void QuestDetailsOfALocationNotInTheWorldShowThePlace()
+        {
+            WithTheDetailsOfANewQuest(706, "[706, \"Crypt\", \"quest\", \"\", 6, \"Win a fight\", 0, 1, \"battle\", 0, 0, \"normal\", 10, null, 20, 0, 0, \"cemetery\"]", details =>
+            {
+                var criterium = details.GetComponentInChildren<QLQuestCriterium>();
+                Assert.Equal(Lexicon.GetPlace(Place.Battle), criterium._placeLabel.text);
+                Assert.Equal(1, criterium._stars.Count(star => star.activeSelf));
+            });
         }
 
         // A quest naming the forest but no stage of it: its criterion's "go" opens the forest's
@@ -100,34 +110,13 @@ namespace Events.Tests
         [Fact]
         public void AQuestOfALocationWithoutAStageGoesToItsStageList()
         {
-            var data = GameSession.DataWith("Events/data", "client/init", init =>
+            WithTheDetailsOfANewQuest(705, "[705, \"Patrol\", \"quest\", \"\", 5, \"Win a fight\", 0, 1, \"battle\", 1, 0, \"normal\", 10, null, 20, 0, 0, \"forest\"]", details =>
             {
-                init["static_quests_list"].AsArray().Add(JsonNode.Parse("[705, \"Patrol\", \"quest\", \"\", 5, \"Win a fight\", 0, 1, \"battle\", 1, 0, \"normal\", 10, null, 20, 0, 0, \"forest\"]"));
-                init["hero_quests"].AsArray().Add(JsonNode.Parse("[705, 0, 0, 0]"));
+                details.GetComponentInChildren<QLQuestCriterium>().GoToQuest();
+                QLStageListBehaviour list = null;
+                GameSession.WaitFor("the forest's stages", () => (list = EventsWorld.Find<QLStageListBehaviour>()) != null);
+                Assert.Equal(Tornelia.Questland.Battle.BattleLocationType.Forest, list.GetLocationType());
             });
-            using (EventsWorld.Start(data))
-            {
-                try
-                {
-                    GameplaySettings.LastQuestType.Set(QuestType.Quest);
-                    var panel = EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
-                    GameSession.WaitFor("the quest's slot", () => QuestSlots(panel).Any(s => s.GetQuestID() == 705));
-                    QuestSlots(panel).Single(s => s.GetQuestID() == 705).Selected();
-                    QLQuestDetailsPopup details = null;
-                    GameSession.WaitFor("the quest's details", () => (details = EventsWorld.Find<QLQuestDetailsPopup>()) != null);
-                    details.GetComponentInChildren<QLQuestCriterium>().GoToQuest();
-
-                    QLStageListBehaviour list = null;
-                    GameSession.WaitFor("the forest's stages", () => (list = EventsWorld.Find<QLStageListBehaviour>()) != null);
-                    Assert.Equal(Tornelia.Questland.Battle.BattleLocationType.Forest, list.GetLocationType());
-                }
-                finally
-                {
-                    // The quest was that start's only: the next start's list has it no more.
-                    GameMaster.Quests.CollectQuest(705);
-                    PopupManager.Instance.CloseAllPopups();
-                }
-            }
         }
 
         // A day of three tiers of daily points shows a reward slot a tier; the reached first one
