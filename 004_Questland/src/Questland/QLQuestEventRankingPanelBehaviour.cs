@@ -421,6 +421,7 @@ namespace Questland
 			// into _indexesOfTierSlots.
 			int num = 0;
 			_grid.RemoveAllGridItems();
+			_indexesOfTierSlots.Clear();
 			float rankingProgress = 0f;
 			long num2 = 0L;
 			int i = 0;
@@ -467,8 +468,8 @@ namespace Questland
 				if (ladder[i].PlayerId == (long)GameMaster.Hero.ID)
 				{
 					// The hero's grid index over the ladder length minus one, e.g. index 5 with 11
-					// entries gives 0.5; a ladder of one entry divides by zero.
-					rankingProgress = (float)num / (float)(num3 - 1);
+					// entries gives 0.5; a ladder of one entry gives 0.
+					rankingProgress = num3 > 1 ? (float)num / (float)(num3 - 1) : 0f;
 				}
 				num++;
 			}
