@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Heroes.Tests
 {
-	/// <summary>Job 7: the collection panel's bonuses, the slots' unlock rules and the wearable sets' progress.</summary>
+	/// <summary>The collection panel's bonuses, the slots' unlock rules and the wearable sets' progress.</summary>
 	public class CollectionTests
 	{
 		[Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Heroes.Tests
 {
-	/// <summary>Job 3: equipping from the hero panel, taking off, and swapping a pet; request, answer, world.</summary>
+	/// <summary>Equipping from the hero panel, taking off, and swapping a pet; request, answer, world.</summary>
 	public class EquipTests
 	{
 		[Fact]

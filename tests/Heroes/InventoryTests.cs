@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Heroes.Tests
 {
-	/// <summary>Job 2: the hero's inventory listed, filtered and sorted by the game's inventory popup.</summary>
+	/// <summary>The hero's inventory listed, filtered and sorted by the game's inventory popup.</summary>
 	public class InventoryTests
 	{
 		/// <summary>The items the popup's list put in its grid, in order.</summary>
