@@ -30,7 +30,7 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
-		public void Job1_FlowProfilerTimesRegionsAndLogsItsReport()
+		public void FlowProfilerTimesRegionsAndLogsItsReport()
 		{
 			var profiler = Flows.GetProfiler("job1_flow");
 			using (profiler.Region("load"))
@@ -54,7 +54,7 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
-		public void Job2_LogsEachLevelByTheVerboseSetting()
+		public void LogsEachLevelByTheVerboseSetting()
 		{
 			var logVerbose = new Setting<bool>("test_log_verbose");
 			GLog.Initialize(new GLog.Config
@@ -88,7 +88,7 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
-		public void Job3_DetectsAStalledMainThreadAndReportsItWhenItRuns()
+		public void DetectsAStalledMainThreadAndReportsItWhenItRuns()
 		{
 			var monitors = MonitorsBehaviour.StartMonitors(StatsConfig(), () => "recent log lines");
 			FrameworkHost.PumpUntil(() => false, 3);
@@ -112,7 +112,7 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
-		public void Job4_FrameAndMemoryFiguresReachTheStatsServer()
+		public void FrameAndMemoryFiguresReachTheStatsServer()
 		{
 			string posted = null;
 			using (var server = new TestHttpServer((path, body) =>
@@ -135,7 +135,7 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
-		public void Job5_DownloadsPacksInBulkAndABundleLite()
+		public void DownloadsPacksInBulkAndABundleLite()
 		{
 			using (var server = AssetServer.Start())
 			{
@@ -178,7 +178,7 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
-		public void Job6_SharesOneLoadedBundleAndUnloadsItWhenAllReleased()
+		public void SharesOneLoadedBundleAndUnloadsItWhenAllReleased()
 		{
 			using (var server = AssetServer.Start())
 			{
@@ -215,7 +215,7 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
-		public void Job7_QueuedRemoteDataIsFetchedAndAFailureRetried()
+		public void QueuedRemoteDataIsFetchedAndAFailureRetried()
 		{
 			var hits = 0;
 			using (var server = new TestHttpServer((path, body) =>
@@ -244,7 +244,7 @@ namespace GameTests.Framework
 		}
 
 		[Fact]
-		public void Job8_RotatorTurnsBySpeedPerSecondAndScalerCarriesItsScale()
+		public void RotatorTurnsBySpeedPerSecondAndScalerCarriesItsScale()
 		{
 			EngineLoop.FrameTime = 0.1f;
 			var go = new GameObject("rotator");
