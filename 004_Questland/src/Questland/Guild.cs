@@ -620,7 +620,7 @@ namespace Questland
 		}
 
 		/// <summary>The tint of a layer: its colour slot (1-based) in colors, white otherwise.</summary>
-		public static Color GetBannerColorIndex(string graphicName, Color[] colors)
+		public static Color GetBannerLayerColor(string graphicName, Color[] colors)
 		{
 			int index = GetColorIndex(graphicName);
 			if (colors == null || index < 1 || index > colors.Length)

@@ -120,7 +120,7 @@ namespace Questland
                 if (config == null)
                     continue;
               
-                var color = Guild.GetBannerColorIndex(config.Texture2D.name, _settings.Colors);
+                var color = Guild.GetBannerLayerColor(config.Texture2D.name, _settings.Colors);
                 _modifiedMaterial.SetColor("_TexColor", color);
                 Graphics.Blit(config.Texture2D, renderTexture, _modifiedMaterial);
             }

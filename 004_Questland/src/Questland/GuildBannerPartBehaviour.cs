@@ -38,7 +38,7 @@ namespace Questland
 		{
 			if (_image != null)
 			{
-				_image.color = Guild.GetBannerColorIndex(_name, colors);
+				_image.color = Guild.GetBannerLayerColor(_name, colors);
 			}
 		}
 	}
