@@ -568,22 +568,22 @@ namespace Questland {
 		/// array, which compares as all zeros.
 		/// </summary>
 		public int[] Version() {
-			int num = Name.LastIndexOf('_');
-			string text = Name.Substring(num + 1);
-			if (!IsVersionString(text)) {
+			int separatorIndex = Name.LastIndexOf('_');
+			string versionText = Name.Substring(separatorIndex + 1);
+			if (!IsVersionString(versionText)) {
 				return new int[0];
 			}
 
-			string[] array = text.Split('-');
-			int[] array2 = new int[array.Length];
-			for (int i = 0; i < array.Length; i++) {
+			string[] parts = versionText.Split('-');
+			int[] version = new int[parts.Length];
+			for (int i = 0; i < parts.Length; i++) {
 				// Parts that fail to parse become 0. An empty part, as in "1--2-34", is a case of
 				// this, since only the digit and dash counts are checked.
-				int.TryParse(array[i], out int result);
-				array2[i] = result;
+				int.TryParse(parts[i], out int result);
+				version[i] = result;
 			}
 
-			return array2;
+			return version;
 		}
 
 		public static bool IsVersionString(string version) {
@@ -591,23 +591,23 @@ namespace Questland {
 				return false;
 			}
 
-			int num = 0;
-			int num2 = 0;
+			int digitCount = 0;
+			int separatorCount = 0;
 			foreach (char c in version) {
 				if (char.IsDigit(c)) {
-					num++;
+					digitCount++;
 				} else {
 					if (c != '-') {
 						return false;
 					}
 
-					num2++;
+					separatorCount++;
 				}
 			}
 
 			// Needs exactly three '-' separators, so four parts, and at least four digits in all.
 			// Any other character makes it invalid.
-			return num >= 4 && num2 == 3;
+			return digitCount >= 4 && separatorCount == 3;
 		}
 
 		/// <summary>
@@ -644,12 +644,12 @@ namespace Questland {
 
 			// The shorter array is padded with zeros, so [1,2] equals [1,2,0,0] and [1,2,0,1] is
 			// greater.
-			int num = Mathf.Max(v1.Length, v2.Length);
-			for (int i = 0; i < num; i++) {
-				int num2 = ((i < v1.Length) ? v1[i] : 0);
-				int num3 = ((i < v2.Length) ? v2[i] : 0);
-				if (num2 != num3) {
-					return num2.CompareTo(num3);
+			int length = Mathf.Max(v1.Length, v2.Length);
+			for (int i = 0; i < length; i++) {
+				int part = ((i < v1.Length) ? v1[i] : 0);
+				int otherPart = ((i < v2.Length) ? v2[i] : 0);
+				if (part != otherPart) {
+					return part.CompareTo(otherPart);
 				}
 			}
 
