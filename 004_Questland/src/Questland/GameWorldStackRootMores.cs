@@ -607,7 +607,7 @@ namespace Questland {
 
 			// Needs exactly three '-' separators, so four parts, and at least four digits in all.
 			// Any other character makes it invalid.
-			return digitCount >= 4 && separatorCount == 3;
+			return digitCount >= MIN_VERSION_DIGIT_COUNT && separatorCount == VERSION_SEPARATOR_COUNT;
 		}
 
 		/// <summary>
@@ -667,7 +667,7 @@ namespace Questland {
 		/// ResolveCdn. Before ResolveCdn is called, _startTimestamp is 0, so the timeout is
 		/// measured from startup.
 		/// </summary>
-		public bool IsCdnResolved => NetworkSettings.IsCdnChecked || (Time.SecondsSinceStartup - _startTimestamp > 10.0);
+		public bool IsCdnResolved => NetworkSettings.IsCdnChecked || (Time.SecondsSinceStartup - _startTimestamp > MAX_RESOLVE_SEC);
 
 		public void ResolveCdn() {
 			NetworkSettings.ResolveContentHost(null);
@@ -747,7 +747,7 @@ namespace Questland {
 			byte[] array2 = null;
 			// Region 0 has no backup lookup. It, like a region with no backup file, ends up with
 			// cleared settings.
-			if (region != 0) {
+			if (region != RegionType.Unknown) {
 				string backupFileName = GetBackupFileName(region);
 				GLog.Info("restoring from backup file: " + backupFileName);
 				if (FileStorage.Default.FileExistsRelativePath(backupFileName)) {
