@@ -451,8 +451,8 @@ namespace Questland {
 				return 0;
 			}
 
-			int num = Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(GuildRank));
-			return (num != 0) ? num : other.Power.CompareTo(Power);
+			int rankComparison = Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(GuildRank));
+			return (rankComparison != 0) ? rankComparison : other.Power.CompareTo(Power);
 		}
 
 		public string LastActive(string overrideOnlineColor = "#A7E13D") {
@@ -497,16 +497,16 @@ namespace Questland {
 		private static void SortByLastActivity(IList<HeroInfo> list) {
 			// Order: most recent activity, then power, then rank priority, all descending.
 			Sort.InsertionSort(list, delegate (HeroInfo info, HeroInfo other) {
-				int num = other.LastActiveTimestamp.CompareTo(info.LastActiveTimestamp);
-				return (num != 0) ? num : other.Power.CompareTo(info.Power) != 0 ? other.Power.CompareTo(info.Power) : Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(info.GuildRank));
+				int activityComparison = other.LastActiveTimestamp.CompareTo(info.LastActiveTimestamp);
+				return (activityComparison != 0) ? activityComparison : other.Power.CompareTo(info.Power) != 0 ? other.Power.CompareTo(info.Power) : Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(info.GuildRank));
 			});
 		}
 
 		private static void SortByHeroPower(IList<HeroInfo> list) {
 			// Order: power, then rank priority, then most recent activity, all descending.
 			Sort.InsertionSort(list, delegate (HeroInfo info, HeroInfo other) {
-				int num = other.Power.CompareTo(info.Power);
-				return (num != 0) ? num : Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(info.GuildRank)) != 0 ? Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(info.GuildRank)) : other.LastActiveTimestamp.CompareTo(info.LastActiveTimestamp);
+				int powerComparison = other.Power.CompareTo(info.Power);
+				return (powerComparison != 0) ? powerComparison : Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(info.GuildRank)) != 0 ? Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(info.GuildRank)) : other.LastActiveTimestamp.CompareTo(info.LastActiveTimestamp);
 			});
 		}
 
@@ -514,16 +514,16 @@ namespace Questland {
 			// Order: rank priority, then power, then most recent activity, all descending. This
 			// matches CompareTo with one more tie-breaker.
 			Sort.InsertionSort(list, delegate (HeroInfo info, HeroInfo other) {
-				int num = Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(info.GuildRank));
-				return (num != 0) ? num : other.Power.CompareTo(info.Power) != 0 ? other.Power.CompareTo(info.Power) : other.LastActiveTimestamp.CompareTo(info.LastActiveTimestamp);
+				int rankComparison = Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(info.GuildRank));
+				return (rankComparison != 0) ? rankComparison : other.Power.CompareTo(info.Power) != 0 ? other.Power.CompareTo(info.Power) : other.LastActiveTimestamp.CompareTo(info.LastActiveTimestamp);
 			});
 		}
 
 		private static void SortByTrophies(IList<HeroInfo> list) {
 			// Order: trophies, then rank priority, then most recent activity, all descending.
 			Sort.InsertionSort(list, delegate (HeroInfo info, HeroInfo other) {
-				int num = other.Trophies.CompareTo(info.Trophies);
-				return (num != 0) ? num : Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(info.GuildRank)) != 0 ? Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(info.GuildRank)) : other.LastActiveTimestamp.CompareTo(info.LastActiveTimestamp);
+				int trophiesComparison = other.Trophies.CompareTo(info.Trophies);
+				return (trophiesComparison != 0) ? trophiesComparison : Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(info.GuildRank)) != 0 ? Guild.GetRankPriority(other.GuildRank).CompareTo(Guild.GetRankPriority(info.GuildRank)) : other.LastActiveTimestamp.CompareTo(info.LastActiveTimestamp);
 			});
 		}
 	}
@@ -710,8 +710,8 @@ namespace Questland {
 			}
 
 			// This file is read after the server type is forced to Prod.
-			byte[] array = FileStorage.Default.LoadFile(SettingsFileName, false, false);
-			if (array == null || array.Length == 0) {
+			byte[] settingsData = FileStorage.Default.LoadFile(SettingsFileName, false, false);
+			if (settingsData == null || settingsData.Length == 0) {
 				error = "cannot backup settings - data is empty";
 				return false;
 			}
@@ -720,7 +720,7 @@ namespace Questland {
 			// backup.
 			string backupFileName = GetBackupFileName(regionType);
 			FileStorage.Default.RemoveFile(backupFileName);
-			if (!FileStorage.Default.SaveFile(backupFileName, array, 0, array.Length, null, false, false)) {
+			if (!FileStorage.Default.SaveFile(backupFileName, settingsData, 0, settingsData.Length, null, false, false)) {
 				error = "cannot backup settings - failed saving file";
 				return false;
 			}
@@ -738,21 +738,21 @@ namespace Questland {
 				return false;
 			}
 
-			byte[] array = FileStorage.Default.LoadFile(SettingsFileName, false, false);
-			if (array == null || array.Length == 0) {
+			byte[] currentData = FileStorage.Default.LoadFile(SettingsFileName, false, false);
+			if (currentData == null || currentData.Length == 0) {
 				error = "cannot restore settings - current data is empty";
 				return false;
 			}
 
-			byte[] array2 = null;
+			byte[] backupData = null;
 			// Region 0 has no backup lookup. It, like a region with no backup file, ends up with
 			// cleared settings.
 			if (region != RegionType.Unknown) {
 				string backupFileName = GetBackupFileName(region);
 				GLog.Info("restoring from backup file: " + backupFileName);
 				if (FileStorage.Default.FileExistsRelativePath(backupFileName)) {
-					array2 = FileStorage.Default.LoadFile(GetBackupFileName(region), false, false);
-					if (array2 == null || array2.Length == 0) {
+					backupData = FileStorage.Default.LoadFile(GetBackupFileName(region), false, false);
+					if (backupData == null || backupData.Length == 0) {
 						error = "cannot restore settings - data is empty";
 						return false;
 					}
@@ -766,10 +766,10 @@ namespace Questland {
 				return false;
 			}
 
-			if (array2 != null) {
-				if (!FileStorage.Default.SaveFile(SettingsFileName, array2, 0, array2.Length, null, false, false)) {
+			if (backupData != null) {
+				if (!FileStorage.Default.SaveFile(SettingsFileName, backupData, 0, backupData.Length, null, false, false)) {
 					error = "cannot restore settings - save settins file failed";
-					FileStorage.Default.SaveFile(SettingsFileName, array, 0, array.Length, null, false, false);
+					FileStorage.Default.SaveFile(SettingsFileName, currentData, 0, currentData.Length, null, false, false);
 					return false;
 				}
 
