@@ -294,18 +294,18 @@ namespace Questland
             #region Chest
             // The slot numbers do not follow tag order: gold uses 11, silver 12 and bronze 13.
             if (TryParseType(TAG_USER_NEXT_CHEST_GOLD, data, ref storage.NextFreeGoldChestTime))
-                _updateTimers[11] = true;
+                _updateTimers[(int)TimerType.ChestGold] = true;
             if (TryParseType(TAG_USER_NEXT_CHEST_BRONZE, data, ref storage.NextFreeBronzeChestTime))
-                _updateTimers[13] = true;
+                _updateTimers[(int)TimerType.ChestBronze] = true;
             if (TryParseType(TAG_USER_NEXT_CHEST_SILVER, data, ref storage.NextFreeSilverChestTime))
-                _updateTimers[12] = true;
+                _updateTimers[(int)TimerType.ChestSilver] = true;
             if (TryParseType(TAG_USER_NEXT_CHEST_EVENT, data, ref storage.NextFreeEventChestTime))
-                _updateTimers[33] = true;
+                _updateTimers[(int)TimerType.ChestEvent] = true;
             if (TryParseType(TAG_USER_NEXT_AUTO_BATTLE, data, ref storage.NextAutoBattleTime))
-                _updateTimers[25] = true;
+                _updateTimers[(int)TimerType.AutoBattle] = true;
 
             if (TryParseType(TAG_NEXT_FIGHTPOINTS_RENEW, data, ref storage.FightPointsNextRenewTime))
-                _updateTimers[42] = true;
+                _updateTimers[(int)TimerType.ArenaFightRenew] = true;
 
             #endregion
 
@@ -327,19 +327,19 @@ namespace Questland
             TryParseType(TAG_USER_BATTLEX10_USED, data, ref storage.BattleX10Used);
 
             if (TryParseType(TAG_USER_NEXT_DAILYBONUS, data, ref storage.NextDailyBonusRewardTime))
-                _updateTimers[14] = true;
+                _updateTimers[(int)TimerType.DailyBonus] = true;
 
             TryParseType(TAG_HERO_DAILYBONUS_TAKEN, data, ref storage.DailyBonusRewardsTaken);
 
 
             if (TryParseType(TAG_USER_DAILYQUEST_RESET, data, ref storage.DailyResetTime))
-                _updateTimers[20] = true;
+                _updateTimers[(int)TimerType.DailyFeaturesReset] = true;
 
             if (TryParseType(TAG_NEXT_ENERGY_RENEW, data, ref storage.NextEnergyTime))
-                _updateTimers[5] = true;
+                _updateTimers[(int)TimerType.HeroEnergy] = true;
 
             if (TryParseType(TAG_NEXT_EVENT_MAP_TICKET, data, ref storage.NextEventMapTicketTime))
-                _updateTimers[47] = true;
+                _updateTimers[(int)TimerType.EventMapTicketRecover] = true;
 
             // The stamina renew time sets no timer flag, unlike the energy and event-ticket renew
             // times above it.
@@ -362,7 +362,7 @@ namespace Questland
             // slot 9.
             if (TryParseType(TAG_USER_SHIP_RENT_TIME_LEFT, data, ref storage.ShipRentSecondsLeft))
             {
-                _updateTimers[9] = true;
+                _updateTimers[(int)TimerType.ShipRent] = true;
             }
 
             TryParseType(TAG_USER_DAILY_TASKS_POINTS, data, ref storage.DailyTaskPoints);
@@ -590,21 +590,21 @@ namespace Questland
                 // leaks one part's value into another slot.
                 int localParsedValue = 0;
                 if (TryParseType(TAG_USER_BODY_HAIR, look, ref localParsedValue))
-                    storage.BodyElements[0] = localParsedValue;
+                    storage.BodyElements[(int)HeroBody.Element.Hair] = localParsedValue;
                 if (TryParseType(TAG_USER_BODY_EYES, look, ref localParsedValue))
-                    storage.BodyElements[1] = localParsedValue;
+                    storage.BodyElements[(int)HeroBody.Element.Eyes] = localParsedValue;
                 if (TryParseType(TAG_USER_BODY_EYEBROWS, look, ref localParsedValue))
-                    storage.BodyElements[2] = localParsedValue;
+                    storage.BodyElements[(int)HeroBody.Element.Eyebrows] = localParsedValue;
                 if (TryParseType(TAG_USER_BODY_MOUTH, look, ref localParsedValue))
-                    storage.BodyElements[3] = localParsedValue;
+                    storage.BodyElements[(int)HeroBody.Element.Mouth] = localParsedValue;
                 // Body element slots are not in tag order. The nose goes to slot 8, face special
                 // to 4 and facial hair to 5.
                 if (TryParseType(TAG_USER_BODY_NOSE, look, ref localParsedValue))
-                    storage.BodyElements[8] = localParsedValue;
+                    storage.BodyElements[(int)HeroBody.Element.Nose] = localParsedValue;
                 if (TryParseType(TAG_USER_BODY_FACESPECIAL, look, ref localParsedValue))
-                    storage.BodyElements[4] = localParsedValue;
+                    storage.BodyElements[(int)HeroBody.Element.FaceSpecial] = localParsedValue;
                 if (TryParseType(TAG_USER_BODY_FACIAL_HAIR, look, ref localParsedValue))
-                    storage.BodyElements[5] = localParsedValue;
+                    storage.BodyElements[(int)HeroBody.Element.FacialHair] = localParsedValue;
                 if (TryParseType(TAG_USER_BODY_COLOR, look, ref localParsedValue))
                     storage.BodyColor = localParsedValue;
                 if (TryParseType(TAG_USER_BODY_HAIR_COLOR, look, ref localParsedValue))
