@@ -190,7 +190,7 @@ namespace Questland
 
             // Counts only the components that parse successfully; empty or unparsable slots still
             // take a place in SlotRequirements so slot positions match the server list.
-            int num = 0;
+            int parsedComponentCount = 0;
             List<object> components = ConvertToList(TAG_SUBCHALLENGES_COMPONENTS, data);
             if (components != null)
             {
@@ -212,7 +212,7 @@ namespace Questland
                     if (parsedCp != null)
                     {
                         storage.SlotRequirements.Add(parsedCp.Data);
-                        ++num;
+                        ++parsedComponentCount;
                     }
                     else
                         storage.SlotRequirements.Add(new CraftSlotRequirementsData{IsEmpty = true});
@@ -223,7 +223,7 @@ namespace Questland
                 // set; it is added only when a components list is present, so with no components
                 // there is no SlotsNumber requirement.
                 var slotsRequirements = new SubChallengeCraftRequirementData();
-                SetupRequirement(slotsRequirements, ChallengeCraftRequirementType.SlotsNumber, num, 0, true,
+                SetupRequirement(slotsRequirements, ChallengeCraftRequirementType.SlotsNumber, parsedComponentCount, 0, true,
                     GearItem.ItemQuality.Unknown, GearItem.EquipSlot.Unknown, GearItem.StatType.Unknown, 0);
                 
                 storage.Requirements.Add(slotsRequirements);
