@@ -221,32 +221,32 @@ namespace Questland
                 }
                 #endregion
                 #region Parse graphics
-                var graphics1List = ConvertToList(TAG_PET_GRAPHICS, petDict);
-                if (graphics1List != null)
+                var animatedGraphicsList = ConvertToList(TAG_PET_GRAPHICS, petDict);
+                if (animatedGraphicsList != null)
                 {
-                    for (int i = 0, count = graphics1List.Count; i < count; i++)
+                    for (int i = 0, count = animatedGraphicsList.Count; i < count; i++)
                     {
-                        var graphicId = Converter.ConvertToObject<int>(graphics1List[i]);
+                        var graphicId = Converter.ConvertToObject<int>(animatedGraphicsList[i]);
                         storage.PetAnimatedGraphicsPerEvolve.Add(graphicId);
                     }
                 }
 
-                var graphics3List = ConvertToList(TAG_PET_ICON_GRAPHICS, petDict);
-                if (graphics3List != null)
+                var iconGraphicsList = ConvertToList(TAG_PET_ICON_GRAPHICS, petDict);
+                if (iconGraphicsList != null)
                 {
-                    for (int i = 0, count = graphics3List.Count; i < count; i++)
+                    for (int i = 0, count = iconGraphicsList.Count; i < count; i++)
                     {
-                        var graphicId = Converter.ConvertToObject<int>(graphics3List[i]);
+                        var graphicId = Converter.ConvertToObject<int>(iconGraphicsList[i]);
                         storage.PetEvolveIconGraphics.Add(graphicId);
                     }
                 }
 
-                var graphics2List = ConvertToList(TAG_PET_BG_GRAPHICS, petDict);
-                if (graphics2List != null)
+                var backgroundGraphicsList = ConvertToList(TAG_PET_BG_GRAPHICS, petDict);
+                if (backgroundGraphicsList != null)
                 {
-                    for (int i = 0, count = graphics2List.Count; i < count; i++)
+                    for (int i = 0, count = backgroundGraphicsList.Count; i < count; i++)
                     {
-                        var graphicId = Converter.ConvertToObject<int>(graphics2List[i]);
+                        var graphicId = Converter.ConvertToObject<int>(backgroundGraphicsList[i]);
                         storage.PetBackgroundGraphicsPerEvolve.Add(graphicId);
                     }
                 }
