@@ -56,21 +56,21 @@ namespace Questland
             ItemData itemData = null;
             if (data != null)
             {
-                var templateotData = ParseToObject(data) as GearItem;
-                if (templateotData != null)
+                var templateItem = ParseToObject(data) as GearItem;
+                if (templateItem != null)
                 {
                     // An id above zero with the flag on takes the item already held in the world;
                     // if none is found, the template data below is used.
-                    if (templateotData.Data.Id > 0 && GameMaster.Flags.NewRewardSystemWithIDs)
+                    if (templateItem.Data.Id > 0 && GameMaster.Flags.NewRewardSystemWithIDs)
                     {
-                        var htmlItemClone = GameMaster.World.Items.GetItem(templateotData.Data.Id);
-                        itemData = htmlItemClone == null ? null : htmlItemClone.Data;
+                        var heldItem = GameMaster.World.Items.GetItem(templateItem.Data.Id);
+                        itemData = heldItem == null ? null : heldItem.Data;
                     }
 
                     // Without a found item and with no template id above zero, the result is null.
-                    if (itemData == null && templateotData.Data.TemplateID > 0)
+                    if (itemData == null && templateItem.Data.TemplateID > 0)
                     {
-                        itemData = templateotData.Data;
+                        itemData = templateItem.Data;
                     }
                 }
             }
