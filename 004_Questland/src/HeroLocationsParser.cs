@@ -30,18 +30,18 @@ public class HeroLocationsParser : Parser<BattleLocation, BattleLocationData>
     {
         // Each difficulty is reset to 0 before its parse, so a missing or unreadable column stores
         // 0 rather than the previous difficulty's value.
-        int temp = 0;
-        TryParseFromList(1, data, ref temp);
+        int claimedStarRewards = 0;
+        TryParseFromList(1, data, ref claimedStarRewards);
         // Columns 1, 2 and 3 hold claimed star rewards for Normal, Hard and Hell.
-        storage.StarRewardsClaimed[BattleDifficulty.Normal] = temp;
+        storage.StarRewardsClaimed[BattleDifficulty.Normal] = claimedStarRewards;
 
-        temp = 0;
-        TryParseFromList(2, data, ref temp);
-        storage.StarRewardsClaimed[BattleDifficulty.Hard] = temp;
+        claimedStarRewards = 0;
+        TryParseFromList(2, data, ref claimedStarRewards);
+        storage.StarRewardsClaimed[BattleDifficulty.Hard] = claimedStarRewards;
 
-        temp = 0;
-        TryParseFromList(3, data, ref temp);
-        storage.StarRewardsClaimed[BattleDifficulty.Hell] = temp;
+        claimedStarRewards = 0;
+        TryParseFromList(3, data, ref claimedStarRewards);
+        storage.StarRewardsClaimed[BattleDifficulty.Hell] = claimedStarRewards;
     }
 
     protected override void ParseData(Dictionary<string, object> data, BattleLocationData storage)

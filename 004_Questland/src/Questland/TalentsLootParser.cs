@@ -33,25 +33,25 @@ namespace Questland
 
             for (var i = 0; i < list.Count; i++)
             {
-                var item = Converter.ConvertToObject<List<object>>(list[i]);
+                var thresholdValues = Converter.ConvertToObject<List<object>>(list[i]);
 
-                var temp = new TalentsLootData.Threshold();
+                var threshold = new TalentsLootData.Threshold();
 
                 // Each threshold is a positional list; fields come by index 0 to 7 in this order.
-                TryParseFromList(0, item, ref temp.Number);
-                TryParseFromList(1, item, ref temp.RequiredBuyCount);
-                TryParseFromList(2, item, ref temp.Price);
-                TryParseFromList(3, item, ref temp.MinNormalDrawCount);
-                TryParseFromList(4, item, ref temp.MaxNormalDrawCount);
-                TryParseFromList(5, item, ref temp.MinPropDrawCount);
-                TryParseFromList(6, item, ref temp.MaxPropDrawCount);
-                TryParseFromList(7, item, ref temp.MegaDrawChance);
+                TryParseFromList(0, thresholdValues, ref threshold.Number);
+                TryParseFromList(1, thresholdValues, ref threshold.RequiredBuyCount);
+                TryParseFromList(2, thresholdValues, ref threshold.Price);
+                TryParseFromList(3, thresholdValues, ref threshold.MinNormalDrawCount);
+                TryParseFromList(4, thresholdValues, ref threshold.MaxNormalDrawCount);
+                TryParseFromList(5, thresholdValues, ref threshold.MinPropDrawCount);
+                TryParseFromList(6, thresholdValues, ref threshold.MaxPropDrawCount);
+                TryParseFromList(7, thresholdValues, ref threshold.MegaDrawChance);
 
                 // Thresholds needing more than ten million purchases are dropped.
-                if (temp.RequiredBuyCount > 10000000)
+                if (threshold.RequiredBuyCount > 10000000)
                     continue;
 
-                storage.Thresholds.Add(temp);
+                storage.Thresholds.Add(threshold);
             }
 
             // Sorted by Number so thresholds are in order whatever order the server sent.
