@@ -15,10 +15,10 @@ public class UserCheckNameRequest : HTTPRequest {
     }
 
     public override StoneWWWForm POSTParams() {
-        var dic = new StoneWWWForm();
+        var form = new StoneWWWForm();
 
-        dic.AddField(TAG_NAME, _name);
+        form.AddField(TAG_NAME, _name);
 
-        return dic;
+        return form;
     }
 }
