@@ -34,10 +34,10 @@ namespace Questland
         /// </summary>
         protected void ParseDropRatesGroup(GearItem.ItemGroup group, Dictionary<string,object> data, DropRatesData storage)
         {
-            var ps = new DropRatesGroupData();
-            ps.group = group;
-            ps.qualities = new List<GearItem.ItemQuality>();
-            ps.chances = new List<float>();
+            var groupRates = new DropRatesGroupData();
+            groupRates.group = group;
+            groupRates.qualities = new List<GearItem.ItemQuality>();
+            groupRates.chances = new List<float>();
             float chance = 0.0f;
             foreach (var pair in data)
             {
@@ -52,10 +52,10 @@ namespace Questland
                     continue;
                 }
 
-                ps.qualities.Add(ServerDictionary.GearItemQuality(pair.Key));
-                ps.chances.Add(chance);
+                groupRates.qualities.Add(ServerDictionary.GearItemQuality(pair.Key));
+                groupRates.chances.Add(chance);
             }
-            storage.groups.Add(ps);
+            storage.groups.Add(groupRates);
         }
 
         /// <summary>
