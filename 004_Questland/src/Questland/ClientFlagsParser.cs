@@ -23,16 +23,16 @@ namespace Questland
 		/// </summary>
 		private static void TryParsePlatformFlag<T>(string tag, Dictionary<string, object> data, ClientFlags.PlatformFlag<T> flag)
 		{
-			T t = default(T);
+			T value = default(T);
 			// The same local is reused for both platforms. Each platform's value is set only when
 			// its own suffixed key parses, so a missing "_ios" key leaves the iOS value untouched.
-			if (TryParseType<T>(tag + "_android", data, ref t))
+			if (TryParseType<T>(tag + "_android", data, ref value))
 			{
-				flag.Set(t, Platform.Android);
+				flag.Set(value, Platform.Android);
 			}
-			if (TryParseType<T>(tag + "_ios", data, ref t))
+			if (TryParseType<T>(tag + "_ios", data, ref value))
 			{
-				flag.Set(t, Platform.iOS);
+				flag.Set(value, Platform.iOS);
 			}
 		}
 
