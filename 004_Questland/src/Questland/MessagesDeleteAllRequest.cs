@@ -10,8 +10,7 @@ namespace Questland {
 		/// This returns an empty form, so the post carries no fields at all.
 		/// </summary>
 		public override StoneWWWForm POSTParams (){
-			StoneWWWForm _params = new StoneWWWForm();
-			return _params;
+			return new StoneWWWForm();
 		}
 	}
 
