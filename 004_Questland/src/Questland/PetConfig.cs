@@ -65,8 +65,7 @@ namespace Questland
 				return null;
 			}
 
-			var item = GameMaster.World.Items.GetItem(itemId);
-			return item;
+			return GameMaster.World.Items.GetItem(itemId);
 		}
 		
 		private long GetItemIdFromSlot(int slot)

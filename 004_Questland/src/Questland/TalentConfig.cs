@@ -48,8 +48,7 @@ namespace Questland
 			// Zero or negative IDs are treated as empty positions.
 			if (id <= 0)
 				return null;
-			var gearItem = GameMaster.World.Items.GetItem(id);
-			return gearItem;
+			return GameMaster.World.Items.GetItem(id);
 		}
 
 		long GetItemIdFromSlot(int slot)
