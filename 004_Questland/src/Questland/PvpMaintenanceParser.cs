@@ -16,8 +16,7 @@ namespace Questland
 		/// </summary>
 		protected override PvpMaintenance GetTargetObject(Dictionary<string, object> data)
 		{
-			var maintenance = GameMaster.World.PvpMaintenance;
-			return maintenance;
+			return GameMaster.World.PvpMaintenance;
 		}
 
 		public override void NotifyFinished()
