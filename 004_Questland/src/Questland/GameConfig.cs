@@ -599,7 +599,7 @@ namespace Questland
 		{
 			var definition = GetCollection(type);
 			// A missing collection yields template id 0.
-			return (uint)(definition == null ? 0 : definition.CurrencyTemplateID);
+			return definition == null ? 0 : definition.CurrencyTemplateID;
 		}
 
 		public int GetCollectionSlotUnlockLevel(CollectionsType type, int slotNumber)
