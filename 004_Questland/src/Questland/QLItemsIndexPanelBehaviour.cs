@@ -93,10 +93,10 @@ namespace Questland
 
         private void Preload()
         {
-            PreloadCoroutine();
+            PreloadTabs();
         }
 
-        private void PreloadCoroutine()
+        private void PreloadTabs()
         {
             GameMaster.Switcher.IsPreloading = true;
             _currentGrid = CreateTab();
