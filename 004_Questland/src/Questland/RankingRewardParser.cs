@@ -21,14 +21,14 @@ namespace Questland
       TryParseType(TAG_MIN_POS, data, ref storage.FirstRewardedPosition);
       TryParseType(TAG_MAX_POS, data, ref storage.LastRewardedPosition);
 
-      Dictionary<string, object> reward = ConvertToDict(TAG_REWARDS, data);
+      Dictionary<string, object> rewardData = ConvertToDict(TAG_REWARDS, data);
       // With no rewards dictionary, storage.Reward keeps whatever it held before.
-      if (reward == null)
+      if (rewardData == null)
         return;
 
-      Reward rewards = _rewardsParser.ParseToObject(reward) as Reward;
-      if (rewards != null)
-        storage.Reward = rewards.Data;
+      Reward parsedReward = _rewardsParser.ParseToObject(rewardData) as Reward;
+      if (parsedReward != null)
+        storage.Reward = parsedReward.Data;
     }
   }
 }
