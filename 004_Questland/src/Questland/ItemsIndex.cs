@@ -371,8 +371,8 @@ namespace Questland
         /// </summary>
         public void IntializeItemsIndexSeenItemsType()
         {
-            var serversVolumes = GameplaySettings.ItemsIndexSeenItemsType.Get();
-            if (serversVolumes.Count > 0)
+            var seenItemsByType = GameplaySettings.ItemsIndexSeenItemsType.Get();
+            if (seenItemsByType.Count > 0)
             {
                 return;
             }
@@ -387,11 +387,11 @@ namespace Questland
             var types = list.ToArray();
             for (int i = 0; i < types.Length; i++)
             {
-                serversVolumes.Add(list[i], new List<uint>());
+                seenItemsByType.Add(list[i], new List<uint>());
             }
             GameplaySettings.ItemsIndexSeenItemsType.Modify(x =>
             {
-                return serversVolumes;
+                return seenItemsByType;
             });
         }
     }
