@@ -19,8 +19,8 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 		public static bool IsIntensityTriggerParamFulfilled(Fighter fighter, int param)
 		{
 			bool colorMatches = ((param & 1) > 0 && fighter.IntensityColor == 1) || ((param & 2) > 0 && fighter.IntensityColor == 2) || ((param & 4) > 0 && fighter.IntensityColor == 3) || (param & 7) == 0;
-			int fighterPower = param >> 4 & 15;
-			bool powerMatches = fighter.IntensityPower == fighterPower;
+			int requiredPower = param >> 4 & 15;
+			bool powerMatches = fighter.IntensityPower == requiredPower;
 			return colorMatches && powerMatches;
 		}
 
