@@ -341,14 +341,14 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 {
                     autoBattleSelections = true;
                     // Only player side dependands on user's selection.
-                    var ar = new List<Fighter>();
+                    var aliveOpponents = new List<Fighter>();
                     var team = _currentTeam == 1 ? _team2[_wave2Idx] : _team1[_wave1Idx];
                     foreach (var fighter in team)
                     {
                         if (fighter.IsAlive())
-                            ar.Add(fighter);
+                            aliveOpponents.Add(fighter);
                     }
-                    FighterAiMethods.DeterminePlayerMove(attacker.FighterAi, attacker, ar, out resultMoveCode, out suggestedTarget);
+                    FighterAiMethods.DeterminePlayerMove(attacker.FighterAi, attacker, aliveOpponents, out resultMoveCode, out suggestedTarget);
                 }
 
                 attacker.DecodeMoveAndConsumeSpirits(resultMoveCode, out var activeSkillColor, out var occupySpirits, autoBattleSelections);
@@ -411,7 +411,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
         {
             var mainTarget = true;
             var usedFromPrevious = new List<Fighter>();
-            var usedFromPrevious2 = new Dictionary<Fighter, bool>();
+            var cleavedTargets = new Dictionary<Fighter, bool>();
             // Execute main (non-passive) active skill effect (many effects possible, but they execute in sequence - e.g. dispel then deal damage).
             foreach (var effect in activeSkill.ListEffects)
             {
@@ -459,7 +459,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
                     foreach (var effectTarget in targets)
                     {
-                        if (isCleaveType && usedFromPrevious2.ContainsKey(effectTarget))
+                        if (isCleaveType && cleavedTargets.ContainsKey(effectTarget))
                             continue; // Skip second and other hits for cleaving effects.
 
                         var wasAlive = effectTarget.IsAlive();
@@ -467,7 +467,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                         if (effectResults != null)
                         {
                             if (isCleaveType)
-                                usedFromPrevious2.Add(effectTarget, true);
+                                cleavedTargets.Add(effectTarget, true);
 
                             var logline = new List<string>
                             {
@@ -500,7 +500,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     }
                 }
 
-                usedFromPrevious2.Clear();
+                cleavedTargets.Clear();
             }
         }
 
@@ -656,15 +656,15 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     if (!attacker.IsPlayer()) return false; // Mob/area attack.
                     if (!IsPassiveTargetRelation(passiveSkill.TriggeredBy, attacker, skillOwner)) return false;
                     if (_turnsCount == 0) return false; // No balls used before battle yet (except pre-battle passives).
-                    int param1Color = passiveSkill.TriggerParam;
-                    var colorSatisfied = (param1Color & 1) > 0 && attacker.LastSpiritColorUsed == 1;
-                    if (!colorSatisfied) { colorSatisfied = (param1Color & 2) > 0 && attacker.LastSpiritColorUsed == 2; }
-                    if (!colorSatisfied) { colorSatisfied = (param1Color & 4) > 0 && attacker.LastSpiritColorUsed == 3; }
-                    if (!colorSatisfied) { colorSatisfied = (param1Color & (1 | 2 | 4)) == 0 && attacker.LastSpiritColorUsed != 0; }
-                    var spiritsSatisfied = (param1Color & 8) > 0 && attacker.LastSpiritCountUsed == 1;
-                    if (!spiritsSatisfied) { spiritsSatisfied = (param1Color & 16) > 0 && attacker.LastSpiritCountUsed == 2; }
-                    if (!spiritsSatisfied) { spiritsSatisfied = (param1Color & 32) > 0 && attacker.LastSpiritCountUsed == 4; }
-                    if (!spiritsSatisfied) { spiritsSatisfied = (param1Color & (8 | 16 | 32)) == 0 && attacker.LastSpiritCountUsed != 0; }
+                    int triggerParam = passiveSkill.TriggerParam;
+                    var colorSatisfied = (triggerParam & 1) > 0 && attacker.LastSpiritColorUsed == 1;
+                    if (!colorSatisfied) { colorSatisfied = (triggerParam & 2) > 0 && attacker.LastSpiritColorUsed == 2; }
+                    if (!colorSatisfied) { colorSatisfied = (triggerParam & 4) > 0 && attacker.LastSpiritColorUsed == 3; }
+                    if (!colorSatisfied) { colorSatisfied = (triggerParam & (1 | 2 | 4)) == 0 && attacker.LastSpiritColorUsed != 0; }
+                    var spiritsSatisfied = (triggerParam & 8) > 0 && attacker.LastSpiritCountUsed == 1;
+                    if (!spiritsSatisfied) { spiritsSatisfied = (triggerParam & 16) > 0 && attacker.LastSpiritCountUsed == 2; }
+                    if (!spiritsSatisfied) { spiritsSatisfied = (triggerParam & 32) > 0 && attacker.LastSpiritCountUsed == 4; }
+                    if (!spiritsSatisfied) { spiritsSatisfied = (triggerParam & (8 | 16 | 32)) == 0 && attacker.LastSpiritCountUsed != 0; }
                     return colorSatisfied && spiritsSatisfied;
                 case PassiveTrigger.Killed:
                     // Trigger on killed.
@@ -697,15 +697,15 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
         /// Compare fighters to see if required target is valid.
         /// </summary>
         /// <param name="target">Target state (from passive skill target).</param>
-        /// <param name="fighter1">Fighter that triggers passive skill execution.</param>
-        /// <param name="fighter2">Fighter that is owner of passive skill.</param>
+        /// <param name="attacker">Fighter that triggers passive skill execution.</param>
+        /// <param name="skillOwner">Fighter that is owner of passive skill.</param>
         /// <return>True if there's a valid relation.</return>
-        private bool IsPassiveTargetRelation(PassiveSubject target, Fighter fighter1, Fighter fighter2)
+        private bool IsPassiveTargetRelation(PassiveSubject target, Fighter attacker, Fighter skillOwner)
         {
-            if (fighter1 == null || fighter2 == null) return false;
-            if (target == PassiveSubject.Enemy && fighter1.Team != fighter2.Team) return true;
-            if (target == PassiveSubject.Friend && fighter1.Team == fighter2.Team) return true;
-            if (target == PassiveSubject.Self && fighter1.Id == fighter2.Id) return true;
+            if (attacker == null || skillOwner == null) return false;
+            if (target == PassiveSubject.Enemy && attacker.Team != skillOwner.Team) return true;
+            if (target == PassiveSubject.Friend && attacker.Team == skillOwner.Team) return true;
+            if (target == PassiveSubject.Self && attacker.Id == skillOwner.Id) return true;
             return false;
         }
 
