@@ -111,7 +111,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             }
 
             InitWaves();
-            _moveTimeLimit = DateTime.Now.AddSeconds(30);
+            _moveTimeLimit = DateTime.Now.AddSeconds(Constants.REALTIME_PVP_MOVE_LIMIT_SEC);
         }
 
         private List<List<Fighter>> ParseTeam(int teamNo, List<object> json)
@@ -1005,7 +1005,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 _battleMoves.Clear();
                 _battleMoves.Add(singleMove);
             }
-            _moveTimeLimit = DateTime.Now.AddSeconds(30);
+            _moveTimeLimit = DateTime.Now.AddSeconds(Constants.REALTIME_PVP_MOVE_LIMIT_SEC);
             var ret = NextMove();
             lastLog = GetBattleSimJson(ret, thisFighterTeam, true);
             return ret;
