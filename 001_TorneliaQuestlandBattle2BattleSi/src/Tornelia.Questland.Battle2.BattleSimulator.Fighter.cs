@@ -381,10 +381,10 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             if (json.ContainsKey("tutorial_spirits_sets"))
             {
                 tutorialSpiritsSetsList = new List<string>();
-                var spsj = (List<object>) json["tutorial_spirits_sets"];
-                foreach (var spj in spsj)
+                var tutorialSpiritsSetsJson = (List<object>) json["tutorial_spirits_sets"];
+                foreach (var tutorialSpiritsSet in tutorialSpiritsSetsJson)
                 {
-                    tutorialSpiritsSetsList.Add(spj.ToString());
+                    tutorialSpiritsSetsList.Add(tutorialSpiritsSet.ToString());
                 }
             }
 
@@ -436,13 +436,13 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     arr = new Dictionary<int, int>();
                     foreach (KeyValuePair<string, object> o in tmpArr)
                     {
-                        int oi1 = 0;
+                        int level = 0;
                         // A key or value that fails to parse becomes 0. Two such keys collide on
                         // 0, and Add then throws.
-                        int.TryParse(o.Key, out oi1);
-                        int oi2 = 0;
-                        int.TryParse(o.Value.ToString(), out oi2);
-                        arr.Add(oi1, oi2);
+                        int.TryParse(o.Key, out level);
+                        int increment = 0;
+                        int.TryParse(o.Value.ToString(), out increment);
+                        arr.Add(level, increment);
                     }
                 }                
             }
@@ -543,9 +543,9 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
         /// </summary>
         public void TakeShieldHit(long hitPoints, out long hpTaken, out long shieldTaken)
         {
-            long def1 = _shield;
+            long shieldBefore = _shield;
             AlterShield(-hitPoints);
-            shieldTaken = def1 - _shield;
+            shieldTaken = shieldBefore - _shield;
             // Damage beyond the shield is returned as hpTaken; the caller applies it to hp.
             if (hitPoints > shieldTaken)
             {
@@ -861,10 +861,10 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             if (this._tutorialSpiritsSetsList != null 
                 && this._tutorialSpiritsSetIdx < _tutorialSpiritsSetsList.Count)
             {
-                string tspl = _tutorialSpiritsSetsList[this._tutorialSpiritsSetIdx++];
+                string tutorialSet = _tutorialSpiritsSetsList[this._tutorialSpiritsSetIdx++];
                 // A tutorial set is 14 characters, 7 per row with row 0 first. Sets of any other
                 // length are skipped, though they still use up their index.
-                if (tspl.Length == 14)
+                if (tutorialSet.Length == 14)
                 {
                     int cnt = 0;
                     for (int y = 0; y < 2; y++)
@@ -873,7 +873,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                         {
                             // The characters '1'..'3' map to colours 1..3. Any other character
                             // leaves that cell unchanged, so it is filled randomly below.
-                            int n = ((int) tspl[cnt++]) - 48;
+                            int n = ((int) tutorialSet[cnt++]) - 48;
                             if (n >= 1 && n <= 3)
                             {
                                 _spirits[x, y] = n;   
