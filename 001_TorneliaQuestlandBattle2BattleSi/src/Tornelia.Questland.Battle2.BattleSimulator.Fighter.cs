@@ -394,7 +394,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 aiAttackOrder = int.Parse(json["ai_attack_order"].ToString());
             }
             
-            var f = new Fighter(battle, 
+            return new Fighter(battle, 
                 teamNo, 
                 int.Parse(json["id"].ToString()),
                 json["name"].ToString(),
@@ -423,7 +423,6 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 tutorialSpiritsSetsList,
                 aiAttackOrder
                 );
-            return f;
         }
 
         private static void TryParseAttributeIncrementArray(string key, Dictionary<string, object> json, ref Dictionary<int, int> arr) 
@@ -662,7 +661,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             long res = 0;
             // The turn count is rounded down to a multiple of the interval. Example: with interval
             // 3 and 7 turns, idx is 6.
-            int idx = (int)this._turnsCnt / interval * interval;
+            int idx = this._turnsCnt / interval * interval;
             // This relies on the entries being enumerated in ascending level order; the first
             // level above idx stops the sum.
             foreach (var bs in array)
@@ -873,7 +872,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                         {
                             // The characters '1'..'3' map to colours 1..3. Any other character
                             // leaves that cell unchanged, so it is filled randomly below.
-                            int n = ((int) tutorialSet[cnt++]) - 48;
+                            int n = tutorialSet[cnt++] - 48;
                             if (n >= 1 && n <= 3)
                             {
                                 _spirits[x, y] = n;   
