@@ -696,7 +696,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     finalDamage = GMath.Floor(finalDamage * src.getCritValue());
                     percent = dst.getPassiveModifier(PassiveSkillEffect.red_melee_crit_hit_per);
                     if (percent != 0)
-                        finalDamage = (long)GMath.Round((double)(finalDamage * (1 - ((double)percent / 100))));
+                        finalDamage = (long)GMath.Round(finalDamage * (1 - ((double)percent / 100)));
                     results.Add("+crit");
                 }
                 // The dodge roll comes after the crit roll, so a dodge sets even a critical hit to
