@@ -793,8 +793,8 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             var results = new List<string>();
             // The heal is based on the caster's stats, not the target's. For example, a caster
             // with base HP 2000 healing at 10% gives 200 to whichever fighter is the target.
-            Int64 maxHP = _healSource == HealSource.MaxHp ? src.getHp0() : src.GetMagic(false);
-            Int64 val = _valueIsPercent ? maxHP * GMath.Rand(ValueMin, ValueMax) / 100 : GMath.Rand(ValueMin, ValueMax);
+            Int64 healBase = _healSource == HealSource.MaxHp ? src.getHp0() : src.GetMagic(false);
+            Int64 val = _valueIsPercent ? healBase * GMath.Rand(ValueMin, ValueMax) / 100 : GMath.Rand(ValueMin, ValueMax);
             val = val * (100 + src.getColorEnhancePct(_parentSkill.Color)) / 100;
             dst.AddHP(val);
             results.Add("+heal=" + val);

@@ -53,8 +53,8 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 		/// </summary>
 		long CalculateHealValue(Fighter src)
 		{
-			var max = _healSource == HealSource.MaxHp ? src.GetHp0() : src.GetMagic();
-			var healValue = _valueIsPercent ? (max * Value / 100.0) : Value;
+			var healBase = _healSource == HealSource.MaxHp ? src.GetHp0() : src.GetMagic();
+			var healValue = _valueIsPercent ? (healBase * Value / 100.0) : Value;
 			double intensityPct = src.GetIntensityValuePct(_parentSkill.Color);
 
 			var activeSkill = _parentSkill as ActiveSkill;
