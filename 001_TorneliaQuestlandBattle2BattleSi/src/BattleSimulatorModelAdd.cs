@@ -118,8 +118,8 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 
         private void CalculateHitValues(Fighter src, long srcAttribute, out long reductableDamage, out long skipableDamage)
         {
-            long a, b, c, d;
-            CalculateHitValues(src, srcAttribute, out reductableDamage, out skipableDamage, out a, out b, out c, out d);
+            long redDmgMin, redDmgMax, skipDmgMin, skipDmgMax;
+            CalculateHitValues(src, srcAttribute, out reductableDamage, out skipableDamage, out redDmgMin, out redDmgMax, out skipDmgMin, out skipDmgMax);
         }
 
         /// <summary>
