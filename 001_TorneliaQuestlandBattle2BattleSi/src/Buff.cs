@@ -131,9 +131,9 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             // Packs id and effect into one number, e.g. id 7 with effect 3 gives 703. For a
             // negative id the effect is negated too, so id -7 gives -703 and both parts keep one
             // sign.
-            int code1 = _buffId * 100 + effectCode;
+            int packedCode = _buffId * 100 + effectCode;
 
-            return "[" + code1 + ",\"" + _assetCode + "\"," + _value.ToString(CultureInfo.InvariantCulture) + "," + _duration + "]";
+            return "[" + packedCode + ",\"" + _assetCode + "\"," + _value.ToString(CultureInfo.InvariantCulture) + "," + _duration + "]";
         }
     }
 }
