@@ -338,9 +338,9 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             return baseValue + multi;
         }
 
-        protected string GetNextLevelIncrement(double multi)
+        protected string GetNextLevelIncrement(double deltaPerLvl)
         {
-            return Math.Round(multi, 1).ToString();
+            return Math.Round(deltaPerLvl, 1).ToString();
         }
 
         /// <summary>
