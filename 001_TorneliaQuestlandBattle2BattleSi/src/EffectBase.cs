@@ -333,9 +333,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
         /// </summary>
         protected double CalculateValueForLevel(long baseValue, double deltaPerLvl)
         {
-            double multi = (_parentSkill.Level - 1)*deltaPerLvl;
-
-            return baseValue + multi;
+            return baseValue + (_parentSkill.Level - 1)*deltaPerLvl;
         }
 
         protected string GetNextLevelIncrement(double deltaPerLvl)
