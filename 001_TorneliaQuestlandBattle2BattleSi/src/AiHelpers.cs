@@ -38,8 +38,8 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 								{
 									if (spirits[l, k] == color)
 									{
-										double columnDistance = (double)Math.Abs(j - l);
-										double rowDistance = (double)Math.Abs(i - k);
+										double columnDistance = Math.Abs(j - l);
+										double rowDistance = Math.Abs(i - k);
 										// Spirits in the same column add no distance, so a
 										// vertical pair counts as fully concentrated.
 										if (j != l)
@@ -53,7 +53,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 					}
 				}
 			}
-			return Math.Max(0.0, totalDistance / (double)Math.Max(1, count));
+			return Math.Max(0.0, totalDistance / Math.Max(1, count));
 		}
 
 		/// <summary>
