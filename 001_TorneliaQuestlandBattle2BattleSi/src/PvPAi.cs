@@ -183,7 +183,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     int chance = ballChance >> 8 & 255;
                     // Each matching ball passive rolls its own chance, so the same skill's rating
                     // can differ between calls.
-                    if (skill.Color == ballColor && skill.RequiredSpirits == ballSpirits && attacker.Battle.Rand.IsRandPercent((double)chance))
+                    if (skill.Color == ballColor && skill.RequiredSpirits == ballSpirits && attacker.Battle.Rand.IsRandPercent(chance))
                     {
                         rating += 1000000000L;
                     }
@@ -200,7 +200,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             {
                 ActiveSkill candidate = entry.Key;
                 selectedChance = Math.Min(candidate.AiChance, 95);
-                if (attacker.Battle.Rand.IsRandPercent((double)selectedChance))
+                if (attacker.Battle.Rand.IsRandPercent(selectedChance))
                 {
                     active0 = candidate;
                     break;
