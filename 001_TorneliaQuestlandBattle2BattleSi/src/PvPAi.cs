@@ -20,7 +20,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             int avgBonus1 = 40 + flags;
             int avgBonus2 = 25 + flags;
             int avgBonus4 = 15 + flags;
-            ActiveSkill active0 = null;
+            ActiveSkill chosenSkill = null;
             Dictionary<ActiveSkill, long> dictRating = new Dictionary<ActiveSkill, long>();
             List<int> ballChancesOfColoredSpirits = new List<int>();
             foreach (PassiveSkill passive in attacker.PassiveSkills)
@@ -68,9 +68,9 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             }
             foreach (ActiveSkill skill in attacker.GetAllActiveSkills())
             {
-                if (active0 == null)
+                if (chosenSkill == null)
                 {
-                    active0 = skill;
+                    chosenSkill = skill;
                 }
                 // -1 marks a skill with no chance yet, so it gets its starting value. Every later
                 // call adds the per-turn bonus, which lets skills recover from the same-colour
@@ -192,7 +192,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             }
             int selectedChance = 0;
             // Skills are tried from the highest rating down, each with a roll capped at 95%. If
-            // every roll fails, active0 stays the first listed skill. A chance of zero or below is
+            // every roll fails, chosenSkill stays the first listed skill. A chance of zero or below is
             // expected to fail.
             foreach (KeyValuePair<ActiveSkill, long> entry in from key in dictRating
                                                                orderby key.Value descending
@@ -202,7 +202,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                 selectedChance = Math.Min(candidate.AiChance, 95);
                 if (attacker.Battle.Rand.IsRandPercent(selectedChance))
                 {
-                    active0 = candidate;
+                    chosenSkill = candidate;
                     break;
                 }
             }
@@ -219,30 +219,30 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     {
                         if (randomSkill.Color == color)
                         {
-                            active0 = randomSkill;
+                            chosenSkill = randomSkill;
                             break;
                         }
                     }
                 }
             }
-            // This requires at least one active skill, since active0 is otherwise still null here.
-            moveCode = attacker.ForceSpiritsForCheatMove(active0.Color, active0.RequiredSpirits);
+            // This requires at least one active skill, since chosenSkill is otherwise still null here.
+            moveCode = attacker.ForceSpiritsForCheatMove(chosenSkill.Color, chosenSkill.RequiredSpirits);
             foreach (ActiveSkill sameColorSkill in attacker.GetAllActiveSkills())
             {
-                if (sameColorSkill.Color == active0.Color)
+                if (sameColorSkill.Color == chosenSkill.Color)
                 {
                     switch (sameColorSkill.RequiredSpirits)
                     {
                         case 1:
                             // The penalty scales with the spirits of the skill just used. After a
                             // 4-spirit pick, a 1-spirit skill of that colour loses 240.
-                            sameColorSkill.AiChance -= 60 * active0.RequiredSpirits;
+                            sameColorSkill.AiChance -= 60 * chosenSkill.RequiredSpirits;
                             break;
                         case 2:
-                            sameColorSkill.AiChance -= 30 * active0.RequiredSpirits;
+                            sameColorSkill.AiChance -= 30 * chosenSkill.RequiredSpirits;
                             break;
                         case 4:
-                            sameColorSkill.AiChance -= 30 * active0.RequiredSpirits;
+                            sameColorSkill.AiChance -= 30 * chosenSkill.RequiredSpirits;
                             break;
                     }
                     // The floor of -10 keeps a heavily used colour from sinking so low that the
@@ -255,8 +255,8 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
             {
                 "I",
                 attacker.Id + " is hitting with new AI",
-                ((active0.Color == 1) ? "<span style='color:blue'>" : ((active0.Color == 2) ? "<span style='color:white;background:#ddd'>" : "<span style='color:red'>"))
-                    + "***SEL" + active0.RequiredSpirits + " with " + selectedChance + "%***</span>",
+                ((chosenSkill.Color == 1) ? "<span style='color:blue'>" : ((chosenSkill.Color == 2) ? "<span style='color:white;background:#ddd'>" : "<span style='color:red'>"))
+                    + "***SEL" + chosenSkill.RequiredSpirits + " with " + selectedChance + "%***</span>",
                 " ||| "
             }.Concat(from skl in attacker.GetAllActiveSkills()
                      select ((skl.Color == 1) ? "<span style='color:blue'>" : ((skl.Color == 2) ? "<span style='color:white;background:#ccc'>" : "<span style='color:red'>")) + "[" + skl.RequiredSpirits + " " + skl.AiChance + "%]</span>").ToList());
