@@ -49,13 +49,13 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 				});
 			}
 			Dictionary<int, ActiveSkill> allPossibleActiveSkillsNoReps = AiHelpers.GetAllPossibleActiveSkillsNoReps(attacker);
-            foreach (KeyValuePair<int, ActiveSkill> current in allPossibleActiveSkillsNoReps)
+            foreach (KeyValuePair<int, ActiveSkill> entry in allPossibleActiveSkillsNoReps)
 			{
-				int key = current.Key;
-				ActiveSkill value = current.Value;
-				if (value.RequiredSpirits == 4 && value.Color == color)
+				int move = entry.Key;
+				ActiveSkill skill = entry.Value;
+				if (skill.RequiredSpirits == 4 && skill.Color == color)
 				{
-					moveCode = key;
+					moveCode = move;
 					if (debugLog == 1)
 					{
 						attacker.Battle.AddClientLog(new List<string>
@@ -76,10 +76,10 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 			{
 				int[,] remaining = new int[7, 2];
 				double bestConcentration = 1000.0;
-                foreach (KeyValuePair<int, ActiveSkill> current2 in allPossibleActiveSkillsNoReps)
+                foreach (KeyValuePair<int, ActiveSkill> entry in allPossibleActiveSkillsNoReps)
 				{
-					int move = current2.Key;
-					ActiveSkill skill = current2.Value;
+					int move = entry.Key;
+					ActiveSkill skill = entry.Value;
 					for (int i = 0; i <= 1; i++)
 					{
 						for (int j = 0; j <= 6; j++)
@@ -166,10 +166,10 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 				ActiveSkill healSkill = null;
 				int damageMove = 0;
 				int healMove = 0;
-                foreach (KeyValuePair<int, ActiveSkill> current3 in allPossibleActiveSkillsNoReps)
+                foreach (KeyValuePair<int, ActiveSkill> entry in allPossibleActiveSkillsNoReps)
 				{
-					int move = current3.Key;
-					ActiveSkill skill = current3.Value;
+					int move = entry.Key;
+					ActiveSkill skill = entry.Value;
 					if (skill.Color != color)
 					{
 						bool topRowScarce = topRowCounts[color] <= 2;
@@ -289,7 +289,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 				moveCode = chosenMove;
 				if (debugLog == 1)
 				{
-					BattleSimulator battle2 = attacker.Battle;
+					BattleSimulator battle = attacker.Battle;
 					List<string> list = new List<string>();
 					list.Add("I");
 					list.Add(string.Concat(new object[]
@@ -301,7 +301,7 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 						",",
 						chosenMove
 					}));
-					battle2.AddClientLog(list);
+					battle.AddClientLog(list);
 				}
 			}
 		}
