@@ -10,12 +10,12 @@ namespace Tornelia.Questland.Battle2.BattleSimulator.Tests
 
             var s = f1.Spirits;
 
-            var s41 = new int[3];
-            var s21 = new int[3];
-            var s11 = new int[3];
+            var fourSpiritSets = new int[3];
+            var twoSpiritSets = new int[3];
+            var oneSpiritSets = new int[3];
 
-            var nmin = 1000000;
-            for (var i = 0; i < nmin; i++)
+            var boardCount = 1000000;
+            for (var i = 0; i < boardCount; i++)
             {
                 f1.ClearSpirits();
                 f1.RandomizeMissingSpirits();
@@ -28,20 +28,20 @@ namespace Tornelia.Questland.Battle2.BattleSimulator.Tests
                     // A 2x2 block at columns j and j+1; j stops at 5 so j+1 stays within the 7
                     // columns.
                     if (j <= 5 && s[j, 0] == sj && s[j + 1, 0] == sj && s[j, 1] == sj && s[j + 1, 1] == sj)
-                        s41[sj - 1]++;
+                        fourSpiritSets[sj - 1]++;
                     if (j <= 5 && s[j, 0] == sj && s[j + 1, 0] == sj)
-                        s21[sj - 1] += 1;
+                        twoSpiritSets[sj - 1] += 1;
                     // A vertical pair in column j counts toward the same 2x counter as horizontal
                     // pairs.
                     if (s[j, 0] == sj && s[j, 1] == sj)
-                        s21[sj - 1] += 1;
+                        twoSpiritSets[sj - 1] += 1;
                     // Colours are assumed to be 1..3, since sj-1 indexes the three-slot arrays.
-                    s11[sj - 1]++;
+                    oneSpiritSets[sj - 1]++;
 
                     sj = s[j, 1];
                     if (j <= 5 && s[j, 1] == sj && s[j + 1, 1] == sj)
-                        s21[sj - 1] += 1;
-                    s11[sj - 1]++;
+                        twoSpiritSets[sj - 1] += 1;
+                    oneSpiritSets[sj - 1]++;
                 }
             }
 
@@ -51,9 +51,9 @@ namespace Tornelia.Questland.Battle2.BattleSimulator.Tests
             {
                 // Counts are per board, so a percentage can exceed 100 when a set appears several
                 // times on one board.
-                Console.WriteLine("4x color" + (i + 1) + ": " + 100.0 * Math.Round(s41[i] / (1.0 * nmin), 3) + "%");
-                Console.WriteLine("2x color" + (i + 1) + ": " + 100.0 * Math.Round(s21[i] / (1.0 * nmin), 3) + "%");
-                Console.WriteLine("1x color" + (i + 1) + ": " + 100.0 * Math.Round(s11[i] / (1.0 * nmin), 3) + "%");
+                Console.WriteLine("4x color" + (i + 1) + ": " + 100.0 * Math.Round(fourSpiritSets[i] / (1.0 * boardCount), 3) + "%");
+                Console.WriteLine("2x color" + (i + 1) + ": " + 100.0 * Math.Round(twoSpiritSets[i] / (1.0 * boardCount), 3) + "%");
+                Console.WriteLine("1x color" + (i + 1) + ": " + 100.0 * Math.Round(oneSpiritSets[i] / (1.0 * boardCount), 3) + "%");
             }
 
             return true;
