@@ -12,20 +12,20 @@ namespace Tornelia.Questland.Battle2.BattleSimulator.Tests
         public static bool Execute(int move)
         {
             // The high byte holds row 0 and the low byte row 1; bit 0 is column 6.
-            var move1 = (move >> 8) & 0xFF;
-            var move2 = move & 0xFF;
+            var topRowMask = (move >> 8) & 0xFF;
+            var bottomRowMask = move & 0xFF;
 
             var v = new List<Point>();
             // Columns are walked right to left, so points come out in descending column order.
             for (var i = 6; i >= 0; i--)
             {
-                if ((move1 & 0x01) == 0x01)
+                if ((topRowMask & 0x01) == 0x01)
                     v.Add(new Point(i, 0));
-                if ((move2 & 0x01) == 0x01)
+                if ((bottomRowMask & 0x01) == 0x01)
                     v.Add(new Point(i, 1));
 
-                move1 = move1 >> 1;
-                move2 = move2 >> 1;
+                topRowMask = topRowMask >> 1;
+                bottomRowMask = bottomRowMask >> 1;
             }
 
             foreach (var p in v)
@@ -39,26 +39,26 @@ namespace Tornelia.Questland.Battle2.BattleSimulator.Tests
         /// </summary>
         public static bool Execute2(int move)
         {
-            var move1 = (move >> 8) & 0xFF;
-            var move2 = move & 0xFF;
+            var topRowMask = (move >> 8) & 0xFF;
+            var bottomRowMask = move & 0xFF;
 
             var row1 = "";
             var row2 = "";
             for (var i = 6; i >= 0; i--)
             {
                 // Prepending while shifting right restores left-to-right column order.
-                if ((move1 & 0x01) == 0x01)
+                if ((topRowMask & 0x01) == 0x01)
                     row1 = "x" + row1;
                 else
                     row1 = "0" + row1;
 
-                if ((move2 & 0x01) == 0x01)
+                if ((bottomRowMask & 0x01) == 0x01)
                     row2 = "x" + row2;
                 else
                     row2 = "0" + row2;
 
-                move1 = move1 >> 1;
-                move2 = move2 >> 1;
+                topRowMask = topRowMask >> 1;
+                bottomRowMask = bottomRowMask >> 1;
             }
 
             Console.Write(row1 + "\n" + row2);
