@@ -134,22 +134,22 @@ namespace Tornelia.Stone.FlowProfiler
 			{
 				return;
 			}
-			long num = this._milestones.Sum((FlowProfiler.Milestone x) => x.ConnectionTime);
+			long connectionTime = this._milestones.Sum((FlowProfiler.Milestone x) => x.ConnectionTime);
 			// CPU time is total elapsed minus summed connection time, e.g. END at 1500 ms with 400
 			// ms network gives 1100 ms cpu.
-			double num2 = milestone.Time - (double)num;
+			double cpuTime = milestone.Time - (double)connectionTime;
 			// Zero or negative durations are not sent as traces.
-			if (num2 > 0.0)
+			if (cpuTime > 0.0)
 			{
-				PerfMonitor.Instance.CreateCustomTrace("flow:" + this._name, num2, new object[]
+				PerfMonitor.Instance.CreateCustomTrace("flow:" + this._name, cpuTime, new object[]
 				{
 					"type",
 					"cpu"
 				});
 			}
-			if (num > 0L)
+			if (connectionTime > 0L)
 			{
-				PerfMonitor.Instance.CreateCustomTrace("flow:" + this._name, num, new object[]
+				PerfMonitor.Instance.CreateCustomTrace("flow:" + this._name, connectionTime, new object[]
 				{
 					"type",
 					"net"
@@ -178,37 +178,37 @@ namespace Tornelia.Stone.FlowProfiler
 		{
 			StringBuilder stringBuilder = new StringBuilder(string.Format("PROFILER : {0}\n", this._name));
 			List<FlowProfiler.Milestone> list = new List<FlowProfiler.Milestone>(this._milestones);
-			long num = 0L;
+			long connectionTime = 0L;
 			// Stops before the last entry, which is printed separately as the total.
 			for (int i = 0; i + 1 < list.Count; i++)
 			{
 				FlowProfiler.Milestone milestone = list[i];
-				FlowProfiler.Milestone milestone2 = this.FindNextImportantMilestone(i + 1);
+				FlowProfiler.Milestone nextMilestone = this.FindNextImportantMilestone(i + 1);
 				// A milestone with no later non-event milestone shows 0 ms.
-				double num2 = (milestone2 == null) ? 0.0 : (milestone2.Time - milestone.Time);
+				double sectionTime = (nextMilestone == null) ? 0.0 : (nextMilestone.Time - milestone.Time);
 				stringBuilder.AppendFormat("{1}{0}\n", milestone.Name, milestone.IsEvent ? "        " : string.Empty);
 				if (!milestone.IsEvent)
 				{
-					stringBuilder.AppendFormat("    {0} ms ({1:F4} s)\n", num2, num2 / 1000.0);
+					stringBuilder.AppendFormat("    {0} ms ({1:F4} s)\n", sectionTime, sectionTime / 1000.0);
 				}
-				num += milestone.ConnectionTime;
+				connectionTime += milestone.ConnectionTime;
 			}
 			// An empty list, which happens after Cancel or before any milestone, yields only the header.
 			if (list.Count == 0)
 			{
 				return stringBuilder.ToString();
 			}
-			FlowProfiler.Milestone milestone3 = list[list.Count - 1];
-			stringBuilder.AppendFormat("{0}\n", milestone3.Name);
-			stringBuilder.AppendFormat("TOTAL      : {0} ms ({1:F4} s)\n", milestone3.Time, milestone3.Time / 1000.0);
-			stringBuilder.AppendFormat("CONNECTION : {0} ms ({1:F4} s)\n", num, (float)num / 1000f);
-			stringBuilder.AppendFormat("RUNTIME    : {0} ms ({1:F4} s)\n", milestone3.Time - (double)num, (milestone3.Time - (double)num) / 1000.0);
+			FlowProfiler.Milestone lastMilestone = list[list.Count - 1];
+			stringBuilder.AppendFormat("{0}\n", lastMilestone.Name);
+			stringBuilder.AppendFormat("TOTAL      : {0} ms ({1:F4} s)\n", lastMilestone.Time, lastMilestone.Time / 1000.0);
+			stringBuilder.AppendFormat("CONNECTION : {0} ms ({1:F4} s)\n", connectionTime, (float)connectionTime / 1000f);
+			stringBuilder.AppendFormat("RUNTIME    : {0} ms ({1:F4} s)\n", lastMilestone.Time - (double)connectionTime, (lastMilestone.Time - (double)connectionTime) / 1000.0);
 			if (this._customMilestones.Count > 0)
 			{
 				stringBuilder.AppendFormat("\n{0}\n", "CUSTOM EVENTS");
-				foreach (FlowProfiler.Milestone milestone4 in this._customMilestones)
+				foreach (FlowProfiler.Milestone customMilestone in this._customMilestones)
 				{
-					stringBuilder.AppendFormat("    {0} : {1} ms ({2:F4} s)\n", milestone4.Name, milestone4.Time, milestone4.Time / 1000.0);
+					stringBuilder.AppendFormat("    {0} : {1} ms ({2:F4} s)\n", customMilestone.Name, customMilestone.Time, customMilestone.Time / 1000.0);
 				}
 			}
 			return stringBuilder.ToString();
