@@ -93,13 +93,13 @@ namespace Tornelia.Stone.FlowProfiler
 			FlowProfiler.Milestone milestone = this._customMilestones.Find((FlowProfiler.Milestone x) => x.Name == name);
 			if (milestone != null)
 			{
-				milestone.Time += (double)ms;
+				milestone.Time += ms;
 				return;
 			}
 			this._customMilestones.Add(new FlowProfiler.Milestone
 			{
 				Name = name,
-				Time = (double)ms
+				Time = ms
 			});
 		}
 
@@ -137,7 +137,7 @@ namespace Tornelia.Stone.FlowProfiler
 			long connectionTime = this._milestones.Sum((FlowProfiler.Milestone x) => x.ConnectionTime);
 			// CPU time is total elapsed minus summed connection time, e.g. END at 1500 ms with 400
 			// ms network gives 1100 ms cpu.
-			double cpuTime = milestone.Time - (double)connectionTime;
+			double cpuTime = milestone.Time - connectionTime;
 			// Zero or negative durations are not sent as traces.
 			if (cpuTime > 0.0)
 			{
@@ -202,7 +202,7 @@ namespace Tornelia.Stone.FlowProfiler
 			stringBuilder.AppendFormat("{0}\n", lastMilestone.Name);
 			stringBuilder.AppendFormat("TOTAL      : {0} ms ({1:F4} s)\n", lastMilestone.Time, lastMilestone.Time / 1000.0);
 			stringBuilder.AppendFormat("CONNECTION : {0} ms ({1:F4} s)\n", connectionTime, (float)connectionTime / 1000f);
-			stringBuilder.AppendFormat("RUNTIME    : {0} ms ({1:F4} s)\n", lastMilestone.Time - (double)connectionTime, (lastMilestone.Time - (double)connectionTime) / 1000.0);
+			stringBuilder.AppendFormat("RUNTIME    : {0} ms ({1:F4} s)\n", lastMilestone.Time - connectionTime, (lastMilestone.Time - connectionTime) / 1000.0);
 			if (this._customMilestones.Count > 0)
 			{
 				stringBuilder.AppendFormat("\n{0}\n", "CUSTOM EVENTS");
