@@ -8,14 +8,14 @@ namespace Tornelia.Stone.FlowProfiler
 		{
 			this._flowProfiler = flowProfiler;
 			this._name = name;
-			IFlowProfiler flowProfiler2 = this._flowProfiler;
-			if (flowProfiler2 == null)
+			IFlowProfiler profiler = this._flowProfiler;
+			if (profiler == null)
 			{
 				return;
 			}
 			// Region boundaries are ordinary milestones, so region time appears as the section
 			// after "[start]".
-			flowProfiler2.SetMilestone(this._name + " [start]");
+			profiler.SetMilestone(this._name + " [start]");
 		}
 
 		/// <summary>
