@@ -42,7 +42,7 @@ namespace Tornelia.Stone.PerformanceMonitoring
         private int _frameCount;
 
         // Store sessionID
-        private long _sessionHash;
+        private long _sessionId;
         private Config _config;
         private ITraceLogger _logger;
         private IPerfStatsSender _sender;
@@ -77,7 +77,7 @@ namespace Tornelia.Stone.PerformanceMonitoring
 
             // A new session id is made only on the first call or when a new session is requested;
             // otherwise re-initializing keeps the old id and logger.
-            if (_sessionHash == 0 || _config.IsNewSession)
+            if (_sessionId == 0 || _config.IsNewSession)
             {
                 // The old logger is disposed so the new session starts with a fresh one built
                 // below.
@@ -88,12 +88,12 @@ namespace Tornelia.Stone.PerformanceMonitoring
                 double secondsSinceEpoch = (DateTime.UtcNow - unixEpoch).TotalSeconds;
                 // Whole seconds since the Unix epoch, e.g. 1.5e9 seconds gives id 1500000000; two
                 // new sessions within the same second get the same id.
-                _sessionHash = (long)secondsSinceEpoch;
+                _sessionId = (long)secondsSinceEpoch;
             }
 
             // Setup runs before the logger is built because the default logger is handed the same
             // PerfInfo object.
-            _general.Setup(_config.GameVersion, _config.GameRegion, _config.DeviceName, _config.Platform, _config.OSLevel, _config.RamMemory, _config.HeroID, _sessionHash);
+            _general.Setup(_config.GameVersion, _config.GameRegion, _config.DeviceName, _config.Platform, _config.OSLevel, _config.RamMemory, _config.HeroID, _sessionId);
 
             if (_logger == null)
             {
@@ -140,7 +140,7 @@ namespace Tornelia.Stone.PerformanceMonitoring
                                                   });
                 }
             }
-            _sender?.SetCurrentSession(_sessionHash);
+            _sender?.SetCurrentSession(_sessionId);
         }
 
         [PublicAPI]
