@@ -67,7 +67,7 @@ namespace Tornelia.Stone.Resources.Internal
             _assetsToDownloadCount = Mathf.Max(_assetsToDownloadCount, priorityQueue + currently);
 
             var totalAssets = _assetsToDownloadCount;
-            var downloadLeft = (float) (totalAssets - priorityQueue - currently);
+            var downloadedCount = (float) (totalAssets - priorityQueue - currently);
             var currentProgress = 0f;
 
             for (int i = 0; i < currently; ++i)
@@ -79,7 +79,7 @@ namespace Tornelia.Stone.Resources.Internal
 
             // Example: total 10, 3 queued, and 2 downloading at 0.5 and 0.25. That gives 5/10 +
             // 0.75/10 = 0.575.
-            var total = downloadLeft / totalAssets + currentProgressInPercent;
+            var total = downloadedCount / totalAssets + currentProgressInPercent;
             total = Mathf.Min(1f, Mathf.Max(0f, total));
 
             // Progress never moves backwards between calls.
