@@ -24,9 +24,9 @@ namespace Tornelia.Stone.Resources.Internal
 			var header = reader.ReadUInt32();
 			if (header != RESOURCE_PACK_HEADER)
 			{
-				var e = RESOURCE_PACK_HEADER.ToString("X8");
-				var g = header.ToString("X8");
-				GLog.Info("Wrong asset pack header!", " Expected: ", e, " got: ", g);
+				var expected = RESOURCE_PACK_HEADER.ToString("X8");
+				var got = header.ToString("X8");
+				GLog.Info("Wrong asset pack header!", " Expected: ", expected, " got: ", got);
 				return false;
 			}
 
