@@ -747,7 +747,7 @@ namespace Tornelia.Stone.Resources.Internal
 					return Acquire(assetBundle, callback, progress, true);
 				};
 
-				Action<ResourceInfo> c = x =>
+				Action<ResourceInfo> onAlternativeLoaded = x =>
 				{
 					if (x == null)
 					{
@@ -761,7 +761,7 @@ namespace Tornelia.Stone.Resources.Internal
 				};
 
 				// A false return or a null result both fall back to the storage or download path.
-				return _shared?.Config != null && _shared.Config.AlternativeBundleLoading(assetBundle, c, progress) ||
+				return _shared?.Config != null && _shared.Config.AlternativeBundleLoading(assetBundle, onAlternativeLoaded, progress) ||
 				       fail();
 			}
 
