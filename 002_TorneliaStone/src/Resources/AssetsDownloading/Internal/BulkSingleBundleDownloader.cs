@@ -61,7 +61,7 @@ namespace Tornelia.Stone.Resources.AssetsDownloading.Internal
             }
 
             // A fresh buffer per attempt, so bytes from a failed try never reach a later callback.
-            var downloadBuffer = new StaticBufferRef(null, new StaticBuffer(512 * 1024));
+            var downloadBuffer = new StaticBufferRef(null, new StaticBuffer(AssetBundleManger.DEFAULT_BUNDLE_BUFFER_SIZE));
             var assetEntries = new [] { _listProcessor.GetGraphics(assetBundle.GraphicsId) };
             var parameters = new AssetsBulkDownloader.Parameters
             {
