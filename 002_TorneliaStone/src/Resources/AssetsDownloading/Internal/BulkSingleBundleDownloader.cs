@@ -53,7 +53,7 @@ namespace Tornelia.Stone.Resources.AssetsDownloading.Internal
 
             // Attempts 0 to 5 run, so at most five retries follow the first try. After that the
             // error goes to the shared objects and the callback is never invoked.
-            if (retryCount > 5)
+            if (retryCount > AssetBundleManger.SINGLE_BUNDLE_DOWNLOAD_RETRIES)
             {
                 GLog.Info("Failed bundle: " + assetBundle.GraphicsId + " Retry count: " + retryCount);
                 _shared?.OnInternalError("Could not download single bundle after some retries");

@@ -49,7 +49,7 @@ namespace Tornelia.Stone.Resources.AssetsDownloading.Internal
 
             // Attempts 0 to 5 run, at most five retries after the first. After that only the
             // internal error is reported and the callback is never invoked.
-            if (retryCount > 5)
+            if (retryCount > AssetBundleManger.SINGLE_BUNDLE_DOWNLOAD_RETRIES)
             {
                 GLog.Info("Failed bundle: " + assetBundle.GraphicsId + " Retry count: " + retryCount);
                 _shared?.OnInternalError("Could not download single bundle after some retries");
