@@ -130,8 +130,7 @@ namespace Tornelia.Stone.Resources.Internal
 
         public string GetFullUriToStaticData(string partialUri)
         {
-            var fullUri = _shared.HostURI + partialUri;
-            return fullUri;
+            return _shared.HostURI + partialUri;
         }
 
         public void ObtainStaticData(string partialUri, ObtainDataCallback callback, Action<long, float> progress, StaticBuffer staticBuffer,
