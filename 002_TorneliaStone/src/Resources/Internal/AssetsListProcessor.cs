@@ -90,8 +90,8 @@ namespace Tornelia.Stone.Resources.Internal
 
         public AssetEntry GetGraphics(int id)
         {
-            _graphics.TryGetValue(id, out var map);
-            return map;
+            _graphics.TryGetValue(id, out var entry);
+            return entry;
         }
 
         private void TriggerGotAssetsListOnce(bool success)
