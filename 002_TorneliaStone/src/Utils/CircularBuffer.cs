@@ -37,9 +37,9 @@ namespace Tornelia.Stone.Utils {
                 if (_head == _tail) {
                     return default(T);
                 }
-                var destination = _buffer[_tail];
+                var item = _buffer[_tail];
                 _tail = (_tail + 1) % _buffer.Length;
-                return destination;
+                return item;
             }
         }
 
