@@ -507,7 +507,7 @@ namespace Questland
 			}
 			List<GearItem> allDockedGlyphs = GameMaster.World.Items.GetAllDockedGlyphs();
 			int j = 0;
-			for (int count2 = allDockedGlyphs.Count; j < count2; j++)
+			for (int glyphCount = allDockedGlyphs.Count; j < glyphCount; j++)
 			{
 				hashSet.Add(allDockedGlyphs[j].ID);
 			}
@@ -529,7 +529,7 @@ namespace Questland
 			List<GearItem> list = new List<GearItem>(GameMaster.World.Items.GetInventoryItems(InventoryType.Gear));
 			list.AddRange(GameMaster.World.Items.GetInventoryItems(InventoryType.Glyphs));
 			int k = 0;
-			for (int count3 = list.Count; k < count3; k++)
+			for (int inventoryCount = list.Count; k < inventoryCount; k++)
 			{
 				// Inventory items present at this point are treated as seen for this session only
 				// and are not persisted; IsSessionNew checks both sets.
@@ -613,9 +613,9 @@ namespace Questland
 			index.IntializeItemsIndexSeenItemsType();
 			Array values = Enum.GetValues(typeof(WearableType));
 			List<WearableType> list = new List<WearableType>();
-			foreach (object item2 in values)
+			foreach (object value in values)
 			{
-				list.Add((WearableType)item2);
+				list.Add((WearableType)value);
 			}
 			for (int i = 0; i < list.Count; i++)
 			{
@@ -646,8 +646,8 @@ namespace Questland
 			{
 				list.AddRange(newsIds);
 			});
-			List<NewsTop> allNews2 = GameMaster.World.NewsCarousel.GetAllNews();
-			newsIds = allNews2.Select((NewsTop x) => x.ID).ToList();
+			List<NewsTop> allNewsTop = GameMaster.World.NewsCarousel.GetAllNews();
+			newsIds = allNewsTop.Select((NewsTop x) => x.ID).ToList();
 			NewsTopSeen.ModifyInPlace(delegate(List<int> list)
 			{
 				list.AddRange(newsIds);
@@ -847,7 +847,7 @@ namespace Questland
 
 		public static void ConvertFromOld()
 		{
-			bool flag = false;
+			bool readFromPlayerPrefs = false;
 			// Each migration step runs only while the stored version number is below its step and
 			// then raises it, so the steps run once, in order. A device that is already on version
 			// 2 skips straight to step 3. Append new steps with the next number and never reorder
@@ -856,14 +856,14 @@ namespace Questland
 			{
 				// The flag is set only by steps 1 and 2, so SaveToFile runs at the end only when
 				// those steps moved values out of PlayerPrefs.
-				flag = true;
+				readFromPlayerPrefs = true;
 				ConvertSetting(ShowHeroHelm, PlayerData.LoadBool);
 				ConvertSetting(AnimatingHeroAvatar, PlayerData.LoadBool);
 				_converted.Set(1);
 			}
 			if (_converted.Get() < 2)
 			{
-				flag = true;
+				readFromPlayerPrefs = true;
 				ConvertEnumSetting(StoredServerType);
 				// Old device tokens and account ids were stored per server, under the setting key
 				// with the server type name appended. The server type therefore has to be
@@ -901,41 +901,41 @@ namespace Questland
 			}
 			if (_converted.Get() < 3)
 			{
-				Setting<float> setting = new Setting<float>("gs_music_volume");
-				Setting<float> setting2 = new Setting<float>("gs_sound_volume");
-				Setting<List<NotificationManager.NotificationType>> setting3 = new Setting<List<NotificationManager.NotificationType>>("gs_notifications_enabled");
-				Setting<bool> setting4 = new Setting<bool>("gs_app_review_popup_showed");
-				Setting<double> setting5 = new Setting<double>("gs_app_review_popup_timestamp");
+				Setting<float> oldMusicVolume = new Setting<float>("gs_music_volume");
+				Setting<float> oldSoundVolume = new Setting<float>("gs_sound_volume");
+				Setting<List<NotificationManager.NotificationType>> oldNotificationsEnabled = new Setting<List<NotificationManager.NotificationType>>("gs_notifications_enabled");
+				Setting<bool> oldAppReviewPopupShowed = new Setting<bool>("gs_app_review_popup_showed");
+				Setting<double> oldAppReviewPopupTimestamp = new Setting<double>("gs_app_review_popup_timestamp");
 				// Old settings are deleted in finally even when copying throws, so a broken old
 				// value cannot make this step fail on every launch. It also means the value is
 				// lost.
 				try
 				{
-					if (setting.Exists())
+					if (oldMusicVolume.Exists())
 					{
-						CrossRegionSettings.MusicVolume.Set(setting.Get());
+						CrossRegionSettings.MusicVolume.Set(oldMusicVolume.Get());
 					}
-					if (setting2.Exists())
+					if (oldSoundVolume.Exists())
 					{
-						CrossRegionSettings.SoundVolume.Set(setting2.Get());
+						CrossRegionSettings.SoundVolume.Set(oldSoundVolume.Get());
 					}
-					if (setting4.Exists())
+					if (oldAppReviewPopupShowed.Exists())
 					{
-						CrossRegionSettings.AppReviewPopupShowed.Set(setting4.Get());
+						CrossRegionSettings.AppReviewPopupShowed.Set(oldAppReviewPopupShowed.Get());
 					}
-					if (setting5.Exists())
+					if (oldAppReviewPopupTimestamp.Exists())
 					{
-						CrossRegionSettings.AppReviewPopupTimestamp.Set(setting5.Get());
+						CrossRegionSettings.AppReviewPopupTimestamp.Set(oldAppReviewPopupTimestamp.Get());
 					}
 				}
 				finally
 				{
-					setting.Delete();
-					setting2.Delete();
+					oldMusicVolume.Delete();
+					oldSoundVolume.Delete();
 					// The notifications list is deleted without being copied anywhere.
-					setting3.Delete();
-					setting4.Delete();
-					setting5.Delete();
+					oldNotificationsEnabled.Delete();
+					oldAppReviewPopupShowed.Delete();
+					oldAppReviewPopupTimestamp.Delete();
 				}
 				_converted.Set(3);
 			}
@@ -954,12 +954,12 @@ namespace Questland
 				ConvertFromSerializableHashSet(ItemsIndexSeenItems, "gs_items_index_seen");
 				ConvertFromSerializableHashSet(ItemsIndexSeenHomeBadge, "gs_items_index_seen_home_badge");
 				ConvertFromSerializableHashSet(ItemsIndexSeenOrbsBadge, "gs_items_index_seen_orbs_badge");
-				Setting<Dictionary<WearableType, SerializableHashSet<uint>>> setting6 = new Setting<Dictionary<WearableType, SerializableHashSet<uint>>>("gs_items_index_seen_items_type");
+				Setting<Dictionary<WearableType, SerializableHashSet<uint>>> oldItemsIndexSeenItemsType = new Setting<Dictionary<WearableType, SerializableHashSet<uint>>>("gs_items_index_seen_items_type");
 				try
 				{
-					if (setting6.Exists())
+					if (oldItemsIndexSeenItemsType.Exists())
 					{
-						foreach (KeyValuePair<WearableType, SerializableHashSet<uint>> pair in setting6.Get())
+						foreach (KeyValuePair<WearableType, SerializableHashSet<uint>> pair in oldItemsIndexSeenItemsType.Get())
 						{
 							// Null sets are skipped so that a null is never turned into a list.
 							if (pair.Value == null)
@@ -975,7 +975,7 @@ namespace Questland
 				}
 				finally
 				{
-					setting6.Delete();
+					oldItemsIndexSeenItemsType.Delete();
 				}
 				_converted.Set(4);
 			}
@@ -983,7 +983,7 @@ namespace Questland
 			// deleted even if the app stops right after.
 			PlayerData.ForceSave();
 			IsConvertedFromPlayerPrefs = true;
-			if (flag)
+			if (readFromPlayerPrefs)
 			{
 				SaveToFile();
 			}
@@ -991,18 +991,18 @@ namespace Questland
 
 		private static void ConvertFromSerializableHashSet<T>(Setting<List<T>> setting, string oldName)
 		{
-			Setting<SerializableHashSet<T>> setting2 = new Setting<SerializableHashSet<T>>(oldName);
-			if (!setting2.Exists())
+			Setting<SerializableHashSet<T>> oldSetting = new Setting<SerializableHashSet<T>>(oldName);
+			if (!oldSetting.Exists())
 			{
 				return;
 			}
 			try
 			{
-				setting.Set(setting2.Get().ToList());
+				setting.Set(oldSetting.Get().ToList());
 			}
 			finally
 			{
-				setting2.Delete();
+				oldSetting.Delete();
 			}
 		}
 
@@ -1192,17 +1192,17 @@ namespace Questland
 				{
 					return;
 				}
-				Dictionary<CollectionsType, int> dictionary2 = new Dictionary<CollectionsType, int>();
+				Dictionary<CollectionsType, int> badges = new Dictionary<CollectionsType, int>();
 				foreach (KeyValuePair<string, int> item in dictionary.Each())
 				{
 					CollectionsType collectionsType = EnumHelper.FromString<CollectionsType>(item.Key);
 					// Unknown collection names are dropped instead of being stored under Unknown.
 					if (collectionsType != CollectionsType.Unknown)
 					{
-						dictionary2[collectionsType] = item.Value;
+						badges[collectionsType] = item.Value;
 					}
 				}
-				CollectionBadges.Set(dictionary2);
+				CollectionBadges.Set(badges);
 				_convertLog.Add("success: " + CollectionBadges.Key);
 			}
 			catch (Exception ex)
