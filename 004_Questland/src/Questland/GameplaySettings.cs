@@ -696,8 +696,7 @@ namespace Questland
 						x[crafts[j].ID] = currentTimeStamp;
 						return x;
 					});
-					int num = j + 1;
-					j = num;
+					j = j + 1;
 				}
 			}
 		}
@@ -731,8 +730,7 @@ namespace Questland
 					x[chatTypes[i]] = Timer.Timestamp();
 					return x;
 				});
-				int num = i + 1;
-				i = num;
+				i = i + 1;
 			}
 			PrivateContactsLastRead.Set(dictionary);
 			PrivateContactsLastSeen.Set(dictionary);
