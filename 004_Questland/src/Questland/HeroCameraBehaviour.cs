@@ -62,10 +62,9 @@ namespace Questland
         Transform _spellFollower;
         bool _alreadyDead;
         /// <summary>
-        /// Despite the name this holds the last accepted full position of the look target, not only
-        /// its Y.
+        /// The last accepted full position of the look target, not only its Y.
         /// </summary>
-        Vector3 _prevYPosition;
+        Vector3 _lastLookTargetPosition;
 
         protected override void Awake()
         {
@@ -197,7 +196,7 @@ namespace Questland
             _animateToLook = true;
             // Seeding the last position with the current one means the first LateUpdate accepts
             // the target position.
-            _prevYPosition = _lookTarget.position;
+            _lastLookTargetPosition = _lookTarget.position;
 
             return true;
         }
@@ -291,13 +290,13 @@ namespace Questland
             Vector3 lookTargetPosition = _lookTarget.position;
             // A jump of more than 0.01 units between frames is ignored and the last accepted
             // position is used, so animation jitter on the target does not shake the camera.
-            if (Mathf.Abs(Vector3.Distance(lookTargetPosition, _prevYPosition)) > 0.01f)
+            if (Mathf.Abs(Vector3.Distance(lookTargetPosition, _lastLookTargetPosition)) > 0.01f)
             {
-                lookTargetPosition = _prevYPosition;
+                lookTargetPosition = _lastLookTargetPosition;
             }
             else
             {
-                _prevYPosition = lookTargetPosition;
+                _lastLookTargetPosition = lookTargetPosition;
             }
 
             // Roll is kept as it was before LookAt so only pitch and yaw are blended.
