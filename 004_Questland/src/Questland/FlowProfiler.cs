@@ -97,8 +97,8 @@ namespace Questland
 			for (var i = 0; i + 1 < array.Length; ++i)
 			{
 				var prev = array[i];
-				var msTime = FindNextImportantMilestione(i + 1);
-				var delta = msTime == null ? 0 : (msTime.Time - prev.Time);
+				var nextMilestone = FindNextImportantMilestione(i + 1);
+				var delta = nextMilestone == null ? 0 : (nextMilestone.Time - prev.Time);
 				sb.AppendFormat("{1}{0}\n", prev.Name, prev.IsEvent ? "        " : string.Empty);
 				if (!prev.IsEvent) sb.AppendFormat( "    {1} ms ({2:F4} s)\n", prev.Name, delta, delta / 1000.0f);
 			}
