@@ -141,12 +141,12 @@ namespace Questland
     {
       if (attack == null)
         return;
-      AttackerInfo attacker1 = attack.GetAttacker();
-      if (attacker1 == null)
+      AttackerInfo attacker = attack.GetAttacker();
+      if (attacker == null)
         return;
       // Passives triggered in this attack are merged into the tracked set before the comparison
       // below, so ones that start and end within the same attack are also logged as ended.
-      this.AddActivePassives(battleInfo, attacker1);
+      this.AddActivePassives(battleInfo, attacker);
       List<DefenderInfo> allDefenders = attack.GetAllDefenders();
       if (allDefenders != null)
       {
@@ -158,7 +158,7 @@ namespace Questland
       if (attack.Type == AttackType.Melee || attack.Type == AttackType.Spell)
         this.CreateSlot((QLBattleLogSlotBehaviour slot) => slot.SetAttack(battleInfo, attack));
       this.ExecuteOnEachPassive(attack, (System.Action<IPassiveEffectModel, int>) ((passive, warriorID) => this.CreateSlot((QLBattleLogSlotBehaviour slot) => slot.SetPassive(battleInfo, passive, warriorID))));
-      if (attacker1.Heal > 0L)
+      if (attacker.Heal > 0L)
         this.CreateSlot((QLBattleLogSlotBehaviour slot) => slot.SetHeal(battleInfo, attack));
       // Rebuilt from every warrior's current passives; anything tracked before but missing here
       // has ended.
@@ -212,16 +212,16 @@ namespace Questland
       List<DefenderInfo> allDefenders = attack.GetAllDefenders();
       if (allDefenders == null)
         return;
-      int index1 = 0;
-      for (int count = allDefenders.Count; index1 < count; ++index1)
+      int defenderIndex = 0;
+      for (int count = allDefenders.Count; defenderIndex < count; ++defenderIndex)
       {
-        DefenderInfo defenderInfo = allDefenders[index1];
+        DefenderInfo defenderInfo = allDefenders[defenderIndex];
         List<IPassiveEffectModel> passivesActivated = defenderInfo.PassivesActivated;
         if (passivesActivated != null)
         {
-          int index2 = 0;
-          for (int count2 = passivesActivated.Count; index2 < count2; ++index2)
-            onEach(passivesActivated[index2], defenderInfo.ID);
+          int passiveIndex = 0;
+          for (int passiveCount = passivesActivated.Count; passiveIndex < passiveCount; ++passiveIndex)
+            onEach(passivesActivated[passiveIndex], defenderInfo.ID);
         }
       }
     }
