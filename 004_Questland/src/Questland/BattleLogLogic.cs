@@ -57,7 +57,7 @@ namespace Questland
         if (warrior.InitialStats.PassivesActive.Count != 0)
         {
           // The keys are copied into a set before iterating.
-          HashSet<int> keys = new HashSet<int>((IEnumerable<int>) warrior.InitialStats.PassivesActive.Keys);
+          HashSet<int> keys = new HashSet<int>(warrior.InitialStats.PassivesActive.Keys);
           foreach (int passiveID in keys)
             BattleLogLogic.AddActivePassive(battleInfo, this._activePassives, warrior.InitialStats.ID, passiveID);
           this.CreateSlot((QLBattleLogSlotBehaviour slot) => slot.SetPersistentPassives(battleInfo, warrior));
@@ -68,11 +68,11 @@ namespace Questland
     private void CreateRoundMarker(int turn)
     {
       GameObject gameObject = Object.Instantiate<GameObject>(this._roundTemplate, this._logsParent.transform, false);
-      if ((Object) gameObject == (Object) null)
+      if (gameObject == null)
         return;
-      if (!(gameObject.GetComponent(typeof (QLBattleLogRoundSlotBehaviour)) is QLBattleLogRoundSlotBehaviour component) || (Object) component == (Object) null)
+      if (!(gameObject.GetComponent(typeof (QLBattleLogRoundSlotBehaviour)) is QLBattleLogRoundSlotBehaviour component) || component == null)
       {
-        Object.Destroy((Object) gameObject);
+        Object.Destroy(gameObject);
       }
       else
       {
@@ -128,13 +128,13 @@ namespace Questland
       if (onSlotCreated == null)
         return;
       QLBattleLogSlotBehaviour logSlot = this.CreateLogSlot();
-      if ((Object) logSlot == (Object) null)
+      if (logSlot == null)
         return;
       // The delegate returns whether it filled the slot; on false the empty instance is destroyed
       // so no blank row remains.
       if (onSlotCreated(logSlot))
         return;
-      Object.Destroy((Object) logSlot.gameObject);
+      Object.Destroy(logSlot.gameObject);
     }
 
     private void CreateSlot(BattleInfo battleInfo, IAttackModel attack)
@@ -157,7 +157,7 @@ namespace Questland
       // order in the log.
       if (attack.Type == AttackType.Melee || attack.Type == AttackType.Spell)
         this.CreateSlot((QLBattleLogSlotBehaviour slot) => slot.SetAttack(battleInfo, attack));
-      this.ExecuteOnEachPassive(attack, (System.Action<IPassiveEffectModel, int>) ((passive, warriorID) => this.CreateSlot((QLBattleLogSlotBehaviour slot) => slot.SetPassive(battleInfo, passive, warriorID))));
+      this.ExecuteOnEachPassive(attack, (passive, warriorID) => this.CreateSlot((QLBattleLogSlotBehaviour slot) => slot.SetPassive(battleInfo, passive, warriorID)));
       if (attacker.Heal > 0L)
         this.CreateSlot((QLBattleLogSlotBehaviour slot) => slot.SetHeal(battleInfo, attack));
       // Rebuilt from every warrior's current passives; anything tracked before but missing here
@@ -229,14 +229,14 @@ namespace Questland
     private QLBattleLogSlotBehaviour CreateLogSlot()
     {
       GameObject gameObject = Object.Instantiate<GameObject>(this._slotTemplate, this._logsParent.transform, false);
-      if ((Object) gameObject == (Object) null)
-        return (QLBattleLogSlotBehaviour) null;
+      if (gameObject == null)
+        return null;
       // A template without QLBattleLogSlotBehaviour yields no slot and its instance is destroyed
       // rather than left in the log.
-      if (!(gameObject.GetComponent(typeof (QLBattleLogSlotBehaviour)) is QLBattleLogSlotBehaviour component) || (Object) component == (Object) null)
+      if (!(gameObject.GetComponent(typeof (QLBattleLogSlotBehaviour)) is QLBattleLogSlotBehaviour component) || component == null)
       {
-        Object.Destroy((Object) gameObject);
-        return (QLBattleLogSlotBehaviour) null;
+        Object.Destroy(gameObject);
+        return null;
       }
       return component;
     }
