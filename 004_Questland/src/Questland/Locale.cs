@@ -38,8 +38,7 @@ namespace Questland
         {
             if (AndroidLocales != null)
             {
-                var country = AndroidLocales.CallStatic<string>("GetCountryCode");
-                return country;
+                return AndroidLocales.CallStatic<string>("GetCountryCode");
             }
             return "en";
         }
