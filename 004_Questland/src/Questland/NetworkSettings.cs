@@ -448,37 +448,37 @@ namespace Questland
         private static void SetRandomCdnUrl()
         {
             _currentCdn = null;
-            var workers = _isCDNUsingIP ? CdnIPs : CdnDomains;
-            if (workers == null)
+            var cdns = _isCDNUsingIP ? CdnIPs : CdnDomains;
+            if (cdns == null)
             {
                 GLog.Warning("null cdn, using ip: " + _isCDNUsingIP);
                 return;
             }
 
-            if (workers.Count == 0)
+            if (cdns.Count == 0)
             {
                 return;
             }
 
-            workers = new List<string>(workers);
-            for (int i = workers.Count - 1; i >= 0; i--)
+            cdns = new List<string>(cdns);
+            for (int i = cdns.Count - 1; i >= 0; i--)
             {
-                if (UnwantedCdns.Contains(workers[i]))
+                if (UnwantedCdns.Contains(cdns[i]))
                 {
-                    workers.RemoveAt(i);
+                    cdns.RemoveAt(i);
                 }
             }
-            if (workers.Count == 0)
+            if (cdns.Count == 0)
             {
                 UnwantedCdns.Clear();
                 SetRandomCdnUrl();
                 return;
             }
 
-            var chosenIndex = GMath.RandomInt(0, workers.Count);
-            if (chosenIndex >= 0 && chosenIndex < workers.Count)
+            var chosenIndex = GMath.RandomInt(0, cdns.Count);
+            if (chosenIndex >= 0 && chosenIndex < cdns.Count)
             {
-                _currentCdn = workers[chosenIndex];
+                _currentCdn = cdns[chosenIndex];
                 if (!_currentCdn.StartsWith(CDN_IP_PREFIX))
                 {
                     _currentCdn = string.Format(CDN_IP_FORMAT, _currentCdn);
@@ -487,7 +487,7 @@ namespace Questland
             }
             else
             {
-                GLog.Warning("cannot find cdn", string.Join(", ", workers.ToArray()), "\nindex: " + chosenIndex);
+                GLog.Warning("cannot find cdn", string.Join(", ", cdns.ToArray()), "\nindex: " + chosenIndex);
             }
         }
 
