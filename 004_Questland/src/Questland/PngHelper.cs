@@ -176,11 +176,11 @@ namespace Questland
         public void ResetLoadCounter()
         {
             _loadedCount = 0;
-            var array = new Queue<LoadRequest>(_pendingLoads);
+            var waitingLoads = new Queue<LoadRequest>(_pendingLoads);
             _pendingLoads.Clear();
-            while(array.Count > 0)
+            while(waitingLoads.Count > 0)
             {
-                var request = array.Dequeue();
+                var request = waitingLoads.Dequeue();
                 LoadFromFile(request.FileName, request.OnLoaded);
             }
         }
