@@ -284,18 +284,18 @@ namespace Questland
             string totalReducedDmg = StringFormatter.StatNumber(isSpell ? 
                 defender.InitialStats.Magic : GetTotalDefenceValue(battleInfo, defender.InitialStats.ID, allActivePassives));
 
-            var attackValue = defender.InitialStats.Magic;
+            var magicValue = defender.InitialStats.Magic;
             var passiveValue = GetMagicPassiveValue(defender, spell, allActivePassives);
-            var attackWithPassive = attackValue + passiveValue;
+            var magicWithPassive = magicValue + passiveValue;
 
             // Spell defence is never multiplied; the magic value plus passives is shown as it is.
-            var damage = attackWithPassive;
+            var defenceValue = magicWithPassive;
 
             var spellDefFormatedString = string.IsNullOrEmpty(passives)
                 ? string.Format("<color=#F1CF5FFF>{0}</color> {1}{2}", 
-                    damage, defenseIcon, dmgReducedWithIcon)
+                    defenceValue, defenseIcon, dmgReducedWithIcon)
                 : string.Format("<color=#F1CF5FFF>{0}</color> ({1}{2} {3}{4})", 
-                    damage, attackValue, passives, defenseIcon, dmgReducedWithIcon);
+                    defenceValue, magicValue, passives, defenseIcon, dmgReducedWithIcon);
 
             if(isSpell)
                 return spellDefFormatedString;
@@ -535,11 +535,11 @@ namespace Questland
         static long GetTotalDefenceValue(BattleInfo battleInfo, int warriorID, Dictionary<int, List<IPassiveEffectModel>> allActivePassives)
         {
             int passivesApplied = 0;
-            IWarriorModel attacker = battleInfo.GetWarrior(warriorID);
+            IWarriorModel defender = battleInfo.GetWarrior(warriorID);
             List<IPassiveEffectModel> passivesToShow = new List<IPassiveEffectModel>();
-            if (attacker != null)
+            if (defender != null)
             {
-                passivesToShow.AddRange(attacker.Bonuses);
+                passivesToShow.AddRange(defender.Bonuses);
             }
             if(allActivePassives.ContainsKey(warriorID))
             {
@@ -554,11 +554,11 @@ namespace Questland
                     continue;
                 }
 
-                var appliedValue = GMath.Round(attacker.InitialStats.Defense * (passive.Stats.Value / 100.0f));
+                var appliedValue = GMath.Round(defender.InitialStats.Defense * (passive.Stats.Value / 100.0f));
                 passivesApplied = passive.Stats.GetSign() == "+" ? passivesApplied + appliedValue : passivesApplied - appliedValue;
             }
 
-            return attacker.InitialStats.Defense + passivesApplied;
+            return defender.InitialStats.Defense + passivesApplied;
         }
         #endregion
 
