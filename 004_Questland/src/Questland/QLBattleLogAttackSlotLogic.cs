@@ -668,9 +668,7 @@ namespace Questland
 
         bool LayoutSetup()
         {
-            int length = Output.Length;
-
-            return length > 0;
+            return Output.Length > 0;
         }
 
         /// <summary>
