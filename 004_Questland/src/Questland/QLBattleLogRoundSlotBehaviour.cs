@@ -42,10 +42,10 @@ namespace Questland
                 return;
             }
             int starsForTurn = stageByLocationTypeAndNumber.GetStarsForTurn((BattleDifficulty)currentBattleInfo.Config.Difficulty, roundNumber);
-            int starsForTurn2 = stageByLocationTypeAndNumber.GetStarsForTurn((BattleDifficulty)currentBattleInfo.Config.Difficulty, roundNumber - 1);
+            int starsForPreviousTurn = stageByLocationTypeAndNumber.GetStarsForTurn((BattleDifficulty)currentBattleInfo.Config.Difficulty, roundNumber - 1);
             // Stars appear only on rounds where the reachable star count differs from the round
             // before.
-            if (starsForTurn == starsForTurn2)
+            if (starsForTurn == starsForPreviousTurn)
             {
                 _starsParent.Deactivate();
                 return;
