@@ -444,9 +444,9 @@ public class QLBattleLogSlotBehaviour : MonoBehaviour
 
 		List<DefenderInfo> defenders = attack.GetAllDefenders();
         // Defenders whose warrior can't be found are skipped.
-        for (int count = 0; count < defenders.Count; ++count)
+        for (int defenderIndex = 0; defenderIndex < defenders.Count; ++defenderIndex)
         {
-			DefenderInfo defenderInfo = defenders[count];
+			DefenderInfo defenderInfo = defenders[defenderIndex];
 			IWarriorModel warriorDefender = battleInfo.GetWarrior(defenderInfo.ID);
 			if(warriorDefender == null)
 			{
