@@ -468,17 +468,17 @@ public class QLBattleLogSlotBehaviour : MonoBehaviour
 		{
 			// The HP percent is clamped at zero so overkill never shows a negative value. Example:
 			// 30 of 120 HP gives 25.
-			Append(GetPassiveActivated(), passive.GetIcon(COLOR_PASSIVE), battlePassive.Stats.Name, warrior.InitialStats.Name, StringFormatter.Round(Mathf.Max(0f, 100f * ((float)warrior.HPCurrent / (float)warrior.InitialStats.HPMax)), 2));
+			Append(GetPassiveActivated(), passive.GetIcon(COLOR_PASSIVE), battlePassive.Stats.Name, warrior.InitialStats.Name, StringFormatter.Round(Mathf.Max(0f, 100f * ((float)warrior.HPCurrent / warrior.InitialStats.HPMax)), 2));
 		}
 		else
 		{
 			// When the battle has no matching passive, the name slot is left empty but the line is
 			// still written.
-			Append(GetPassiveActivated(), passive.GetIcon(COLOR_PASSIVE), string.Empty, warrior.InitialStats.Name, StringFormatter.Round(Mathf.Max(0f, 100f * ((float)warrior.HPCurrent / (float)warrior.InitialStats.HPMax)), 2));
+			Append(GetPassiveActivated(), passive.GetIcon(COLOR_PASSIVE), string.Empty, warrior.InitialStats.Name, StringFormatter.Round(Mathf.Max(0f, 100f * ((float)warrior.HPCurrent / warrior.InitialStats.HPMax)), 2));
 		}
 
 		// Add passive effect:
-		Append(PASSIVE_EFFECT, warrior.InitialStats.Name, StringFormatter.Round(Mathf.Max(0f, 100f * ((float)warrior.HPCurrent / (float)warrior.InitialStats.HPMax)), 2), GetPassiveEffect(passive));
+		Append(PASSIVE_EFFECT, warrior.InitialStats.Name, StringFormatter.Round(Mathf.Max(0f, 100f * ((float)warrior.HPCurrent / warrior.InitialStats.HPMax)), 2), GetPassiveEffect(passive));
 	}
 
 	/// <summary>
@@ -502,15 +502,15 @@ public class QLBattleLogSlotBehaviour : MonoBehaviour
 			IPassiveEffectModel battlePassive = battleInfo.GetPassiveEffect(passive.Stats.ID);
 			if(battlePassive != null)
 			{
-				Append(GetPassiveActivated(), passive.GetIcon(COLOR_PASSIVE), battlePassive.Stats.Name, warrior.InitialStats.Name, StringFormatter.Round(Mathf.Max(0f, 100f * ((float)warrior.HPCurrent / (float)warrior.InitialStats.HPMax)), 2));
+				Append(GetPassiveActivated(), passive.GetIcon(COLOR_PASSIVE), battlePassive.Stats.Name, warrior.InitialStats.Name, StringFormatter.Round(Mathf.Max(0f, 100f * ((float)warrior.HPCurrent / warrior.InitialStats.HPMax)), 2));
 			}
 			else
 			{
-				Append(GetPassiveActivated(), passive.GetIcon(COLOR_PASSIVE), string.Empty, warrior.InitialStats.Name, StringFormatter.Round(Mathf.Max(0f, 100f * ((float)warrior.HPCurrent / (float)warrior.InitialStats.HPMax)), 2));
+				Append(GetPassiveActivated(), passive.GetIcon(COLOR_PASSIVE), string.Empty, warrior.InitialStats.Name, StringFormatter.Round(Mathf.Max(0f, 100f * ((float)warrior.HPCurrent / warrior.InitialStats.HPMax)), 2));
 			}
 
 			// Add passive effect:
-			Append(PASSIVE_EFFECT, warrior.InitialStats.Name, StringFormatter.Round(Mathf.Max(0f, 100f * ((float)warrior.HPCurrent / (float)warrior.InitialStats.HPMax)), 2), GetPassiveEffect(passive));
+			Append(PASSIVE_EFFECT, warrior.InitialStats.Name, StringFormatter.Round(Mathf.Max(0f, 100f * ((float)warrior.HPCurrent / warrior.InitialStats.HPMax)), 2), GetPassiveEffect(passive));
 		}
 	}
 
