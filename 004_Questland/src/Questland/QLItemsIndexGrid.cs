@@ -277,7 +277,7 @@ namespace Questland
             bool hasBeenDiscovered = indexObject.HasBeenDiscovered(item.TemplateID);
             // The new badge appears only in gear mode, and only for items that do not belong to a
             // set.
-            bool showNewBadge = _indexType == ItemsIndexType.Items && item.WearableSetID == 0; //do not show for set items (FORMRS-105365)
+            bool showNewBadge = _indexType == ItemsIndexType.Items && item.WearableSetID == 0; //do not show for set items
             if (_indexType == ItemsIndexType.Items)
                 iconBehaviour.SetToItemsMode();
             else
