@@ -303,8 +303,7 @@ namespace Questland
                     // from _items.
                     t.ShowPopup(_itemsIdsList, delegate(long id)
                     {
-                        GearItem gearItem = _items.FirstOrDefault(x => (long)x.TemplateID == id);
-                        return gearItem;
+                        return _items.FirstOrDefault(x => x.TemplateID == id);
                     }, 
                     true, MarkAsSeen, true);
                 },
