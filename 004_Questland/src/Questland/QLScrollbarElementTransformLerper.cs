@@ -83,8 +83,7 @@ public class QLScrollbarElementTransformLerper : MonoBehaviour {
 
         // With range 0.2 to 0.6, a scroll value of 0.4 gives 0.5. Equal min and max are caught by
         // the snap checks above, so there is no division by zero.
-        var result = ( scrollValue - _minScrollbarValue ) / ( _maxScrollbarValue - _minScrollbarValue );
-        return result;
+        return ( scrollValue - _minScrollbarValue ) / ( _maxScrollbarValue - _minScrollbarValue );
     }
 }
 }
