@@ -53,10 +53,10 @@ namespace Questland
 			{
 				return position;
 			}
-			Vector3 position2 = camera.WorldToScreenPoint(position);
+			Vector3 screenPoint = camera.WorldToScreenPoint(position);
 			// Depth is zeroed, so the point is placed at zero distance from the main camera.
-			position2 = new Vector3(position2.x, position2.y, 0f);
-			return Camera.main.ScreenToWorldPoint(position2);
+			screenPoint = new Vector3(screenPoint.x, screenPoint.y, 0f);
+			return Camera.main.ScreenToWorldPoint(screenPoint);
 		}
 
 		public static Vector3 CanvasToWorld(Camera camera, Vector3 position)
