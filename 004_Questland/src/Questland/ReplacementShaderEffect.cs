@@ -65,11 +65,11 @@ namespace Questland
 				return;
 			}
 
-			ReplacementShaderEffect[] r = Resources.FindObjectsOfTypeAll<ReplacementShaderEffect>();
+			ReplacementShaderEffect[] effects = Resources.FindObjectsOfTypeAll<ReplacementShaderEffect>();
 
-			for(int i = 0; i < r.Length; ++i)
+			for(int i = 0; i < effects.Length; ++i)
 			{
-				r[i].UpdateShaders();
+				effects[i].UpdateShaders();
 			}
 		}
 		/// <summary>
@@ -91,9 +91,9 @@ namespace Questland
 			for(int i = 0; i < cameras.Length; ++i)
 			{
 				Camera c = cameras[i];
-				ReplacementShaderEffect cam = c.gameObject.GetComponent<ReplacementShaderEffect>() ?? c.gameObject.AddComponent<ReplacementShaderEffect>();
-				cam.UpdateShaders();
-				cam.enabled = enable;
+				ReplacementShaderEffect effect = c.gameObject.GetComponent<ReplacementShaderEffect>() ?? c.gameObject.AddComponent<ReplacementShaderEffect>();
+				effect.UpdateShaders();
+				effect.enabled = enable;
 
 				if(enable)
 				{
