@@ -36,13 +36,13 @@ public class ScreenRatioSetting : IComparable {
         var all = new List<ScreenRatioSetting>(presets);
         all.Sort();
         // Uses height over width, so a 16:9 landscape screen gives 0.5625.
-        var ratio16To9 = ( float ) UnityEngine.Screen.height / UnityEngine.Screen.width;
+        var screenRatio = ( float ) UnityEngine.Screen.height / UnityEngine.Screen.width;
         // Picks the first sorted pair whose upper ratio reaches the screen ratio; past the last
         // preset the final pair is kept and the blend factor goes above 1.
         for ( int i = 0 , iMax = all.Count; i < iMax - 1; i++ ) {
             ratioA = all[ i ] as T;
             ratioB = all[ i + 1 ] as T;
-            if ( ratio16To9 <= all[ i + 1 ].Ratio ) {
+            if ( screenRatio <= all[ i + 1 ].Ratio ) {
                 break;
             }
         }
@@ -58,7 +58,7 @@ public class ScreenRatioSetting : IComparable {
         }
 
         // With presets 0.5 and 0.75 and a screen ratio of 0.5625, the factor is 0.25.
-        ratio = ( ratio16To9 - ratioA.Ratio ) / ( ratioB.Ratio - ratioA.Ratio );
+        ratio = ( screenRatio - ratioA.Ratio ) / ( ratioB.Ratio - ratioA.Ratio );
         return true;
     }
 }
