@@ -175,14 +175,14 @@ namespace Questland
 
 			// Before a hero exists sign-in is always allowed; after that the hero needs level 10
 			// or a premium purchase.
-			bool stats = !GameplaySettings.HeroCreated.Get() || (GameMaster.Hero.Stats.Level >= MIN_HERO_LEVEL || GameMaster.Hero.Stats.PremiumPurchased > 0);
+			bool heroQualifies = !GameplaySettings.HeroCreated.Get() || (GameMaster.Hero.Stats.Level >= MIN_HERO_LEVEL || GameMaster.Hero.Stats.PremiumPurchased > 0);
 
-			if( !stats )
+			if( !heroQualifies )
 			{
 				Log.Message( MessageType.Debug, "social login rejected: stats" );
 			}
 
-			return( stats );
+			return( heroQualifies );
 		}
 
 		/// <summary>
