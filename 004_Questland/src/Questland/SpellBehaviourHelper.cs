@@ -51,8 +51,8 @@ public class SpellBehaviourHelper : MonoBehaviour {
 			return _isAvailable;
 		}
 
-		var animationState = Animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
-		_isAvailable = animationState >= 1f;
+		var normalizedTime = Animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+		_isAvailable = normalizedTime >= 1f;
 		return _isAvailable;
 	}
 
