@@ -56,8 +56,7 @@ namespace Questland
 			// the middle it is not the origin; converting it to world space places this object
 			// over the visual middle.
 			var center = rectToFollow.rect.center;
-			var position = rectToFollow.TransformPoint (center);
-			t.position = position;
+			t.position = rectToFollow.TransformPoint (center);
 		}
 
 		/// <summary>
