@@ -139,16 +139,16 @@ namespace Questland
                 return;
             }
 
-            TranslationData data0 = null;
+            TranslationData translationData = null;
             try
             {
-                data0 = JsonConvert.DeserializeObject<TranslationData>(json);
+                translationData = JsonConvert.DeserializeObject<TranslationData>(json);
             }
             catch { }
             
             // JSON that cannot be read gives empty data that still counts as parsed. Lookups then
             // return their keys and the file is not read again until Clean.
-            UpdateData(data0 ?? new TranslationData());
+            UpdateData(translationData ?? new TranslationData());
 
             _isParsed = true;
         }
