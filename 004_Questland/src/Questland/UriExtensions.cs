@@ -16,24 +16,24 @@ namespace Questland
             {
                 return null;
             }
-            var json = new NameValueCollection();
-            var queryd = (query[0] == '?' ? query.Substring(1) : query).Split('&');
+            var queryParams = new NameValueCollection();
+            var queryEntries = (query[0] == '?' ? query.Substring(1) : query).Split('&');
 
             var i = 0;
-            var len = queryd.Length;
+            var len = queryEntries.Length;
 
             while (i < len)
             {
-                var currEntry = queryd[i];
+                var currEntry = queryEntries[i];
                 var index = currEntry.IndexOf("=", StringComparison.Ordinal);
                 var key = index < 0 ? currEntry : currEntry.Substring(0, index);
                 // A key without '=' maps to an empty string. For a repeated key, the last value
                 // wins.
-                json[key] = index < 0 ? string.Empty : currEntry.Substring(index + 1);
+                queryParams[key] = index < 0 ? string.Empty : currEntry.Substring(index + 1);
                 i++;
             }
 
-            return json;
+            return queryParams;
         }
     }
 }
