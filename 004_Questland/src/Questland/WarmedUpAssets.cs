@@ -151,9 +151,9 @@ namespace Questland
                 {
                     // Valid because GetNames and GetValues list members in the same order, so the
                     // name index picks the matching value.
-                    var popupType = (T)values.GetValue(index);
-                    GLog.Info("Adding asset to warm up: " + popupType);
-                    addAction(popupType);
+                    var enumValue = (T)values.GetValue(index);
+                    GLog.Info("Adding asset to warm up: " + enumValue);
+                    addAction(enumValue);
                 }
             }
         }
