@@ -170,8 +170,7 @@ namespace Questland
                 return null;
             }
 
-            var asset = _warmedUpAssets[index];
-            return asset;
+            return _warmedUpAssets[index];
         }
 
         private IEnumerator WarmUpWorker()
