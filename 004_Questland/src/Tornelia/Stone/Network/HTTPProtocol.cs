@@ -102,7 +102,7 @@ namespace Tornelia.Stone.Network
 			if( _webRequest == null )
 				return;
 
-			( ( IDisposable ) _webRequest ).Dispose();
+			_webRequest.Dispose();
 			_webRequest = null;
 		}
 
