@@ -428,7 +428,7 @@ namespace Tornelia.Stone.Network
 			var region = Questland.GameplaySettings.Region.Get();
 			// Region 0 sends an empty region header, which GetRequestHeaders then leaves out of
 			// the log.
-			www.SetRequestHeader( HTTPRequest.HEADER_REGION, region != 0 ? Questland.ServerDictionary.GetRegionName( region ) : string.Empty );
+			www.SetRequestHeader( HTTPRequest.HEADER_REGION, region != RegionType.Unknown ? Questland.ServerDictionary.GetRegionName( region ) : string.Empty );
 
 			return www;
 		}
