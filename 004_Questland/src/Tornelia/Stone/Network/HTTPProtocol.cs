@@ -118,7 +118,7 @@ namespace Tornelia.Stone.Network
 				_request.BeforeRetry();
 
 			// A maintenance reply is reported as 200 so that the worker host is not reset for it.
-			var codeValue = _request.Error() == HTTPRequest.ErrorType.Maintenance ? 200 : _request.HttpCode;
+			var codeValue = _request.Error() == HTTPRequest.ErrorType.Maintenance ? Questland.NetworkSettings.Http.OK : _request.HttpCode;
 
 			if( codeValue != Questland.NetworkSettings.Http.OK && _request.Error() != HTTPRequest.ErrorType.InternalServerError )
 				Questland.NetworkSettings.ResetFromWorker( codeValue );

@@ -566,7 +566,7 @@ namespace Tornelia.Stone.Network
 					_error = ErrorType.DeviceChanged;
 					// to continue, we shouldn't force app update
 					if( HttpCode == NetworkSettings.Http.INTERNAL_SERVER_ERROR )
-						HttpCode = 200;
+						HttpCode = NetworkSettings.Http.OK;
 					
 					break;
 				default:
