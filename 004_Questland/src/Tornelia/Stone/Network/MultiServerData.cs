@@ -197,11 +197,11 @@ namespace Tornelia.Stone.Network
         }
 
         /// <summary>
-        /// Despite the name, each value is the latest ping per server, not an average.
+        /// Each value is the latest ping per server, not an average.
         /// </summary>
         public Dictionary<ServerType, float> GetAllPings()
         {
-            var averages = new Dictionary<ServerType, float>();
+            var latestPings = new Dictionary<ServerType, float>();
 
             foreach (var entry in _pings.Each())
             {
@@ -210,10 +210,10 @@ namespace Tornelia.Stone.Network
                 if (pings == null || pings.Count == 0)
                     continue;
 
-                averages[entry.Key] = pings[pings.Count - 1];
+                latestPings[entry.Key] = pings[pings.Count - 1];
             }
 
-            return averages;
+            return latestPings;
         }
 
         /// <summary>
