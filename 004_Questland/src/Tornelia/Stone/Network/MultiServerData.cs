@@ -61,7 +61,7 @@ namespace Tornelia.Stone.Network
 
             request.Send().WaitOnMainThread(new CoroutineRunnerDefault(), () =>
             {
-                if (request.ResponseCode != 200)
+                if (request.ResponseCode != NetworkSettings.Http.OK)
                 {
                     GLog.Info("ping stats: error server " + server, request.Error);
                     // After a failure the next server is pinged right away, without the half
