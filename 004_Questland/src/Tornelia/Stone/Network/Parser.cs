@@ -317,10 +317,10 @@ namespace Tornelia.Stone.Network
             for (int i = 0, dataCount = data.Count; i < dataCount; ++i)
             {
                 var itemData = data[i] as Dictionary<string, object>;
-                object dArrData = data[i];
+                object rawItem = data[i];
                 var itemDataList = data[i] as List<object>;
-                // dArrData is just data[i], so this only catches null elements.
-                if (itemData == null && itemDataList == null && dArrData == null)
+                // rawItem is just data[i], so this only catches null elements.
+                if (itemData == null && itemDataList == null && rawItem == null)
                 {
                     Log.Message(MessageType.Warning, "wrong item data type: " + data[i]?.GetType());
                     continue;
@@ -355,9 +355,9 @@ namespace Tornelia.Stone.Network
                     SetTargetObject(null);
                     multipleContainer.AddObject(singleData);
                 }
-                else if (dArrData != null)
+                else if (rawItem != null)
                 {
-                    ParseCustom(dArrData);
+                    ParseCustom(rawItem);
                 }
             }
             multipleContainer.MultiDataAddEnd();
