@@ -89,7 +89,7 @@ namespace Tornelia.Stone.Network
                 return;
             }
 
-            var isAnnoying = LastSend != null && LastSend.WaitForResponse();
+            var wasBlockingInput = LastSend != null && LastSend.WaitForResponse();
 
             LastSend = null;
 
@@ -97,7 +97,7 @@ namespace Tornelia.Stone.Network
             // player could act between chained requests.
             SendNextRequest();
 
-            if (isAnnoying)
+            if (wasBlockingInput)
             {
                 InputBlocker.EndBlocking(BlockGroup.Request);
             }
