@@ -16,16 +16,16 @@ namespace Tornelia.Stone
 
         protected override void SetValue(float value)
         {
-            var canvas = (Transform)Target;
+            var canvasTransform = (Transform)Target;
             
             // The tween removes itself when the transform is gone.
-            if (canvas == null || canvas.Destroyed())
+            if (canvasTransform == null || canvasTransform.Destroyed())
             {
                 TweensManager.RemoveAnimation(this);
                 return;
             }
             
-            canvas.SetAlphaRecursive(value);
+            canvasTransform.SetAlphaRecursive(value);
         }
     }
 }
