@@ -35,17 +35,17 @@ namespace Questland
             {
                 return 0;
             }
-            int num = 0;
+            int matchingCount = 0;
             int attacksCount = battle.GetAttacksCount();
             for (int index = 0; index < attacksCount; index++)
             {
                 IAttackModel attack = battle.GetAttack(index);
                 if ((attack != null) && (attack.Type == type))
                 {
-                    num++;
+                    matchingCount++;
                 }
             }
-            return num;
+            return matchingCount;
         }
 
         public static BattleStage GetStage(this BattleInfo battle)
