@@ -346,10 +346,10 @@ public class QLGrid : MonoBehaviour
 
         for (int i = 0, c = transform.childCount; i < c; i++)
         {
-            var obj = transform.GetChild(i);
+            var child = transform.GetChild(i);
 
             // Children tagged "SplitParent" are never laid out.
-            if (obj.CompareTag("SplitParent"))
+            if (child.CompareTag("SplitParent"))
             {
                 continue;
             }
