@@ -47,21 +47,21 @@ namespace Questland
                 Log.Message(MessageType.Debug, new object[] { "There is no stages for this location: " + this.Name });
                 return false;
             }
-            int num = 0;
+            int clearedCount = 0;
             for (int i = 0; i < base.Data.Stages.Count; i++)
             {
                 // Each call wraps the stage data in a new BattleStage object.
                 BattleStage stage = DataObject<BattleStageData>.Create<BattleStage>(base.Data.Stages[i]);
                 if (((difficulty == BattleDifficulty.Normal) && stage.AreCriteriaMet()) || ((difficulty == BattleDifficulty.Hard) && stage.HardUnlocked) || ((difficulty == BattleDifficulty.Hell) && stage.HellUnlocked))
                 {
-                    int num3 = stage.GetBattlesWon(difficulty);
-                    if (num3 > 0)
+                    int battlesWon = stage.GetBattlesWon(difficulty);
+                    if (battlesWon > 0)
                     {
-                        num++;
+                        clearedCount++;
                     }
                 }
             }
-            return (num == base.Data.Stages.Count);
+            return (clearedCount == base.Data.Stages.Count);
         }
 
         public bool CanRewardBeCollected(BattleDifficulty difficulty, int index)
@@ -79,9 +79,9 @@ namespace Questland
             {
                 return false;
             }
-            int num;
-            base.Data.StarRewardsClaimed.TryGetValue(difficulty, out num);
-            base.Data.StarRewardsClaimed[difficulty] = num | (((int) 1) << index);
+            int claimedMask;
+            base.Data.StarRewardsClaimed.TryGetValue(difficulty, out claimedMask);
+            base.Data.StarRewardsClaimed[difficulty] = claimedMask | (((int) 1) << index);
             return true;
         }
 
@@ -106,16 +106,16 @@ namespace Questland
                 Log.Message(MessageType.Debug, new object[] { "There is no stages for this location: " + this.Name });
                 return 0;
             }
-            int num = 0;
+            int ownedStars = 0;
             for (int i = 0; i < base.Data.Stages.Count; i++)
             {
-                int num3;
-                if (base.Data.Stages[i].OwnedStars.TryGetValue(difficulty, out num3))
+                int stageStars;
+                if (base.Data.Stages[i].OwnedStars.TryGetValue(difficulty, out stageStars))
                 {
-                    num += num3;
+                    ownedStars += stageStars;
                 }
             }
-            return num;
+            return ownedStars;
         }
 
         /// <summary>
@@ -123,24 +123,24 @@ namespace Questland
         /// </summary>
         public int GetOwnedStarsOnAllDifficulties()
         {
-            int num = 0;
+            int ownedStars = 0;
             for (int i = 1; i <= 3; i++)
             {
                 BattleDifficulty difficulty = (BattleDifficulty) i;
-                num += this.GetOwnedStars(difficulty);
+                ownedStars += this.GetOwnedStars(difficulty);
             }
-            return num;
+            return ownedStars;
         }
 
         public int GetTotalStarsOnAllDifficulties()
         {
-            int num = 0;
+            int totalStars = 0;
             for (int i = 1; i <= 3; i++)
             {
                 BattleDifficulty difficulty = (BattleDifficulty) i;
-                num += this.TotalStarCount(difficulty);
+                totalStars += this.TotalStarCount(difficulty);
             }
-            return num;
+            return totalStars;
         }
 
         /// <summary>
@@ -226,19 +226,19 @@ namespace Questland
         /// </summary>
         public float GetStarsProgressForRewardIndex(BattleDifficulty selectedDifficulty, int i)
         {
-            int num = this.GetOwnedStars(selectedDifficulty);
-            int num2 = this.GetStarRequirement(selectedDifficulty, i);
+            int ownedStars = this.GetOwnedStars(selectedDifficulty);
+            int requiredStars = this.GetStarRequirement(selectedDifficulty, i);
             if (i >= 1)
             {
-                num -= this.GetStarRequirement(selectedDifficulty, i - 1);
-                num2 -= this.GetStarRequirement(selectedDifficulty, i - 1);
+                ownedStars -= this.GetStarRequirement(selectedDifficulty, i - 1);
+                requiredStars -= this.GetStarRequirement(selectedDifficulty, i - 1);
             }
-            if (num2 == 0)
+            if (requiredStars == 0)
             {
                 GLog.Warning("Can't divide by zero, star progress will be returned 0", new object[0]);
                 return 0f;
             }
-            return Math.Max(0f, Math.Min(1f, ((float) num) / ((float) num2)));
+            return Math.Max(0f, Math.Min(1f, ((float) ownedStars) / ((float) requiredStars)));
         }
 
         public List<BattleStage> GetAllStages()
@@ -453,9 +453,9 @@ namespace Questland
         /// </summary>
         public bool WasUnlockedBefore(BattleDifficulty difficulty)
         {
-            bool flag;
-            this._wasUnlockedBefore.TryGetValue(difficulty, out flag);
-            return flag;
+            bool wasUnlocked;
+            this._wasUnlockedBefore.TryGetValue(difficulty, out wasUnlocked);
+            return wasUnlocked;
         }
 
         public int EndDialogId
