@@ -81,7 +81,7 @@ namespace Questland
             }
             int claimedMask;
             base.Data.StarRewardsClaimed.TryGetValue(difficulty, out claimedMask);
-            base.Data.StarRewardsClaimed[difficulty] = claimedMask | (((int) 1) << index);
+            base.Data.StarRewardsClaimed[difficulty] = claimedMask | (1 << index);
             return true;
         }
 
@@ -402,7 +402,7 @@ namespace Questland
 
         public bool IsRewardCollected(BattleDifficulty difficulty, int index)
         {
-            return (base.Data.StarRewardsClaimed.ContainsKey(difficulty) && ((base.Data.StarRewardsClaimed[difficulty] & (((int) 1) << index)) > 0));
+            return (base.Data.StarRewardsClaimed.ContainsKey(difficulty) && ((base.Data.StarRewardsClaimed[difficulty] & (1 << index)) > 0));
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace Questland
         protected readonly List<QLItemIcon> SpawnedIcons = new List<QLItemIcon>();
         private readonly List<TweenBase> _lootAnimations = new List<TweenBase>();
 
-        private int _loadedGraphicsID = (int) 0;
+        private int _loadedGraphicsID = 0;
         private bool _isLoading = false;
         private GameObject _loadedObject = null;
         private int _levelBeforeBattle;
