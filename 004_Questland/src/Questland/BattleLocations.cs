@@ -83,19 +83,19 @@ namespace Questland
         {
             get
             {
-                int num = 0;
+                int ownedStars = 0;
                 foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each())
                 {
                     if (pair.Value != null && pair.Value.Type != BattleLocationType.Event)
-                        num += pair.Value.GetOwnedStarsOnAllDifficulties();
+                        ownedStars += pair.Value.GetOwnedStarsOnAllDifficulties();
                 }
-                return num;
+                return ownedStars;
             }
         }
 
         public int GetLockedLocationsCount()
         {
-            int num = 0;
+            int lockedCount = 0;
             foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each())
             {
                 BattleLocation location = pair.Value;
@@ -105,10 +105,10 @@ namespace Questland
                 }
                 if (!location.Unlocked)
                 {
-                    num++;
+                    lockedCount++;
                 }
             }
-            return num;
+            return lockedCount;
         }
 
         public BattleStage GetStageByID(int id)
@@ -196,15 +196,15 @@ namespace Questland
             }
             List<BattleLocation> all = this.GetAll(false, false);
             all.Sort();
-            int num = 0;
-            int num2 = all.Count - 1;
-            while (num < num2)
+            int index = 0;
+            int lastIndex = all.Count - 1;
+            while (index < lastIndex)
             {
-                if (location.ID == all[num].ID)
+                if (location.ID == all[index].ID)
                 {
-                    return all[num + 1];
+                    return all[index + 1];
                 }
-                num++;
+                index++;
             }
             return null;
         }
@@ -217,16 +217,16 @@ namespace Questland
             }
             List<BattleLocation> all = this.GetAll(false, false);
             all.Sort();
-            int num = 0;
-            int num2 = all.Count - 1;
-            while (num < num2)
+            int index = 0;
+            int lastIndex = all.Count - 1;
+            while (index < lastIndex)
             {
                 // The second condition always holds inside this loop.
-                if ((all[num].Type == type) && (num < (all.Count - 1)))
+                if ((all[index].Type == type) && (index < (all.Count - 1)))
                 {
-                    return all[num + 1];
+                    return all[index + 1];
                 }
-                num++;
+                index++;
             }
             return null;
         }
@@ -239,17 +239,17 @@ namespace Questland
         public BattleLocation GetPreviousLocation(BattleLocation nextLocation)
         {
             int orderBy = nextLocation.OrderBy;
-            BattleLocation y = null;
+            BattleLocation previousLocation = null;
             foreach (KeyValuePair<long, BattleLocation> pair in base.DictObjects.Each())
             {
-                BattleLocation location2 = pair.Value;
-                int num2 = location2.OrderBy;
-                if ((y == null) || ((num2 < orderBy) && ((num2 > y.OrderBy) || (y.OrderBy >= orderBy))))
+                BattleLocation candidate = pair.Value;
+                int candidateOrderBy = candidate.OrderBy;
+                if ((previousLocation == null) || ((candidateOrderBy < orderBy) && ((candidateOrderBy > previousLocation.OrderBy) || (previousLocation.OrderBy >= orderBy))))
                 {
-                    y = location2;
+                    previousLocation = candidate;
                 }
             }
-            return y;
+            return previousLocation;
         }
 
         public void GetLastLocationInfo(out BattleLocationType locationType, out int difficulty, out int stageNumber)
