@@ -64,38 +64,38 @@ namespace Questland
 			SetupContent(config);
 			RectTransform rectTransform = GetComponent<RectTransform>();
 			// Without a parent Canvas the scale is taken as 1.
-			Canvas componentInParent = base.transform.parent.GetComponent<Canvas>();
-			float num = ((componentInParent != null) ? componentInParent.scaleFactor : 1f);
+			Canvas parentCanvas = base.transform.parent.GetComponent<Canvas>();
+			float scaleFactor = ((parentCanvas != null) ? parentCanvas.scaleFactor : 1f);
 			// Lifts the point by the touch offset in canvas units times the canvas scale factor,
 			// so a 40 offset at scale 2 lifts it 80 screen pixels above the finger.
-			Vector2 vector = new Vector2(config.TouchScreenPosition.x, config.TouchScreenPosition.y + (float)_touchOffset * num);
+			Vector2 screenPoint = new Vector2(config.TouchScreenPosition.x, config.TouchScreenPosition.y + (float)_touchOffset * scaleFactor);
 			// Half the popup's width in screen pixels; clamping the centre to this keeps the whole
 			// popup on screen. A 300-wide rect at scale 2 gives 300.
-			float num2 = rectTransform.rect.width * 0.5f * num * rectTransform.localScale.x;
-			if (vector.x < num2)
+			float halfWidth = rectTransform.rect.width * 0.5f * scaleFactor * rectTransform.localScale.x;
+			if (screenPoint.x < halfWidth)
 			{
-				vector = new Vector2(num2, vector.y);
+				screenPoint = new Vector2(halfWidth, screenPoint.y);
 			}
-			float num3 = (float)Screen.width - num2;
-			if (vector.x > num3)
+			float maxX = (float)Screen.width - halfWidth;
+			if (screenPoint.x > maxX)
 			{
-				vector = new Vector2(num3, vector.y);
+				screenPoint = new Vector2(maxX, screenPoint.y);
 			}
-			float num4 = rectTransform.rect.height * 0.5f * num * rectTransform.localScale.y;
-			if (vector.y < num4)
+			float halfHeight = rectTransform.rect.height * 0.5f * scaleFactor * rectTransform.localScale.y;
+			if (screenPoint.y < halfHeight)
 			{
-				vector = new Vector2(vector.x, num4);
+				screenPoint = new Vector2(screenPoint.x, halfHeight);
 			}
-			float num5 = (float)Screen.height - num4;
-			if (vector.y > num5)
+			float maxY = (float)Screen.height - halfHeight;
+			if (screenPoint.y > maxY)
 			{
-				vector = new Vector2(vector.x, num5);
+				screenPoint = new Vector2(screenPoint.x, maxY);
 			}
-			RectTransform component = base.transform.parent.GetComponent<RectTransform>();
+			RectTransform parentRect = base.transform.parent.GetComponent<RectTransform>();
 			Vector2 localPoint;
 			// The clamped screen point is turned into the parent's local space, so the parent must
 			// be a RectTransform.
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(component, vector, Camera.main, out localPoint);
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRect, screenPoint, Camera.main, out localPoint);
 			rectTransform.localPosition = localPoint;
 		}
 
