@@ -95,22 +95,22 @@ namespace Questland
 			// Only the first defender gets the animation, and its crit flag picks the crit or
 			// normal set for the whole hit.
 			DefenderInfo defenderInfo = allDefenders[0];
-			Transform[] array = (defenderInfo.IsCritical ? _critAttackContainer : _attackContainer);
-			Animator[] array2 = (defenderInfo.IsCritical ? _critAttackAnimator : _attackAnimator);
+			Transform[] containers = (defenderInfo.IsCritical ? _critAttackContainer : _attackContainer);
+			Animator[] animators = (defenderInfo.IsCritical ? _critAttackAnimator : _attackAnimator);
 			// The index is drawn from the animator count, so the check below guards against a
 			// container array shorter than its animator array.
-			int value = GMath.RandomInt(0, array2.Length);
-			if (value >= array.Length || value >= array2.Length)
+			int index = GMath.RandomInt(0, animators.Length);
+			if (index >= containers.Length || index >= animators.Length)
 			{
-				Log.Message(MessageType.Warning, "wrong random index for attack animation: " + value);
+				Log.Message(MessageType.Warning, "wrong random index for attack animation: " + index);
 				return;
 			}
 			IWarriorModel defender = e.Flow.BattleInfo().GetWarrior(defenderInfo.ID);
 			// The trigger fires only when positioning succeeded, so the animation never plays at a
 			// stale spot.
-			if (SetPosition(array[value], defender))
+			if (SetPosition(containers[index], defender))
 			{
-				Animator obj = array2[value];
+				Animator obj = animators[index];
 				obj.SetTrigger("attack");
 			}
 		}
