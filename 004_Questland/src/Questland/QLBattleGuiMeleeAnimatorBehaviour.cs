@@ -110,8 +110,7 @@ namespace Questland
 			// stale spot.
 			if (SetPosition(containers[index], defender))
 			{
-				Animator obj = animators[index];
-				obj.SetTrigger("attack");
+				animators[index].SetTrigger("attack");
 			}
 		}
 
