@@ -23,25 +23,25 @@ namespace Questland
             // A milestone that has already been claimed can never be claimed again.
             if (this.IsClaimed)
                 return false;
-            bool flag = true;
+            bool allRequirementsMet = true;
             // Every requirement must be met, and the loop stops at the first shortfall. An empty
             // requirement set means the milestone can be claimed.
             foreach (KeyValuePair<uint, int> requiredItem in this.RequiredItems)
             {
                 uint key = requiredItem.Key;
-                int val = requiredItem.Value;
-                int num = 0;
+                int requiredAmount = requiredItem.Value;
+                int ownedAmount = 0;
                 GearItem itemByTemplateId = gearItemsCache.GetItemByTemplateID(key);
                 if (itemByTemplateId != null)
-                    num = itemByTemplateId.IsWearable() ? GameMaster.World.Items.WearableAmount(itemByTemplateId.TemplateID) : itemByTemplateId.Amount;
-                if (num < val)
+                    ownedAmount = itemByTemplateId.IsWearable() ? GameMaster.World.Items.WearableAmount(itemByTemplateId.TemplateID) : itemByTemplateId.Amount;
+                if (ownedAmount < requiredAmount)
                 {
-                    flag = false;
+                    allRequirementsMet = false;
                     break;
                 }
             }
 
-            return flag;
+            return allRequirementsMet;
         }
         public GearItem GetItemByTemplateID(uint templateId)
         {
