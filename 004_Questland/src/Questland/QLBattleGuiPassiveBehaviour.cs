@@ -72,9 +72,9 @@ namespace Questland
 			PassiveEffect.InitialStats stats = _args.Passive.Stats;
 			// With TestDots on, effects are tracked per passive ID, otherwise per effect type.
 			// GetIcon and UpdateIcons use the same switch, so all three must agree.
-			int num = (GameplaySettings.TestDots.Get() ? args.Warrior.GetPassiveDuration(stats.ID) : args.Warrior.GetPassiveDuration(stats.Effect));
+			int duration = (GameplaySettings.TestDots.Get() ? args.Warrior.GetPassiveDuration(stats.ID) : args.Warrior.GetPassiveDuration(stats.Effect));
 			// An icon appears only while a positive duration remains.
-			if (num > 0)
+			if (duration > 0)
 			{
 				QLPassiveIconBehaviour icon = GetIcon(stats.Effect, stats.ID, stats.Buff);
 				if (!(icon == null))
@@ -142,33 +142,33 @@ namespace Questland
 				}
 				return null;
 			}
-			GameObject gameObject = Object.Instantiate(_template, base.transform);
-			if (gameObject == null)
+			GameObject iconObject = Object.Instantiate(_template, base.transform);
+			if (iconObject == null)
 			{
 				Log.Message(MessageType.Warning, "cannot instantiate passive icon: " + type);
 				return null;
 			}
-			QLPassiveIconBehaviour component = gameObject.GetComponent<QLPassiveIconBehaviour>();
-			if (component == null)
+			QLPassiveIconBehaviour icon = iconObject.GetComponent<QLPassiveIconBehaviour>();
+			if (icon == null)
 			{
 				Log.Message(MessageType.Warning, "missing script in passive icon");
-				Object.Destroy(gameObject);
+				Object.Destroy(iconObject);
 				return null;
 			}
-			_activeIcons.Add(component);
-			component.Setup(type, passiveID, effectName);
-			return component;
+			_activeIcons.Add(icon);
+			icon.Setup(type, passiveID, effectName);
+			return icon;
 		}
 
 		private void UpdateIcons(IWarriorModel warrior)
 		{
 			for (int i = 0; i < _activeIcons.Count; i++)
 			{
-				QLPassiveIconBehaviour qLPassiveIconBehaviour = _activeIcons[i];
-				int num = (GameplaySettings.TestDots.Get() ? warrior.GetPassiveDuration(qLPassiveIconBehaviour.PassiveID) : warrior.GetPassiveDuration(qLPassiveIconBehaviour.Effect));
+				QLPassiveIconBehaviour icon = _activeIcons[i];
+				int duration = (GameplaySettings.TestDots.Get() ? warrior.GetPassiveDuration(icon.PassiveID) : warrior.GetPassiveDuration(icon.Effect));
 				// A persistent duration (1000 or more) or an expired one (0 or less) shows an
 				// empty label. For example, 3 shows "3", and 1000 shows nothing.
-				qLPassiveIconBehaviour.UpdateTurns((num >= 1000 || num <= 0) ? string.Empty : num.ToString());
+				icon.UpdateTurns((duration >= 1000 || duration <= 0) ? string.Empty : duration.ToString());
 			}
 		}
 	}
