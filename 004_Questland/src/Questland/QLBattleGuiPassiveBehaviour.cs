@@ -17,8 +17,7 @@ namespace Questland
 		private GameObject _template;
 
 		/// <summary>
-		/// Durations at or above this count as persistent and show no number. UpdateIcons uses the
-		/// literal 1000, so change both together.
+		/// Durations at or above this count as persistent and show no number.
 		/// </summary>
 		private const int MIN_PERSISTENT_TURNS_COUNT = 1000;
 
@@ -168,7 +167,7 @@ namespace Questland
 				int duration = (GameplaySettings.TestDots.Get() ? warrior.GetPassiveDuration(icon.PassiveID) : warrior.GetPassiveDuration(icon.Effect));
 				// A persistent duration (1000 or more) or an expired one (0 or less) shows an
 				// empty label. For example, 3 shows "3", and 1000 shows nothing.
-				icon.UpdateTurns((duration >= 1000 || duration <= 0) ? string.Empty : duration.ToString());
+				icon.UpdateTurns((duration >= MIN_PERSISTENT_TURNS_COUNT || duration <= 0) ? string.Empty : duration.ToString());
 			}
 		}
 	}
