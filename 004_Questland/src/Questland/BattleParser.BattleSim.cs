@@ -253,11 +253,11 @@ namespace Questland
 
                         case "+move" :
 						{
-							int val = 0;
+							int dotsMerged = 0;
 							// A "+move" without a number still sets DotsMerged, to 0, which stops
 							// the value carried from the skill being used.
-							TryParseFromArray(1, part, ref val);
-							attacker.DotsMerged = val;
+							TryParseFromArray(1, part, ref dotsMerged);
+							attacker.DotsMerged = dotsMerged;
 							break;
 						}
 						
