@@ -49,10 +49,10 @@ namespace Questland
 		protected override void UpdateLocalization()
 		{
 			// The singular label is used for 1 or fewer rounds, the plural one above that.
-			string text = ((_roundLeft > 1) ? _pluralRoundsTranlation : _singularRoundsTranlation);
-			if (!string.IsNullOrEmpty(text))
+			string labelTag = ((_roundLeft > 1) ? _pluralRoundsTranlation : _singularRoundsTranlation);
+			if (!string.IsNullOrEmpty(labelTag))
 			{
-				_label.text = Lexicon.GetByTextTag(text);
+				_label.text = Lexicon.GetByTextTag(labelTag);
 			}
 			base.UpdateLocalization();
 		}
@@ -90,12 +90,12 @@ namespace Questland
 			}
 			// For example, a limit of 20 with attack turn 17 leaves 3, which shows with the
 			// default threshold of 3.
-			int num = currentBattleInfo.Config.TurnsLimit - round;
+			int roundsLeft = currentBattleInfo.Config.TurnsLimit - round;
 			// The animation triggers only when the value changes, so several hits in one turn play
 			// it once.
-			if (num != _roundLeft)
+			if (roundsLeft != _roundLeft)
 			{
-				_roundLeft = num;
+				_roundLeft = roundsLeft;
 				// Zero or negative rounds left show nothing.
 				if (_roundLeft <= _startShowingRoundsLeft && _roundLeft > 0)
 				{

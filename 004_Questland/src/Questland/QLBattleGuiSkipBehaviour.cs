@@ -224,10 +224,10 @@ namespace Questland
         {
             // The button stays hidden until the initial tutorial is completed, but it is still
             // animated so its state is ready.
-            bool flag = QLTutorialManager.IsTutorialCompleted(TutorialType.Initial);
+            bool initialTutorialCompleted = QLTutorialManager.IsTutorialCompleted(TutorialType.Initial);
             if (!(GameMaster.World.CurrentBattleInfo == null))
             {
-                _container.SetActive(flag);
+                _container.SetActive(initialTutorialCompleted);
                 AnimateButton();
             }
         }
