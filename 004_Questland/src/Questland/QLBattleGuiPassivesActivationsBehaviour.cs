@@ -75,10 +75,10 @@ namespace Questland
 					IconTemplate = template;
 					if (!(IconTemplate == null))
 					{
-						SpriteRenderer component = IconTemplate.GetComponent<SpriteRenderer>();
+						SpriteRenderer iconRenderer = IconTemplate.GetComponent<SpriteRenderer>();
 						// The icon sprite is taken from the SpriteRenderer of the loaded icon
 						// prefab.
-						_iconSprite = ((component != null) ? component.sprite : null);
+						_iconSprite = ((iconRenderer != null) ? iconRenderer.sprite : null);
 					}
 				}, false, false);
 			}
