@@ -337,28 +337,28 @@ namespace Questland
 		/// </summary>
 		private QLPassiveNotificationBehaviour GetOrCreateFromTemplate()
 		{
-			GameObject gameObject = null;
+			GameObject notificationObject = null;
 			if (_templates.Count > 0)
 			{
-				gameObject = _templates[0];
+				notificationObject = _templates[0];
 				_templates.RemoveAt(0);
 			}
-			if (gameObject == null)
+			if (notificationObject == null)
 			{
-				gameObject = UnityEngine.Object.Instantiate(_template, base.transform);
+				notificationObject = UnityEngine.Object.Instantiate(_template, base.transform);
 			}
-			if (gameObject == null)
+			if (notificationObject == null)
 			{
 				return null;
 			}
-			QLPassiveNotificationBehaviour qLPassiveNotificationBehaviour = gameObject.GetComponent(typeof(QLPassiveNotificationBehaviour)) as QLPassiveNotificationBehaviour;
-			if (qLPassiveNotificationBehaviour == null)
+			QLPassiveNotificationBehaviour notification = notificationObject.GetComponent(typeof(QLPassiveNotificationBehaviour)) as QLPassiveNotificationBehaviour;
+			if (notification == null)
 			{
-				UnityEngine.Object.Destroy(gameObject);
+				UnityEngine.Object.Destroy(notificationObject);
 				return null;
 			}
-			qLPassiveNotificationBehaviour.gameObject.Activate();
-			return qLPassiveNotificationBehaviour;
+			notification.gameObject.Activate();
+			return notification;
 		}
 
 		/// <summary>
