@@ -47,12 +47,12 @@ namespace Questland {
         /// Leaves the dot colours unchanged when the stats carry no dot grid.
         /// </summary>
         private void UpdateDots(Stats stats) {
-            GearItem.EquipSlot[, ] array = stats.BattleDots;
-            if (array == null) return;
+            GearItem.EquipSlot[, ] dotGrid = stats.BattleDots;
+            if (dotGrid == null) return;
             // Row 0 fills dots 0–6. The grid needs at least 2 rows of 7 columns, and _dots needs
             // at least 14 images.
             for (int i = 0; i < 7; i++) {
-                GearItem.EquipSlot v = array[0, i];
+                GearItem.EquipSlot v = dotGrid[0, i];
                 // Any slot other than the three talents, including an empty cell, shows black.
                 _dots[i].color = v == GearItem.EquipSlot.TalentOne ? _dot1Color :
                     v == GearItem.EquipSlot.TalentTwo ? _dot2Color :
@@ -62,7 +62,7 @@ namespace Questland {
 
             // Row 1 fills dots 7–13; for example, grid cell [1,2] colours _dots[9].
             for (int i = 7; i < 14; i++) {
-                GearItem.EquipSlot v = array[1, i - 7];
+                GearItem.EquipSlot v = dotGrid[1, i - 7];
                 _dots[i].color = v == GearItem.EquipSlot.TalentOne ? _dot1Color :
                     v == GearItem.EquipSlot.TalentTwo ? _dot2Color :
                     v == GearItem.EquipSlot.TalentThree ? _dot3Color :
