@@ -156,8 +156,7 @@ namespace Questland
                 return null;
             }
 
-            var item = row.GetInsertedItem(_id);
-            return item;
+            return row.GetInsertedItem(_id);
         }
 
         /// <summary>

@@ -100,8 +100,7 @@ namespace Questland
                 return null;
             }
 
-            var item = GameMaster.World.Items.GetItem(itemId);
-            return item;
+            return GameMaster.World.Items.GetItem(itemId);
         }
 
         public bool IsItemTemplateAlreadyInserted(uint itemTemplateID)
