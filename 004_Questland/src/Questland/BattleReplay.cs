@@ -82,8 +82,7 @@ namespace Questland
                 dict[TAG_GEAR] = datas;
             }
             
-            string result = JsonHelper.Serialize(dict);
-            return result;
+            return JsonHelper.Serialize(dict);
         }
 
         /// <summary>
