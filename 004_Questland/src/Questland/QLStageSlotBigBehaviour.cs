@@ -1370,8 +1370,7 @@ namespace Questland
                 return null;
             }
 
-            var items = _config.Stage.GetEventRewardItems(_config.Difficulty);
-            return items;
+            return _config.Stage.GetEventRewardItems(_config.Difficulty);
         }
         #endregion
 
