@@ -33,8 +33,8 @@ namespace Questland
             {
                 // The first NPC type seen takes the left side and the second takes the right. A
                 // line from a third type keeps whatever Position the Dialogue gives by default.
-                NPCType nPCType = NPCType.Unknown;
-                NPCType nPCType2 = NPCType.Unknown;
+                NPCType leftNpcType = NPCType.Unknown;
+                NPCType rightNpcType = NPCType.Unknown;
                 for (int i = 0; i < list.Count; i++)
                 {
                     Dictionary<string, object> dictionary = list[i] as Dictionary<string, object>;
@@ -46,14 +46,14 @@ namespace Questland
                         // Unknown stands for "not yet assigned" here, so a line whose own type
                         // parsed as Unknown claims the left side only while the left side is still
                         // empty.
-                        if (nPCType == NPCType.Unknown || dialogue.Type == nPCType)
+                        if (leftNpcType == NPCType.Unknown || dialogue.Type == leftNpcType)
                         {
-                            nPCType = dialogue.Type;
+                            leftNpcType = dialogue.Type;
                             dialogue.Position = QLNPCBehaviour.NPCPosition.Left;
                         }
-                        else if (nPCType2 == NPCType.Unknown || dialogue.Type == nPCType2)
+                        else if (rightNpcType == NPCType.Unknown || dialogue.Type == rightNpcType)
                         {
-                            nPCType2 = dialogue.Type;
+                            rightNpcType = dialogue.Type;
                             dialogue.Position = QLNPCBehaviour.NPCPosition.Right;
                         }
                         // Lines are added in server order. A server entry that is not an object is
