@@ -224,10 +224,10 @@ namespace Questland
 			}
 			if (!particlesOnly)
 			{
-				QLPassiveNotificationBehaviour orCreateFromTemplate = GetOrCreateFromTemplate();
-				if (orCreateFromTemplate != null)
+				QLPassiveNotificationBehaviour notification = GetOrCreateFromTemplate();
+				if (notification != null)
 				{
-					orCreateFromTemplate.Setup(passiveAnimInfo.GetIcon(), true, AnimationFinished);
+					notification.Setup(passiveAnimInfo.GetIcon(), true, AnimationFinished);
 				}
 			}
 			// The hero and the enemy use different particle templates.
@@ -237,25 +237,25 @@ namespace Questland
 				WarriorCustomData warriorCustomData = warrior.CustomData as WarriorCustomData;
 				if (warriorCustomData != null)
 				{
-					GameObject gameObject = UnityEngine.Object.Instantiate(particles, warriorCustomData.GameObject.transform);
-					if (gameObject == null)
+					GameObject particlesObject = UnityEngine.Object.Instantiate(particles, warriorCustomData.GameObject.transform);
+					if (particlesObject == null)
 					{
 						return false;
 					}
-					AddCreatedParticles(warrior, passive, gameObject);
-					Transform transform = gameObject.transform;
+					AddCreatedParticles(warrior, passive, particlesObject);
+					Transform particlesTransform = particlesObject.transform;
 					// Some effects sit on the HP bar (world position); the rest sit at the
 					// warrior's origin.
 					if (passiveAnimInfo.SpawnEnemyTemplateOnHPBar)
 					{
-						transform.position = warriorCustomData.HPBarPosition();
+						particlesTransform.position = warriorCustomData.HPBarPosition();
 					}
 					else
 					{
-						transform.localPosition = Vector3.zero;
+						particlesTransform.localPosition = Vector3.zero;
 					}
-					transform.localRotation = Quaternion.identity;
-					transform.localScale = Vector3.one;
+					particlesTransform.localRotation = Quaternion.identity;
+					particlesTransform.localScale = Vector3.one;
 				}
 			}
 			return true;
@@ -270,10 +270,10 @@ namespace Questland
 			ParticlesCreated particlesCreated = null;
 			for (int i = 0; i < _createdParticles.Count; i++)
 			{
-				ParticlesCreated particlesCreated2 = _createdParticles[i];
-				if (particlesCreated2.WarriorID == warrior.InitialStats.ID && particlesCreated2.PassiveID == passive.Stats.ID)
+				ParticlesCreated entry = _createdParticles[i];
+				if (entry.WarriorID == warrior.InitialStats.ID && entry.PassiveID == passive.Stats.ID)
 				{
-					particlesCreated = particlesCreated2;
+					particlesCreated = entry;
 					break;
 				}
 			}
