@@ -76,12 +76,12 @@ namespace Questland
 
             // Separate from i so that null items leave no gaps; icons fill slots 0..n-1 for
             // non-null items only.
-            int icId = 0;
+            int iconIndex = 0;
             for (int i = 0, c = items.Count; i < c; i++)
             {
                 // An icon is fetched before the null-item check, so a trailing null item can still
                 // create an icon that stays inactive.
-                QLItemIcon icon = this.GetIcon(icId);
+                QLItemIcon icon = this.GetIcon(iconIndex);
                 if (icon == null)
                 {
                     GLog.Warning("Can't get icon");
@@ -93,7 +93,7 @@ namespace Questland
                 if (item == null)
                     continue;
 
-                icId++;
+                iconIndex++;
                 var iconConfig = new QLItemIcon.Config
                 {
                     Item = item,
