@@ -117,9 +117,9 @@ namespace Questland
 
 			// The ID may be negative; its absolute value is used for the lookup, so -7 and 7 fetch
 			// the same avatar.
-			int iD = Mathf.Abs(warrior.InitialStats.ID);
+			int avatarId = Mathf.Abs(warrior.InitialStats.ID);
 
-			HeroAvatarGetter.GetAvatar(iD, delegate(Texture2D avatar)
+			HeroAvatarGetter.GetAvatar(avatarId, delegate(Texture2D avatar)
 			{
 				// The callback can arrive after this object or the image has been destroyed, so
 				// both are checked before touching them.
