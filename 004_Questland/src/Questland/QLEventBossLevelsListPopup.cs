@@ -216,10 +216,10 @@ namespace Questland
             _lastBossLevel = staticBoss.Level;
             _grid.OnGridItemCreateDelegate = OnGridItemCreateDelegate;
             _grid.OnUpdateGridItemDelegate = OnUpdateGridItemDelegate;
-            var bosses2 = GetBosses();
-            GLog.Info("Spawning '" + bosses2.Length + "' bosses levels");
+            var bossLevels = GetBosses();
+            GLog.Info("Spawning '" + bossLevels.Length + "' bosses levels");
             _grid.RemoveAllGridItems();
-            _grid.AddGridItems(bosses2);
+            _grid.AddGridItems(bossLevels);
             var bossToScroll = bosses.GetHighestAvailableToFightBosses().FirstOrDefault(x => x.Kind == kind);
             if (bossToScroll == null)
             {
@@ -230,7 +230,7 @@ namespace Questland
             _selectedBossLevel = -1;
             SelectBoss(bossToScroll.Level);
             var targetScrollBossLevel = Math.Max(1, bossToScroll.Level);
-            var targetScrollBoss = bosses2.FirstOrDefault(x=> x.Level == targetScrollBossLevel);
+            var targetScrollBoss = bossLevels.FirstOrDefault(x=> x.Level == targetScrollBossLevel);
             if(targetScrollBoss == null)
             {
                 GLog.Warning("Cannot find selected boss in static bosses list");
