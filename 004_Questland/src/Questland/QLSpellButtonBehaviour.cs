@@ -104,9 +104,9 @@ namespace Questland
 					if (!_selectionEnabled)
 						break;
 						
-					var gasep = gameEvent.Parameter as GUIAttackSelectedEventParam;
+					var attackSelectedParam = gameEvent.Parameter as GUIAttackSelectedEventParam;
 					// A missing parameter is read as attack ID 0, which selects the main attack.
-					var attackID = gasep == null? 0 : gasep.AttackID;
+					var attackID = attackSelectedParam == null? 0 : attackSelectedParam.AttackID;
 					// The main attack matches ID 0 without CanBeSelected, so it lights up even
 					// when a spell button for the same event would stay dark.
 					var isSelected =
