@@ -347,9 +347,9 @@ namespace Questland
 		{
 			float scrollValue = 0;
 
-			float horizontalWidth = _mapScrollRect.content.rect.width;
-			float hortizontalWitdth = _mapScrollRect.gameObject.GetComponent<RectTransform>().rect.width;
-			float horizontalDifference = horizontalWidth - hortizontalWitdth;
+			float contentWidth = _mapScrollRect.content.rect.width;
+			float viewportWidth = _mapScrollRect.gameObject.GetComponent<RectTransform>().rect.width;
+			float horizontalDifference = contentWidth - viewportWidth;
 			float horizontalHalf = horizontalDifference / 2;
 			float minHor = -horizontalHalf;
 
@@ -376,21 +376,21 @@ namespace Questland
 		{
 			float scrollValue = 0;
 
-			float vertivalWidth = _mapScrollRect.content.rect.height;
-			float verticalHidth = _mapScrollRect.gameObject.GetComponent<RectTransform>().rect.height;
-			float verticalDifference = vertivalWidth - verticalHidth;
-			float vertivalHalf = verticalDifference / 2;
-			float minVert = -vertivalHalf;
+			float contentHeight = _mapScrollRect.content.rect.height;
+			float viewportHeight = _mapScrollRect.gameObject.GetComponent<RectTransform>().rect.height;
+			float verticalDifference = contentHeight - viewportHeight;
+			float verticalHalf = verticalDifference / 2;
+			float minVert = -verticalHalf;
 
 			if (location.localPosition.y < minVert)
 			{
 				scrollValue = 0;
 			}
-			if (location.localPosition.y > vertivalHalf)
+			if (location.localPosition.y > verticalHalf)
 			{
 				scrollValue = 1;
 			}
-			if (location.localPosition.y <= vertivalHalf && location.localPosition.y >= minVert)
+			if (location.localPosition.y <= verticalHalf && location.localPosition.y >= minVert)
 			{
 				scrollValue = ((location.localPosition.y + (verticalDifference / 2)) / verticalDifference);
 			}
