@@ -32,13 +32,13 @@ public class QLStageInfoPaginationBehaviour : MonoBehaviour
 
     public void SetSlot(bool isBoss, bool isCurrent, bool isUnlocked, bool isLast, int locationNumber, int stageNumber)
     {
-        ((Component)_normal).gameObject.SetActive(!isBoss);
-        ((Component)_boss).gameObject.SetActive(isBoss);
-        ((Component)_current).gameObject.SetActive(isCurrent);
-        ((Graphic)_current).color = ((!isBoss) ? _currentNormalColor : _currentBossColor);
-        ((Component)_locked).gameObject.SetActive(!isUnlocked);
-        ((Component)_dots).gameObject.SetActive(!isLast);
-        ((Component)_text).gameObject.SetActive(Screen.height > 1000);
+        _normal.gameObject.SetActive(!isBoss);
+        _boss.gameObject.SetActive(isBoss);
+        _current.gameObject.SetActive(isCurrent);
+        _current.color = ((!isBoss) ? _currentNormalColor : _currentBossColor);
+        _locked.gameObject.SetActive(!isUnlocked);
+        _dots.gameObject.SetActive(!isLast);
+        _text.gameObject.SetActive(Screen.height > 1000);
         // Both stage images get the same alpha even while one is hidden, so switching type keeps
         // the dimming.
         _normal.SetAlpha((!isUnlocked) ? 0.5f : 1f);
@@ -56,6 +56,6 @@ public class QLStageInfoPaginationBehaviour : MonoBehaviour
     /// </summary>
     public void SetActive(bool active)
     {
-        ((Component)_current).gameObject.SetActive(active);
+        _current.gameObject.SetActive(active);
     }
 }
