@@ -44,7 +44,7 @@ namespace Questland
 
         private void SetupSkillLevel()
         {
-            if ((Object)this._goSkillLevel == (Object)null)
+            if (this._goSkillLevel == null)
                 return;
             // Level needs both a pet and a skill; a skill shown without a pet hides it.
             if (this.Pet == null || this.PetSkill == null)
@@ -101,19 +101,19 @@ namespace Questland
         /// </summary>
         private void OnGraphicLoaded(GameObject prefab, Texture2D texture)
         {
-            if ((Object)this == (Object)null || this.Destroyed())
+            if (this == null || this.Destroyed())
             {
                 GLog.Info("Cancelling skill icon");
                 global::Tornelia.Stone.Extensions.GameObjectExtensions.Deactivate(this._skillIcon.gameObject);
             }
-            else if ((Object)texture == (Object)null)
+            else if (texture == null)
             {
                 GLog.Warning("Loaded skill icon is null");
                 global::Tornelia.Stone.Extensions.GameObjectExtensions.Deactivate(this._skillIcon.gameObject);
             }
             else
             {
-                this._skillIcon.texture = (Texture)texture;
+                this._skillIcon.texture = texture;
                 global::Tornelia.Stone.Extensions.GameObjectExtensions.Activate(this._skillIcon.gameObject);
             }
         }
