@@ -394,7 +394,7 @@ namespace Questland
 		
 		private void SpawnSlot()
 		{
-			GameObject go = (GameObject) Instantiate(_slotPrefab, _content);
+			GameObject go = Instantiate(_slotPrefab, _content);
 			QLAutoBattleRewardSlot reward = go.GetComponent<QLAutoBattleRewardSlot>();
 			
 			// in case of scale
