@@ -39,7 +39,7 @@ namespace Questland
     {
       if (bonus == null)
       {
-        Log.Message(MessageType.Warning, (object) "trying to show null bonus");
+        Log.Message(MessageType.Warning, "trying to show null bonus");
         return;
       }
       // Activate before tweening so the scale and alpha animation is visible from the first frame.
@@ -64,7 +64,7 @@ namespace Questland
       // than retargeting the slot.
       if (bonus == null || this.Bonus != bonus.Stats.Effect)
       {
-        Log.Message(MessageType.Warning, bonus == null ? (object) "null bonus to update" : (object) "cannot update bonus slot");
+        Log.Message(MessageType.Warning, bonus == null ? "null bonus to update" : "cannot update bonus slot");
       }
       else
       {
@@ -81,7 +81,7 @@ namespace Questland
         return false;
       List<IWarriorModel> allAttackers = currentBattleInfo.GetAllAttackers();
       // Only the first attacker's bonuses are shown; an empty or null list counts as no data.
-      IWarriorModel warriorModel = allAttackers != null && allAttackers.Count > 0 ? allAttackers[0] : (IWarriorModel) null;
+      IWarriorModel warriorModel = allAttackers != null && allAttackers.Count > 0 ? allAttackers[0] : null;
       if (warriorModel == null)
         return false;
       IPassiveEffectModel bonus = warriorModel.GetBonus(this.Bonus);
@@ -104,19 +104,19 @@ namespace Questland
       new TweenScale(this.transform, Vector3.one, Vector3.one * this._bossBonusBumpSize)
       {
         Time = this._bossBonusShowDuration * 0.5f,
-        Creator = (object) this,
+        Creator = this,
         Easing = TweenEasing.CreateSimple(EasingType.EaseOut, 1f),
-        OnFinish = (Action) (() =>
+        OnFinish = () =>
         {
           // Text is swapped at the largest scale so the change lands during the bump.
           this.UpdateData();
           new TweenScale(this.transform, Vector3.one * this._bossBonusBumpSize, Vector3.one)
           {
             Time = this._bossBonusShowDuration * 0.5f,
-            Creator = (object) this,
+            Creator = this,
             Easing = TweenEasing.CreateSimple(EasingType.EaseIn, 1f)
           }.Play();
-        })
+        }
       }.Play();
       if (!fadeIn)
         return;
@@ -124,7 +124,7 @@ namespace Questland
       new TweenCanvasGroupAlpha(this._canvasGroup, 0.0f, 1f)
       {
         Time = this._bossBonusShowDuration * 0.5f,
-        Creator = (object) this
+        Creator = this
       }.Play();
     }
 
