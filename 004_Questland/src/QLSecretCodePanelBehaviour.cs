@@ -762,7 +762,7 @@ public class QLSecretCodePanelBehaviour : GenericPanel
     {
         int currentStep = GameMaster.Hero.Data.SecretCodesByOthers;
         // Fill for the horizontal bar: points over the next threshold, e.g. 7 / 10 = 0.7.
-        float horizontalFill = (float)currentStep / (float)GetRequiredPointsForMyCodes();
+        float horizontalFill = (float)currentStep / GetRequiredPointsForMyCodes();
         List<SecretCodeReward> allRewards = GameMaster.World.SecretCodes.GetAllOtherRewards();
         float horizontalOffset = 0.095f;
 
@@ -794,13 +794,13 @@ public class QLSecretCodePanelBehaviour : GenericPanel
                 int lastPriceListRequired = i == 0 ? 0 : allRewards[i - 1].RequiredPoints;
                 int nextPriceListRequired = allRewards[i].RequiredPoints;
                 float fillPerPriceList = 1.0f / allRewards.Count;
-                float fillInThisSection = (float)(currentStep - lastPriceListRequired) / (float)(nextPriceListRequired - lastPriceListRequired);
+                float fillInThisSection = (float)(currentStep - lastPriceListRequired) / (nextPriceListRequired - lastPriceListRequired);
                 horizontalFill = fillPerPriceList * (i + fillInThisSection) - horizontalOffset;
                 break;
             }
             // If the points pass every threshold, the loop ends with points over the last
             // threshold, e.g. 25 / 20 = 1.25.
-            horizontalFill = (float)currentStep / (float)allRewards[i].RequiredPoints;
+            horizontalFill = (float)currentStep / allRewards[i].RequiredPoints;
         }
         _myCodeVerticalProgress.Value = horizontalFill;
     }
@@ -811,7 +811,7 @@ public class QLSecretCodePanelBehaviour : GenericPanel
     public void SetOthersCodeProgressBars()
     {
         int currentStep = GameMaster.Hero.Data.SecretCodesByMe;
-        float horizontalFill = (float)currentStep / (float)GetRequiredPointsForOtherCodes();
+        float horizontalFill = (float)currentStep / GetRequiredPointsForOtherCodes();
         List<SecretCodeReward> allRewards = GameMaster.World.SecretCodes.GetAllOtherRewards();
         float horizontalOffset = 0.095f;
 
@@ -839,11 +839,11 @@ public class QLSecretCodePanelBehaviour : GenericPanel
                 int lastPriceListRequired = i == 0 ? 0 : allRewards[i - 1].RequiredPoints;
                 int nextPriceListRequired = allRewards[i].RequiredPoints;
                 float fillPerPriceList = 1.0f / allRewards.Count;
-                float fillInThisSection = (float)(currentStep - lastPriceListRequired) / (float)(nextPriceListRequired - lastPriceListRequired);
+                float fillInThisSection = (float)(currentStep - lastPriceListRequired) / (nextPriceListRequired - lastPriceListRequired);
                 horizontalFill = fillPerPriceList * (i + fillInThisSection) - horizontalOffset;
                 break;
             }
-            horizontalFill = (float)currentStep / (float)allRewards[i].RequiredPoints;
+            horizontalFill = (float)currentStep / allRewards[i].RequiredPoints;
         }
         _otherCodeVerticalProgress.Value = horizontalFill;
     }
