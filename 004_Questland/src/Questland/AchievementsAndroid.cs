@@ -65,7 +65,7 @@ namespace Questland
         /// </summary>
         private void CheckLevelUpAchievement(int currentLevel, int targetLevel, string id)
         {
-            float progress = (float) currentLevel / (float) targetLevel;
+            float progress = (float) currentLevel / targetLevel;
             progress *= 100.0f;
             progress = Mathf.Min(progress, 100.0f); // Cap at 100%
             ReportProgress(id, "Reach level " + targetLevel, progress);
@@ -124,7 +124,7 @@ namespace Questland
         /// </summary>
         private void ChecHeroPowerAchievement(int currentPower, int targetPower, string id)
         {
-            float progress = (float) currentPower / (float) targetPower;
+            float progress = (float) currentPower / targetPower;
             progress *= 100.0f;
             progress = Mathf.Min(progress, 100.0f); // Cap at 100%
             ReportProgress(id, "Achieve hero power " + targetPower, progress);

@@ -40,7 +40,7 @@ namespace Questland
 				ProgressBar.gameObject.SetActive(true);
 				// Fraction of travel time elapsed: travel 600 seconds with 150 left gives (600 -
 				// 150) / 600 = 0.75.
-				ProgressBar.Value = ((float)currentMission.TravelTime - Timer.GetSecondsLeft(TimerType.JourneyMission)) / (float)currentMission.TravelTime;
+				ProgressBar.Value = ((float)currentMission.TravelTime - Timer.GetSecondsLeft(TimerType.JourneyMission)) / currentMission.TravelTime;
 			}
 			else
 			{

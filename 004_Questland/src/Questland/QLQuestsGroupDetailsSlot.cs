@@ -175,7 +175,7 @@ namespace Questland
                 _progressBar.gameObject.SetActive(true);
                 // Example: 2 of 5 completions gives 0.4. Limit is positive here, so there is no
                 // division by zero.
-                _progressBar.Value = (float)currentDoneAmount/(float)limit;            
+                _progressBar.Value = (float)currentDoneAmount/limit;            
             }
             
             // This colour overrides the one set in SetupContent; inactive groups show their own

@@ -984,7 +984,7 @@ namespace Questland
 				// Fraction of the way from the previous milestone to the next one; e.g. previous
 				// target 100, next 300 and score 200 give 0.5. It is clamped so the bar never runs
 				// past the next icon.
-				float progress = Mathf.Clamp01((float)(currentScore - prevRewardPoints) / (float)(reward.MilestonesTarget - prevRewardPoints));
+				float progress = Mathf.Clamp01((float)(currentScore - prevRewardPoints) / (reward.MilestonesTarget - prevRewardPoints));
 
 				float curRewardPosX = reward.PosX;
 				float deltaX = curRewardPosX - prevRewardPosX;
@@ -1022,7 +1022,7 @@ namespace Questland
 				// Base position is proportional to points. With targets 100, 200 and 400 and a
 				// last score of 400, the fractions are 0.25, 0.5 and 1. A last score of 0 gives a
 				// non-finite ratio, which Clamp01 then bounds.
-				var percentage = Mathf.Clamp01(((float) milestone.MilestonesTarget / (float) lastMilestoneScore));
+				var percentage = Mathf.Clamp01(((float) milestone.MilestonesTarget / lastMilestoneScore));
 				milestone.PosX = groupWidth * percentage;
 			}
 

@@ -482,7 +482,7 @@ namespace Questland
 
             if (_config != null && _config.WithoutAnimation)
             {
-                _levelProgress.Value = hasLvlUp ? 1f : ((float)heroExpPointsFlow / (float)heroExpPointsNeededToLvlUpInFlow);
+                _levelProgress.Value = hasLvlUp ? 1f : ((float)heroExpPointsFlow / heroExpPointsNeededToLvlUpInFlow);
                 if (hasLvlUp)
                 {
                     _labelLevelUp.text = Lexicon.Get(LexiconTags.I_LEVEL_UP).ToUpper();
@@ -494,7 +494,7 @@ namespace Questland
             // The animated path starts from the progress stored before the battle and tweens for 1
             // s after a 1 s delay.
             _levelProgress.Value = GameMaster.Hero.Stats.NextLevelProgressBeforeBattle;
-            new TweenProgressBar(_levelProgress, _levelProgress.Value, hasLvlUp ? 1f : ((float)heroExpPointsFlow / (float)heroExpPointsNeededToLvlUpInFlow)) {Time = 1f, UnscaledTime = true, Delay = 1f, OnFinish = () =>
+            new TweenProgressBar(_levelProgress, _levelProgress.Value, hasLvlUp ? 1f : ((float)heroExpPointsFlow / heroExpPointsNeededToLvlUpInFlow)) {Time = 1f, UnscaledTime = true, Delay = 1f, OnFinish = () =>
             {
                 if (hasLvlUp)
                 {
