@@ -105,7 +105,7 @@ namespace Questland
 
             // EffectValue is read as a percentage. Example: 400 loaded currency with a token value
             // of 25 refunds 100.
-            return GMath.Round((float)itemToDivide.UpgradeCurrencyLoaded * (renewCurrency.EffectValue / 100f));
+            return GMath.Round(itemToDivide.UpgradeCurrencyLoaded * (renewCurrency.EffectValue / 100f));
 
         }
 
@@ -128,7 +128,7 @@ namespace Questland
                 return 0;
             }
 
-            return GMath.Round((float) itemToDivide.ReforgePowderToReturn * (renewCurrency.EffectValue / 100f));
+            return GMath.Round(itemToDivide.ReforgePowderToReturn * (renewCurrency.EffectValue / 100f));
         }
 
         public static int OrbUpgradePrice(int level)
