@@ -64,7 +64,7 @@ namespace Questland
 			// gets the insets, not just one model.
 			if (GMath.AlmostEquals((float)Screen.height / Screen.width, (float)IPHONE_X_HEIGHT / IPHONE_X_WIDTH, 0.02f))
 			{
-				RectTransform rt = GetComponent<RectTransform>() as RectTransform;
+				RectTransform rt = GetComponent<RectTransform>();
 				if (rt == null)
 				{
 					return;

@@ -1108,7 +1108,7 @@ namespace Questland
                 return null;
             }
 
-            var instantiated = UnityEngine.Object.Instantiate(template, _uuiGameScreensParent, false) as GameObject;
+            var instantiated = UnityEngine.Object.Instantiate(template, _uuiGameScreensParent, false);
             if (instantiated == null)
             {
                 return null;

@@ -59,7 +59,7 @@ namespace Questland
         /// IsPlaying only after pools and installers are set up.
         /// </summary>
         private readonly List<Action> _actionsToBeDoneBeforeProceed = new List<Action>()
-            {PoolsInitializer.InitializeAllPools, GameMaster.AddLegalPackageInstallers, (Action) (() => { GameMaster.IsPlaying = true; }),
+            {PoolsInitializer.InitializeAllPools, GameMaster.AddLegalPackageInstallers, () => { GameMaster.IsPlaying = true; },
                 () => GameMaster.AssetsWarmUp.StartWarmUp(GameMaster.Flags.PopupsToWarmUp, GameMaster.Flags.GameScreensToWarmUp,
                     Device.GetMemoryEfficiency() == Device.MemoryEfficiency.High)};
 

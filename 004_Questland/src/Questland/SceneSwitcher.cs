@@ -217,7 +217,7 @@ namespace Questland {
 
 		private T GetPanelComponent<T>(GameplayScreen screen) where T : class {
 			var panel = GetPanel(screen);
-			return panel == null ? (T) null : panel.GetComponent<T>();
+			return panel == null ? null : panel.GetComponent<T>();
 		}
 
 		public GenericPanel GetCurrentPanel() {
