@@ -181,27 +181,27 @@ namespace Questland
             return "<color=#" + ColorToHex(color) + ">" + message + "</color>";
         }
 
-        private static void GetHexFromInt(StringBuilder stringBuilder, int num)
+        private static void GetHexFromInt(StringBuilder stringBuilder, int digit)
         {
             const string HEX_CODE = "0123456789ABCDEF";
-            if (num >= 0 && num < HEX_CODE.Length)
+            if (digit >= 0 && digit < HEX_CODE.Length)
             {
-                stringBuilder.Append(HEX_CODE[num]);
+                stringBuilder.Append(HEX_CODE[digit]);
             }
         }
 
         private static string ColorToHex(Color color)
         {
-            float num = color.r * 255f, num2 = color.g * 255f, num3 = color.b * 255f;
+            float red = color.r * 255f, green = color.g * 255f, blue = color.b * 255f;
             var stringBuilder = new StringBuilder();
-            GetHexFromInt(stringBuilder, Mathf.FloorToInt(num / 16f));
+            GetHexFromInt(stringBuilder, Mathf.FloorToInt(red / 16f));
             // High digit uses floor and low digit uses round, e.g. 255 gives F then F (255 % 16 =
             // 15).
-            GetHexFromInt(stringBuilder, Mathf.RoundToInt(num) % 16);
-            GetHexFromInt(stringBuilder, Mathf.FloorToInt(num2 / 16f));
-            GetHexFromInt(stringBuilder, Mathf.RoundToInt(num2) % 16);
-            GetHexFromInt(stringBuilder, Mathf.FloorToInt(num3 / 16f));
-            GetHexFromInt(stringBuilder, Mathf.RoundToInt(num3) % 16);
+            GetHexFromInt(stringBuilder, Mathf.RoundToInt(red) % 16);
+            GetHexFromInt(stringBuilder, Mathf.FloorToInt(green / 16f));
+            GetHexFromInt(stringBuilder, Mathf.RoundToInt(green) % 16);
+            GetHexFromInt(stringBuilder, Mathf.FloorToInt(blue / 16f));
+            GetHexFromInt(stringBuilder, Mathf.RoundToInt(blue) % 16);
             return stringBuilder.ToString();
         }
 
