@@ -137,16 +137,16 @@ namespace Questland
 				return null;
 			}
 			// InactiveBadge picks a different prefab; behaviour afterwards is the same.
-			GameObject gameObject = config.InactiveBadge ? ResourceLoader.LoadQLBadgeNewInactive() : ResourceLoader.LoadQLBadgeNew();
-			GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(gameObject, config.Parent, false);
-			if (gameObject2 == null)
+			GameObject template = config.InactiveBadge ? ResourceLoader.LoadQLBadgeNewInactive() : ResourceLoader.LoadQLBadgeNew();
+			GameObject badgeObject = UnityEngine.Object.Instantiate<GameObject>(template, config.Parent, false);
+			if (badgeObject == null)
 			{
 				return null;
 			}
-			ResourceLoader.SetLayer(gameObject2.transform, config.Parent.gameObject.layer);
-			gameObject2.transform.localScale = Vector3.one;
-			gameObject2.transform.localPosition = Vector3.zero;
-			QLBadgeNewBehaviour component = gameObject2.GetComponent<QLBadgeNewBehaviour>();
+			ResourceLoader.SetLayer(badgeObject.transform, config.Parent.gameObject.layer);
+			badgeObject.transform.localScale = Vector3.one;
+			badgeObject.transform.localPosition = Vector3.zero;
+			QLBadgeNewBehaviour component = badgeObject.GetComponent<QLBadgeNewBehaviour>();
 			component.Show(config);
 			component.IsAnimated = true;
 			return component;

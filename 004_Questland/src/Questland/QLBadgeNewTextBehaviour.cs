@@ -44,21 +44,21 @@ namespace Questland
 			{
 				return null;
 			}
-			GameObject gameObject = ResourceLoader.LoadQLBadgeNewText();
+			GameObject template = ResourceLoader.LoadQLBadgeNewText();
 			// Unlike the other badges, a missing prefab is checked here before instantiating.
-			if (gameObject == null)
+			if (template == null)
 			{
 				return null;
 			}
-			GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(gameObject, config.Parent, false);
-			if (gameObject2 == null)
+			GameObject badgeObject = UnityEngine.Object.Instantiate<GameObject>(template, config.Parent, false);
+			if (badgeObject == null)
 			{
 				return null;
 			}
-			ResourceLoader.SetLayer(gameObject2.transform, config.Parent.gameObject.layer);
-			gameObject2.transform.localScale = Vector3.one;
-			gameObject2.transform.localPosition = Vector3.zero;
-			QLBadgeNewTextBehaviour component = gameObject2.GetComponent<QLBadgeNewTextBehaviour>();
+			ResourceLoader.SetLayer(badgeObject.transform, config.Parent.gameObject.layer);
+			badgeObject.transform.localScale = Vector3.one;
+			badgeObject.transform.localPosition = Vector3.zero;
+			QLBadgeNewTextBehaviour component = badgeObject.GetComponent<QLBadgeNewTextBehaviour>();
 			component.Show(config);
 			// Not animated, unlike the done and new badges.
 			component.IsAnimated = false;
