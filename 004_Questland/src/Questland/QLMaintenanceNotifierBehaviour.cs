@@ -74,15 +74,15 @@ namespace Questland {
                 return;
             }
 
-            var obj2 = Instantiate(prefab, this._npcPosition.position, Quaternion.identity);
+            var npcObject = Instantiate(prefab, this._npcPosition.position, Quaternion.identity);
 
             // The NPC takes this notifier's layer, so the same camera draws it.
-            ResourceLoader.SetLayer(obj2.transform, gameObject.layer);
-            obj2.transform.SetParent(this._npcPosition);
-            obj2.transform.localScale = Vector3.one;
-            obj2.transform.localPosition = Vector3.zero;
+            ResourceLoader.SetLayer(npcObject.transform, gameObject.layer);
+            npcObject.transform.SetParent(this._npcPosition);
+            npcObject.transform.localScale = Vector3.one;
+            npcObject.transform.localPosition = Vector3.zero;
 
-            _npcMikeTenanceCharacter = obj2.GetComponent<NpcCharacter>();
+            _npcMikeTenanceCharacter = npcObject.GetComponent<NpcCharacter>();
             if (_npcMikeTenanceCharacter == null) {
                 Log.Message(MessageType.Warning, new object[] { "Can't get maintenance npc behaviour" });
                 // Clears state and destroys the spawned object when it lacks the character
@@ -127,14 +127,14 @@ namespace Questland {
                 return;
             }
 
-            var obj2 = Instantiate(holgerPrefab, _npcPosition.position, Quaternion.identity);
+            var npcObject = Instantiate(holgerPrefab, _npcPosition.position, Quaternion.identity);
 
-            ResourceLoader.SetLayer(obj2.transform, this.gameObject.layer);
-            obj2.transform.SetParent(_npcPosition);
-            obj2.transform.localScale = Vector3.one;
-            obj2.transform.localPosition = Vector3.zero;
+            ResourceLoader.SetLayer(npcObject.transform, this.gameObject.layer);
+            npcObject.transform.SetParent(_npcPosition);
+            npcObject.transform.localScale = Vector3.one;
+            npcObject.transform.localPosition = Vector3.zero;
 
-            _npcHolgerCharacter = obj2.GetComponent<NpcCharacter>();
+            _npcHolgerCharacter = npcObject.GetComponent<NpcCharacter>();
             if (_npcHolgerCharacter == null) {
                 Log.Message(MessageType.Warning, new object[] { "Can't get maintenance npc behaviour" });
                 HideHolger();
