@@ -144,11 +144,11 @@ namespace Questland
                     if (achievement == null || achievement.IsUnlocked)
                         return;
 
-                    int num = number - achievement.CurrentSteps;
-                    if (num <= 0)
+                    int stepsToAdd = number - achievement.CurrentSteps;
+                    if (stepsToAdd <= 0)
                         return;
 
-                    PlayGamesPlatform.Instance.IncrementAchievement(id, num, success =>
+                    PlayGamesPlatform.Instance.IncrementAchievement(id, stepsToAdd, success =>
                     {
                         // The log shows the absolute count, not the increment sent.
                         LogDebug("Incremented achievement '" + name + "' by: " + number + "; Success: " + success);
