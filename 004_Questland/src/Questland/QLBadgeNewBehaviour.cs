@@ -110,11 +110,11 @@ namespace Questland
 				// it reappears.
 				this._count.text = this._counterValue.ToString();
 			}
-			bool flag = this._exclemationValue || this._counterValue > 0;
-			base.ActivateBadge(flag);
+			bool isVisible = this._exclemationValue || this._counterValue > 0;
+			base.ActivateBadge(isVisible);
 			// When hidden, child visibility is left as it was; only the badge itself is turned
 			// off.
-			if (!flag)
+			if (!isVisible)
 			{
 				return;
 			}

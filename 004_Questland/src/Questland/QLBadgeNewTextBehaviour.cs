@@ -29,13 +29,13 @@ namespace Questland
 				base.ActivateBadge(false);
 				return;
 			}
-			bool flag = this._newTextDelegate();
+			bool hasNew = this._newTextDelegate();
 			// Colour and text are reapplied on every event, so the highlight setting chosen at
 			// Show always holds.
 			this._label.color = (this._highlight ? this._highlightedColor : this._normalColor);
 			this._label.text = Lexicon.GetByTextTag("I_NEW");
-			this._label.gameObject.ChangeActive(flag);
-			base.ActivateBadge(flag);
+			this._label.gameObject.ChangeActive(hasNew);
+			base.ActivateBadge(hasNew);
 		}
 
 		public static QLBadgeNewTextBehaviour CreateBadge(QLBadge.Config config)
