@@ -252,29 +252,29 @@ namespace Questland
                 Log.Message(MessageType.Warning, "no parent for " + type + " button in gameObject  : " + gameObject.name);
                 return null;
             }
-            GameObject a = ResourceLoader.LoadPopupButton(type, true);
-            if (a == null)
+            GameObject template = ResourceLoader.LoadPopupButton(type, true);
+            if (template == null)
             {
                 Log.Message(MessageType.Warning, "button to spawn null, in gameObject  : " + gameObject.name + ", button type: " + type);
                 return null;
             }
-            GameObject b = Instantiate(a);
-            if (b == null)
+            GameObject buttonObject = Instantiate(template);
+            if (buttonObject == null)
             {
                 Log.Message(MessageType.Warning, "spawned button is null, in gameObject  : " + gameObject.name+", button type: "+type);
                 return null;
             }
-            ResourceLoader.SetLayer(b.transform, gameObject.layer);
+            ResourceLoader.SetLayer(buttonObject.transform, gameObject.layer);
             // The button is parented after being put on the popup's layer, then its position,
             // scale and rotation are reset to sit at the parent's anchor.
-            b.transform.SetParent(parent.transform);
-            b.GetComponent<RectTransform>().anchoredPosition = Vector3.zero;
-            b.transform.localScale = Vector3.one;
-            b.transform.localEulerAngles = Vector3.zero;
-            Button btn = b.GetComponent<Button>();
+            buttonObject.transform.SetParent(parent.transform);
+            buttonObject.GetComponent<RectTransform>().anchoredPosition = Vector3.zero;
+            buttonObject.transform.localScale = Vector3.one;
+            buttonObject.transform.localEulerAngles = Vector3.zero;
+            Button btn = buttonObject.GetComponent<Button>();
             if (btn != null)
             {
-                return b.GetComponent<Button>();
+                return buttonObject.GetComponent<Button>();
             }
 
             Log.Message(MessageType.Warning, "button component is null, in gameObject  : " + gameObject.name + ", button type: " + type);
