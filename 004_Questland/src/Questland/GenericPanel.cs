@@ -192,7 +192,7 @@ namespace Questland
 		{
 			// Scale starts at zero so the panel never shows at full size before the tween.
 			transform.localScale = Vector3.zero;
-			var a = new TweenScale(transform, Vector3.zero, Vector3.one)
+			var tween = new TweenScale(transform, Vector3.zero, Vector3.one)
 			{
 				Time = PopupManager.Instance.ElasticDuration,
 				Easing = TweenEasing.CreateFromCurve(PopupManager.Instance.ElasticCurve),
@@ -200,9 +200,9 @@ namespace Questland
 				Creator = this
 			};
 
-			a.Play();
+			tween.Play();
 
-			return a;
+			return tween;
 		}
 
 		private TweenBase HideElastic()
@@ -224,7 +224,7 @@ namespace Questland
 
 			// Fade-in starts fully transparent; input comes back only when OnFinish runs.
 			MainCanvasGroup.alpha = 0;
-			var a = new TweenCanvasGroupAlpha(MainCanvasGroup, 0, 1)
+			var tween = new TweenCanvasGroupAlpha(MainCanvasGroup, 0, 1)
 			{
 				Time = 0.1f,
 				UnscaledTime = true,
@@ -241,9 +241,9 @@ namespace Questland
 				},
 			};
 
-			a.Play();
+			tween.Play();
 
-			return a;
+			return tween;
 		}
 
 		private TweenBase HideWidgetAlpha()
@@ -257,17 +257,17 @@ namespace Questland
 			MainCanvasGroup.interactable = false;
 			MainCanvasGroup.blocksRaycasts = false;
 
-			var a = new TweenCanvasGroupAlpha(MainCanvasGroup, 1, 0)
+			var tween = new TweenCanvasGroupAlpha(MainCanvasGroup, 1, 0)
 			{
 				Time = 0.1f,
 				UnscaledTime = true,
 				Creator = this,
 			};
 
-			a.Play();
+			tween.Play();
 
 
-			return a;
+			return tween;
 		}
 	}
 }
