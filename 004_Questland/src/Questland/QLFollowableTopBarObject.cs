@@ -158,7 +158,7 @@ namespace Questland
 		{
 			// Starts at float.MaxValue so any marker replaces it; if every marker was destroyed
 			// the list empties and the value is returned unchanged.
-			float dummyVar = float.MaxValue;
+			float minimumX = float.MaxValue;
 
 			// Iterates backwards so destroyed markers can be removed from the list during the
 			// loop.
@@ -169,14 +169,14 @@ namespace Questland
 					_markersToFollow.RemoveAt(index);
 					continue;
 				}
-				dummyVar = Mathf.Min(dummyVar, _markersToFollow[index].transform.position.x);
+				minimumX = Mathf.Min(minimumX, _markersToFollow[index].transform.position.x);
 			}
-			return dummyVar;
+			return minimumX;
 		}
 
 		private float GetMaximumPossibleX()
 		{
-			float dummyVar = float.MinValue;
+			float maximumX = float.MinValue;
 			for (int index = _markersToFollow.Count - 1; index >= 0; index--)
 			{
 				if (_markersToFollow[index] == null)
@@ -184,9 +184,9 @@ namespace Questland
 					_markersToFollow.RemoveAt(index);
 					continue;
 				}
-				dummyVar = Mathf.Max(dummyVar, _markersToFollow[index].transform.position.x);
+				maximumX = Mathf.Max(maximumX, _markersToFollow[index].transform.position.x);
 			}
-			return dummyVar;
+			return maximumX;
 		}
 
 		private void SetupGrahic()
