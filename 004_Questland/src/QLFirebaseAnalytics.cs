@@ -44,7 +44,6 @@ public static class QLFirebaseAnalytics
     {
         // Slashes become underscores, leading and trailing underscores are trimmed, then every
         // character outside ASCII letters, digits and underscore is removed.
-        string result = Regex.Replace(name.Replace('/', '_').Trim('_'), "[^A-Za-z0-9_]", string.Empty);
-        return result;
+        return Regex.Replace(name.Replace('/', '_').Trim('_'), "[^A-Za-z0-9_]", string.Empty);
     }
 }

@@ -149,8 +149,7 @@ namespace Questland
         {
             if (_filter != null && IsFilterEnabled)
             {
-                var filteredItems = _filter.Filter(_config.ItemsToChoose);
-                return filteredItems;
+                return _filter.Filter(_config.ItemsToChoose);
             }
             
             return _config.ItemsToChoose;

@@ -283,8 +283,7 @@ namespace Questland
 		{
 			GameObject   slot           = Instantiate(_detailsSlotPrefab.gameObject, parent, false);
 			ResourceLoader.SetLayer(slot.transform, gameObject.layer);
-			var          slotDescription = slot.GetComponent<QLQuestEventDetailsSlot>();
-			return slotDescription;
+			return slot.GetComponent<QLQuestEventDetailsSlot>();
 		}
 
 		private void SetComponent(object itemObject, MonoBehaviour slot, int index)

@@ -40,8 +40,7 @@ namespace Questland
 				return default;
 			}
 
-			TValue value = converter(data);
-			return value;
+			return converter(data);
 		}
 
 		

@@ -218,8 +218,7 @@ namespace Questland
                     return null;
                 }
 
-                var items = itemsListEntity.GetMyChildren(entity => entity.Value<uint>());
-                return items;
+                return itemsListEntity.GetMyChildren(entity => entity.Value<uint>());
             }
         }
 
