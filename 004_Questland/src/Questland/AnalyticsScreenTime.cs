@@ -57,7 +57,7 @@ namespace Questland
                 {
                     // The screen part is cut to 8 characters before the tab is added, so the tab
                     // name keeps more room inside the 16-character limit.
-                    name = name.Length <= 8 ? name : name.Substring(0, 8);
+                    name = name.Length <= MAX_KEY_WITH_TAB ? name : name.Substring(0, MAX_KEY_WITH_TAB);
                     name += "_" + _tabName;
                 }
             }
