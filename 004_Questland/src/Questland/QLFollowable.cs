@@ -25,14 +25,14 @@ namespace Questland
         
         protected override void Awake()
         {
-            CalculateMaxX();
+            CalculatePositionOffScreen();
             base.Awake();
             this.CanvasGroup = this.GetComponent<CanvasGroup>();
             this.CanvasGroup.Disable();
             this._isVisible = false;
         }
 
-        private static void CalculateMaxX()
+        private static void CalculatePositionOffScreen()
         {
             if (_wasCalculated)
                 return;
