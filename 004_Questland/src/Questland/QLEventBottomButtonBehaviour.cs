@@ -86,8 +86,7 @@ namespace Questland
                     break;
                 case GameEventType.BlockEventsScrolling:
                     // The parameter must be a bool, or the cast throws.
-                    bool blocked = (bool)gameEvent.Parameter;
-                    this._isBlocked = blocked;
+                    this._isBlocked = (bool)gameEvent.Parameter;
                     break;
                 default:
                     break;
