@@ -66,28 +66,28 @@ namespace Questland
         /// </summary>
         private void SetCorrectColor()
         {
-            var a = _isEnabled ? 1f : DISABLED_ALPHA;
+            var alpha = _isEnabled ? 1f : DISABLED_ALPHA;
 
             if (_backgroundImage == null)
             {
                 Log.Message(MessageType.Warning, "checkbox background image is null");
                 return;
             }
-            _backgroundImage.SetAlpha(a);
+            _backgroundImage.SetAlpha(alpha);
 
             if (_checkboxImage == null)
             {
                 Log.Message(MessageType.Warning, "checkbox image is null");
                 return;
             }
-            _checkboxImage.SetAlpha(a);
+            _checkboxImage.SetAlpha(alpha);
 
             if (_text == null)
             {
                 Log.Message(MessageType.Warning, "checkbox text is null");
                 return;
             }
-            _text.SetAlpha(a);
+            _text.SetAlpha(alpha);
         }
         #endregion
     }
