@@ -47,10 +47,10 @@ namespace Questland
             }
 
             --_update;
-            var ts = _text.bounds.size.y;
-            _layout.preferredHeight = ts;
-            _rect.SetUIHeight(ts);
-            _textRect.SetUIHeight(ts);
+            var textHeight = _text.bounds.size.y;
+            _layout.preferredHeight = textHeight;
+            _rect.SetUIHeight(textHeight);
+            _textRect.SetUIHeight(textHeight);
         }
     }
 }
