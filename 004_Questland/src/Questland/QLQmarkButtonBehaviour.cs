@@ -19,8 +19,8 @@ namespace Questland
         {
             // The button is only interactable when the looked-up entry exists and has a non-empty
             // description.
-            Qmark q = GameMaster.World.Qmarks.Get(_qmarkType, _qmarkName);
-            bool isDescriptionAfflictedWithValidString = q != null && !string.IsNullOrEmpty(q.Description);
+            Qmark qmark = GameMaster.World.Qmarks.Get(_qmarkType, _qmarkName);
+            bool hasDescription = qmark != null && !string.IsNullOrEmpty(qmark.Description);
 
             if (_button == null)
             {
@@ -29,7 +29,7 @@ namespace Questland
 
             if (_button != null)
             {
-                _button.interactable = isDescriptionAfflictedWithValidString;
+                _button.interactable = hasDescription;
             }
         }
 
