@@ -49,7 +49,7 @@ namespace Questland
                 var myMax = myRectTrans.offsetMax;
                 var myMin = myRectTrans.offsetMin;
 
-                var width = (float) canvasScreenWidth/2;
+                var width = canvasScreenWidth/2;
                 var negW = -width;
 
                 //reset all sizes
