@@ -1035,7 +1035,7 @@ namespace Questland
 					type == SubeventType.ChestBuyGolden_OBSOLETE ||
 					type == SubeventType.ShoppingMall ||
 					type == SubeventType.SpinBuy_OBSOLETE ||
-					type == 0)	
+					type == SubeventType.Unknown)	
 				{
 					continue;
 				}

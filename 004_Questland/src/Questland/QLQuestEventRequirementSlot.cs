@@ -175,7 +175,7 @@ namespace Questland {
 
         private void SetupQualityStars() {
             // Quality 0 hides the stars.
-            if(_config == null || _config.quality == 0) {
+            if(_config == null || _config.quality == GearItem.ItemQuality.Unknown) {
                 _stars.gameObject.Deactivate();
                 return;
             }

@@ -377,7 +377,7 @@ namespace Questland
 		{
 			TutorialType type = GetIdOfTutorialInProgress(GameMaster.Hero.Data.TutorialStep);
 			// A zero type means no tutorial is in progress, so it never matches.
-			return type != 0 && type == Type;
+			return type != TutorialType.Unknown && type == Type;
 		}
 
 		public int GetStepsCount()
