@@ -97,9 +97,9 @@ namespace Questland
         /// <summary>
         /// Snap indices outside 0 to 2 leave the selection unchanged but still refresh the menu.
         /// </summary>
-        private void SetupDifficulty(int obj)
+        private void SetupDifficulty(int snapIndex)
         {
-            switch (obj)
+            switch (snapIndex)
             {
                 case 0:
                     SelectedDifficulty = BattleDifficulty.Normal;
