@@ -194,12 +194,12 @@ namespace Questland
 			}
 		}
 
-		private void OnDragEnd(Transform obj)
+		private void OnDragEnd(Transform snappedTransform)
 		{
-			if (obj == null)
+			if (snappedTransform == null)
 				return;
 
-			var page = obj.GetComponent<QLRankingPageBase>();
+			var page = snappedTransform.GetComponent<QLRankingPageBase>();
 			if (page == null)
 				return;
 

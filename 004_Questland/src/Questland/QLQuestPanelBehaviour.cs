@@ -272,14 +272,14 @@ namespace Questland
         /// <summary>
         /// Called when a drag snaps to a page; any object without a QLQuestPageBase is ignored.
         /// </summary>
-        private void OnDragEnd(Transform obj)
+        private void OnDragEnd(Transform snappedTransform)
         {
-            if (obj == null)
+            if (snappedTransform == null)
             {
                 return;
             }
 
-            var activeQuestPage = obj.GetComponent<QLQuestPageBase>();
+            var activeQuestPage = snappedTransform.GetComponent<QLQuestPageBase>();
             if (activeQuestPage == null)
             {
                 return;
