@@ -366,7 +366,7 @@ namespace Questland
             _pngHeaderTarget.gameObject.Activate();
         }
 
-        private void OnGameObjectLoaded(GameObject o)
+        private void OnGameObjectLoaded(GameObject loadedObject)
         {
             if( this == null || this.Destroyed() || _bundleTarget == null )
             {
@@ -375,7 +375,7 @@ namespace Questland
 
             _bundleTarget.gameObject.Activate();
 
-            _spawnedTopBarBundle = Instantiate(o, _bundleTarget, false);
+            _spawnedTopBarBundle = Instantiate(loadedObject, _bundleTarget, false);
         }
 
         public void OnClickTop()
