@@ -21,7 +21,7 @@ namespace Questland
         /// Runs on every authentication result, success or not; the Android hook checks
         /// authentication itself.
         /// </summary>
-        private static void SocialLoginOnOnAuthenticationFinished(bool b)
+        private static void SocialLoginOnOnAuthenticationFinished(bool success)
         {
             Instance.OnPlayerLoggedIn();
         }
