@@ -307,14 +307,14 @@ namespace Questland
 				return;
 			}
 			
-			GameObject o = ResourceLoader.LoadNPCPrefab();
-			if (o == null)
+			GameObject npcPrefab = ResourceLoader.LoadNPCPrefab();
+			if (npcPrefab == null)
 			{
 				Log.Message(MessageType.Warning, "npc prefab is null");
 				return;
 			}
 
-			GameObject cloned = Instantiate(o, parent);
+			GameObject cloned = Instantiate(npcPrefab, parent);
 			if (cloned == null)
 			{
 				Log.Message(MessageType.Warning, "cant instantiate npc");
