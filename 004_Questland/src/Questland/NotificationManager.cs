@@ -287,10 +287,10 @@ namespace Questland
                 int i = 0;
                 for (int j = 0; j < saved.Count; j++)
                 {
-                    var o = saved[j];
-                    if (o.IncreaseBadge)
+                    var notification = saved[j];
+                    if (notification.IncreaseBadge)
                         i++;
-                    o.BadgeNumber = i;
+                    notification.BadgeNumber = i;
                 }
             });
         }
