@@ -206,12 +206,12 @@ namespace Questland
             
             if (_spawnedMilestones.Count > index && _spawnedMilestones[index] != null)
             {
-                var m = _spawnedMilestones[index];
-                if (m.gameObject.activeSelf == false)
+                var milestone = _spawnedMilestones[index];
+                if (milestone.gameObject.activeSelf == false)
                 {
-                    m.gameObject.SetActive(true);
+                    milestone.gameObject.SetActive(true);
                 }
-                return m;
+                return milestone;
             }
 
             if (_TopUpRewardSlotPrefab == null)

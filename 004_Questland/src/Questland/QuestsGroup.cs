@@ -364,8 +364,8 @@ namespace Questland
             }
             for (int i = 0; i < Milestones.Count; ++i)
             {
-                var mm = Milestones[i];
-                if (mm.CanBeClaimed(heroQuestsGroup))
+                var milestone = Milestones[i];
+                if (milestone.CanBeClaimed(heroQuestsGroup))
                 {
                     return true;
                 }
