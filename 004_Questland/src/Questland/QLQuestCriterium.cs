@@ -182,12 +182,12 @@ namespace Questland
                     itemToBuild = quest.RequiredItemTplId;
                 }
                 //find template
-                var gi = GearItem.CreateItem(itemToBuild);
+                var gearItem = GearItem.CreateItem(itemToBuild);
 
-                if (gi == null)
+                if (gearItem == null)
                     return;
 
-                var config = new QLItemIcon.Config { Item = gi, IconSize = 65 };
+                var config = new QLItemIcon.Config { Item = gearItem, IconSize = 65 };
                 _requiredItemIcon.Set(config);
             }
 
