@@ -84,14 +84,14 @@ namespace Questland
 				var itemPos = _buttonFollowObjects.Length > count ? _buttonFollowObjects[count].localPosition : _positions[count];
 				// Delay shrinks with i, so the last button moves first. With 4 buttons and 0.05
 				// delay: 0.2, 0.15, 0.1, 0.05.
-				var c = AnimateShowButton(_buttons[i], itemPos, _buttonDelay * (_buttons.Length - i));
-				if (c == null)
+				var showTween = AnimateShowButton(_buttons[i], itemPos, _buttonDelay * (_buttons.Length - i));
+				if (showTween == null)
 				{
 					continue;
 				}
 
 				count++;
-				list.Add(c);
+				list.Add(showTween);
 			}
 
 			// Buttons stay non-interactable until every move tween has finished.
@@ -179,10 +179,10 @@ namespace Questland
 				// leaves first.
 				var delay = _buttonDelay * i;
 				// Hidden buttons return to their current spot, not the initial anim point.
-				var c1 = AnimateHideButton(_buttons[i], delay);
-				if (c1 != null)
+				var hideTween = AnimateHideButton(_buttons[i], delay);
+				if (hideTween != null)
 				{
-					result.Add(c1);
+					result.Add(hideTween);
 				}
 			}
 
