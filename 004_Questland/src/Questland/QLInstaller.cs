@@ -141,13 +141,13 @@ namespace Questland
                             while (reader.BaseStream.Position != reader.BaseStream.Length)
                             {
                                 string name = reader.ReadString();
-                                string p = Path.Combine(GetBundlesStorageDirectory(), name);
+                                string bundlePath = Path.Combine(GetBundlesStorageDirectory(), name);
                                 int len = reader.ReadInt32();
                                 byte[] read = reader.ReadBytes(len);
                                 // FileMode.Create overwrites any existing file, so reinstalling
                                 // replaces bundles with the same name. A name that repeats across
                                 // groups keeps the last one written.
-                                using (var fileStream = File.Open(p, FileMode.Create, FileAccess.Write))
+                                using (var fileStream = File.Open(bundlePath, FileMode.Create, FileAccess.Write))
                                 {
                                     fileStream.Write(read, 0, read.Length);
                                     // This counts extracted bundle files, not group files, so one
