@@ -139,7 +139,7 @@ namespace Questland
 		/// </summary>
 		public int AvailableJourneyMissions()
 		{
-			int c = 0;
+			int count = 0;
 			for (int i = 0; i < Objects.Count; i++)
 			{
 				if (Objects[i].Completed)
@@ -147,10 +147,10 @@ namespace Questland
 					continue;
 				}
 
-				c++;
+				count++;
 			}
 
-			return c;
+			return count;
 		}
 
 		/// <summary>
