@@ -367,7 +367,7 @@ namespace Questland
             return (subType == SubeventType.TopupPremiumDaily);
         }
 
-        private void OnClickButtonAction(GameObject gameObjectToCenterOn, GameObject button, SubeventType type)
+        private void OnClickButtonAction(GameObject gameObjectToCenterOn, GameObject buttonMarker, SubeventType type)
         {
             // Marks this scroll as button-driven so OnEventPanelsDragFinished skips its own button
             // selection once, since the button already chose the target.
@@ -377,9 +377,9 @@ namespace Questland
             
             // using the loading game object to hold the bottom menu and the selected event panel in sync in behaviour
             _horizontalEventsScrollRectSnap.Snap(gameObjectToCenterOn, false);
-            // button is the button marker object, not the bottom button itself; the bottom bar
+            // buttonMarker is the button marker object, not the bottom button itself; the bottom bar
             // snaps to that marker.
-            _bottomMenuScrollRectSnap.Snap(button, false);
+            _bottomMenuScrollRectSnap.Snap(buttonMarker, false);
         }
 
         private void OnSubEventDownloaded(SubEvent sub, QLNewSubEventBehaviour subEventBehaviour, QLEventBottomButtonBehaviour button, QLEventMarkerBehaviour marker, GameObject buttonMarker)
