@@ -346,15 +346,15 @@ namespace Questland
         {
             // Items that are not QuestsGroupQuest leave the slot as it was.
             var questsGroupQuest = itemObject as QuestsGroupQuest;
-            var beh = slot as QLQuestsGroupDetailsSlot;
-            if (beh == null)
+            var detailsSlot = slot as QLQuestsGroupDetailsSlot;
+            if (detailsSlot == null)
             {
                 Log.Message(MessageType.Warning, "event quest slot behaviour is null");
                 return;
             }
             if (questsGroupQuest != null)
             {
-                beh.Setup(questsGroupQuest);
+                detailsSlot.Setup(questsGroupQuest);
             }
         }
 
