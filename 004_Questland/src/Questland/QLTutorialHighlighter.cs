@@ -880,11 +880,11 @@ namespace Questland
 			_cachedWidget = rect;
 			UpdateHandPosition(_cachedWidget.gameObject);
 
-			var buttoncl = buttonGO.AddComponent<Button>();
+			var buttonComponent = buttonGO.AddComponent<Button>();
 			// The handler is copied into a local because RectInfo fields are nulled on reset.
 			// After one tap every change is undone, so the area works only once.
 			var tmpButtonOnClick = info.OnRectTap;
-			buttoncl.onClick.AddListener(() =>
+			buttonComponent.onClick.AddListener(() =>
 			{
 				if (tmpButtonOnClick == null)
 					return;
