@@ -15,14 +15,14 @@ public class TextScan
 
     public void SaveFile()
     {
-        StringBuilder sw = new StringBuilder();
+        StringBuilder builder = new StringBuilder();
 
         foreach (var item in charDict)
         {
-            sw.Append(item.Key);
+            builder.Append(item.Key);
         }
 
-        string result = sw.ToString();
+        string result = builder.ToString();
 
         File.WriteAllText(_fileName + "Result.txt", result);
     }
