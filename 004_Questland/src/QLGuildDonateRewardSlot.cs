@@ -64,8 +64,8 @@ public class QLGuildDonateRewardSlot : MonoBehaviour
 		// Loops over the larger of pool size and reward count so leftover sub-slots from a
 		// previous treasure with more rewards get hidden; e.g. 5 pooled, 3 rewards hides indices 3
 		// and 4.
-		int num = Mathf.Max(_subslots.Count, rewards.Count);
-		for (int i = 0; i < num; i++)
+		int slotCount = Mathf.Max(_subslots.Count, rewards.Count);
+		for (int i = 0; i < slotCount; i++)
 		{
 			if (i >= rewards.Count)
 			{
@@ -82,10 +82,10 @@ public class QLGuildDonateRewardSlot : MonoBehaviour
 	{
 		// Both price strings are built, but only one is shown: gold wins whenever RequiredGold is
 		// above zero, otherwise the gem price is used even if it is empty.
-		string arg = ((_treasure.RequiredGold > 0) ? $"{Questland.QLTextIconGetter.GetIconString(Questland.QLTextIconType.Gold)} {Questland.StringFormatter.StatNumber(_treasure.RequiredGold, false)}" : string.Empty);
-		string arg2 = ((_treasure.RequiredPremium > 0) ? $"{Questland.QLTextIconGetter.GetIconString(Questland.QLTextIconType.Gems)} {Questland.StringFormatter.StatNumber(_treasure.RequiredPremium, false)}" : string.Empty);
-		bool flag = _treasure.RequiredGold > 0;
-		string byTextTag = Questland.Lexicon.GetByTextTag("T_GUILD_DONATE_DONATE_COST", flag ? arg : arg2);
+		string goldPrice = ((_treasure.RequiredGold > 0) ? $"{Questland.QLTextIconGetter.GetIconString(Questland.QLTextIconType.Gold)} {Questland.StringFormatter.StatNumber(_treasure.RequiredGold, false)}" : string.Empty);
+		string gemPrice = ((_treasure.RequiredPremium > 0) ? $"{Questland.QLTextIconGetter.GetIconString(Questland.QLTextIconType.Gems)} {Questland.StringFormatter.StatNumber(_treasure.RequiredPremium, false)}" : string.Empty);
+		bool hasGoldPrice = _treasure.RequiredGold > 0;
+		string byTextTag = Questland.Lexicon.GetByTextTag("T_GUILD_DONATE_DONATE_COST", hasGoldPrice ? goldPrice : gemPrice);
 		_textPrice.text = byTextTag;
 		// The price is hidden once donated or while the donate cooldown is still running, matching
 		// the donate button visibility in SetCustoms.
@@ -100,19 +100,19 @@ public class QLGuildDonateRewardSlot : MonoBehaviour
 			_buttonDonate.IsEnabled = false;
 			return;
 		}
-		bool num = _treasure.HasRequiredVip();
-		bool flag = _treasure.IsDonateDone();
-		bool flag2 = Questland.Timer.GetSecondsLeft(Questland.TimerType.GuildTimeToDonateIn) > 0;
-		_buttonDonate.IsEnabled = num;
-		_buttonDonate.gameObject.ChangeActive(!flag && !flag2);
+		bool hasRequiredVip = _treasure.HasRequiredVip();
+		bool isDonateDone = _treasure.IsDonateDone();
+		bool isDonateCooldownRunning = Questland.Timer.GetSecondsLeft(Questland.TimerType.GuildTimeToDonateIn) > 0;
+		_buttonDonate.IsEnabled = hasRequiredVip;
+		_buttonDonate.gameObject.ChangeActive(!isDonateDone && !isDonateCooldownRunning);
 		// The dimming overlay covers a slot that is locked by VIP level and not yet donated.
-		_buttonHover.alpha = ((!num && !flag) ? 0.95f : 0f);
+		_buttonHover.alpha = ((!hasRequiredVip && !isDonateDone) ? 0.95f : 0f);
 		_textRequiredVip.text = Questland.Lexicon.GetByTextTag("I_VIP_X", _treasure.RequiredVip);
-		_textRequiredVip.gameObject.ChangeActive(!num && !flag && !flag2);
+		_textRequiredVip.gameObject.ChangeActive(!hasRequiredVip && !isDonateDone && !isDonateCooldownRunning);
 		// Donated content and the wait info are exclusive; while the cooldown runs only the wait
 		// info shows.
-		_inactiveContent.ChangeActive(flag && !flag2);
-		_inactiveWaitInfo.ChangeActive(flag2);
+		_inactiveContent.ChangeActive(isDonateDone && !isDonateCooldownRunning);
+		_inactiveWaitInfo.ChangeActive(isDonateCooldownRunning);
 	}
 
 	private QLGuildDonateRewardSubSlot GetSubSlot(int index)
