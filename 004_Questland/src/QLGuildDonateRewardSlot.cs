@@ -85,8 +85,7 @@ public class QLGuildDonateRewardSlot : MonoBehaviour
 		string goldPrice = ((_treasure.RequiredGold > 0) ? $"{Questland.QLTextIconGetter.GetIconString(Questland.QLTextIconType.Gold)} {Questland.StringFormatter.StatNumber(_treasure.RequiredGold, false)}" : string.Empty);
 		string gemPrice = ((_treasure.RequiredPremium > 0) ? $"{Questland.QLTextIconGetter.GetIconString(Questland.QLTextIconType.Gems)} {Questland.StringFormatter.StatNumber(_treasure.RequiredPremium, false)}" : string.Empty);
 		bool hasGoldPrice = _treasure.RequiredGold > 0;
-		string byTextTag = Questland.Lexicon.GetByTextTag("T_GUILD_DONATE_DONATE_COST", hasGoldPrice ? goldPrice : gemPrice);
-		_textPrice.text = byTextTag;
+		_textPrice.text = Questland.Lexicon.GetByTextTag("T_GUILD_DONATE_DONATE_COST", hasGoldPrice ? goldPrice : gemPrice);
 		// The price is hidden once donated or while the donate cooldown is still running, matching
 		// the donate button visibility in SetCustoms.
 		_textPrice.gameObject.ChangeActive(!_treasure.IsDonateDone() && Questland.Timer.GetSecondsLeft(Questland.TimerType.GuildTimeToDonateIn) <= 0);
@@ -127,8 +126,7 @@ public class QLGuildDonateRewardSlot : MonoBehaviour
 
 	private QLGuildDonateRewardSubSlot CreateSubSlot(Transform parent)
 	{
-		QLGuildDonateRewardSubSlot qLGuildDonateRewardSubSlot = UnityEngine.Object.Instantiate(_subSlotPrefab, parent, false);
-		return qLGuildDonateRewardSubSlot;
+		return UnityEngine.Object.Instantiate(_subSlotPrefab, parent, false);
 	}
 
 	private void ChangeDonateSeenStatusTypeAfterSuccess(bool success, string error)
