@@ -115,26 +115,26 @@ namespace Questland
 		{
 			// Shown only on listed screens, and hidden if any listed popup is visible. Names that
 			// do not parse to a popup type are skipped.
-			bool flag = _showOnScreens.Contains(GameMaster.Switcher.CurrentScreen.ToString());
-			if (flag)
+			bool isVisible = _showOnScreens.Contains(GameMaster.Switcher.CurrentScreen.ToString());
+			if (isVisible)
 			{
 				for (int i = 0; i < _hideOnPopups.Count; i++)
 				{
 					PopupType popupType = EnumHelper.FromString<PopupType>(_hideOnPopups[i]);
 					if (popupType != PopupType.None && PopupManager.Instance.IsPopupVisible(popupType))
 					{
-						flag = false;
+						isVisible = false;
 						break;
 					}
 				}
 			}
 			// Interactable mirrors the previous visibility, so this detects a show or hide change;
 			// only then is the tab re-snapped.
-			bool flag2 = flag != _canvasGroup.interactable;
-			_canvasGroup.alpha = (flag ? 1 : 0);
-			_canvasGroup.interactable = flag;
-			_canvasGroup.blocksRaycasts = flag;
-			if (flag2)
+			bool visibilityChanged = isVisible != _canvasGroup.interactable;
+			_canvasGroup.alpha = (isVisible ? 1 : 0);
+			_canvasGroup.interactable = isVisible;
+			_canvasGroup.blocksRaycasts = isVisible;
+			if (visibilityChanged)
 			{
 				SnapToLastTab();
 			}
@@ -143,38 +143,38 @@ namespace Questland
 		protected void Setup(bool startup)
 		{
 			Chat chat = Di.Resolve<Chat>();
-			List<ChatMessage> messages = chat.GetMessages("global", true);
-			int count = messages.Count;
+			List<ChatMessage> globalMessages = chat.GetMessages("global", true);
+			int count = globalMessages.Count;
 			for (int i = 0; i < _globalChat.Length; i++)
 			{
 				// Fills slots with the newest messages, oldest first. Example: 5 messages and 3
 				// slots gives indices 2, 3, 4; with 1 message the first two slots get null.
-				int num = count - _globalChat.Length + i;
-				if (num < 0 || num >= count)
+				int messageIndex = count - _globalChat.Length + i;
+				if (messageIndex < 0 || messageIndex >= count)
 				{
 					_globalChat[i].Setup(null, startup);
 				}
 				else
 				{
-					_globalChat[i].Setup(messages[num], startup);
+					_globalChat[i].Setup(globalMessages[messageIndex], startup);
 				}
 			}
-			_noGlobalMessages.ChangeActive(messages.Count == 0);
-			List<ChatMessage> messages2 = chat.GetMessages("guild", true);
-			count = messages2.Count;
+			_noGlobalMessages.ChangeActive(globalMessages.Count == 0);
+			List<ChatMessage> guildMessages = chat.GetMessages("guild", true);
+			count = guildMessages.Count;
 			for (int j = 0; j < _guildChat.Length; j++)
 			{
-				int num2 = count - _guildChat.Length + j;
-				if (num2 < 0 || num2 >= count)
+				int messageIndex = count - _guildChat.Length + j;
+				if (messageIndex < 0 || messageIndex >= count)
 				{
 					_guildChat[j].Setup(null, startup);
 				}
 				else
 				{
-					_guildChat[j].Setup(messages2[num2], startup);
+					_guildChat[j].Setup(guildMessages[messageIndex], startup);
 				}
 			}
-			_noGuildMessages.ChangeActive(messages2.Count == 0);
+			_noGuildMessages.ChangeActive(guildMessages.Count == 0);
 		}
 
 		/// <summary>
