@@ -122,11 +122,11 @@ namespace Questland
 			base.Awake();
 		}
 
-		private void OnCentered(int obj)
+		private void OnCentered(int snapIndex)
 		{
 			// The snap index is cast straight to Tab, so the snap pages must be ordered like the
 			// enum: 0 = Tiers, 1 = Players.
-			SelectedTab = (Tab)obj;
+			SelectedTab = (Tab)snapIndex;
 			UpdateTabs();
 		}
 
@@ -240,30 +240,30 @@ namespace Questland
 			for (int i = 0; i < rewards.Count; i++)
 			{
 				MiniEventRewards miniEventRewards = rewards[i];
-				_loadedSprites.TryGetValue(miniEventRewards.ChestImageGraphicsId, out var value);
-				_loadedSprites.TryGetValue(miniEventRewards.TierImageGraphicsId, out var value2);
-				string text = miniEventRewards.Name;
+				_loadedSprites.TryGetValue(miniEventRewards.ChestImageGraphicsId, out var chestSprite);
+				_loadedSprites.TryGetValue(miniEventRewards.TierImageGraphicsId, out var cupSprite);
+				string tierName = miniEventRewards.Name;
 				if (string.IsNullOrEmpty(miniEventRewards.Name))
 				{
 					// An unnamed tier is labelled by its position range, e.g. Min 4 and Max 10
 					// give "4 - 10", and Min 1 and Max 1 give "1".
-					text = ((miniEventRewards.Min != miniEventRewards.Max) ? (miniEventRewards.Min + " - " + miniEventRewards.Max) : miniEventRewards.Min.ToString());
+					tierName = ((miniEventRewards.Min != miniEventRewards.Max) ? (miniEventRewards.Min + " - " + miniEventRewards.Max) : miniEventRewards.Min.ToString());
 				}
-				Sprite value3 = null;
+				Sprite nextTierCupSprite = null;
 				// The first tier has no tier before it, so its next-tier cup stays null.
 				if (i - 1 >= 0)
 				{
-					_loadedSprites.TryGetValue(rewards[i - 1].TierImageGraphicsId, out value3);
+					_loadedSprites.TryGetValue(rewards[i - 1].TierImageGraphicsId, out nextTierCupSprite);
 				}
 				_settings.TiersSetup.Add(new TiersSettings.TierSetup
 				{
 					TranslateName = false,
-					TierNameTag = text,
+					TierNameTag = tierName,
 					Index = i,
 					ShowRankLabel = false,
-					ChestSprite = value,
-					CupSprite = value2,
-					NextTierCupSprite = value3
+					ChestSprite = chestSprite,
+					CupSprite = cupSprite,
+					NextTierCupSprite = nextTierCupSprite
 				});
 			}
 			_settings.TiersRankingsSetup = new List<TiersSettings.TierRankingsSetup>
@@ -417,19 +417,19 @@ namespace Questland
 			_grid.gameObject.Activate();
 			IPlayerRankingPosition[] ladder = miniEventRankingList.Ladder;
 			List<MiniEventRewards> rewards = _miniEvent.GetRewards();
-			// num is the running grid index over both tier headers and players; it is what goes
+			// gridIndex is the running grid index over both tier headers and players; it is what goes
 			// into _indexesOfTierSlots.
-			int num = 0;
+			int gridIndex = 0;
 			_grid.RemoveAllGridItems();
 			_indexesOfTierSlots.Clear();
 			float rankingProgress = 0f;
-			long num2 = 0L;
+			long lastBoundaryScore = 0L;
 			int i = 0;
-			for (int num3 = ladder.Length; i < num3; i++)
+			for (int ladderLength = ladder.Length; i < ladderLength; i++)
 			{
-				IPlayerRankingPosition obj = ladder[i];
+				IPlayerRankingPosition entry = ladder[i];
 				// Compared as long because PlayerId is a long and the hero ID is cast up to match.
-				bool flag = obj.PlayerId == (long)GameMaster.Hero.ID;
+				bool isHero = entry.PlayerId == (long)GameMaster.Hero.ID;
 				if (rewards != null)
 				{
 					int j = 0;
@@ -437,41 +437,41 @@ namespace Questland
 					{
 						MiniEventRewards miniEventRewards = rewards[j];
 						miniEventRewards.IndexValue = j;
-						if (flag && miniEventRewards.Min <= obj.Position && miniEventRewards.Max >= obj.Position)
+						if (isHero && miniEventRewards.Min <= entry.Position && miniEventRewards.Max >= entry.Position)
 						{
 							miniEventRewards.IsMyTierValue = true;
-							miniEventRewards.MyScoreValue = obj.Score;
-							// num2 holds the score at the Max position of the last tier boundary
+							miniEventRewards.MyScoreValue = entry.Score;
+							// lastBoundaryScore holds the score at the Max position of the last tier boundary
 							// passed; progress stays unset until such a boundary is found.
-							if (num2 != 0)
+							if (lastBoundaryScore != 0)
 							{
-								miniEventRewards.ProgressValue = (float)obj.Score / (float)num2;
+								miniEventRewards.ProgressValue = (float)entry.Score / (float)lastBoundaryScore;
 							}
 						}
 						// The score at a tier's last position becomes that tier's required amount,
 						// e.g. if position 10 has 500 points, a tier with Max 10 needs 500.
-						if (miniEventRewards.Max == obj.Position)
+						if (miniEventRewards.Max == entry.Position)
 						{
-							num2 = (miniEventRewards.RequiredAmountValue = obj.Score);
+							lastBoundaryScore = (miniEventRewards.RequiredAmountValue = entry.Score);
 						}
 						// A tier header goes into the grid right before the player at the tier's
 						// first position.
-						if (miniEventRewards.Min == obj.Position)
+						if (miniEventRewards.Min == entry.Position)
 						{
 							_grid.AddGridItem(miniEventRewards);
-							_indexesOfTierSlots.Add(num);
-							num++;
+							_indexesOfTierSlots.Add(gridIndex);
+							gridIndex++;
 						}
 					}
 				}
-				_grid.AddGridItem(obj);
+				_grid.AddGridItem(entry);
 				if (ladder[i].PlayerId == (long)GameMaster.Hero.ID)
 				{
 					// The hero's grid index over the ladder length minus one, e.g. index 5 with 11
 					// entries gives 0.5; a ladder of one entry gives 0.
-					rankingProgress = num3 > 1 ? (float)num / (float)(num3 - 1) : 0f;
+					rankingProgress = ladderLength > 1 ? (float)gridIndex / (float)(ladderLength - 1) : 0f;
 				}
-				num++;
+				gridIndex++;
 			}
 			if (_grid.CreatedBehavioursCount > 0)
 			{
@@ -520,11 +520,11 @@ namespace Questland
 				}
 				return;
 			}
-			int num = _miniEventRankings.SecondsLeftToReload();
+			int secondsLeft = _miniEventRankings.SecondsLeftToReload();
 			// The label is rebuilt only when the whole-second value changes.
-			if (num != _lastSeconds)
+			if (secondsLeft != _lastSeconds)
 			{
-				_lastSeconds = num;
+				_lastSeconds = secondsLeft;
 				_timerLabel.text = Lexicon.GetByTextTag("I_TIER_RANKINGS_RELOAD", QLTextIconGetter.GetIconString(QLTextIconType.Timer) + StringFormatter.TimeWithSymbols(_lastSeconds));
 			}
 		}
@@ -574,23 +574,23 @@ namespace Questland
 				DisableAllSlots();
 				return;
 			}
-			int num = 0;
+			int slotIndex = 0;
 			int i = 0;
 			for (int count = rewards.Count; i < count; i++)
 			{
 				MiniEventRewards miniEventRewards = rewards[i];
-				QLTierRankingSlotBehaviour slot = GetSlot(num);
+				QLTierRankingSlotBehaviour slot = GetSlot(slotIndex);
 				if (!(slot == null))
 				{
 					slot.gameObject.Activate();
 					TiersSettings.TierRankingsSetup rankingSetup = new TiersSettings.TierRankingsSetup();
-					slot.Set(miniEventRewards, rankingSetup, _settings, num);
-					num++;
+					slot.Set(miniEventRewards, rankingSetup, _settings, slotIndex);
+					slotIndex++;
 				}
 			}
-			// Slots whose keys are at or above num stay from an earlier, longer tier list and are
+			// Slots whose keys are at or above slotIndex stay from an earlier, longer tier list and are
 			// hidden; this loop reads _tierSlots by key, so the keys must run from 0 with no gaps.
-			for (int j = num; j < _tierSlots.Count; j++)
+			for (int j = slotIndex; j < _tierSlots.Count; j++)
 			{
 				_tierSlots[j].gameObject.Deactivate();
 			}
@@ -606,32 +606,32 @@ namespace Questland
 
 		private QLTierRankingSlotBehaviour GetSlot(int i)
 		{
-			if (_tierSlots.TryGetValue(i, out var value))
+			if (_tierSlots.TryGetValue(i, out var slot))
 			{
-				return value;
+				return slot;
 			}
 			// Slots are made on demand and cached by index, so each index is instantiated only
 			// once.
-			value = UnityEngine.Object.Instantiate(_tierRankingSlot, _tierSlotsParent, worldPositionStays: false);
-			if (value == null)
+			slot = UnityEngine.Object.Instantiate(_tierRankingSlot, _tierSlotsParent, worldPositionStays: false);
+			if (slot == null)
 			{
 				GLog.Warning("Can't instantiate tier ranking slot");
 				return null;
 			}
-			_tierSlots[i] = value;
-			return value;
+			_tierSlots[i] = slot;
+			return slot;
 		}
 
 		private void LoadBackground(MiniEvent miniEvent, Action finished)
 		{
 			// A null event goes the same way as one without a background: finished runs at once.
-			int num = ((miniEvent != null) ? miniEvent.BackgroundGraphicsID : 0);
-			if (num == 0)
+			int backgroundGraphicsId = ((miniEvent != null) ? miniEvent.BackgroundGraphicsID : 0);
+			if (backgroundGraphicsId == 0)
 			{
 				finished();
 				return;
 			}
-			GameMaster.Resources.GetAssetBundle(num, delegate(ResourceInfo resource, Action onFinish)
+			GameMaster.Resources.GetAssetBundle(backgroundGraphicsId, delegate(ResourceInfo resource, Action onFinish)
 			{
 				if (this != null && !UnityObjectExtensions.Destroyed(this))
 				{
