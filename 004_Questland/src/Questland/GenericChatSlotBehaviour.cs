@@ -57,7 +57,7 @@ namespace Questland
 			Animate();
 		}
 
-		protected virtual void OnHold(int obj)
+		protected virtual void OnHold(int id)
 		{
 			UpdateCanvasGroup();
 		}

@@ -99,7 +99,7 @@ namespace Questland
 			base.OnEnable();
 		}
 
-		private void OnScrollChanged(Vector2 arg0)
+		private void OnScrollChanged(Vector2 normalizedPosition)
 		{
 			DisablePopAbleChatMessagePopup();
 		}

@@ -113,11 +113,11 @@ namespace Questland
 			base.Awake();
 		}
 
-		private void OnCentered(int obj)
+		private void OnCentered(int snapIndex)
 		{
 			// The snap page index is cast straight to Tab, so page order must match the enum
 			// order.
-			SelectedTab = (Tab)obj;
+			SelectedTab = (Tab)snapIndex;
 			UpdateTabs();
 		}
 
