@@ -57,13 +57,13 @@ namespace Questland
         {
             int winstreak = GameMaster.World.Winstreak.Winstreak;
             List<WinstreakReward> winstreakRewards = GetWinstreakRewards();
-            int num = 0;
+            int rewardNumber = 0;
             
             for (int i=0, c=winstreakRewards.Count; i < c; i++)
             {
                 int requairedWinstreak = winstreakRewards[i].RequairedWinstreak;
                 // Assigned before the check so the tier that stops the loop is the one returned.
-                num = winstreakRewards[i].Number;
+                rewardNumber = winstreakRewards[i].Number;
                     
                 if (winstreak < requairedWinstreak)
                 {
@@ -71,7 +71,7 @@ namespace Questland
                 }
             }
 
-            return num;
+            return rewardNumber;
         }
 
         public Reward GetLeagueAdvanceReward(int leagueNumber)
