@@ -158,9 +158,9 @@ namespace Questland {
 			// The preview is created once; its inner scroll is linked to the page scroll and snap
 			// so nested dragging is shared.
 			if( _guildPreview == null ) {
-				var obj = Instantiate( _guildPreviewPrefab, _guildPreviewContent, false );
-				_guildPreview = obj.GetComponent<QLGuildPreviewBehaviour>();
-				var guildPreviewScroll = obj.GetComponentInChildren<ScrollRectEx>();
+				var guildPreviewObject = Instantiate( _guildPreviewPrefab, _guildPreviewContent, false );
+				_guildPreview = guildPreviewObject.GetComponent<QLGuildPreviewBehaviour>();
+				var guildPreviewScroll = guildPreviewObject.GetComponentInChildren<ScrollRectEx>();
 				if( guildPreviewScroll != null ) {
 					guildPreviewScroll.SetParentScroll( _scroll as ScrollRectEx );
 					guildPreviewScroll.SetParentSnap( _snap );
