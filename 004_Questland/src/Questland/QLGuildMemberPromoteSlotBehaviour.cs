@@ -20,13 +20,13 @@ namespace Questland
 		private Guild _guild;
 		private static GuildRankType PromoteRank(GuildRankType currentRank)
 		{
-			int num = (int)(currentRank - 1);
-			return (GuildRankType)((num > 1) ? num : ((int)currentRank));
+			int promotedRank = (int)(currentRank - 1);
+			return (GuildRankType)((promotedRank > 1) ? promotedRank : ((int)currentRank));
 		}
 		private static GuildRankType DemoteRank(GuildRankType currentRank)
 		{
-			int num = (int)(currentRank + 1);
-			return (GuildRankType)((num < 4) ? num : ((int)currentRank));
+			int demotedRank = (int)(currentRank + 1);
+			return (GuildRankType)((demotedRank < 4) ? demotedRank : ((int)currentRank));
 		}
 		public void Setup(HeroInfo hero, Guild guild)
 		{
