@@ -125,10 +125,10 @@ namespace Questland
 		private HallOfFameGuildPosition[] GetGuilds()
 		{
 			GuildGlobalRankingPosition[] globalGuildRanking = Di.Resolve<GuildGlobalRanking>().GetGlobalGuildRanking();
-			List<HallOfFameGuildPosition> list = new List<HallOfFameGuildPosition>();
+			List<HallOfFameGuildPosition> positions = new List<HallOfFameGuildPosition>();
 			Guilds guilds = Di.Resolve<Guilds>();
 			int i = 0;
-			for (int num = globalGuildRanking.Length; i < num; i++)
+			for (int rankingLength = globalGuildRanking.Length; i < rankingLength; i++)
 			{
 				GuildGlobalRankingPosition guildGlobalRankingPosition = globalGuildRanking[i];
 				Guild guild = guilds.GetGuild(guildGlobalRankingPosition.GuildID);
@@ -139,20 +139,20 @@ namespace Questland
 				}
 				// Position is taken from the ranking index, so a guild skipped above still uses up
 				// its place number.
-				HallOfFameGuildPosition item = new HallOfFameGuildPosition
+				HallOfFameGuildPosition position = new HallOfFameGuildPosition
 				{
 					Position = i + 1,
 					EventPoints = guildGlobalRankingPosition.Points,
 					Guild = guild
 				};
-				list.Add(item);
+				positions.Add(position);
 			}
-			return list.ToArray();
+			return positions.ToArray();
 		}
 
 		private HallOfFameGuildPosition[] GetFakeGuilds()
 		{
-			HallOfFameGuildPosition[] array = (from x in (from x in Di.Resolve<Guilds>().GetFoundGuilds()
+			HallOfFameGuildPosition[] positions = (from x in (from x in Di.Resolve<Guilds>().GetFoundGuilds()
 					orderby x.Power descending
 					select x).Take(20)
 				select new HallOfFameGuildPosition
@@ -161,12 +161,12 @@ namespace Questland
 					EventPoints = x.Power / 100,
 					Guild = x
 				}).ToArray();
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < positions.Length; i++)
 			{
-				array[i].Position = i + 1;
+				positions[i].Position = i + 1;
 			}
-			GLog.Info("Created: " + array.Length + " fake positions");
-			return array;
+			GLog.Info("Created: " + positions.Length + " fake positions");
+			return positions;
 		}
 
 		public override RankingType GetRankingType()
