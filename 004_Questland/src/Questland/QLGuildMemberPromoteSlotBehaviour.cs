@@ -21,12 +21,12 @@ namespace Questland
 		private static GuildRankType PromoteRank(GuildRankType currentRank)
 		{
 			int promotedRank = (int)(currentRank - 1);
-			return (GuildRankType)((promotedRank > 1) ? promotedRank : ((int)currentRank));
+			return (GuildRankType)((promotedRank > (int)GuildRankType.Owner) ? promotedRank : ((int)currentRank));
 		}
 		private static GuildRankType DemoteRank(GuildRankType currentRank)
 		{
 			int demotedRank = (int)(currentRank + 1);
-			return (GuildRankType)((demotedRank < 4) ? demotedRank : ((int)currentRank));
+			return (GuildRankType)((demotedRank < (int)GuildRankType.COUNT) ? demotedRank : ((int)currentRank));
 		}
 		public void Setup(HeroInfo hero, Guild guild)
 		{
