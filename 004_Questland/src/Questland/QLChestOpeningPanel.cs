@@ -271,13 +271,13 @@ namespace Questland
 				}
 				// uint.MaxValue means no key template was found, and the counter is hidden. An
 				// event chest never shows a key counter.
-				uint num = uint.MaxValue;
+				uint keyTemplateId = uint.MaxValue;
 				if (_chest.Kind == ChestKind.ChestUniversal)
 				{
 					GearItem item = GameMaster.World.Items.GetItem(_chest.GiftBoxId);
 					if (item != null)
 					{
-						num = item.TemplateID;
+						keyTemplateId = item.TemplateID;
 					}
 				}
 				else if (_chest.Kind == ChestKind.ChestEvent)
@@ -287,22 +287,22 @@ namespace Questland
 				}
 				else
 				{
-					num = GameMaster.World.ItemTemplates.GetTemplate(_chest.GetKeyEffect());
+					keyTemplateId = GameMaster.World.ItemTemplates.GetTemplate(_chest.GetKeyEffect());
 				}
-				if (num == uint.MaxValue)
+				if (keyTemplateId == uint.MaxValue)
 				{
 					_keyCurrencyCounter.gameObject.Deactivate();
 					return;
 				}
-				int num2 = GameMaster.World.Items.ItemAmount(num);
+				int keyCount = GameMaster.World.Items.ItemAmount(keyTemplateId);
 				// The key counter shows only when the hero owns at least one key.
-				if (num2 < 1)
+				if (keyCount < 1)
 				{
 					_keyCurrencyCounter.gameObject.Deactivate();
 					return;
 				}
-				_keyCurrencyCounter.SetTemplateId(num, null);
-				_keyCurrency.CurrencyUpdate(num2, true);
+				_keyCurrencyCounter.SetTemplateId(keyTemplateId, null);
+				_keyCurrency.CurrencyUpdate(keyCount, true);
 				_keyCurrencyCounter.gameObject.Activate();
 			}
 		}
@@ -329,10 +329,10 @@ namespace Questland
 
 		private void SetFastForwardText()
 		{
-			bool flag = CanEnableFastForward();
-			if (flag)
+			bool canFastForward = CanEnableFastForward();
+			if (canFastForward)
 			{
-				_textFastForward.SetActive(flag);
+				_textFastForward.SetActive(canFastForward);
 				_textFastForward.transform.localScale = Vector3.zero;
 				new TweenScale(_textFastForward.transform, Vector3.zero, Vector3.one)
 				{
@@ -389,9 +389,9 @@ namespace Questland
 		private void SetLegendaryDraw()
 		{
 			LegendaryDrawType legendaryDrawTypeByKeyType = GetLegendaryDrawTypeByKeyType();
-			bool flag = _chest.IsLegendaryDraw() || legendaryDrawTypeByKeyType != LegendaryDrawType.NotLegendary;
-			_legendrayDrawContainer.SetActive(flag);
-			if (flag)
+			bool isLegendaryDraw = _chest.IsLegendaryDraw() || legendaryDrawTypeByKeyType != LegendaryDrawType.NotLegendary;
+			_legendrayDrawContainer.SetActive(isLegendaryDraw);
+			if (isLegendaryDraw)
 			{
 				_legendaryText.SetActive(false);
 				_relicText.SetActive(false);
@@ -826,25 +826,25 @@ namespace Questland
 
 		private GearItem GetMainReward()
 		{
-			List<GearItem> list = _reward?.GetCustomItems();
+			List<GearItem> items = _reward?.GetCustomItems();
 			// Only a single won item is matched, by template ID, against the server's last chest
 			// reward, which holds the real item ID needed for crafting.
-			GearItem gearItem = ((list != null && list.Count == 1) ? list[0] : null);
-			if (gearItem == null || GameMaster.World.LastChestReward == null)
+			GearItem wonItem = ((items != null && items.Count == 1) ? items[0] : null);
+			if (wonItem == null || GameMaster.World.LastChestReward == null)
 			{
 				return null;
 			}
-			list = GameMaster.World.LastChestReward.Items;
-			if (list == null)
+			items = GameMaster.World.LastChestReward.Items;
+			if (items == null)
 			{
 				return null;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < items.Count; i++)
 			{
-				GearItem gearItem2 = list[i];
-				if (gearItem2.TemplateID == gearItem.TemplateID)
+				GearItem rewardItem = items[i];
+				if (rewardItem.TemplateID == wonItem.TemplateID)
 				{
-					return gearItem2;
+					return rewardItem;
 				}
 			}
 			return null;
