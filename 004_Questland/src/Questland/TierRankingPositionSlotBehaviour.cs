@@ -45,7 +45,7 @@ namespace Questland
         private IPlayerRankingPosition _position;
         private HeroAvatar _heroProfile;
         private TiersSettings.TierRankingsSetup _rankingSetup;
-        private GuildsRankingsSetting.RankingSetup _rankingSetup2;
+        private GuildsRankingsSetting.RankingSetup _guildRankingSetup;
 
         private ISingleTier _tier;
 
@@ -68,7 +68,7 @@ namespace Questland
 
         /// <summary>
         /// _rankingSetup is not cleared here. If a tier setup was set earlier, it takes priority
-        /// over _rankingSetup2 in SetupScoreIcon.
+        /// over _guildRankingSetup in SetupScoreIcon.
         /// </summary>
         public void Set(IPlayerRankingPosition position, GuildsRankingsSetting.RankingSetup rankingSetup)
         {
@@ -76,7 +76,7 @@ namespace Questland
             _heroProfile = null;
             _isTierSlot.Value = false;
             _position = position;
-            _rankingSetup2 = rankingSetup;
+            _guildRankingSetup = rankingSetup;
             SetupScores();
             SetupScoreIcon();
             SetupRank();
@@ -127,14 +127,14 @@ namespace Questland
 
         private void SetupScoreIcon()
         {
-            if ((_rankingSetup == null && _rankingSetup2 == null) || _position == null)
+            if ((_rankingSetup == null && _guildRankingSetup == null) || _position == null)
             {
                 _iconOfScores.gameObject.Deactivate();
                 return;
             }
 
             // The tier ranking setup wins when both setups are present.
-            var scoreSprite = _rankingSetup != null ? _rankingSetup.ScoreSprite : _rankingSetup2.ScoreSprite;
+            var scoreSprite = _rankingSetup != null ? _rankingSetup.ScoreSprite : _guildRankingSetup.ScoreSprite;
             if (scoreSprite == null)
             {
                 _iconOfScores.gameObject.Deactivate();
