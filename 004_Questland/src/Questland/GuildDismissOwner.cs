@@ -13,8 +13,7 @@ namespace Questland {
 			return "guild/dissmissowner/";
 		}
 		public override StoneWWWForm POSTParams() {
-			StoneWWWForm form = new StoneWWWForm();
-			return form;
+			return new StoneWWWForm();
 		}
 	}
 }

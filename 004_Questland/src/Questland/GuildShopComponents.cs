@@ -73,8 +73,7 @@ namespace Questland
 			}
 			CheckAndRebuildCache();
 
-			var list = new List<GuildShopComponent>(_cachedComps.Values);
-			return list;
+			return new List<GuildShopComponent>(_cachedComps.Values);
 		}
 
 		private void CheckAndRebuildCache()

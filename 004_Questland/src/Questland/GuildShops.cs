@@ -85,8 +85,7 @@ namespace Questland {
 			}
 
 			CheckAndRebuildCache();
-			var result = new List<GuildShop>( _cachedGuildShops.Values );
-			return result;
+			return new List<GuildShop>( _cachedGuildShops.Values );
 		}
 
 		private void CheckAndRebuildCache() {

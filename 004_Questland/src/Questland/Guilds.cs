@@ -194,8 +194,7 @@ namespace Questland
 			var guildEntity = new InterEntity(false, DataRoot.TagData, GUILDS_LIST, id);
 			if (guildEntity.IsValid)
 			{
-				var guild = new Guild(guildEntity, this);
-				return guild;
+				return new Guild(guildEntity, this);
 			} 
 			
 			if (logMissing)
