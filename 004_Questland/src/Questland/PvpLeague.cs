@@ -227,8 +227,7 @@ namespace Questland
 				return( null );
 			}
 
-			RankingPosition rankingPosition = DataObject<RankingPositionData>.Create<RankingPosition>( rpd );
-			return rankingPosition;
+			return DataObject<RankingPositionData>.Create<RankingPosition>( rpd );
 		}
 
 		#endregion interface

@@ -32,8 +32,7 @@ namespace Questland
         {
             get
             {
-                int seconds = (int) Math.Max(0, Data.StartInTimestamp - Timer.Timestamp());
-                return seconds;
+                return (int) Math.Max(0, Data.StartInTimestamp - Timer.Timestamp());
             }
         }
         
@@ -49,8 +48,7 @@ namespace Questland
                     return -1;
                 }
                 
-                int seconds = Timer.GetSecondsLeft(TimerType.ArenaMaintenanceEnds);
-                return seconds;
+                return Timer.GetSecondsLeft(TimerType.ArenaMaintenanceEnds);
             }
         }
 
