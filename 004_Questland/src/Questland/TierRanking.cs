@@ -30,8 +30,7 @@ namespace Questland {
 			get {
 				var tiers = new DataEntity.InterEntity(Entity, false, new object[] {"tiers"});
 				var index = 0;
-				var myTiers = tiers.GetMyChildren<SingleTier>(entity => new SingleTier(entity, _type, index++));
-				return myTiers;
+				return tiers.GetMyChildren<SingleTier>(entity => new SingleTier(entity, _type, index++));
 			}
 		}
 
@@ -54,8 +53,7 @@ namespace Questland {
 		public List<PlayerRankingPosition> RankingPositions {
 			get {
 				var top100 = new DataEntity.InterEntity(Entity, false, new object[] {"top100"});
-				var result = top100.GetMyChildrenWithKeys<PlayerRankingPosition>((entity, o) => new PlayerRankingPosition(entity));
-				return result;
+				return top100.GetMyChildrenWithKeys<PlayerRankingPosition>((entity, o) => new PlayerRankingPosition(entity));
 			} 
 		}
 

@@ -24,8 +24,7 @@ namespace Questland
         {
             var jEntity = new InterEntity(_entity, false, rankingType);
             // A new list is built from the data on every call.
-            var list = jEntity.GetMyChildren(entity => new TierReward(entity));
-            return list;
+            return jEntity.GetMyChildren(entity => new TierReward(entity));
         }
 
         /// <summary>
