@@ -210,8 +210,7 @@ namespace Questland
 			{
 				if (Data.LegendaryRollGraphicId > 0)
 				{
-					var info = GameMaster.Resources.GetAssetBundleInfo(Data.LegendaryRollGraphicId);
-					return info;
+					return GameMaster.Resources.GetAssetBundleInfo(Data.LegendaryRollGraphicId);
 				}
 				else
 				{
@@ -226,8 +225,7 @@ namespace Questland
 			{
 				if (Data.ChestRollGraphicId > 0)
 				{
-					var info = GameMaster.Resources.GetAssetBundleInfo(Data.ChestRollGraphicId);
-					return info;
+					return GameMaster.Resources.GetAssetBundleInfo(Data.ChestRollGraphicId);
 				}
 				else
 				{
