@@ -8,8 +8,8 @@ public class QLGuildTentContent : MonoBehaviour
     public QLGuildTentContent() {
     }
 
-    public void Set(Transform obj) {
+    public void Set(Transform heroHolder) {
         // SetParent keeps the hero's world position, so its local offsets change.
-        obj.SetParent(_heroparent);
+        heroHolder.SetParent(_heroparent);
     }
 }

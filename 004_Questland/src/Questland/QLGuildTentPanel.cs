@@ -241,8 +241,8 @@ namespace Questland
                 return;
             }
 
-            GameObject obj = (GameObject)Instantiate(loadedObj, _content, instantiateInWorldSpace: false);
-            QLGuildTentContent tentContent = obj.GetComponent<QLGuildTentContent>();
+            GameObject tent = (GameObject)Instantiate(loadedObj, _content, instantiateInWorldSpace: false);
+            QLGuildTentContent tentContent = tent.GetComponent<QLGuildTentContent>();
             if (tentContent == null)
             {
                 Log.Message(MessageType.Warning, "Missing tent content");
