@@ -71,13 +71,13 @@ namespace Questland {
 		/// The child key is the ranking type; the entity list is rebuilt on each call.
 		/// </summary>
 		public TierRanking GetByRankingType(string type, bool log = false) {
-			var keys = _entity.GetMyChildrenWithKeys<TierRanking>((entity, o) => {
+			var rankings = _entity.GetMyChildrenWithKeys<TierRanking>((entity, o) => {
 				var str = Converter.ConvertToObject<string>(o);
 				return new TierRanking(entity, str);
 			});
-			for (int i = 0, iMax = keys.Count; i<iMax; i++) {
-				if (keys[i].RankingType()==type) {
-					return keys[i];
+			for (int i = 0, iMax = rankings.Count; i<iMax; i++) {
+				if (rankings[i].RankingType()==type) {
+					return rankings[i];
 				}
 			}
 			if (log) {
