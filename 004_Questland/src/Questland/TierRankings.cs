@@ -72,8 +72,7 @@ namespace Questland {
 		/// </summary>
 		public TierRanking GetByRankingType(string type, bool log = false) {
 			var rankings = _entity.GetMyChildrenWithKeys<TierRanking>((entity, o) => {
-				var str = Converter.ConvertToObject<string>(o);
-				return new TierRanking(entity, str);
+				return new TierRanking(entity, Converter.ConvertToObject<string>(o));
 			});
 			for (int i = 0, iMax = rankings.Count; i<iMax; i++) {
 				if (rankings[i].RankingType()==type) {
