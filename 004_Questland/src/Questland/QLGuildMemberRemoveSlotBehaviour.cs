@@ -36,10 +36,10 @@ namespace Questland
             _power.text = Lexicon.GetByTextTag("T_LEADERBOARD_PANEL_POWER", hero == null ? 0 : hero.Power);
             _avater.SetupAvatar(hero == null ? 0 : hero.ID);
 
-            string tmp;
+            string requirementError;
             // The requirement message is dropped here. RemoveFromGuild checks again and shows the
             // message when the button is pressed.
-            _removeButton.IsEnabled = guild != null && guild.AreRemoveMemberRequirementsMet(_heroID, out tmp);
+            _removeButton.IsEnabled = guild != null && guild.AreRemoveMemberRequirementsMet(_heroID, out requirementError);
             _removeButton.UpdateContent(((long)GameMaster.Hero.ID == _heroID ? "LEAVE" : "REMOVE"));
         }
 

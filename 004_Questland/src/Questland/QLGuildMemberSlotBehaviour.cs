@@ -94,12 +94,12 @@ namespace Questland
                 _sendMessageHover.SetActive((long)GameMaster.Hero.ID == _heroID);
             }
 
-            string tmp;
+            string requirementError;
             if (_removeFromGuildHover)
             {
                 // The cover is shown when there is no guild or the removal requirements fail. The
                 // failure text is not used here.
-                _removeFromGuildHover.SetActive(_guild == null || !_guild.AreRemoveMemberRequirementsMet(_heroID, out tmp));
+                _removeFromGuildHover.SetActive(_guild == null || !_guild.AreRemoveMemberRequirementsMet(_heroID, out requirementError));
             }
             if (_changeRankHover)
             {
@@ -113,8 +113,8 @@ namespace Questland
                     // The owner always gets the rank menu. Anyone else gets it only if the target
                     // may be set to Member or to Officer.
                     bool changeRankMenu = (member != null && member.GuildRank == GuildRankType.Owner) ||
-                        _guild.AreEditMemberRequirementsMet(_heroID, GuildRankType.Member, out tmp) ||
-                        _guild.AreEditMemberRequirementsMet(_heroID, GuildRankType.Officer, out tmp);
+                        _guild.AreEditMemberRequirementsMet(_heroID, GuildRankType.Member, out requirementError) ||
+                        _guild.AreEditMemberRequirementsMet(_heroID, GuildRankType.Officer, out requirementError);
 
                     _changeRankHover.SetActive(!changeRankMenu);
                 }
