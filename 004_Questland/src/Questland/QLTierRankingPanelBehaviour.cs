@@ -408,8 +408,8 @@ namespace Questland
 			var enumerator = _tierSlots.Each().GetEnumerator();
 			while (enumerator.MoveNext())
 			{
-				var s = enumerator.Current;
-				s.Value.gameObject.Deactivate();
+				var entry = enumerator.Current;
+				entry.Value.gameObject.Deactivate();
 			}
 		}
 
