@@ -551,12 +551,12 @@ namespace Questland
         {
             ClearAnims(true);
 
-            int c = GameMaster.World.NewsCarousel.ObtainTops.Count;
-            int p = SafeIndex(position, c);
+            int topsCount = GameMaster.World.NewsCarousel.ObtainTops.Count;
+            int index = SafeIndex(position, topsCount);
             var from = _carouselParent.anchoredPosition;
             // The extra half element offset suggests the strip pivot sits at its centre; this
             // target ignores the leading clone, unlike the snap indices.
-            var to = new Vector2(-(p) * _carouselOneElementWidth - 0.5f * _carouselOneElementWidth, _carouselParent.anchoredPosition.y);
+            var to = new Vector2(-(index) * _carouselOneElementWidth - 0.5f * _carouselOneElementWidth, _carouselParent.anchoredPosition.y);
             var tb = new TweenAnchoredPosition(_carouselParent, from, to);
             tb.Time = ROTATE_TO_NEXT_TIME;
             SafePlayAnim(tb);
