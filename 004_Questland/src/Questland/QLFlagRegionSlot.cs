@@ -73,8 +73,8 @@ namespace Questland
                 return _slots[flagCode];
             }
 
-            GameObject tmpObj = Instantiate(_slotPrefab, _slotsParent, false);
-            return _slots[flagCode] = tmpObj.GetComponent<QLFlagRegionSubSlot>();
+            GameObject slotObject = Instantiate(_slotPrefab, _slotsParent, false);
+            return _slots[flagCode] = slotObject.GetComponent<QLFlagRegionSubSlot>();
         }
 
         private void ScrollTo(GameObject obj)
