@@ -46,8 +46,7 @@ namespace Questland
         {
             var universalGuildRankings = _entity.GetMyChildrenWithKeys((entity, o) =>
             {
-                var key = Converter.ConvertToObject<string>(o);
-                return new UniversalGuildRanking(entity, key);
+                return new UniversalGuildRanking(entity, Converter.ConvertToObject<string>(o));
             });
 
             for (int i = 0, total = universalGuildRankings.Count; i < total; i++)

@@ -80,8 +80,7 @@ namespace Questland
 
         private int GetCurrentAmount(uint itemId)
         {
-            GearItem gearItem = _claimPopup.GetItemByTemplateID(itemId);
-            return gearItem.Amount;
+            return _claimPopup.GetItemByTemplateID(itemId).Amount;
         }
 
         private void SetupRequirements(List<MiniEventMilestoneTier.Item> requirements, long score)

@@ -243,8 +243,7 @@ namespace Questland {
 			bool setupRanked = false;
 			if (_rankingSource != null) {
 				// A player counts as ranked only when the source returns a rewards tier for them.
-				MiniEventRewards r = _rankingSource.GetMyRewardsTier();
-				setupRanked = r != null;
+				setupRanked = _rankingSource.GetMyRewardsTier() != null;
 			}
 			_rankingAvailableSwitch.SetValue(setupRanked, false);
 			if (setupRanked) {
