@@ -54,7 +54,7 @@ namespace Questland
         {
             // The local hero is answered from its own stats profile before any ranking is
             // searched, so it is found even when absent from every tab.
-            if (heroID == (long)(ulong)GameMaster.Hero.ID)
+            if (heroID == GameMaster.Hero.ID)
             {
                 return GameMaster.Hero.Stats.FakeRankingProfile;
             }
