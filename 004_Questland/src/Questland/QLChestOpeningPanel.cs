@@ -564,22 +564,22 @@ namespace Questland
 
 		private QLChestOpeningSlot GetSlot(int i)
 		{
-			QLChestOpeningSlot qLChestOpeningSlot;
-			if (_slots.TryGetValue(i, out qLChestOpeningSlot))
+			QLChestOpeningSlot slot;
+			if (_slots.TryGetValue(i, out slot))
 			{
-				return qLChestOpeningSlot;
+				return slot;
 			}
-			GameObject gameObject = Object.Instantiate(_slotPrefab, _grid);
-			if (gameObject == null)
+			GameObject slotObject = Object.Instantiate(_slotPrefab, _grid);
+			if (slotObject == null)
 			{
 				return null;
 			}
-			gameObject.transform.localScale = Vector3.one;
-			gameObject.transform.localPosition = Vector3.zero;
-			gameObject.transform.SetAsLastSibling();
-			qLChestOpeningSlot = gameObject.GetComponent<QLChestOpeningSlot>();
-			_slots[i] = qLChestOpeningSlot;
-			return qLChestOpeningSlot;
+			slotObject.transform.localScale = Vector3.one;
+			slotObject.transform.localPosition = Vector3.zero;
+			slotObject.transform.SetAsLastSibling();
+			slot = slotObject.GetComponent<QLChestOpeningSlot>();
+			_slots[i] = slot;
+			return slot;
 		}
 
 		private void OnRewardIconLoaded(int rewardIndex)
