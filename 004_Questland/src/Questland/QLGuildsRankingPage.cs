@@ -79,25 +79,25 @@ namespace Questland
 
 		private MonoBehaviour CreateSlot()
 		{
-			GameObject gameObject = Object.Instantiate(_slotPrefab.gameObject, _grid.transform, worldPositionStays: false);
-			if (gameObject == null)
+			GameObject slotObject = Object.Instantiate(_slotPrefab.gameObject, _grid.transform, worldPositionStays: false);
+			if (slotObject == null)
 			{
 				return null;
 			}
-			return gameObject.GetComponent<QLGuildRankingSlotBehaviour>();
+			return slotObject.GetComponent<QLGuildRankingSlotBehaviour>();
 		}
 
 		private void SetComponent(object itemObject, MonoBehaviour slot, int index)
 		{
 			HallOfFameGuildPosition guild = itemObject as HallOfFameGuildPosition;
-			QLGuildRankingSlotBehaviour qLGuildRankingSlotBehaviour = slot as QLGuildRankingSlotBehaviour;
-			if (qLGuildRankingSlotBehaviour == null)
+			QLGuildRankingSlotBehaviour rankingSlot = slot as QLGuildRankingSlotBehaviour;
+			if (rankingSlot == null)
 			{
 				Log.Message(MessageType.Warning, "Guild ranking slot behaviour is null");
 			}
 			else
 			{
-				qLGuildRankingSlotBehaviour.SetValues(guild);
+				rankingSlot.SetValues(guild);
 			}
 		}
 
