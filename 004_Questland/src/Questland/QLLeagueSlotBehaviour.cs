@@ -52,9 +52,9 @@ namespace Questland
 
         private void SetupBackground()
         {
-            foreach (GameObject gameObject in this._backgrounds.Each())
+            foreach (GameObject background in this._backgrounds.Each())
             {
-                gameObject.Deactivate();
+                background.Deactivate();
             }
 
             // League numbers start at 1, so league 1 uses the first background; numbers out of
