@@ -180,12 +180,12 @@ namespace Questland
 			public int CompareTo(object obj)
 			{
 				Offer model=(Offer)obj;
-				int hl = GameMaster.Hero.Stats.Level;
+				int heroLevel = GameMaster.Hero.Stats.Level;
 				// false sorts before true, so offers whose RequiredLevel is below the hero level
 				// come first, then by Order.
-				int less = (Data.RequiredLevel >= hl).CompareTo((model.Data.RequiredLevel >= hl));
-				return (less == 0 ?
-					Data.Order.CompareTo(model.Data.Order) : less);
+				int levelComparison = (Data.RequiredLevel >= heroLevel).CompareTo((model.Data.RequiredLevel >= heroLevel));
+				return (levelComparison == 0 ?
+					Data.Order.CompareTo(model.Data.Order) : levelComparison);
 			}
 
 			/// <summary>
