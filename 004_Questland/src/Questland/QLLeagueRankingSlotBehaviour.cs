@@ -383,9 +383,9 @@ namespace Questland
                 // For unranked heroes the promotion cutoff is the drop count of the league-count
                 // entry times its subleague count, e.g. 5 drops times 4 subleagues marks positions
                 // 1 to 20 as promoted.
-                int un = GameMaster.World.Config.GetDropCount(GameMaster.World.Config.PvpLeaguesCount) *
+                int promotionCutoff = GameMaster.World.Config.GetDropCount(GameMaster.World.Config.PvpLeaguesCount) *
                          PvpLeagues.GetSubleaguesCount(GameMaster.World.Config.PvpLeaguesCount);
-                if (this.RankingPosition.Position <= un)
+                if (this.RankingPosition.Position <= promotionCutoff)
                 {
                     return 1;
                 }
