@@ -106,14 +106,14 @@ namespace Questland
             get
             {
                 var items = new InterEntity(_entity, false, "items");
-                List<GearItem> _retList = items.GetMyChildren<GearItem>(delegate(InterEntity entity)
+                List<GearItem> itemList = items.GetMyChildren<GearItem>(delegate(InterEntity entity)
                 {
                     uint tplId = entity.Value<uint>(false, 0);
                     int amount = entity.Value<int>(false, 1);
                     return GearItem.CreateItem(tplId, amount);
                 });
 
-                if (_retList == null)
+                if (itemList == null)
                 {
                     GLog.Warning("can't get items in reward info");
                     // Callers get null here, not an empty list; ItemsWithCurrencies starts from an
@@ -123,10 +123,10 @@ namespace Questland
                 
                 if (_addedItems.Count > 0)
                 {
-                    _retList.AddRange(_addedItems);
+                    itemList.AddRange(_addedItems);
                 }
 
-                return _retList;
+                return itemList;
             }
         }
 
