@@ -55,23 +55,23 @@ namespace Questland
 
         private void UpdateTimer(bool isEndTimer)
         {
-            var _secNew = isEndTimer ? GetSecondsLeftToEnd() : GetSecondsLeftToStart();
+            var newSecondsLeft = isEndTimer ? GetSecondsLeftToEnd() : GetSecondsLeftToStart();
             _isEndTimerDisabled = !isEndTimer;
 
             // Once time runs out, SendRequest is called every frame, so subclasses must guard
             // against duplicate requests.
-            if (_secNew <= 0)
+            if (newSecondsLeft <= 0)
             {
                 SendRequest();
             }
 
             // Text and colour are rebuilt only when the whole second changes.
-            if (_secondsLeft == _secNew)
+            if (_secondsLeft == newSecondsLeft)
             {
                 return;
             }
 
-            _secondsLeft = _secNew;
+            _secondsLeft = newSecondsLeft;
             ChangeTimerColor(_secondsLeft, isEndTimer);
             _timer.text = FormatTimerText(isEndTimer ? _endTimerTag : _startTimerTag, _timerFormat, _secondsLeft);
             _timer.gameObject.Activate();
