@@ -58,7 +58,7 @@ namespace Questland
 			{
 				// First run defaults to the guild tab (1) when the hero has a guild, otherwise
 				// global (0).
-				GameplaySettings.ChatTab.Set((GameMaster.Hero.Stats.GuildID > 0) ? 1 : 0);
+				GameplaySettings.ChatTab.Set((GameMaster.Hero.Stats.GuildID > 0) ? (int)QLChatPopupBehaviour.Tab.Guild : (int)QLChatPopupBehaviour.Tab.Global);
 			}
 			else
 			{
@@ -66,7 +66,7 @@ namespace Questland
 				// The private tab is not shown here, so it falls back the same way.
 				if (tab == QLChatPopupBehaviour.Tab.Private)
 				{
-					GameplaySettings.ChatTab.Set((GameMaster.Hero.Stats.GuildID > 0) ? 1 : 0);
+					GameplaySettings.ChatTab.Set((GameMaster.Hero.Stats.GuildID > 0) ? (int)QLChatPopupBehaviour.Tab.Guild : (int)QLChatPopupBehaviour.Tab.Global);
 				}
 			}
 			// Delayed one frame so the scroll snap has laid out its pages before jumping.
@@ -182,13 +182,13 @@ namespace Questland
 		/// </summary>
 		public void OpenGlobalChat()
 		{
-			OnTabSelected(0);
+			OnTabSelected((int)QLChatPopupBehaviour.Tab.Global);
 			PopupManager.Instance.ShowPopup(PopupType.Chat);
 		}
 
 		public void OpenGuildChat()
 		{
-			OnTabSelected(1);
+			OnTabSelected((int)QLChatPopupBehaviour.Tab.Guild);
 			PopupManager.Instance.ShowPopup(PopupType.Chat);
 		}
 	}
