@@ -163,7 +163,7 @@ namespace Questland
 		{
 			_isLoading = true;
 			SelectedTab = Tab.Tiers;
-			_tabsSnap.Snap(0, instant: false);
+			_tabsSnap.Snap((int)Tab.Tiers, instant: false);
 			// Plain assignment rather than +=, so only this panel is notified; OnDisable clears it
 			// again.
 			_miniEventRankings.OnRankingRefreshed = OnRankingRefreshed;

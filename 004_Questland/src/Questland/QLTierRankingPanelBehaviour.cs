@@ -153,7 +153,7 @@ namespace Questland
 		protected override void OnEnable()
 		{
 			SelectedTab = Tab.Tiers;
-			_tabsSnap.Snap(0, true);
+			_tabsSnap.Snap((int)Tab.Tiers, true);
 
 			TierRankings.OnTierRankingsRefreshed += OnRankingRefreshed;
 
