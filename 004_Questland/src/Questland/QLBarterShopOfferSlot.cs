@@ -188,9 +188,9 @@ namespace Questland
             if (_offerIcon == null)
             {
                 var icon = ResourceLoader.CreateIcon(_itemContainer.transform);
-                var iconS = icon.GetComponent<QLItemIcon>();
-                if(iconS != null)
-                    _offerIcon = iconS;
+                var itemIcon = icon.GetComponent<QLItemIcon>();
+                if(itemIcon != null)
+                    _offerIcon = itemIcon;
             }
 
             if (_offerIcon == null)
@@ -318,12 +318,12 @@ namespace Questland
             {
                 // Parts open the details of the item they combine into, with the part's origin
                 // copied onto it.
-                var temp = item.IsPart ? item.ShardCombineItem : item;
-                if (item.IsPart) temp.Data.Origin = item.Origin;
+                var detailsItem = item.IsPart ? item.ShardCombineItem : item;
+                if (item.IsPart) detailsItem.Data.Origin = item.Origin;
                 
                 PopupManager.Instance.ShowPopup(PopupType.ItemComaprison, new QLItemDetailsBehaviour.Parameters
                 {
-                    Item = temp,
+                    Item = detailsItem,
                     ItemPart = item.IsPart ? item : null
                 });
             }
