@@ -160,10 +160,10 @@ namespace Questland
 			var ranking = TierRanking;
 			if (ranking == null)
 			{
-				var tr = Di.Resolve<TierRankings>();
-				if (tr != null)
+				var tierRankings = Di.Resolve<TierRankings>();
+				if (tierRankings != null)
 				{
-					tr.Refresh(SelectedType, SetupOnEnable);
+					tierRankings.Refresh(SelectedType, SetupOnEnable);
 				}
 			}
 			else
@@ -214,8 +214,8 @@ namespace Questland
 
 		private void SetupRanking(bool firstEnter = false)
 		{
-			var tr = TierRanking;
-			if (tr == null)
+			var ranking = TierRanking;
+			if (ranking == null)
 			{
 				GLog.Warning("ranking is null");
 				_grid.gameObject.Deactivate();
@@ -224,8 +224,8 @@ namespace Questland
 
 			_grid.gameObject.Activate();
 
-			var rankingPositions = tr.RankingPositions;
-			var tiers = tr.Top100Tiers;
+			var rankingPositions = ranking.RankingPositions;
+			var tiers = ranking.Top100Tiers;
 			var totalItemsCount = 0;
 			_grid.RemoveAllGridItems();
 			_indexesOfTierSlots.Clear();
@@ -378,8 +378,8 @@ namespace Questland
 				}
 
 				slot.gameObject.Activate();
-				var tr = _settings.GetTierRankingSetup(tier.RankingTierType());
-				if (tr == null)
+				var rankingSetup = _settings.GetTierRankingSetup(tier.RankingTierType());
+				if (rankingSetup == null)
 				{
 					GLog.Warning("Not found settings for tier ranking type", "Not found settings for rank type: " + tier.RankingTierType());
 					// A tier with no setup deactivates the whole panel, not the slot, and its slot
@@ -387,7 +387,7 @@ namespace Questland
 					gameObject.Deactivate();
 					continue;
 				}
-				slot.Set(tier, tr, _settings, i);
+				slot.Set(tier, rankingSetup, _settings, i);
 				i++;
 			}
 
