@@ -13,7 +13,7 @@ namespace Questland
 
         public void SetRenderTexture(RenderTexture petTexture)
         {
-            this._petImage.texture = (Texture)petTexture;
+            this._petImage.texture = petTexture;
         }
     }
 }

@@ -40,8 +40,8 @@ namespace Questland
     {
       get
       {
-        if (!((UnityEngine.Object) this._petSkillsPrefab != (UnityEngine.Object) null))
-          this._petSkillsPrefab = UnityEngine.Object.Instantiate<QLPetSkillsPrefabBehaviour>(this._skillsPrefab, (Transform) this._skillParent, false);
+        if (!(this._petSkillsPrefab != null))
+          this._petSkillsPrefab = UnityEngine.Object.Instantiate<QLPetSkillsPrefabBehaviour>(this._skillsPrefab, this._skillParent, false);
         return this._petSkillsPrefab;
       }
     }
@@ -50,7 +50,7 @@ namespace Questland
     {
       get
       {
-        return this._config != null ? this._config.Pet : (GearItem) null;
+        return this._config != null ? this._config.Pet : null;
       }
     }
 
@@ -75,7 +75,7 @@ namespace Questland
     {
       // Same pet id and evolve level with a live model keeps the current graphics and skips the
       // reload.
-      if ((UnityEngine.Object) this._petGraphic != (UnityEngine.Object) null && this.Pet != null && this.Pet.ID == this._lastPetId && this.Pet.PetEvolveLevel == this._lastPetEvolve)
+      if (this._petGraphic != null && this.Pet != null && this.Pet.ID == this._lastPetId && this.Pet.PetEvolveLevel == this._lastPetEvolve)
         return;
       // Cached identity is reset before destroying, so a failed or null load does not count as
       // loaded.
@@ -88,24 +88,24 @@ namespace Questland
       this._lastPetEvolve = this.Pet.PetEvolveLevel;
       // Background loads first, then the pet model; both callbacks check this popup still exists
       // since it can be destroyed while loading.
-      this.SetupPetBackgroundGraphic((Action<QLPetBackgroundBehaviour>) (backgroundBehaviour =>
+      this.SetupPetBackgroundGraphic(backgroundBehaviour =>
       {
-        if ((UnityEngine.Object) this == (UnityEngine.Object) null || this.Destroyed())
+        if (this == null || this.Destroyed())
           return;
-        if ((UnityEngine.Object) backgroundBehaviour == (UnityEngine.Object) null)
+        if (backgroundBehaviour == null)
           return;
         // Reads Pet at callback time, so a newer config set in between is what gets loaded.
-        ResourceLoader.LoadPetGraphic(this.Pet, this._petTransform, (Action<UUIPetBahaviour>) (petBehaviour =>
+        ResourceLoader.LoadPetGraphic(this.Pet, this._petTransform, petBehaviour =>
         {
-          if ((UnityEngine.Object) this == (UnityEngine.Object) null || this.Destroyed())
+          if (this == null || this.Destroyed())
           {
-            if ((UnityEngine.Object) petBehaviour != (UnityEngine.Object) null)
-              UnityEngine.Object.Destroy((UnityEngine.Object) petBehaviour.gameObject);
+            if (petBehaviour != null)
+              UnityEngine.Object.Destroy(petBehaviour.gameObject);
             return;
           }
-          if ((UnityEngine.Object) petBehaviour == (UnityEngine.Object) null)
+          if (petBehaviour == null)
           {
-            this._petGraphic = (UUIPetBahaviour) null;
+            this._petGraphic = null;
             backgroundBehaviour.gameObject.Deactivate();
           }
           else
@@ -116,8 +116,8 @@ namespace Questland
             // Runs after the model exists so its renderers pick up the popup's current depth.
             this.SetupCanvasessortingOrder();
           }
-        }));
-      }));
+        });
+      });
     }
 
     private void SetupCanvasessortingOrder()
@@ -128,15 +128,15 @@ namespace Questland
 
     private void DestroyBothPetGraphics()
     {
-      if ((UnityEngine.Object) this._petGraphic != (UnityEngine.Object) null)
+      if (this._petGraphic != null)
       {
-        UnityEngine.Object.Destroy((UnityEngine.Object) this._petGraphic.gameObject);
-        this._petGraphic = (UUIPetBahaviour) null;
+        UnityEngine.Object.Destroy(this._petGraphic.gameObject);
+        this._petGraphic = null;
       }
-      if (!((UnityEngine.Object) this._backgroundGraphic != (UnityEngine.Object) null))
+      if (!(this._backgroundGraphic != null))
         return;
-      UnityEngine.Object.Destroy((UnityEngine.Object) this._backgroundGraphic.gameObject);
-      this._backgroundGraphic = (QLPetBackgroundBehaviour) null;
+      UnityEngine.Object.Destroy(this._backgroundGraphic.gameObject);
+      this._backgroundGraphic = null;
     }
 
     /// <summary>
@@ -150,19 +150,19 @@ namespace Questland
         petPosition(null);
       }
       else
-        ResourceLoader.LoadPetBackgroundGraphic(this.Pet, (RectTransform) this._backgroundPrefabParent, (Action<QLPetBackgroundBehaviour>) (behaviour =>
+        ResourceLoader.LoadPetBackgroundGraphic(this.Pet, this._backgroundPrefabParent, behaviour =>
         {
-          if ((UnityEngine.Object) this == (UnityEngine.Object) null || this.Destroyed())
+          if (this == null || this.Destroyed())
           {
             petPosition(null);
           }
           else
           {
             this._backgroundGraphic = behaviour;
-            if ((UnityEngine.Object) this._backgroundGraphic == (UnityEngine.Object) null)
+            if (this._backgroundGraphic == null)
             {
               GLog.Warning("Given background pet behaviour is null");
-              petPosition((QLPetBackgroundBehaviour) null);
+              petPosition(null);
             }
             else
             {
@@ -170,7 +170,7 @@ namespace Questland
               petPosition(behaviour);
             }
           }
-        }));
+        });
     }
 
     private void SetupPetQuality()
@@ -186,7 +186,7 @@ namespace Questland
     private void SetupSkills()
     {
       // Getter instantiates on first access; the null check covers a failed instantiation.
-      if (!((UnityEngine.Object) this.SkillsSpawnedPrefab != (UnityEngine.Object) null))
+      if (!(this.SkillsSpawnedPrefab != null))
         return;
       this.SkillsSpawnedPrefab.Setup(this.Pet);
     }
@@ -195,14 +195,14 @@ namespace Questland
     {
       if (PopupManager.Instance.IsPopupVisible(PopupType.PetSkillUpgrade))
         return;
-      PopupManager.Instance.ShowPopup(PopupType.PetSkillUpgrade, (object) this.Pet, (System.Action) null, (System.Action) null);
+      PopupManager.Instance.ShowPopup(PopupType.PetSkillUpgrade, this.Pet, null, null);
     }
 
     public void OnClickEvolveButton()
     {
       if (PopupManager.Instance.IsPopupVisible(PopupType.PetEvolve))
         return;
-      PopupManager.Instance.ShowPopup(PopupType.PetEvolve, (object) this.Pet, (System.Action) null, (System.Action) null);
+      PopupManager.Instance.ShowPopup(PopupType.PetEvolve, this.Pet, null, null);
     }
 
     public void OnClickEquip()
