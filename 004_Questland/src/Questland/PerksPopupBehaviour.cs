@@ -68,7 +68,7 @@ namespace Questland
 
         private PerksPerLevelSlotBehaviour CreateGridItemDelegate()
         {
-            return UnityEngine.Object.Instantiate<PerksPerLevelSlotBehaviour>(this._prefab, ((Component)this._grid).transform, false);
+            return UnityEngine.Object.Instantiate<PerksPerLevelSlotBehaviour>(this._prefab, this._grid.transform, false);
         }
 
         private void OnUpdateGridItemDelegate(object item, MonoBehaviour behaviour, int slotIndex)
@@ -76,7 +76,7 @@ namespace Questland
             PerksPerLevelSlotBehaviour slot = behaviour as PerksPerLevelSlotBehaviour;
             // Slot may be null when the grid hands back a behaviour of another type; the page is
             // then left unset.
-            if (!((UnityEngine.Object)slot == (UnityEngine.Object)null))
+            if (!(slot == null))
             {
                 // Items are the boxed level ints added in SetupSlots, so the cast holds only while
                 // that is the sole source of items.
@@ -101,7 +101,7 @@ namespace Questland
         {
             if (config == null)
                 GLog.Warning("Given popup config is null");
-            this._perks = config == null ? (Perks)null : config.Perks;
+            this._perks = config == null ? null : config.Perks;
             if (this._perks == null && config != null)
                 GLog.Warning("Config is not null but given Perks are.");
             // With no perks the popup still opens on level 1 with empty texts and no pages.
@@ -208,7 +208,7 @@ namespace Questland
                     }
                     else
                         textTag = Lexicon.GetByTextTag("I_VIP_STATUS_PERKS_POINTS_TO_NEXT_LEVEL");
-                    this._pointsToNextLevel.text = string.Format(textTag, (object)StringFormatter.StatNumber(exp, false));
+                    this._pointsToNextLevel.text = string.Format(textTag, StringFormatter.StatNumber(exp, false));
                 }
             }
         }
@@ -230,17 +230,17 @@ namespace Questland
                 val1 = val2 - 1;
                 num = 1f;
             }
-            if ((UnityEngine.Object)this._currentProgress != (UnityEngine.Object)null)
+            if (this._currentProgress != null)
             {
                 if (this._perks != null)
-                    this._currentProgress.text = this._perks.IsMaxLevelReached() ? Lexicon.GetByTextTag("I_VIP_STATUS_PERKS_MAX_LEVEL_REACHED") : string.Format("{0}/{1}", (object)a, (object)b);
+                    this._currentProgress.text = this._perks.IsMaxLevelReached() ? Lexicon.GetByTextTag("I_VIP_STATUS_PERKS_MAX_LEVEL_REACHED") : string.Format("{0}/{1}", a, b);
                 else
                     this._currentProgress.text = string.Empty;
             }
             this._currentLevelLabel.text = val1.ToString();
             this._nextLevelLabel.text = val2.ToString();
             // A full bar is set without animation in 0.2; partial progress animates over 0.5.
-            if ((double)num >= 1.0)
+            if (num >= 1.0)
                 this._progress.SetValue(1f, false, 0.2f);
             else
                 this._progress.SetValue(num, true, 0.5f);
@@ -264,7 +264,7 @@ namespace Questland
                 else
                 {
                     for (int index = 1; index <= possibleLevels; ++index)
-                        this._grid.AddGridItem((object)index);
+                        this._grid.AddGridItem(index);
                     // Snap must know the page count up front, since the grid only creates the
                     // visible slots.
                     this._gridSnap.OverrideChildsCount(possibleLevels);
@@ -287,7 +287,7 @@ namespace Questland
             for (int level = 1; level <= possibleLevels; ++level)
             {
                 PerkPaginationButton paginationButton = this.GetPaginationButton(index);
-                if ((UnityEngine.Object)paginationButton == (UnityEngine.Object)null)
+                if (paginationButton == null)
                 {
                     GLog.Warning("Pagination button is null");
                     // Stops at the first missing button, leaving later levels without pagination.
@@ -344,7 +344,7 @@ namespace Questland
             {
                 // Created lazily and parented to the layout, so position in the strip follows
                 // creation order.
-                paginationButton = UnityEngine.Object.Instantiate<PerkPaginationButton>(this._paginationPrefab, (Transform)this._layoutForPagination, false);
+                paginationButton = UnityEngine.Object.Instantiate<PerkPaginationButton>(this._paginationPrefab, this._layoutForPagination, false);
                 this._paginationButtons[index] = paginationButton;
             }
             return paginationButton;
@@ -425,12 +425,12 @@ namespace Questland
 
         private void GoToGuildDonate()
         {
-            GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.GuildHouse, (Action)null, (Action)null, false);
+            GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.GuildHouse, null, null, false);
         }
 
         private void GoToShop()
         {
-            GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.SpecialOffers, false, (Action)null);
+            GameMaster.Switcher.ShowPremiumShops(QLPremiumShopsBehaviour.PremiumShopTabs.SpecialOffers, false, null);
         }
 
         /// <summary>

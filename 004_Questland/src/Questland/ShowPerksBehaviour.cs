@@ -46,11 +46,11 @@ namespace Questland
 
         public void Refresh()
         {
-            this._perks = (Perks)null;
+            this._perks = null;
             if (this.Perks == null)
                 GLog.Warning("Perks are null for type", new object[1]
                 {
-                    (object) ("Perks type : " + this._perksType)
+                    "Perks type : " + this._perksType
                 });
             this.SetupPointsForNextLevel();
             this.SetupProgress();
@@ -60,7 +60,7 @@ namespace Questland
         {
             // Every label is optional; missing references are skipped so the widget works with
             // partial layouts.
-            if ((UnityEngine.Object)this._pointsToNextLevel == (UnityEngine.Object)null)
+            if (this._pointsToNextLevel == null)
                 return;
             if (this.Perks == null)
             {
@@ -88,7 +88,7 @@ namespace Questland
                     }
                     else
                         textTag = Lexicon.GetByTextTag("I_VIP_STATUS_PERKS_POINTS_TO_NEXT_LEVEL");
-                    this._pointsToNextLevel.text = string.Format(textTag, (object)StringFormatter.StatNumber(exp, false));
+                    this._pointsToNextLevel.text = string.Format(textTag, StringFormatter.StatNumber(exp, false));
                 }
             }
         }
@@ -108,25 +108,25 @@ namespace Questland
                 val1 = val2 - 1;
                 num = 1f;
             }
-            if ((UnityEngine.Object)this._currentProgress != (UnityEngine.Object)null)
+            if (this._currentProgress != null)
             {
                 if (this.Perks != null)
                 {
                     // Icon is prefixed only when enabled; otherwise the format leaves a leading
                     // space.
                     string perkIcon = this._showPerkIcon ? QLTextIconGetter.GetPerkIcon(this._perksType) : string.Empty;
-                    this._currentProgress.text = this.Perks.IsMaxLevelReached() ? Lexicon.GetByTextTag("I_VIP_STATUS_PERKS_MAX_LEVEL_REACHED") : string.Format("{0} {1} / {2}", (object)perkIcon, (object)StringFormatter.StatNumber(a, false), (object)StringFormatter.StatNumber(b, false));
+                    this._currentProgress.text = this.Perks.IsMaxLevelReached() ? Lexicon.GetByTextTag("I_VIP_STATUS_PERKS_MAX_LEVEL_REACHED") : string.Format("{0} {1} / {2}", perkIcon, StringFormatter.StatNumber(a, false), StringFormatter.StatNumber(b, false));
                 }
                 else
                     this._currentProgress.text = string.Empty;
             }
-            if ((UnityEngine.Object)this._currentLevelLabel != (UnityEngine.Object)null)
+            if (this._currentLevelLabel != null)
                 this._currentLevelLabel.text = val1.ToString();
-            if ((UnityEngine.Object)this._nextLevelLabel != (UnityEngine.Object)null)
+            if (this._nextLevelLabel != null)
                 this._nextLevelLabel.text = val2.ToString();
-            if ((UnityEngine.Object)this._progress == (UnityEngine.Object)null)
+            if (this._progress == null)
                 return;
-            if ((double)num >= 1.0)
+            if (num >= 1.0)
                 this._progress.SetValue(1f, false, 0.2f);
             else
                 this._progress.SetValue(num, true, 0.5f);
@@ -138,10 +138,10 @@ namespace Questland
                 return;
             // Passes the type, not the perks object; the popup resolves perks again through
             // Config.
-            PopupManager.Instance.ShowPopup(PopupType.Perks, (object)new PerksPopupBehaviour.Config()
+            PopupManager.Instance.ShowPopup(PopupType.Perks, new PerksPopupBehaviour.Config()
             {
                 Type = this.Perks.Type
-            }, (System.Action)null, (System.Action)null);
+            }, null, null);
         }
     }
 }

@@ -19,18 +19,18 @@ namespace Questland
             this._perk = perk;
             // A null perk clears the text instead of keeping the previous one.
             string text = this._perk != null ? this._perk.TextToShow(level) : string.Empty;
-            if ((bool)((Object)this._text))
+            if (this._text)
                 this._text.text = text;
-            if (!(bool)((Object)this._heightFitter))
+            if (!this._heightFitter)
                 return;
             this._heightFitter.SetText(text, false);
         }
 
         public void SetPerk(string text)
         {
-            if ((bool)((Object)this._text))
+            if (this._text)
                 this._text.text = text;
-            if (!(bool)((Object)this._heightFitter))
+            if (!this._heightFitter)
                 return;
             this._heightFitter.SetText(text, false);
         }
