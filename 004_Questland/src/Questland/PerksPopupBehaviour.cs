@@ -149,7 +149,7 @@ namespace Questland
             else
             {
                 string type = this._perks.Type;
-                string str = string.Empty;
+                string qmarkText = string.Empty;
                 // The _qmarks list is read by position: 0 for guild, 1 for VIP, 2 for fame; a
                 // shorter list leaves the help string empty rather than throwing.
                 if (!(type == "guild_level"))
@@ -157,14 +157,14 @@ namespace Questland
                     if (!(type == "vip_status"))
                     {
                         if (type == "fame_level" && this._qmarks.Count > 2)
-                            str = this._qmarks[2];
+                            qmarkText = this._qmarks[2];
                     }
                     else if (this._qmarks.Count > 1)
-                        str = this._qmarks[1];
+                        qmarkText = this._qmarks[1];
                 }
                 else if (this._qmarks.Count > 0)
-                    str = this._qmarks[0];
-                this._qmark.UpdateQmarkString(str);
+                    qmarkText = this._qmarks[0];
+                this._qmark.UpdateQmarkString(qmarkText);
             }
         }
 
@@ -219,31 +219,31 @@ namespace Questland
         /// </summary>
         private void SetupProgress()
         {
-            int val1 = this._perks != null ? this._perks.CurrentLevel() : 1;
-            int val2 = val1 + 1;
-            int a = 0;
-            int b = 0;
-            float num = this._perks != null ? this._perks.Progress(out a, out b) : 0.0f;
-            if (this._perks != null && this._perks.PossibleLevels <= val1)
+            int currentLevel = this._perks != null ? this._perks.CurrentLevel() : 1;
+            int nextLevel = currentLevel + 1;
+            int currentToNextLevelExp = 0;
+            int expToNextLevel = 0;
+            float progress = this._perks != null ? this._perks.Progress(out currentToNextLevelExp, out expToNextLevel) : 0.0f;
+            if (this._perks != null && this._perks.PossibleLevels <= currentLevel)
             {
-                val2 = this._perks.PossibleLevels;
-                val1 = val2 - 1;
-                num = 1f;
+                nextLevel = this._perks.PossibleLevels;
+                currentLevel = nextLevel - 1;
+                progress = 1f;
             }
             if (this._currentProgress != null)
             {
                 if (this._perks != null)
-                    this._currentProgress.text = this._perks.IsMaxLevelReached() ? Lexicon.GetByTextTag("I_VIP_STATUS_PERKS_MAX_LEVEL_REACHED") : string.Format("{0}/{1}", a, b);
+                    this._currentProgress.text = this._perks.IsMaxLevelReached() ? Lexicon.GetByTextTag("I_VIP_STATUS_PERKS_MAX_LEVEL_REACHED") : string.Format("{0}/{1}", currentToNextLevelExp, expToNextLevel);
                 else
                     this._currentProgress.text = string.Empty;
             }
-            this._currentLevelLabel.text = val1.ToString();
-            this._nextLevelLabel.text = val2.ToString();
+            this._currentLevelLabel.text = currentLevel.ToString();
+            this._nextLevelLabel.text = nextLevel.ToString();
             // A full bar is set without animation in 0.2; partial progress animates over 0.5.
-            if (num >= 1.0)
+            if (progress >= 1.0)
                 this._progress.SetValue(1f, false, 0.2f);
             else
-                this._progress.SetValue(num, true, 0.5f);
+                this._progress.SetValue(progress, true, 0.5f);
         }
 
         private void SetupSlots()
@@ -325,11 +325,11 @@ namespace Questland
         private void RefreshPaginationButtons()
         {
             // Without perks no level equals int.MaxValue, so no button is marked last.
-            int num = this._perks != null ? this._perks.PossibleLevels : int.MaxValue;
+            int lastLevel = this._perks != null ? this._perks.PossibleLevels : int.MaxValue;
             foreach (KeyValuePair<int, PerkPaginationButton> paginationButton in this._paginationButtons)
             {
                 paginationButton.Value.IsActive.Value = paginationButton.Value.Level == this._currentlySelectedLevel;
-                paginationButton.Value.IsLastSlot.Value = paginationButton.Value.Level == num;
+                paginationButton.Value.IsLastSlot.Value = paginationButton.Value.Level == lastLevel;
                 // Keeps the pagination strip scrolled to the active button; the key is the
                 // button's creation index, which is its position in the layout.
                 if (paginationButton.Value.IsActive.Value)

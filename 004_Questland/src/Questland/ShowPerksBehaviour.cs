@@ -95,18 +95,18 @@ namespace Questland
 
         private void SetupProgress()
         {
-            int val1 = this.Perks != null ? this.Perks.CurrentLevel() : 1;
-            int val2 = val1 + 1;
-            int a = 0;
-            int b = 0;
-            float num = this.Perks != null ? this.Perks.Progress(out a, out b) : 0.0f;
+            int currentLevel = this.Perks != null ? this.Perks.CurrentLevel() : 1;
+            int nextLevel = currentLevel + 1;
+            int currentToNextLevelExp = 0;
+            int expToNextLevel = 0;
+            float progress = this.Perks != null ? this.Perks.Progress(out currentToNextLevelExp, out expToNextLevel) : 0.0f;
             // At or past the last level, labels show the final step and the bar is full, e.g. 10
             // levels gives "9" and "10".
-            if (this.Perks != null && this.Perks.PossibleLevels <= val1)
+            if (this.Perks != null && this.Perks.PossibleLevels <= currentLevel)
             {
-                val2 = this.Perks.PossibleLevels;
-                val1 = val2 - 1;
-                num = 1f;
+                nextLevel = this.Perks.PossibleLevels;
+                currentLevel = nextLevel - 1;
+                progress = 1f;
             }
             if (this._currentProgress != null)
             {
@@ -115,21 +115,21 @@ namespace Questland
                     // Icon is prefixed only when enabled; otherwise the format leaves a leading
                     // space.
                     string perkIcon = this._showPerkIcon ? QLTextIconGetter.GetPerkIcon(this._perksType) : string.Empty;
-                    this._currentProgress.text = this.Perks.IsMaxLevelReached() ? Lexicon.GetByTextTag("I_VIP_STATUS_PERKS_MAX_LEVEL_REACHED") : string.Format("{0} {1} / {2}", perkIcon, StringFormatter.StatNumber(a, false), StringFormatter.StatNumber(b, false));
+                    this._currentProgress.text = this.Perks.IsMaxLevelReached() ? Lexicon.GetByTextTag("I_VIP_STATUS_PERKS_MAX_LEVEL_REACHED") : string.Format("{0} {1} / {2}", perkIcon, StringFormatter.StatNumber(currentToNextLevelExp, false), StringFormatter.StatNumber(expToNextLevel, false));
                 }
                 else
                     this._currentProgress.text = string.Empty;
             }
             if (this._currentLevelLabel != null)
-                this._currentLevelLabel.text = val1.ToString();
+                this._currentLevelLabel.text = currentLevel.ToString();
             if (this._nextLevelLabel != null)
-                this._nextLevelLabel.text = val2.ToString();
+                this._nextLevelLabel.text = nextLevel.ToString();
             if (this._progress == null)
                 return;
-            if (num >= 1.0)
+            if (progress >= 1.0)
                 this._progress.SetValue(1f, false, 0.2f);
             else
-                this._progress.SetValue(num, true, 0.5f);
+                this._progress.SetValue(progress, true, 0.5f);
         }
 
         public void OnClickBtn()
