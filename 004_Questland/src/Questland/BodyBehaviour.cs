@@ -66,7 +66,7 @@ namespace Questland
 		/// <summary>
 		/// Profile IDs of zero or less are treated as the local hero.
 		/// </summary>
-		public bool UserMainHero { get { return ProfileID == (long) GameMaster.Hero.ID || ProfileID <= 0; } }
+		public bool UserMainHero { get { return ProfileID == GameMaster.Hero.ID || ProfileID <= 0; } }
 
 		#endregion
 
@@ -690,7 +690,7 @@ namespace Questland
 
 		private Dictionary<GearItem.EquipSlot, GearItem> GetEquippedItems()
 		{
-			if (UserMainHero || ProfileID == (long) GameMaster.Hero.ID )
+			if (UserMainHero || ProfileID == GameMaster.Hero.ID )
 			{
 				return GameMaster.Hero.Gear.GetAllEquippedItems();
 			}
@@ -752,7 +752,7 @@ namespace Questland
 		private void UpdateHeroAnimationType()
 		{
 			GearItem leftItem = null;
-			if (!UserMainHero && ProfileID != (long) GameMaster.Hero.ID)
+			if (!UserMainHero && ProfileID != GameMaster.Hero.ID)
 			{
 				Dictionary<GearItem.EquipSlot, GearItem> dictionary = GameMaster.World.HeroProfileItems.GetEquippedItemsForHero(ProfileID);
 				if (dictionary != null)

@@ -2053,12 +2053,12 @@ namespace Questland
         {
             // For the local hero, collection stats come from the own item store; other heroes'
             // equipped items use the profile store keyed by owner.
-            if (EquippedOn == EquipedPlace.Hero && UserID == (long)GameMaster.Hero.ID)
+            if (EquippedOn == EquipedPlace.Hero && UserID == GameMaster.Hero.ID)
             {
                 return GameMaster.World.Items.GetAllCollectionsStat(type);
             }
             
-            if(EquippedOn == EquipedPlace.Hero && UserID != (long)GameMaster.Hero.ID)
+            if(EquippedOn == EquipedPlace.Hero && UserID != GameMaster.Hero.ID)
             {
                 return GameMaster.World.HeroProfileItems.GetAllCollectionsStat(type, UserID);
             }
@@ -2227,7 +2227,7 @@ namespace Questland
                    IsWearable() &&
                    !IsEquippedAnywhere() &&
                    ReforgePowderToReturn <= 0 &&
-                   UserID == (long)GameMaster.Hero.ID;
+                   UserID == GameMaster.Hero.ID;
         }
         
         public void GeneratePartsReward(ref Reward reward)

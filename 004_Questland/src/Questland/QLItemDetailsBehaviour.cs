@@ -495,7 +495,7 @@ namespace Questland
             if (_goToDivideContainer == null)
                 return;
             
-            bool isOwned = Item.UserID == (long) GameMaster.Hero.ID;
+            bool isOwned = Item.UserID == GameMaster.Hero.ID;
             _goToDivideContainer.ChangeActive(isOwned && _isStatCut);
         }
 
@@ -589,7 +589,7 @@ namespace Questland
 
             // hide for parts, items that are not ours and the runes view
             // if item is equipped - we can't break it down (has to be unequipped first)
-            if (_itemPart != null || Item == null || Item.UserID != (long) GameMaster.Hero.ID ||
+            if (_itemPart != null || Item == null || Item.UserID != GameMaster.Hero.ID ||
                 _showRunes || Item.IsEquippedAnywhere())
             {
                 _splitToPartsContainer.Deactivate();
@@ -660,7 +660,7 @@ namespace Questland
                                                    Item.Origin == ItemOrigin.Hero &&
                                                    !Item.IsValuable &&
                                                    !_buyButton.gameObject.activeSelf &&
-                                                   Item.UserID == (long) GameMaster.Hero.ID);
+                                                   Item.UserID == GameMaster.Hero.ID);
             _upgradeButton.IsEnabled = Item != null && Item.EquippedOn != GearItem.EquipedPlace.Collection1 &&
                                        Item.EquippedOn != GearItem.EquipedPlace.Collection2 &&
                                        Item.EquippedOn != GearItem.EquipedPlace.Collection3;
@@ -682,12 +682,12 @@ namespace Questland
             _boostButton.gameObject.ChangeActive(Item.Origin == ItemOrigin.Hero &&
                                                  !Item.IsValuable &&
                                                  !_buyButton.gameObject.activeSelf &&
-                                                 Item.UserID == (long) GameMaster.Hero.ID);
+                                                 Item.UserID == GameMaster.Hero.ID);
         }
 
         private void SetupCraftButton()
         {
-            if (_itemPart == null || _heroProfileID != 0 || _itemPart.UserID != (long) GameMaster.Hero.ID)
+            if (_itemPart == null || _heroProfileID != 0 || _itemPart.UserID != GameMaster.Hero.ID)
             {
                 _mergeButton.gameObject.Deactivate();
                 return;
@@ -704,7 +704,7 @@ namespace Questland
 
         private void SetupCraftAllButton()
         {
-            if (_itemPart == null || _heroProfileID != 0 || _itemPart.UserID != (long) GameMaster.Hero.ID)
+            if (_itemPart == null || _heroProfileID != 0 || _itemPart.UserID != GameMaster.Hero.ID)
             {
                 _mergeAllButton.gameObject.Deactivate();
                 return;
@@ -736,7 +736,7 @@ namespace Questland
         {
             _unequipButton.gameObject.ChangeActive(_heroProfileID == 0);
 
-            if (Item == null || _heroProfileID != 0 || Item.UserID != (long) GameMaster.Hero.ID)
+            if (Item == null || _heroProfileID != 0 || Item.UserID != GameMaster.Hero.ID)
             {
                 _unequipButton.gameObject.Deactivate();
                 return;
@@ -759,14 +759,14 @@ namespace Questland
             // viewing another profile or an item the local hero doesn't own.
             _compareButton.gameObject.ChangeActive((Item.EquippedOn == GearItem.EquipedPlace.None && !_buyButton.gameObject.activeSelf)
                                                     || _heroProfileID != 0 ||
-                                                   !(Item.UserID == (long) GameMaster.Hero.ID));
+                                                   !(Item.UserID == GameMaster.Hero.ID));
         }
 
         private void SetupSwapButton()
         {
             _swapButton.gameObject.ChangeActive(_heroProfileID == 0);
 
-            if (Item == null || _heroProfileID != 0 || Item.UserID != (long) GameMaster.Hero.ID)
+            if (Item == null || _heroProfileID != 0 || Item.UserID != GameMaster.Hero.ID)
             {
                 _swapButton.gameObject.Deactivate();
                 return;
@@ -778,7 +778,7 @@ namespace Questland
 
         private void SetupEquipButton()
         {
-            if (_heroProfileID != 0 || Item.UserID != (long) GameMaster.Hero.ID)
+            if (_heroProfileID != 0 || Item.UserID != GameMaster.Hero.ID)
             {
                 _equipButton.gameObject.Deactivate();
                 return;
