@@ -595,21 +595,21 @@ public class QLInventorySlotWide : MonoBehaviour, ISplittableUI
             QLMainHeroPanelBehaviour.HeroPanelTabs.Collections1 :
             QLMainHeroPanelBehaviour.HeroPanelTabs.Collections2;
 
-        var behaviour = (IHeroTabSwitcher)GameMaster.Switcher.MainHeroPanel();
+        var behaviour = GameMaster.Switcher.MainHeroPanel();
         if (behaviour != null)
             behaviour.SwitchToTab(value);
     }
 
     private static void ScrollToHero()
     {
-        var behaviour = (IHeroTabSwitcher)GameMaster.Switcher.MainHeroPanel();
+        var behaviour = GameMaster.Switcher.MainHeroPanel();
         if (behaviour != null)
             behaviour.SwitchToTab(QLMainHeroPanelBehaviour.HeroPanelTabs.Hero);
     }
 
     private static void ScrollToOrbs()
     {
-        var behaviour = (IHeroTabSwitcher)GameMaster.Switcher.MainHeroPanel();
+        var behaviour = GameMaster.Switcher.MainHeroPanel();
         if (behaviour != null)
             behaviour.SwitchToTab(QLMainHeroPanelBehaviour.HeroPanelTabs.Orbs);
     }

@@ -632,7 +632,7 @@ namespace Questland
 	return slot;
       }
 
-      var go = (GameObject) Object.Instantiate( _bodyColorSlotPrefab, Vector3.zero, Quaternion.identity, _grid );
+      var go = Object.Instantiate( _bodyColorSlotPrefab, Vector3.zero, Quaternion.identity, _grid );
       if (go == null)
       {
 	GLog.Error( "Couldn't instantiate slot for color" );
@@ -1174,7 +1174,7 @@ namespace Questland
       // appears anywhere in the starting look counts as unchanged.
       foreach (var look in SelectedParts)
       {
-        if (!_currentPartsIds.Contains((int) look.Value))
+        if (!_currentPartsIds.Contains(look.Value))
         {
           return true;
         }

@@ -121,10 +121,10 @@ namespace Questland
 				for (int i = 0; i < _particles.Length; ++i)
 				{
 					if (_particles[i] == null) continue;
-					Renderer r = (_particles[i] as Component).gameObject.GetComponent<Renderer>();
+					Renderer r = _particles[i].gameObject.GetComponent<Renderer>();
 					if (r == null) continue;
 					_origianlSortingOrders[r] = r.sortingOrder;
-					foreach (Renderer renderer in (_particles[i] as Component).gameObject.GetComponentsInChildren<Renderer>())
+					foreach (Renderer renderer in _particles[i].gameObject.GetComponentsInChildren<Renderer>())
 					{
 						_origianlSortingOrders[renderer] = renderer.sortingOrder;
 					}
@@ -385,7 +385,7 @@ namespace Questland
 		{
 			for (int i = 0; i < _particles.Length; i++)
 			{
-				(_particles[i] as Component).gameObject.Deactivate();
+				_particles[i].gameObject.Deactivate();
 				_particles[i].Clear();
 			}
 		}

@@ -351,7 +351,7 @@ namespace Questland
             }
 
             Transform parent = type == TYPE_NORMAL ? _normalRecipesGrid : _featuredRecipesGrid;
-            Transform spawnedObject = (Transform)Instantiate(_prefabToSpawn, parent, false);
+            Transform spawnedObject = Instantiate(_prefabToSpawn, parent, false);
 
             if (spawnedObject == null)
             {

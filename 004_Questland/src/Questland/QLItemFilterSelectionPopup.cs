@@ -273,7 +273,7 @@ namespace Questland
 
 			// New slots are parented under _buttonsParent, so the order on screen is spawn order,
 			// not key order.
-			slot = Instantiate( _buttonPrefab, _buttonsParent ) as QLItemFilterSelectionSlot;
+			slot = Instantiate( _buttonPrefab, _buttonsParent );
 			if( slot == null )
 			{
 				Log.Message( MessageType.Warning, "Spawned slot is null" );			

@@ -231,7 +231,7 @@ namespace Questland
 
             QLOrbPopupBehaviour behaviourCast = slot as QLOrbPopupBehaviour;
 
-            QLOrbPopupBehaviour.GlyphPopupSetup param = _param as QLOrbPopupBehaviour.GlyphPopupSetup;
+            QLOrbPopupBehaviour.GlyphPopupSetup param = _param;
 
             if (behaviourCast == null)
                 return;
