@@ -459,7 +459,7 @@ namespace Questland {
 			}
 			// One dictionary per EquipedPlace value, built lazily on first use and dropped by
 			// CleanCachedItems.
-			int count = (int)System.Enum.GetValues(typeof(GearItem.EquipedPlace)).Length;
+			int count = System.Enum.GetValues(typeof(GearItem.EquipedPlace)).Length;
 			_equipped = new Dictionary<long, GearItem>[count];
 			for (int i = 0; i < _equipped.Length; i++) {
 				_equipped[i] = new Dictionary<long, GearItem>();

@@ -906,7 +906,7 @@ namespace Questland
 				return true;
 			}
 			
-			if (AcceptableQualities.Contains(((IItemModel) item).Quality))
+			if (AcceptableQualities.Contains(item.Quality))
 			{
 				return true;
 			}

@@ -180,7 +180,7 @@ namespace Questland {
             }
 
             _glowingFrame.Activate();
-            _colorPalette.ColorIndex = (int) GearItem.GetQualityColorIndex(itemQuality);
+            _colorPalette.ColorIndex = GearItem.GetQualityColorIndex(itemQuality);
             _colorPalette.updateColor();
 
             _currentQuality = itemQuality;

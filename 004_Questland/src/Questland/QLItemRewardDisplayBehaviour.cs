@@ -99,7 +99,7 @@ namespace Questland
 				}
 			}
             
-			GearItem itensToDisplay = GearItem.CreateItem((uint)_templateId);
+			GearItem itensToDisplay = GearItem.CreateItem(_templateId);
 			if (itensToDisplay == null)
 			{
 				DeactivateIcon();

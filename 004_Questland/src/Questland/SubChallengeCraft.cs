@@ -627,7 +627,7 @@ namespace Questland
         public bool InsertItem(int slotNumber, long itemToInsert)
         {
             // Ids that do not resolve to a GearItem become null, and the insert then fails.
-            var item = GameMaster.World.Items.GetItem(itemToInsert) as GearItem;
+            var item = GameMaster.World.Items.GetItem(itemToInsert);
             return InsertItem(slotNumber, item);
         }
 
