@@ -2010,7 +2010,7 @@ namespace Questland
             foreach (StatType type in Enum.GetValues(typeof(StatType)))
             {
                 // Skips StatType.Unknown.
-                if ((int)type == 0)
+                if (type == StatType.Unknown)
                 {
                     continue;
                 }
