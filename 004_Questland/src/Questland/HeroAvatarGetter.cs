@@ -126,38 +126,38 @@ namespace Questland
 		/// </summary>
 		private static string GetAvatarFileNameBasedOnBodyElements(Config config)
 		{
-			List<BodyPartGraphicInfo> list = new List<BodyPartGraphicInfo>();
+			List<BodyPartGraphicInfo> partGraphicInfos = new List<BodyPartGraphicInfo>();
 			Array values = Enum.GetValues(typeof(HeroBody.Element));
-			foreach (HeroBody.Element item in values)
+			foreach (HeroBody.Element element in values)
 			{
-				int value;
-				// A missing element leaves value at 0, which is then looked up like any other ID.
-				config.Body.TryGetValue(item, out value);
-				BodyPart bodyPartByID = GameMaster.World.BarberShop.GetBodyPartByID(value);
+				int partId;
+				// A missing element leaves partId at 0, which is then looked up like any other ID.
+				config.Body.TryGetValue(element, out partId);
+				BodyPart bodyPartByID = GameMaster.World.BarberShop.GetBodyPartByID(partId);
 				if (bodyPartByID != null)
 				{
-					list.AddRange(bodyPartByID.GetBodyPartGraphicInfo());
+					partGraphicInfos.AddRange(bodyPartByID.GetBodyPartGraphicInfo());
 				}
 			}
 			StringBuilder stringBuilder = new StringBuilder("avatar_");
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < partGraphicInfos.Count; i++)
 			{
-				AssetBundleInfo assetBundleInfo = GameMaster.Resources.GetAssetBundleInfo(list[i].GraphicID);
+				AssetBundleInfo assetBundleInfo = GameMaster.Resources.GetAssetBundleInfo(partGraphicInfos[i].GraphicID);
 				if (assetBundleInfo == null)
 				{
-					GLog.Warning("cannot get bundle info for body part", list[i].Name);
+					GLog.Warning("cannot get bundle info for body part", partGraphicInfos[i].Name);
 					continue;
 				}
-				string mD5String = assetBundleInfo.MD5Fragment.MD5String;
+				string md5String = assetBundleInfo.MD5Fragment.MD5String;
 				// A part with no MD5 is left out of the key, so portraits that differ only in that
 				// part share one file.
-				if (string.IsNullOrEmpty(mD5String))
+				if (string.IsNullOrEmpty(md5String))
 				{
-					GLog.Warning("cannot get bundle md5 for body part", list[i].Name);
+					GLog.Warning("cannot get bundle md5 for body part", partGraphicInfos[i].Name);
 				}
 				else
 				{
-					stringBuilder.Append(mD5String);
+					stringBuilder.Append(md5String);
 				}
 			}
 			// The two indexes are appended with no separator, so hair 1 with body 12 gives the
@@ -297,13 +297,13 @@ namespace Questland
 
 		private static void GetTextureInternal(object unityRequester, Config config, Action<Texture2D> onLoad)
 		{
-			Instance.GetTextureFromCacheByNewSystem(config, delegate(Texture2D d)
+			Instance.GetTextureFromCacheByNewSystem(config, delegate(Texture2D texture)
 			{
 				// A null texture is never passed on, so the default portrait shown first stays in
 				// place when loading or generation fails.
-				if (unityRequester != null && !(d == null))
+				if (unityRequester != null && !(texture == null))
 				{
-					onLoad(d);
+					onLoad(texture);
 				}
 			}, unityRequester);
 		}
@@ -317,15 +317,15 @@ namespace Questland
 				_cachedAvatars.TryGetValue(hashCode, out tex);
 				// A miss in the strong cache falls back to the weak reference, and dead or
 				// collected entries are removed as they are found.
-				if (tex == null && GameMaster.Flags.UseWeakAvatarCache && _references.TryGetValue(hashCode, out WeakReference value))
+				if (tex == null && GameMaster.Flags.UseWeakAvatarCache && _references.TryGetValue(hashCode, out WeakReference weakReference))
 				{
-					if (value == null || !value.IsAlive)
+					if (weakReference == null || !weakReference.IsAlive)
 					{
 						_references.Remove(hashCode);
 					}
 					else
 					{
-						tex = (value.Target as Texture2D);
+						tex = (weakReference.Target as Texture2D);
 						if (tex == null)
 						{
 							_references.Remove(hashCode);
@@ -383,18 +383,18 @@ namespace Questland
 			{
 				return 0L;
 			}
-			int num = 27;
-			num = num * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Nose).GetHashCode();
-			num = num * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Eyes).GetHashCode();
-			num = num * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Hair).GetHashCode();
-			num = num * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.FacialHair).GetHashCode();
-			num = num * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.FaceSpecial).GetHashCode();
-			num = num * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Ears).GetHashCode();
-			num = num * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Mouth).GetHashCode();
-			num = num * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Eyebrows).GetHashCode();
-			num = num * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Body).GetHashCode();
-			num = num * 397 + config.BodyColorIndex;
-			return num * 397 + config.HairColorIndex;
+			int hash = 27;
+			hash = hash * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Nose).GetHashCode();
+			hash = hash * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Eyes).GetHashCode();
+			hash = hash * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Hair).GetHashCode();
+			hash = hash * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.FacialHair).GetHashCode();
+			hash = hash * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.FaceSpecial).GetHashCode();
+			hash = hash * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Ears).GetHashCode();
+			hash = hash * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Mouth).GetHashCode();
+			hash = hash * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Eyebrows).GetHashCode();
+			hash = hash * 397 + GetBodyElemenetIndex(config.Body, HeroBody.Element.Body).GetHashCode();
+			hash = hash * 397 + config.BodyColorIndex;
+			return hash * 397 + config.HairColorIndex;
 		}
 
 		private static int GetBodyElemenetIndex(Dictionary<HeroBody.Element, int> bodyElements, HeroBody.Element type)
@@ -443,9 +443,9 @@ namespace Questland
 			{
 				for (int i = 0; i < MaximumNumberOfCachedTextures / 2; i++)
 				{
-					long value = _cachedIdsQueue.Last.Value;
+					long oldestHash = _cachedIdsQueue.Last.Value;
 					_cachedIdsQueue.RemoveLast();
-					_cachedAvatars.Remove(value);
+					_cachedAvatars.Remove(oldestHash);
 				}
 				LogInfo(" -- CLEARING CACHED AVATARS --");
 				ResourceLoader.Clean(null, false, false);
@@ -479,18 +479,18 @@ namespace Questland
 			}
 			if (_onTextureDownloadedAction.TryGetValue(hashCodeOfRequestedAvatar, out Dictionary<object, Action<Texture2D>> value))
 			{
-				Dictionary<object, Action<Texture2D>> dictionary = value;
-				if (dictionary.TryGetValue(requester, out Action<Texture2D> value2))
+				Dictionary<object, Action<Texture2D>> callbacksByRequester = value;
+				if (callbacksByRequester.TryGetValue(requester, out Action<Texture2D> existingCallbacks))
 				{
 					// Repeat calls from the same requester are combined into one multicast
 					// delegate, so each of its callbacks still runs.
-					dictionary[requester] = value2 + onAvatarGenerated;
+					callbacksByRequester[requester] = existingCallbacks + onAvatarGenerated;
 				}
 				else
 				{
-					dictionary[requester] = onAvatarGenerated;
+					callbacksByRequester[requester] = onAvatarGenerated;
 				}
-				LogInfo("-- Avatar is already requested adding delegate ( total delegates count: ", dictionary.Count, ") --");
+				LogInfo("-- Avatar is already requested adding delegate ( total delegates count: ", callbacksByRequester.Count, ") --");
 			}
 			else
 			{
@@ -511,9 +511,9 @@ namespace Questland
 						{
 							// Every waiting requester gets the new portrait, then the waiting list
 							// is removed so later requests start over.
-							if (_onTextureDownloadedAction.TryGetValue(hashCodeOfRequestedAvatar, out Dictionary<object, Action<Texture2D>> value3))
+							if (_onTextureDownloadedAction.TryGetValue(hashCodeOfRequestedAvatar, out Dictionary<object, Action<Texture2D>> waitingCallbacks))
 							{
-								foreach (KeyValuePair<object, Action<Texture2D>> item in value3)
+								foreach (KeyValuePair<object, Action<Texture2D>> item in waitingCallbacks)
 								{
 									item.Value(avatar);
 								}
@@ -558,9 +558,9 @@ namespace Questland
 		/// </summary>
 		public void CancelRequest(long heroID, object requester)
 		{
-			if (_onTextureDownloadedAction.TryGetValue(heroID, out Dictionary<object, Action<Texture2D>> value))
+			if (_onTextureDownloadedAction.TryGetValue(heroID, out Dictionary<object, Action<Texture2D>> callbacksByRequester))
 			{
-				value.Remove(requester);
+				callbacksByRequester.Remove(requester);
 			}
 		}
 	}
