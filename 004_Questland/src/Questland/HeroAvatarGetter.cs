@@ -127,8 +127,7 @@ namespace Questland
 		private static string GetAvatarFileNameBasedOnBodyElements(Config config)
 		{
 			List<BodyPartGraphicInfo> partGraphicInfos = new List<BodyPartGraphicInfo>();
-			Array values = Enum.GetValues(typeof(HeroBody.Element));
-			foreach (HeroBody.Element element in values)
+			foreach (HeroBody.Element element in Enum.GetValues(typeof(HeroBody.Element)))
 			{
 				int partId;
 				// A missing element leaves partId at 0, which is then looked up like any other ID.
@@ -477,9 +476,8 @@ namespace Questland
 				LogInfo("-- Avatar should be already generated cannot request same download twice in one session --");
 				return;
 			}
-			if (_onTextureDownloadedAction.TryGetValue(hashCodeOfRequestedAvatar, out Dictionary<object, Action<Texture2D>> value))
+			if (_onTextureDownloadedAction.TryGetValue(hashCodeOfRequestedAvatar, out Dictionary<object, Action<Texture2D>> callbacksByRequester))
 			{
-				Dictionary<object, Action<Texture2D>> callbacksByRequester = value;
 				if (callbacksByRequester.TryGetValue(requester, out Action<Texture2D> existingCallbacks))
 				{
 					// Repeat calls from the same requester are combined into one multicast
