@@ -113,9 +113,9 @@ namespace Questland
 				case Device.MemoryEfficiency.Low:
 				case Device.MemoryEfficiency.Medium:
 				default:
-					return 50;
+					return LOW_EFFICIENCY_CACHE_SIZE;
 				case Device.MemoryEfficiency.High:
-					return 100;
+					return HIGH_EFFICIENCY_CACHE_SIZE;
 				}
 			}
 		}
