@@ -34,8 +34,7 @@ namespace Questland
 
 		protected override ChallengeCraftProgress Create(ChallengeCraftProgressData data)
 		{
-			var progress = DataObject<ChallengeCraftProgressData>.Create<ChallengeCraftProgress>(data);
-			return progress;
+			return DataObject<ChallengeCraftProgressData>.Create<ChallengeCraftProgress>(data);
 		}
 
 		public ChallengeCraftProgress GetById(int id)

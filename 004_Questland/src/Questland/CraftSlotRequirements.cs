@@ -26,8 +26,7 @@ namespace Questland
 				if (Data.TemplateID <= 0)
 					return null;
 
-				var item = GearItem.CreateItem((uint) Data.TemplateID, Amount);
-				return item;
+				return GearItem.CreateItem((uint) Data.TemplateID, Amount);
 			}
 		}
 		

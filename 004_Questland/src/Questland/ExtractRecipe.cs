@@ -44,8 +44,7 @@ namespace Questland
 					Log.Message(MessageType.Warning, "Extract Recipe component is null, recipe: ", ID);
 				}
 
-				var gearItem = DataObject<ItemData>.Create<GearItem>(Data.Component);
-				return gearItem;
+				return DataObject<ItemData>.Create<GearItem>(Data.Component);
 			}
 		}
 

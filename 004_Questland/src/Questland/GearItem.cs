@@ -1856,8 +1856,7 @@ namespace Questland
         public static GearItem CreateItem(uint templateID, int amount = 1)
         {
             var itemData = new ItemData { TemplateID = templateID, Amount = amount};
-            var item = DataObject<ItemData>.Create<GearItem>(itemData);
-            return item;
+            return DataObject<ItemData>.Create<GearItem>(itemData);
         }
 
         public int GetCollectionStatValue(HeroStats stats = null)

@@ -79,8 +79,7 @@ namespace Questland
 			}
 			CheckAndRebuildCache();
 
-			var list = new List<GuildShopHeroComponent>(_cachedComps.Values);
-			return list;
+			return new List<GuildShopHeroComponent>(_cachedComps.Values);
 		}
 
 		private void CheckAndRebuildCache()

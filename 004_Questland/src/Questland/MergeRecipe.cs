@@ -32,8 +32,7 @@ namespace Questland
 				if (Data.Results.Count < 1)
 					return null;
 
-				var item = DataObject<ItemData>.Create<GearItem>(Data.Results[0]);
-				return item;
+				return DataObject<ItemData>.Create<GearItem>(Data.Results[0]);
 			}
 		}
 

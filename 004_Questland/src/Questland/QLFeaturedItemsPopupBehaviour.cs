@@ -166,8 +166,7 @@ namespace Questland
                 return null;
             }
 
-            var slot = createdObj.GetComponent<QLFeaturedItemSlot>();
-            return slot;
+            return createdObj.GetComponent<QLFeaturedItemSlot>();
         }
 
         /// <summary>

@@ -95,8 +95,7 @@ namespace Questland
 
 		private GearItem Orb {
 			get {
-				var orb = GameMaster.World.Items.GetItem(_orbId);
-				return orb;
+				return GameMaster.World.Items.GetItem(_orbId);
 			}
 		}
 

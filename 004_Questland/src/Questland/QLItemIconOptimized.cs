@@ -267,8 +267,7 @@ namespace Questland
                 return null;
             }
 
-            var spawned = UnityEngine.Object.Instantiate(prefabObject, transform, false);
-            return spawned;
+            return UnityEngine.Object.Instantiate(prefabObject, transform, false);
         }
 
         [CanBeNull]
