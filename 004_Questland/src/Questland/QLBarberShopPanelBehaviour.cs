@@ -806,7 +806,7 @@ namespace Questland
       HeroBodiesManager.MainHeroBody.RefreshColors();
     }
 
-    void OnInputFieldFocusLost(string arg0)
+    void OnInputFieldFocusLost(string inputText)
     {
       // The panel returns to its lower position 0.4 s after focus is lost. This leaves time for
       // the keyboard to close. The callback bails out if the panel was destroyed in the meantime.

@@ -95,14 +95,14 @@ namespace Questland
             // With a null item, only the bonus text is cleared. An icon created earlier keeps
             // showing the previous item.
             bool isEmpty = (item == null);
-            string tmp = string.Empty;
+            string bonusText = string.Empty;
 
             if (!isEmpty)
             {
                 CreateIcon(item, statType);
-                tmp = GetBounusText(item);
+                bonusText = GetBounusText(item);
             }
-            _bonusText.text = tmp;
+            _bonusText.text = bonusText;
         }
 
         /// <summary>

@@ -403,12 +403,12 @@ namespace Questland
 			{
 				return;
 			}
-			int val = Item.GetQualityColorIndex();
-			if (val >= 0 && val < _framesBackgrounds.Count && val < _circlesBackgrounds.Count)
+			int qualityColorIndex = Item.GetQualityColorIndex();
+			if (qualityColorIndex >= 0 && qualityColorIndex < _framesBackgrounds.Count && qualityColorIndex < _circlesBackgrounds.Count)
 			{
-				_leftItemBackground.sprite = _framesBackgrounds[val];
-				_leftItemLevelBackground.sprite = _circlesBackgrounds[val];
-				_rightItemBackground.sprite = _framesBackgrounds[val];
+				_leftItemBackground.sprite = _framesBackgrounds[qualityColorIndex];
+				_leftItemLevelBackground.sprite = _circlesBackgrounds[qualityColorIndex];
+				_rightItemBackground.sprite = _framesBackgrounds[qualityColorIndex];
 			}
 		}
 

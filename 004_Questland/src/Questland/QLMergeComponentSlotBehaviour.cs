@@ -477,15 +477,15 @@ namespace Questland
 			}	
 			if (_slotRequirements.GearOnly)
 			{
-				string temp = string.Empty;
+				string typeText = string.Empty;
 				if (_slotRequirements.QualityToChoose != GearItem.ItemQuality.Unknown)
 				{
-					temp += Lexicon.GetItemQuality(_slotRequirements.QualityToChoose);
+					typeText += Lexicon.GetItemQuality(_slotRequirements.QualityToChoose);
 				}
 
-				temp = temp + " " + Lexicon.Get(LexiconTags.B_GEAR);
+				typeText = typeText + " " + Lexicon.Get(LexiconTags.B_GEAR);
 					
-				_itemTypeLabel.text = temp;
+				_itemTypeLabel.text = typeText;
 				return;	
 			}
 			if (_slotRequirements.OrbOnly && _slotRequirements.EnhanceLevel > 0)
@@ -495,28 +495,28 @@ namespace Questland
 			}
 			if (_slotRequirements.OrbOnly)
 			{
-				string temp = string.Empty;
+				string typeText = string.Empty;
 				if (_slotRequirements.QualityToChoose != GearItem.ItemQuality.Unknown)
 				{
-					temp += Lexicon.GetItemQuality(_slotRequirements.QualityToChoose);
+					typeText += Lexicon.GetItemQuality(_slotRequirements.QualityToChoose);
 				}
 
-				temp = temp + " " + Lexicon.Get(LexiconTags.T_ORB);
+				typeText = typeText + " " + Lexicon.Get(LexiconTags.T_ORB);
 
-				_itemTypeLabel.text = temp;
+				_itemTypeLabel.text = typeText;
 				return;	
 			}
 			if (_slotRequirements.PartOnly)
 			{
-				string temp = string.Empty;
+				string typeText = string.Empty;
 				if (_slotRequirements.QualityToChoose != GearItem.ItemQuality.Unknown)
 				{
-					temp += Lexicon.GetItemQuality(_slotRequirements.QualityToChoose);
+					typeText += Lexicon.GetItemQuality(_slotRequirements.QualityToChoose);
 				}
 
-				temp = temp + " " + Lexicon.Get(LexiconTags.T_PART);
+				typeText = typeText + " " + Lexicon.Get(LexiconTags.T_PART);
 
-				_itemTypeLabel.text = temp;
+				_itemTypeLabel.text = typeText;
 				return;	
 			}
 			
