@@ -250,8 +250,8 @@ namespace Questland
 			}
 
 			// Skinned meshes skip only placeholders; the exclusion list does not apply to them.
-			SkinnedMeshRenderer[] meshes2 = GetComponentsInChildren<SkinnedMeshRenderer>(true);
-			foreach (SkinnedMeshRenderer mesh in meshes2)
+			SkinnedMeshRenderer[] skinnedMeshes = GetComponentsInChildren<SkinnedMeshRenderer>(true);
+			foreach (SkinnedMeshRenderer mesh in skinnedMeshes)
 			{
 				if (mesh.gameObject.name.Contains("placeholder")) continue;
 				BodyMaterials.Add(mesh.material);
