@@ -32,10 +32,10 @@ namespace Questland
 			GameObject[][] spawnedObjects = spawner.Spawner.SpawnedObjects;
 			for (int i = 0; i < spawnedObjects.Length; i++)
 			{
-				GameObject[] ii = spawnedObjects[i];
+				GameObject[] rowObjects = spawnedObjects[i];
 				// Spawned row i feeds tier i, so _tiersSetup must have at least as many entries as
 				// there are spawned rows.
-				_tiersSetup[i].Slots = ii.Select(x => x.GetComponent<EventBattleModifierSlotBehaviour>()).ToList();
+				_tiersSetup[i].Slots = rowObjects.Select(x => x.GetComponent<EventBattleModifierSlotBehaviour>()).ToList();
 			}
 
 			Setup();
