@@ -70,17 +70,17 @@ namespace Questland
 			{
 				return null;
 			}
-			Dictionary<Element, int> dictionary = new Dictionary<Element, int>();
+			Dictionary<Element, int> elementIndexes = new Dictionary<Element, int>();
 			foreach (KeyValuePair<int, int> item in bodyElements.Each())
 			{
 				// Keys that are not valid elements are cast anyway; only Unknown is filtered out.
 				Element element = (Element)item.Key;
 				if (element != Element.Unknown)
 				{
-					dictionary[element] = item.Value;
+					elementIndexes[element] = item.Value;
 				}
 			}
-			return dictionary;
+			return elementIndexes;
 		}
 
 		/// <summary>
@@ -107,16 +107,16 @@ namespace Questland
 		{
 			GetSkinData();
 			List<ColorInfo> colorInfoList = ColorPaletteData.Singleton.colorPaletteList[_skinCustomPaletteIndex].colorInfoList;
-			List<Color> list = new List<Color>();
+			List<Color> colors = new List<Color>();
 			if (colorInfoList == null)
 			{
-				return list;
+				return colors;
 			}
 			for (int i = 0; i < colorInfoList.Count; i++)
 			{
-				list.Add(colorInfoList[i].color);
+				colors.Add(colorInfoList[i].color);
 			}
-			return list;
+			return colors;
 		}
 
 		/// <summary>
@@ -182,16 +182,16 @@ namespace Questland
 		{
 			GetHairData();
 			List<ColorInfo> colorInfoList = ColorPaletteData.Singleton.colorPaletteList[_hairCustomPaletteIndex].colorInfoList;
-			List<Color> list = new List<Color>();
+			List<Color> colors = new List<Color>();
 			if (colorInfoList == null)
 			{
-				return list;
+				return colors;
 			}
 			for (int i = 0; i < colorInfoList.Count; i++)
 			{
-				list.Add(colorInfoList[i].color);
+				colors.Add(colorInfoList[i].color);
 			}
-			return list;
+			return colors;
 		}
 
 		public static Color GetNextHairColor(ref int colorIndex)
@@ -234,22 +234,22 @@ namespace Questland
 		/// </summary>
 		public List<AssetBundleInfo> GetAllEquippedItems()
 		{
-			Dictionary<Element, int> dictionary = new Dictionary<Element, int>();
+			Dictionary<Element, int> elementIndexes = new Dictionary<Element, int>();
 			// 9 is the number of elements before Unknown.
 			for (int i = 0; i < 9; i++)
 			{
-				dictionary[(Element)i] = GameMaster.Hero.Body.GetElementIndex((Element)i);
+				elementIndexes[(Element)i] = GameMaster.Hero.Body.GetElementIndex((Element)i);
 			}
-			List<AssetBundleInfo> list = new List<AssetBundleInfo>();
-			foreach (KeyValuePair<Element, int> item in dictionary.Each())
+			List<AssetBundleInfo> bundleInfos = new List<AssetBundleInfo>();
+			foreach (KeyValuePair<Element, int> item in elementIndexes.Each())
 			{
 				AssetBundleInfo assetBundleInfo = ResourceLoader.LookItemBundleInfo(item.Value);
 				if (assetBundleInfo != null)
 				{
-					list.Add(assetBundleInfo);
+					bundleInfos.Add(assetBundleInfo);
 				}
 			}
-			return list;
+			return bundleInfos;
 		}
 
 		/// <summary>
