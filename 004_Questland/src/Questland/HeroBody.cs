@@ -236,7 +236,7 @@ namespace Questland
 		{
 			Dictionary<Element, int> elementIndexes = new Dictionary<Element, int>();
 			// 9 is the number of elements before Unknown.
-			for (int i = 0; i < 9; i++)
+			for (int i = 0; i < (int)Element.Unknown; i++)
 			{
 				elementIndexes[(Element)i] = GameMaster.Hero.Body.GetElementIndex((Element)i);
 			}
