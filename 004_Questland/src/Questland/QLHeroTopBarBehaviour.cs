@@ -167,18 +167,16 @@ namespace Questland {
                 }
             }.Play();
 
-            var goldS = hero.Stats.Money.Basic;
-            var goldT = goldS;
-            var premiumS = hero.Stats.Money.Premium;
-            var premiumT = premiumS;
+            var gold = hero.Stats.Money.Basic;
+            var premium = hero.Stats.Money.Premium;
 
             if (_goldCounter != null) {
-                _goldCounter.CurrencyUpdate(goldT, instant);
+                _goldCounter.CurrencyUpdate(gold, instant);
             }
 
             // Premium count is skipped while frozen; the gold counter is not.
             if (_updateStats && _premiumCounter != null) {
-                _premiumCounter.CurrencyUpdate(premiumT, instant);
+                _premiumCounter.CurrencyUpdate(premium, instant);
             }
 
             _vipLevelValue.text = hero.Stats.VipStatus.ToString();
