@@ -46,8 +46,7 @@ namespace Questland
 			BodyPartGraphicInfo[] result = new BodyPartGraphicInfo[Data.BodyPartGraphicInfoDatas.Count];
 			for (int i = 0, cnt = result.Length; i < cnt; ++i)
 			{
-				BodyPartGraphicInfo bpgi = DataObject <BodyPartGraphicInfoData>.Create<BodyPartGraphicInfo>(Data.BodyPartGraphicInfoDatas[i]);
-				result[i] = bpgi;
+				result[i] = DataObject <BodyPartGraphicInfoData>.Create<BodyPartGraphicInfo>(Data.BodyPartGraphicInfoDatas[i]);
 			}
 			return result;
 		}
