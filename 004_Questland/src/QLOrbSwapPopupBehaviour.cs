@@ -186,8 +186,7 @@ public class QLOrbSwapPopupBehaviour : Questland.GenericPopupBehaviour
     {
         List<Questland.GearItem> glyphs = new List<Questland.GearItem>();
         List<Questland.GearItem> glyphsFromWorld = new List<Questland.GearItem>();
-        bool showEquipped = _showEquipped;
-        if (showEquipped)
+        if (_showEquipped)
         {
             glyphsFromWorld.AddRange(Questland.GameMaster.Hero.Gear.GetAllDockedGlyphs(Questland.InventorySort.Rarity));
         }
