@@ -84,7 +84,7 @@ namespace Questland
             for (int i = 0; i < _bonusesLabels.Count; i++)
             {
                 var label = _bonusesLabels[i];
-                if ((bool) label)
+                if (label)
                 {
                     _bonusesLabels[i].text = Lexicon.Get(LexiconTags.T_BONUSES);
                 }
