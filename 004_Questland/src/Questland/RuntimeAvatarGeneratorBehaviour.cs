@@ -205,7 +205,7 @@ namespace Questland
             Texture2D result = new Texture2D(AVATAR_WIDTH_AND_HEIGHT, AVATAR_WIDTH_AND_HEIGHT);
             // Reads from the active render texture, so this must come before the previous target
             // is restored.
-            result.ReadPixels(new Rect(0, 0, 128, 128), 0, 0);
+            result.ReadPixels(new Rect(0, 0, AVATAR_WIDTH_AND_HEIGHT, AVATAR_WIDTH_AND_HEIGHT), 0, 0);
             result.Apply();
 
             RenderTexture.active = currentRenderTexture;
