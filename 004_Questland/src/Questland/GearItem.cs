@@ -2497,7 +2497,7 @@ namespace Questland
             }
 
             // Accepts evolve levels 0 through 3, matching MAX_PET_EVOLVE_LEVEL.
-            if (lvl < 0 || lvl > 3)
+            if (lvl < 0 || lvl > MAX_PET_EVOLVE_LEVEL)
             {
                 return null;
             }
