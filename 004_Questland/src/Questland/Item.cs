@@ -429,9 +429,9 @@ namespace Questland {
 			CreateEquippedItems();
 			var fullList = new List<GearItem>(29);
 			// Indexes 1 to 3 are the hero and collection places; index 0 is not included.
-			fullList.AddRange(_equipped[1].Values);
-			fullList.AddRange(_equipped[2].Values);
-			fullList.AddRange(_equipped[3].Values);
+			fullList.AddRange(_equipped[(int)GearItem.EquipedPlace.Hero].Values);
+			fullList.AddRange(_equipped[(int)GearItem.EquipedPlace.Collection1].Values);
+			fullList.AddRange(_equipped[(int)GearItem.EquipedPlace.Collection2].Values);
 			return fullList;
 		}
 
@@ -448,8 +448,8 @@ namespace Questland {
 			CreateEquippedItems();
 			var list = new List<GearItem>(20);
 			// Only indexes 2 and 3 are read here, so the hero at index 1 is excluded.
-			list.AddRange(_equipped[2].Values);
-			list.AddRange(_equipped[3].Values);
+			list.AddRange(_equipped[(int)GearItem.EquipedPlace.Collection1].Values);
+			list.AddRange(_equipped[(int)GearItem.EquipedPlace.Collection2].Values);
 			return list;
 		}
 
@@ -519,15 +519,15 @@ namespace Questland {
 				yield return item;
 			}
 			CreateEquippedItems();
-			var equipped = _equipped[1];
+			var equipped = _equipped[(int)GearItem.EquipedPlace.Hero];
 			foreach (var item in equipped.Values) {
 				yield return item;
 			}
-			equipped = _equipped[2];
+			equipped = _equipped[(int)GearItem.EquipedPlace.Collection1];
 			foreach (var item in equipped.Values) {
 				yield return item;
 			}
-			equipped = _equipped[3];
+			equipped = _equipped[(int)GearItem.EquipedPlace.Collection2];
 			foreach (var item in equipped.Values) {
 				yield return item;
 			}
