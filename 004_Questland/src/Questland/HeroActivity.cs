@@ -492,7 +492,7 @@ namespace Questland
         {
             // The array is indexed by casting a TimerType to int, so it must have exactly 62
             // entries; any other length, or null, logs an error and leaves every timer unchanged.
-            if (updateTimers == null || updateTimers.Length != 62)
+            if (updateTimers == null || updateTimers.Length != (int)TimerType.SIZE)
             {
                 Log.Message(MessageType.Error, "wrong size of timers update array");
                 return;
