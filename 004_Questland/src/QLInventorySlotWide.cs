@@ -209,14 +209,14 @@ public class QLInventorySlotWide : MonoBehaviour, ISplittableUI
             return;
         }
 
-        var p = GameMaster.World.BattleEvent;
-        if (p == null || !p.IsBattleEventReceived())
+        var battleEvent = GameMaster.World.BattleEvent;
+        if (battleEvent == null || !battleEvent.IsBattleEventReceived())
         {
             _eventTimer.text = Lexicon.GetByTextTag("T_INVENTORY_EVENT_LIST_REMOVED_AT_NEXT_EVENT");
         }
         else
         {
-            var mode = p.GetModeByType(EventMode.EventLocation);
+            var mode = battleEvent.GetModeByType(EventMode.EventLocation);
             // A missing, ended or not yet started location mode shows the next-event text instead
             // of a countdown.
             if (mode == null || mode.IsFinished || !mode.HaveStarted)
