@@ -937,8 +937,8 @@ namespace Questland
             {
                 case SlotType.SmallIcon:
                 {
-                    var c = slot as QLItemIcon;
-                    if (c == null)
+                    var itemIcon = slot as QLItemIcon;
+                    if (itemIcon == null)
                     {
                         Log.Message(MessageType.Warning, "wrong behaviour for inventory slot: ", _slotType);
                         return;
@@ -948,17 +948,17 @@ namespace Questland
                     {
                         // Empty cells at or beyond the Gear capacity are dimmed and not clickable.
                         // The Gear capacity is used whatever _type is.
-                        var isNameSlot = index >= GameMaster.Hero.Stats.MaxInventorySize(InventoryType.Gear);
-                        c.Set(new QLItemIcon.Config
+                        var isBeyondCapacity = index >= GameMaster.Hero.Stats.MaxInventorySize(InventoryType.Gear);
+                        itemIcon.Set(new QLItemIcon.Config
                         {
                             IconSize = 104,
-                            Alpha = isNameSlot ? 0.3f : 1.0f,
-                            ColliderEnabled = !isNameSlot,
+                            Alpha = isBeyondCapacity ? 0.3f : 1.0f,
+                            ColliderEnabled = !isBeyondCapacity,
                         });
                     }
                     else
                     {
-                        c.Set(new QLItemIcon.Config
+                        itemIcon.Set(new QLItemIcon.Config
                         {
                             Item = item,
                             IconSize = 104,
@@ -970,21 +970,21 @@ namespace Questland
                     break;
                 case SlotType.Orb:
                 {
-                    var c = slot as QLInventorySlotWide;
-                    if (c == null)
+                    var wideSlot = slot as QLInventorySlotWide;
+                    if (wideSlot == null)
                     {
                         Log.Message(MessageType.Warning, "wrong behaviour for inventory slot: ", _slotType);
                         return;
                     }
 
                     // Empty cells pass id 0 to the slot.
-                    c.SetSlot(item?.ID ?? 0, _showSlotIcons);
+                    wideSlot.SetSlot(item?.ID ?? 0, _showSlotIcons);
                 }
                     break;
                 case SlotType.WideIcon:
                 {
-                    var c = slot as QLInventorySlotWide;
-                    if (c == null)
+                    var wideSlot = slot as QLInventorySlotWide;
+                    if (wideSlot == null)
                     {
                         Log.Message(MessageType.Warning, "wrong behaviour for inventory slot: ", _slotType);
                         return;
@@ -999,7 +999,7 @@ namespace Questland
                     // _eventItemsCount == index flags one cell. With the header included, that
                     // cell holds the last event item, or the first regular item when there are no
                     // event items and the index is 0.
-                    c.SetSlot(item?.ID ?? 0, false, false, isEventItem, isHeader, _eventItemsCount == index);
+                    wideSlot.SetSlot(item?.ID ?? 0, false, false, isEventItem, isHeader, _eventItemsCount == index);
                 }
                     break;
             }
