@@ -207,7 +207,7 @@ namespace GameStart
             { PopupType.GlyphTransmutation, typeof(QLGlyphUpgradePopupBehaviour) },
             { PopupType.TalentSkillsHoldPopup, typeof(QLPetSkillsPopupBehaviour) },
             { PopupType.FindThemAll, typeof(FindThemAllPopupBehaviour) },
-            { PopupType.IntensityInfo, typeof(Questlamd.QLIntensityTooltipPopupBehaviour) },
+            { PopupType.IntensityInfo, typeof(QLIntensityTooltipPopupBehaviour) },
             { PopupType.QuestCriterium, typeof(QLQuestCriteriumInfoPopupBehaviour) },
             { PopupType.ChampionshipsRewards, typeof(QLChampionshipsRankingRewardsPopupBehaviour) },
         };

@@ -1,7 +1,7 @@
 using Tornelia.Stone.Extensions;
 using TMPro;
 
-namespace Questlamd {
+namespace Questland {
 	public class QLIntensityTooltipPopupBehaviour : Questland.GenericPopupBehaviour {
 		/// <summary>
 		/// Closes as soon as no touch is active, so the tooltip stays open only while held.
