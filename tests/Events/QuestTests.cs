@@ -116,6 +116,9 @@ namespace Events.Tests
                 QLStageListBehaviour list = null;
                 GameSession.WaitFor("the forest's stages", () => (list = EventsWorld.Find<QLStageListBehaviour>()) != null);
                 Assert.Equal(Tornelia.Questland.Battle.BattleLocationType.Forest, list.GetLocationType());
+                // Five frames after it wakes, a stage list hands its reward particles to its popup.
+                for (var i = 0; i < 5; i++)
+                    UnityEngine.EngineLoop.RunFrame();
             });
         }
 
