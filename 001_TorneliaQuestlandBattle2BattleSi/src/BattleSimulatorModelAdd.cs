@@ -219,10 +219,11 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
                     msgs.Add("+crit");
                 }
 
-                // A dodge zeroes damage and reported defence, but the shield hit above has already
-                // been applied to the target.
+                // A dodge gives the target back what the shield hit above took, and zeroes damage
+                // and reported defence.
                 if (_parentSkill.FighterOwner.Battle.Rand.IsRandPercent(dst.GetDodge()))
                 {
+                    dst.AlterShield(defence);
                     hitDamage = 0;
                     defence = 0;
                     msgs.Add("-dodge");
