@@ -208,57 +208,57 @@ namespace Tornelia.Questland.Battle2.BattleSimulator
 							}
 						}
 						long score = defenderHp - Math.Max(0L, defenderClone.GetHp()) + defenderShield - Math.Max(0L, defenderClone.GetShield());
+						if (stuns)
+						{
+							score *= 2L;
+						}
+						if (chains)
+						{
+							score *= 2L;
+						}
+						if (topRowScarce && (move & 65280) > 0)
+						{
+							score *= 2L;
+						}
+						if (bottomRowScarce && (move & 255) > 0)
+						{
+							score *= 2L;
+						}
+						if (skill.RequiredSpirits == 2)
+						{
+							score *= 4L;
+						}
+						if (skill.RequiredSpirits == 4)
+						{
+							score *= 5L;
+						}
 						if (score > bestDamageScore)
 						{
 							damageSkill = skill;
 							damageMove = move;
 							bestDamageScore = score;
-							if (stuns)
-							{
-								bestDamageScore *= 2L;
-							}
-							if (chains)
-							{
-								bestDamageScore *= 2L;
-							}
-							if (topRowScarce && (move & 65280) > 0)
-							{
-								bestDamageScore *= 2L;
-							}
-							if (bottomRowScarce && (move & 255) > 0)
-							{
-								bestDamageScore *= 2L;
-							}
-							if (skill.RequiredSpirits == 2)
-							{
-								bestDamageScore *= 4L;
-							}
-							if (skill.RequiredSpirits == 4)
-							{
-								bestDamageScore *= 5L;
-							}
+						}
+						if (stuns)
+						{
+							healed *= 2L;
+						}
+						if (chains)
+						{
+							healed *= 2L;
+						}
+						if (topRowScarce && (move & 65280) > 0)
+						{
+							healed *= 2L;
+						}
+						if (bottomRowScarce && (move & 255) > 0)
+						{
+							healed *= 2L;
 						}
 						if (healed > bestHealScore)
 						{
 							healSkill = skill;
 							healMove = move;
 							bestHealScore = healed;
-							if (stuns)
-							{
-								bestHealScore *= 2L;
-							}
-							if (chains)
-							{
-								bestHealScore *= 2L;
-							}
-							if (topRowScarce && (move & 65280) > 0)
-							{
-								bestHealScore *= 2L;
-							}
-							if (bottomRowScarce && (move & 255) > 0)
-							{
-								bestHealScore *= 2L;
-							}
 						}
 					}
 				}
