@@ -527,10 +527,8 @@ namespace Tornelia.Questland.Battle
             for (int i = 0; i < PassivesActive.Length; ++i)
             {
                 IPassiveEffectModel p = PassivesActive[i];
-                // Any Persistent passive returns UNLIMITED_ROUNDS at once, whatever its effect
-                // type. A persistent passive of another type still makes this method report
-                // unlimited for the requested type.
-                if (p.Stats.Trigger == PassiveTriggerType.Persistent)
+                // A Persistent passive of the requested type returns UNLIMITED_ROUNDS at once.
+                if (p.Stats.Effect == type && p.Stats.Trigger == PassiveTriggerType.Persistent)
                 {
                     return UNLIMITED_ROUNDS;
                 }
