@@ -143,6 +143,22 @@ namespace BattleSimulatorTests
         }
 
         [Fact]
+        public void DodgedMeleeHitLeavesTheShieldWhole()
+        {
+            var log = TestLog.Load();
+            var wolf = TestLog.Fighter(log, 2);
+            wolf["shield"] = "500";
+            wolf["shield0"] = "500";
+            wolf["dodge"] = "100";
+            // all blue: the hero's single top-left spirit is the melee hit 101
+            TestLog.Board(TestLog.Fighter(log, 1), "11111111111111");
+            var battle = new BattleSimulator(log);
+            Assert.True(battle.ExecuteSingleMove("16384-1"));
+            Assert.Contains("\"-dodge\"", battle.ExecuteGetFullClientLog());
+            Assert.Equal(500, battle._team2[0][0].GetShield());
+        }
+
+        [Fact]
         public void LogWithoutTeamsOrSeedIsRejected()
         {
             var log = TestLog.Load();
