@@ -82,6 +82,16 @@ namespace BattleSimulatorTests
         }
 
         [Fact]
+        public void EventBoss_WeighsEachMoveBeforeComparingIt()
+        {
+            // row 0 "1333222", row 1 "2121212": featured red is scarce only in row 1, so a move
+            // there counts double; the blue single at column 1 of row 1 (100 damage, weighed 200)
+            // beats the earlier one at column 0 of row 0 (100)
+            Move(Battle("player_event_boss", "13332222121212", featured: 3), out var code, out _);
+            Assert.Equal(64 >> 1, code);
+        }
+
+        [Fact]
         public void Campaign_TargetsTheHighestAttackOrder()
         {
             var log = TestLog.Load();
