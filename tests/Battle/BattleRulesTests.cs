@@ -29,6 +29,19 @@ namespace GameTests.Battle
 			Assert.Equal(new[] { 2, 3 }, warrior.PassivesActive.Select(p => p.Stats.ID));
 		}
 
+		[Fact]
+		public void PersistentPassiveIsUnlimitedOnlyForItsOwnEffect()
+		{
+			var stats = new Warrior.Stats();
+			stats.HPInitial = 10;
+			stats.PassivesActive[1] = new PassiveEffect(new PassiveEffect.InitialStats { ID = 1, Effect = PassiveEffectType.DodgePct, Trigger = PassiveTriggerType.Persistent });
+			stats.PassivesActive[2] = new PassiveEffect(new PassiveEffect.InitialStats { ID = 2, Effect = PassiveEffectType.HealPct, Duration = 3 });
+			var warrior = new Warrior(stats);
+
+			Assert.Equal(3, warrior.GetPassiveDuration(PassiveEffectType.HealPct));
+			Assert.Equal(0, warrior.GetPassiveDuration(PassiveEffectType.DamagePct));
+		}
+
 		private static PassiveEffect Passive(int id)
 		{
 			return new PassiveEffect(new PassiveEffect.InitialStats { ID = id });
