@@ -656,12 +656,12 @@ public class QLSecretCodePanelBehaviour : GenericPanel
 	}
 
     /// <summary>
-    /// Same search as GetRequiredPointsForMyCodes, over SecretCodesByMe and the other-rewards list.
+    /// Same search as GetRequiredPointsForMyCodes, over SecretCodesByMe and the my-rewards list.
     /// </summary>
     private int GetRequiredPointsForOtherCodes()
     {
 		int currentPoints = GameMaster.Hero.Data.SecretCodesByMe;
-		List<SecretCodeReward> list = GameMaster.World.SecretCodes.GetAllOtherRewards();
+		List<SecretCodeReward> list = GameMaster.World.SecretCodes.GetAllMyRewards();
 		for (int i = 0; i < list.Count; i++)
 		{
 			if (currentPoints < list[i].RequiredPoints)
@@ -680,7 +680,7 @@ public class QLSecretCodePanelBehaviour : GenericPanel
     private int GetRequiredPointsForMyCodes()
     {
 		int currentPoints = GameMaster.Hero.Data.SecretCodesByOthers;
-		List<SecretCodeReward> list = GameMaster.World.SecretCodes.GetAllMyRewards();
+		List<SecretCodeReward> list = GameMaster.World.SecretCodes.GetAllOtherRewards();
 		for (int i = 0; i < list.Count; i++)
 		{
 			if (currentPoints < list[i].RequiredPoints)
@@ -812,7 +812,7 @@ public class QLSecretCodePanelBehaviour : GenericPanel
     {
         int currentStep = GameMaster.Hero.Data.SecretCodesByMe;
         float horizontalFill = (float)currentStep / GetRequiredPointsForOtherCodes();
-        List<SecretCodeReward> allRewards = GameMaster.World.SecretCodes.GetAllOtherRewards();
+        List<SecretCodeReward> allRewards = GameMaster.World.SecretCodes.GetAllMyRewards();
         float horizontalOffset = 0.095f;
 
         SetOtherPriceListIndicators();
