@@ -60,18 +60,21 @@ namespace Questland
 				_scrollLayout.SetLayoutVertical();
 				return;
 			}
-			// A guild with no known ranking position shows 0 points; its Position is left at 0.
+			// A guild with no known ranking position shows 0 points and position 0.
 			int eventPoints = 0;
+			int position = 0;
 			MyGuildPosition myGuildPosition = guildGlobalRanking.GetMyGuildPosition();
 			if (myGuildPosition != null)
 			{
 				eventPoints = myGuildPosition.Score;
+				position = myGuildPosition.Place;
 			}
 			_myGuildPanel.SetActive(value: true);
 			_scrollLayout.CalculateLayoutInputVertical();
 			_scrollLayout.SetLayoutVertical();
 			_myGuildSlot.SetValues(new HallOfFameGuildPosition
 			{
+				Position = position,
 				EventPoints = eventPoints,
 				Guild = myGuild
 			});
