@@ -622,6 +622,7 @@ namespace Questland
 				return GroupState.NotTimed;
 			}
 
+			duration = (int)(this.QuestsGroup.EndTimestamp - this.QuestsGroup.StartTimestamp);
 			if (this.QuestsGroup.HasEnded)
 			{
 				return GroupState.Ended;
