@@ -16,9 +16,9 @@ namespace Screens.Tests
 	/// </summary>
 	internal static class ScreensWorld
 	{
-		public static GameSession Start()
+		public static GameSession Start(string dataFolder = "Screens/data")
 		{
-			var session = new GameSession("Screens/data");
+			var session = new GameSession(dataFolder);
 			PopupManager.Instance.CleanQueuedPopups();
 			PopupManager.Instance.CloseAllPopups();
 			// The screens' fades run on tweens (a test elsewhere may have left the game with none).
