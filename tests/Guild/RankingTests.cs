@@ -40,6 +40,20 @@ namespace Guild.Tests
             }
         }
 
+        // The guilds' page's own guild panel shows the place the server gives the hero's guild: second.
+        [Fact]
+        public void TheGuildsPageShowsTheOwnGuildsPlace()
+        {
+            using (var session = GuildWorld.Start(GuildWorld.Member))
+            {
+                session.Send(new GuildGetGuildRequest(12));
+                var hall = GuildWorld.ShowScreen<QLHallOfFamePanelBehaviour>(SceneSwitcher.GameplayScreen.HallOfFame);
+                var myGuild = GuildWorld.Field<QLGuildRankingSlotBehaviour>(hall.GetComponentInChildren<QLGuildsRankingPage>(true), "_myGuildSlot");
+                GameSession.WaitFor("the own guild's panel", () => GuildWorld.Field<TMPro.TextMeshProUGUI>(myGuild, "_name").text == "Iron Oaths");
+                Assert.Equal("2", GuildWorld.Field<TMPro.TextMeshProUGUI>(myGuild, "_rankLabel").text);
+            }
+        }
+
         // A hero power ranking of a hundred heroes (H1 to H100), Borin the 80th: the page's view, five
         // rows high, shows the first five; scrolled down five rows at a time it shows each row to the
         // hundredth. From the top again, "your rank" brings Borin's row into the view.
