@@ -172,6 +172,41 @@ namespace Events.Tests
             }
         }
 
+        // A timed group that ended ten seconds ago and whose claim window ends two seconds on: its slot
+        // on the group's details, once the window runs out, tells the quests' pages that it ended.
+        [Fact]
+        public void AQuestsGroupsSlotTellsWhenItsClaimWindowEnds()
+        {
+            var now = (long)Timer.Timestamp();
+            var data = GameSession.DataWith("Events/data", "client/init", init =>
+            {
+                var group = init["static_quest_groups"]["41"].AsArray();
+                group[2] = new JsonArray();
+                group[5] = now - 1000;
+                group[6] = now - 10;
+                group[7] = now + 2;
+            });
+            using (EventsWorld.Start(data))
+            {
+                var ended = false;
+                GameEventsManager.GameEventDelegate onEnded = e => ended = true;
+                GameMaster.Events.AddDelegate(GameEventType.QuestEventEnded, onEnded);
+                try
+                {
+                    GameSession.WaitFor("the screen switch to end", () => !GameMaster.Switcher.DuringTransition());
+                    GameMaster.Switcher.ShowQuestsGroupDetailsPanel(GameMaster.World.QuestsGroups.Get(41));
+                    GameSession.WaitFor("the group's slot", () => GameMaster.Switcher.CurrentScreen == SceneSwitcher.GameplayScreen.QuestsGroupDetailsPanel
+                        && !GameMaster.Switcher.DuringTransition() && EventsWorld.Find<QLQuestsGroupSlot>() != null);
+                    GameSession.WaitFor("the end of the claim window", () => ended, 10);
+                }
+                finally
+                {
+                    GameMaster.Events.RemoveDelegate(GameEventType.QuestEventEnded, onEnded);
+                    EventsWorld.Show<QLQuestPanelBehaviour>(SceneSwitcher.GameplayScreen.Quests);
+                }
+            }
+        }
+
         // A quests group: its progress (quests still open under their limits, points) and the
         // milestone the points reach, claimed through the group's own milestone.
         [Fact]
