@@ -9,13 +9,16 @@ namespace Questland
     public class GameEventsManager
     {
         private readonly Dictionary<GameEventType, HashSet<GameEventDelegate>> _delegatesToAdd = new();
-        private readonly List<GameEventDelegate> _delegatesToRemove = new();
+        private readonly List<(GameEventType? type, GameEventDelegate eventDelegate)> _delegatesToRemove = new();
         public delegate void GameEventDelegate(GameEvent gameEvent);
         void RemoveWaitingDelegates()
         {
             if (IsRisingEvent || _delegatesToRemove.Count == 0) return;
             for (int i = 0, count = _delegatesToRemove.Count; i < count; i++)
-                RemoveDelegate(_delegatesToRemove[i]);
+                if (_delegatesToRemove[i].type is GameEventType type)
+                    RemoveDelegate(type, _delegatesToRemove[i].eventDelegate);
+                else
+                    RemoveDelegate(_delegatesToRemove[i].eventDelegate);
             _delegatesToRemove.Clear();
         }
         void AddWaitingDelegates()
@@ -77,7 +80,7 @@ namespace Questland
                 _delegates[(int)eventType].Add(eventDelegate);
             else
             {
-                _delegatesToRemove.Remove(eventDelegate);
+                _delegatesToRemove.RemoveAll(r => r.eventDelegate == eventDelegate && (r.type == null || r.type == eventType));
                 if (!_delegatesToAdd.TryGetValue(eventType, out var hash))
                 {
                     hash = new HashSet<GameEventDelegate>();
@@ -92,9 +95,7 @@ namespace Questland
             {
                 if (_delegatesToAdd.TryGetValue(eventType, out var hash))
                     hash.Remove(eventDelegate);
-                // This queued removal is later applied through the overload without a type, so it
-                // takes the delegate off every event type.
-                _delegatesToRemove.Add(eventDelegate);
+                _delegatesToRemove.Add((eventType, eventDelegate));
                 // False means the removal was queued, not that it failed.
                 return false;
             }
@@ -111,7 +112,7 @@ namespace Questland
                     var hash = pair.Value;
                     hash.Remove(eventDelegate);
                 }
-                _delegatesToRemove.Add(eventDelegate);
+                _delegatesToRemove.Add((null, eventDelegate));
                 return false;
             }
             
