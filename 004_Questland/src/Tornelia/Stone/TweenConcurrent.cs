@@ -40,10 +40,9 @@ namespace Tornelia.Stone
 
         public override bool Update(float deltaTime)
         {
-            // Pause is checked through ShouldUpdate, so a paused group returns false rather than
-            // true.
+            // A paused group returns true so it stays registered without advancing its children.
             if (!ShouldUpdate())
-                return false;
+                return IsPlaying();
             
             if (_animations == null || _animations.Count == 0)
             {
