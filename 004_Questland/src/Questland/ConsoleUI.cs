@@ -302,13 +302,11 @@ namespace Questland
         private void OnDestroy()
         {
             if (GameMaster.IsInstanceCreated() &&
-                ReferenceEquals(GameMaster.Console.Delegate, this))
+                ReferenceEquals(GameMaster.Console?.Delegate, this))
             {
                 GameMaster.Console.Delegate = null;
+                Application.logMessageReceived -= GameMaster.Console.HandleDebugLog;
             }
-
-            // Removes the log handler even when this panel was not the registered delegate.
-            Application.logMessageReceived -= GameMaster.Console.HandleDebugLog;
         }
     }
 }
