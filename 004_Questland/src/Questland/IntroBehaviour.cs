@@ -141,9 +141,8 @@ namespace Questland
 
 		public static void OnSceneLoaded(Scene scene, LoadSceneMode loadMode)
 		{
-			Running = true;
-			// Running is set for every scene load, including scenes that are not the intro.
 			if (scene.name != INTRO_SCENE_NAME || IntroSceneLoadedEv == null) { return; }
+			Running = true;
 			IntroSceneLoadedEv();
 			IntroSceneLoadedEv = null;
 		}
