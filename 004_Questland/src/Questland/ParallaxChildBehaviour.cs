@@ -5,7 +5,7 @@ namespace Questland
 	public class ParallaxChildBehaviour : MonoBehaviour
 	{
 		/// <summary>
-		/// Multiplier, not percent: 100 moves this child 100 times the main parallax x.
+		/// Percent of the main parallax x: 100 moves this child as far as the main parallax.
 		/// </summary>
 		[Range(0, 1e3f)]
 		[SerializeField]
@@ -32,7 +32,7 @@ namespace Questland
 			}
 
 			var position = transform.position;
-			position.x = _parallaxMain.position.x * _movePercentage;
+			position.x = _parallaxMain.position.x * _movePercentage / 100f;
 			transform.position = position;
 		}
 	}
