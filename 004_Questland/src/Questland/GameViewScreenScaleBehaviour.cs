@@ -15,7 +15,11 @@ namespace Questland
 
         private void Awake()
         {
-            // Applied unconditionally in Awake, whatever the device.
+            // The phone scale and position are left out on a tablet, as the tablet assets are chosen.
+            if (ResourceLoader.IsTablet())
+            {
+                return;
+            }
             gameObject.transform.localScale = _scaleOnPhones;
             if (_changePosition)
             {

@@ -145,7 +145,7 @@ namespace Questland
 			return asset;
 		}
 
-		private static bool IsTablet()
+		public static bool IsTablet()
 		{
 			float longSide = Mathf.Max(Screen.width, Screen.height);
 			float shortSide = Mathf.Max(1, Mathf.Min(Screen.width, Screen.height));
