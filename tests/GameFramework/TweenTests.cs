@@ -103,6 +103,33 @@ namespace GameFramework.Tests
             }
         }
 
+        // A paused group stays with the manager: resumed, it runs on to its end and calls back.
+        [Fact]
+        public void APausedConcurrentGroupResumesAndFinishes()
+        {
+            using (new EngineScene())
+            {
+                var go = new GameObject("grouped");
+                var finished = 0;
+                var group = new TweenConcurrent(new List<TweenBase>
+                {
+                    new TweenPosition(go.transform, Vector3.zero, Vector3.one) { Time = 0.5f },
+                }) { OnFinish = () => finished++ };
+                group.Play();
+                EngineLoop.Run(2);
+                group.Pause();
+                var at = go.transform.localPosition;
+                EngineLoop.Run(10);
+                Assert.Equal(at, go.transform.localPosition);
+
+                group.Resume();
+                EngineLoop.Run(10);
+
+                Assert.Equal(Vector3.one, go.transform.localPosition);
+                Assert.Equal(1, finished);
+            }
+        }
+
         [Fact]
         public void TheManagerStopsTheTweensOfAnOwnerAndOfADestroyedObject()
         {
