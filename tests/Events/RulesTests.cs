@@ -69,5 +69,24 @@ namespace Events.Tests
                 Assert.DoesNotContain(session.Server.Requests, r => r.Path == "battle/battlebegin/");
             }
         }
+
+        // A handler on two event types, taken off one of them by another handler while an event
+        // is being raised, still gets the other type's events.
+        [Fact]
+        public void AHandlerTakenOffOneTypeDuringARaiseKeepsTheOther()
+        {
+            var events = new GameEventsManager();
+            var got = new List<GameEventType>();
+            GameEventsManager.GameEventDelegate handler = e => got.Add(e.Type);
+            events.AddDelegate(GameEventType.ScreenChanged, handler);
+            events.AddDelegate(GameEventType.PopupOpened, handler);
+            events.AddDelegate(GameEventType.PopupClosed, e => events.RemoveDelegate(GameEventType.ScreenChanged, handler));
+
+            events.Rise(GameEventType.PopupClosed);
+            events.Rise(GameEventType.ScreenChanged);
+            events.Rise(GameEventType.PopupOpened);
+
+            Assert.Equal(new[] { GameEventType.PopupOpened }, got);
+        }
     }
 }
