@@ -26,6 +26,32 @@ namespace Events.Tests
             }
         }
 
+        // The console's panel, in this build with the console off, takes itself away at its
+        // start without an error.
+        [Fact]
+        public void ConsolePanelGoesAwayQuietlyWhenTheConsoleIsOff()
+        {
+            using (EventsWorld.Start())
+            {
+                var errors = new List<string>();
+                Application.LogCallback log = (message, trace, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+                Application.logMessageReceived += log;
+                try
+                {
+                    var panel = new GameObject("ConsolePanel").AddComponent<ConsoleUI>();
+                    EngineLoop.RunFrame();
+                    EngineLoop.RunFrame();
+
+                    Assert.True(panel == null);
+                }
+                finally
+                {
+                    Application.logMessageReceived -= log;
+                }
+                Assert.Empty(errors);
+            }
+        }
+
         // The console's own command line: a command's arguments (quoted text kept whole) are
         // checked against its description before it runs; a "." line goes to the server hook.
         [Fact]
