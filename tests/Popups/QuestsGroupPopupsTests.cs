@@ -48,6 +48,22 @@ namespace Popups.Tests
             }
         }
 
+        // The quest criteria popup is drawn over the screen at the depth the popup manager gives
+        // it, as every popup is.
+        [Fact]
+        public void TheCriteriaPopupIsLayeredOverTheScreen()
+        {
+            using (PopupsWorld.Start())
+            {
+                PopupManager.Instance.ShowPopup(PopupType.QuestCriterium);
+
+                var canvas = PopupsWorld.Shown<QLQuestCriteriumInfoPopupBehaviour>(PopupType.QuestCriterium).GetComponent<Canvas>();
+                Assert.True(canvas.overrideSorting);
+                Assert.True(canvas.sortingOrder >= 6000);
+                PopupManager.Instance.CloseAllPopups();
+            }
+        }
+
         // The ranking page's rewards button lists the championship's tiers with the points each
         // needs on the ladder the server sent.
         [Fact]
