@@ -96,5 +96,59 @@ namespace Screens.Tests
 				Assert.True(failed.Count == 0, string.Join("\n", failed));
 			}
 		}
+
+		/// <summary>
+		/// The intro reads as running while it plays only: finished from its skip button, it stays
+		/// finished when a scene is loaded after it.
+		/// </summary>
+		[Fact]
+		public void TheIntroReadsAsRunningOnlyWhileItPlays()
+		{
+			var intro = new GameObject("intro");
+			intro.SetActive(false);
+			var behaviour = intro.AddComponent<IntroBehaviour>();
+			// The intro scene's wiring: its animator, and no sounds.
+			var fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+			typeof(IntroBehaviour).GetField("_animator", fields).SetValue(behaviour, intro.AddComponent<Animator>());
+			typeof(IntroBehaviour).GetField("_audio", fields).SetValue(behaviour, new AudioSource[0]);
+			intro.SetActive(true);
+			try
+			{
+				IntroBehaviour.ShowIntro();
+				EngineLoop.RunFrame();
+				Assert.True(IntroBehaviour.Running);
+
+				behaviour.IntroFinishedFromButton();
+				GameSession.WaitFor("the intro's end", () => IntroBehaviour.Finished);
+				Assert.False(IntroBehaviour.Running);
+				UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("main", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+
+				Assert.False(IntroBehaviour.Running);
+			}
+			finally
+			{
+				UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync("main");
+				Object.Destroy(intro);
+			}
+		}
+
+		/// <summary>
+		/// A parallax layer at its default hundred percent moves as far as the main parallax.
+		/// </summary>
+		[Fact]
+		public void AParallaxLayerAtAHundredPercentFollowsTheMainParallax()
+		{
+			using (ScreensWorld.Start())
+			{
+				var main = new GameObject("parallax").AddComponent<ParallaxMainBehaviour>();
+				var layer = new GameObject("layer").AddComponent<ParallaxChildBehaviour>();
+				layer.transform.SetParent(main.transform, false);
+				main.transform.position = new Vector3(2f, 0f, 0f);
+				EngineLoop.RunFrame();
+
+				Assert.Equal(2f, layer.transform.position.x, 3);
+				Object.Destroy(main.gameObject);
+			}
+		}
 	}
 }
