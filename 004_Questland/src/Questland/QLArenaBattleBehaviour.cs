@@ -99,9 +99,9 @@ namespace Questland
 			{
 				// The shaders are swapped and the body faded in only after the presentation
 				// animation ends; _enemBody may still be null if loading failed.
-				ReplaceEnemyShaders();
 				if (_enemBody != null)
 				{
+					ReplaceEnemyShaders();
 					_enemBody.Fade(0f, 1f, 0.25f);
 				}
 			};
