@@ -277,17 +277,17 @@ namespace Questland
             List<GearItem> itemList = _config.Reward != null ? _config.Reward.AllItems() : null;
             int itemCount = itemList?.Count ?? 0;
 
-            if (itemCount == 0)
-            {
-                _labelNoLoot.gameObject.SetActive(true);
-                return;
-            }
-
             // Icons are pooled across shows. All are hidden first, then reused by index, so
             // leftovers from a larger earlier reward stay hidden.
             foreach (var item in SpawnedIcons.Each())
             {
                 item.gameObject.Deactivate();
+            }
+
+            if (itemCount == 0)
+            {
+                _labelNoLoot.gameObject.SetActive(true);
+                return;
             }
 
             for (var i = 0; i < itemCount; i++)
