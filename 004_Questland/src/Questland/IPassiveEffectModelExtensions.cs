@@ -12,7 +12,7 @@ namespace Questland {
 			if (passive == null)
 				return string.Empty;
 
-			return QLTextIconGetter.GetIconString(PassiveEffectType.DodgePct);
+			return QLTextIconGetter.GetIconString(passive.Stats.Effect);
 		}
 	}
 }
