@@ -80,6 +80,39 @@ namespace Screens.Tests
 			}
 		}
 
+		/// <summary>
+		/// A league fight against a hero whose profile the server does not give back: the arena
+		/// battle starts with no body of the enemy, and the end of its presentation throws nothing.
+		/// </summary>
+		[Fact]
+		public void AnArenaFightAgainstAHeroWithNoProfile_StartsWithoutHisBody()
+		{
+			var data = GameSession.DataWith("Screens/data", "pvp/leaguefightstart", fight => fight["pvp_fight"]["init"]["team2"][0][0]["id"] = -905);
+			using (var session = ScreensWorld.Start(data))
+			{
+				var league = ScreensWorld.Screen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League,
+					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.League));
+				GameSession.WaitFor("the fight slot", () => FightSlots(league).Length == 1);
+				ArenaHud.Register();
+				FightSlots(league)[0].LeagueBeginFight();
+				Assert.Equal("905", ScreensWorld.Sent(session, "user/getprofile/").Fields["hero_id"]);
+
+				// The battle starts, which ends the presentation: its animator hides it, then tells its end.
+				GameSession.WaitFor("the presentation's hiding", () => ArenaHud.Frame()
+					&& Object.FindObjectOfType<PvpBattlePresentationAndDownloadBehaviour>() is { } shown
+					&& shown.GetComponentInChildren<Animator>(true).parameters.Any(p => p.name == "StartGame"));
+				ArenaHud.Frame();
+				Assert.Equal(SceneSwitcher.GameplayScreen.ArenaBattle, GameMaster.Switcher.CurrentScreen);
+				// With the enemy's body missing the fight goes no further; the player leaves it once the
+				// skip button, where the hero may skip, has filled (10.5 s) and popped (half a second).
+				var skip = (UnityEngine.UI.Button)GameStart.Placeholders.Get(Object.FindObjectOfType<QLBattleGuiSkipBehaviour>(), "_button");
+				GameSession.RunUntil(() => ArenaHud.Frame() && skip.interactable, 12);
+				GameSession.RunUntil(() => !ArenaHud.Frame(), 1);
+				ScreensWorld.Screen<QLLeaguePanelBehaviour>(SceneSwitcher.GameplayScreen.League,
+					() => GameMaster.Switcher.ShowScreen(SceneSwitcher.GameplayScreen.League));
+			}
+		}
+
 		/// <summary>The hero comparers that the comparison shows (each active up to the comparison).</summary>
 		private static QLHeroComparisonSingleCharacterBehaviour[] Shown(QLBattleLogHeroComparer comparison)
 		{
