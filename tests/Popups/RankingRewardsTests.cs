@@ -34,6 +34,32 @@ namespace Popups.Tests
             }
         }
 
+        // The victory popup shown again, for a won battle with no loot: the loot icons of the win
+        // before are hidden and the no-loot label shows.
+        [Fact]
+        public void AVictoryShownAgainWithNoLootShowsNoIconOfTheLootBefore()
+        {
+            using (PopupsWorld.Start())
+            {
+                var loot = new RewardData { Gold = 10 };
+                loot.CustomItems.Add(GearItem.CreateItem(3001, 2).Data);
+                PopupManager.Instance.ShowPopup(PopupType.BattleVictory, new QLVictoryPopup.Config { Reward = Tornelia.Stone.Network.DataObject<RewardData>.Create<Reward>(loot) });
+                var victory = PopupsWorld.Shown<QLVictoryPopup>(PopupType.BattleVictory);
+                Assert.Single(LootIcons(victory));
+
+                PopupManager.Instance.ShowPopup(PopupType.BattleVictory, new QLVictoryPopup.Config { Reward = Tornelia.Stone.Network.DataObject<RewardData>.Create<Reward>(new RewardData { Gold = 10 }) });
+                Assert.Empty(LootIcons(victory));
+                Assert.True(PopupsWorld.Get<TMPro.TextMeshProUGUI>(victory, "_labelNoLoot").gameObject.activeSelf);
+                PopupManager.Instance.CloseAllPopups();
+                GameSession.RunUntil(() => !PopupManager.Instance.IsAnyPopupOpened(), 3);
+            }
+        }
+
+        private static IEnumerable<uint> LootIcons(QLVictoryPopup popup)
+        {
+            return PopupsWorld.Get<List<QLItemIcon>>(popup, "SpawnedIcons").Where(i => i.gameObject.activeSelf).Select(i => i.Item.TemplateID);
+        }
+
         private static IEnumerable<uint> Icons(TierRewardsPopup popup, string field)
         {
             return PopupsWorld.Get<Dictionary<int, QLItemIcon>>(popup, field).Values
