@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Questland;
 using Tornelia.Questland.Battle;
 using Tornelia.Questland.MVC;
 using Xunit;
@@ -40,6 +41,14 @@ namespace GameTests.Battle
 
 			Assert.Equal(3, warrior.GetPassiveDuration(PassiveEffectType.HealPct));
 			Assert.Equal(0, warrior.GetPassiveDuration(PassiveEffectType.DamagePct));
+		}
+
+		// A passive's icon in a text is the sprite of its own effect: healing's, not dodging's.
+		[Fact]
+		public void APassivesIconIsTheSpriteOfItsEffect()
+		{
+			var heal = new PassiveEffect(new PassiveEffect.InitialStats { ID = 1, Effect = PassiveEffectType.HealPct });
+			Assert.Equal("<sprite=\"passive_effects\" index=\"8\">", heal.GetIcon("FFFFFF"));
 		}
 
 		private static PassiveEffect Passive(int id)
