@@ -77,7 +77,7 @@ namespace Questland
                 }
                 var dict = data[i] as Dictionary<string, object>;
                 var drop = ParseExtraDrop(dict);
-                // Entries whose type is missing or unknown stay at None and are dropped.
+                // Entries whose type is missing or unknown stay at Unknown and are dropped.
                 if (drop.type == DropRatesData.ExtraDropRateType.Unknown)
                 {
                     continue;
