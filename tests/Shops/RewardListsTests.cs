@@ -63,7 +63,7 @@ namespace GameTests.Shops
 					festival = GameMaster.World.ChestShop.GetChestById(35).DropRates;
 					var (chests, package, rewards) = Open(festival);
 					// a line per group and quality, then each extra: an empty line and its chance
-					// (an item's, or a loot's header with its own lines)
+					// (an item's, or a loot's header with its own lines; one of a type the client does not know, none)
 					Assert.Equal(new[] { ChestKind.ChestGolden, ChestKind.ChestSilver }, chests.Keys.OrderBy(kind => kind));
 					var silver = new[] { "common gear 70%", "rare gear 25%", "epic gear 5%", "rare orb 100%", "\n", "Emberblade 3%", "\n", "extra loot 1%", "legendary gear 100%" };
 					Assert.Equal(silver, Lines(chests[ChestKind.ChestSilver]));
